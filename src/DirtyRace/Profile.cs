@@ -1,0 +1,4782 @@
+using JALVIVIK.Vehicle;
+using Rewired;
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using UnityEngine;
+
+namespace JALVIVIK.DirtyRace {
+	/// <summary>
+	/// Singleton holding the active player profile. Most settings are static, so only one profile
+	/// is live at a time, and loading another one overwrites them.
+	/// </summary>
+	public sealed class Profile {
+		/// <summary>
+		/// Graphics settings shared by every profile slot. They are saved per profile but only take
+		/// effect when Apply is called.
+		/// </summary>
+		public class VisualQualitySettings {
+			public static int currentAntialiasLevel;
+			public static int currentQualityLevel;
+			public static bool atmosphere;
+			public static int vSyncToggle;
+			public static int fullscreenToggle;
+			public static float drawDistance;
+			public static int currentScreenWidth;
+			public static int currentScreenHeight;
+			/// <summary>
+			/// Pushes the stored graphics settings to the engine. A saved resolution is applied
+			/// only if the display reports it and IsResolutionSupported accepts it; otherwise the
+			/// current resolution is kept.
+			/// </summary>
+			public static void Apply() {
+				// Fullscreen is set before the resolution loop and again at the end. The repeat
+				// stops SetResolution and the quality change from leaving the window mode
+				// different from the setting.
+				Screen.fullScreen = (Profile.VisualQualitySettings.fullscreenToggle > 0);
+				// A width or height of 0 means no resolution was stored, as in saves older than
+				// version 3. In that case the resolution is left alone.
+				if (Profile.VisualQualitySettings.currentScreenWidth != 0 && Profile.VisualQualitySettings.currentScreenHeight != 0) {
+					Resolution[] resolutions = Screen.resolutions;
+					for (int i = 0; i < resolutions.Length; i++) {
+						Resolution resolution = resolutions[i];
+						// Every matching entry is applied, not just the first. Modes with the same
+						// size but different refresh rates call SetResolution again, and the last
+						// one wins.
+						if (Profile.IsResolutionSupported(resolution) && Profile.VisualQualitySettings.currentScreenWidth == resolution.width && Profile.VisualQualitySettings.currentScreenHeight == resolution.height) {
+							Screen.SetResolution(resolution.width, resolution.height, Profile.VisualQualitySettings.fullscreenToggle > 0);
+						}
+					}
+				}
+				QualitySettings.vSyncCount = Profile.VisualQualitySettings.vSyncToggle;
+				// The second argument asks the engine to apply expensive changes as well, such as
+				// the antialiasing level that comes with the quality level.
+				QualitySettings.SetQualityLevel(Profile.VisualQualitySettings.currentQualityLevel, true);
+				// The camera's post-processing has to be rebuilt after the quality level changes,
+				// so it follows SetQualityLevel.
+				CameraManager.Instance.UpdatePostProcessingStack();
+				Screen.fullScreen = (Profile.VisualQualitySettings.fullscreenToggle > 0);
+			}
+		}
+		private bool debugMode = false;
+		private int profileIndex = 1;
+		private string name = "";
+		public Driver.Skills skill = Driver.Skills.NOVICE;
+		/// <summary>
+		/// Current on-disk format. LoadProfile upgrades older saves up to this number, and Save
+		/// always writes the literal 15, so the two must be changed together.
+		/// </summary>
+		private const int saveVersion = 15;
+		public SaveManager saveManager;
+		public int showedRevision;
+		/// <summary>
+		/// Degrees of wheel rotation for a full steering lock. The reset paths use different
+		/// values: 270 for wheel defaults, 180 for general control defaults.
+		/// </summary>
+		public float joyMaxSteeringWheelRotation = 270f;
+		/// <summary>
+		/// Player money. ResetToDefaults gives a new profile 5000. Saves before version 11 stored
+		/// it as a float, and UpdateVersion10 rewrites it as a double.
+		/// </summary>
+		public static double balance;
+		private static readonly Profile instance = new Profile();
+		public static string driveCamera = "Hood";
+		public static string lastMode = "";
+		public static float volume = 1f;
+		public static float sfxVolume = 1f;
+		public static float menuMusicVolume = 1f;
+		public static float raceMusicVolume = 1f;
+		public static Gender gender = Gender.Male;
+		public static int gold = 0;
+		public static int silver = 0;
+		public static int bronze = 0;
+		public static float normalOilPrice = 6f;
+		public static float sportOilPrice = 15f;
+		public static float racingOilPrice = 25f;
+		public float cockpitCameraFoV = 60f;
+		/// <summary>
+		/// Backing value for JoystickDeadzone. The setter also pushes it into PlayerController.
+		/// </summary>
+		private static float joystickDeadzone;
+		private static float keyboardSensitivity = 1.4f;
+		private static float keyboardGamma = 0.5f;
+		private static float joystickSensitivity = 1.4f;
+		private static float joystickGamma = 0.5f;
+		private List<string> carList;
+		private string[] raceList;
+		private string activeCar;
+		private int garageCounter = 0;
+		private static bool useHShift = false;
+		public string items;
+		public string lastStorageBox;
+		public int targetFPS;
+		/// <summary>
+		/// In-game clock stored as a double. Saves from version 3 to 7 held it as a float, and
+		/// LoadVersion8 converts it when it finds one.
+		/// </summary>
+		public static double time = 0.0;
+		public List<string> friends = new List<string>();
+		public List<string> prizeCars = new List<string>();
+		public List<string> beatenUpRacers = new List<string>();
+		public List<string> places = new List<string>();
+		public Dictionary<string, RaceResult> bestResults = new Dictionary<string, RaceResult>();
+		public List<string> gifts = new List<string>();
+		public Dictionary<string, string> customBoxes = new Dictionary<string, string>();
+		public float canVolume = 20f;
+		private int cameraIndex = 0;
+		public int skillpoints = 0;
+		public int racepoints = 0;
+		public int dealerpoints = 0;
+		public int mechanicpoints = 0;
+		public bool autoShifter = false;
+		public float petrolInCan = 0f;
+		public int playerCargoSerial = 0;
+		public int playerPetrolCanSerial = 0;
+		public Language m_currentLang = Language.NONE;
+		private int customBoxId = 0;
+		public static Profile Instance {
+			get {
+				return Profile.instance;
+			}
+		}
+		/// <summary>
+		/// Always returns true. Saves whose stored build version starts with "0.9" are wiped
+		/// completely before play continues.
+		/// </summary>
+		public bool CheckBuildVersion() {
+			string @string = this.saveManager.GetString("build.version", "");
+			if (@string.Length == 0) {
+				return true;
+			}
+			if (@string.StartsWith("0.9")) {
+				this.DeleteAll();
+			}
+			return true;
+		}
+		/// <summary>
+		/// The setter ignores its argument and always sets debug mode off.
+		/// </summary>
+		public bool DebugMode {
+			get {
+				return this.debugMode;
+			}
+			set {
+				this.debugMode = false;
+			}
+		}
+		/// <summary>
+		/// Turns both loading and saving on or off through the save manager. It does nothing while
+		/// in debug mode or before a save manager exists.
+		/// </summary>
+		public bool EnableSave {
+			set {
+				if (!this.debugMode && this.saveManager != null) {
+					this.saveManager.disableLoad = !value;
+					this.saveManager.disableSave = !value;
+				}
+			}
+		}
+		public int Index {
+			get {
+				return this.profileIndex;
+			}
+			set {
+				this.profileIndex = value;
+			}
+		}
+		/// <summary>
+		/// Profile slot stored by the last Save, defaulting to slot 1. This can differ from Index
+		/// until a profile is loaded.
+		/// </summary>
+		public int savedIndex {
+			get {
+				return this.saveManager.GetInt("selectedIndex", 1);
+			}
+		}
+		public string Name {
+			get {
+				return this.name;
+			}
+			set {
+				this.name = value;
+			}
+		}
+		/// <summary>
+		/// Input properties on this class read from Rewired's input behavior 0. With no player
+		/// input or no behavior, the getters return 1 and the setters do nothing.
+		/// </summary>
+		public static float DigitalAxisSensitivity {
+			get {
+				InputBehavior inputBehavior = null;
+				if (PlayerController.playerInput != null && PlayerController.playerInput.controllers != null && PlayerController.playerInput.controllers.maps != null) {
+					inputBehavior = PlayerController.playerInput.controllers.maps.GetInputBehavior(0);
+				}
+				if (inputBehavior == null) {
+					return 1f;
+				}
+				return inputBehavior.digitalAxisSensitivity;
+			}
+			set {
+				if (PlayerController.playerInput != null && PlayerController.playerInput.controllers != null && PlayerController.playerInput.controllers.maps != null) {
+					InputBehavior inputBehavior = PlayerController.playerInput.controllers.maps.GetInputBehavior(0);
+					if (inputBehavior != null) {
+						inputBehavior.digitalAxisSensitivity = value;
+						// Gravity is tied to sensitivity at a 2:1 ratio. For example, a
+						// sensitivity of 4 gives a gravity of 8. Setting DigitalAxisGravity after
+						// this overrides the ratio.
+						inputBehavior.digitalAxisGravity = value * 2f;
+					}
+				}
+			}
+		}
+		public static float KeyboardDeadzone {
+			get {
+				InputBehavior inputBehavior = null;
+				if (PlayerController.playerInput != null && PlayerController.playerInput.controllers != null && PlayerController.playerInput.controllers.maps != null) {
+					inputBehavior = PlayerController.playerInput.controllers.maps.GetInputBehavior(0);
+				}
+				if (inputBehavior == null) {
+					return 1f;
+				}
+				return inputBehavior.buttonDeadZone;
+			}
+			set {
+				if (PlayerController.playerInput != null && PlayerController.playerInput.controllers != null && PlayerController.playerInput.controllers.maps != null) {
+					InputBehavior inputBehavior = PlayerController.playerInput.controllers.maps.GetInputBehavior(0);
+					if (inputBehavior != null) {
+						inputBehavior.buttonDeadZone = value;
+					}
+				}
+			}
+		}
+		public static float JoystickDeadzone {
+			get {
+				return Profile.joystickDeadzone;
+			}
+			// Stores the value and then asks PlayerController to reapply it. The order matters
+			// because SetJoystickDeadzone presumably reads the stored field.
+			set {
+				Profile.joystickDeadzone = value;
+				PlayerController.SetJoystickDeadzone();
+			}
+		}
+		public static float DigitalAxisGravity {
+			get {
+				InputBehavior inputBehavior = null;
+				if (PlayerController.playerInput != null && PlayerController.playerInput.controllers != null && PlayerController.playerInput.controllers.maps != null) {
+					inputBehavior = PlayerController.playerInput.controllers.maps.GetInputBehavior(0);
+				}
+				if (inputBehavior == null) {
+					return 1f;
+				}
+				return inputBehavior.digitalAxisGravity;
+			}
+			set {
+				if (PlayerController.playerInput != null && PlayerController.playerInput.controllers != null && PlayerController.playerInput.controllers.maps != null) {
+					InputBehavior inputBehavior = PlayerController.playerInput.controllers.maps.GetInputBehavior(0);
+					if (inputBehavior != null) {
+						inputBehavior.digitalAxisGravity = value;
+					}
+				}
+			}
+		}
+		public static float JoystickAxisSensitivity {
+			get {
+				InputBehavior inputBehavior = null;
+				if (PlayerController.playerInput != null && PlayerController.playerInput.controllers != null && PlayerController.playerInput.controllers.maps != null) {
+					inputBehavior = PlayerController.playerInput.controllers.maps.GetInputBehavior(0);
+				}
+				if (inputBehavior == null) {
+					return 1f;
+				}
+				return inputBehavior.joystickAxisSensitivity;
+			}
+			set {
+				if (PlayerController.playerInput != null && PlayerController.playerInput.controllers != null && PlayerController.playerInput.controllers.maps != null) {
+					InputBehavior inputBehavior = PlayerController.playerInput.controllers.maps.GetInputBehavior(0);
+					if (inputBehavior != null) {
+						inputBehavior.joystickAxisSensitivity = value;
+					}
+				}
+			}
+		}
+		public static float SteeringSensitivity {
+			get {
+				return Steering.globalSensitivity;
+			}
+			set {
+				Steering.globalSensitivity = value;
+			}
+		}
+		public static float SteeringGamma {
+			get {
+				return Steering.globalGamma;
+			}
+			// Gamma is clamped to 0..1, so for example a stored 1.5 becomes 1.0 in Steering. The
+			// saved keyboardGamma keeps the unclamped value.
+			set {
+				Steering.globalGamma = Mathf.Clamp01(value);
+			}
+		}
+		/// <summary>
+		/// Keyboard and joystick sensitivity and gamma are stored values only. They reach Steering
+		/// when a caller copies them into SteeringSensitivity or SteeringGamma.
+		/// </summary>
+		public static float KeyboardSensitivity {
+			get {
+				return Profile.keyboardSensitivity;
+			}
+			set {
+				Profile.keyboardSensitivity = value;
+			}
+		}
+		public static float KeyboardGamma {
+			get {
+				return Profile.keyboardGamma;
+			}
+			set {
+				Profile.keyboardGamma = value;
+			}
+		}
+		public static float JoystickSensitivity {
+			get {
+				return Profile.joystickSensitivity;
+			}
+			set {
+				Profile.joystickSensitivity = value;
+			}
+		}
+		public static float JoystickGamma {
+			get {
+				return Profile.joystickGamma;
+			}
+			set {
+				Profile.joystickGamma = value;
+			}
+		}
+		public static bool DirectSteering {
+			get {
+				return Steering.directSteering;
+			}
+			set {
+				Steering.directSteering = value;
+			}
+		}
+		public static bool UseHShift {
+			get {
+				return Profile.useHShift;
+			}
+			// The H-shifter and auto-clutch are mutually exclusive. Enabling the H-shift always
+			// turns off the vehicle factory's auto-clutch.
+			set {
+				Profile.useHShift = value;
+				VFactory.useAutoClutch = !value;
+			}
+		}
+		/// <summary>
+		/// The list itself is returned, not a copy. It can be null when a profile has been deleted,
+		/// or after Delete until ResetToDefaults runs again.
+		/// </summary>
+		public List<string> CarList {
+			get {
+				return this.carList;
+			}
+		}
+		public string ActiveCar {
+			get {
+				return this.activeCar;
+			}
+			set {
+				this.activeCar = value;
+			}
+		}
+		public int NumberOfCars {
+			get {
+				if (this.carList != null) {
+					return this.carList.Count;
+				}
+				return 0;
+			}
+		}
+		public int GarageCounter {
+			get {
+				return this.garageCounter;
+			}
+			set {
+				this.garageCounter = value;
+			}
+		}
+		/// <summary>
+		/// Language is resolved lazily from the global "language" key the first time it is read. An
+		/// empty or unparsable value falls back to AUS, and the exception is logged.
+		/// </summary>
+		public Language currentLang {
+			get {
+				if (this.m_currentLang == Language.NONE) {
+					this.m_currentLang = Language.AUS;
+					string @string = this.saveManager.GetString("language", "");
+					try {
+						if (!string.IsNullOrEmpty(@string)) {
+							this.m_currentLang = (Language)Enum.Parse(typeof(Language), @string);
+						}
+					} catch (Exception ex) {
+						Debug.LogException(ex);
+						this.m_currentLang = Language.AUS;
+					}
+				}
+				return this.m_currentLang;
+			}
+			set {
+				this.m_currentLang = value;
+			}
+		}
+		/// <summary>
+		/// Private so that the static readonly instance is the only Profile. The VFactory singleton
+		/// is bound to this same save manager here.
+		/// </summary>
+		private Profile() {
+			this.saveManager = new SaveManager();
+			this.debugMode = false;
+			// Both disable flags mirror debugMode, which is false here, so loading and saving
+			// start enabled.
+			this.saveManager.disableLoad = this.debugMode;
+			this.saveManager.disableSave = this.debugMode;
+			VFactory.Instance.Init(this.saveManager);
+			this.items = "";
+			Profile.UseHShift = false;
+		}
+		/// <summary>
+		/// Puts every profile field, and the shared static and singleton state it touches, back to
+		/// new-profile values for the given slot. LoadProfile calls this first so that keys missing
+		/// from older saves still have sensible values.
+		/// </summary>
+		private void ResetToDefaults(int index) {
+			this.profileIndex = index;
+			this.ResetControlsToDefault();
+			// A new profile records the current revision as already shown, so it is not treated
+			// like an upgraded old save (UpdateVersion2 sets this to 0).
+			this.showedRevision = GM.CurrentRevision;
+			Profile.gender = Gender.Male;
+			this.garageCounter = 0;
+			this.Name = "";
+			Profile.driveCamera = "Cockpit";
+			this.skill = Driver.Skills.NOVICE;
+			this.skillpoints = 0;
+			this.racepoints = 0;
+			this.mechanicpoints = 0;
+			this.dealerpoints = 0;
+			Profile.gold = 0;
+			Profile.silver = 0;
+			Profile.bronze = 0;
+			this.cameraIndex = 0;
+			Profile.balance = 5000.0;
+			Profile.time = 0.0;
+			MissionControl.Instance.MissionName = "";
+			MissionControl.Instance.MissionData = null;
+			Profile.volume = 1f;
+			Profile.sfxVolume = 0.8f;
+			Profile.menuMusicVolume = 0.3f;
+			Profile.raceMusicVolume = 0.3f;
+			// -1 marks draw distance as "not set by the player"; code elsewhere interprets it.
+			Profile.VisualQualitySettings.drawDistance = -1f;
+			this.petrolInCan = 10f;
+			this.friends.Clear();
+			this.beatenUpRacers.Clear();
+			this.places.Clear();
+			// Graphics defaults come from whatever the engine is currently running, not fixed
+			// numbers.
+			Profile.VisualQualitySettings.currentScreenWidth = Screen.width;
+			Profile.VisualQualitySettings.currentScreenHeight = Screen.height;
+			Profile.VisualQualitySettings.currentQualityLevel = QualitySettings.GetQualityLevel();
+			// Antialiasing is stored as an on/off flag. Any engine MSAA level above 0 counts as 1.
+			Profile.VisualQualitySettings.currentAntialiasLevel = (QualitySettings.antiAliasing > 0 ? 1 : 0);
+			Profile.VisualQualitySettings.vSyncToggle = 1;
+			Profile.VisualQualitySettings.fullscreenToggle = 1;
+			// Atmosphere starts enabled only above quality level 1. UpdateVersion14 applies the
+			// same rule to older saves.
+			Profile.VisualQualitySettings.atmosphere = (Profile.VisualQualitySettings.currentQualityLevel > 1);
+			this.targetFPS = 60;
+			this.cockpitCameraFoV = 60f;
+			// The factory is reset before it is pointed at this slot, so no parts from the
+			// previously loaded profile remain under the new prefix.
+			VFactory.Instance.Reset();
+			VFactory.Instance.Profile = this.GetProfileID(-1);
+			this.carList = new List<string>();
+			this.prizeCars = new List<string>();
+			this.lastStorageBox = "";
+			this.playerCargoSerial = 0;
+			this.playerPetrolCanSerial = 0;
+			Profile.lastMode = "";
+			ParkingManager.Instance.Reset();
+			this.raceList = null;
+			this.items = "";
+			this.bestResults.Clear();
+			this.gifts.Clear();
+			this.customBoxes.Clear();
+			this.customBoxId = 0;
+			MissionControl.Instance.completedMissions.Clear();
+		}
+		/// <summary>
+		/// Resets key bindings and steering options. The general control values are restored last,
+		/// so they override anything the setters above derived.
+		/// </summary>
+		public void ResetControlsToDefault() {
+			PlayerController.KeymapSettings = "";
+			this.autoShifter = false;
+			Profile.DirectSteering = true;
+			Profile.UseHShift = false;
+			this.ResetControlsValues();
+		}
+		/// <summary>
+		/// Resets only the steering-wheel values. DirectSteering, H-shift and key maps keep their
+		/// current settings.
+		/// </summary>
+		public void ResetSteeringWheelControlsToDefault() {
+			Profile.joystickSensitivity = 3f;
+			Profile.joystickGamma = 0.5f;
+			Profile.joystickDeadzone = 0.02f;
+			this.joyMaxSteeringWheelRotation = 270f;
+		}
+		/// <summary>
+		/// Writes keyboard steering into the live Steering values at the end. Joystick values are
+		/// stored but not applied here.
+		/// </summary>
+		private void ResetControlsValues() {
+			Profile.DigitalAxisSensitivity = 4f;
+			// Goes through the property so that PlayerController picks up the new deadzone
+			// immediately.
+			Profile.JoystickDeadzone = 0.07f;
+			Profile.KeyboardDeadzone = 0.03f;
+			Profile.JoystickAxisSensitivity = 1f;
+			Profile.keyboardSensitivity = 0.425f;
+			Profile.keyboardGamma = 0.5f;
+			Profile.joystickSensitivity = 1.41f;
+			Profile.joystickGamma = 0f;
+			this.joyMaxSteeringWheelRotation = 180f;
+			Profile.SteeringSensitivity = Profile.keyboardSensitivity;
+			Profile.SteeringGamma = Profile.keyboardGamma;
+		}
+		/// <summary>
+		/// Builds the key prefix for a slot. -1 means the current slot, so for example slot 3 gives
+		/// "p3" and keys such as "p3.name".
+		/// </summary>
+		public string GetProfileID(int index = -1) {
+			if (index == -1) {
+				index = this.profileIndex;
+			}
+			return "p" + index.ToString();
+		}
+		/// <summary>
+		/// A slot counts as existing only when its name key is non-empty. A profile saved with an
+		/// empty name therefore reads as absent.
+		/// </summary>
+		public bool IsProfileExists(int index) {
+			string key = this.GetProfileID(index) + ".name";
+			return !string.IsNullOrEmpty(this.saveManager.GetString(key, ""));
+		}
+		/// <summary>
+		/// Loads a slot. It always resets to defaults first, then reads with the loader that
+		/// matches the stored version, then runs Updater to step the data up to version 15. Any
+		/// exception is swallowed, leaving whatever state had been reached, but the slot is still
+		/// selected.
+		/// </summary>
+		public void LoadProfile(int index) {
+			try {
+				this.ResetToDefaults(index);
+				if (this.IsProfileExists(index)) {
+					string profileID = this.GetProfileID(index);
+					// Several versions share a loader because their key layout matches. The
+					// version number passed to Updater still decides which upgrade steps run.
+					switch (this.saveManager.GetInt(profileID + ".version", 0)) {
+					case 1:
+						this.LoadVersion1(profileID);
+						this.Updater(1, profileID);
+						break;
+					case 2:
+						this.LoadVersion2(profileID);
+						this.Updater(2, profileID);
+						break;
+					case 3:
+						this.LoadVersion3(profileID);
+						this.Updater(3, profileID);
+						break;
+					case 4:
+						this.LoadVersion4(profileID);
+						this.Updater(4, profileID);
+						break;
+					case 5:
+						this.LoadVersion5(profileID);
+						this.Updater(5, profileID);
+						break;
+					case 6:
+						this.LoadVersion6(profileID);
+						this.Updater(6, profileID);
+						break;
+					case 7:
+						this.LoadVersion7(profileID);
+						this.Updater(7, profileID);
+						break;
+					case 8:
+						this.LoadVersion8(profileID);
+						this.Updater(8, profileID);
+						break;
+					case 9:
+						this.LoadVersion_9_to_10(profileID);
+						this.Updater(9, profileID);
+						break;
+					case 10:
+						this.LoadVersion_9_to_10(profileID);
+						this.Updater(10, profileID);
+						break;
+					case 11:
+						this.LoadVersion_11_to_12(profileID);
+						this.Updater(11, profileID);
+						break;
+					case 12:
+						this.LoadVersion_12_to_15(profileID);
+						this.Updater(12, profileID);
+						break;
+					case 13:
+						this.LoadVersion_12_to_15(profileID);
+						this.Updater(13, profileID);
+						break;
+					case 14:
+						this.LoadVersion_12_to_15(profileID);
+						this.Updater(14, profileID);
+						break;
+					// Version 15 is current, so no upgrade step runs and nothing is written back.
+					case 15:
+						this.LoadVersion_12_to_15(profileID);
+						break;
+					// A version of 0, meaning missing, or any unknown version deletes the slot's
+					// data. Only a slot with a non-empty name reaches this point.
+					default:
+						this.Delete(index);
+						break;
+					}
+					// Drops car names the factory does not accept. This runs after upgrades, which
+					// may have rewritten car data.
+					this.validateCarlist();
+				}
+				// The factory is pointed at the slot even when the profile does not exist, so
+				// later car saves go under the right prefix.
+				VFactory.Instance.Profile = this.GetProfileID(index);
+				this.profileIndex = index;
+			} catch (Exception) {
+			}
+		}
+		/// <summary>
+		/// Pushes the loaded profile into the running game: input, graphics, audio and the player's
+		/// car. Call it after LoadProfile.
+		/// </summary>
+		public void Apply() {
+			PlayerController.ApplySaveData();
+			Profile.VisualQualitySettings.Apply();
+			// With N quality levels, head-light shadows are on for the top two (N-2 and up), and
+			// the optimisation is off only at the very top (N-1). For example, with 6 levels,
+			// shadows are on at levels 4 and 5, and the optimisation is off only at level 5.
+			VFactory.Instance.headLightShadows = (Profile.VisualQualitySettings.currentQualityLevel >= QualitySettings.names.Length - 2);
+			VFactory.Instance.headLightOptim = (Profile.VisualQualitySettings.currentQualityLevel < QualitySettings.names.Length - 1);
+			AudioManager.Instance.Volume = Profile.volume;
+			AudioManager.Instance.SFXVolume = Profile.sfxVolume;
+			AudioManager.Instance.MenuMusicVolume = Profile.menuMusicVolume;
+			AudioManager.Instance.RaceMusicVolume = Profile.raceMusicVolume;
+			// The player's current car is removed before the profile's active car is put in. The
+			// empty name is passed as given.
+			GM.Instance.Player.RemoveCar("");
+			if (this.carList != null && this.carList.Count > 0) {
+				GM.Instance.Player.SetActiveCar(this.ActiveCar, false, null, null, true);
+			}
+			RaceManager.Instance.Init(GM.Instance.Player);
+			// These races are unlocked for every profile outside debug mode, whatever progress was
+			// saved.
+			if (!this.debugMode) {
+				RaceManager.Instance.UnlockRace(Race.Mode.TIME, "Redland", "TimeLap");
+				RaceManager.Instance.UnlockRace(Race.Mode.TIME, "BoodjaLake400", "TimeLap_Drag");
+				RaceManager.Instance.UnlockRace(Race.Mode.TIME, "BoodjaLake800", "TimeLap_Drag");
+				RaceManager.Instance.UnlockRace(Race.Mode.TIME, "BoodjaLake1600", "TimeLap_Drag");
+				RaceManager.Instance.UnlockRace(Race.Mode.SPEED, "BulletRun", "HitTheSpeed");
+			}
+		}
+		/// <summary>
+		/// Resets to defaults for the slot and writes it straight away, so IsProfileExists becomes
+		/// true only if the name is non-empty.
+		/// </summary>
+		public void CreateProfile(int index) {
+			this.ResetToDefaults(index);
+			// -1 saves into profileIndex, which ResetToDefaults has just set to this index.
+			this.Save(-1);
+		}
+		/// <summary>
+		/// Removes every key for a slot, then resets the in-memory profile to defaults. Cars and
+		/// item keys are cleared first because their key lists are read from the stored carlist and
+		/// items values.
+		/// </summary>
+		public void Delete(int index) {
+			string profileID = this.GetProfileID(index);
+			// This also empties the in-memory car list and removes those cars from GM, so it
+			// affects the live game as well as storage.
+			this.RemoveSavedCars(index);
+			this.RemoveSavedItems(index, "items");
+			this.saveManager.DeleteKey(profileID + ".version");
+			this.saveManager.DeleteKey(profileID + ".name");
+			this.saveManager.DeleteKey(profileID + ".gender");
+			this.saveManager.DeleteKey(profileID + ".garageCounter");
+			this.saveManager.DeleteKey(profileID + ".maxNumberOfCars");
+			this.saveManager.DeleteKey(profileID + ".driveCamera");
+			this.saveManager.DeleteKey(profileID + ".skill");
+			this.saveManager.DeleteKey(profileID + ".skillpoints");
+			this.saveManager.DeleteKey(profileID + ".racepoints");
+			this.saveManager.DeleteKey(profileID + ".mechanicpoints");
+			this.saveManager.DeleteKey(profileID + ".dealerpoints");
+			this.saveManager.DeleteKey(profileID + ".gold");
+			this.saveManager.DeleteKey(profileID + ".silver");
+			this.saveManager.DeleteKey(profileID + ".bronze");
+			this.saveManager.DeleteKey(profileID + ".cameraIndex");
+			this.saveManager.DeleteKey(profileID + ".volume");
+			this.saveManager.DeleteKey(profileID + ".sfxvolume");
+			this.saveManager.DeleteKey(profileID + ".menumusicvolume");
+			this.saveManager.DeleteKey(profileID + ".racemusicvolume");
+			this.saveManager.DeleteKey(profileID + ".drawDistance");
+			this.saveManager.DeleteKey(profileID + ".balance");
+			this.saveManager.DeleteKey(profileID + ".petrolInCan");
+			this.saveManager.DeleteKey(profileID + ".friends");
+			this.saveManager.DeleteKey(profileID + ".beatenUpRacers");
+			this.saveManager.DeleteKey(profileID + ".places");
+			this.saveManager.DeleteKey(profileID + ".shifter");
+			this.saveManager.DeleteKey(profileID + ".d_sensitivity");
+			this.saveManager.DeleteKey(profileID + ".d_gravity");
+			this.saveManager.DeleteKey(profileID + ".k_deadzone");
+			this.saveManager.DeleteKey(profileID + ".j_deadzone");
+			this.saveManager.DeleteKey(profileID + ".j_sensitivity");
+			this.saveManager.DeleteKey(profileID + ".steering_sensitivity");
+			this.saveManager.DeleteKey(profileID + ".steering_gamma");
+			this.saveManager.DeleteKey(profileID + ".joystick_steering_sensitivity");
+			this.saveManager.DeleteKey(profileID + ".joystick_steering_gamma");
+			this.saveManager.DeleteKey(profileID + ".carlist");
+			this.saveManager.DeleteKey(profileID + ".prizeCars");
+			this.saveManager.DeleteKey(profileID + ".activecar");
+			this.saveManager.DeleteKey(profileID + ".items");
+			this.saveManager.DeleteKey(profileID + ".missionName");
+			this.saveManager.DeleteKey(profileID + ".missionData");
+			this.saveManager.DeleteKey(profileID + ".freeSerials");
+			this.saveManager.DeleteKey(profileID + ".serialCounter");
+			this.saveManager.DeleteKey(profileID + ".factoryVersion");
+			this.saveManager.DeleteKey(profileID + ".currentQualityLevel");
+			this.saveManager.DeleteKey(profileID + ".currentResolutionWidth");
+			this.saveManager.DeleteKey(profileID + ".currentResolutionHeight");
+			this.saveManager.DeleteKey(profileID + ".currentAntialiasLevel");
+			this.saveManager.DeleteKey(profileID + ".vSyncToggle");
+			this.saveManager.DeleteKey(profileID + ".keymaps");
+			this.saveManager.DeleteKey(profileID + ".useHShift");
+			this.saveManager.DeleteKey(profileID + ".directSteering");
+			this.saveManager.DeleteKey(profileID + ".parkingExpansion");
+			this.saveManager.DeleteKey(profileID + ".showedRevision");
+			// The carlist key was deleted above, so this lookup normally returns empty and the
+			// loop does not run. DeleteAllWithPrefix below catches anything left over.
+			string @string = this.saveManager.GetString(profileID + ".carlist", "");
+			if (@string != null && @string.Length > 0) {
+				string[] array = @string.Split(new char[]
+				{
+					','
+				});
+				if (array != null && array.Length != 0) {
+					string[] array2 = array;
+					for (int i = 0; i < array2.Length; i++) {
+						string name = array2[i];
+						VFactory.Instance.DeleteCar(name);
+					}
+				}
+			}
+			string string2 = this.saveManager.GetString(profileID + ".results", "");
+			if (string2 != null && string2.Length > 0) {
+				string[] array3 = string2.Split(new char[]
+				{
+					','
+				});
+				if (array3 != null && array3.Length != 0) {
+					string[] array2 = array3;
+					for (int i = 0; i < array2.Length; i++) {
+						string str = array2[i];
+						this.saveManager.DeleteKey(profileID + "." + str);
+					}
+				}
+			}
+			this.saveManager.DeleteKey(profileID + ".results");
+			// A catch-all for keys not listed above, such as part serials, parking data and race
+			// result keys whose names change.
+			this.saveManager.DeleteAllWithPrefix(profileID + ".");
+			this.saveManager.Save();
+			// Afterwards the in-memory state is a fresh, unsaved profile for this slot.
+			this.ResetToDefaults(index);
+		}
+		/// <summary>
+		/// Wipes the whole save store, including global keys, and falls back to slot 1. The name
+		/// "EMPTY" is set only in memory.
+		/// </summary>
+		public void DeleteAll() {
+			this.saveManager.DeleteAll();
+			this.profileIndex = 1;
+			this.ResetToDefaults(this.profileIndex);
+			this.Name = "EMPTY";
+		}
+		public void Load() {
+			this.LoadProfile(this.profileIndex);
+		}
+		/// <summary>
+		/// Upgrades a loaded save by running every step from the given version to 15 in order, then
+		/// saves as version 15. A backup tagged with the old version, for example ".v9", is made
+		/// first.
+		/// </summary>
+		private void Updater(int from, string id) {
+			this.saveManager.Backup(string.Format(".v{0}", from), from);
+			// The upgrade steps create and load parts through the factory, so it must point at
+			// this profile before they run.
+			VFactory.Instance.Profile = id;
+			if (from <= 1) {
+				this.UpdateVersion1(id);
+			}
+			if (from <= 2) {
+				this.UpdateVersion2(id);
+			}
+			if (from <= 3) {
+				this.UpdateVersion3(id);
+			}
+			if (from <= 4) {
+				this.UpdateVersion4(id);
+			}
+			if (from <= 5) {
+				this.UpdateVersion5(id);
+			}
+			if (from <= 6) {
+				this.UpdateVersion6(id);
+			}
+			if (from <= 7) {
+				this.UpdateVersion7(id);
+			}
+			if (from <= 8) {
+				this.UpdateVersion8(id);
+			}
+			if (from <= 9) {
+				this.UpdateVersion9(id);
+			}
+			if (from <= 10) {
+				this.UpdateVersion10(id);
+			}
+			// Versions 11 and up go through steps numbered 12 to 15. No step is named 11, so
+			// version 10 reaches UpdateVersion12 through this check.
+			if (from <= 11) {
+				this.UpdateVersion12(id);
+			}
+			if (from <= 12) {
+				this.UpdateVersion13(id);
+			}
+			if (from <= 13) {
+				this.UpdateVersion14(id);
+			}
+			if (from <= 14) {
+				this.UpdateVersion15(id);
+			}
+			// Saving here means the upgrade runs only once: the next load sees version 15.
+			this.Save(-1);
+		}
+		/// <summary>
+		/// Deletes the cars listed in storage for a slot from the factory and from GM, newest
+		/// first. It leaves carList null.
+		/// </summary>
+		private void RemoveSavedCars(int index) {
+			string profileID = this.GetProfileID(index);
+			this.carList = null;
+			string @string = this.saveManager.GetString(profileID + ".carlist", "");
+			if (@string != null && @string.Length > 0) {
+				this.carList = new List<string>(@string.Split(new char[]
+				{
+					','
+				}));
+			}
+			if (this.carList != null) {
+				// Iterates backwards because DeleteCar removes entries from this list.
+				for (int i = this.carList.Count - 1; i >= 0; i--) {
+					string name = this.carList[i];
+					this.DeleteCar(name);
+					GM.Instance.RemoveCar(name, false);
+				}
+			}
+			this.saveManager.DeleteKey(profileID + ".carlist");
+			this.saveManager.DeleteKey(profileID + ".activecar");
+		}
+		/// <summary>
+		/// The stored value is a comma list of full save keys, not serials, so each entry is
+		/// deleted as given.
+		/// </summary>
+		private void RemoveSavedItems(int index, string name) {
+			string profileID = this.GetProfileID(index);
+			string @string = this.saveManager.GetString(profileID + "." + name, "");
+			if (@string.Length > 0) {
+				string[] array = @string.Split(new char[]
+				{
+					','
+				});
+				if (array != null && array.Length != 0) {
+					string[] array2 = array;
+					for (int i = 0; i < array2.Length; i++) {
+						string key = array2[i];
+						this.saveManager.DeleteKey(key);
+					}
+				}
+			}
+			this.saveManager.DeleteKey(profileID + "." + name);
+		}
+		/// <summary>
+		/// Adds a car name only if it is not already owned. Returns false for duplicates. carList
+		/// must not be null.
+		/// </summary>
+		public bool AddCar(string name) {
+			if (!this.carList.Contains(name)) {
+				this.carList.Add(name);
+				return true;
+			}
+			return false;
+		}
+		public void Discover(string place) {
+			if (!this.places.Contains(place)) {
+				this.places.Add(place);
+			}
+		}
+		public bool IsDiscovered(string place) {
+			return this.places.Contains(place);
+		}
+		/// <summary>
+		/// The name is taken off the list even if the factory delete throws. The exception still
+		/// propagates after that.
+		/// </summary>
+		public void DeleteCar(string name) {
+			if (this.carList.Contains(name)) {
+				try {
+					VFactory.Instance.DeleteCar(name);
+				} finally {
+					this.carList.Remove(name);
+					if (this.ActiveCar == name) {
+						this.ActiveCar = "";
+					}
+				}
+			}
+		}
+		/// <summary>
+		/// Resolutions offered to the player: width at least 1280 with an aspect ratio up to 2.4,
+		/// plus 1024x768. Two sizes are left out. For example, 1920x1080 (ratio 1.78) is accepted,
+		/// and 3440x1440 (ratio 2.39) is accepted.
+		/// </summary>
+		public static bool IsResolutionSupported(Resolution r) {
+			if ((r.width == 2048 && r.height == 1152) || (r.width == 1344 && r.height == 756)) {
+				return false;
+			}
+			float num = (float)r.width / (float)r.height;
+			return (num <= 2.4f && r.width >= 1280) || (r.width == 1024 && r.height == 768);
+		}
+		/// <summary>
+		/// Deletes any saved part keys whose serial the factory lists as free, so freed serials do
+		/// not keep old part data. Entries that are not numbers are skipped.
+		/// </summary>
+		public void CleanupSerials() {
+			string freeSerials = VFactory.Instance.FreeSerials;
+			if (freeSerials.Length > 0) {
+				string[] array = freeSerials.Split(new char[]
+				{
+					','
+				});
+				for (int i = 0; i < array.Length; i++) {
+					string s = array[i];
+					int num = 0;
+					if (int.TryParse(s, out num)) {
+						string key = string.Format("{0}.{1}", this.GetProfileID(-1), num);
+						if (this.saveManager.HasKey(key)) {
+							this.saveManager.DeleteKey(key);
+						}
+					}
+				}
+			}
+		}
+		/// <summary>
+		/// Goes backwards so that RemoveAt does not skip the next entry. An invalid name is also
+		/// cleared from parking.
+		/// </summary>
+		private void validateCarlist() {
+			for (int i = this.carList.Count - 1; i >= 0; i--) {
+				if (!VFactory.IsValidCarName(this.carList[i])) {
+					ParkingManager.Instance.RemoveCar(this.carList[i]);
+					this.carList.RemoveAt(i);
+				}
+			}
+		}
+		/// <summary>
+		/// Box keys get increasing numbers, such as "customBox.0" and "customBox.1". The counter is
+		/// saved so that numbers are not reused after a reload.
+		/// </summary>
+		public void CreateStorageBox(string title) {
+			this.customBoxes[string.Format("customBox.{0}", this.customBoxId++)] = title;
+		}
+		public void DeleteStorageBox(string boxId) {
+			// Only user-created boxes can be deleted. Any other id is ignored.
+			if (!boxId.StartsWith("customBox.")) {
+				return;
+			}
+			if (this.customBoxes.ContainsKey(boxId)) {
+				this.customBoxes.Remove(boxId);
+			}
+		}
+		/// <summary>
+		/// Unknown ids get the localised default title for a new box.
+		/// </summary>
+		public string GetCustomBoxTitle(string boxId) {
+			if (this.customBoxes != null && this.customBoxes.ContainsKey(boxId)) {
+				return this.customBoxes[boxId];
+			}
+			return "notepad.box.new".i18n();
+		}
+		/// <summary>
+		/// Version 1 layout. The loaders assume a player already exists; without one the profile
+		/// stays at defaults.
+		/// </summary>
+		private void LoadVersion1(string id) {
+			Driver player = GM.Instance.Player;
+			if (player == null) {
+				return;
+			}
+			VFactory.Instance.Reset();
+			this.Name = this.saveManager.GetString(id + ".name", "");
+			Profile.driveCamera = this.saveManager.GetString(id + ".driveCamera", "");
+			Profile.gender = (Gender)this.saveManager.GetInt(id + ".gender", 0);
+			this.skill = (Driver.Skills)this.saveManager.GetInt(id + ".skill", 0);
+			this.skillpoints = this.saveManager.GetInt(id + ".skillpoints", 0);
+			this.racepoints = this.saveManager.GetInt(id + ".racepoints", 0);
+			this.mechanicpoints = this.saveManager.GetInt(id + ".mechanicpoints", 0);
+			this.dealerpoints = this.saveManager.GetInt(id + ".dealerpoints", 0);
+			Profile.gold = this.saveManager.GetInt(id + ".gold", 0);
+			Profile.silver = this.saveManager.GetInt(id + ".silver", 0);
+			Profile.bronze = this.saveManager.GetInt(id + ".bronze", 0);
+			this.cameraIndex = this.saveManager.GetInt(id + ".cameraIndex", 0);
+			Profile.volume = this.saveManager.GetFloat(id + ".volume", 0f);
+			Profile.sfxVolume = this.saveManager.GetFloat(id + ".sfxvolume", 0f);
+			Profile.menuMusicVolume = this.saveManager.GetFloat(id + ".menumusicvolume", 0f);
+			Profile.raceMusicVolume = this.saveManager.GetFloat(id + ".racemusicvolume", 0f);
+			this.autoShifter = (this.saveManager.GetInt(id + ".shifter", 0) == 1);
+			this.petrolInCan = this.saveManager.GetFloat(id + ".petrolInCan", 0f);
+			this.friends.Clear();
+			string @string = this.saveManager.GetString(id + ".friends", "");
+			if (!string.IsNullOrEmpty(@string)) {
+				this.friends = new List<string>(@string.Split(new char[]
+				{
+					','
+				}));
+			}
+			this.beatenUpRacers.Clear();
+			string string2 = this.saveManager.GetString(id + ".beatenUpRacers", "");
+			if (!string.IsNullOrEmpty(string2)) {
+				this.beatenUpRacers = new List<string>(string2.Split(new char[]
+				{
+					','
+				}));
+			}
+			this.places.Clear();
+			string string3 = this.saveManager.GetString(id + ".places", "");
+			if (!string.IsNullOrEmpty(string3)) {
+				this.places = new List<string>(string3.Split(new char[]
+				{
+					','
+				}));
+			}
+			player.RemoveCars();
+			PlayerController.KeymapSettings = this.saveManager.GetString(id + ".keymaps", "");
+			Profile.VisualQualitySettings.currentQualityLevel = this.saveManager.GetInt(id + ".currentQualityLevel", 0);
+			Profile.VisualQualitySettings.currentAntialiasLevel = this.saveManager.GetInt(id + ".currentAntialiasLevel", 0);
+			Profile.VisualQualitySettings.vSyncToggle = this.saveManager.GetInt(id + ".vSyncToggle", 0);
+			// Keys not found fall back to 0. Most volume and control values from old saves come in
+			// as 0 when missing, not as the defaults.
+			Profile.VisualQualitySettings.drawDistance = this.saveManager.GetFloat(id + ".drawDistance", 0f);
+			Profile.KeyboardDeadzone = this.saveManager.GetFloat(id + ".k_deadzone", 0f);
+			Profile.JoystickDeadzone = this.saveManager.GetFloat(id + ".j_deadzone", 0f);
+			Profile.JoystickAxisSensitivity = this.saveManager.GetFloat(id + ".j_sensitivity", 0f);
+			string string4 = this.saveManager.GetString(id + ".carlist", "");
+			if (string4 != null && string4.Length > 0) {
+				this.carList = new List<string>(string4.Split(new char[]
+				{
+					','
+				}));
+			}
+			this.ActiveCar = this.saveManager.GetString(id + ".activecar", "");
+			this.items = this.saveManager.GetString(id + ".items", "");
+			MissionControl.Instance.MissionName = this.saveManager.GetString(id + ".missionName", "");
+			Profile.UseHShift = (this.saveManager.GetInt(id + ".useHShift", 0) == 1);
+			Profile.DirectSteering = (this.saveManager.GetInt(id + ".directSteering", 0) == 1);
+			VFactory.Instance.FreeSerials = this.saveManager.GetString(id + ".freeSerials", "");
+			VFactory.Instance.SerialCounter = this.saveManager.GetInt(id + ".serialCounter", 0);
+			VFactory.Instance.Version = this.saveManager.GetInt(id + ".factoryVersion", 0);
+			this.garageCounter = this.saveManager.GetInt(id + ".garageCounter", 0);
+			string string5 = this.saveManager.GetString(id + ".results", "");
+			if (string5 != null && string5.Length > 0) {
+				this.raceList = string5.Split(new char[]
+				{
+					','
+				});
+			}
+			this.bestResults.Clear();
+		}
+		/// <summary>
+		/// Gives specific parts that had no brand their brand. Each replacement runs only if both
+		/// the name and "brand=None" appear in the car's stored string.
+		/// </summary>
+		private void UpdateVersion1(string id) {
+			if (this.saveManager.HasKey(id + ".serialCounter")) {
+				int @int = this.saveManager.GetInt(id + ".serialCounter", 0);
+				// Serials run from 1 to serialCounter inclusive, so for example a counter of 5
+				// checks keys "<id>.1" to "<id>.5".
+				for (int i = 1; i < @int + 1; i++) {
+					string text = string.Format("{0}.{1}", id, i.ToString());
+					if (this.saveManager.HasKey(text)) {
+						string @string = this.saveManager.GetString(text, "");
+						// Every call gets the original string, not the result of the previous
+						// call. Each write therefore replaces the earlier one, and at most the
+						// last matching rule survives.
+						this.UpdateVComp(text, @string, new string[]
+						{
+							"brand=None",
+							"name=Supercharger_low"
+						}, "brand=None", "brand=Euroa1");
+						this.UpdateVComp(text, @string, new string[]
+						{
+							"brand=None",
+							"name=Supercharger_normal"
+						}, "brand=None", "brand=Euroa1");
+						this.UpdateVComp(text, @string, new string[]
+						{
+							"brand=None",
+							"name=Supercharger_tower"
+						}, "brand=None", "brand=Euroa2");
+						this.UpdateVComp(text, @string, new string[]
+						{
+							"brand=None",
+							"name=Dashboard_Racing"
+						}, "brand=None", "brand=Euroa1");
+						this.UpdateVComp(text, @string, new string[]
+						{
+							"brand=None",
+							"name=AirFilter_Racing"
+						}, "brand=None", "brand=Euroa2");
+						this.UpdateVComp(text, @string, new string[]
+						{
+							"brand=None",
+							"name=BatteryCharge_Gauge_Racing"
+						}, "brand=None", "brand=Euroa1");
+						this.UpdateVComp(text, @string, new string[]
+						{
+							"brand=None",
+							"name=BatteryLevel_Gauge_Racing"
+						}, "brand=None", "brand=Euroa1");
+						this.UpdateVComp(text, @string, new string[]
+						{
+							"brand=None",
+							"name=FuelLevel_Gauge_Racing"
+						}, "brand=None", "brand=Euroa1");
+						this.UpdateVComp(text, @string, new string[]
+						{
+							"brand=None",
+							"name=OilTemp_Gauge_Racing"
+						}, "brand=None", "brand=Euroa1");
+						this.UpdateVComp(text, @string, new string[]
+						{
+							"brand=None",
+							"name=RPM_Gauge_Racing"
+						}, "brand=None", "brand=Euroa1");
+						this.UpdateVComp(text, @string, new string[]
+						{
+							"brand=None",
+							"name=Speedometer_Gauge_Racing"
+						}, "brand=None", "brand=Euroa1");
+						this.UpdateVComp(text, @string, new string[]
+						{
+							"brand=None",
+							"name=WaterTemp_Gauge_Racing"
+						}, "brand=None", "brand=Euroa1");
+					}
+				}
+			}
+		}
+		/// <summary>
+		/// Writes vcomp with replaceFrom swapped for replaceTo only if every matching token is
+		/// present. The check is a plain substring test, so "name=RPM_Gauge_Racing" also matches
+		/// longer names that begin with it.
+		/// </summary>
+		private void UpdateVComp(string idx, string vcomp, string[] matching, string replaceFrom, string replaceTo) {
+			string[] array = matching;
+			for (int i = 0; i < array.Length; i++) {
+				string value = array[i];
+				if (!vcomp.Contains(value)) {
+					return;
+				}
+			}
+			this.saveManager.SetString(idx, vcomp.Replace(replaceFrom, replaceTo));
+		}
+		/// <summary>
+		/// Version 11 layout. It matches 12 to 15 except that atmosphere and wheel rotation are not
+		/// read.
+		/// </summary>
+		private void LoadVersion_11_to_12(string id) {
+			Driver player = GM.Instance.Player;
+			if (player == null) {
+				return;
+			}
+			VFactory.Instance.Reset();
+			this.Name = this.saveManager.GetString(id + ".name", "");
+			Profile.driveCamera = this.saveManager.GetString(id + ".driveCamera", "");
+			Profile.gender = (Gender)this.saveManager.GetInt(id + ".gender", 0);
+			this.skill = (Driver.Skills)this.saveManager.GetInt(id + ".skill", 0);
+			this.skillpoints = this.saveManager.GetInt(id + ".skillpoints", 0);
+			this.racepoints = this.saveManager.GetInt(id + ".racepoints", 0);
+			this.mechanicpoints = this.saveManager.GetInt(id + ".mechanicpoints", 0);
+			this.dealerpoints = this.saveManager.GetInt(id + ".dealerpoints", 0);
+			Profile.gold = this.saveManager.GetInt(id + ".gold", 0);
+			Profile.silver = this.saveManager.GetInt(id + ".silver", 0);
+			Profile.bronze = this.saveManager.GetInt(id + ".bronze", 0);
+			Profile.time = this.saveManager.GetDouble(id + ".time", 0.0);
+			this.cameraIndex = this.saveManager.GetInt(id + ".cameraIndex", 0);
+			this.cockpitCameraFoV = this.saveManager.GetFloat(id + ".cockpitCameraFoV", 60f);
+			this.targetFPS = this.saveManager.GetInt(id + ".targetFPS", 60);
+			Profile.volume = this.saveManager.GetFloat(id + ".volume", 0f);
+			Profile.sfxVolume = this.saveManager.GetFloat(id + ".sfxvolume", 0f);
+			Profile.menuMusicVolume = this.saveManager.GetFloat(id + ".menumusicvolume", 0f);
+			Profile.raceMusicVolume = this.saveManager.GetFloat(id + ".racemusicvolume", 0f);
+			Profile.balance = this.saveManager.GetDouble(id + ".balance", 0.0);
+			this.autoShifter = (this.saveManager.GetInt(id + ".shifter", 0) == 1);
+			this.showedRevision = this.saveManager.GetInt(id + ".showedRevision", 0);
+			Profile.VisualQualitySettings.fullscreenToggle = this.saveManager.GetInt(id + ".fullscreen", 1);
+			this.playerCargoSerial = this.saveManager.GetInt(id + ".playerCargoSerial", 0);
+			this.playerPetrolCanSerial = this.saveManager.GetInt(id + ".playerPetrolCanSerial", 0);
+			Profile.lastMode = this.saveManager.GetString(id + ".lastMode", "");
+			this.lastStorageBox = this.saveManager.GetString(id + ".lastStorageBox", "");
+			this.friends.Clear();
+			string @string = this.saveManager.GetString(id + ".friends", "");
+			if (!string.IsNullOrEmpty(@string)) {
+				this.friends = new List<string>(@string.Split(new char[]
+				{
+					','
+				}));
+			}
+			this.gifts.Clear();
+			string string2 = this.saveManager.GetString(id + ".gifts", "");
+			if (!string.IsNullOrEmpty(string2)) {
+				this.gifts = new List<string>(string2.Split(new char[]
+				{
+					','
+				}));
+			}
+			this.beatenUpRacers.Clear();
+			string string3 = this.saveManager.GetString(id + ".beatenUpRacers", "");
+			if (!string.IsNullOrEmpty(string3)) {
+				this.beatenUpRacers = new List<string>(string3.Split(new char[]
+				{
+					','
+				}));
+			}
+			this.prizeCars.Clear();
+			string string4 = this.saveManager.GetString(id + ".prizeCars", "");
+			if (!string.IsNullOrEmpty(string4)) {
+				this.prizeCars = new List<string>(string4.Split(new char[]
+				{
+					','
+				}));
+			}
+			this.places.Clear();
+			string string5 = this.saveManager.GetString(id + ".places", "");
+			if (!string.IsNullOrEmpty(string5)) {
+				this.places = new List<string>(string5.Split(new char[]
+				{
+					','
+				}));
+			}
+			player.RemoveCars();
+			PlayerController.KeymapSettings = this.saveManager.GetString(id + ".keymaps", "");
+			Profile.VisualQualitySettings.currentQualityLevel = this.saveManager.GetInt(id + ".currentQualityLevel", 0);
+			Profile.VisualQualitySettings.currentScreenWidth = this.saveManager.GetInt(id + ".currentResolutionWidth", 0);
+			Profile.VisualQualitySettings.currentScreenHeight = this.saveManager.GetInt(id + ".currentResolutionHeight", 0);
+			Profile.VisualQualitySettings.currentAntialiasLevel = this.saveManager.GetInt(id + ".currentAntialiasLevel", 0);
+			Profile.VisualQualitySettings.vSyncToggle = this.saveManager.GetInt(id + ".vSyncToggle", 0);
+			Profile.VisualQualitySettings.drawDistance = this.saveManager.GetFloat(id + ".drawDistance", 0f);
+			Profile.KeyboardDeadzone = this.saveManager.GetFloat(id + ".k_deadzone", 0f);
+			Profile.JoystickDeadzone = this.saveManager.GetFloat(id + ".j_deadzone", 0f);
+			Profile.JoystickAxisSensitivity = this.saveManager.GetFloat(id + ".j_sensitivity", 0f);
+			Profile.keyboardSensitivity = this.saveManager.GetFloat(id + ".steering_sensitivity", 0f);
+			Profile.keyboardGamma = this.saveManager.GetFloat(id + ".steering_gamma", 0f);
+			Profile.joystickSensitivity = this.saveManager.GetFloat(id + ".joystick_steering_sensitivity", Profile.keyboardSensitivity);
+			// The gamma fallback uses keyboard sensitivity, not keyboard gamma, when the key is
+			// missing.
+			Profile.joystickGamma = this.saveManager.GetFloat(id + ".joystick_steering_gamma", Profile.keyboardSensitivity);
+			Profile.SteeringSensitivity = Profile.keyboardSensitivity;
+			Profile.SteeringGamma = Profile.keyboardGamma;
+			string string6 = this.saveManager.GetString(id + ".carlist", "");
+			if (string6 != null && string6.Length > 0) {
+				this.carList = new List<string>(string6.Split(new char[]
+				{
+					','
+				}));
+			}
+			this.ActiveCar = this.saveManager.GetString(id + ".activecar", "");
+			MissionControl.Instance.MissionName = this.saveManager.GetString(id + ".missionName", "");
+			MissionControl.Instance.MissionData = this.saveManager.GetByteArray(id + ".missionData", null);
+			Profile.UseHShift = (this.saveManager.GetInt(id + ".useHShift", 0) == 1);
+			Profile.DirectSteering = (this.saveManager.GetInt(id + ".directSteering", 0) == 1);
+			VFactory.Instance.FreeSerials = this.saveManager.GetString(id + ".freeSerials", "");
+			VFactory.Instance.SerialCounter = this.saveManager.GetInt(id + ".serialCounter", 0);
+			VFactory.Instance.Version = this.saveManager.GetInt(id + ".factoryVersion", 0);
+			this.garageCounter = this.saveManager.GetInt(id + ".garageCounter", 0);
+			ParkingManager.Instance.Load(id);
+			string string7 = this.saveManager.GetString(id + ".results", "");
+			if (string7 != null && string7.Length > 0) {
+				this.raceList = string7.Split(new char[]
+				{
+					','
+				});
+			}
+			this.bestResults.Clear();
+			if (this.raceList != null) {
+				string[] array = this.raceList;
+				for (int i = 0; i < array.Length; i++) {
+					string text = array[i];
+					// Each race key must hold a byte array. A missing entry returns null, and
+					// .Length would then throw, which ends the whole load in LoadProfile's catch.
+					byte[] byteArray = this.saveManager.GetByteArray(id + "." + text, null);
+					if (byteArray.Length != 0) {
+						VProp item = new VProp();
+						item.Deserialize(byteArray);
+						RaceResult raceResult = new RaceResult();
+						raceResult.SetProp(item);
+						// Add throws if two stored results produce the same Key.
+						this.bestResults.Add(raceResult.Key, raceResult);
+					}
+				}
+			}
+			MissionControl.Instance.raceMissionPoints = this.saveManager.GetInt(id + ".raceMissionPoints", MissionControl.Instance.raceMissionPoints);
+			MissionControl.Instance.dealerMissionPoints = this.saveManager.GetInt(id + ".dealerMissionPoints", MissionControl.Instance.dealerMissionPoints);
+			MissionControl.Instance.triggeredMissions = this.saveManager.GetInt(id + ".triggeredMissions", MissionControl.Instance.triggeredMissions);
+			MissionControl.Instance.LastMissionTime = this.saveManager.GetDouble(id + ".lastMissionTime", Profile.time);
+			string string8 = this.saveManager.GetString(id + ".completedMissions", "");
+			string[] array2 = null;
+			if (!string.IsNullOrEmpty(string8)) {
+				array2 = string8.Split(new char[]
+				{
+					','
+				});
+			}
+			MissionControl.Instance.completedMissions.Clear();
+			if (array2 != null) {
+				for (int i = 0; i < array2.Length; i++) {
+					string text2 = array2[i];
+					string[] array3 = text2.Split(new char[]
+					{
+						':'
+					});
+					int num = 0;
+					int num2 = 0;
+					// A mission entry is "key:s;f;sk;t;begin;end;result". Entries without a colon,
+					// or with more than one, are ignored.
+					if (array3.Length == 2) {
+						string key = array3[0];
+						string[] array4 = array3[1].Split(new char[]
+						{
+							';'
+						});
+						Mission.SaveData value = new Mission.SaveData(0, 0, 0, 0, 0f, 0f, Mission.Result.FAILED);
+						// All seven fields have to parse and the result has to be in 0..4,
+						// otherwise the mission is dropped. An entry with a different field count
+						// is kept as skipped once.
+						if (array4.Length == 7) {
+							num2++;
+							int lastResult;
+							if (int.TryParse(array4[0], out lastResult)) {
+								value.successes = lastResult;
+								num++;
+							}
+							num2++;
+							if (int.TryParse(array4[1], out lastResult)) {
+								value.fails = lastResult;
+								num++;
+							}
+							num2++;
+							if (int.TryParse(array4[2], out lastResult)) {
+								value.skips = lastResult;
+								num++;
+							}
+							num2++;
+							if (int.TryParse(array4[3], out lastResult)) {
+								value.timeouts = lastResult;
+								num++;
+							}
+							num2++;
+							float lastBegin;
+							// Floats are parsed with the invariant culture. Save formats them with
+							// the current culture, so a comma decimal separator fails here and the
+							// mission is dropped.
+							if (float.TryParse(array4[4], NumberStyles.Float, CultureInfo.InvariantCulture, out lastBegin)) {
+								value.lastBegin = lastBegin;
+								num++;
+							}
+							num2++;
+							if (float.TryParse(array4[5], NumberStyles.Float, CultureInfo.InvariantCulture, out lastBegin)) {
+								value.lastEnd = lastBegin;
+								num++;
+							}
+							num2++;
+							if (int.TryParse(array4[6], out lastResult) && lastResult >= 0 && lastResult <= 4) {
+								num++;
+								value.lastResult = (Mission.Result)lastResult;
+							}
+							if (num == num2) {
+								MissionControl.Instance.completedMissions[key] = value;
+							}
+						} else {
+							value.lastResult = Mission.Result.SKIPPED;
+							value.skips = 1;
+							MissionControl.Instance.completedMissions[key] = value;
+						}
+					}
+				}
+			}
+			string string9 = this.saveManager.GetString(id + ".customBoxes", "");
+			if (!string.IsNullOrEmpty(string9)) {
+				string[] array6 = string9.Split(new char[]
+				{
+					';'
+				});
+				for (int i = 0; i < array6.Length; i++) {
+					string text4 = array6[i];
+					string[] array7 = text4.Split(new char[]
+					{
+						','
+					});
+					// Box entries are separated by ";" and a key is split from its title by ",". A
+					// title containing a comma splits into more than 2 fields and is dropped.
+					if (array7.Length == 2 && array7[0].StartsWith("customBox.") && array7[1].Length > 0) {
+						this.customBoxes[array7[0]] = array7[1];
+					}
+				}
+			}
+			this.customBoxId = this.saveManager.GetInt(id + ".customBoxId", 0);
+		}
+		/// <summary>
+		/// Gives Jingu cars, and Narnoo pickups, a separate Bed part carrying the body's paint,
+		/// wear, dirt, rust and damage. The cover and tail lights are re-parented to it.
+		/// </summary>
+		private void UpdateVersion12(string id) {
+			string text = this.saveManager.GetString(id + ".carlist", "");
+			if (string.IsNullOrEmpty(text)) {
+				return;
+			}
+			string[] array = text.Split(new char[]
+			{
+				','
+			});
+			for (int i = 0; i < array.Length; i++) {
+				string text2 = array[i];
+				string text3 = string.Format("{0}.{1}", id, text2);
+				// A car's stored value is a comma list: the first entry is the car itself, and the
+				// rest are its part serials.
+				string text4 = this.saveManager.GetString(text3, "");
+				if (!string.IsNullOrEmpty(text4)) {
+					string[] array2 = text4.Split(new char[]
+					{
+						','
+					});
+					if (array2.Length != 0) {
+						int num = 0;
+						Color black = Color.white;
+						float wear = 0f;
+						float dirt = 0f;
+						float rust = 0f;
+						string text5 = "";
+						List<float> list = new List<float>();
+						List<int> list2 = new List<int>();
+						int num2 = 0;
+						bool flag = false;
+						string[] array3 = array2;
+						for (int j = 0; j < array3.Length; j++) {
+							string text6 = array3[j];
+							// Skips the first entry, and any part whose serial equals it.
+							if (!(text6 == array2[0])) {
+								string key = string.Format("{0}.{1}", id, text6);
+								byte[] byteArray = this.saveManager.GetByteArray(key, null);
+								// Stops at the first missing part. Parts after a gap are not
+								// inspected.
+								if (byteArray == null || byteArray.Length == 0) {
+									break;
+								}
+								VProp vProp = new VProp();
+								vProp.Deserialize(byteArray);
+								if (vProp.GetString("id", "") == "Frame") {
+									// The frame's brand is the one used for the rest of the car,
+									// so the frame has to come before the body in the list for the
+									// body test to match.
+									num = int.Parse(text6);
+									text5 = vProp.GetString("brand", "");
+								}
+								if (vProp.GetString("id", "") == "Cover") {
+									num2 = int.Parse(text6);
+								} else {
+									if (vProp.GetString("id", "") == "Body") {
+										if (text5 == "Jingu" || text5 == "Narnoo") {
+											int serial = int.Parse(text6);
+											// Loading the body builds a scene object just to read
+											// its paint and damage. It is destroyed at once after
+											// that.
+											Body body = (Body)((object)VFactory.Instance.Load(serial, null));
+											if (!(body != null)) {
+												continue;
+											}
+											flag = (text5 == "Narnoo" && body.bodyVariant == BodyVariant.Pickup);
+											black = body.PaintColor;
+											wear = body.Wear;
+											dirt = body.Dirt;
+											rust = body.Rust;
+											list = body.Damages;
+											body.materialGraph = null;
+											body.chromeMG = null;
+											UnityEngine.Object.Destroy(body.gameObject);
+											continue;
+										}
+									}
+									if (text5 == "Narnoo" && vProp.GetString("id", "") == "TailLight") {
+										int item = int.Parse(text6);
+										list2.Add(item);
+									}
+								}
+							}
+						}
+						if (text5 == "Jingu" && num != 0) {
+							Bed bed = (Bed)((object)VFactory.Instance.CreatePart("Bed", "Bed_normal", "Jingu"));
+							if (bed != null) {
+								bed.parentSerial = num;
+								bed.PaintColor = black;
+								bed.Dirt = dirt;
+								bed.Wear = wear;
+								bed.Rust = rust;
+								// Damage is stored as groups of four floats (x, y, z, amount). A
+								// list whose length is not a multiple of 4 is skipped as a whole.
+								if (list.Count > 0 && list.Count % 4 == 0) {
+									for (int k = 0; k < list.Count; k += 4) {
+										Vector3 pos = new Vector3(list[k], list[k + 1], list[k + 2]);
+										bed.AddDamage(pos, list[k + 3]);
+									}
+								}
+								VProp prop = bed.GetProp();
+								this.saveManager.SetByteArray(string.Format("{0}.{1}", id, bed.serial.ToString()), prop.Serialize());
+								// The new bed's serial is added to the car's part list so it loads
+								// with the car.
+								text4 = string.Format("{0},{1}", text4, bed.serial.ToString());
+								this.saveManager.SetString(text3, text4);
+								bed.materialGraph = null;
+								UnityEngine.Object.Destroy(bed.gameObject);
+							}
+						} else if (flag && num != 0) {
+							Bed bed = (Bed)((object)VFactory.Instance.CreatePart("Bed", "Bed_normal", "Narnoo"));
+							if (bed != null) {
+								bed.parentSerial = num;
+								if (num2 != 0) {
+									string key2 = string.Format("{0}.{1}", id, num2);
+									byte[] byteArray2 = this.saveManager.GetByteArray(key2, null);
+									if (byteArray2 == null || byteArray2.Length == 0) {
+										// A missing cover ends the whole car loop, so later cars
+										// are not upgraded.
+										break;
+									}
+									VProp vProp2 = new VProp();
+									vProp2.Deserialize(byteArray2);
+									vProp2.SetInt("parentSerial", bed.serial);
+									this.saveManager.SetByteArray(key2, vProp2.Serialize());
+								}
+								foreach (int num3 in list2) {
+									string key3 = string.Format("{0}.{1}", id, num3);
+									byte[] byteArray3 = this.saveManager.GetByteArray(key3, null);
+									if (byteArray3 == null) {
+										break;
+									}
+									if (byteArray3.Length == 0) {
+										break;
+									}
+									VProp vProp3 = new VProp();
+									vProp3.Deserialize(byteArray3);
+									vProp3.SetInt("parentSerial", bed.serial);
+									this.saveManager.SetByteArray(key3, vProp3.Serialize());
+								}
+								bed.PaintColor = black;
+								bed.Dirt = dirt;
+								bed.Wear = wear;
+								bed.Rust = rust;
+								if (list.Count > 0 && list.Count % 4 == 0) {
+									for (int l = 0; l < list.Count; l += 4) {
+										Vector3 pos2 = new Vector3(list[l], list[l + 1], list[l + 2]);
+										bed.AddDamage(pos2, list[l + 3]);
+									}
+								}
+								VProp prop2 = bed.GetProp();
+								this.saveManager.SetByteArray(string.Format("{0}.{1}", id, bed.serial.ToString()), prop2.Serialize());
+								text4 = string.Format("{0},{1}", text4, bed.serial.ToString());
+								this.saveManager.SetString(text3, text4);
+								bed.materialGraph = null;
+								UnityEngine.Object.Destroy(bed.gameObject);
+							}
+						}
+					}
+				}
+			}
+		}
+		/// <summary>
+		/// Adds damage from groups of four floats. The count must be a multiple of 4.
+		/// </summary>
+		private void AddBedDamage(Bed bed, List<float> damages) {
+			for (int i = 0; i < damages.Count; i += 4) {
+				Vector3 pos = new Vector3(damages[i], damages[i + 1], damages[i + 2]);
+				bed.AddDamage(pos, damages[i + 3]);
+			}
+		}
+		/// <summary>
+		/// Current layout, used for versions 12 to 15. This is the only loader that reads the
+		/// atmosphere flag and the wheel rotation.
+		/// </summary>
+		private void LoadVersion_12_to_15(string id) {
+			Driver player = GM.Instance.Player;
+			if (player == null) {
+				return;
+			}
+			VFactory.Instance.Reset();
+			this.Name = this.saveManager.GetString(id + ".name", "");
+			Profile.driveCamera = this.saveManager.GetString(id + ".driveCamera", "");
+			Profile.gender = (Gender)this.saveManager.GetInt(id + ".gender", 0);
+			this.skill = (Driver.Skills)this.saveManager.GetInt(id + ".skill", 0);
+			this.skillpoints = this.saveManager.GetInt(id + ".skillpoints", 0);
+			this.racepoints = this.saveManager.GetInt(id + ".racepoints", 0);
+			this.mechanicpoints = this.saveManager.GetInt(id + ".mechanicpoints", 0);
+			this.dealerpoints = this.saveManager.GetInt(id + ".dealerpoints", 0);
+			Profile.gold = this.saveManager.GetInt(id + ".gold", 0);
+			Profile.silver = this.saveManager.GetInt(id + ".silver", 0);
+			Profile.bronze = this.saveManager.GetInt(id + ".bronze", 0);
+			Profile.time = this.saveManager.GetDouble(id + ".time", 0.0);
+			this.cameraIndex = this.saveManager.GetInt(id + ".cameraIndex", 0);
+			this.cockpitCameraFoV = this.saveManager.GetFloat(id + ".cockpitCameraFoV", 60f);
+			this.targetFPS = this.saveManager.GetInt(id + ".targetFPS", 60);
+			Profile.volume = this.saveManager.GetFloat(id + ".volume", 0f);
+			Profile.sfxVolume = this.saveManager.GetFloat(id + ".sfxvolume", 0f);
+			Profile.menuMusicVolume = this.saveManager.GetFloat(id + ".menumusicvolume", 0f);
+			Profile.raceMusicVolume = this.saveManager.GetFloat(id + ".racemusicvolume", 0f);
+			Profile.balance = this.saveManager.GetDouble(id + ".balance", 0.0);
+			this.autoShifter = (this.saveManager.GetInt(id + ".shifter", 0) == 1);
+			this.showedRevision = this.saveManager.GetInt(id + ".showedRevision", 0);
+			Profile.VisualQualitySettings.fullscreenToggle = this.saveManager.GetInt(id + ".fullscreen", 1);
+			this.playerCargoSerial = this.saveManager.GetInt(id + ".playerCargoSerial", 0);
+			this.playerPetrolCanSerial = this.saveManager.GetInt(id + ".playerPetrolCanSerial", 0);
+			Profile.lastMode = this.saveManager.GetString(id + ".lastMode", "");
+			this.lastStorageBox = this.saveManager.GetString(id + ".lastStorageBox", "");
+			this.friends.Clear();
+			string @string = this.saveManager.GetString(id + ".friends", "");
+			if (!string.IsNullOrEmpty(@string)) {
+				this.friends = new List<string>(@string.Split(new char[]
+				{
+					','
+				}));
+			}
+			this.gifts.Clear();
+			string string2 = this.saveManager.GetString(id + ".gifts", "");
+			if (!string.IsNullOrEmpty(string2)) {
+				this.gifts = new List<string>(string2.Split(new char[]
+				{
+					','
+				}));
+			}
+			this.beatenUpRacers.Clear();
+			string string3 = this.saveManager.GetString(id + ".beatenUpRacers", "");
+			if (!string.IsNullOrEmpty(string3)) {
+				this.beatenUpRacers = new List<string>(string3.Split(new char[]
+				{
+					','
+				}));
+			}
+			this.prizeCars.Clear();
+			string string4 = this.saveManager.GetString(id + ".prizeCars", "");
+			if (!string.IsNullOrEmpty(string4)) {
+				this.prizeCars = new List<string>(string4.Split(new char[]
+				{
+					','
+				}));
+			}
+			this.places.Clear();
+			string string5 = this.saveManager.GetString(id + ".places", "");
+			if (!string.IsNullOrEmpty(string5)) {
+				this.places = new List<string>(string5.Split(new char[]
+				{
+					','
+				}));
+			}
+			player.RemoveCars();
+			PlayerController.KeymapSettings = this.saveManager.GetString(id + ".keymaps", "");
+			Profile.VisualQualitySettings.currentQualityLevel = this.saveManager.GetInt(id + ".currentQualityLevel", 0);
+			Profile.VisualQualitySettings.currentScreenWidth = this.saveManager.GetInt(id + ".currentResolutionWidth", 0);
+			Profile.VisualQualitySettings.currentScreenHeight = this.saveManager.GetInt(id + ".currentResolutionHeight", 0);
+			Profile.VisualQualitySettings.currentAntialiasLevel = this.saveManager.GetInt(id + ".currentAntialiasLevel", 0);
+			Profile.VisualQualitySettings.vSyncToggle = this.saveManager.GetInt(id + ".vSyncToggle", 0);
+			Profile.VisualQualitySettings.drawDistance = this.saveManager.GetFloat(id + ".drawDistance", 0f);
+			Profile.VisualQualitySettings.atmosphere = (this.saveManager.GetInt(id + ".atmosphere", 0) == 1);
+			Profile.KeyboardDeadzone = this.saveManager.GetFloat(id + ".k_deadzone", 0f);
+			Profile.JoystickDeadzone = this.saveManager.GetFloat(id + ".j_deadzone", 0f);
+			Profile.JoystickAxisSensitivity = this.saveManager.GetFloat(id + ".j_sensitivity", 0f);
+			Profile.keyboardSensitivity = this.saveManager.GetFloat(id + ".steering_sensitivity", 0f);
+			Profile.keyboardGamma = this.saveManager.GetFloat(id + ".steering_gamma", 0f);
+			Profile.joystickSensitivity = this.saveManager.GetFloat(id + ".joystick_steering_sensitivity", Profile.keyboardSensitivity);
+			Profile.joystickGamma = this.saveManager.GetFloat(id + ".joystick_steering_gamma", Profile.keyboardSensitivity);
+			Profile.SteeringSensitivity = Profile.keyboardSensitivity;
+			Profile.SteeringGamma = Profile.keyboardGamma;
+			// Missing rotation falls back to 180, the general control default, not the 270 wheel
+			// default.
+			this.joyMaxSteeringWheelRotation = this.saveManager.GetFloat(id + ".joystick_steering_maxrotation", 180f);
+			string string6 = this.saveManager.GetString(id + ".carlist", "");
+			if (string6 != null && string6.Length > 0) {
+				this.carList = new List<string>(string6.Split(new char[]
+				{
+					','
+				}));
+			}
+			this.ActiveCar = this.saveManager.GetString(id + ".activecar", "");
+			MissionControl.Instance.MissionName = this.saveManager.GetString(id + ".missionName", "");
+			MissionControl.Instance.MissionData = this.saveManager.GetByteArray(id + ".missionData", null);
+			Profile.UseHShift = (this.saveManager.GetInt(id + ".useHShift", 0) == 1);
+			Profile.DirectSteering = (this.saveManager.GetInt(id + ".directSteering", 0) == 1);
+			VFactory.Instance.FreeSerials = this.saveManager.GetString(id + ".freeSerials", "");
+			VFactory.Instance.SerialCounter = this.saveManager.GetInt(id + ".serialCounter", 0);
+			VFactory.Instance.Version = this.saveManager.GetInt(id + ".factoryVersion", 0);
+			this.garageCounter = this.saveManager.GetInt(id + ".garageCounter", 0);
+			ParkingManager.Instance.Load(id);
+			string string7 = this.saveManager.GetString(id + ".results", "");
+			if (string7 != null && string7.Length > 0) {
+				this.raceList = string7.Split(new char[]
+				{
+					','
+				});
+			}
+			this.bestResults.Clear();
+			if (this.raceList != null) {
+				string[] array = this.raceList;
+				for (int i = 0; i < array.Length; i++) {
+					string text = array[i];
+					byte[] byteArray = this.saveManager.GetByteArray(id + "." + text, null);
+					if (byteArray.Length != 0) {
+						VProp vProp = new VProp();
+						vProp.Deserialize(byteArray);
+						RaceResult raceResult = new RaceResult();
+						raceResult.SetProp(vProp);
+						this.bestResults.Add(raceResult.Key, raceResult);
+					}
+				}
+			}
+			MissionControl.Instance.raceMissionPoints = this.saveManager.GetInt(id + ".raceMissionPoints", MissionControl.Instance.raceMissionPoints);
+			MissionControl.Instance.dealerMissionPoints = this.saveManager.GetInt(id + ".dealerMissionPoints", MissionControl.Instance.dealerMissionPoints);
+			MissionControl.Instance.triggeredMissions = this.saveManager.GetInt(id + ".triggeredMissions", MissionControl.Instance.triggeredMissions);
+			MissionControl.Instance.LastMissionTime = this.saveManager.GetDouble(id + ".lastMissionTime", Profile.time);
+			string string8 = this.saveManager.GetString(id + ".completedMissions", "");
+			string[] array2 = null;
+			if (!string.IsNullOrEmpty(string8)) {
+				array2 = string8.Split(new char[]
+				{
+					','
+				});
+			}
+			MissionControl.Instance.completedMissions.Clear();
+			if (array2 != null) {
+				for (int i = 0; i < array2.Length; i++) {
+					string text2 = array2[i];
+					string[] array3 = text2.Split(new char[]
+					{
+						':'
+					});
+					int num = 0;
+					int num2 = 0;
+					if (array3.Length == 2) {
+						string key = array3[0];
+						string[] array4 = array3[1].Split(new char[]
+						{
+							';'
+						});
+						Mission.SaveData value = new Mission.SaveData(0, 0, 0, 0, 0f, 0f, Mission.Result.FAILED);
+						if (array4.Length == 7) {
+							num2++;
+							int lastResult;
+							if (int.TryParse(array4[0], out lastResult)) {
+								value.successes = lastResult;
+								num++;
+							}
+							num2++;
+							if (int.TryParse(array4[1], out lastResult)) {
+								value.fails = lastResult;
+								num++;
+							}
+							num2++;
+							if (int.TryParse(array4[2], out lastResult)) {
+								value.skips = lastResult;
+								num++;
+							}
+							num2++;
+							if (int.TryParse(array4[3], out lastResult)) {
+								value.timeouts = lastResult;
+								num++;
+							}
+							num2++;
+							float lastBegin;
+							if (float.TryParse(array4[4], NumberStyles.Float, CultureInfo.InvariantCulture, out lastBegin)) {
+								value.lastBegin = lastBegin;
+								num++;
+							}
+							num2++;
+							if (float.TryParse(array4[5], NumberStyles.Float, CultureInfo.InvariantCulture, out lastBegin)) {
+								value.lastEnd = lastBegin;
+								num++;
+							}
+							num2++;
+							if (int.TryParse(array4[6], out lastResult) && lastResult >= 0 && lastResult <= 4) {
+								num++;
+								value.lastResult = (Mission.Result)lastResult;
+							}
+							if (num == num2) {
+								MissionControl.Instance.completedMissions[key] = value;
+							}
+						} else {
+							value.lastResult = Mission.Result.SKIPPED;
+							value.skips = 1;
+							MissionControl.Instance.completedMissions[key] = value;
+						}
+					}
+				}
+			}
+			string string9 = this.saveManager.GetString(id + ".customBoxes", "");
+			if (!string.IsNullOrEmpty(string9)) {
+				string[] array6 = string9.Split(new char[]
+				{
+					';'
+				});
+				for (int i = 0; i < array6.Length; i++) {
+					string text4 = array6[i];
+					string[] array7 = text4.Split(new char[]
+					{
+						','
+					});
+					if (array7.Length == 2 && array7[0].StartsWith("customBox.") && array7[1].Length > 0) {
+						this.customBoxes[array7[0]] = array7[1];
+					}
+				}
+			}
+			this.customBoxId = this.saveManager.GetInt(id + ".customBoxId", 0);
+		}
+		/// <summary>
+		/// Same bed split as version 12, applied to Wanja pickups only.
+		/// </summary>
+		private void UpdateVersion13(string id) {
+			string text = this.saveManager.GetString(id + ".carlist", "");
+			if (string.IsNullOrEmpty(text)) {
+				return;
+			}
+			string[] array = text.Split(new char[]
+			{
+				','
+			});
+			for (int i = 0; i < array.Length; i++) {
+				string text2 = array[i];
+				string text3 = string.Format("{0}.{1}", id, text2);
+				string text4 = this.saveManager.GetString(text3, "");
+				if (!string.IsNullOrEmpty(text4)) {
+					string[] array2 = text4.Split(new char[]
+					{
+						','
+					});
+					if (array2.Length != 0) {
+						int num = 0;
+						Color black = Color.white;
+						float wear = 0f;
+						float dirt = 0f;
+						float rust = 0f;
+						string text5 = "";
+						List<float> list = new List<float>();
+						List<int> list2 = new List<int>();
+						int num2 = 0;
+						bool flag = false;
+						string[] array3 = array2;
+						for (int j = 0; j < array3.Length; j++) {
+							string text6 = array3[j];
+							if (!(text6 == array2[0])) {
+								string key = string.Format("{0}.{1}", id, text6);
+								byte[] byteArray = this.saveManager.GetByteArray(key, null);
+								if (byteArray == null || byteArray.Length == 0) {
+									break;
+								}
+								VProp vProp = new VProp();
+								vProp.Deserialize(byteArray);
+								if (vProp.GetString("id", "") == "Frame") {
+									num = int.Parse(text6);
+									text5 = vProp.GetString("brand", "");
+								}
+								if (vProp.GetString("id", "") == "Cover") {
+									num2 = int.Parse(text6);
+								} else {
+									if (vProp.GetString("id", "") == "Body" && text5 == "Wanja") {
+										int serial = int.Parse(text6);
+										Body body = (Body)((object)VFactory.Instance.Load(serial, null));
+										if (body != null) {
+											flag = (text5 == "Wanja" && body.bodyVariant == BodyVariant.Pickup);
+											black = body.PaintColor;
+											wear = body.Wear;
+											dirt = body.Dirt;
+											rust = body.Rust;
+											list = body.Damages;
+											body.materialGraph = null;
+											body.chromeMG = null;
+											UnityEngine.Object.Destroy(body.gameObject);
+										}
+									} else if (text5 == "Wanja" && vProp.GetString("id", "") == "TailLight") {
+										int item = int.Parse(text6);
+										list2.Add(item);
+									}
+								}
+							}
+						}
+						if (flag && num != 0) {
+							Bed bed = (Bed)((object)VFactory.Instance.CreatePart("Bed", "Bed_normal", "Wanja"));
+							if (bed != null) {
+								bed.parentSerial = num;
+								if (num2 != 0) {
+									string key2 = string.Format("{0}.{1}", id, num2);
+									byte[] byteArray2 = this.saveManager.GetByteArray(key2, null);
+									if (byteArray2 == null || byteArray2.Length == 0) {
+										break;
+									}
+									VProp vProp2 = new VProp();
+									vProp2.Deserialize(byteArray2);
+									vProp2.SetInt("parentSerial", bed.serial);
+									this.saveManager.SetByteArray(key2, vProp2.Serialize());
+								}
+								foreach (int num3 in list2) {
+									string key3 = string.Format("{0}.{1}", id, num3);
+									byte[] byteArray3 = this.saveManager.GetByteArray(key3, null);
+									if (byteArray3 == null) {
+										break;
+									}
+									if (byteArray3.Length == 0) {
+										break;
+									}
+									VProp vProp3 = new VProp();
+									vProp3.Deserialize(byteArray3);
+									vProp3.SetInt("parentSerial", bed.serial);
+									this.saveManager.SetByteArray(key3, vProp3.Serialize());
+								}
+								bed.PaintColor = black;
+								bed.Dirt = dirt;
+								bed.Wear = wear;
+								bed.Rust = rust;
+								if (list.Count > 0 && list.Count % 4 == 0) {
+									for (int k = 0; k < list.Count; k += 4) {
+										Vector3 pos = new Vector3(list[k], list[k + 1], list[k + 2]);
+										bed.AddDamage(pos, list[k + 3]);
+									}
+								}
+								VProp prop = bed.GetProp();
+								this.saveManager.SetByteArray(string.Format("{0}.{1}", id, bed.serial.ToString()), prop.Serialize());
+								text4 = string.Format("{0},{1}", text4, bed.serial.ToString());
+								this.saveManager.SetString(text3, text4);
+								bed.materialGraph = null;
+								UnityEngine.Object.Destroy(bed.gameObject);
+							}
+						}
+					}
+				}
+			}
+		}
+		private void UpdateVersion14(string id) {
+			// Atmosphere is derived from the stored quality level using the same rule as for new
+			// profiles: on above level 1.
+			Profile.VisualQualitySettings.atmosphere = (this.saveManager.GetInt(id + ".currentQualityLevel", 0) > 1);
+		}
+		/// <summary>
+		/// For the Kanji SE convertible, a roof intake is taken off the car and moved into garage
+		/// storage with no parent.
+		/// </summary>
+		private void UpdateVersion15(string id) {
+			string text = this.saveManager.GetString(id + ".carlist", "");
+			if (string.IsNullOrEmpty(text)) {
+				return;
+			}
+			string[] array = text.Split(new char[]
+			{
+				','
+			});
+			for (int i = 0; i < array.Length; i++) {
+				string text2 = array[i];
+				List<string> airIntakes = new List<string> {
+					"RoofIntake_small",
+					"RoofIntake_medium",
+					"RoofIntake_large"
+				};
+				string text3 = string.Format("{0}.{1}", id, text2);
+				string text4 = this.saveManager.GetString(text3, "");
+				if (!string.IsNullOrEmpty(text4)) {
+					string[] array2 = text4.Split(new char[]
+					{
+						','
+					});
+					if (array2.Length != 0) {
+						int num = 0;
+						bool flag = false;
+						string[] array3 = array2;
+						for (int j = 0; j < array3.Length; j++) {
+							string text5 = array3[j];
+							if (!(text5 == array2[0])) {
+								string key = string.Format("{0}.{1}", id, text5);
+								byte[] byteArray = this.saveManager.GetByteArray(key, null);
+								if (byteArray == null || byteArray.Length == 0) {
+									break;
+								}
+								VProp vProp = new VProp();
+								vProp.Deserialize(byteArray);
+								// Only the last roof intake found on the car is moved.
+								if (vProp.GetString("id", "") == "AirIntake" && airIntakes.Contains(vProp.GetString("name", ""))) {
+									num = int.Parse(text5);
+								} else if (vProp.GetString("id", "") == "Body") {
+									string @string = vProp.GetString("brand", "");
+									string string2 = vProp.GetString("name", "");
+									if (@string == "Kanji" && string2 == "Chassis_SE_convertible") {
+										flag = true;
+									}
+								}
+							}
+						}
+						if (flag && num != 0) {
+							string key2 = string.Format("{0}.{1}", id, num);
+							byte[] byteArray2 = this.saveManager.GetByteArray(key2, null);
+							if (byteArray2 == null || byteArray2.Length == 0) {
+								break;
+							}
+							VProp vProp2 = new VProp();
+							vProp2.Deserialize(byteArray2);
+							vProp2.SetInt("parentSerial", 0);
+							this.saveManager.SetByteArray(string.Format("{0}.{1}", id, num.ToString()), vProp2.Serialize());
+							string key3 = string.Format("{0}.{1}", id, "parking.garage");
+							byte[] byteArray3 = this.saveManager.GetByteArray(key3, null);
+							if (byteArray3 == null || byteArray3.Length == 0) {
+								// Without saved garage data, the loop ends and later cars are not
+								// checked.
+								break;
+							}
+							VProp vProp3 = new VProp();
+							vProp3.Deserialize(byteArray3);
+							string string3 = vProp3.GetString("storage", "");
+							// Adds a leading comma even when storage was empty, which produces an
+							// empty first entry.
+							string3 += string.Format(",{0}", num);
+							vProp3.SetString("storage", string3);
+							this.saveManager.SetByteArray(key3, vProp3.Serialize());
+							List<string> list = new List<string>(text4.Split(",".ToCharArray()));
+							if (list.Contains(num.ToString())) {
+								list.Remove(num.ToString());
+								string value = string.Join(",", list.ToArray());
+								this.saveManager.SetString(text3, value);
+							}
+						}
+					}
+				}
+			}
+			// Reloads parking so that it sees the storage list that was just changed.
+			ParkingManager.Instance.Load(id);
+		}
+		/// <summary>
+		/// Version 2 layout. It reads d_gravity, and still has items and petrolInCan on the
+		/// profile.
+		/// </summary>
+		private void LoadVersion2(string id) {
+			Driver player = GM.Instance.Player;
+			if (player == null) {
+				return;
+			}
+			VFactory.Instance.Reset();
+			this.Name = this.saveManager.GetString(id + ".name", "");
+			Profile.driveCamera = this.saveManager.GetString(id + ".driveCamera", "");
+			Profile.gender = (Gender)this.saveManager.GetInt(id + ".gender", 0);
+			this.skill = (Driver.Skills)this.saveManager.GetInt(id + ".skill", 0);
+			this.skillpoints = this.saveManager.GetInt(id + ".skillpoints", 0);
+			this.racepoints = this.saveManager.GetInt(id + ".racepoints", 0);
+			this.mechanicpoints = this.saveManager.GetInt(id + ".mechanicpoints", 0);
+			this.dealerpoints = this.saveManager.GetInt(id + ".dealerpoints", 0);
+			Profile.gold = this.saveManager.GetInt(id + ".gold", 0);
+			Profile.silver = this.saveManager.GetInt(id + ".silver", 0);
+			Profile.bronze = this.saveManager.GetInt(id + ".bronze", 0);
+			this.cameraIndex = this.saveManager.GetInt(id + ".cameraIndex", 0);
+			Profile.volume = this.saveManager.GetFloat(id + ".volume", 0f);
+			Profile.sfxVolume = this.saveManager.GetFloat(id + ".sfxvolume", 0f);
+			Profile.menuMusicVolume = this.saveManager.GetFloat(id + ".menumusicvolume", 0f);
+			Profile.raceMusicVolume = this.saveManager.GetFloat(id + ".racemusicvolume", 0f);
+			this.autoShifter = (this.saveManager.GetInt(id + ".shifter", 0) == 1);
+			this.petrolInCan = this.saveManager.GetFloat(id + ".petrolInCan", 0f);
+			this.friends.Clear();
+			string @string = this.saveManager.GetString(id + ".friends", "");
+			if (!string.IsNullOrEmpty(@string)) {
+				this.friends = new List<string>(@string.Split(new char[]
+				{
+					','
+				}));
+			}
+			this.beatenUpRacers.Clear();
+			string string2 = this.saveManager.GetString(id + ".beatenUpRacers", "");
+			if (!string.IsNullOrEmpty(string2)) {
+				this.beatenUpRacers = new List<string>(string2.Split(new char[]
+				{
+					','
+				}));
+			}
+			this.prizeCars.Clear();
+			string string3 = this.saveManager.GetString(id + ".prizeCars", "");
+			if (!string.IsNullOrEmpty(string3)) {
+				this.prizeCars = new List<string>(string3.Split(new char[]
+				{
+					','
+				}));
+			}
+			this.places.Clear();
+			string string4 = this.saveManager.GetString(id + ".places", "");
+			if (!string.IsNullOrEmpty(string4)) {
+				this.places = new List<string>(string4.Split(new char[]
+				{
+					','
+				}));
+			}
+			player.RemoveCars();
+			PlayerController.KeymapSettings = this.saveManager.GetString(id + ".keymaps", "");
+			Profile.VisualQualitySettings.currentQualityLevel = this.saveManager.GetInt(id + ".currentQualityLevel", 0);
+			Profile.VisualQualitySettings.currentAntialiasLevel = this.saveManager.GetInt(id + ".currentAntialiasLevel", 0);
+			Profile.VisualQualitySettings.vSyncToggle = this.saveManager.GetInt(id + ".vSyncToggle", 0);
+			Profile.VisualQualitySettings.drawDistance = this.saveManager.GetFloat(id + ".drawDistance", 0f);
+			Profile.DigitalAxisGravity = this.saveManager.GetFloat(id + ".d_gravity", 0f);
+			Profile.KeyboardDeadzone = this.saveManager.GetFloat(id + ".k_deadzone", 0f);
+			Profile.JoystickDeadzone = this.saveManager.GetFloat(id + ".j_deadzone", 0f);
+			Profile.JoystickAxisSensitivity = this.saveManager.GetFloat(id + ".j_sensitivity", 0f);
+			string string5 = this.saveManager.GetString(id + ".carlist", "");
+			if (string5 != null && string5.Length > 0) {
+				this.carList = new List<string>(string5.Split(new char[]
+				{
+					','
+				}));
+			}
+			this.ActiveCar = this.saveManager.GetString(id + ".activecar", "");
+			this.items = this.saveManager.GetString(id + ".items", "");
+			MissionControl.Instance.MissionName = this.saveManager.GetString(id + ".missionName", "");
+			Profile.UseHShift = (this.saveManager.GetInt(id + ".useHShift", 0) == 1);
+			Profile.DirectSteering = (this.saveManager.GetInt(id + ".directSteering", 0) == 1);
+			VFactory.Instance.FreeSerials = this.saveManager.GetString(id + ".freeSerials", "");
+			VFactory.Instance.SerialCounter = this.saveManager.GetInt(id + ".serialCounter", 0);
+			VFactory.Instance.Version = this.saveManager.GetInt(id + ".factoryVersion", 0);
+			this.garageCounter = this.saveManager.GetInt(id + ".garageCounter", 0);
+			string string6 = this.saveManager.GetString(id + ".results", "");
+			if (string6 != null && string6.Length > 0) {
+				this.raceList = string6.Split(new char[]
+				{
+					','
+				});
+			}
+			this.bestResults.Clear();
+		}
+		/// <summary>
+		/// Moves from a resolution index to a stored width and height, resets control values, and
+		/// switches racer names to lowercase ids.
+		/// </summary>
+		private void UpdateVersion2(string id) {
+			// A revision of 0 makes the latest revision count as not yet shown.
+			this.showedRevision = 0;
+			this.ResetControlsValues();
+			int @int = this.saveManager.GetInt(id + ".currentResolutionNumber", 0);
+			Resolution[] resolutions = Screen.resolutions;
+			int num = 0;
+			Resolution[] array = resolutions;
+			for (int i = 0; i < array.Length; i++) {
+				Resolution r = array[i];
+				// The old index counted supported modes other than 1024x768. The && skips any mode
+				// with width 1024 or height 768, so those modes are not counted.
+				if (Profile.IsResolutionSupported(r) && r.width != 1024 && r.height != 768) {
+					if (num == @int) {
+						Profile.VisualQualitySettings.currentScreenWidth = r.width;
+						Profile.VisualQualitySettings.currentScreenHeight = r.height;
+						break;
+					}
+					num++;
+				}
+			}
+			this.saveManager.DeleteKey(id + ".currentResolutionNumber");
+			for (num = 0; num < this.beatenUpRacers.Count; num++) {
+				string text = this.beatenUpRacers[num];
+				string text2 = "";
+				string text3 = text;
+				switch (text3) {
+				case "Keith H.":
+					text2 = "keith";
+					break;
+				case "Ruby":
+					text2 = "ruby";
+					break;
+				case "Kai":
+					text2 = "kai";
+					break;
+				case "Zara":
+					text2 = "zara";
+					break;
+				case "Hunter":
+					text2 = "hunter";
+					break;
+				case "Connor":
+					text2 = "connor";
+					break;
+				case "Lucy":
+					text2 = "lucy";
+					break;
+				case "Maya":
+					text2 = "maya";
+					break;
+				case "Chloe":
+					text2 = "chloe";
+					break;
+				case "Weeksy":
+					text2 = "weeksy";
+					break;
+				case "Henry":
+					text2 = "henry";
+					break;
+				case "Yuki":
+					text2 = "yuki";
+					break;
+				case "Jay":
+					text2 = "jay";
+					break;
+				case "Max":
+					text2 = "max";
+					break;
+				case "Miki":
+					text2 = "miki";
+					break;
+				case "Jordan":
+					text2 = "jordan";
+					break;
+				case "Uwan":
+					text2 = "uwan";
+					break;
+				case "Bega":
+					text2 = "bega";
+					break;
+				case "Cooper":
+					text2 = "cooper";
+					break;
+				case "Amelia":
+					text2 = "amelia";
+					break;
+				case "Tim":
+					text2 = "tim";
+					break;
+				case "Sonja":
+					text2 = "sonja";
+					break;
+				case "Barbara":
+					text2 = "barbara";
+					break;
+				case "William":
+					text2 = "will";
+					break;
+				case "Takada":
+					text2 = "takada";
+					break;
+				case "Grace":
+					text2 = "grace";
+					break;
+				case "Jack":
+					text2 = "jack";
+					break;
+				case "Joe":
+					text2 = "joe";
+					break;
+				case "Hannah":
+					text2 = "hannah";
+					break;
+				case "Dave":
+					text2 = "dave";
+					break;
+				case "Oliver":
+					text2 = "oliver";
+					break;
+				case "Noah":
+					text2 = "noah";
+					break;
+				case "Gelar":
+					text2 = "gelar";
+					break;
+				case "Apari":
+					text2 = "apari";
+					break;
+				case "Logan":
+					text2 = "logan";
+					break;
+				case "Mason":
+					text2 = "mason";
+					break;
+				case "Harry":
+					text2 = "harry";
+					break;
+				case "Mia":
+					text2 = "mia";
+					break;
+				case "Chris":
+					text2 = "chris";
+					break;
+				case "Greg":
+					text2 = "greg";
+					break;
+				case "Billy":
+					text2 = "billy";
+					break;
+				case "Frankie":
+					text2 = "frankie";
+					break;
+				case "Eva":
+					text2 = "eva";
+					break;
+				case "Jackson":
+					text2 = "jackson";
+					break;
+				case "Flynn":
+					text2 = "flynn";
+					break;
+				case "Hudson":
+					text2 = "hudson";
+					break;
+				case "Violet":
+					text2 = "violet";
+					break;
+				case "Savannah":
+					text2 = "savannah";
+					break;
+				case "Isabella":
+					text2 = "isabella";
+					break;
+				case "Layla":
+					text2 = "layla";
+					break;
+				case "Archer":
+					text2 = "archer";
+					break;
+				case "Riley":
+					text2 = "riley";
+					break;
+				}
+				// Names without a mapping are kept unchanged.
+				if (!string.IsNullOrEmpty(text2)) {
+					this.beatenUpRacers[num] = text2;
+				}
+			}
+		}
+		/// <summary>
+		/// Version 3 layout. It adds the time, resolution size, and split keyboard and joystick
+		/// steering values.
+		/// </summary>
+		private void LoadVersion3(string id) {
+			Driver player = GM.Instance.Player;
+			if (player == null) {
+				return;
+			}
+			VFactory.Instance.Reset();
+			this.Name = this.saveManager.GetString(id + ".name", "");
+			Profile.driveCamera = this.saveManager.GetString(id + ".driveCamera", "");
+			Profile.gender = (Gender)this.saveManager.GetInt(id + ".gender", 0);
+			this.skill = (Driver.Skills)this.saveManager.GetInt(id + ".skill", 0);
+			this.skillpoints = this.saveManager.GetInt(id + ".skillpoints", 0);
+			this.racepoints = this.saveManager.GetInt(id + ".racepoints", 0);
+			this.mechanicpoints = this.saveManager.GetInt(id + ".mechanicpoints", 0);
+			this.dealerpoints = this.saveManager.GetInt(id + ".dealerpoints", 0);
+			Profile.gold = this.saveManager.GetInt(id + ".gold", 0);
+			Profile.silver = this.saveManager.GetInt(id + ".silver", 0);
+			Profile.bronze = this.saveManager.GetInt(id + ".bronze", 0);
+			// Time was stored as a float up to version 7.
+			Profile.time = (double)this.saveManager.GetFloat(id + ".time", 0f);
+			this.cameraIndex = this.saveManager.GetInt(id + ".cameraIndex", 0);
+			Profile.volume = this.saveManager.GetFloat(id + ".volume", 0f);
+			Profile.sfxVolume = this.saveManager.GetFloat(id + ".sfxvolume", 0f);
+			Profile.menuMusicVolume = this.saveManager.GetFloat(id + ".menumusicvolume", 0f);
+			Profile.raceMusicVolume = this.saveManager.GetFloat(id + ".racemusicvolume", 0f);
+			this.autoShifter = (this.saveManager.GetInt(id + ".shifter", 0) == 1);
+			this.showedRevision = this.saveManager.GetInt(id + ".showedRevision", 0);
+			Profile.VisualQualitySettings.fullscreenToggle = this.saveManager.GetInt(id + ".fullscreen", 1);
+			this.playerCargoSerial = this.saveManager.GetInt(id + ".playerCargoSerial", 0);
+			this.playerPetrolCanSerial = this.saveManager.GetInt(id + ".playerPetrolCanSerial", 0);
+			this.friends.Clear();
+			string @string = this.saveManager.GetString(id + ".friends", "");
+			if (!string.IsNullOrEmpty(@string)) {
+				this.friends = new List<string>(@string.Split(new char[]
+				{
+					','
+				}));
+			}
+			this.beatenUpRacers.Clear();
+			string string2 = this.saveManager.GetString(id + ".beatenUpRacers", "");
+			if (!string.IsNullOrEmpty(string2)) {
+				this.beatenUpRacers = new List<string>(string2.Split(new char[]
+				{
+					','
+				}));
+			}
+			this.prizeCars.Clear();
+			string string3 = this.saveManager.GetString(id + ".prizeCars", "");
+			if (!string.IsNullOrEmpty(string3)) {
+				this.prizeCars = new List<string>(string3.Split(new char[]
+				{
+					','
+				}));
+			}
+			this.places.Clear();
+			string string4 = this.saveManager.GetString(id + ".places", "");
+			if (!string.IsNullOrEmpty(string4)) {
+				this.places = new List<string>(string4.Split(new char[]
+				{
+					','
+				}));
+			}
+			player.RemoveCars();
+			PlayerController.KeymapSettings = this.saveManager.GetString(id + ".keymaps", "");
+			Profile.VisualQualitySettings.currentQualityLevel = this.saveManager.GetInt(id + ".currentQualityLevel", 0);
+			Profile.VisualQualitySettings.currentScreenWidth = this.saveManager.GetInt(id + ".currentResolutionWidth", 0);
+			Profile.VisualQualitySettings.currentScreenHeight = this.saveManager.GetInt(id + ".currentResolutionHeight", 0);
+			Profile.VisualQualitySettings.currentAntialiasLevel = this.saveManager.GetInt(id + ".currentAntialiasLevel", 0);
+			Profile.VisualQualitySettings.vSyncToggle = this.saveManager.GetInt(id + ".vSyncToggle", 0);
+			Profile.VisualQualitySettings.drawDistance = this.saveManager.GetFloat(id + ".drawDistance", 0f);
+			Profile.KeyboardDeadzone = this.saveManager.GetFloat(id + ".k_deadzone", 0f);
+			Profile.JoystickDeadzone = this.saveManager.GetFloat(id + ".j_deadzone", 0f);
+			Profile.JoystickAxisSensitivity = this.saveManager.GetFloat(id + ".j_sensitivity", 0f);
+			Profile.keyboardSensitivity = this.saveManager.GetFloat(id + ".steering_sensitivity", 0f);
+			Profile.keyboardGamma = this.saveManager.GetFloat(id + ".steering_gamma", 0f);
+			Profile.joystickSensitivity = this.saveManager.GetFloat(id + ".joystick_steering_sensitivity", Profile.keyboardSensitivity);
+			Profile.joystickGamma = this.saveManager.GetFloat(id + ".joystick_steering_gamma", Profile.keyboardSensitivity);
+			Profile.SteeringSensitivity = Profile.keyboardSensitivity;
+			Profile.SteeringGamma = Profile.keyboardGamma;
+			string string5 = this.saveManager.GetString(id + ".carlist", "");
+			if (string5 != null && string5.Length > 0) {
+				this.carList = new List<string>(string5.Split(new char[]
+				{
+					','
+				}));
+			}
+			this.ActiveCar = this.saveManager.GetString(id + ".activecar", "");
+			MissionControl.Instance.MissionName = this.saveManager.GetString(id + ".missionName", "");
+			Profile.UseHShift = (this.saveManager.GetInt(id + ".useHShift", 0) == 1);
+			Profile.DirectSteering = (this.saveManager.GetInt(id + ".directSteering", 0) == 1);
+			VFactory.Instance.FreeSerials = this.saveManager.GetString(id + ".freeSerials", "");
+			VFactory.Instance.SerialCounter = this.saveManager.GetInt(id + ".serialCounter", 0);
+			VFactory.Instance.Version = this.saveManager.GetInt(id + ".factoryVersion", 0);
+			this.garageCounter = this.saveManager.GetInt(id + ".garageCounter", 0);
+			string string6 = this.saveManager.GetString(id + ".results", "");
+			if (string6 != null && string6.Length > 0) {
+				this.raceList = string6.Split(new char[]
+				{
+					','
+				});
+			}
+			this.bestResults.Clear();
+		}
+		/// <summary>
+		/// Moves the jerry can fuel and loose items into the garage parking house, and swaps shop
+		/// product ids in cargo for serials of newly created parts.
+		/// </summary>
+		private void UpdateVersion3(string id) {
+			ParkingHouse parkingHouse = ParkingManager.Instance.GetParkingHouse("garage");
+			bool flag = false;
+			string text = "";
+			if (this.saveManager.HasKey(id + ".parking.garage")) {
+				string @string = this.saveManager.GetString(id + ".parking.garage", "");
+				if (@string.Length > 0) {
+					Dictionary<string, string> dictionary = this.PropsFromString(@string);
+					if (dictionary.ContainsKey("storagePending")) {
+						text = dictionary["storagePending"];
+					}
+				}
+			}
+			if (this.saveManager.HasKey(id + ".petrolInCan")) {
+				parkingHouse.petrolInCan = this.saveManager.GetFloat(id + ".petrolInCan", 0f);
+				flag = true;
+				this.saveManager.DeleteKey(id + ".petrolInCan");
+			}
+			if (this.saveManager.HasKey(id + ".items")) {
+				string string2 = this.saveManager.GetString(id + ".items", "");
+				if (string.IsNullOrEmpty(parkingHouse.storage)) {
+					parkingHouse.storage = string2;
+				} else {
+					parkingHouse.storage = parkingHouse.storage + "," + string2;
+				}
+				flag = true;
+				this.saveManager.DeleteKey(id + ".items");
+			}
+			if (!string.IsNullOrEmpty(text)) {
+				string[] array = text.Split(new char[]
+				{
+					','
+				});
+				for (int i = 0; i < array.Length; i++) {
+					string id2 = array[i];
+					// Product ids found in pending storage are turned into real parts. Other
+					// entries pass through unchanged.
+					string text2 = this.LoadFromShop(id2);
+					if (string.IsNullOrEmpty(parkingHouse.storage)) {
+						parkingHouse.storage = text2;
+					} else {
+						parkingHouse.storage = parkingHouse.storage + "," + text2;
+					}
+				}
+				flag = true;
+			}
+			if (flag) {
+				VProp prop = parkingHouse.GetProp();
+				// The garage is saved as text here. UpdateVersion4 later converts it to a byte
+				// array.
+				this.saveManager.SetString(id + ".parking.garage", prop.ToString());
+			}
+			if (this.playerCargoSerial != 0) {
+				string key = id + "." + this.playerCargoSerial.ToString();
+				if (this.saveManager.HasKey(key)) {
+					string @string = this.saveManager.GetString(key, "");
+					Dictionary<string, string> dictionary2 = this.PropsFromString(@string);
+					string text3 = "";
+					if (dictionary2.ContainsKey("cargoContent")) {
+						text3 = dictionary2["cargoContent"];
+					}
+					if (!string.IsNullOrEmpty(text3)) {
+						string[] array2 = text3.Split(new char[]
+						{
+							','
+						});
+						text3 = "";
+						for (int j = 0; j < array2.Length; j++) {
+							string id3 = array2[j];
+							string text4 = this.LoadFromShop(id3);
+							if (string.IsNullOrEmpty(text3)) {
+								text3 = text4;
+							} else {
+								text3 = text3 + "," + text4;
+							}
+						}
+						dictionary2["cargoContent"] = text3;
+						string value = this.ConvertDictionaryToVPropString(ref dictionary2);
+						this.saveManager.SetString(key, value);
+					}
+				}
+			}
+			string text9 = this.saveManager.GetString(id + ".carlist", "");
+			if (!string.IsNullOrEmpty(text9)) {
+				string[] array3 = text9.Split(new char[]
+				{
+					','
+				});
+				for (int k = 0; k < array3.Length; k++) {
+					string text5 = array3[k];
+					string key2 = string.Format("{0}.{1}", id, text5);
+					string string3 = this.saveManager.GetString(key2, "");
+					if (!string.IsNullOrEmpty(string3)) {
+						bool flag2 = false;
+						string[] array4 = string3.Split(new char[]
+						{
+							','
+						});
+						// Index 0 is the car itself. The first Body found ends the scan.
+						for (int l = 1; l < array4.Length && !flag2; l++) {
+							string text6 = array4[l];
+							if (!(text6 == "0")) {
+								string key3 = string.Format("{0}.{1}", id, text6);
+								string string4 = this.saveManager.GetString(key3, "");
+								if (string4.Length == 0) {
+									break;
+								}
+								Dictionary<string, string> dictionary3 = this.PropsFromString(string4);
+								if (dictionary3.ContainsKey("id") && dictionary3["id"] == "Body") {
+									flag2 = true;
+									string text7 = "";
+									if (dictionary3.ContainsKey("cargoContent")) {
+										text7 = dictionary3["cargoContent"];
+									}
+									if (!string.IsNullOrEmpty(text7)) {
+										string[] array5 = text7.Split(new char[]
+										{
+											','
+										});
+										text7 = "";
+										for (int m = 0; m < array5.Length; m++) {
+											string id4 = array5[m];
+											string text8 = this.LoadFromShop(id4);
+											if (string.IsNullOrEmpty(text7)) {
+												text7 = text8;
+											} else {
+												text7 = text7 + "," + text8;
+											}
+										}
+										dictionary3["cargoContent"] = text7;
+										string value2 = this.ConvertDictionaryToVPropString(ref dictionary3);
+										this.saveManager.SetString(key3, value2);
+									}
+								}
+							}
+						}
+					}
+				}
+			}
+		}
+		/// <summary>
+		/// Builds a part for an 8-character shop id and returns its serials as a comma list. Any
+		/// other id, or one starting with a digit, is returned unchanged.
+		/// </summary>
+		private string LoadFromShop(string productId) {
+			string text = "";
+			if (productId.Length != 8 || char.IsDigit(productId[0])) {
+				return productId;
+			}
+			ShopItem item = GM.Instance.Shop.GetItem(productId);
+			VComp vComp = null;
+			// Assumes the shop knows the id; GetItem's result is used without a null check.
+			string name = item.name;
+			if (item.blueprint) {
+				vComp = VFactory.Instance.LoadFromBlueprint(name);
+			} else {
+				string brand = item.brand.ToString();
+				string type = item.type.ToString();
+				vComp = VFactory.Instance.CreatePart(type, name, brand);
+			}
+			if (vComp != null) {
+				VComp[] parts = vComp.Parts;
+				for (int i = 0; i < parts.Length; i++) {
+					VComp vComp2 = parts[i];
+					if (vComp2 != null) {
+						if (text.Length == 0) {
+							text = vComp2.serial.ToString();
+						} else {
+							text = text + "," + vComp2.serial.ToString();
+						}
+					}
+				}
+				// The part is saved through the factory and its scene object destroyed; only the
+				// serials are kept.
+				VFactory.Instance.Save(vComp, true);
+				UnityEngine.Object.Destroy(vComp.gameObject);
+			}
+			return text;
+		}
+		/// <summary>
+		/// Rebuilds the old text format, one key=value per line. The line order follows the
+		/// dictionary's enumeration.
+		/// </summary>
+		private string ConvertDictionaryToVPropString(ref Dictionary<string, string> props) {
+			string text = "";
+			foreach (KeyValuePair<string, string> current in props) {
+				text = text + current.Key + "=" + current.Value + "\n";
+			}
+			return text;
+		}
+		/// <summary>
+		/// Version 4 layout. It adds lastMode.
+		/// </summary>
+		private void LoadVersion4(string id) {
+			Driver player = GM.Instance.Player;
+			if (player == null) {
+				return;
+			}
+			VFactory.Instance.Reset();
+			this.Name = this.saveManager.GetString(id + ".name", "");
+			Profile.driveCamera = this.saveManager.GetString(id + ".driveCamera", "");
+			Profile.gender = (Gender)this.saveManager.GetInt(id + ".gender", 0);
+			this.skill = (Driver.Skills)this.saveManager.GetInt(id + ".skill", 0);
+			this.skillpoints = this.saveManager.GetInt(id + ".skillpoints", 0);
+			this.racepoints = this.saveManager.GetInt(id + ".racepoints", 0);
+			this.mechanicpoints = this.saveManager.GetInt(id + ".mechanicpoints", 0);
+			this.dealerpoints = this.saveManager.GetInt(id + ".dealerpoints", 0);
+			Profile.gold = this.saveManager.GetInt(id + ".gold", 0);
+			Profile.silver = this.saveManager.GetInt(id + ".silver", 0);
+			Profile.bronze = this.saveManager.GetInt(id + ".bronze", 0);
+			Profile.time = (double)this.saveManager.GetFloat(id + ".time", 0f);
+			this.cameraIndex = this.saveManager.GetInt(id + ".cameraIndex", 0);
+			Profile.volume = this.saveManager.GetFloat(id + ".volume", 0f);
+			Profile.sfxVolume = this.saveManager.GetFloat(id + ".sfxvolume", 0f);
+			Profile.menuMusicVolume = this.saveManager.GetFloat(id + ".menumusicvolume", 0f);
+			Profile.raceMusicVolume = this.saveManager.GetFloat(id + ".racemusicvolume", 0f);
+			this.autoShifter = (this.saveManager.GetInt(id + ".shifter", 0) == 1);
+			this.showedRevision = this.saveManager.GetInt(id + ".showedRevision", 0);
+			Profile.VisualQualitySettings.fullscreenToggle = this.saveManager.GetInt(id + ".fullscreen", 1);
+			this.playerCargoSerial = this.saveManager.GetInt(id + ".playerCargoSerial", 0);
+			this.playerPetrolCanSerial = this.saveManager.GetInt(id + ".playerPetrolCanSerial", 0);
+			Profile.lastMode = this.saveManager.GetString(id + ".lastMode", "");
+			this.friends.Clear();
+			string @string = this.saveManager.GetString(id + ".friends", "");
+			if (!string.IsNullOrEmpty(@string)) {
+				this.friends = new List<string>(@string.Split(new char[]
+				{
+					','
+				}));
+			}
+			this.beatenUpRacers.Clear();
+			string string2 = this.saveManager.GetString(id + ".beatenUpRacers", "");
+			if (!string.IsNullOrEmpty(string2)) {
+				this.beatenUpRacers = new List<string>(string2.Split(new char[]
+				{
+					','
+				}));
+			}
+			this.prizeCars.Clear();
+			string string3 = this.saveManager.GetString(id + ".prizeCars", "");
+			if (!string.IsNullOrEmpty(string3)) {
+				this.prizeCars = new List<string>(string3.Split(new char[]
+				{
+					','
+				}));
+			}
+			this.places.Clear();
+			string string4 = this.saveManager.GetString(id + ".places", "");
+			if (!string.IsNullOrEmpty(string4)) {
+				this.places = new List<string>(string4.Split(new char[]
+				{
+					','
+				}));
+			}
+			player.RemoveCars();
+			PlayerController.KeymapSettings = this.saveManager.GetString(id + ".keymaps", "");
+			Profile.VisualQualitySettings.currentQualityLevel = this.saveManager.GetInt(id + ".currentQualityLevel", 0);
+			Profile.VisualQualitySettings.currentScreenWidth = this.saveManager.GetInt(id + ".currentResolutionWidth", 0);
+			Profile.VisualQualitySettings.currentScreenHeight = this.saveManager.GetInt(id + ".currentResolutionHeight", 0);
+			Profile.VisualQualitySettings.currentAntialiasLevel = this.saveManager.GetInt(id + ".currentAntialiasLevel", 0);
+			Profile.VisualQualitySettings.vSyncToggle = this.saveManager.GetInt(id + ".vSyncToggle", 0);
+			Profile.VisualQualitySettings.drawDistance = this.saveManager.GetFloat(id + ".drawDistance", 0f);
+			Profile.KeyboardDeadzone = this.saveManager.GetFloat(id + ".k_deadzone", 0f);
+			Profile.JoystickDeadzone = this.saveManager.GetFloat(id + ".j_deadzone", 0f);
+			Profile.JoystickAxisSensitivity = this.saveManager.GetFloat(id + ".j_sensitivity", 0f);
+			Profile.keyboardSensitivity = this.saveManager.GetFloat(id + ".steering_sensitivity", 0f);
+			Profile.keyboardGamma = this.saveManager.GetFloat(id + ".steering_gamma", 0f);
+			Profile.joystickSensitivity = this.saveManager.GetFloat(id + ".joystick_steering_sensitivity", Profile.keyboardSensitivity);
+			Profile.joystickGamma = this.saveManager.GetFloat(id + ".joystick_steering_gamma", Profile.keyboardSensitivity);
+			Profile.SteeringSensitivity = Profile.keyboardSensitivity;
+			Profile.SteeringGamma = Profile.keyboardGamma;
+			string string5 = this.saveManager.GetString(id + ".carlist", "");
+			if (string5 != null && string5.Length > 0) {
+				this.carList = new List<string>(string5.Split(new char[]
+				{
+					','
+				}));
+			}
+			this.ActiveCar = this.saveManager.GetString(id + ".activecar", "");
+			MissionControl.Instance.MissionName = this.saveManager.GetString(id + ".missionName", "");
+			Profile.UseHShift = (this.saveManager.GetInt(id + ".useHShift", 0) == 1);
+			Profile.DirectSteering = (this.saveManager.GetInt(id + ".directSteering", 0) == 1);
+			VFactory.Instance.FreeSerials = this.saveManager.GetString(id + ".freeSerials", "");
+			VFactory.Instance.SerialCounter = this.saveManager.GetInt(id + ".serialCounter", 0);
+			VFactory.Instance.Version = this.saveManager.GetInt(id + ".factoryVersion", 0);
+			this.garageCounter = this.saveManager.GetInt(id + ".garageCounter", 0);
+			string string6 = this.saveManager.GetString(id + ".results", "");
+			if (string6 != null && string6.Length > 0) {
+				this.raceList = string6.Split(new char[]
+				{
+					','
+				});
+			}
+			this.bestResults.Clear();
+		}
+		/// <summary>
+		/// Turns text key=value saves into VProp byte arrays: parts by serial, parking houses,
+		/// parking places, mission data and race results.
+		/// </summary>
+		private void UpdateVersion4(string profileId) {
+			string text;
+			if (this.saveManager.HasKey(profileId + ".serialCounter")) {
+				int @int = this.saveManager.GetInt(profileId + ".serialCounter", 0);
+				for (int i = 1; i <= @int; i++) {
+					text = string.Format("{0}.{1}", profileId, i.ToString());
+					// Keys already holding byte arrays are skipped, so running this again does not
+					// convert twice.
+					if (this.saveManager.HasKey(text) && this.saveManager.GetTypeOfKey(text) != BinaryTypes.ByteArray) {
+						string @string = this.saveManager.GetString(text, "");
+						Dictionary<string, string> dictionary = this.PropsFromString(@string);
+						if (dictionary.ContainsKey("id")) {
+							string compType = dictionary["id"];
+							byte[] array = null;
+							// Types not in the list keep their text value.
+							switch (compType) {
+							case "Frame":
+							case "AirFilter":
+							case "AntiRollBar":
+							case "Brake":
+							case "Bumper":
+							case "Clutch":
+							case "DifferentialBox":
+							case "DriveShaft":
+							case "Exhaust":
+							case "Fan":
+							case "GearBox":
+							case "Generator":
+							case "Hub":
+							case "Mirror":
+							case "Motor":
+							case "Numberplate":
+							case "OilFilter":
+							case "Radiator":
+							case "Starter":
+							case "Steering":
+							case "Suspension":
+							case "Thermostat":
+							case "WaterPump":
+							case "Wing":
+							case "HeadLight":
+							case "TailLight":
+							case "Horn":
+							case "DriveBelt":
+							case "Sparks":
+							case "SwayBar":
+							case "Dashboard":
+							case "RpmGauge":
+							case "Speedometer":
+							case "WaterTempGauge":
+							case "OilTempGauge":
+							case "FuelLevelGauge":
+							case "BatteryChargeGauge":
+							case "BatteryLevelGauge":
+							case "Supercharger":
+							case "HalfAxle":
+								array = this.ConvertSimpleVComp(ref dictionary);
+								break;
+							case "Battery":
+								array = this.ConvertSimpleVCompWithOneFloat(ref dictionary, "chargeLevel");
+								break;
+							case "Body":
+								array = this.ConvertBody(ref dictionary);
+								break;
+							case "Carburetor":
+								array = this.ConvertSimpleVCompWithOneFloat(ref dictionary, "sensitivity");
+								break;
+							case "Ignition":
+								array = this.ConvertSimpleVCompWithOneFloat(ref dictionary, "timing");
+								break;
+							case "Oil":
+								array = this.ConvertSimpleVCompWithOneFloat(ref dictionary, "amount");
+								break;
+							case "Tire":
+								array = this.ConvertSimpleVCompWithOneFloat(ref dictionary, "pressure");
+								break;
+							case "Water":
+								array = this.ConvertSimpleVCompWithOneFloat(ref dictionary, "amount");
+								break;
+							case "Rim":
+								array = this.ConvertRim(ref dictionary);
+								break;
+							case "Window":
+								array = this.ConvertWindow(ref dictionary);
+								break;
+							case "Fusebox":
+								array = this.ConvertFusebox(ref dictionary);
+								break;
+							case "Fuel":
+								array = this.ConvertFuel(ref dictionary);
+								break;
+							case "Cover":
+								array = this.ConvertCover(ref dictionary);
+								break;
+							case "Stats":
+								array = this.ConvertStats(ref dictionary);
+								break;
+							case "Cargo":
+								array = this.ConvertCargo(ref dictionary);
+								break;
+							}
+							if (array != null) {
+								this.saveManager.SetByteArray(text, array);
+							}
+						}
+					}
+				}
+			}
+			string[] array2 = new string[]
+			{
+				"garage",
+				"medium_a",
+				"large_a",
+				"small_a",
+				"medium_b",
+				"small_b",
+				"large_b",
+				"motel"
+			};
+			// Number of parking places for each house, matched by position in the array above. For
+			// example, "garage" has places garage_0 to garage_10.
+			int[] array3 = new int[]
+			{
+				11,
+				4,
+				6,
+				2,
+				4,
+				2,
+				6,
+				1
+			};
+			for (int j = 0; j < array2.Length; j++) {
+				string text2 = array2[j];
+				text = string.Format("{0}.parking.{1}", profileId, text2);
+				if (this.saveManager.HasKey(text)) {
+					string string2 = this.saveManager.GetString(text, "");
+					Dictionary<string, string> dictionary2 = this.PropsFromString(string2);
+					VProp vProp = new VProp();
+					this.ConvertString(ref vProp, ref dictionary2, "id");
+					this.ConvertFloat(ref vProp, ref dictionary2, "price");
+					this.ConvertBool(ref vProp, ref dictionary2, "available");
+					this.ConvertFloat(ref vProp, ref dictionary2, "petrolInCan");
+					this.ConvertFloat(ref vProp, ref dictionary2, "canVolume");
+					this.ConvertString(ref vProp, ref dictionary2, "storage");
+					byte[] array4 = vProp.Serialize();
+					if (array4 != null) {
+						this.saveManager.SetByteArray(text, array4);
+					}
+				}
+				for (int k = 0; k < array3[j]; k++) {
+					text = string.Format("{0}.place.{1}_{2}", profileId, text2, k);
+					if (this.saveManager.HasKey(text)) {
+						string string3 = this.saveManager.GetString(text, "");
+						Dictionary<string, string> dictionary3 = this.PropsFromString(string3);
+						VProp vProp2 = new VProp();
+						this.ConvertString(ref vProp2, ref dictionary3, "id");
+						if (dictionary3.ContainsKey("placeType")) {
+							// Place type was stored as a number, possibly with decimals, and is
+							// rewritten as the enum name.
+							PlaceType placeType = (PlaceType)((int)Convert.ToSingle(dictionary3["placeType"]));
+							vProp2.SetString("placeType", placeType.ToString());
+						}
+						this.ConvertBool(ref vProp2, ref dictionary3, "available");
+						this.ConvertString(ref vProp2, ref dictionary3, "car");
+						this.ConvertString(ref vProp2, ref dictionary3, "lastCar");
+						byte[] array5 = vProp2.Serialize();
+						if (array5 != null) {
+							this.saveManager.SetByteArray(text, array5);
+						}
+					}
+				}
+			}
+			// Parking must be reloaded from the converted byte arrays before later steps read it.
+			ParkingManager.Instance.Load(profileId);
+			text = profileId + ".missionData";
+			if (this.saveManager.HasKey(text)) {
+				string string4 = this.saveManager.GetString(text, "");
+				Dictionary<string, string> dictionary4 = this.PropsFromString(string4);
+				VProp vProp3 = new VProp();
+				this.ConvertString(ref vProp3, ref dictionary4, "name");
+				this.ConvertFloat(ref vProp3, ref dictionary4, "startTime");
+				this.ConvertFloat(ref vProp3, ref dictionary4, "endTime");
+				this.ConvertString(ref vProp3, ref dictionary4, "lastDialogId");
+				this.ConvertString(ref vProp3, ref dictionary4, "lastUIButton");
+				this.ConvertString(ref vProp3, ref dictionary4, "lastUIButtonAction");
+				this.ConvertInt(ref vProp3, ref dictionary4, "stateId");
+				byte[] array6 = vProp3.Serialize();
+				if (array6 != null) {
+					this.saveManager.SetByteArray(text, array6);
+				}
+			}
+			// raceList comes from the loader that ran before this step.
+			if (this.raceList != null) {
+				string[] array7 = this.raceList;
+				for (int i = 0; i < array7.Length; i++) {
+					string text3 = array7[i];
+					text = profileId + "." + text3;
+					string string5 = this.saveManager.GetString(text, "");
+					if (string5.Length > 0) {
+						this.ConvertRaceResults(string5, text);
+					}
+				}
+			}
+		}
+		/// <summary>
+		/// The per-type converters keep only the keys listed. Any other key in the old text is
+		/// dropped.
+		/// </summary>
+		private byte[] ConvertSimpleVComp(ref Dictionary<string, string> props) {
+			VProp vProp = new VProp();
+			this.ConvertCommonProps(ref props, ref vProp);
+			return vProp.Serialize();
+		}
+		private byte[] ConvertSimpleVCompWithOneFloat(ref Dictionary<string, string> props, string param) {
+			VProp vProp = new VProp();
+			this.ConvertCommonProps(ref props, ref vProp);
+			this.ConvertFloat(ref vProp, ref props, param);
+			return vProp.Serialize();
+		}
+		private byte[] ConvertBody(ref Dictionary<string, string> props) {
+			VProp vProp = new VProp();
+			this.ConvertCommonProps(ref props, ref vProp);
+			this.ConvertColor(ref vProp, ref props, "Paintcolor");
+			this.ConvertColor(ref vProp, ref props, "Stripecolor");
+			this.ConvertColor(ref vProp, ref props, "Dirtcolor");
+			if (props.ContainsKey("Stripetype")) {
+				// Old saves held integers as float text, such as "3.0", so the value goes through
+				// float before truncating.
+				int value = (int)Convert.ToSingle(props["Stripetype"]);
+				vProp.SetInt("Stripetype", value);
+			}
+			if (props.ContainsKey("Randomseed")) {
+				int value2 = (int)Convert.ToSingle(props["Randomseed"]);
+				vProp.SetInt("Randomseed", value2);
+			}
+			this.ConvertFloat(ref vProp, ref props, "ChromeMetallic");
+			this.ConvertFloat(ref vProp, ref props, "ChromeRoughness");
+			this.ConvertFloat(ref vProp, ref props, "Wear");
+			this.ConvertFloat(ref vProp, ref props, "Dirt");
+			this.ConvertFloat(ref vProp, ref props, "Rust");
+			this.ConvertString(ref vProp, ref props, "cargoContent");
+			this.ConvertFloat(ref vProp, ref props, "cargoMass");
+			this.ConvertFloat(ref vProp, ref props, "cargoSpaceUsed");
+			return vProp.Serialize();
+		}
+		private byte[] ConvertRim(ref Dictionary<string, string> props) {
+			VProp vProp = new VProp();
+			this.ConvertCommonProps(ref props, ref vProp);
+			this.ConvertColor(ref vProp, ref props, "Rimcolor");
+			this.ConvertFloat(ref vProp, ref props, "Metallic");
+			this.ConvertFloat(ref vProp, ref props, "Roughness");
+			this.ConvertColor(ref vProp, ref props, "Dirtcolor");
+			this.ConvertFloat(ref vProp, ref props, "Dirt");
+			this.ConvertFloat(ref vProp, ref props, "Rust");
+			return vProp.Serialize();
+		}
+		private byte[] ConvertWindow(ref Dictionary<string, string> props) {
+			VProp vProp = new VProp();
+			this.ConvertCommonProps(ref props, ref vProp);
+			this.ConvertColor(ref vProp, ref props, "Windowcolor");
+			this.ConvertFloat(ref vProp, ref props, "Metallic");
+			this.ConvertFloat(ref vProp, ref props, "Damage");
+			return vProp.Serialize();
+		}
+		private byte[] ConvertFusebox(ref Dictionary<string, string> props) {
+			VProp vProp = new VProp();
+			this.ConvertCommonProps(ref props, ref vProp);
+			this.ConvertBool(ref vProp, ref props, "headLightFuse");
+			this.ConvertBool(ref vProp, ref props, "tailLightFuse");
+			this.ConvertBool(ref vProp, ref props, "brakeLightFuse");
+			this.ConvertBool(ref vProp, ref props, "reverseLightFuse");
+			this.ConvertBool(ref vProp, ref props, "hornFuse");
+			this.ConvertBool(ref vProp, ref props, "fanFuse");
+			this.ConvertBool(ref vProp, ref props, "dashFuse");
+			return vProp.Serialize();
+		}
+		private byte[] ConvertFuel(ref Dictionary<string, string> props) {
+			VProp vProp = new VProp();
+			this.ConvertCommonProps(ref props, ref vProp);
+			this.ConvertFloat(ref vProp, ref props, "amount");
+			this.ConvertFloat(ref vProp, ref props, "maxAmount");
+			return vProp.Serialize();
+		}
+		private byte[] ConvertCover(ref Dictionary<string, string> props) {
+			VProp vProp = new VProp();
+			this.ConvertCommonProps(ref props, ref vProp);
+			this.ConvertColor(ref vProp, ref props, "Paintcolor");
+			this.ConvertColor(ref vProp, ref props, "Dirtcolor");
+			this.ConvertFloat(ref vProp, ref props, "Dirt");
+			this.ConvertFloat(ref vProp, ref props, "Wear");
+			return vProp.Serialize();
+		}
+		private byte[] ConvertStats(ref Dictionary<string, string> props) {
+			VProp vProp = new VProp();
+			this.ConvertCommonProps(ref props, ref vProp);
+			if (props.ContainsKey("modelYear")) {
+				int value = (int)Convert.ToSingle(props["modelYear"]);
+				vProp.SetInt("modelYear", value);
+			}
+			this.ConvertString(ref vProp, ref props, "numberPlate");
+			this.ConvertFloat(ref vProp, ref props, "mileage");
+			this.ConvertFloat(ref vProp, ref props, "topSpeed");
+			this.ConvertFloat(ref vProp, ref props, "priceFactor");
+			this.ConvertFloat(ref vProp, ref props, "racePoints");
+			this.ConvertFloat(ref vProp, ref props, "dirt");
+			this.ConvertFloat(ref vProp, ref props, "wear");
+			return vProp.Serialize();
+		}
+		private byte[] ConvertCargo(ref Dictionary<string, string> props) {
+			VProp vProp = new VProp();
+			this.ConvertCommonProps(ref props, ref vProp);
+			this.ConvertString(ref vProp, ref props, "cargoContent");
+			this.ConvertFloat(ref vProp, ref props, "cargoMass");
+			this.ConvertFloat(ref vProp, ref props, "cargoSpaceUsed");
+			return vProp.Serialize();
+		}
+		private void ConvertBool(ref VProp vProp, ref Dictionary<string, string> props, string param) {
+			if (props.ContainsKey(param)) {
+				// Only "1" counts as true.
+				bool value = props[param] == "1";
+				vProp.SetBool(param, value);
+			}
+		}
+		private void ConvertFloat(ref VProp vProp, ref Dictionary<string, string> props, string param) {
+			if (props.ContainsKey(param)) {
+				// Convert.ToSingle uses the current culture, so text written with a different
+				// decimal mark may parse wrongly or throw.
+				vProp.SetFloat(param, Convert.ToSingle(props[param]));
+			}
+		}
+		private void ConvertString(ref VProp vProp, ref Dictionary<string, string> props, string param) {
+			if (props.ContainsKey(param)) {
+				vProp.SetString(param, props[param]);
+			}
+		}
+		private void ConvertInt(ref VProp vProp, ref Dictionary<string, string> props, string param) {
+			if (props.ContainsKey(param)) {
+				vProp.SetInt(param, Convert.ToInt32(props[param]));
+			}
+		}
+		private void ConvertColor(ref VProp vProp, ref Dictionary<string, string> props, string param) {
+			if (props.ContainsKey(param)) {
+				Color colorFromString = VProp.GetColorFromString(props[param]);
+				vProp.SetColor(param, colorFromString);
+			}
+		}
+		private void ConvertCommonProps(ref Dictionary<string, string> props, ref VProp vProp) {
+			this.ConvertString(ref vProp, ref props, "name");
+			this.ConvertString(ref vProp, ref props, "id");
+			this.ConvertString(ref vProp, ref props, "brand");
+			this.ConvertInt(ref vProp, ref props, "serial");
+			this.ConvertInt(ref vProp, ref props, "parentSerial");
+			this.ConvertString(ref vProp, ref props, "mountPoint");
+			this.ConvertString(ref vProp, ref props, "mountRoot");
+			this.ConvertFloat(ref vProp, ref props, "modifier");
+			if (props.ContainsKey("damages")) {
+				string value = props["damages"];
+				vProp.SetString("damages", value);
+			}
+		}
+		/// <summary>
+		/// Parses "key=value" lines and trims both sides. Empty lines and lines starting with "//"
+		/// or ";" are skipped. A value containing "=" is cut at its second "=". For a duplicate
+		/// key, the last value wins.
+		/// </summary>
+		private Dictionary<string, string> PropsFromString(string props) {
+			Dictionary<string, string> dictionary = new Dictionary<string, string>();
+			string[] array = props.Split(new char[]
+			{
+				'\n'
+			});
+			for (int i = 0; i < array.Length; i++) {
+				string text = array[i];
+				if (text.Length != 0 && !text.StartsWith("//") && !text.StartsWith(";")) {
+					string[] array2 = text.Split(new char[]
+					{
+						'='
+					});
+					string text2 = "";
+					string value = "";
+					if (array2.Length != 0) {
+						if (array2.Length > 1) {
+							text2 = array2[0].Trim();
+							value = array2[1].Trim();
+						}
+						if (dictionary.ContainsKey(text2)) {
+							dictionary[text2] = value;
+						} else if (text2.Length > 0) {
+							dictionary.Add(text2, value);
+						}
+					}
+				}
+			}
+			return dictionary;
+		}
+		/// <summary>
+		/// Old race results are comma lists of 12 fields. 11-field lists go to the older parser;
+		/// any other length is skipped.
+		/// </summary>
+		public void ConvertRaceResults(string data, string key) {
+			string[] array = data.Split(new char[]
+			{
+				','
+			});
+			if (array.Length == 12) {
+				RaceResult raceResult = new RaceResult();
+				int num = 0;
+				raceResult.trackID = array[num++];
+				raceResult.driver = array[num++];
+				raceResult.race = array[num++];
+				raceResult.mode = array[num++].ToEnum<Race.Mode>();
+				raceResult.date = Convert.ToSingle(array[num++]);
+				raceResult.time = Convert.ToSingle(array[num++]);
+				raceResult.position = Convert.ToInt32(array[num++]);
+				raceResult.money = Convert.ToSingle(array[num++]);
+				raceResult.carName = array[num++];
+				raceResult.otherCar = array[num++];
+				raceResult.otherDriver = array[num++];
+				raceResult.numberOfLaps = Convert.ToInt32(array[num++]);
+				// Add throws if the key is already present.
+				this.bestResults.Add(raceResult.Key, raceResult);
+				this.saveManager.SetByteArray(key, raceResult.GetProp().Serialize());
+				return;
+			}
+			if (array.Length == 11) {
+				this.ConvertOldRaceResults(array, key);
+			}
+		}
+		/// <summary>
+		/// The 11-field layout has no race name field. The name is derived from the mode, and the
+		/// same field is then parsed as the mode.
+		/// </summary>
+		public void ConvertOldRaceResults(string[] list, string key) {
+			RaceResult raceResult = new RaceResult();
+			int num = 0;
+			raceResult.trackID = list[num++];
+			raceResult.driver = list[num++];
+			raceResult.race = "";
+			if (list[num] == "TIME") {
+				raceResult.race = "TimeLap";
+			} else if (list[num] == "RACE") {
+				raceResult.race = "RaceLap";
+			} else if (list[num] == "CHALLENGE") {
+				raceResult.race = "Challenge";
+			}
+			raceResult.mode = list[num++].ToEnum<Race.Mode>();
+			raceResult.date = Convert.ToSingle(list[num++]);
+			raceResult.time = Convert.ToSingle(list[num++]);
+			raceResult.position = Convert.ToInt32(list[num++]);
+			raceResult.money = Convert.ToSingle(list[num++]);
+			raceResult.carName = list[num++];
+			raceResult.otherCar = list[num++];
+			raceResult.otherDriver = list[num++];
+			raceResult.numberOfLaps = Convert.ToInt32(list[num++]);
+			this.bestResults.Add(raceResult.Key, raceResult);
+			this.saveManager.SetByteArray(key, raceResult.GetProp().Serialize());
+		}
+		/// <summary>
+		/// Version 5 layout. Mission data and results are byte arrays from here on.
+		/// </summary>
+		private void LoadVersion5(string id) {
+			Driver player = GM.Instance.Player;
+			if (player == null) {
+				return;
+			}
+			VFactory.Instance.Reset();
+			this.Name = this.saveManager.GetString(id + ".name", "");
+			Profile.driveCamera = this.saveManager.GetString(id + ".driveCamera", "");
+			Profile.gender = (Gender)this.saveManager.GetInt(id + ".gender", 0);
+			this.skill = (Driver.Skills)this.saveManager.GetInt(id + ".skill", 0);
+			this.skillpoints = this.saveManager.GetInt(id + ".skillpoints", 0);
+			this.racepoints = this.saveManager.GetInt(id + ".racepoints", 0);
+			this.mechanicpoints = this.saveManager.GetInt(id + ".mechanicpoints", 0);
+			this.dealerpoints = this.saveManager.GetInt(id + ".dealerpoints", 0);
+			Profile.gold = this.saveManager.GetInt(id + ".gold", 0);
+			Profile.silver = this.saveManager.GetInt(id + ".silver", 0);
+			Profile.bronze = this.saveManager.GetInt(id + ".bronze", 0);
+			Profile.time = (double)this.saveManager.GetFloat(id + ".time", 0f);
+			this.cameraIndex = this.saveManager.GetInt(id + ".cameraIndex", 0);
+			Profile.volume = this.saveManager.GetFloat(id + ".volume", 0f);
+			Profile.sfxVolume = this.saveManager.GetFloat(id + ".sfxvolume", 0f);
+			Profile.menuMusicVolume = this.saveManager.GetFloat(id + ".menumusicvolume", 0f);
+			Profile.raceMusicVolume = this.saveManager.GetFloat(id + ".racemusicvolume", 0f);
+			this.autoShifter = (this.saveManager.GetInt(id + ".shifter", 0) == 1);
+			this.showedRevision = this.saveManager.GetInt(id + ".showedRevision", 0);
+			Profile.VisualQualitySettings.fullscreenToggle = this.saveManager.GetInt(id + ".fullscreen", 1);
+			this.playerCargoSerial = this.saveManager.GetInt(id + ".playerCargoSerial", 0);
+			this.playerPetrolCanSerial = this.saveManager.GetInt(id + ".playerPetrolCanSerial", 0);
+			Profile.lastMode = this.saveManager.GetString(id + ".lastMode", "");
+			this.friends.Clear();
+			string @string = this.saveManager.GetString(id + ".friends", "");
+			if (!string.IsNullOrEmpty(@string)) {
+				this.friends = new List<string>(@string.Split(new char[]
+				{
+					','
+				}));
+			}
+			this.beatenUpRacers.Clear();
+			string string2 = this.saveManager.GetString(id + ".beatenUpRacers", "");
+			if (!string.IsNullOrEmpty(string2)) {
+				this.beatenUpRacers = new List<string>(string2.Split(new char[]
+				{
+					','
+				}));
+			}
+			this.prizeCars.Clear();
+			string string3 = this.saveManager.GetString(id + ".prizeCars", "");
+			if (!string.IsNullOrEmpty(string3)) {
+				this.prizeCars = new List<string>(string3.Split(new char[]
+				{
+					','
+				}));
+			}
+			this.places.Clear();
+			string string4 = this.saveManager.GetString(id + ".places", "");
+			if (!string.IsNullOrEmpty(string4)) {
+				this.places = new List<string>(string4.Split(new char[]
+				{
+					','
+				}));
+			}
+			player.RemoveCars();
+			PlayerController.KeymapSettings = this.saveManager.GetString(id + ".keymaps", "");
+			Profile.VisualQualitySettings.currentQualityLevel = this.saveManager.GetInt(id + ".currentQualityLevel", 0);
+			Profile.VisualQualitySettings.currentScreenWidth = this.saveManager.GetInt(id + ".currentResolutionWidth", 0);
+			Profile.VisualQualitySettings.currentScreenHeight = this.saveManager.GetInt(id + ".currentResolutionHeight", 0);
+			Profile.VisualQualitySettings.currentAntialiasLevel = this.saveManager.GetInt(id + ".currentAntialiasLevel", 0);
+			Profile.VisualQualitySettings.vSyncToggle = this.saveManager.GetInt(id + ".vSyncToggle", 0);
+			Profile.VisualQualitySettings.drawDistance = this.saveManager.GetFloat(id + ".drawDistance", 0f);
+			Profile.KeyboardDeadzone = this.saveManager.GetFloat(id + ".k_deadzone", 0f);
+			Profile.JoystickDeadzone = this.saveManager.GetFloat(id + ".j_deadzone", 0f);
+			Profile.JoystickAxisSensitivity = this.saveManager.GetFloat(id + ".j_sensitivity", 0f);
+			Profile.keyboardSensitivity = this.saveManager.GetFloat(id + ".steering_sensitivity", 0f);
+			Profile.keyboardGamma = this.saveManager.GetFloat(id + ".steering_gamma", 0f);
+			Profile.joystickSensitivity = this.saveManager.GetFloat(id + ".joystick_steering_sensitivity", Profile.keyboardSensitivity);
+			Profile.joystickGamma = this.saveManager.GetFloat(id + ".joystick_steering_gamma", Profile.keyboardSensitivity);
+			Profile.SteeringSensitivity = Profile.keyboardSensitivity;
+			Profile.SteeringGamma = Profile.keyboardGamma;
+			string string5 = this.saveManager.GetString(id + ".carlist", "");
+			if (string5 != null && string5.Length > 0) {
+				this.carList = new List<string>(string5.Split(new char[]
+				{
+					','
+				}));
+			}
+			this.ActiveCar = this.saveManager.GetString(id + ".activecar", "");
+			MissionControl.Instance.MissionName = this.saveManager.GetString(id + ".missionName", "");
+			MissionControl.Instance.MissionData = this.saveManager.GetByteArray(id + ".missionData", null);
+			Profile.UseHShift = (this.saveManager.GetInt(id + ".useHShift", 0) == 1);
+			Profile.DirectSteering = (this.saveManager.GetInt(id + ".directSteering", 0) == 1);
+			VFactory.Instance.FreeSerials = this.saveManager.GetString(id + ".freeSerials", "");
+			VFactory.Instance.SerialCounter = this.saveManager.GetInt(id + ".serialCounter", 0);
+			VFactory.Instance.Version = this.saveManager.GetInt(id + ".factoryVersion", 0);
+			this.garageCounter = this.saveManager.GetInt(id + ".garageCounter", 0);
+			ParkingManager.Instance.Load(id);
+			string string6 = this.saveManager.GetString(id + ".results", "");
+			if (string6 != null && string6.Length > 0) {
+				this.raceList = string6.Split(new char[]
+				{
+					','
+				});
+			}
+			this.bestResults.Clear();
+			if (this.raceList != null) {
+				string[] array = this.raceList;
+				for (int i = 0; i < array.Length; i++) {
+					string text = array[i];
+					byte[] byteArray = this.saveManager.GetByteArray(id + "." + text, null);
+					if (byteArray.Length != 0) {
+						VProp item = new VProp();
+						item.Deserialize(byteArray);
+						RaceResult raceResult = new RaceResult();
+						raceResult.SetProp(item);
+						this.bestResults.Add(raceResult.Key, raceResult);
+					}
+				}
+			}
+		}
+		/// <summary>
+		/// Gives a car a SteeringWheel in its steering's brand when it has a body and steering but
+		/// no wheel.
+		/// </summary>
+		private void UpdateVersion5(string id) {
+			string text = this.saveManager.GetString(id + ".carlist", "");
+			if (string.IsNullOrEmpty(text)) {
+				return;
+			}
+			string[] array = text.Split(new char[]
+			{
+				','
+			});
+			for (int i = 0; i < array.Length; i++) {
+				string text2 = array[i];
+				string text3 = string.Format("{0}.{1}", id, text2);
+				string text4 = this.saveManager.GetString(text3, "");
+				if (!string.IsNullOrEmpty(text4)) {
+					string[] array2 = text4.Split(new char[]
+					{
+						','
+					});
+					if (array2.Length != 0) {
+						int num = 0;
+						string text5 = "";
+						bool flag = false;
+						string[] array3 = array2;
+						for (int j = 0; j < array3.Length; j++) {
+							string text6 = array3[j];
+							if (!(text6 == array2[0])) {
+								string key = string.Format("{0}.{1}", id, text6);
+								byte[] byteArray = this.saveManager.GetByteArray(key, null);
+								if (byteArray == null || byteArray.Length == 0) {
+									break;
+								}
+								VProp vProp = new VProp();
+								vProp.Deserialize(byteArray);
+								if (vProp.GetString("id", "") == "Steering") {
+									text5 = vProp.GetString("brand", "");
+								} else if (vProp.GetString("id", "") == "Body") {
+									num = int.Parse(text6);
+								} else if (vProp.GetString("id", "") == "SteeringWheel") {
+									flag = true;
+								}
+							}
+						}
+						if (!flag && text5.Length != 0 && num != 0) {
+							SteeringWheel steeringWheel = (SteeringWheel)((object)VFactory.Instance.CreatePart("SteeringWheel", "SteeringWheel", text5));
+							if (steeringWheel != null) {
+								steeringWheel.parentSerial = num;
+								VProp prop = steeringWheel.GetProp();
+								this.saveManager.SetByteArray(string.Format("{0}.{1}", id, steeringWheel.serial.ToString()), prop.Serialize());
+								text4 = string.Format("{0},{1}", text4, steeringWheel.serial.ToString());
+								this.saveManager.SetString(text3, text4);
+								UnityEngine.Object.Destroy(steeringWheel.gameObject);
+							}
+						}
+					}
+				}
+			}
+		}
+		private void LoadVersion6(string id) {
+			Driver player = GM.Instance.Player;
+			if (player == null) {
+				return;
+			}
+			VFactory.Instance.Reset();
+			this.Name = this.saveManager.GetString(id + ".name", "");
+			Profile.driveCamera = this.saveManager.GetString(id + ".driveCamera", "");
+			Profile.gender = (Gender)this.saveManager.GetInt(id + ".gender", 0);
+			this.skill = (Driver.Skills)this.saveManager.GetInt(id + ".skill", 0);
+			this.skillpoints = this.saveManager.GetInt(id + ".skillpoints", 0);
+			this.racepoints = this.saveManager.GetInt(id + ".racepoints", 0);
+			this.mechanicpoints = this.saveManager.GetInt(id + ".mechanicpoints", 0);
+			this.dealerpoints = this.saveManager.GetInt(id + ".dealerpoints", 0);
+			Profile.gold = this.saveManager.GetInt(id + ".gold", 0);
+			Profile.silver = this.saveManager.GetInt(id + ".silver", 0);
+			Profile.bronze = this.saveManager.GetInt(id + ".bronze", 0);
+			Profile.time = (double)this.saveManager.GetFloat(id + ".time", 0f);
+			this.cameraIndex = this.saveManager.GetInt(id + ".cameraIndex", 0);
+			Profile.volume = this.saveManager.GetFloat(id + ".volume", 0f);
+			Profile.sfxVolume = this.saveManager.GetFloat(id + ".sfxvolume", 0f);
+			Profile.menuMusicVolume = this.saveManager.GetFloat(id + ".menumusicvolume", 0f);
+			Profile.raceMusicVolume = this.saveManager.GetFloat(id + ".racemusicvolume", 0f);
+			this.autoShifter = (this.saveManager.GetInt(id + ".shifter", 0) == 1);
+			this.showedRevision = this.saveManager.GetInt(id + ".showedRevision", 0);
+			Profile.VisualQualitySettings.fullscreenToggle = this.saveManager.GetInt(id + ".fullscreen", 1);
+			this.playerCargoSerial = this.saveManager.GetInt(id + ".playerCargoSerial", 0);
+			this.playerPetrolCanSerial = this.saveManager.GetInt(id + ".playerPetrolCanSerial", 0);
+			Profile.lastMode = this.saveManager.GetString(id + ".lastMode", "");
+			this.friends.Clear();
+			string @string = this.saveManager.GetString(id + ".friends", "");
+			if (!string.IsNullOrEmpty(@string)) {
+				this.friends = new List<string>(@string.Split(new char[]
+				{
+					','
+				}));
+			}
+			this.beatenUpRacers.Clear();
+			string string2 = this.saveManager.GetString(id + ".beatenUpRacers", "");
+			if (!string.IsNullOrEmpty(string2)) {
+				this.beatenUpRacers = new List<string>(string2.Split(new char[]
+				{
+					','
+				}));
+			}
+			this.prizeCars.Clear();
+			string string3 = this.saveManager.GetString(id + ".prizeCars", "");
+			if (!string.IsNullOrEmpty(string3)) {
+				this.prizeCars = new List<string>(string3.Split(new char[]
+				{
+					','
+				}));
+			}
+			this.places.Clear();
+			string string4 = this.saveManager.GetString(id + ".places", "");
+			if (!string.IsNullOrEmpty(string4)) {
+				this.places = new List<string>(string4.Split(new char[]
+				{
+					','
+				}));
+			}
+			player.RemoveCars();
+			PlayerController.KeymapSettings = this.saveManager.GetString(id + ".keymaps", "");
+			Profile.VisualQualitySettings.currentQualityLevel = this.saveManager.GetInt(id + ".currentQualityLevel", 0);
+			Profile.VisualQualitySettings.currentScreenWidth = this.saveManager.GetInt(id + ".currentResolutionWidth", 0);
+			Profile.VisualQualitySettings.currentScreenHeight = this.saveManager.GetInt(id + ".currentResolutionHeight", 0);
+			Profile.VisualQualitySettings.currentAntialiasLevel = this.saveManager.GetInt(id + ".currentAntialiasLevel", 0);
+			Profile.VisualQualitySettings.vSyncToggle = this.saveManager.GetInt(id + ".vSyncToggle", 0);
+			Profile.VisualQualitySettings.drawDistance = this.saveManager.GetFloat(id + ".drawDistance", 0f);
+			Profile.KeyboardDeadzone = this.saveManager.GetFloat(id + ".k_deadzone", 0f);
+			Profile.JoystickDeadzone = this.saveManager.GetFloat(id + ".j_deadzone", 0f);
+			Profile.JoystickAxisSensitivity = this.saveManager.GetFloat(id + ".j_sensitivity", 0f);
+			Profile.keyboardSensitivity = this.saveManager.GetFloat(id + ".steering_sensitivity", 0f);
+			Profile.keyboardGamma = this.saveManager.GetFloat(id + ".steering_gamma", 0f);
+			Profile.joystickSensitivity = this.saveManager.GetFloat(id + ".joystick_steering_sensitivity", Profile.keyboardSensitivity);
+			Profile.joystickGamma = this.saveManager.GetFloat(id + ".joystick_steering_gamma", Profile.keyboardSensitivity);
+			Profile.SteeringSensitivity = Profile.keyboardSensitivity;
+			Profile.SteeringGamma = Profile.keyboardGamma;
+			string string5 = this.saveManager.GetString(id + ".carlist", "");
+			if (string5 != null && string5.Length > 0) {
+				this.carList = new List<string>(string5.Split(new char[]
+				{
+					','
+				}));
+			}
+			this.ActiveCar = this.saveManager.GetString(id + ".activecar", "");
+			MissionControl.Instance.MissionName = this.saveManager.GetString(id + ".missionName", "");
+			MissionControl.Instance.MissionData = this.saveManager.GetByteArray(id + ".missionData", null);
+			Profile.UseHShift = (this.saveManager.GetInt(id + ".useHShift", 0) == 1);
+			Profile.DirectSteering = (this.saveManager.GetInt(id + ".directSteering", 0) == 1);
+			VFactory.Instance.FreeSerials = this.saveManager.GetString(id + ".freeSerials", "");
+			VFactory.Instance.SerialCounter = this.saveManager.GetInt(id + ".serialCounter", 0);
+			VFactory.Instance.Version = this.saveManager.GetInt(id + ".factoryVersion", 0);
+			this.garageCounter = this.saveManager.GetInt(id + ".garageCounter", 0);
+			ParkingManager.Instance.Load(id);
+			string string6 = this.saveManager.GetString(id + ".results", "");
+			if (string6 != null && string6.Length > 0) {
+				this.raceList = string6.Split(new char[]
+				{
+					','
+				});
+			}
+			this.bestResults.Clear();
+			if (this.raceList != null) {
+				string[] array = this.raceList;
+				for (int i = 0; i < array.Length; i++) {
+					string text = array[i];
+					byte[] byteArray = this.saveManager.GetByteArray(id + "." + text, null);
+					if (byteArray.Length != 0) {
+						VProp item = new VProp();
+						item.Deserialize(byteArray);
+						RaceResult raceResult = new RaceResult();
+						raceResult.SetProp(item);
+						this.bestResults.Add(raceResult.Key, raceResult);
+					}
+				}
+			}
+		}
+		/// <summary>
+		/// Swaps each old single Exhaust for a manifold on the motor plus a midpipe and muffler on
+		/// the body, chosen by engine and body brand. Exhausts in cargo and garage storage become
+		/// plain mufflers.
+		/// </summary>
+		private void UpdateVersion6(string id) {
+			string text = this.saveManager.GetString(id + ".carlist", "");
+			if (string.IsNullOrEmpty(text)) {
+				return;
+			}
+			List<string> list = new List<string>();
+			List<string> list2 = new List<string>();
+			string[] array = text.Split(new char[]
+			{
+				','
+			});
+			for (int i = 0; i < array.Length; i++) {
+				string text2 = array[i];
+				List<string> list3 = new List<string>();
+				List<string> list4 = new List<string>();
+				string text3 = string.Format("{0}.{1}", id, text2);
+				string text4 = this.saveManager.GetString(text3, "");
+				if (!string.IsNullOrEmpty(text4)) {
+					string[] array2 = text4.Split(new char[]
+					{
+						','
+					});
+					if (array2.Length != 0) {
+						bool flag = false;
+						int num = 0;
+						string text5 = "";
+						string text6 = "";
+						Motor.Distributions distribution = Motor.Distributions.L4;
+						int num2 = 0;
+						bool flag2 = false;
+						bool flag3 = false;
+						string text7 = "";
+						string text8 = "";
+						string text9 = "";
+						string text10 = "";
+						string text11 = "";
+						string text12 = "";
+						List<string> list5;
+						string[] array3 = array2;
+						for (int j = 0; j < array3.Length; j++) {
+							string text13 = array3[j];
+							if (!(text13 == array2[0])) {
+								string key = string.Format("{0}.{1}", id, text13);
+								byte[] byteArray = this.saveManager.GetByteArray(key, null);
+								if (byteArray == null || byteArray.Length == 0) {
+									break;
+								}
+								VProp vProp = new VProp();
+								vProp.Deserialize(byteArray);
+								if (vProp.GetString("id", "") == "Exhaust") {
+									flag3 = true;
+									flag = vProp.GetString("name", "").Contains("_SE");
+									text12 = text13;
+									list3.Add(text13);
+									this.saveManager.DeleteKey(key);
+								} else if (vProp.GetString("id", "") == "Motor") {
+									flag2 = true;
+									text5 = vProp.GetString("brand", "");
+									string @string = vProp.GetString("name", "");
+									num2 = int.Parse(text13);
+									// The manifold brand and layout are fixed per engine model. An
+									// unlisted engine keeps the L4 default with empty names, and
+									// creation then depends on the factory.
+									switch (@string) {
+									case "Engine_LX4":
+										text8 = "Kanji";
+										text7 = "ExhaustManifold_L4";
+										distribution = Motor.Distributions.L4;
+										break;
+									case "Engine_SLX4":
+										text8 = "Panania";
+										text7 = "ExhaustManifold_L4";
+										distribution = Motor.Distributions.L4;
+										break;
+									case "Engine_SL4":
+										text8 = "Walea";
+										text7 = "ExhaustManifold_L4";
+										distribution = Motor.Distributions.L4;
+										break;
+									case "Engine_XL6":
+										text8 = "Wanja";
+										text7 = "ExhaustManifold_L6";
+										distribution = Motor.Distributions.L6;
+										break;
+									case "Engine_SL6":
+										text8 = "Camira";
+										text7 = "ExhaustManifold_L6";
+										distribution = Motor.Distributions.L6;
+										break;
+									case "Engine_LX6":
+										text8 = "Kanji";
+										text7 = "ExhaustManifold_L6";
+										distribution = Motor.Distributions.L6;
+										break;
+									case "Engine_SV6":
+										text8 = "Walea";
+										text7 = "ExhaustManifold_V6";
+										distribution = Motor.Distributions.V6;
+										break;
+									case "Engine_SVX6":
+										text8 = "Panania";
+										text7 = "ExhaustManifold_V6";
+										distribution = Motor.Distributions.V6;
+										break;
+									case "Engine_XV6":
+										text8 = "Euroa1";
+										text7 = "ExhaustManifold_V6";
+										distribution = Motor.Distributions.V6;
+										break;
+									case "Engine_GTV6":
+										text8 = "Camira";
+										text7 = "ExhaustManifold_V6";
+										distribution = Motor.Distributions.V6;
+										break;
+									case "Engine_CV8":
+										text8 = "Jingu";
+										text7 = "ExhaustManifold_V8";
+										distribution = Motor.Distributions.V8;
+										break;
+									case "Engine_GTOV8":
+										text8 = "Buthanbang";
+										text7 = "ExhaustManifold_V8";
+										distribution = Motor.Distributions.V8;
+										break;
+									case "Engine_GV8":
+										text8 = "Buthanbang";
+										text7 = "ExhaustManifold_V8";
+										distribution = Motor.Distributions.V8;
+										break;
+									case "Engine_NXV8":
+										text8 = "Narnoo";
+										text7 = "ExhaustManifold_V8";
+										distribution = Motor.Distributions.V8;
+										break;
+									case "Engine_NRXV8":
+										text8 = "Narnoo";
+										text7 = "ExhaustManifold_V8";
+										distribution = Motor.Distributions.V8;
+										break;
+									case "Engine_RXV8":
+										text8 = "Euroa1";
+										text7 = "ExhaustManifold_V8";
+										distribution = Motor.Distributions.V8;
+										break;
+									case "Engine_WGT8":
+										text8 = "Wanja";
+										text7 = "ExhaustManifold_V8";
+										distribution = Motor.Distributions.V8;
+										break;
+									case "Engine_XGTV8":
+										if (text5 == "Magura") {
+											text8 = "Magura";
+										} else {
+											text8 = "Euroa1";
+										}
+										text7 = "ExhaustManifold_V8";
+										distribution = Motor.Distributions.V8;
+										break;
+									}
+									flag2 = true;
+								} else if (vProp.GetString("id", "") == "Body") {
+									num = int.Parse(text13);
+									text6 = vProp.GetString("brand", "");
+									string string2 = vProp.GetString("cargoContent", "");
+									if (string2.Length > 0) {
+										list.Clear();
+										list2.Clear();
+										list5 = new List<string>(string2.Split(new char[]
+										{
+											','
+										}));
+										foreach (string current in list5) {
+											string key2 = string.Format("{0}.{1}", id, current);
+											byte[] byteArray2 = this.saveManager.GetByteArray(key2, null);
+											if (byteArray2 == null) {
+												break;
+											}
+											if (byteArray2.Length == 0) {
+												break;
+											}
+											VProp vProp2 = new VProp();
+											vProp2.Deserialize(byteArray2);
+											if (vProp2.GetString("id", "") == "Exhaust") {
+												list.Add(current);
+												this.saveManager.DeleteKey(key2);
+												string string3 = vProp2.GetString("brand", "");
+												bool flag4 = string3 == "Camira" || string3 == "Buthanbang" || string3 == "Narnoo";
+												string name = "";
+												if (flag4) {
+													name = (vProp.GetString("name", "").Contains("_SE") ? "Muffler_SE_skirt" : "Muffler_skirt");
+												} else {
+													name = (vProp.GetString("name", "").Contains("_SE") ? "Muffler_SE_rear" : "Muffler_rear");
+												}
+												Muffler muffler = (Muffler)((object)VFactory.Instance.CreatePart("Muffler", name, string3));
+												muffler.parentSerial = 0;
+												VProp prop = muffler.GetProp();
+												this.saveManager.SetByteArray(string.Format("{0}.{1}", id, muffler.serial.ToString()), prop.Serialize());
+												list2.Add(muffler.serial.ToString());
+												UnityEngine.Object.Destroy(muffler.gameObject);
+											}
+										}
+										// Removed exhaust serials are added to freeSerials, with a
+										// leading comma when the list was empty, and their
+										// replacement mufflers go into the cargo list.
+										if (list.Count > 0) {
+											string text14 = this.saveManager.GetString(string.Format("{0}.{1}", id, "freeSerials"), "");
+											foreach (string current2 in list) {
+												list5.Remove(current2);
+												text14 = string.Format("{0},{1}", text14, current2);
+											}
+											this.saveManager.SetString(string.Format("{0}.{1}", id, "freeSerials"), text14);
+											foreach (string current3 in list2) {
+												list5.Add(current3);
+											}
+											string value = string.Join(",", list5.ToArray());
+											vProp.SetString("cargoContent", value);
+											this.saveManager.SetByteArray(key, vProp.Serialize());
+										}
+									}
+								}
+							}
+						}
+						List<string> list6 = new List<string>(text4.Split(",".ToCharArray()));
+						if (flag3 && num != 0) {
+							list6.Remove(text12);
+							if (flag2 && num2 != 0) {
+								// Body brands in this list get rear-exit pipe and muffler
+								// variants; all others get skirt-exit ones.
+								bool flag5 = text6 == Brand.Walea.ToString() || text6 == Brand.Wanja.ToString() || text6 == Brand.Jingu.ToString() || text6 == Brand.Panania.ToString() || text6 == Brand.Kanji.ToString() || text6 == Brand.Magura.ToString();
+								switch (distribution) {
+								case Motor.Distributions.L4:
+								case Motor.Distributions.L6:
+									text9 = (flag5 ? "ExhaustMidpipe_L_rear" : "ExhaustMidpipe_L_skirt");
+									text11 = text6;
+									break;
+								case Motor.Distributions.V6:
+								case Motor.Distributions.V8:
+									text9 = (flag5 ? "ExhaustMidpipe_V_single_rear" : "ExhaustMidpipe_V_single_skirt");
+									text11 = text6;
+									break;
+								}
+								if (flag) {
+									text10 = (flag5 ? "Muffler_SE_rear" : "Muffler_SE_skirt");
+								} else {
+									text10 = (flag5 ? "Muffler_rear" : "Muffler_skirt");
+								}
+								ExhaustManifold exhaustManifold = (ExhaustManifold)((object)VFactory.Instance.CreatePart("ExhaustManifold", text7, text8));
+								ExhaustMidpipe exhaustMidpipe;
+								Muffler muffler2;
+								if (exhaustManifold != null) {
+									exhaustManifold.parentSerial = num2;
+									VProp prop2 = exhaustManifold.GetProp();
+									this.saveManager.SetByteArray(string.Format("{0}.{1}", id, exhaustManifold.serial.ToString()), prop2.Serialize());
+									list4.Add(exhaustManifold.serial.ToString());
+									UnityEngine.Object.Destroy(exhaustManifold.gameObject);
+								}
+								exhaustMidpipe = (ExhaustMidpipe)((object)VFactory.Instance.CreatePart("ExhaustMidpipe", text9, text11));
+								muffler2 = (Muffler)((object)VFactory.Instance.CreatePart("Muffler", text10, text11));
+								if (exhaustMidpipe != null) {
+									exhaustMidpipe.parentSerial = num;
+									VProp prop3 = exhaustMidpipe.GetProp();
+									this.saveManager.SetByteArray(string.Format("{0}.{1}", id, exhaustMidpipe.serial.ToString()), prop3.Serialize());
+									list4.Add(exhaustMidpipe.serial.ToString());
+									if (muffler2 != null) {
+										// The muffler hangs from the midpipe just created, at the
+										// right mount.
+										muffler2.parentSerial = prop3.GetInt("serial", 0);
+										muffler2.MountPoint = "MufflerMountR";
+										VProp prop4 = muffler2.GetProp();
+										this.saveManager.SetByteArray(string.Format("{0}.{1}", id, muffler2.serial.ToString()), prop4.Serialize());
+										list4.Add(muffler2.serial.ToString());
+									}
+									UnityEngine.Object.Destroy(exhaustMidpipe.gameObject);
+									// The muffler is destroyed here without a null check.
+									UnityEngine.Object.Destroy(muffler2.gameObject);
+								}
+								foreach (string current4 in list4) {
+									list6.Add(current4);
+								}
+							}
+						}
+						text4 = string.Join(",", list6.ToArray());
+						this.saveManager.SetString(text3, text4);
+					}
+				}
+			}
+			string key3 = string.Format("{0}.parking.garage", id);
+			byte[] byteArray3 = this.saveManager.GetByteArray(key3, null);
+			VProp vProp3 = new VProp();
+			// Assumes garage parking data exists in byte form, as written by UpdateVersion4.
+			vProp3.Deserialize(byteArray3);
+			string storage = vProp3.GetString("storage", "");
+			list.Clear();
+			list2.Clear();
+			List<string> list7 = new List<string>(storage.Split(new char[]
+			{
+				','
+			}));
+			foreach (string current5 in list7) {
+				string key4 = string.Format("{0}.{1}", id, current5);
+				byte[] byteArray4 = this.saveManager.GetByteArray(key4, null);
+				if (byteArray4 == null) {
+					break;
+				}
+				if (byteArray4.Length == 0) {
+					break;
+				}
+				VProp vProp4 = new VProp();
+				vProp4.Deserialize(byteArray4);
+				if (vProp4.GetString("id", "") == "Exhaust") {
+					list.Add(current5);
+					this.saveManager.DeleteKey(key4);
+					string string2 = vProp4.GetString("brand", "");
+					bool flag8 = string2 == "Camira" || string2 == "Buthanbang" || string2 == "Narnoo";
+					string name2 = "";
+					if (flag8) {
+						name2 = (vProp4.GetString("name", "").Contains("_SE") ? "Muffler_SE_skirt" : "Muffler_skirt");
+					} else {
+						name2 = (vProp4.GetString("name", "").Contains("_SE") ? "Muffler_SE_rear" : "Muffler_rear");
+					}
+					Muffler muffler3 = (Muffler)((object)VFactory.Instance.CreatePart("Muffler", name2, string2));
+					muffler3.parentSerial = 0;
+					VProp prop5 = muffler3.GetProp();
+					this.saveManager.SetByteArray(string.Format("{0}.{1}", id, muffler3.serial.ToString()), prop5.Serialize());
+					list2.Add(muffler3.serial.ToString());
+					UnityEngine.Object.Destroy(muffler3.gameObject);
+				}
+			}
+			string text15 = this.saveManager.GetString(string.Format("{0}.{1}", id, "freeSerials"), "");
+			foreach (string current6 in list) {
+				list7.Remove(current6);
+				text15 = string.Format("{0},{1}", text15, current6);
+			}
+			this.saveManager.SetString(string.Format("{0}.{1}", id, "freeSerials"), text15);
+			foreach (string current7 in list2) {
+				list7.Add(current7);
+			}
+			string value2 = string.Join(",", list7.ToArray());
+			vProp3.SetString("storage", value2);
+			this.saveManager.SetByteArray(key3, vProp3.Serialize());
+			ParkingManager.Instance.Load(id);
+		}
+		/// <summary>
+		/// Version 7 layout.
+		/// </summary>
+		private void LoadVersion7(string id) {
+			Driver player = GM.Instance.Player;
+			if (player == null) {
+				return;
+			}
+			VFactory.Instance.Reset();
+			this.Name = this.saveManager.GetString(id + ".name", "");
+			Profile.driveCamera = this.saveManager.GetString(id + ".driveCamera", "");
+			Profile.gender = (Gender)this.saveManager.GetInt(id + ".gender", 0);
+			this.skill = (Driver.Skills)this.saveManager.GetInt(id + ".skill", 0);
+			this.skillpoints = this.saveManager.GetInt(id + ".skillpoints", 0);
+			this.racepoints = this.saveManager.GetInt(id + ".racepoints", 0);
+			this.mechanicpoints = this.saveManager.GetInt(id + ".mechanicpoints", 0);
+			this.dealerpoints = this.saveManager.GetInt(id + ".dealerpoints", 0);
+			Profile.gold = this.saveManager.GetInt(id + ".gold", 0);
+			Profile.silver = this.saveManager.GetInt(id + ".silver", 0);
+			Profile.bronze = this.saveManager.GetInt(id + ".bronze", 0);
+			Profile.time = (double)this.saveManager.GetFloat(id + ".time", 0f);
+			this.cameraIndex = this.saveManager.GetInt(id + ".cameraIndex", 0);
+			Profile.volume = this.saveManager.GetFloat(id + ".volume", 0f);
+			Profile.sfxVolume = this.saveManager.GetFloat(id + ".sfxvolume", 0f);
+			Profile.menuMusicVolume = this.saveManager.GetFloat(id + ".menumusicvolume", 0f);
+			Profile.raceMusicVolume = this.saveManager.GetFloat(id + ".racemusicvolume", 0f);
+			this.autoShifter = (this.saveManager.GetInt(id + ".shifter", 0) == 1);
+			this.showedRevision = this.saveManager.GetInt(id + ".showedRevision", 0);
+			Profile.VisualQualitySettings.fullscreenToggle = this.saveManager.GetInt(id + ".fullscreen", 1);
+			this.playerCargoSerial = this.saveManager.GetInt(id + ".playerCargoSerial", 0);
+			this.playerPetrolCanSerial = this.saveManager.GetInt(id + ".playerPetrolCanSerial", 0);
+			Profile.lastMode = this.saveManager.GetString(id + ".lastMode", "");
+			this.friends.Clear();
+			string @string = this.saveManager.GetString(id + ".friends", "");
+			if (!string.IsNullOrEmpty(@string)) {
+				this.friends = new List<string>(@string.Split(new char[]
+				{
+					','
+				}));
+			}
+			this.beatenUpRacers.Clear();
+			string string2 = this.saveManager.GetString(id + ".beatenUpRacers", "");
+			if (!string.IsNullOrEmpty(string2)) {
+				this.beatenUpRacers = new List<string>(string2.Split(new char[]
+				{
+					','
+				}));
+			}
+			this.prizeCars.Clear();
+			string string3 = this.saveManager.GetString(id + ".prizeCars", "");
+			if (!string.IsNullOrEmpty(string3)) {
+				this.prizeCars = new List<string>(string3.Split(new char[]
+				{
+					','
+				}));
+			}
+			this.places.Clear();
+			string string4 = this.saveManager.GetString(id + ".places", "");
+			if (!string.IsNullOrEmpty(string4)) {
+				this.places = new List<string>(string4.Split(new char[]
+				{
+					','
+				}));
+			}
+			player.RemoveCars();
+			PlayerController.KeymapSettings = this.saveManager.GetString(id + ".keymaps", "");
+			Profile.VisualQualitySettings.currentQualityLevel = this.saveManager.GetInt(id + ".currentQualityLevel", 0);
+			Profile.VisualQualitySettings.currentScreenWidth = this.saveManager.GetInt(id + ".currentResolutionWidth", 0);
+			Profile.VisualQualitySettings.currentScreenHeight = this.saveManager.GetInt(id + ".currentResolutionHeight", 0);
+			Profile.VisualQualitySettings.currentAntialiasLevel = this.saveManager.GetInt(id + ".currentAntialiasLevel", 0);
+			Profile.VisualQualitySettings.vSyncToggle = this.saveManager.GetInt(id + ".vSyncToggle", 0);
+			Profile.VisualQualitySettings.drawDistance = this.saveManager.GetFloat(id + ".drawDistance", 0f);
+			Profile.KeyboardDeadzone = this.saveManager.GetFloat(id + ".k_deadzone", 0f);
+			Profile.JoystickDeadzone = this.saveManager.GetFloat(id + ".j_deadzone", 0f);
+			Profile.JoystickAxisSensitivity = this.saveManager.GetFloat(id + ".j_sensitivity", 0f);
+			Profile.keyboardSensitivity = this.saveManager.GetFloat(id + ".steering_sensitivity", 0f);
+			Profile.keyboardGamma = this.saveManager.GetFloat(id + ".steering_gamma", 0f);
+			Profile.joystickSensitivity = this.saveManager.GetFloat(id + ".joystick_steering_sensitivity", Profile.keyboardSensitivity);
+			Profile.joystickGamma = this.saveManager.GetFloat(id + ".joystick_steering_gamma", Profile.keyboardSensitivity);
+			Profile.SteeringSensitivity = Profile.keyboardSensitivity;
+			Profile.SteeringGamma = Profile.keyboardGamma;
+			string string5 = this.saveManager.GetString(id + ".carlist", "");
+			if (string5 != null && string5.Length > 0) {
+				this.carList = new List<string>(string5.Split(new char[]
+				{
+					','
+				}));
+			}
+			this.ActiveCar = this.saveManager.GetString(id + ".activecar", "");
+			MissionControl.Instance.MissionName = this.saveManager.GetString(id + ".missionName", "");
+			MissionControl.Instance.MissionData = this.saveManager.GetByteArray(id + ".missionData", null);
+			Profile.UseHShift = (this.saveManager.GetInt(id + ".useHShift", 0) == 1);
+			Profile.DirectSteering = (this.saveManager.GetInt(id + ".directSteering", 0) == 1);
+			VFactory.Instance.FreeSerials = this.saveManager.GetString(id + ".freeSerials", "");
+			VFactory.Instance.SerialCounter = this.saveManager.GetInt(id + ".serialCounter", 0);
+			VFactory.Instance.Version = this.saveManager.GetInt(id + ".factoryVersion", 0);
+			this.garageCounter = this.saveManager.GetInt(id + ".garageCounter", 0);
+			ParkingManager.Instance.Load(id);
+			string string6 = this.saveManager.GetString(id + ".results", "");
+			if (string6 != null && string6.Length > 0) {
+				this.raceList = string6.Split(new char[]
+				{
+					','
+				});
+			}
+			this.bestResults.Clear();
+			if (this.raceList != null) {
+				string[] array = this.raceList;
+				for (int i = 0; i < array.Length; i++) {
+					string text = array[i];
+					byte[] byteArray = this.saveManager.GetByteArray(id + "." + text, null);
+					if (byteArray.Length != 0) {
+						VProp item = new VProp();
+						item.Deserialize(byteArray);
+						RaceResult raceResult = new RaceResult();
+						raceResult.SetProp(item);
+						this.bestResults.Add(raceResult.Key, raceResult);
+					}
+				}
+			}
+		}
+		/// <summary>
+		/// Profiles that have already bought a car are marked as past the tutorial. BuyFirstCar
+		/// becomes completed if a top-three Redland time lap result exists.
+		/// </summary>
+		private void UpdateVersion7(string id) {
+			MissionControl instance = MissionControl.Instance;
+			// A garage counter of 0 means no car has been bought yet, so the missions are left as
+			// they are.
+			if (Profile.Instance.GarageCounter == 0) {
+				return;
+			}
+			if (instance.MissionName != "Tutorial") {
+				Mission.SaveData value = new Mission.SaveData(0, 0, 0, 0, 0f, 0f, Mission.Result.FAILED);
+				value.lastResult = Mission.Result.COMPLETED;
+				instance.completedMissions["Tutorial"] = value;
+			}
+			if (instance.MissionName != "BuyFirstCar") {
+				Mission.SaveData value2 = new Mission.SaveData(0, 0, 0, 0, 0f, 0f, Mission.Result.FAILED);
+				value2.lastResult = Mission.Result.UNFINISHED;
+				instance.completedMissions["BuyFirstCar"] = value2;
+				// Result keys here start with the profile name, so the lookup assumes results are
+				// keyed that way.
+				string key = this.Name + ".Redland.TimeLap";
+				if (Profile.Instance.bestResults.ContainsKey(key)) {
+					RaceResult raceResult = Profile.Instance.bestResults[key];
+					if (raceResult.position > 0 && raceResult.position <= 3) {
+						value2.lastResult = Mission.Result.COMPLETED;
+						instance.completedMissions["BuyFirstCar"] = value2;
+					}
+				}
+			}
+		}
+		private void LoadVersion8(string id) {
+			Driver player = GM.Instance.Player;
+			if (player == null) {
+				return;
+			}
+			VFactory.Instance.Reset();
+			this.Name = this.saveManager.GetString(id + ".name", "");
+			Profile.driveCamera = this.saveManager.GetString(id + ".driveCamera", "");
+			Profile.gender = (Gender)this.saveManager.GetInt(id + ".gender", 0);
+			this.skill = (Driver.Skills)this.saveManager.GetInt(id + ".skill", 0);
+			this.skillpoints = this.saveManager.GetInt(id + ".skillpoints", 0);
+			this.racepoints = this.saveManager.GetInt(id + ".racepoints", 0);
+			this.mechanicpoints = this.saveManager.GetInt(id + ".mechanicpoints", 0);
+			this.dealerpoints = this.saveManager.GetInt(id + ".dealerpoints", 0);
+			Profile.gold = this.saveManager.GetInt(id + ".gold", 0);
+			Profile.silver = this.saveManager.GetInt(id + ".silver", 0);
+			Profile.bronze = this.saveManager.GetInt(id + ".bronze", 0);
+			// Float-typed time is rewritten in storage as a double before it is read.
+			if (this.saveManager.GetTypeOfKey(id + ".time") == BinaryTypes.Float) {
+				float value = this.saveManager.GetFloat(id + ".time", 0f);
+				this.saveManager.SetDouble(id + ".time", (double)value);
+			}
+			Profile.time = this.saveManager.GetDouble(id + ".time", 0.0);
+			this.cameraIndex = this.saveManager.GetInt(id + ".cameraIndex", 0);
+			Profile.volume = this.saveManager.GetFloat(id + ".volume", 0f);
+			Profile.sfxVolume = this.saveManager.GetFloat(id + ".sfxvolume", 0f);
+			Profile.menuMusicVolume = this.saveManager.GetFloat(id + ".menumusicvolume", 0f);
+			Profile.raceMusicVolume = this.saveManager.GetFloat(id + ".racemusicvolume", 0f);
+			this.autoShifter = (this.saveManager.GetInt(id + ".shifter", 0) == 1);
+			this.showedRevision = this.saveManager.GetInt(id + ".showedRevision", 0);
+			Profile.VisualQualitySettings.fullscreenToggle = this.saveManager.GetInt(id + ".fullscreen", 1);
+			this.playerCargoSerial = this.saveManager.GetInt(id + ".playerCargoSerial", 0);
+			this.playerPetrolCanSerial = this.saveManager.GetInt(id + ".playerPetrolCanSerial", 0);
+			Profile.lastMode = this.saveManager.GetString(id + ".lastMode", "");
+			this.lastStorageBox = this.saveManager.GetString(id + ".lastStorageBox", "");
+			this.friends.Clear();
+			string @string = this.saveManager.GetString(id + ".friends", "");
+			if (!string.IsNullOrEmpty(@string)) {
+				this.friends = new List<string>(@string.Split(new char[]
+				{
+					','
+				}));
+			}
+			this.gifts.Clear();
+			string string2 = this.saveManager.GetString(id + ".gifts", "");
+			if (!string.IsNullOrEmpty(string2)) {
+				this.gifts = new List<string>(string2.Split(new char[]
+				{
+					','
+				}));
+			}
+			this.beatenUpRacers.Clear();
+			string string3 = this.saveManager.GetString(id + ".beatenUpRacers", "");
+			if (!string.IsNullOrEmpty(string3)) {
+				this.beatenUpRacers = new List<string>(string3.Split(new char[]
+				{
+					','
+				}));
+			}
+			this.prizeCars.Clear();
+			string string4 = this.saveManager.GetString(id + ".prizeCars", "");
+			if (!string.IsNullOrEmpty(string4)) {
+				this.prizeCars = new List<string>(string4.Split(new char[]
+				{
+					','
+				}));
+			}
+			this.places.Clear();
+			string string5 = this.saveManager.GetString(id + ".places", "");
+			if (!string.IsNullOrEmpty(string5)) {
+				this.places = new List<string>(string5.Split(new char[]
+				{
+					','
+				}));
+			}
+			player.RemoveCars();
+			PlayerController.KeymapSettings = this.saveManager.GetString(id + ".keymaps", "");
+			Profile.VisualQualitySettings.currentQualityLevel = this.saveManager.GetInt(id + ".currentQualityLevel", 0);
+			Profile.VisualQualitySettings.currentScreenWidth = this.saveManager.GetInt(id + ".currentResolutionWidth", 0);
+			Profile.VisualQualitySettings.currentScreenHeight = this.saveManager.GetInt(id + ".currentResolutionHeight", 0);
+			Profile.VisualQualitySettings.currentAntialiasLevel = this.saveManager.GetInt(id + ".currentAntialiasLevel", 0);
+			Profile.VisualQualitySettings.vSyncToggle = this.saveManager.GetInt(id + ".vSyncToggle", 0);
+			Profile.VisualQualitySettings.drawDistance = this.saveManager.GetFloat(id + ".drawDistance", 0f);
+			Profile.KeyboardDeadzone = this.saveManager.GetFloat(id + ".k_deadzone", 0f);
+			Profile.JoystickDeadzone = this.saveManager.GetFloat(id + ".j_deadzone", 0f);
+			Profile.JoystickAxisSensitivity = this.saveManager.GetFloat(id + ".j_sensitivity", 0f);
+			Profile.keyboardSensitivity = this.saveManager.GetFloat(id + ".steering_sensitivity", 0f);
+			Profile.keyboardGamma = this.saveManager.GetFloat(id + ".steering_gamma", 0f);
+			Profile.joystickSensitivity = this.saveManager.GetFloat(id + ".joystick_steering_sensitivity", Profile.keyboardSensitivity);
+			Profile.joystickGamma = this.saveManager.GetFloat(id + ".joystick_steering_gamma", Profile.keyboardSensitivity);
+			Profile.SteeringSensitivity = Profile.keyboardSensitivity;
+			Profile.SteeringGamma = Profile.keyboardGamma;
+			string string6 = this.saveManager.GetString(id + ".carlist", "");
+			if (string6 != null && string6.Length > 0) {
+				this.carList = new List<string>(string6.Split(new char[]
+				{
+					','
+				}));
+			}
+			this.ActiveCar = this.saveManager.GetString(id + ".activecar", "");
+			MissionControl.Instance.MissionName = this.saveManager.GetString(id + ".missionName", "");
+			MissionControl.Instance.MissionData = this.saveManager.GetByteArray(id + ".missionData", null);
+			Profile.UseHShift = (this.saveManager.GetInt(id + ".useHShift", 0) == 1);
+			Profile.DirectSteering = (this.saveManager.GetInt(id + ".directSteering", 0) == 1);
+			VFactory.Instance.FreeSerials = this.saveManager.GetString(id + ".freeSerials", "");
+			VFactory.Instance.SerialCounter = this.saveManager.GetInt(id + ".serialCounter", 0);
+			VFactory.Instance.Version = this.saveManager.GetInt(id + ".factoryVersion", 0);
+			this.garageCounter = this.saveManager.GetInt(id + ".garageCounter", 0);
+			ParkingManager.Instance.Load(id);
+			string string7 = this.saveManager.GetString(id + ".results", "");
+			if (string7 != null && string7.Length > 0) {
+				this.raceList = string7.Split(new char[]
+				{
+					','
+				});
+			}
+			this.bestResults.Clear();
+			if (this.raceList != null) {
+				string[] array = this.raceList;
+				for (int i = 0; i < array.Length; i++) {
+					string text = array[i];
+					byte[] byteArray = this.saveManager.GetByteArray(id + "." + text, null);
+					if (byteArray.Length != 0) {
+						VProp item = new VProp();
+						item.Deserialize(byteArray);
+						RaceResult raceResult = new RaceResult();
+						raceResult.SetProp(item);
+						this.bestResults.Add(raceResult.Key, raceResult);
+					}
+				}
+			}
+			MissionControl.Instance.raceMissionPoints = this.saveManager.GetInt(id + ".raceMissionPoints", MissionControl.Instance.raceMissionPoints);
+			MissionControl.Instance.dealerMissionPoints = this.saveManager.GetInt(id + ".dealerMissionPoints", MissionControl.Instance.dealerMissionPoints);
+			MissionControl.Instance.triggeredMissions = this.saveManager.GetInt(id + ".triggeredMissions", MissionControl.Instance.triggeredMissions);
+			// lastMissionTime may be a float or text. Text that cannot be parsed is deleted, so
+			// the fallback to the profile time applies.
+			if (this.saveManager.GetTypeOfKey(id + ".lastMissionTime") == BinaryTypes.Float) {
+				float value2 = this.saveManager.GetFloat(id + ".lastMissionTime", 0f);
+				this.saveManager.SetDouble(id + ".lastMissionTime", (double)value2);
+			} else if (this.saveManager.GetTypeOfKey(id + ".lastMissionTime") == BinaryTypes.String) {
+				float num;
+				if (float.TryParse(this.saveManager.GetString(id + ".lastMissionTime", ""), NumberStyles.Float, CultureInfo.InvariantCulture, out num)) {
+					this.saveManager.SetDouble(id + ".lastMissionTime", (double)num);
+				} else {
+					this.saveManager.DeleteKey(id + ".lastMissionTime");
+				}
+			}
+			MissionControl.Instance.LastMissionTime = this.saveManager.GetDouble(id + ".lastMissionTime", Profile.time);
+			string string8 = this.saveManager.GetString(id + ".completedMissions", "");
+			string[] array2 = null;
+			if (!string.IsNullOrEmpty(string8)) {
+				array2 = string8.Split(new char[]
+				{
+					','
+				});
+			}
+			MissionControl.Instance.completedMissions.Clear();
+			if (array2 != null) {
+				for (int i = 0; i < array2.Length; i++) {
+					string text2 = array2[i];
+					string[] array3 = text2.Split(new char[]
+					{
+						':'
+					});
+					int num2 = 0;
+					int num3 = 0;
+					if (array3.Length == 2) {
+						string key = array3[0];
+						string[] array4 = array3[1].Split(new char[]
+						{
+							';'
+						});
+						Mission.SaveData value3 = new Mission.SaveData(0, 0, 0, 0, 0f, 0f, Mission.Result.FAILED);
+						if (array4.Length == 7) {
+							num3++;
+							int lastResult;
+							if (int.TryParse(array4[0], out lastResult)) {
+								value3.successes = lastResult;
+								num2++;
+							}
+							num3++;
+							if (int.TryParse(array4[1], out lastResult)) {
+								value3.fails = lastResult;
+								num2++;
+							}
+							num3++;
+							if (int.TryParse(array4[2], out lastResult)) {
+								value3.skips = lastResult;
+								num2++;
+							}
+							num3++;
+							if (int.TryParse(array4[3], out lastResult)) {
+								value3.timeouts = lastResult;
+								num2++;
+							}
+							num3++;
+							float lastBegin;
+							if (float.TryParse(array4[4], NumberStyles.Float, CultureInfo.InvariantCulture, out lastBegin)) {
+								value3.lastBegin = lastBegin;
+								num2++;
+							}
+							num3++;
+							if (float.TryParse(array4[5], NumberStyles.Float, CultureInfo.InvariantCulture, out lastBegin)) {
+								value3.lastEnd = lastBegin;
+								num2++;
+							}
+							num3++;
+							if (int.TryParse(array4[6], out lastResult) && lastResult >= 0 && lastResult <= 4) {
+								num2++;
+								value3.lastResult = (Mission.Result)lastResult;
+							}
+							if (num2 == num3) {
+								MissionControl.Instance.completedMissions[key] = value3;
+							}
+						} else {
+							value3.lastResult = Mission.Result.SKIPPED;
+							value3.skips = 1;
+							MissionControl.Instance.completedMissions[key] = value3;
+						}
+					}
+				}
+			}
+		}
+		/// <summary>
+		/// Renames two drag parts to their new names, both on cars and in garage storage.
+		/// </summary>
+		private void UpdateVersion8(string id) {
+			string text = this.saveManager.GetString(id + ".carlist", "");
+			if (!string.IsNullOrEmpty(text)) {
+				string[] array = text.Split(new char[]
+				{
+					','
+				});
+				for (int i = 0; i < array.Length; i++) {
+					string text2 = array[i];
+					string text3 = string.Format("{0}.{1}", id, text2);
+					string text4 = this.saveManager.GetString(text3, "");
+					if (!string.IsNullOrEmpty(text4)) {
+						string[] array2 = text4.Split(new char[]
+						{
+							','
+						});
+						if (array2.Length != 0) {
+							string[] array3 = array2;
+							for (int j = 0; j < array3.Length; j++) {
+								string text5 = array3[j];
+								if (!(text5 == array2[0])) {
+									string compid = string.Format("{0}.{1}", id, text5);
+									this.UpdateVersion8_VCompUpdater(compid);
+								}
+							}
+						}
+					}
+				}
+			}
+			string key = string.Format("{0}.parking.garage", id);
+			byte[] byteArray = this.saveManager.GetByteArray(key, null);
+			VProp vProp = new VProp();
+			vProp.Deserialize(byteArray);
+			string @string = vProp.GetString("storage", "");
+			if (!string.IsNullOrEmpty(@string)) {
+				List<string> list = new List<string>(@string.Split(new char[]
+				{
+					','
+				}));
+				foreach (string current in list) {
+					string compid2 = string.Format("{0}.{1}", id, current);
+					this.UpdateVersion8_VCompUpdater(compid2);
+				}
+			}
+		}
+		/// <summary>
+		/// Writes back only when a name was changed.
+		/// </summary>
+		private void UpdateVersion8_VCompUpdater(string compid) {
+			byte[] byteArray = this.saveManager.GetByteArray(compid, null);
+			if (byteArray == null || byteArray.Length == 0) {
+				return;
+			}
+			VProp vProp = new VProp();
+			vProp.Deserialize(byteArray);
+			bool flag = false;
+			string @string = vProp.GetString("name", "");
+			if (@string == "DragTire405x24R20") {
+				vProp.SetString("name", "DragTire405x47R15");
+				flag = true;
+			} else if (@string == "Rim405R20") {
+				vProp.SetString("name", "RimSlotsMag405R15");
+				flag = true;
+			}
+			if (flag) {
+				this.saveManager.SetByteArray(compid, vProp.Serialize());
+				return;
+			}
+		}
+		/// <summary>
+		/// Layout shared by versions 9 and 10: time as a double, balance still a float.
+		/// </summary>
+		private void LoadVersion_9_to_10(string id) {
+			Driver player = GM.Instance.Player;
+			if (player == null) {
+				return;
+			}
+			VFactory.Instance.Reset();
+			this.Name = this.saveManager.GetString(id + ".name", "");
+			Profile.driveCamera = this.saveManager.GetString(id + ".driveCamera", "");
+			Profile.gender = (Gender)this.saveManager.GetInt(id + ".gender", 0);
+			this.skill = (Driver.Skills)this.saveManager.GetInt(id + ".skill", 0);
+			this.skillpoints = this.saveManager.GetInt(id + ".skillpoints", 0);
+			this.racepoints = this.saveManager.GetInt(id + ".racepoints", 0);
+			this.mechanicpoints = this.saveManager.GetInt(id + ".mechanicpoints", 0);
+			this.dealerpoints = this.saveManager.GetInt(id + ".dealerpoints", 0);
+			Profile.gold = this.saveManager.GetInt(id + ".gold", 0);
+			Profile.silver = this.saveManager.GetInt(id + ".silver", 0);
+			Profile.bronze = this.saveManager.GetInt(id + ".bronze", 0);
+			Profile.time = this.saveManager.GetDouble(id + ".time", 0.0);
+			this.cameraIndex = this.saveManager.GetInt(id + ".cameraIndex", 0);
+			Profile.volume = this.saveManager.GetFloat(id + ".volume", 0f);
+			Profile.sfxVolume = this.saveManager.GetFloat(id + ".sfxvolume", 0f);
+			Profile.menuMusicVolume = this.saveManager.GetFloat(id + ".menumusicvolume", 0f);
+			Profile.raceMusicVolume = this.saveManager.GetFloat(id + ".racemusicvolume", 0f);
+			this.autoShifter = (this.saveManager.GetInt(id + ".shifter", 0) == 1);
+			this.showedRevision = this.saveManager.GetInt(id + ".showedRevision", 0);
+			Profile.VisualQualitySettings.fullscreenToggle = this.saveManager.GetInt(id + ".fullscreen", 1);
+			this.playerCargoSerial = this.saveManager.GetInt(id + ".playerCargoSerial", 0);
+			this.playerPetrolCanSerial = this.saveManager.GetInt(id + ".playerPetrolCanSerial", 0);
+			Profile.lastMode = this.saveManager.GetString(id + ".lastMode", "");
+			this.lastStorageBox = this.saveManager.GetString(id + ".lastStorageBox", "");
+			this.friends.Clear();
+			string @string = this.saveManager.GetString(id + ".friends", "");
+			if (!string.IsNullOrEmpty(@string)) {
+				this.friends = new List<string>(@string.Split(new char[]
+				{
+					','
+				}));
+			}
+			this.gifts.Clear();
+			string string2 = this.saveManager.GetString(id + ".gifts", "");
+			if (!string.IsNullOrEmpty(string2)) {
+				this.gifts = new List<string>(string2.Split(new char[]
+				{
+					','
+				}));
+			}
+			this.beatenUpRacers.Clear();
+			string string3 = this.saveManager.GetString(id + ".beatenUpRacers", "");
+			if (!string.IsNullOrEmpty(string3)) {
+				this.beatenUpRacers = new List<string>(string3.Split(new char[]
+				{
+					','
+				}));
+			}
+			this.prizeCars.Clear();
+			string string4 = this.saveManager.GetString(id + ".prizeCars", "");
+			if (!string.IsNullOrEmpty(string4)) {
+				this.prizeCars = new List<string>(string4.Split(new char[]
+				{
+					','
+				}));
+			}
+			this.places.Clear();
+			string string5 = this.saveManager.GetString(id + ".places", "");
+			if (!string.IsNullOrEmpty(string5)) {
+				this.places = new List<string>(string5.Split(new char[]
+				{
+					','
+				}));
+			}
+			player.RemoveCars();
+			PlayerController.KeymapSettings = this.saveManager.GetString(id + ".keymaps", "");
+			Profile.VisualQualitySettings.currentQualityLevel = this.saveManager.GetInt(id + ".currentQualityLevel", 0);
+			Profile.VisualQualitySettings.currentScreenWidth = this.saveManager.GetInt(id + ".currentResolutionWidth", 0);
+			Profile.VisualQualitySettings.currentScreenHeight = this.saveManager.GetInt(id + ".currentResolutionHeight", 0);
+			Profile.VisualQualitySettings.currentAntialiasLevel = this.saveManager.GetInt(id + ".currentAntialiasLevel", 0);
+			Profile.VisualQualitySettings.vSyncToggle = this.saveManager.GetInt(id + ".vSyncToggle", 0);
+			Profile.VisualQualitySettings.drawDistance = this.saveManager.GetFloat(id + ".drawDistance", 0f);
+			Profile.KeyboardDeadzone = this.saveManager.GetFloat(id + ".k_deadzone", 0f);
+			Profile.JoystickDeadzone = this.saveManager.GetFloat(id + ".j_deadzone", 0f);
+			Profile.JoystickAxisSensitivity = this.saveManager.GetFloat(id + ".j_sensitivity", 0f);
+			Profile.keyboardSensitivity = this.saveManager.GetFloat(id + ".steering_sensitivity", 0f);
+			Profile.keyboardGamma = this.saveManager.GetFloat(id + ".steering_gamma", 0f);
+			Profile.joystickSensitivity = this.saveManager.GetFloat(id + ".joystick_steering_sensitivity", Profile.keyboardSensitivity);
+			Profile.joystickGamma = this.saveManager.GetFloat(id + ".joystick_steering_gamma", Profile.keyboardSensitivity);
+			Profile.SteeringSensitivity = Profile.keyboardSensitivity;
+			Profile.SteeringGamma = Profile.keyboardGamma;
+			string string6 = this.saveManager.GetString(id + ".carlist", "");
+			if (string6 != null && string6.Length > 0) {
+				this.carList = new List<string>(string6.Split(new char[]
+				{
+					','
+				}));
+			}
+			this.ActiveCar = this.saveManager.GetString(id + ".activecar", "");
+			MissionControl.Instance.MissionName = this.saveManager.GetString(id + ".missionName", "");
+			MissionControl.Instance.MissionData = this.saveManager.GetByteArray(id + ".missionData", null);
+			Profile.UseHShift = (this.saveManager.GetInt(id + ".useHShift", 0) == 1);
+			Profile.DirectSteering = (this.saveManager.GetInt(id + ".directSteering", 0) == 1);
+			VFactory.Instance.FreeSerials = this.saveManager.GetString(id + ".freeSerials", "");
+			VFactory.Instance.SerialCounter = this.saveManager.GetInt(id + ".serialCounter", 0);
+			VFactory.Instance.Version = this.saveManager.GetInt(id + ".factoryVersion", 0);
+			this.garageCounter = this.saveManager.GetInt(id + ".garageCounter", 0);
+			ParkingManager.Instance.Load(id);
+			string string7 = this.saveManager.GetString(id + ".results", "");
+			if (string7 != null && string7.Length > 0) {
+				this.raceList = string7.Split(new char[]
+				{
+					','
+				});
+			}
+			this.bestResults.Clear();
+			if (this.raceList != null) {
+				string[] array = this.raceList;
+				for (int i = 0; i < array.Length; i++) {
+					string text = array[i];
+					byte[] byteArray = this.saveManager.GetByteArray(id + "." + text, null);
+					if (byteArray.Length != 0) {
+						VProp item = new VProp();
+						item.Deserialize(byteArray);
+						RaceResult raceResult = new RaceResult();
+						raceResult.SetProp(item);
+						this.bestResults.Add(raceResult.Key, raceResult);
+					}
+				}
+			}
+			MissionControl.Instance.raceMissionPoints = this.saveManager.GetInt(id + ".raceMissionPoints", MissionControl.Instance.raceMissionPoints);
+			MissionControl.Instance.dealerMissionPoints = this.saveManager.GetInt(id + ".dealerMissionPoints", MissionControl.Instance.dealerMissionPoints);
+			MissionControl.Instance.triggeredMissions = this.saveManager.GetInt(id + ".triggeredMissions", MissionControl.Instance.triggeredMissions);
+			MissionControl.Instance.LastMissionTime = this.saveManager.GetDouble(id + ".lastMissionTime", Profile.time);
+			string string8 = this.saveManager.GetString(id + ".completedMissions", "");
+			string[] array2 = null;
+			if (!string.IsNullOrEmpty(string8)) {
+				array2 = string8.Split(new char[]
+				{
+					','
+				});
+			}
+			MissionControl.Instance.completedMissions.Clear();
+			if (array2 != null) {
+				for (int i = 0; i < array2.Length; i++) {
+					string text2 = array2[i];
+					string[] array3 = text2.Split(new char[]
+					{
+						':'
+					});
+					int num = 0;
+					int num2 = 0;
+					if (array3.Length == 2) {
+						string key = array3[0];
+						string[] array4 = array3[1].Split(new char[]
+						{
+							';'
+						});
+						Mission.SaveData value = new Mission.SaveData(0, 0, 0, 0, 0f, 0f, Mission.Result.FAILED);
+						if (array4.Length == 7) {
+							num2++;
+							int lastResult;
+							if (int.TryParse(array4[0], out lastResult)) {
+								value.successes = lastResult;
+								num++;
+							}
+							num2++;
+							if (int.TryParse(array4[1], out lastResult)) {
+								value.fails = lastResult;
+								num++;
+							}
+							num2++;
+							if (int.TryParse(array4[2], out lastResult)) {
+								value.skips = lastResult;
+								num++;
+							}
+							num2++;
+							if (int.TryParse(array4[3], out lastResult)) {
+								value.timeouts = lastResult;
+								num++;
+							}
+							num2++;
+							float lastBegin;
+							if (float.TryParse(array4[4], NumberStyles.Float, CultureInfo.InvariantCulture, out lastBegin)) {
+								value.lastBegin = lastBegin;
+								num++;
+							}
+							num2++;
+							if (float.TryParse(array4[5], NumberStyles.Float, CultureInfo.InvariantCulture, out lastBegin)) {
+								value.lastEnd = lastBegin;
+								num++;
+							}
+							num2++;
+							if (int.TryParse(array4[6], out lastResult) && lastResult >= 0 && lastResult <= 4) {
+								num++;
+								value.lastResult = (Mission.Result)lastResult;
+							}
+							if (num == num2) {
+								MissionControl.Instance.completedMissions[key] = value;
+							}
+						} else {
+							value.lastResult = Mission.Result.SKIPPED;
+							value.skips = 1;
+							MissionControl.Instance.completedMissions[key] = value;
+						}
+					}
+				}
+			}
+		}
+		/// <summary>
+		/// Renames a drag tire to a slick, on cars and in garage storage.
+		/// </summary>
+		private void UpdateVersion9(string id) {
+			string text = this.saveManager.GetString(id + ".carlist", "");
+			if (!string.IsNullOrEmpty(text)) {
+				string[] array = text.Split(new char[]
+				{
+					','
+				});
+				for (int i = 0; i < array.Length; i++) {
+					string text2 = array[i];
+					string text3 = string.Format("{0}.{1}", id, text2);
+					string text4 = this.saveManager.GetString(text3, "");
+					if (!string.IsNullOrEmpty(text4)) {
+						string[] array2 = text4.Split(new char[]
+						{
+							','
+						});
+						if (array2.Length != 0) {
+							string[] array3 = array2;
+							for (int j = 0; j < array3.Length; j++) {
+								string text5 = array3[j];
+								if (!(text5 == array2[0])) {
+									string compid = string.Format("{0}.{1}", id, text5);
+									this.UpdateVersion9_VCompUpdater(compid);
+								}
+							}
+						}
+					}
+				}
+			}
+			string key = string.Format("{0}.parking.garage", id);
+			byte[] byteArray = this.saveManager.GetByteArray(key, null);
+			VProp vProp = new VProp();
+			vProp.Deserialize(byteArray);
+			string @string = vProp.GetString("storage", "");
+			if (!string.IsNullOrEmpty(@string)) {
+				List<string> list = new List<string>(@string.Split(new char[]
+				{
+					','
+				}));
+				foreach (string current in list) {
+					string compid2 = string.Format("{0}.{1}", id, current);
+					this.UpdateVersion9_VCompUpdater(compid2);
+				}
+			}
+		}
+		private void UpdateVersion9_VCompUpdater(string compid) {
+			byte[] byteArray = this.saveManager.GetByteArray(compid, null);
+			if (byteArray == null || byteArray.Length == 0) {
+				return;
+			}
+			VProp vProp = new VProp();
+			vProp.Deserialize(byteArray);
+			bool flag = false;
+			if (vProp.GetString("name", "") == "DragTire340x29R20") {
+				vProp.SetString("name", "SlickTire340x29R20");
+				flag = true;
+			}
+			if (flag) {
+				this.saveManager.SetByteArray(compid, vProp.Serialize());
+				return;
+			}
+		}
+		/// <summary>
+		/// Moves balance from float to double storage. The key is deleted first so that the saved
+		/// type changes.
+		/// </summary>
+		private void UpdateVersion10(string id) {
+			string text = id + ".balance";
+			Profile.balance = (double)this.saveManager.GetFloat(text, 0f);
+			this.saveManager.DeleteKey(text);
+			this.saveManager.SetDouble(text, Profile.balance);
+		}
+		/// <summary>
+		/// Writes the whole live profile as version 15. Nothing is saved while the player is busy.
+		/// The active car is taken from the player's current car, not from the ActiveCar field.
+		/// </summary>
+		public void Save(int index = -1) {
+			if (GM.Instance.Player.Busy || this.saveManager == null) {
+				return;
+			}
+			string profileID = this.GetProfileID(index);
+			// Camera index is always saved as 0.
+			this.cameraIndex = 0;
+			this.saveManager.SetString("build.version", GM.VersionNumber);
+			this.saveManager.SetString("language", this.currentLang.ToString());
+			this.saveManager.SetInt("selectedIndex", this.Index);
+			this.saveManager.SetInt(profileID + ".showedRevision", this.showedRevision);
+			this.saveManager.SetInt(profileID + ".version", 15);
+			this.saveManager.SetString(profileID + ".name", this.name);
+			this.saveManager.SetString(profileID + ".driveCamera", Profile.driveCamera);
+			this.saveManager.SetInt(profileID + ".gender", (int)Profile.gender);
+			this.saveManager.SetInt(profileID + ".skill", (int)this.skill);
+			this.saveManager.SetInt(profileID + ".skillpoints", this.skillpoints);
+			this.saveManager.SetInt(profileID + ".racepoints", this.racepoints);
+			this.saveManager.SetInt(profileID + ".mechanicpoints", this.mechanicpoints);
+			this.saveManager.SetInt(profileID + ".dealerpoints", this.dealerpoints);
+			this.saveManager.SetInt(profileID + ".gold", Profile.gold);
+			this.saveManager.SetInt(profileID + ".silver", Profile.silver);
+			this.saveManager.SetInt(profileID + ".bronze", Profile.bronze);
+			this.saveManager.SetDouble(profileID + ".time", Profile.time);
+			// Mission state comes from the MissionControl singleton, so it has to belong to this
+			// profile.
+			this.saveManager.SetDouble(profileID + ".lastMissionTime", MissionControl.Instance.LastMissionTime);
+			this.saveManager.SetInt(profileID + ".raceMissionPoints", MissionControl.Instance.raceMissionPoints);
+			this.saveManager.SetInt(profileID + ".dealerMissionPoints", MissionControl.Instance.dealerMissionPoints);
+			this.saveManager.SetInt(profileID + ".triggeredMissions", MissionControl.Instance.triggeredMissions);
+			this.saveManager.SetInt(profileID + ".cameraIndex", this.cameraIndex);
+			this.saveManager.SetFloat(profileID + ".volume", Profile.volume);
+			this.saveManager.SetFloat(profileID + ".sfxvolume", Profile.sfxVolume);
+			this.saveManager.SetFloat(profileID + ".menumusicvolume", Profile.menuMusicVolume);
+			this.saveManager.SetFloat(profileID + ".racemusicvolume", Profile.raceMusicVolume);
+			this.saveManager.SetFloat(profileID + ".drawDistance", Profile.VisualQualitySettings.drawDistance);
+			this.saveManager.SetDouble(profileID + ".balance", Profile.balance);
+			this.saveManager.SetFloat(profileID + ".petrolInCan", this.petrolInCan);
+			this.saveManager.SetString(profileID + ".friends", string.Join(",", this.friends.ToArray()));
+			this.saveManager.SetString(profileID + ".gifts", string.Join(",", this.gifts.ToArray()));
+			this.saveManager.SetString(profileID + ".beatenUpRacers", string.Join(",", this.beatenUpRacers.ToArray()));
+			this.saveManager.SetString(profileID + ".places", string.Join(",", this.places.ToArray()));
+			this.saveManager.SetInt(profileID + ".shifter", this.autoShifter ? 1 : 0);
+			this.saveManager.SetFloat(profileID + ".k_deadzone", Profile.KeyboardDeadzone);
+			this.saveManager.SetFloat(profileID + ".j_deadzone", Profile.JoystickDeadzone);
+			this.saveManager.SetFloat(profileID + ".j_sensitivity", Profile.JoystickAxisSensitivity);
+			this.saveManager.SetFloat(profileID + ".steering_sensitivity", Profile.keyboardSensitivity);
+			this.saveManager.SetFloat(profileID + ".steering_gamma", Profile.keyboardGamma);
+			this.saveManager.SetFloat(profileID + ".joystick_steering_sensitivity", Profile.joystickSensitivity);
+			this.saveManager.SetFloat(profileID + ".joystick_steering_gamma", Profile.joystickGamma);
+			this.saveManager.SetFloat(profileID + ".joystick_steering_maxrotation", this.joyMaxSteeringWheelRotation);
+			this.saveManager.SetString(profileID + ".missionName", MissionControl.Instance.MissionName);
+			this.saveManager.SetByteArray(profileID + ".missionData", MissionControl.Instance.MissionData);
+			this.saveManager.SetString(profileID + ".freeSerials", VFactory.Instance.FreeSerials);
+			this.saveManager.SetInt(profileID + ".serialCounter", VFactory.Instance.SerialCounter);
+			this.saveManager.SetInt(profileID + ".factoryVersion", VFactory.Instance.Version);
+			this.saveManager.SetInt(profileID + ".garageCounter", this.garageCounter);
+			this.saveManager.SetInt(profileID + ".currentQualityLevel", Profile.VisualQualitySettings.currentQualityLevel);
+			this.saveManager.SetInt(profileID + ".currentResolutionWidth", Profile.VisualQualitySettings.currentScreenWidth);
+			this.saveManager.SetInt(profileID + ".currentResolutionHeight", Profile.VisualQualitySettings.currentScreenHeight);
+			this.saveManager.SetInt(profileID + ".currentAntialiasLevel", Profile.VisualQualitySettings.currentAntialiasLevel);
+			this.saveManager.SetInt(profileID + ".vSyncToggle", Profile.VisualQualitySettings.vSyncToggle);
+			this.saveManager.SetInt(profileID + ".fullscreen", Profile.VisualQualitySettings.fullscreenToggle);
+			this.saveManager.SetInt(profileID + ".atmosphere", Profile.VisualQualitySettings.atmosphere ? 1 : 0);
+			this.saveManager.SetFloat(profileID + ".cockpitCameraFoV", this.cockpitCameraFoV);
+			this.saveManager.SetInt(profileID + ".targetFPS", this.targetFPS);
+			this.saveManager.SetString(profileID + ".keymaps", PlayerController.CreateSaveData());
+			this.saveManager.SetInt(profileID + ".useHShift", Profile.UseHShift ? 1 : 0);
+			this.saveManager.SetInt(profileID + ".directSteering", Profile.DirectSteering ? 1 : 0);
+			this.saveManager.SetInt(profileID + ".playerCargoSerial", this.playerCargoSerial);
+			this.saveManager.SetInt(profileID + ".playerPetrolCanSerial", this.playerPetrolCanSerial);
+			this.saveManager.SetString(profileID + ".lastMode", Profile.lastMode);
+			this.saveManager.SetString(profileID + ".lastStorageBox", this.lastStorageBox);
+			string text = "";
+			if (this.prizeCars != null) {
+				foreach (string current in this.prizeCars) {
+					text += ((text.Length == 0) ? current : ("," + current));
+				}
+			}
+			this.saveManager.SetString(profileID + ".prizeCars", text);
+			string text2 = "";
+			if (this.carList != null) {
+				foreach (string current2 in this.carList) {
+					text2 += ((text2.Length == 0) ? current2 : ("," + current2));
+				}
+			}
+			// The active car is recomputed just before saving; with no car in the player's hands
+			// it is saved as empty.
+			this.ActiveCar = ((GM.Instance.Player.car != null) ? GM.Instance.Player.car.Name : "");
+			this.saveManager.SetString(profileID + ".carlist", text2);
+			this.saveManager.SetString(profileID + ".activecar", this.ActiveCar);
+			if (GM.Instance.Player.car != null) {
+				// Only the current car is written here. Other cars keep whatever data the factory
+				// saved for them before.
+				VFactory.Instance.Save(GM.Instance.Player.car, false);
+			}
+			ParkingManager.Instance.Save(profileID);
+			TreasureManager.Instance.Save(profileID);
+			string text3 = "";
+			foreach (KeyValuePair<string, RaceResult> current3 in this.bestResults) {
+				string key = current3.Key;
+				RaceResult value = current3.Value;
+				// Each result is stored under its own key, and the list of keys is kept so that
+				// loading can find them.
+				this.saveManager.SetByteArray(profileID + "." + key, value.GetProp().Serialize());
+				if (text3.Length > 0) {
+					text3 += ",";
+				}
+				text3 += key;
+			}
+			this.saveManager.SetString(profileID + ".results", text3);
+			string text4 = "";
+			foreach (KeyValuePair<string, Mission.SaveData> current4 in MissionControl.Instance.completedMissions) {
+				string key2 = current4.Key;
+				Mission.SaveData value2 = current4.Value;
+				if (text4.Length > 0) {
+					text4 += ",";
+				}
+				// Written with the current culture; the loader parses these floats with the
+				// invariant culture.
+				string value3 = string.Format("{0};{1};{2};{3};{4};{5};{6}", new object[]
+				{
+					value2.successes,
+					value2.fails,
+					value2.skips,
+					value2.timeouts,
+					value2.lastBegin,
+					value2.lastEnd,
+					(int)value2.lastResult
+				});
+				text4 += string.Format("{0}:{1}", key2, value3);
+			}
+			this.saveManager.SetString(profileID + ".completedMissions", text4);
+			string text5 = "";
+			foreach (KeyValuePair<string, string> current5 in this.customBoxes) {
+				if (text5.Length > 0) {
+					text5 += ";";
+				}
+				// Titles are written unescaped. A title containing "," or ";" does not survive
+				// reloading.
+				string str = string.Format("{0},{1}", current5.Key, current5.Value);
+				text5 += str;
+			}
+			this.saveManager.SetString(profileID + ".customBoxes", text5);
+			this.saveManager.SetInt(profileID + ".customBoxId", this.customBoxId);
+			// These keys were moved into parking by UpdateVersion3. Deleting them removes the
+			// petrolInCan value written above, so the value survives only through parking.
+			this.saveManager.DeleteKey(profileID + ".items");
+			this.saveManager.DeleteKey(profileID + ".petrolInCan");
+			this.saveManager.Save();
+		}
+	}
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+namespace JALVIVIK
+{
+    	namespace DirtyRace
+    	{
+        	/// <summary>
+        	/// Component with no members.
+        	/// </summary>
+        	public class PhotoRoomHelper : MonoBehaviour
+        	{
+        	}
+    	}
+}

@@ -1,0 +1,82 @@
+using UnityEngine;
+
+namespace JALVIVIK.Vehicle
+{
+	public class AirIntake : VCompPaintable, IAirIntake, IAirDrag
+	{
+		public enum SizeType
+		{
+			Small,
+			Medium,
+			Large
+		}
+
+		[SerializeField]
+		protected SizeType sizeType;
+
+		public float cfm = 1000f;
+		public float airDrag = 5.0f;
+
+		[HideInInspector]
+		public SizeType size => sizeType;
+
+		public float CFM => cfm;
+
+		public float Drag => airDrag;
+
+		public override void Init()
+		{
+			base.Init();
+			if (inited)
+			{
+				string text = "";
+				// Only hood and roof mounts have a target; other positions keep their own
+				// transform.
+				switch (mountPosition)
+				{
+				case MountPosition.Hood:
+					text = "HoodIntake";
+					break;
+				case MountPosition.Roof:
+					text = "RoofIntake";
+					break;
+				}
+				if (string.IsNullOrEmpty(text))
+				{
+					return;
+				}
+				// Target name joins mount and size, e.g. "HoodIntakeMedium_Target".
+				text += $"{size}_Target";
+				Body body = car.body;
+				if (body != null)
+				{
+					Transform transform = body.transform.Find(text);
+					// When the body has no such child the intake keeps its current placement.
+					if ((bool)transform)
+					{
+						base.transform.position = transform.position;
+						base.transform.rotation = transform.rotation;
+						base.transform.localScale = transform.localScale;
+					}
+				}
+			}
+			// Runs even when not inited or when the early return is skipped, but the early return
+			// above skips it for non hood or roof mounts.
+			InitPaintMaterial();
+		}
+
+		private void Update()
+		{
+			if (!inited)
+			{
+				return;
+			}
+			UpdateProceduralTextures();
+		}
+
+		public override string GetDetailedInfo(string str)
+		{
+			return str = str.Replace("[cfm]", $"{cfm:F1}");
+		}
+	}
+}

@@ -1,0 +1,2627 @@
+using System.Collections.Generic;
+using UnityEngine;
+using JALVIVIK;
+using JALVIVIK.DirtyRace;
+
+namespace JALVIVIK.Vehicle
+{
+    public class CarAI: MonoBehaviour
+    {
+        /// <summary>
+        /// Car position projected onto the target line, with the index of the nearest segment's
+        /// start point.
+        /// </summary>
+        public class CarPosition
+        {
+            public Vector3 pos;
+            public int nearestTargetLineIndex;
+            public CarPosition()
+            {
+                this.pos = new Vector3(0f, 0f, 0f);
+                this.nearestTargetLineIndex = 0;
+            }
+        }
+        public bool enableWPCorrection = true;
+
+        private CarAI.CarPosition carPosition;
+
+        private Vector3 wpLinePos;
+
+        private float sideDistFromWP;
+
+        public CarLogic car;
+
+        public bool emergency;
+
+        public float speed;
+
+        public float prevSpeed;
+
+        public float desiredSpeed;
+
+        public float wpSpeed;
+
+        public float freeDistance;
+
+        public float brakingDistance;
+
+        public float acceleration;
+
+        public float brake;
+
+        private float slide;
+
+        public AIWaypoint activeWaypoint;
+
+        private AIWaypoint previousActiveWaypoint;
+
+        private Vector3 activeWPPos;
+
+        private Vector3 prevWPPos;
+
+        private AIMode oldmode;
+
+        private float distanceToMovingWP = 1f;
+
+        public Vector3 targetWPPos;
+
+        public Vector3 targetPointPos;
+
+        private Vector3 prevTargetPoint;
+
+        private float lookForwardDistance = 0f;
+
+        private float maxPositionOnTrack;
+
+        public Driver opponentToOvertake = null;
+
+        private CarLogic opponentCar;
+
+        public CarAI opponentAI;
+
+        public static float resetDistanceFactor = 1;
+
+        public float npcSkill = 1f;
+
+        private bool forceCalcMovingWP;
+
+        private int lastTargetIndex = -1;
+
+        private Driver closestOpponent = null;
+
+        private Driver closestSideOpponent = null;
+
+        private bool overtakeInProgress;
+
+        public bool overtakeWait;
+
+        public int lastForcedSide;
+
+        private float laneWidth = 3f;
+
+        private float freeLaneWidth = 3f;
+
+        private float carLength = 6.5f;
+
+        private float carWidth = 3.5f;
+
+        private List<AIWaypoint> waypointList = new List<AIWaypoint>();
+
+        private List<Vector3> targetPointList = new List<Vector3>();
+
+        private List<Tire> tires;
+
+        private Race race;
+
+        private float actualTireStiffness;
+
+        private int stuckCount;
+
+        private bool steer = true;
+
+        private float minRequiredSpeed = 40f;
+
+        private float minSpeedDifference = 10f;
+
+        private int resetStuckCount = 300;
+
+        private Steering steering;
+
+        private GearBox gBox;
+
+        private Driver driver;
+
+        private bool opponentToClose;
+
+        private bool opponentToCloseOnSide;
+
+        private bool isFrontWheelDrive;
+
+        private AIWaypoint nextBrakepoint;
+
+        private float closestDist = 3.4028235E+38f;
+
+        private float closestSideDist = 3.4028235E+38f;
+
+        public float targetSpeed;
+
+        private float oppRealCarWidth;
+
+        private float opponentSideDist = 0f;
+
+        private float opponentSideDistSign = 0f;
+
+        private float opponentFrontDist = 0f;
+
+        private AIMode mode;
+
+        public bool IsOvertaking
+        {
+            get
+            {
+                return this.overtakeInProgress && !this.overtakeWait;
+            }
+        }
+
+        /// <summary>
+        /// Applies the car setup that belongs to each mode before storing it and broadcasting it
+        /// through car.Event.
+        /// </summary>
+        public AIMode Mode
+        {
+            get
+            {
+                return this.mode;
+            }
+            set
+            {
+                if (this.car != null)
+                {
+                    this.driver = this.car.Driver;
+                    bool flag = this.driver != null && !this.driver.isPlayer;
+                    if (flag)
+                    {
+                        bool flag2 = GM.Instance.TimeOfDay != 0;
+                        if (flag2)
+                        {
+                            this.car.lightSwitch = true;
+                        }
+                        else
+                        {
+                            this.car.lightSwitch = false;
+                        }
+                    }
+                    // The Reset case may return before the store, which leaves the mode unchanged.
+                    // The tow cases may return after switching to Player through a nested call.
+                    switch (value)
+                    {
+                        case AIMode.Ready:
+                            this.opponentToOvertake = null;
+                            this.opponentCar = null;
+                            this.opponentAI = null;
+                            this.closestOpponent = null;
+                            this.closestSideOpponent = null;
+                            this.overtakeInProgress = false;
+                            this.overtakeWait = false;
+                            this.lastTargetIndex = -1;
+                            this.nextBrakepoint = null;
+                            this.car.brakeLock = true;
+                            this.car.RemoveForces();
+                            // Auto shifting, or any AI-driven car, starts in gear 2 on the grid.
+                            // The player is set to gear 1 below.
+                            bool flag3 = VFactory.useAutoClutch || this.car.AiMode != AIMode.Player || (this.car.AiMode == AIMode.Player && this.car.Driver.AutoShifter);
+                            if (flag3)
+                            {
+                                this.car.Gear = 2;
+                            }
+                            this.car.handbrake = 0f;
+                            this.car.acceleration = 0.3f;
+                            this.car.SteerAngle = 0f;
+                            this.car.clutch = 1f;
+                            this.isFrontWheelDrive = this.car.IsFrontWheelDrive;
+                            this.carWidth = this.car.width + 0.5f;
+                            this.carLength = this.car.length + 0.5f;
+                            bool flag4 = this.car == GM.Instance.Player.car;
+                            if (flag4)
+                            {
+                                this.car.acceleration = 0f;
+                                this.car.Gear = 1;
+                                this.car.ShiftAllowed = true;
+                            }
+                            this.forceCalcMovingWP = true;
+                            this.distanceToMovingWP = 0f;
+                            this.prevTargetPoint = Vector3.zero;
+                            this.targetPointPos = Vector3.zero;
+                            this.targetWPPos = Vector3.zero;
+                            this.SetActiveWaypoint();
+                            bool flag5 = !this.car.Ignition;
+                            if (flag5)
+                            {
+                                bool isPlayer = this.driver.isPlayer;
+                                if (isPlayer)
+                                {
+                                    this.car.Ignition = true;
+                                }
+                                else
+                                {
+                                    // NPC engines start after a random delay of up to 1 second, so
+                                    // the grid does not fire at once.
+                                    this.car.DelayedIgnition(Random.Range(0f, 1f));
+                                }
+                            }
+                            bool flag6 = this.race == null;
+                            if (flag6)
+                            {
+                                this.race = RaceManager.Instance.Race;
+                            }
+                            bool flag7 = this.race != null;
+                            if (flag7)
+                            {
+                                this.maxPositionOnTrack = this.race.MaxPositionOnTrack;
+                                bool flag8 = this.race.trackWidth > 0f;
+                                if (flag8)
+                                {
+                                    // Each lane is half of 75% of the track. Example: a track
+                                    // width of 12 gives 4.5.
+                                    this.laneWidth = this.race.trackWidth * 0.75f / 2f;
+                                }
+                                this.freeLaneWidth = this.laneWidth;
+                            }
+                            break;
+                        case AIMode.Player:
+                        case AIMode.Race:
+                            this.emergency = false;
+                            this.opponentToOvertake = null;
+                            this.opponentCar = null;
+                            this.opponentAI = null;
+                            this.overtakeWait = false;
+                            this.overtakeInProgress = false;
+                            this.closestOpponent = null;
+                            this.closestSideOpponent = null;
+                            this.overtakeInProgress = false;
+                            this.lastTargetIndex = -1;
+                            this.forceCalcMovingWP = true;
+                            this.distanceToMovingWP = 0f;
+                            this.car.handbrake = 0f;
+                            this.car.brakeLock = false;
+                            this.car.brake = 0f;
+                            this.car.clutch = 0f;
+                            this.car.ShiftAllowed = true;
+                            this.car.SteerAngle = 0f;
+                            this.prevTargetPoint = Vector3.zero;
+                            this.targetPointPos = Vector3.zero;
+                            this.targetWPPos = Vector3.zero;
+                            // A running engine is switched off and on again, which restarts the
+                            // ignition sequence when the race starts.
+                            bool flag9 = this.car.motor != null && this.car.motor.state != MotorState.Idle && this.car.Ignition;
+                            if (flag9)
+                            {
+                                this.car.Ignition = false;
+                            }
+                            bool flag10 = !this.car.Ignition;
+                            if (flag10)
+                            {
+                                this.car.Ignition = true;
+                            }
+                            bool flag11 = !this.driver.isPlayer;
+                            if (flag11)
+                            {
+                                this.PitWork(false);
+                            }
+                            this.SetActiveWaypoint();
+                            this.GetTires();
+                            break;
+                        case AIMode.Stop:
+                            this.opponentToOvertake = null;
+                            this.closestOpponent = null;
+                            this.closestSideOpponent = null;
+                            this.overtakeInProgress = false;
+                            this.car.Gear = 1;
+                            this.car.clutch = 0f;
+                            this.car.RemoveForces();
+                            this.car.handbrake = 1f;
+                            this.car.brake = 0f;
+                            this.car.brakeLock = true;
+                            this.car.acceleration = 0f;
+                            this.car.ShiftAllowed = false;
+                            this.car.Ignition = false;
+                            this.car.SteerAngle = 0f;
+                            break;
+                        case AIMode.Finish:
+                            this.car.acceleration = 0f;
+                            this.car.handbrake = 0f;
+                            this.car.brakeLock = false;
+                            this.car.brake = 0f;
+                            this.car.clutch = 0f;
+                            this.car.ShiftAllowed = true;
+                            this.GetTires();
+                            break;
+                        case AIMode.Reset:
+                            this.opponentToOvertake = null;
+                            this.closestOpponent = null;
+                            this.closestSideOpponent = null;
+                            this.overtakeInProgress = false;
+                            bool flag12 = RaceManager.Instance.IsRacing && this.driver == GM.Instance.Player;
+                            if (flag12)
+                            {
+                                this.race = RaceManager.Instance.Race;
+                                bool flag13 = !this.race.playerResetAllowed;
+                                if (flag13)
+                                {
+                                    return;
+                                }
+                            }
+                            // The mode before a reset is saved only once, so ResetCar always
+                            // restores the pre-reset mode.
+                            bool flag14 = this.mode != AIMode.Reset;
+                            if (flag14)
+                            {
+                                this.oldmode = this.mode;
+                            }
+                            break;
+                        case AIMode.Parking:
+                            this.car.SteerAngle = 0f;
+                            this.car.handbrake = 1f;
+                            this.car.brakeLock = true;
+                            this.car.brake = 0f;
+                            this.car.acceleration = 0f;
+                            this.car.Gear = 1;
+                            this.car.Ignition = false;
+                            this.car.lightSwitch = false;
+                            break;
+                        case AIMode.TowWait:
+                            this.car.RemoveForces();
+                            this.car.SteerAngle = 0f;
+                            this.car.brakeLock = false;
+                            this.car.handbrake = 1f;
+                            this.car.brake = 0f;
+                            this.car.acceleration = 0f;
+                            this.car.Gear = 1;
+                            this.car.Ignition = false;
+                            this.car.lightSwitch = false;
+                            break;
+                        case AIMode.Towed:
+                            this.car.RemoveForces();
+                            this.car.Ignition = false;
+                            this.car.lightSwitch = false;
+                            this.car.handbrake = 0f;
+                            this.car.brakeLock = false;
+                            this.car.clutch = 0f;
+                            this.car.Gear = 1;
+                            this.car.acceleration = 0f;
+                            this.car.SteerAngle = 0f;
+                            break;
+                        case AIMode.TowPullIn:
+                            // Tow modes need a hooked tow target. Without one the car returns to
+                            // Player and the tow is set to empty.
+                            bool flag15 = this.car.tow == null || this.car.tow.othercar == null || this.car.tow.othercar.hookJoint == null;
+                            if (flag15)
+                            {
+                                this.Mode = AIMode.Player;
+                                bool flag16 = this.car.tow != null;
+                                if (flag16)
+                                {
+                                    this.car.tow.CurrentState = Tow.State.EMPTY;
+                                }
+                                return;
+                            }
+                            this.car.brake = 0f;
+                            this.car.brakeLock = false;
+                            this.car.handbrake = 1f;
+                            this.car.Gear = 1;
+                            this.car.tow.CurrentState = Tow.State.PULL_IN;
+                            break;
+                        case AIMode.TowRelease:
+                            bool flag17 = this.car.tow == null || this.car.tow.othercar == null || this.car.tow.othercar.hookJoint == null;
+                            if (flag17)
+                            {
+                                this.Mode = AIMode.Player;
+                                bool flag18 = this.car.tow != null;
+                                if (flag18)
+                                {
+                                    this.car.tow.CurrentState = Tow.State.EMPTY;
+                                }
+                                return;
+                            }
+                            this.car.handbrake = 1f;
+                            this.car.Gear = 1;
+                            this.car.tow.CurrentState = Tow.State.RELEASE;
+                            break;
+                    }
+                    this.mode = value;
+                    this.car.Event(UpdateCommand.InternalCommand, 10f, (int)this.mode, VComponent.All, SubSystem.None);
+                }
+            }
+        }
+
+        /// <summary>
+        /// New cars start parked.
+        /// </summary>
+        public void Awake()
+        {
+            this.waypointList = new List<AIWaypoint>();
+            this.targetPointList = new List<Vector3>();
+            this.car = base.gameObject.GetComponent<CarLogic>();
+            this.race = RaceManager.Instance.Race;
+            this.carPosition = new CarAI.CarPosition();
+            this.mode = AIMode.Parking;
+        }
+
+        public void OnEnable()
+        {
+            GM.OnGameEvent += new GM.GameEvent(this.ProcessGameEvent);
+            GM.OnRaceEvent += new GM.GameEvent(this.ProcessRaceEvent);
+            bool flag = this.car != null;
+            if (flag)
+            {
+                this.car.brake = 1f;
+                this.steering = (Steering)this.car.Get("Steering", "Root");
+                this.gBox = (GearBox)this.car.Get("GearBox", "Root");
+                this.isFrontWheelDrive = this.car.IsFrontWheelDrive;
+                this.desiredSpeed = 600f;
+            }
+        }
+
+        public void OnDisable()
+        {
+            GM.OnRaceEvent -= new GM.GameEvent(this.ProcessRaceEvent);
+            GM.OnGameEvent -= new GM.GameEvent(this.ProcessGameEvent);
+        }
+
+        private void GetTires()
+        {
+            string[] array = new string[]
+            {
+                "SuspensionMountFL",
+                "SuspensionMountFR",
+                "SuspensionMountRL",
+                "SuspensionMountRR"
+            };
+            this.tires = new List<Tire>();
+            foreach (string res in array)
+            {
+                bool flag = this.car == null;
+                if (flag)
+                {
+                    break;
+                }
+                Tire tire = (Tire)this.car.Get("Tire", res);
+                bool flag2 = tire != null;
+                if (flag2)
+                {
+                    this.tires.Add(tire);
+                }
+            }
+        }
+        private void LogWaypoints()
+        {
+            bool flag = this.waypointList != null && this.waypointList.Count > 0;
+            if (flag)
+            {
+                foreach (AIWaypoint w in this.waypointList)
+                {
+                }
+            }
+        }
+
+        /// <summary>
+        /// Indexes the child waypoints in hierarchy order. For each one it records the track
+        /// position and the first later waypoint with a speed above -1 as its brake point. Loop
+        /// tracks (trackType 0) wrap the search; other tracks stop at the last waypoint.
+        /// </summary>
+        public void SetWaypoints(GameObject wpList)
+        {
+            bool flag = this.race == null;
+            if (flag)
+            {
+                this.race = RaceManager.Instance.Race;
+            }
+            bool flag2 = this.race == null;
+            if (!flag2)
+            {
+                this.waypointList.Clear();
+                bool flag3 = wpList != null;
+                if (flag3)
+                {
+                    foreach (object obj in wpList.transform)
+                    {
+                        AIWaypoint component = ((Transform)obj).gameObject.GetComponent<AIWaypoint>();
+                        bool flag4 = component != null && this.waypointList != null;
+                        if (flag4)
+                        {
+                            // index must match the position in waypointList, because other code
+                            // uses it to index waypointList and targetPointList.
+                            component.index = this.waypointList.Count;
+                            this.waypointList.Add(component);
+                        }
+                    }
+                    for (int i = 0; i < this.waypointList.Count; i++)
+                    {
+                        AIWaypoint aiwaypoint = this.waypointList[i];
+                        int num = (this.race.trackType == 0) ? this.waypointList.Count : (this.waypointList.Count - i);
+                        float distanceFromMidline = 0f;
+                        aiwaypoint.positionOnTrack = this.GetPositionOnTrack(aiwaypoint.transform.position, ref distanceFromMidline);
+                        aiwaypoint.distanceFromMidline = distanceFromMidline;
+                        for (int j = 0; j < num; j++)
+                        {
+                            AIWaypoint aiwaypoint2 = this.waypointList[(j + i) % this.waypointList.Count];
+                            bool flag5 = aiwaypoint2 != null && aiwaypoint2.speed > -1f && aiwaypoint2 != aiwaypoint;
+                            if (flag5)
+                            {
+                                aiwaypoint.nextBrakepoint = aiwaypoint2;
+                                break;
+                            }
+                        }
+                    }
+                }
+                this.SetTargetpoints();
+            }
+        }
+
+        /// <summary>
+        /// Returns the car's distance along the midline. It also outputs the signed sideways offset
+        /// from the midline through distanceFromMidline. Without a midline the result is 0 and the
+        /// offset is left unchanged.
+        /// </summary>
+        public float GetPositionOnTrack(Vector3 position, ref float distanceFromMidline)
+        {
+            bool flag = this.car != null && this.car.Driver.Midline != null && this.car.Driver.Midline.Length != 0;
+            float result;
+            if (flag)
+            {
+                Midpoint[] midline = this.car.Driver.Midline;
+                float num = float.MaxValue;
+                int num2 = -1;
+                int num3 = midline.Length;
+                Vector3 position2 = midline[0].position;
+                // Walks every consecutive midline pair and keeps the segment with the smallest
+                // squared distance.
+                for (int i = 0; i < num3 - 1; i++)
+                {
+                    Vector3 position3 = midline[i + 1].position;
+                    float num4 = this.dist3(position2.x, position2.z, position3.x, position3.z, position.x, position.z);
+                    bool flag2 = num4 < num;
+                    if (flag2)
+                    {
+                        num = num4;
+                        num2 = i;
+                    }
+                    position2 = position3;
+                }
+                bool flag3 = this.driver.trackType == 0;
+                if (flag3)
+                {
+                    position2 = midline[num3 - 1].position;
+                    Vector3 position4 = midline[0].position;
+                    float num5 = this.dist3(position2.x, position2.z, position4.x, position4.z, position.x, position.z);
+                    bool flag4 = num5 < num;
+                    if (flag4)
+                    {
+                        num = num5;
+                        num2 = num3 - 1;
+                    }
+                }
+                Vector3 vector = Vector3.zero;
+                Vector3 position5 = midline[num2].position;
+                // The segment that starts at the last point wraps to point 0. That can only happen
+                // after the closing segment of a loop was chosen.
+                int index = (num2 == num3 - 1) ? 0 : (num2 + 1);
+                Vector3 position6 = midline[index].position;
+                position5.y = 0f;
+                position6.y = 0f;
+                position.y = 0f;
+                CarLogic.getMidlinePosition(position5, position6, position, ref vector);
+                // The sign is the sign of the 2D cross product of segment direction and point
+                // offset, so each side of the midline always gets the same sign.
+                distanceFromMidline = Vector2.Distance(new Vector2(vector.x, vector.z), new Vector2(position.x, position.z)) * Mathf.Sign((position6.x - position5.x) * (position.z - position5.z) - (position6.z - position5.z) * (position.x - position5.x));
+                // Track position is the cumulative distance of the segment's start point plus how
+                // far along that segment the projection lies.
+                result = midline[num2].distance + Vector3.Distance(position5, vector);
+            }
+            else
+            {
+                result = 0f;
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Target points are the waypoints snapped to the ground, in the same order as
+        /// waypointList.
+        /// </summary>
+        public void SetTargetpoints()
+        {
+            this.targetPointList.Clear();
+            bool flag = this.targetPointList != null && this.waypointList.Count > 0;
+            if (flag)
+            {
+                for (int i = 0; i < this.waypointList.Count; i++)
+                {
+                    AIWaypoint aiwaypoint = this.waypointList[i];
+                    this.targetPointList.Add(TerrainTools.GetGroundPosition(aiwaypoint.transform.position));
+                }
+                List<AIWaypoint> list = this.waypointList;
+                this.activeWaypoint = ((list != null && list.Count > 0) ? this.waypointList[0] : null);
+            }
+        }
+
+        /// <summary>
+        /// Parked or uninitialised cars are held braked with the engine off. Otherwise the AI runs
+        /// each physics step.
+        /// </summary>
+        private void FixedUpdate()
+        {
+            bool flag = this.car == null || this.steering == null;
+            if (!flag)
+            {
+                bool flag2 = !this.car.Inited || this.car.AiMode == AIMode.Parking;
+                if (flag2)
+                {
+                    this.car.brakeLock = true;
+                    this.car.acceleration = 0f;
+                    bool ignition = this.car.Ignition;
+                    if (ignition)
+                    {
+                        this.car.Ignition = false;
+                    }
+                    this.speed = 0f;
+                }
+                else
+                {
+                    this.speed = Mathf.Max(0f, this.car.speed);
+                    this.prevSpeed = this.speed;
+                    this.Ai();
+                }
+            }
+        }
+
+        /// <summary>
+        /// Per-step driver: it updates waypoints, handles the modes with fixed behaviour, then runs
+        /// opponent checks, overtaking, steering, speed and stuck detection in that order. Steering
+        /// needs the target set by the overtake step, and throttle needs desiredSpeed.
+        /// </summary>
+        private void Ai()
+        {
+            bool flag = this.driver == null || this.Mode == AIMode.None || this.Mode == AIMode.Player || this.Mode == AIMode.TowWait || this.Mode == AIMode.Towed;
+            if (!flag)
+            {
+                this.SetActiveWaypoint();
+                bool flag2 = this.activeWaypoint != null;
+                if (flag2)
+                {
+                    bool leftCurve = this.activeWaypoint.leftCurve;
+                    if (leftCurve)
+                    {
+                        // freeLaneWidth is the room left between the car and the lane edge,
+                        // measured from its midline offset toward the curve's inside, or toward
+                        // the nearer edge on straights. Example: a lane of 4.5 at offset 1 gives
+                        // 5.5 or 3.5.
+                        this.freeLaneWidth = this.laneWidth + this.driver.distanceFromMidline;
+                    }
+                    else
+                    {
+                        bool rightCurve = this.activeWaypoint.rightCurve;
+                        if (rightCurve)
+                        {
+                            this.freeLaneWidth = this.laneWidth - this.driver.distanceFromMidline;
+                        }
+                        else
+                        {
+                            bool flag3 = this.driver.distanceFromMidline < 0f;
+                            if (flag3)
+                            {
+                                this.freeLaneWidth = this.laneWidth + this.driver.distanceFromMidline;
+                            }
+                            else
+                            {
+                                this.freeLaneWidth = this.laneWidth - this.driver.distanceFromMidline;
+                            }
+                        }
+                    }
+                }
+                // The blocked flags and emergency are cleared each step and set again by
+                // CheckOpponents.
+                this.driver.blockedLeft = false;
+                this.driver.blockedRight = false;
+                this.emergency = false;
+                this.steer = true;
+                switch (this.mode)
+                {
+                    case AIMode.Ready:
+                        this.car.clutch = 1f;
+                        this.car.brake = 1f;
+                        bool notRunning = !this.car.Ignition || !this.car.IsMotorRunning;
+                        if (notRunning)
+                        {
+                            this.brake = 1f;
+                            this.car.Gear = 1;
+                            this.car.DelayedIgnition(0.3f);
+                            return;
+                        }
+                        this.Revving();
+                        return;
+                    case AIMode.Race:
+                        bool flag4 = !this.car.Ignition || !this.car.IsMotorRunning;
+                        if (flag4)
+                        {
+                            bool flag5 = VFactory.useAutoClutch || this.car.AiMode != AIMode.Player || (this.car.AiMode == AIMode.Player && this.car.Driver.AutoShifter);
+                            if (flag5)
+                            {
+                                this.car.Gear = 1;
+                                this.brake = 1f;
+                                this.car.DelayedIgnition(0.3f);
+                            }
+                        }
+                        break;
+                    case AIMode.Finish:
+                        bool flag6 = !this.car.Ignition;
+                        if (flag6)
+                        {
+                            this.car.DelayedIgnition(0.3f);
+                        }
+                        break;
+                    case AIMode.Stop:
+                        this.car.handbrake = 1f;
+                        return;
+                    case AIMode.Reset:
+                        this.ResetCar();
+                        return;
+                    case AIMode.TowPullIn:
+                    case AIMode.TowRelease:
+                        bool flag7 = this.car.tow == null;
+                        if (flag7)
+                        {
+                            this.Mode = AIMode.Player;
+                        }
+                        else
+                        {
+                            this.car.tow.Animate();
+                            bool flag8 = this.car.tow.CurrentState == Tow.State.TOWING;
+                            if (flag8)
+                            {
+                                this.Mode = AIMode.Player;
+                            }
+                            else
+                            {
+                                bool flag9 = this.car.tow.CurrentState == Tow.State.EMPTY;
+                                if (flag9)
+                                {
+                                    this.Mode = AIMode.Player;
+                                }
+                            }
+                        }
+                        return;
+                }
+                bool flag10 = this.tires != null;
+                if (flag10)
+                {
+                    this.actualTireStiffness = 0f;
+                    // Average sideways stiffness of the tyres found by GetTires. An empty list
+                    // would divide by zero.
+                    using (List<Tire>.Enumerator enumerator = this.tires.GetEnumerator())
+                    {
+                        while (enumerator.MoveNext())
+                        {
+                            Tire tire = enumerator.Current;
+                            this.actualTireStiffness += tire.WheelC.sidewaysFriction.stiffness;
+                        }
+                    }
+                    this.actualTireStiffness /= (float)this.tires.Count;
+                }
+                this.SetMovingWaypoint();
+                this.CheckOpponents();
+                bool flag11 = this.activeWaypoint != null;
+                if (flag11)
+                {
+                    this.driver.leftCurve = this.activeWaypoint.leftCurve;
+                    this.driver.rightCurve = this.activeWaypoint.rightCurve;
+                    this.driver.noOvertake = this.activeWaypoint.noOvertake;
+                    this.activeWPPos = this.activeWaypoint.transform.position;
+                    // The previous waypoint index is the active index minus one, floored at 0, so
+                    // the first waypoint pairs with itself.
+                    int num = (this.activeWaypoint.index >= this.waypointList.Count) ? 0 : (this.activeWaypoint.index - 1);
+                    num = ((num < 0) ? 0 : num);
+                    this.prevWPPos = this.waypointList[num].transform.position;
+                }
+                this.driver.overtakeLeft = false;
+                this.driver.overtakeRight = false;
+                this.driver.canOvertakeLeft = false;
+                this.driver.canOvertakeRight = false;
+                this.overtakeWait = false;
+                this.OvertakeDecision();
+                bool flag12 = this.overtakeInProgress;
+                if (flag12)
+                {
+                    this.Overtaking();
+                    this.forceCalcMovingWP = true;
+                }
+                bool flag13 = this.steer;
+                if (flag13)
+                {
+                    this.SteerCar();
+                }
+                this.CalculateDesiredSpeed();
+                // No throttle while shifting or braking over 0.5.
+                bool flag14 = (this.gBox && this.gBox.Shifting) || (double)this.brake > 0.5;
+                if (flag14)
+                {
+                    this.car.acceleration = 0f;
+                }
+                else
+                {
+                    bool isLaunchControl = this.car.isLaunchControl;
+                    if (!isLaunchControl)
+                    {
+                        this.car.clutch = 0f;
+                    }
+                }
+                this.SetSpeed();
+                // Stuck means being slow while pushing the throttle, upside down, or airborne and
+                // slow. Reset triggers once the count passes 300. The counter only goes back to 0
+                // when a reset triggers, so stuck steps keep adding up over time.
+                bool flag15 = (double)this.speed < 5.0 && (double)this.car.acceleration > 0.0 || (this.car.IsUpside || (!this.car.IsGrounded && (double)this.speed < 5.0));
+                if (flag15)
+                {
+                    bool flag16 = this.Mode != AIMode.Stop && this.Mode != AIMode.Reset && this.Mode != AIMode.Finish;
+                    if (flag16)
+                    {
+                        int num2 = this.stuckCount;
+                        this.stuckCount = num2 + 1;
+                        bool flag17 = num2 > this.resetStuckCount;
+                        if (flag17)
+                        {
+                            this.stuckCount = 0;
+                            this.Mode = AIMode.Reset;
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Distance along the track from this car to a track position, positive ahead. Anything
+        /// more than one car length behind is treated as lapped ahead. Example: with a lap of 1000,
+        /// this car at 990 and the object at 10, the raw value is -980 and the result is 20. An
+        /// object 3 m behind stays at -3.
+        /// </summary>
+        public float GetMidDistanceFrom(float objectPositionOnTrack)
+        {
+            float num = this.driver.positionOnTrack;
+            float num2 = objectPositionOnTrack - num;
+            // The car-length margin keeps cars that are just behind or alongside negative, instead
+            // of wrapping them to almost a full lap ahead.
+            bool flag = num2 < -this.carLength;
+            if (flag)
+            {
+                num2 = this.maxPositionOnTrack + num2;
+            }
+            return num2;
+        }
+
+        /// <summary>
+        /// Puts the car back on the track beside the midline, unless a fast car (above 20) is
+        /// approaching from behind within range. In that case the car returns to its saved mode and
+        /// tries again later.
+        /// </summary>
+        private void ResetCar()
+        {
+            bool flag = this.race == null;
+            if (flag)
+            {
+                this.race = RaceManager.Instance.Race;
+            }
+            bool flag2 = this.car.tow != null && this.car.towing;
+            if (flag2)
+            {
+                this.car.tow.ReleaseCar();
+            }
+            bool flag3 = this.race != null && this.driver != null && this.driver.Midline != null && this.driver.Midline.Length != 0;
+            if (flag3)
+            {
+                bool flag4 = true;
+                float num = float.MaxValue;
+                for (int i = 0; i < this.race.drivers.Count; i++)
+                {
+                    Driver driver = this.race.drivers[i];
+                    bool flag5 = driver != null && driver.car != null && driver != this.driver;
+                    if (flag5)
+                    {
+                        float num2 = -this.GetMidDistanceFrom(driver.positionOnTrack);
+                        // Range behind the car: 250 for a player car, 150 otherwise, times
+                        // resetDistanceFactor. It is cut to 30% when this car is the player.
+                        float num3 = (driver.car.Driver.isPlayer ? 250f : 150f) * CarAI.resetDistanceFactor;
+                        num3 *= (this.driver.isPlayer ? 0.3f : 1f);
+                        bool flag6 = num2 > -this.carLength && num2 < num3 && driver.car.speed > 20f;
+                        if (flag6)
+                        {
+                            num = ((num2 < num) ? num2 : num);
+                            flag4 = false;
+                        }
+                    }
+
+
+                }
+                bool flag7 = !flag4;
+                if (flag7)
+                {
+                    bool flag8 = !this.driver.isPlayer;
+                    if (flag8)
+                    {
+                        this.Mode = this.oldmode;
+                    }
+                    return;
+                }
+                else
+                {
+                    // The placement is offset sideways by the lane width minus the car width and
+                    // backed up half a car length.
+                    Vector3 vector = this.driver.overtakeNormal * (this.laneWidth - this.carWidth * 1f);
+
+                    Vector3 vector2 = this.driver.positionOnMidline + vector;
+                    Vector3 vector3 = this.driver.nextMidPoint + vector;
+                    bool flag9 = false;
+                    Vector3 vector4 = (vector3 - vector2).normalized * this.car.length;
+                    vector2 -= vector4 / 2f;
+                    while (flag9)
+                    {
+                        flag9 = true;
+                        foreach (Driver driver2 in this.race.drivers)
+                        {
+                            bool flag10 = driver2 != this.driver;
+                            if (flag10)
+                            {
+                                bool flag11 = (driver2.car.transform.position - vector2).magnitude < this.carLength * 1.5f;
+                                if (flag11)
+                                {
+                                    vector2 -= vector4;
+                                    flag9 = false;
+                                    break;
+                                }
+                            }
+                        }
+                    }
+                    // The heading is the overtake normal turned 90°, so the car faces along the
+                    // track.
+                    Quaternion quaternion = Quaternion.LookRotation(new Vector3(this.driver.overtakeNormal.z, 0f, -this.driver.overtakeNormal.x));
+                    this.car.SetPosition(vector2, quaternion, 0f);
+                }
+            }
+            else
+            {
+                // Without a midline the car stays in place and is only set upright, keeping its
+                // yaw.
+                this.car.SetPosition(base.transform.position, Quaternion.Euler(0f, base.transform.rotation.eulerAngles.y, 0f), 0f);
+            }
+            this.FixCar();
+            this.Mode = this.oldmode;
+        }
+
+        /// <summary>
+        /// Grid revving for NPCs: clutch in, gear 2, full throttle below BestRPM, none above.
+        /// </summary>
+        private void Revving()
+        {
+            bool flag = !this.driver.isPlayer;
+            if (flag)
+            {
+                this.car.clutch = 1f;
+                bool flag2 = this.car.Gear != 2;
+                if (flag2)
+                {
+                    this.car.Gear = 2;
+                }
+                this.car.acceleration = ((this.car.motor != null && (double)this.car.motor.RPM < (double)this.car.motor.BestRPM) ? 1 : 0);
+            }
+        }
+
+        /// <summary>
+        /// Derives the active waypoint from the segment under the car's front. The waypoint after
+        /// that segment becomes active and the one before it becomes previous, both wrapping at the
+        /// ends of the list. waypointList and targetPointList must stay index-aligned, which
+        /// SetTargetpoints guarantees.
+        /// </summary>
+        private void SetActiveWaypoint()
+        {
+            bool flag = this.carPosition != null && this.driver != null && this.car != null && this.targetPointList != null && this.targetPointList.Count != 0;
+            if (flag)
+            {
+                this.FindCarPositionOnTargetLine(this.car.front.position, ref this.carPosition);
+                int index = this.carPosition.nearestTargetLineIndex;
+                this.previousActiveWaypoint = ((index == 0) ? this.waypointList[this.waypointList.Count - 1] : this.waypointList[index - 1]);
+                this.activeWaypoint = ((index == this.waypointList.Count - 1) ? this.waypointList[0] : this.waypointList[index + 1]);
+                // A brake point is chosen once: the active waypoint itself if it has a brake
+                // value, otherwise its precomputed next brake point. After that it only advances
+                // to the following brake point once the car has passed it on the track.
+                bool flag2 = this.nextBrakepoint == null && this.activeWaypoint != null;
+                if (flag2)
+                {
+                    this.nextBrakepoint = ((this.activeWaypoint.brake > 0f) ? this.activeWaypoint : this.activeWaypoint.nextBrakepoint);
+                }
+                else
+                {
+                    bool flag3 = this.GetMidDistanceFrom(this.nextBrakepoint.positionOnTrack) < 0f;
+                    if (flag3)
+                    {
+                        this.nextBrakepoint = this.nextBrakepoint.nextBrakepoint;
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Places the steering target a speed-dependent distance ahead along the target points. It
+        /// is then smoothed through SetTargetPos.
+        /// </summary>
+        private void SetMovingWaypoint()
+        {
+            bool flag = this.carPosition != null && this.driver != null && this.activeWaypoint != null;
+            if (flag)
+            {
+                int index = this.activeWaypoint.index;
+                Vector3 pos = this.carPosition.pos;
+                this.targetWPPos = this.targetPointPos;
+                bool flag2 = this.emergency;
+                if (flag2)
+                {
+                    this.targetWPPos = new Vector3(pos.x + 4f, pos.y, pos.z + 5f);
+                }
+                this.driver.leftCurve = this.activeWaypoint.leftCurve;
+                this.driver.rightCurve = this.activeWaypoint.rightCurve;
+                this.driver.noOvertake = this.activeWaypoint.noOvertake;
+                bool flag3 = this.lastTargetIndex < 0;
+                if (flag3)
+                {
+                    this.lastTargetIndex = index;
+                }
+                AIWaypoint aiwaypoint = this.waypointList[this.lastTargetIndex];
+                // A waypoint's lookAhead of -1 means "use the speed-based default". Any other
+                // value is floored at 5.
+                bool flag4 = this.activeWaypoint.lookAhead != -1f;
+                if (flag4)
+                {
+                    this.distanceToMovingWP = Mathf.Max(this.activeWaypoint.lookAhead, 5f);
+                }
+                else
+                {
+                    bool flag5 = this.activeWaypoint.leftCurve || this.activeWaypoint.rightCurve || aiwaypoint.leftCurve || aiwaypoint.rightCurve;
+                    if (flag5)
+                    {
+                        // Curves use a shorter look-ahead so the car does not cut the corner. At
+                        // speed 100 this gives Lerp(10, 25, 0.5) = 17.5; on straights it gives
+                        // Lerp(30, 80, 0.5) = 55. The interpolation factor is clamped, so 200 and
+                        // faster reach the upper value.
+                        this.distanceToMovingWP = Mathf.Lerp(10f, 25f, this.speed / 200f);
+                    }
+                    else
+                    {
+                        this.distanceToMovingWP = Mathf.Lerp(30f, 80f, this.speed / 200f);
+                    }
+                }
+
+                // The opponent scan looks three target distances ahead but never more than 50.
+                // Example: a look-ahead of 17.5 scans 50, and a look-ahead of 10 scans 30.
+                this.lookForwardDistance = Mathf.Min(distanceToMovingWP * 3, 50f);
+
+                bool flag6 = this.overtakeInProgress && this.race.trackType != TrackType.STAGE;
+                if (flag6)
+                {
+                    bool flag7 = this.driver.leftCurve || this.driver.rightCurve;
+                    if (flag7)
+                    {
+                        // While overtaking in a curve, the usable lane shrinks to 55% unless the
+                        // car passes on the outside of the bend.
+                        this.freeLaneWidth = ((this.driver.rightCurve && this.driver.overtakeRight) || (this.driver.leftCurve && this.driver.overtakeLeft)) ? this.laneWidth : (this.laneWidth * 0.55f);
+                    }
+                }
+                float num = Vector2.Distance(new Vector2(this.prevTargetPoint.x, this.prevTargetPoint.z),                new Vector2(pos.x, pos.z));
+                // The search runs only when forced or when the previous target is now closer than
+                // the look-ahead. Otherwise the last target is kept.
+                if (forceCalcMovingWP || this.distanceToMovingWP > num)
+                {
+                    // Walks forward from the active waypoint, wrapping at the end, until a point
+                    // lies at least the look-ahead away. The target is then set at exactly that
+                    // distance in that direction. If no target point is that far from the car,
+                    // this loop does not end.
+                    while (true)
+                    {
+                        this.targetWPPos = this.targetPointList[index];
+                        bool flag8 = Vector2.Distance(new Vector2(this.targetWPPos.x, this.targetWPPos.z), new Vector2(pos.x, pos.z)) >= this.distanceToMovingWP;
+                        if (flag8)
+                        {
+                            this.lastTargetIndex = index;
+                            forceCalcMovingWP = false;
+                            Vector3 a = this.targetWPPos - pos;
+                            // The height difference is dropped so the target distance is measured
+                            // flat. SetTargetPos puts the point back on the ground.
+                            a.y = 0f;
+                            this.targetWPPos = pos + a.normalized * this.distanceToMovingWP;
+                            this.SetTargetPos(this.targetWPPos, 5f);
+                            return;
+                        }
+                        index++;
+                        bool flag9 = index == this.targetPointList.Count;
+                        if (flag9)
+                        {
+                            index = 0;
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Scans all other drivers for the closest car ahead in this car's path and the closest car
+        /// beside it. It sets the too-close flags, blocks a side, and may raise an emergency. It
+        /// needs at least two drivers.
+        /// </summary>
+        private void CheckOpponents()
+        {
+            bool flag = this.driver == null;
+            if (!flag)
+            {
+                bool flag2 = this.race == null;
+                if (flag2)
+                {
+                    this.race = RaceManager.Instance.Race;
+                }
+                bool flag3 = this.race == null || this.race.drivers == null || this.race.drivers.Count < 2 || this.car == null;
+                if (!flag3)
+                {
+                    this.opponentToClose = false;
+                    this.opponentToCloseOnSide = false;
+                    this.closestDist = float.MaxValue;
+                    this.closestSideDist = float.MaxValue;
+                    this.closestOpponent = null;
+                    this.closestSideOpponent = null;
+                    this.opponentFrontDist = 0f;
+                    this.opponentSideDist = 0f;
+                    this.opponentSideDistSign = 0f;
+                    for (int i = 0; i < this.race.drivers.Count; i++)
+                    {
+                        bool flag4 = this.race.drivers[i] != this.driver && this.race.drivers[i] != null;
+                        if (flag4)
+                        {
+                            Driver opp = this.race.drivers[i];
+                            bool flag5 = opp.car == null || opp == this.driver;
+                            if (!flag5)
+                            {
+                                CarLogic car = opp.car;
+                                float num = (this.carLength + car.length) / 2f;
+                                float num2 = (this.carWidth + car.width) / 2f;
+                                // The sign of the side distance is taken from this car's frame.
+                                // driver.car is this car.
+                                float sideDistance = this.GetSideDistance(car, driver.car, false);
+                                float midDistanceFrom = this.GetMidDistanceFrom(opp.positionOnTrack);
+                                // Subtracting half of both car lengths gives the gap between the
+                                // cars' ends.
+                                midDistanceFrom -= num;
+                                float num3 = Mathf.Abs(sideDistance);
+                                float length = car.length;
+                                float num4 = this.carWidth * 1.5f;
+                                float num5 = num + 1f;
+                                float num6 = num2 + 0.5f;
+                                // A slow car within 100 but beyond the normal scan range extends
+                                // the scan so it is seen in time.
+                                bool flag6 = midDistanceFrom < 100f && this.lookForwardDistance < midDistanceFrom && car.speed < this.minRequiredSpeed && car.speed < this.speed - 25f;
+                                if (flag6)
+                                {
+                                    this.lookForwardDistance = midDistanceFrom + 10f;
+                                }
+                                // Only cars between one car length behind and the scan distance
+                                // are considered.
+                                bool flag7 = midDistanceFrom + this.carLength > 0f && midDistanceFrom < this.lookForwardDistance && num3 >= 0f;
+                                if (flag7)
+                                {
+                                    // Cars within 1.5 car widths count, and so does the car
+                                    // currently being overtaken, at any sideways distance.
+                                    bool flag8 = num3 < num4 || opp == this.opponentToOvertake;
+                                    if (flag8)
+                                    {
+                                        // Overlapping widths (plus 0.5) put a car in the path
+                                        // ahead. Otherwise it counts as a side opponent.
+                                        bool flag9 = num3 < num6;
+                                        if (flag9)
+                                        {
+                                            bool flag10 = midDistanceFrom > -this.carLength && midDistanceFrom < this.closestDist;
+                                            if (flag10)
+                                            {
+                                                this.closestOpponent = opp;
+                                                this.closestDist = midDistanceFrom;
+                                                this.opponentFrontDist = midDistanceFrom;
+                                                this.opponentSideDist = num3;
+                                                this.opponentSideDistSign = sideDistance;
+                                                // Emergency when the car ahead is below 40, this car
+                                                // is above 40, and the closing speed exceeds 25.
+                                                bool flag11 = car.speed < this.minRequiredSpeed && car.speed < this.speed - 25f && this.speed > this.minRequiredSpeed;
+                                                if (flag11)
+                                                {
+                                                    this.emergency = true;
+                                                }
+                                                bool flag12 = midDistanceFrom < num5 && num3 < num6;
+                                                if (flag12)
+                                                {
+                                                    this.opponentToClose = true;
+                                                }
+                                            }
+                                        }
+                                        else
+                                        {
+                                            bool flag13 = midDistanceFrom < this.closestSideDist;
+                                            if (flag13)
+                                            {
+                                                bool flag14 = sideDistance < 0f;
+                                                // A negative side distance blocks the left side, so
+                                                // the sign follows GetSideDistance.
+                                                this.driver.blockedLeft = flag14;
+                                                this.driver.blockedRight = !flag14;
+                                                this.closestSideOpponent = opp;
+                                                this.closestSideDist = midDistanceFrom;
+                                                bool flag15 = midDistanceFrom < num5;
+                                                if (flag15)
+                                                {
+                                                    this.opponentToCloseOnSide = true;
+                                                }
+                                                // When nothing is directly ahead, the side car
+                                                // becomes the reference for overtaking.
+                                                bool flag16 = this.closestOpponent == null;
+                                                if (flag16)
+                                                {
+                                                    this.closestOpponent = this.closestSideOpponent;
+                                                    this.opponentFrontDist = midDistanceFrom;
+                                                    this.opponentSideDist = num3;
+                                                    this.opponentSideDistSign = sideDistance;
+                                                }
+                                            }
+                                        }
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Returns the front car's sideways offset in the rear car's local frame. cos(atan2(z, x))
+        /// times the vector length is just the local x, so a car 2 m to the right and 10 m ahead
+        /// gives 2, or -2 when it is on the left. With useAbs false the sign is kept, and the
+        /// overtaking code uses it to tell which side the opponent is on.
+        /// </summary>
+        private float GetSideDistance(CarLogic front, CarLogic rear, bool useAbs = true)
+        {
+            Transform transform = front.transform;
+            Vector3 vector = rear.transform.InverseTransformPoint(transform.position);
+            float num = Mathf.Cos(Mathf.Atan2(vector.z, vector.x)) * vector.magnitude;
+            bool flag = !useAbs;
+            float result;
+            if (flag)
+            {
+                result = num;
+            }
+            else
+            {
+                result = Mathf.Abs(num);
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Treats both pairs as rays from v0 and v2 and returns true when they cross ahead of both
+        /// starting points. There is no upper bound on either parameter. Shared endpoints and
+        /// parallel lines count as no intersection.
+        /// </summary>
+        private bool VectorIntersection(Vector2 v0, Vector2 v1, Vector2 v2, Vector2 v3)
+        {
+            bool flag = v0 == v2 || v0 == v3 || v1 == v2 || v1 == v3;
+            bool result;
+            if (flag)
+            {
+                result = false;
+            }
+            else
+            {
+                float num = v1.x - v0.x;
+                float num2 = v1.y - v0.y;
+                float num3 = v3.x - v2.x;
+                float num4 = v3.y - v2.y;
+                float num5 = num4 * num - num3 * num2;
+                bool flag2 = num5 == 0f;
+                if (flag2)
+                {
+                    result = false;
+                }
+                else
+                {
+                    float num6 = (num3 * (v0.y - v2.y) - num4 * (v0.x - v2.x)) / num5;
+                    float num7 = (num * (v0.y - v2.y) - num2 * (v0.x - v2.x)) / num5;
+                    bool flag3 = 0f <= num6 && 0f <= num7;
+                    if (flag3)
+                    {
+                        result = true;
+                    }
+                    else
+                    {
+                        result = false;
+                    }
+                }
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Chooses whether and on which side to overtake the closest opponent. Overtaking is
+        /// dropped once the opponent is beyond the scan range or more than both car lengths behind.
+        /// </summary>
+        private void OvertakeDecision()
+        {
+            bool flag = this.driver == null || this.closestOpponent == null || this.opponentFrontDist > this.lookForwardDistance || this.opponentFrontDist < -(this.carLength + this.closestOpponent.car.length);
+            if (flag)
+            {
+                this.overtakeInProgress = false;
+                this.overtakeWait = false;
+            }
+            else
+            {
+                this.opponentToOvertake = this.closestOpponent;
+                this.opponentCar = this.opponentToOvertake.car;
+                this.opponentAI = this.opponentCar.GetAI(false);
+                bool flag2 = this.overtakeInProgress;
+                if (flag2)
+                {
+                    // Once alongside or past, or when closing fast right behind, the earlier side
+                    // is kept and the decision is not repeated.
+                    bool flag3 = this.opponentFrontDist < 0f || (this.opponentFrontDist < 5f && this.opponentCar.speed < this.speed - 25f);
+                    if (flag3)
+                    {
+                        this.driver.canOvertakeLeft = (this.lastForcedSide < 0);
+                        this.driver.canOvertakeRight = (this.lastForcedSide > 0);
+                        return;
+                    }
+                }
+                this.overtakeInProgress = true;
+                this.overtakeWait = false;
+                // num and num2 are the room on each side of the opponent, minus a 1 m margin. A
+                // curve costs one car width on the corresponding side.
+                float num = this.laneWidth - this.opponentToOvertake.distanceFromMidline - 1f;
+                float num2 = this.laneWidth + this.opponentToOvertake.distanceFromMidline - 1f;
+                bool flag4 = this.driver.rightCurve || this.opponentToOvertake.rightCurve;
+                if (flag4)
+                {
+                    num -= this.carWidth;
+                }
+                else
+                {
+                    bool flag5 = this.driver.leftCurve || this.opponentToOvertake.leftCurve;
+                    if (flag5)
+                    {
+                        num2 -= this.carWidth;
+                    }
+                }
+                bool flag6 = this.lastForcedSide < 0;
+                bool flag7 = this.lastForcedSide > 0;
+
+
+                float num3 = 1f;
+                // A waypoint's no-overtake flag is overridden when this car is clearly faster or
+                // the opponent is not itself attacking this car.
+                bool flag8 = !this.opponentToOvertake.noOvertake || this.opponentCar.speed < this.speed - this.minSpeedDifference || this.opponentAI.opponentToOvertake != this.driver;
+                if (flag8)
+                {
+                    bool flag9 = false;
+                    // A side counts as open when there is room for the opponent's width. In a
+                    // curve toward that side there must also be room for this car and a speed
+                    // advantage of more than 1.
+                    bool flag10 = num > this.opponentCar.width && (!this.driver.rightCurve || (num > this.carWidth && this.opponentCar.speed < this.car.speed - num3));
+                    if (flag10)
+                    {
+                        bool flag11 = !this.driver.blockedLeft && (!this.opponentToOvertake.rightCurve || (num > this.opponentCar.width && this.opponentCar.speed < this.car.speed - num3 && this.driver.rightCurve)) && !this.opponentToOvertake.blockedLeft;
+                        if (flag11)
+                        {
+                            flag9 = this.opponentFrontDist > 0f || this.opponentSideDistSign > 0f;
+                        }
+                    }
+                    flag6 = flag9;
+                    bool flag12 = false;
+                    bool flag13 = num2 > this.opponentCar.width && (!this.driver.leftCurve || (this.driver.leftCurve && num2 > this.carWidth && this.opponentCar.speed < this.car.speed - num3));
+                    if (flag13)
+                    {
+                        bool flag14 = !this.driver.blockedRight && (!this.opponentToOvertake.leftCurve || (num2 > this.opponentCar.width && this.opponentCar.speed < this.car.speed - num3 && this.driver.leftCurve)) && !this.opponentToOvertake.blockedRight;
+                        if (flag14)
+                        {
+                            flag12 = this.opponentFrontDist > 0f || this.opponentSideDistSign < 0f;
+                        }
+                    }
+                    flag7 = flag12;
+                    this.driver.canOvertakeLeft = flag6;
+                    this.driver.canOvertakeRight = flag7;
+                }
+                // When both sides are open, the previous side is kept unless the opponent's offset
+                // moves past 0.5 the other way. This hysteresis stops the choice from flipping
+                // every step.
+                bool flag15 = flag6 && flag7;
+                if (flag15)
+                {
+                    float num4 = 0.5f;
+                    bool flag16 = this.lastForcedSide == 1 && this.opponentSideDistSign > num4 || (this.opponentSideDistSign > 0f && this.lastForcedSide == 0) || (this.opponentSideDistSign > -num4 && this.lastForcedSide == -1);
+                    if (flag16)
+                    {
+                        this.driver.overtakeLeft = true;
+                        this.driver.overtakeRight = false;
+                        this.lastForcedSide = -1;
+                    }
+                    else
+                    {
+                        this.driver.overtakeLeft = false;
+                        this.driver.overtakeRight = true;
+                        this.lastForcedSide = 1;
+                    }
+                }
+                else
+                {
+                    this.driver.overtakeLeft = flag6;
+                    this.driver.overtakeRight = flag7;
+                    this.lastForcedSide = 0;
+                    bool flag17 = flag6;
+                    if (flag17)
+                    {
+                        this.lastForcedSide = -1;
+                    }
+                    else
+                    {
+                        bool flag18 = flag7;
+                        if (flag18)
+                        {
+                            this.lastForcedSide = 1;
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Executes or holds an overtake. It sets overtakeWait when passing is unwise, otherwise
+        /// aims beside the opponent. While waiting it matches the opponent's speed at a
+        /// braking-based distance.
+        /// </summary>
+        private void Overtaking()
+        {
+            float speed = this.opponentCar.speed;
+            float aiwpSpeed = this.opponentAI.wpSpeed;
+            float width = this.opponentCar.width;
+            float length = this.opponentCar.length;
+            bool isInCurve = this.activeWaypoint.leftCurve || this.activeWaypoint.rightCurve || this.opponentToOvertake.leftCurve || this.opponentToOvertake.rightCurve;
+            float num = (length + this.carLength) / 2f;
+            float num2 = (width + this.carWidth) / 2f;
+            float num3 = num + 2f;
+            float num5 = this.laneWidth - this.opponentToOvertake.distanceFromMidline;
+            float num6 = this.laneWidth + this.opponentToOvertake.distanceFromMidline;
+            bool value = (this.activeWaypoint.leftCurve && this.driver.overtakeRight) || (this.activeWaypoint.rightCurve && this.driver.overtakeLeft);
+
+            bool flag = (this.activeWaypoint.leftCurve && this.driver.distanceFromMidline < 0f) || (this.activeWaypoint.rightCurve && this.driver.distanceFromMidline < 0f);
+
+            bool flag2 = (this.opponentSideDistSign > 0f && this.driver.overtakeLeft) || (this.opponentSideDistSign < 0f && this.driver.overtakeRight);
+
+            // Pass-start distance. Example: two 6.5 m cars give num3 = 8.5. At 50 faster that adds
+            // Lerp(25, 50, 0.5) = 37.5, for 46 in total.
+            float num7 = num3 + Mathf.Lerp(25f, 50f, (this.speed - speed) / 100f);
+
+
+            // Lateral target offset: the combined half widths plus one car width. It is larger
+            // when not yet on the chosen side.
+            float num9 = num2 + this.carWidth;
+            // -1 means left, 1 right, 0 no side chosen.
+            int num10 = (!this.driver.overtakeLeft && !this.driver.overtakeRight) ? 0 : (this.driver.overtakeLeft ? -1 : 1);
+
+            // Opponent's side.
+            float num11 = this.laneWidth - this.opponentToOvertake.distanceFromMidline * -num10;
+            if (!flag2)
+            {
+                num9 += this.opponentSideDist + 1f;
+            }
+            if (this.emergency || speed < this.minRequiredSpeed || speed < this.speed - minSpeedDifference)
+            {
+                // For slow or much slower opponents, the car starts passing three times earlier
+                // and pulls out 2 further.
+                num7 *= 3f;
+                num9 += 2f;
+            }
+            // On loop tracks, finished cars do not pass racing cars above 40.
+            bool flag3 = this.mode == AIMode.Finish && this.race.trackType == 0 && speed > this.minRequiredSpeed;
+            if (flag3)
+            {
+                this.overtakeWait = true;
+            }
+            else
+            {
+                bool flag4 = num10 == 0;
+                if (flag4)
+                {
+                    this.overtakeWait = true;
+                }
+                else
+                {
+                    // Passing a car that is nearly stopped or more than 30 slower always goes
+                    // ahead when it is near and in the way.
+                    bool flag5 = this.opponentFrontDist < num7 && this.opponentSideDist < num2 && (speed < this.minRequiredSpeed || this.speed - speed > 30f);
+                    // Waits when this car is already beyond the lane on the side it wants to pass.
+                    bool flag7 = this.opponentSideDist < num2 && ((this.driver.overtakeRight && this.driver.distanceFromMidline < -this.laneWidth) || (this.driver.overtakeLeft && this.driver.distanceFromMidline > this.laneWidth));
+                    if (flag5)
+                    {
+                        this.overtakeWait = false;
+                    }
+                    else if (flag7)
+                    {
+                        this.overtakeWait = true;
+                    }
+                    else
+                    {
+                        bool flag9 = this.opponentFrontDist > num7 || num11 < num9;
+                        if (flag9)
+                        {
+                            this.overtakeWait = true;
+                        }
+                        else
+                        {
+                            bool flag11 = this.opponentToOvertake.noOvertake && ((speed > this.targetSpeed - this.minSpeedDifference && this.speed > speed + 15f) || isInCurve);
+                            // Waits in curves when the inside-line pass is blocked or too narrow
+                            // (less than 6) and the opponent is near target speed.
+                            bool flag13 = this.opponentFrontDist < num7 && this.opponentCar.speed > this.targetSpeed - 10f && ((this.activeWaypoint.leftCurve && this.driver.overtakeRight && (this.driver.blockedRight || this.opponentToOvertake.blockedRight || this.driver.distanceFromMidline > this.opponentToOvertake.distanceFromMidline || num6 < 6f)) || (this.activeWaypoint.rightCurve && this.driver.overtakeLeft && (this.driver.blockedLeft || this.opponentToOvertake.blockedLeft || this.driver.distanceFromMidline < this.opponentToOvertake.distanceFromMidline || num5 < 6f)));
+                            bool flag14 = isInCurve && this.opponentToOvertake.IsOvertaking;
+                            if (flag11 || flag13 || flag14)
+                            {
+                                this.overtakeWait = true;
+                            }
+                            else if (flag && this.opponentFrontDist > num3 && this.opponentSideDist < num2 && this.speed - speed < this.minSpeedDifference)
+                            {
+                                this.overtakeWait = true;
+                            }
+                        }
+                    }
+                }
+            }
+            bool flag15 = !this.overtakeWait;
+            if (flag15)
+            {
+                Vector3 vector = Vector3.zero;
+                // Once already on the chosen side, the aim point moves a full opponent length
+                // further forward.
+                float num12 = flag2 ? (this.opponentFrontDist + length) : this.opponentFrontDist;
+                float num13 = num9 * (float)num10;
+                bool flag16 = this.emergency;
+                if (flag16)
+                {
+                    num13 *= 2f;
+                }
+                Vector3 opponentPos = this.opponentCar.transform.position;
+                opponentPos.y = 0f;
+                Vector3 vector2 = base.transform.position;
+                vector2.y = 0f;
+                Vector3 direction = (opponentPos - vector2).normalized;
+                // side is the forward direction turned 90° clockwise in XZ. Multiplied by the side
+                // code it points left or right of the opponent.
+                Vector3 side = new Vector3(direction.z, 0f, -direction.x);
+                vector = vector2 + direction * num12 + side * num13;
+                this.SetTargetPos(vector, 10f);
+                bool flag17 = this.opponentToClose;
+                if (flag17)
+                {
+                    this.MatchingSpeed(this.opponentToOvertake, 0f);
+                }
+            }
+            else
+            {
+                // While waiting, the side is cleared so the next decision can pick freely.
+                this.lastForcedSide = 0;
+                float num15 = Mathf.Max(this.GetRequiredBrakingDistance(this.speed, speed), num3);
+                bool flag18 = this.opponentFrontDist > num15 || this.opponentToClose;
+                if (flag18)
+                {
+                    this.MatchingSpeed(this.opponentToOvertake, -5f);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Smooths target changes by moving a fixed fraction of the way toward the new point each
+        /// physics step. Example: with a 0.02 fixed step and a speed of 5, it moves 10% per step.
+        /// Vector3.zero is the "no previous target" marker, so the first call snaps to the new
+        /// point.
+        /// </summary>
+        private void SetTargetPos(Vector3 pos, float speed)
+        {
+            bool flag = this.prevTargetPoint != Vector3.zero;
+            if (flag)
+            {
+                this.targetPointPos = Vector3.Lerp(this.prevTargetPoint, pos, Time.fixedDeltaTime * speed);
+            }
+            else
+            {
+                this.targetPointPos = pos;
+            }
+            // The unsnapped point is stored so that ground snapping does not add up from one step
+            // to the next.
+            this.prevTargetPoint = this.targetPointPos;
+            this.targetPointPos = TerrainTools.GetGroundPosition(this.targetPointPos);
+        }
+
+        /// <summary>
+        /// Lowers desiredSpeed toward the opponent's speed plus speedDiff when braking would not
+        /// finish within the gap minus a margin. The margin is half the own speed when the opponent
+        /// is below 40, otherwise 12. It also sets or clears the emergency flag.
+        /// </summary>
+        private float MatchingSpeed(Driver op, float speedDiff = 0f)
+        {
+            bool flag = op.car.speed + speedDiff < this.speed;
+            if (flag)
+            {
+                float requiredBrakingDistance = this.GetRequiredBrakingDistance(this.speed, op.car.speed);
+                float num = (op.car.speed < this.minRequiredSpeed) ? (this.speed / 2f) : 12f;
+                this.freeDistance = (op.car.transform.position - base.transform.position).magnitude;
+                bool flag2 = requiredBrakingDistance >= this.freeDistance - num;
+                if (flag2)
+                {
+                    // The speed is only matched while the opponent stays above its waypoint speed
+                    // minus 10, and at least 40. The result is floored at 20.
+                    float num2 = Mathf.Max(op.car.GetAI(false).wpSpeed - this.minSpeedDifference, this.minRequiredSpeed);
+                    this.emergency = true;
+                    bool flag3 = op.car.speed > num2;
+                    if (flag3)
+                    {
+                        this.desiredSpeed = op.car.speed + speedDiff;
+                        bool flag4 = this.desiredSpeed < this.minRequiredSpeed / 2f;
+                        if (flag4)
+                        {
+                            this.desiredSpeed = this.minRequiredSpeed / 2f;
+                        }
+                    }
+                }
+                else
+                {
+                    this.emergency = false;
+                }
+            }
+            return this.desiredSpeed;
+        }
+
+        /// <summary>
+        /// Steering input is the angle to the target divided by the wheel's maximum angle. Example:
+        /// a target 10° to the right with maxAngle 30 gives about 0.33. Small corrections are then
+        /// added to this value.
+        /// </summary>
+        private void SteerCar()
+        {
+            Vector3 vector = base.transform.InverseTransformPoint(this.targetPointPos);
+            // 57.29578 converts radians to degrees. Asin of x over the distance is the bearing to
+            // the target, accurate for targets ahead of the car.
+            float num = Mathf.Asin(vector.x / vector.magnitude) * 57.29578f;
+            float steerAngle = this.steering.SteerAngle;
+            num /= this.steering.maxAngle;
+            float num2 = 0f;
+            bool flag = this.opponentToCloseOnSide || this.driver.blockedLeft || this.driver.blockedRight;
+            if (flag)
+            {
+                // Each of these bias terms adds 0.05 of steering. The nudges are not exclusive, so
+                // both can apply at once and cancel out.
+                bool flag2 = this.opponentSideDistSign < this.car.width || this.driver.blockedLeft;
+                if (flag2)
+                {
+                    num2 += 0.05f;
+                }
+                bool flag3 = this.opponentSideDistSign > 0f || this.driver.blockedRight;
+                if (flag3)
+                {
+                    num2 -= 0.05f;
+                }
+            }
+            // The edge margin is 2.5 in curves and 1.2 on straights. Example: with a 1.2 margin
+            // and 0.6 of free lane left, the push back toward the midline is Lerp(0.1, 0, 0.5) =
+            // 0.05.
+            float num3 = (this.driver.rightCurve || this.driver.leftCurve) ? 2.5f : 1.2f;
+            bool flag4 = this.freeLaneWidth < num3;
+            if (flag4)
+            {
+                float num4 = Mathf.Sign(this.driver.distanceFromMidline);
+                num2 += Mathf.Lerp(0.1f, 0f, this.freeLaneWidth / num3) * num4;
+            }
+            this.sideDistFromWP = 0f;
+            // Lateral correction toward the line between the previous and active waypoints applies
+            // only outside overtakes and off stage tracks. It also needs the car to project onto
+            // that segment.
+            bool flag5 = this.enableWPCorrection && !this.overtakeInProgress && this.race.trackType != TrackType.STAGE && this.getTargetLinePosition(this.prevWPPos, this.activeWPPos, base.transform.position, ref this.wpLinePos);
+            if (flag5)
+            {
+                this.sideDistFromWP = Vector3.Distance(base.transform.position, this.wpLinePos) * Mathf.Sign((this.prevWPPos.x - this.activeWPPos.x) * (base.transform.position.z - this.activeWPPos.z) - (this.prevWPPos.z - this.activeWPPos.z) * (base.transform.position.x - this.activeWPPos.x));
+                bool flag6 = Mathf.Abs(this.sideDistFromWP) > 0.2f;
+                if (flag6)
+                {
+                    // Offsets within 0.2 are ignored. Beyond that the correction is 0.02 per unit,
+                    // capped at ±0.1: an offset of 3 gives -0.06.
+                    num2 += Mathf.Clamp(this.sideDistFromWP * -0.02f, -0.1f, 0.1f);
+                }
+            }
+            this.steering.SteerAngle = num + num2;
+        }
+
+        /// <summary>
+        /// Builds desiredSpeed from the waypoint speed, the recorded speed in curves and the next
+        /// brake point. It also applies a cap from the emergency and finish cases.
+        /// </summary>
+        private void CalculateDesiredSpeed()
+        {
+            this.freeDistance = 0f;
+            bool flag = this.activeWaypoint == null;
+            if (!flag)
+            {
+                float num = 0f;
+                bool flag2 = this.emergency && this.opponentToOvertake != null;
+                if (flag2)
+                {
+                    // In an emergency the cap is the opponent's speed minus 10, but at least half
+                    // the minimum required speed (20 with the default of 40).
+                    num = Mathf.Max(this.opponentToOvertake.car.speed - 10f, this.minRequiredSpeed / 2f);
+                }
+                else
+                {
+                    bool flag3 = this.mode == AIMode.Finish;
+                    if (flag3)
+                    {
+                        bool flag4 = this.race.trackType == TrackType.STAGE;
+                        if (flag4)
+                        {
+                            this.desiredSpeed = 0f;
+                            return;
+                        }
+                        // After a non-stage finish the car cruises at half the waypoint speed,
+                        // capped at 80.
+                        num = Mathf.Clamp(this.wpSpeed * 0.5f, 0f, 80f);
+                    }
+                }
+                AIWaypoint aiwaypoint = this.activeWaypoint;
+                this.brakingDistance = 0f;
+                this.freeDistance = 0f;
+                bool flag5 = aiwaypoint != null;
+                if (flag5)
+                {
+                    bool flag6 = this.race.trackType == TrackType.STAGE && ((float)aiwaypoint.brake == 1f || (this.nextBrakepoint != null && (float)this.nextBrakepoint.brake == 1f));
+                    if (flag6)
+                    {
+                        // 600 works as "no limit" throughout this class. Stage tracks ignore
+                        // brake-flagged waypoints here.
+                        this.wpSpeed = 600f;
+                    }
+                    else
+                    {
+                        this.wpSpeed = ((aiwaypoint.speed < 0f) ? 600f : aiwaypoint.speed);
+                        AIWaypoint aiwaypoint2 = this.waypointList[this.lastTargetIndex];
+                        bool flag7 = aiwaypoint.leftCurve || aiwaypoint.rightCurve || this.previousActiveWaypoint.leftCurve || this.previousActiveWaypoint.rightCurve || aiwaypoint2.leftCurve || aiwaypoint2.rightCurve;
+                        if (flag7)
+                        {
+                            // In or near curves, the recorded speed replaces the configured
+                            // waypoint speed.
+                            this.wpSpeed = aiwaypoint.recordedSpeed;
+                        }
+                        float num2 = (this.nextBrakepoint != null) ? Mathf.Min(this.nextBrakepoint.recordedSpeed, this.nextBrakepoint.speed) : 0f;
+                        bool flag8 = this.nextBrakepoint != null && num2 <= this.speed;
+                        if (flag8)
+                        {
+                            // Braking starts only once the distance to the brake point is no more
+                            // than the required braking distance. Example: at 100 toward a 60
+                            // brake point with good grip, that is within 16 units.
+                            this.brakingDistance = this.GetRequiredBrakingDistance(this.speed, this.nextBrakepoint.speed);
+                            this.freeDistance = this.GetMidDistanceFrom(this.nextBrakepoint.positionOnTrack);
+                            bool flag9 = this.freeDistance <= this.brakingDistance;
+                            if (flag9)
+                            {
+                                this.wpSpeed = num2;
+                            }
+                        }
+                    }
+                }
+                
+                // The result always lies between the minimum required speed (40) and 600. A cap of
+                // 0 means no cap.
+                this.desiredSpeed = Mathf.Clamp(this.wpSpeed, this.minRequiredSpeed, 600f);
+                bool flag10 = num > 0f && this.desiredSpeed > num;
+                if (flag10)
+                {
+                    this.desiredSpeed = num;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Fraction of brake power needed to stop from the current speed, from 0.5*m*v² over the
+        /// maximum brake power, clamped to 0..1.
+        /// </summary>
+        private float GetBrakeStop()
+        {
+            return Mathf.Clamp01(0.5f * this.car.Mass * this.car.speed * this.car.speed / this.car.MaxBrakePower);
+        }
+
+        /// <summary>
+        /// Estimates the distance needed to slow from currentSpeed to newSpeed. It is 0 when no
+        /// slowing is needed or the input is invalid, and a fixed 100 when the car has no brake
+        /// power. Example: 100 down to 60 gives ((100-60)*0.1)^2 = 16. With a grip factor of 0 that
+        /// doubles to 32; Lerp clamps the factor at 1, so good grip gives 16.
+        /// </summary>
+        private float GetRequiredBrakingDistance(float currentSpeed, float newSpeed)
+        {
+            bool flag = currentSpeed <= 0f || currentSpeed < newSpeed || newSpeed < 0f;
+            float result;
+            if (flag)
+            {
+                result = 0f;
+            }
+            else
+            {
+                bool flag2 = this.car.MaxBrakePower <= 0f;
+                if (flag2)
+                {
+                    result = 100f;
+                }
+                else
+                {
+                    // The grip factor multiplies surface friction, NPC skill, a mass ratio against
+                    // 1200 and front grip. A car heavier than 1200 therefore gets a smaller factor
+                    // and a longer distance, up to twice the base value.
+                    float num = this.car.SurfaceFriction;
+                    num *= this.npcSkill;
+                    num *= 1200f / this.car.Mass;
+                    num *= this.car.frontGrip;
+                    bool flag3 = this.overtakeInProgress && !this.overtakeWait;
+                    if (flag3)
+                    {
+                        // Committed overtakes assume 20% more grip, so they brake later than
+                        // normal driving does.
+                        num *= 1.2f;
+                    }
+                    float num2 = (currentSpeed - newSpeed) * 0.1f;
+                    float num3 = num2 * num2;
+                    num3 = Mathf.Lerp(num3 * 2f, num3, num);
+                    result = num3;
+                }
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Turns desiredSpeed into throttle and brake. Emergencies brake hard, a finish coasts, and
+        /// normal driving limits traction by slip and steering.
+        /// </summary>
+        private void SetSpeed()
+        {
+            float fixedDeltaTime = Time.fixedDeltaTime;
+            bool flag = this.emergency || this.opponentToClose;
+            if (flag)
+            {
+                this.car.acceleration = 0f;
+                this.car.brake = 1f;
+                bool flag2 = this.overtakeInProgress && this.opponentToOvertake != null;
+                if (flag2)
+                {
+                    // While overtaking, the brake scales with the closing speed and is full at 5
+                    // or more faster than the opponent.
+                    this.car.brake = Mathf.Lerp(0f, 1f, (this.speed - this.opponentToOvertake.car.speed) / 5f);
+                }
+            }
+            else
+            {
+                bool flag3 = this.race != null && this.mode == AIMode.Finish;
+                if (flag3)
+                {
+                    bool flag4 = this.race.trackType == TrackType.STAGE;
+                    if (flag4)
+                    {
+                        this.car.brake = 1f;
+                        this.car.acceleration = 0f;
+                    }
+                    else
+                    {
+                        float d = 0.1f;
+                        float d2 = 0.8f;
+                        // The finish throttle moves by the speed error times the step, and 50
+                        // times slower when speeding up. It is kept between 0.1 and 0.8.
+                        float num = Mathf.Abs(this.desiredSpeed - this.speed) * Time.fixedDeltaTime;
+                        bool flag5 = this.desiredSpeed > this.speed;
+                        if (flag5)
+                        {
+                            this.car.acceleration += num * 0.02f;
+                            bool flag6 = this.car.acceleration > d2;
+                            if (flag6)
+                            {
+                                this.car.acceleration = d2;
+                            }
+                        }
+                        else
+                        {
+                            bool flag7 = this.desiredSpeed < this.speed;
+                            if (flag7)
+                            {
+                                this.car.acceleration -= num;
+                                bool flag8 = this.car.acceleration < d;
+                                if (flag8)
+                                {
+                                    this.car.acceleration = d;
+                                }
+                            }
+                        }
+                        this.car.brake = this.activeWaypoint.brake;
+                    }
+                    this.acceleration = this.car.acceleration;
+                    this.brake = this.car.brake;
+                }
+                else
+                {
+                    // This branch also covers the case where no race is loaded. In that case the
+                    // car brakes between 0.5 and 1, rising with speed up to 100.
+                    bool flag9 = this.race == null || (this.race.trackType == TrackType.STAGE && this.mode == AIMode.Finish && this.driver.result.position > 1);
+                    if (flag9)
+                    {
+                        this.acceleration = 0f;
+                        this.brake = Mathf.Lerp(0.5f, 1f, this.speed / 100f);
+                        this.car.acceleration = this.acceleration;
+                        this.car.brake = this.brake;
+                    }
+                    else
+                    {
+                        float surfaceFriction = this.car.SurfaceFriction;
+                        // num2 and num3 are the front and rear slip limits. They depend on
+                        // drivetrain and surface and are later scaled by grip times friction.
+                        float num2 = this.isFrontWheelDrive ? 0.1f : 0.05f;
+                        float num3 = this.isFrontWheelDrive ? 0.2f : 0.13f;
+                        float num4 = this.isFrontWheelDrive ? (this.car.frontGrip * surfaceFriction) : (this.car.rearGrip * surfaceFriction);
+                        bool flag10 = this.car.Surface == SurfaceMapLegacy.SurfaceType.TARMAC || this.car.Surface == SurfaceMapLegacy.SurfaceType.RACETARMAC;
+                        float num5 = (this.speed > 1f) ? this.speed : 1f;
+                        // Allowed steering before throttle is cut shrinks with speed. At 60 on
+                        // tarmac it is 0.3*120/60 = 0.6, and on other surfaces 0.3*200/60 = 1.0.
+                        // Speed is floored at 1 so the division stays finite.
+                        float num6 = flag10 ? (0.3f * (120f / num5)) : (0.3f * (200f / num5));
+                        // Drag tires or salt lake on stage tracks get slip limits of 1, which
+                        // effectively turns off traction control.
+                        bool flag11 = this.race.trackType == TrackType.STAGE && (this.car.TireType == Tire.TireType.drag || this.car.Surface == SurfaceMapLegacy.SurfaceType.SALTLAKE);
+                        bool isFrontWheelDrive = this.isFrontWheelDrive;
+                        if (flag11)
+                        {
+                            num2 = 1f;
+                            num3 = 1f;
+                            this.targetSpeed = Mathf.Max(this.minRequiredSpeed, this.desiredSpeed);
+                        }
+                        else if (isFrontWheelDrive)
+                        {
+                            bool flag13 = !flag10;
+                            if (flag13)
+                            {
+                                num2 = 0.65f;
+                                num3 = 0.55f;
+                            }
+                            else
+                            {
+                                bool flag14 = this.car.Surface == SurfaceMapLegacy.SurfaceType.RACETARMAC;
+                                if (flag14)
+                                {
+                                    num2 = 0.1f;
+                                    num3 = 0.18f;
+                                }
+                            }
+                        }
+                        else
+                        {
+                            bool flag15 = this.car.Surface == SurfaceMapLegacy.SurfaceType.RACETARMAC;
+                            if (flag15)
+                            {
+                                num2 = 0.1f;
+                                num3 = 0.11f;
+                            }
+                            else
+                            {
+                                bool flag16 = this.car.Surface != SurfaceMapLegacy.SurfaceType.TARMAC;
+                                if (flag16)
+                                {
+                                    num2 = 0.28f;
+                                    num3 = 0.2f;
+                                }
+                            }
+                        }
+                        num2 *= this.car.frontGrip * surfaceFriction;
+                        num3 *= this.car.rearGrip * surfaceFriction;
+                        float num7 = Mathf.Abs(this.car.SteerAngle);
+                        this.slide = 0f;
+                        // slide grows from 0 as measured slip passes the limit. A rear slip of
+                        // twice the limit gives 0.5. Front slip is averaged with whatever rear
+                        // value has been set.
+                        bool flag17 = this.car.rearSideSlide > num3;
+                        if (flag17)
+                        {
+                            this.slide = Mathf.Clamp01(num3 / this.car.rearSideSlide);
+                        }
+                        bool flag18 = this.car.frontSideSlide > num2;
+                        if (flag18)
+                        {
+                            this.slide = Mathf.Clamp01((this.slide + num2 / this.car.frontSideSlide) / 2f);
+                        }
+                        
+                        this.targetSpeed = Mathf.Max(this.minRequiredSpeed, this.desiredSpeed);
+                        bool flag19 = this.speed < this.targetSpeed && this.gBox != null && !this.gBox.Shifting;
+                        if (flag19)
+                        {
+                            this.car.brake = 0f;
+                            // Traction limiting applies above 40: when steering exceeds the
+                            // allowance, or when sliding near a lane edge, in a curve, or well off
+                            // the waypoint line.
+                            bool flag20 = this.car.speed > this.minRequiredSpeed && (num7 > num6 || (double)this.slide > 0.0 && (this.freeLaneWidth < 0.5f || (this.freeLaneWidth < 2.5f && (this.driver.leftCurve || this.driver.rightCurve) || this.sideDistFromWP > 4f)));
+                            if (flag20)
+                            {
+                                float num8 = 1f;
+                                // On rear drive the throttle drops to 80% at full lock.
+                                num8 = (isFrontWheelDrive ? num8 : Mathf.Lerp(1f, 0.8f, num7));
+                                num8 *= (num4);
+                                num8 *= this.npcSkill;
+
+                                // This holds when the car is on the outside of the curve. Sliding
+                                // there cuts rear-drive throttle up to 55%, and front-drive
+                                // throttle up to 15%.
+                                bool flag22 = (this.activeWaypoint.rightCurve && this.driver.distanceFromMidline > 0f) || (this.activeWaypoint.leftCurve && this.driver.distanceFromMidline < 0f);
+                                if (flag22)
+                                {
+                                    bool isFrontWheelDrive2 = this.isFrontWheelDrive;
+                                    if (isFrontWheelDrive2)
+                                    {
+                                        num8 *= Mathf.Lerp(1f, 0.85f, this.slide);
+                                    }
+                                    else
+                                    {
+                                        num8 *= Mathf.Lerp(1f, 0.45f, this.slide);
+                                    }
+                                }
+                                bool flag23 = this.enableWPCorrection && !this.overtakeInProgress && this.race.trackType != TrackType.STAGE;
+                                if (flag23)
+                                {
+                                    num8 *= Mathf.Lerp(1f, 0.5f, this.sideDistFromWP / 3f);
+                                }
+                                // It multiplies the previous step's throttle, so repeated limiting
+                                // keeps reducing it.
+                                this.car.acceleration = this.acceleration * num8;
+                                bool flag24 = this.car.acceleration < 0.1f;
+                                if (flag24)
+                                {
+                                    // Very low throttle also opens the clutch.
+                                    this.car.clutch = 1f;
+                                }
+                            }
+                            else
+                            {
+                                float num9 = 1f;
+                                bool flag25 = num7 < 0.2f || (this.race.trackType == TrackType.STAGE && (this.car.TireType == Tire.TireType.drag || this.car.Surface == SurfaceMapLegacy.SurfaceType.SALTLAKE));
+                                if (flag25)
+                                {
+                                    bool flag26 = this.activeWaypoint.leftCurve || this.activeWaypoint.rightCurve || (double)this.slide > 0.15;
+                                    if (flag26)
+                                    {
+                                        // In curves or while sliding, throttle eases toward the
+                                        // waypoint's recorded throttle at twice the physics rate.
+                                        this.car.acceleration = Mathf.Lerp(this.acceleration, this.activeWaypoint.recordedAccelerator, fixedDeltaTime * 2f);
+                                    }
+                                    else
+                                    {
+                                        this.car.acceleration = 1f;
+                                    }
+                                }
+                                else
+                                {
+                                    // Sliding raises this factor from 1 up to 100, so the Lerp
+                                    // below closes the throttle much faster.
+                                    num9 = Mathf.Lerp(1f, 100f, this.slide);
+                                    bool flag27 = this.overtakeInProgress && this.overtakeWait;
+                                    if (flag27)
+                                    {
+                                        num9 *= 1.2f;
+                                    }
+                                    bool flag28 = !flag10;
+                                    if (flag28)
+                                    {
+                                        num9 *= ((this.activeWaypoint.leftCurve || this.activeWaypoint.rightCurve) ? 1.45f : 1.15f);
+                                    }
+                                    bool flag29 = (double)this.slide > 0.1 || this.driver.leftCurve || this.driver.rightCurve;
+                                    if (flag29)
+                                    {
+                                        // The factor depends on speed relative to the target.
+                                        // Example: at 0.02 per step, with no slide and speed equal
+                                        // to the target, it is 0.04, which leaves a throttle of
+                                        // about 0.96.
+                                        this.car.acceleration = Mathf.Lerp(1f, 0.1f, this.speed / this.targetSpeed * num9 * fixedDeltaTime * 2f);
+                                    }
+                                    else
+                                    {
+                                        this.car.acceleration = Mathf.Lerp(this.car.acceleration, 1f, fixedDeltaTime);
+                                    }
+                                    // Above 40 the throttle never exceeds the waypoint's recorded
+                                    // throttle.
+                                    bool flag30 = this.speed > this.minRequiredSpeed && this.car.acceleration > this.activeWaypoint.recordedAccelerator;
+                                    if (flag30)
+                                    {
+                                        this.car.acceleration = this.activeWaypoint.recordedAccelerator;
+                                    }
+                                }
+                            }
+                        }
+                        else
+                        {
+                            bool flag31 = this.speed > this.targetSpeed && this.speed > 0f;
+                            if (flag31)
+                            {
+                                float d3 = (this.targetSpeed < 1f) ? 1f : this.targetSpeed;
+                                // Within 5 of the target the car only lifts off. Beyond that it
+                                // brakes, harder when turning or sliding, and lighter on low
+                                // friction.
+                                bool flag32 = d3 + 5f > this.speed;
+                                if (flag32)
+                                {
+                                    this.car.acceleration = Mathf.Lerp(this.car.acceleration, 0f, fixedDeltaTime * 3f);
+                                    this.car.brake = 0f;
+                                }
+                                else
+                                {
+                                    this.car.acceleration = 0f;
+                                    this.car.brake = this.brake;
+                                    bool flag34 = (double)num7 > 0.15 || this.driver.leftCurve || this.driver.rightCurve || (double)this.slide > 0.2;
+                                    if (flag34)
+                                    {
+                                        this.car.brake = Mathf.Lerp(0.3f, 1f, surfaceFriction * (1f - this.slide));
+                                    }
+                                    else
+                                    {
+                                        this.car.brake = Mathf.Lerp(this.brake, 1f, surfaceFriction * (1f - this.slide));
+                                    }
+                                }
+                                // The waypoint's recorded brake is a lower limit for braking.
+                                bool flag35 = this.car.brake < this.activeWaypoint.recordedBrake;
+                                if (flag35)
+                                {
+                                    this.car.brake = this.activeWaypoint.recordedBrake;
+                                }
+                            }
+                        }
+                        this.car.handbrake = 0f;
+                        // Brake inputs below 0.12 are dropped.
+                        bool flag36 = (double)this.car.brake < 0.12;
+                        if (flag36)
+                        {
+                            this.car.brake = 0f;
+                        }
+                        else
+                        {
+                            bool flag37 = (double)num7 > 0.1;
+                            if (flag37)
+                            {
+                                // While steering, the brake eases slightly each step to keep front
+                                // grip for turning.
+                                this.car.brake *= Mathf.Lerp(1f, 1f - num7, fixedDeltaTime);
+                            }
+                        }
+                        this.acceleration = this.car.acceleration;
+                        this.brake = this.car.brake + this.car.handbrake;
+                        this.prevSpeed = this.speed;
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Same nearest-segment projection as GetPositionOnTrack, but applied to the active
+        /// waypoint. It returns only the signed offset from the midline.
+        /// </summary>
+        private float ActiveWaypointMidlineDistance()
+        {
+            float num = float.MaxValue;
+            int num2 = -1;
+            Vector3 position = this.activeWaypoint.transform.position;
+            for (int i = 0; i < this.driver.Midline.Length - 1; i++)
+            {
+                Vector3 position2 = this.driver.Midline[i].position;
+                Vector3 position3 = this.driver.Midline[i + 1].position;
+                float num3 = this.dist3(position2.x, position2.z, position3.x, position3.z, position.x, position.z);
+                bool flag = num3 < num;
+                if (flag)
+                {
+                    num = num3;
+                    num2 = i;
+                }
+            }
+            bool flag2 = this.driver.trackType == 0;
+            if (flag2)
+            {
+                Vector3 position4 = this.driver.Midline[this.driver.Midline.Length - 1].position;
+                Vector3 position5 = this.driver.Midline[0].position;
+                float num4 = this.dist3(position4.x, position4.z, position5.x, position5.z, position.x, position.z);
+                bool flag3 = num4 < num;
+                if (flag3)
+                {
+                    num = num4;
+                    num2 = this.driver.Midline.Length - 1;
+                }
+            }
+            Vector3 result = Vector3.zero;
+            Vector3 position6 = this.driver.Midline[num2].position;
+            int index = (num2 == this.driver.Midline.Length - 1) ? 0 : (num2 + 1);
+            Vector3 position7 = this.driver.Midline[index].position;
+            position6.y = 0f;
+            position7.y = 0f;
+            position.y = 0f;
+            CarLogic.getMidlinePosition(position6, position7, position, ref result);
+            return Vector2.Distance(new Vector2(result.x, result.z), new Vector2(position.x, position.z)) * Mathf.Sign((position7.x - position6.x) * (position.z - position6.z) - (position7.z - position6.z) * (position.x - position6.x));
+        }
+
+        /// <summary>
+        /// Signed yaw difference in degrees from q1 to q2, wrapped to -180..180.
+        /// </summary>
+        private float GetSignedAngle(Quaternion q1, Quaternion q2)
+        {
+            Vector3 vector = q1 * Vector3.forward;
+            Vector3 vector2 = q2 * Vector3.forward;
+            float y = Mathf.Atan2(vector.x, vector.z) * 57.29578f;
+            float y2 = Mathf.Atan2(vector2.x, vector2.z) * 57.29578f;
+            return Mathf.DeltaAngle(y, y2);
+        }
+
+        /// <summary>
+        /// Finds the target-line segment nearest to pos and stores the projected point and the
+        /// index of the segment's start. On loop tracks, or when there is no race, the closing
+        /// segment from the last point back to the first is also tested, and it is reported as
+        /// index Count-1. The method needs at least one target point; with a single point the index
+        /// stays -1.
+        /// </summary>
+        private void FindCarPositionOnTargetLine(Vector3 pos, ref CarAI.CarPosition carPosition)
+        {
+            int num = targetPointList.Count - 1;
+            float num2 = float.MaxValue;
+            int nearestTargetLineIndex = -1;
+            Vector3 vector = this.targetPointList[0];
+            for (int i = 0; i < num; i++)
+            {
+                Vector3 vector2 = this.targetPointList[i + 1];
+                float num3 = this.dist3(vector.x, vector.z, vector2.x, vector2.z, pos.x, pos.z);
+                vector = vector2;
+                bool flag = num3 < num2;
+                if (flag)
+                {
+                    num2 = num3;
+                    nearestTargetLineIndex = i;
+                }
+            }
+            // Here a loop is checked through the race's TrackType.LOOP. GetPositionOnTrack and
+            // ActiveWaypointMidlineDistance test driver.trackType == 0 instead.
+            bool flag2 = this.race == null || this.race.trackType == TrackType.LOOP;
+            if (flag2)
+            {
+                vector = this.targetPointList[num];
+                Vector3 vector3 = this.targetPointList[0];
+                float num4 = this.dist3(vector.x, vector.z, vector3.x, vector3.z, pos.x, pos.z);
+                bool flag3 = num4 < num2;
+                if (flag3)
+                {
+                    num2 = num4;
+                    nearestTargetLineIndex = num;
+                }
+            }
+            Vector3 pos2 = Vector3.zero;
+            Vector3 vector4 = this.targetPointList[nearestTargetLineIndex];
+            Vector3 vector5 = (nearestTargetLineIndex == num) ? this.targetPointList[0] : this.targetPointList[nearestTargetLineIndex + 1];
+            this.getTargetLinePosition(vector4, vector5, pos, ref pos2);
+            carPosition.pos = pos2;
+            carPosition.nearestTargetLineIndex = nearestTargetLineIndex;
+        }
+
+        /// <summary>
+        /// Projects p0 onto the segment l1-l2 in the XZ plane. It returns true only when the foot
+        /// of the projection lies strictly on the segment. Otherwise p is set to the nearer
+        /// endpoint and the result is false. p.y is never written, so callers keep whatever height
+        /// p already had.
+        /// </summary>
+        private bool getTargetLinePosition(Vector3 l1, Vector3 l2, Vector3 p0, ref Vector3 p)
+        {
+            bool result = false;
+            // (num, num2) is p0 moved along the segment's perpendicular. The two points form the
+            // line that is intersected with the segment.
+            float num = p0.x + (l1.z - l2.z);
+            float num2 = p0.z - (l1.x - l2.x);
+            float num3 = l2.x - l1.x;
+            float num4 = l2.z - l1.z;
+            float num5 = num - p0.x;
+            float num6 = (num2 - p0.z) * num3 - num5 * num4;
+            // A zero denominator means a degenerate segment, and p falls back to l1.
+            bool flag = num6 == 0f;
+            if (flag)
+            {
+                p = l1;
+            }
+            else
+            {
+                float num7 = ((num - p0.x) * (l1.z - p0.z) - (num2 - p0.z) * (l1.x - p0.x)) / num6;
+                bool flag2 = num7 < 0f;
+                if (flag2)
+                {
+                    p = l1;
+                }
+                else
+                {
+                    bool flag3 = num7 > 1f;
+                    if (flag3)
+                    {
+                        p = l2;
+                    }
+                    else
+                    {
+                        result = true;
+                        p.x = l1.x + (l2.x - l1.x) * num7;
+                        p.z = l1.z + (l2.z - l1.z) * num7;
+                    }
+                }
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Squared 2D distance from point (x, y) to the segment (x1, y1)-(x2, y2). The projection
+        /// is clamped to the ends of the segment. Callers only compare these values, so the square
+        /// root is never taken.
+        /// </summary>
+        private float dist3(float x1, float y1, float x2, float y2, float x, float y)
+        {
+            float num = x - x1;
+            float num2 = y - y1;
+            float num3 = x2 - x1;
+            float num4 = y2 - y1;
+            float num5 = num * num3 + num2 * num4;
+            float num6 = num3 * num3 + num4 * num4;
+            // A zero-length segment leaves the parameter at -1, so the distance is measured to
+            // (x1, y1).
+            float num7 = -1f;
+            bool flag = num6 != 0f;
+            if (flag)
+            {
+                num7 = num5 / num6;
+            }
+            float num8;
+            float num9;
+            bool flag2 = num7 < 0f;
+            if (flag2)
+            {
+                num8 = x1;
+                num9 = y1;
+            }
+            else
+            {
+                bool flag3 = num7 > 1f;
+                if (flag3)
+                {
+                    num8 = x2;
+                    num9 = y2;
+                }
+                else
+                {
+                    num8 = x1 + num7 * num3;
+                    num9 = y1 + num7 * num4;
+                }
+            }
+            float num10 = x - num8;
+            float num11 = y - num9;
+            return num10 * num10 + num11 * num11;
+        }
+
+        /// <summary>
+        /// NPC lights are on at dawn, sunset and night and off by day. Player lights are never
+        /// touched.
+        /// </summary>
+        public void ProcessGameEvent(string eventName, string data)
+        {
+            bool flag = eventName == "TimeOfDay" && this.car.Driver != null;
+            if (flag)
+            {
+                bool isNpc = !this.car.Driver.isPlayer;
+                if (isNpc)
+                {
+                    bool flag2 = data == "DAWN" || data == "SUNSET" || data == "NIGHT";
+                    if (flag2)
+                    {
+                        this.car.lightSwitch = true;
+                        return;
+                    }
+                }
+                bool flag3 = !this.car.Driver.isPlayer && data == "DAY";
+                if (flag3)
+                {
+                    this.car.lightSwitch = false;
+                }
+            }
+        }
+
+        /// <summary>
+        /// NPCs are serviced every new lap, matched by driver name.
+        /// </summary>
+        public void ProcessRaceEvent(string eventName, string data)
+        {
+            bool flag = eventName == "NewLap" && this.driver != null && data == this.driver.Name && !this.driver.isPlayer;
+            if (flag)
+            {
+                this.PitWork(true);
+            }
+        }
+
+        /// <summary>
+        /// NPC servicing. Fuel below 10 gets +15. Oil, water and tyres are restored to fixed
+        /// levels. A full update also lifts worn parts back to between 0.8 and 0.95.
+        /// </summary>
+        public void PitWork(bool fullupdate = true)
+        {
+            bool flag = this.car.fuel != null && (float)this.car.fuel.Amount < 10f;
+            if (flag)
+            {
+                this.car.fuel.Amount += 15f;
+            }
+            bool flag2 = this.car.oil != null;
+            if (flag2)
+            {
+                bool flag3 = (double)this.car.oil.Amount < (double)this.car.oil.MaxAmount * 0.9 || (double)this.car.oil.Modifier < 0.9;
+                if (flag3)
+                {
+                    this.car.oil.Amount = this.car.oil.MaxAmount;
+                    this.car.oil.Modifier = 0.9f;
+                }
+            }
+            bool flag4 = this.car.water != null && (double)this.car.water.Amount < (double)this.car.water.maxAmount * 0.9;
+            if (flag4)
+            {
+                this.car.water.Amount = this.car.water.maxAmount * 0.9f;
+            }
+            bool flag5 = this.car.tires != null && this.car.tires.Count != 0;
+            if (flag5)
+            {
+                foreach (Tire tire in this.car.tires)
+                {
+                    bool flag6 = tire.Modifier < 0.7f;
+                    if (flag6)
+                    {
+                        tire.Modifier = 0.7f;
+                    }
+                    tire.Refill(-1f);
+                }
+            }
+            bool flag7 = fullupdate;
+            if (flag7)
+            {
+                bool flag8 = this.car.body != null && this.car.body.Modifier < 0.9f;
+                if (flag8)
+                {
+                    this.car.body.Modifier = 0.95f;
+                }
+                bool flag9 = this.car.airfilter != null && this.car.airfilter.Modifier < 0.8f;
+                if (flag9)
+                {
+                    this.car.airfilter.Modifier = 0.9f;
+                }
+                bool flag10 = this.car.motor != null && this.car.motor.Modifier < 0.9f;
+                if (flag10)
+                {
+                    this.car.motor.Modifier = 0.9f;
+                }
+                bool flag11 = this.car.ignition != null && this.car.ignition.Modifier < 0.9f;
+                if (flag11)
+                {
+                    this.car.ignition.Modifier = 0.9f;
+                }
+                bool flag12 = this.car.gearBox != null && this.car.gearBox.Modifier < 0.9f;
+                if (flag12)
+                {
+                    this.car.gearBox.Modifier = 0.9f;
+                }
+                bool flag13 = this.car.steering != null && this.car.steering.Modifier < 0.9f;
+                if (flag13)
+                {
+                    this.car.steering.Modifier = 0.9f;
+                }
+                bool flag14 = this.car.clutchPlate != null && this.car.clutchPlate.Modifier < 0.8f;
+                if (flag14)
+                {
+                    this.car.clutchPlate.Modifier = 0.8f;
+                }
+                bool flag15 = this.car.brakes != null && this.car.brakes.Count != 0;
+                if (flag15)
+                {
+                    foreach (Brake brake in this.car.brakes)
+                    {
+                        bool flag16 = brake.Modifier < 0.8f;
+                        if (flag16)
+                        {
+                            brake.Modifier = 0.9f;
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Clears forces and controls after a reset. For NPCs it also raises parts below 0.7 to 0.8
+        /// (0.88 for electric, hull and cooling) and sets fluids and temperatures to 85.
+        /// </summary>
+        private void FixCar()
+        {
+            bool flag = this.car != null;
+            if (flag)
+            {
+                this.car.RemoveForces();
+                this.car.acceleration = 0f;
+                this.car.handbrake = 0f;
+                this.car.SteerAngle = 0f;
+                this.car.Gear = 1;
+                bool isPlayer = this.car.Driver.isPlayer;
+                if (!isPlayer)
+                {
+                    foreach (VComp vcomp in this.car.parts)
+                    {
+                        bool flag2 = vcomp.Modifier < 0.7f;
+                        if (flag2)
+                        {
+                            vcomp.Modifier = ((vcomp.subsystem == SubSystem.Electric || vcomp.subsystem == SubSystem.Hull || vcomp.subsystem == SubSystem.Cooling) ? 0.88f : 0.8f);
+                        }
+                        bool flag3 = vcomp.Id == VComponent.Motor;
+                        if (flag3)
+                        {
+                            ((Motor)vcomp).temperature = 85f;
+                        }
+                        else
+                        {
+                            bool flag4 = vcomp.Id == VComponent.Water;
+                            if (flag4)
+                            {
+                                Water water = (Water)vcomp;
+                                water.Amount = water.maxAmount;
+                                water.temperature = 85f;
+                            }
+                            else
+                            {
+                                bool flag5 = vcomp.Id == VComponent.Oil;
+                                if (flag5)
+                                {
+                                    Oil oil = (Oil)vcomp;
+                                    oil.Amount = oil.MaxAmount;
+                                    oil.temperature = 85f;
+                                }
+                                else
+                                {
+                                    bool flag6 = vcomp.Id == VComponent.Radiator;
+                                    if (flag6)
+                                    {
+                                        ((Radiator)vcomp).temperature = 85f;
+                                    }
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+        }
+
+        public void OnDrawGizmos()
+        {
+            bool flag = this.car != null && this.mode != AIMode.Player && this.mode != AIMode.Reset && this.driver != null;
+            if (flag)
+            {
+                Gizmos.color = Color.blue;
+                bool flag2 = this.driver.overtakeLeft || this.driver.overtakeRight;
+                if (flag2)
+                {
+                    Gizmos.color = Color.red;
+                }
+                bool flag3 = this.overtakeWait;
+                if (flag3)
+                {
+                    Gizmos.color = Color.yellow;
+                }
+                Gizmos.DrawSphere(TerrainTools.GetGroundPosition(this.targetPointPos), 0.5f);
+                Gizmos.color = Color.red;
+                Gizmos.DrawLine(this.car.transform.position, this.driver.positionOnMidline);
+            }
+        }
+    }
+}

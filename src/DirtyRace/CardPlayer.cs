@@ -338,7 +338,7 @@ namespace JALVIVIK.DirtyRace
             // In login mode the card must stay up, so clicking outside does nothing.
             if (!this.loginMode)
             {
-                GM.Instance.DestroyUI("Playerinfo");
+                GM.Instance.DestroyUI("PlayerInfo");
             }
         }
 

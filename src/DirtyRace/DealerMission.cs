@@ -5,7 +5,6 @@ using System.Globalization;
 using JALVIVIK.Vehicle;
 using UnityEngine;
 using System.Xml.Serialization;
-using JALVIVIK.DirtyRace.Mgmt;
 
 namespace JALVIVIK.DirtyRace
 {

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using JALVIVIK.Vibration;
 using JALVIVIK.Vehicle;
 
 namespace JALVIVIK.DirtyRace

@@ -86,7 +86,7 @@ namespace JALVIVIK.DirtyRace {
 		public static float sfxVolume = 1f;
 		public static float menuMusicVolume = 1f;
 		public static float raceMusicVolume = 1f;
-		public static Gender gender = Gender.Male;
+		public static Gender gender = Gender.MALE;
 		public static int gold = 0;
 		public static int silver = 0;
 		public static int bronze = 0;
@@ -456,7 +456,7 @@ namespace JALVIVIK.DirtyRace {
 			// A new profile records the current revision as already shown, so it is not treated
 			// like an upgraded old save (UpdateVersion2 sets this to 0).
 			this.showedRevision = GM.CurrentRevision;
-			Profile.gender = Gender.Male;
+			Profile.gender = Gender.MALE;
 			this.garageCounter = 0;
 			this.Name = "";
 			Profile.driveCamera = "Cockpit";

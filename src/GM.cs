@@ -1,0 +1,387 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+using JALVIVIK.DirtyRace;
+using JALVIVIK.Vehicle;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace JALVIVIK
+{
+    public enum GameEventType
+    {
+        UI,
+        GAME,
+        RACE,
+        CAR,
+        MENU
+    }
+
+    /// <summary>
+    /// The game manager: delivers typed game events, shows the UI windows made from prefabs under
+    /// Resources/UI, loads levels and holds the player's Driver. Lives on a kept root object,
+    /// made on first use when the scene has none.
+    /// </summary>
+    public class GM : MonoBehaviour
+    {
+        public delegate void GameEvent(string eventName, string data);
+
+        public static event GameEvent OnUIEvent;
+        public static event GameEvent OnGameEvent;
+        public static event GameEvent OnRaceEvent;
+        public static event GameEvent OnCarEvent;
+
+        public const string VersionNumber = "1.0.15";
+        public const int CurrentRevision = 15;
+
+        public const double OneSecond = 1.0;
+        public const double OneMinute = 60.0 * OneSecond;
+        public const double OneHour = 60.0 * OneMinute;
+        public const double OneDay = 24.0 * OneHour;
+
+        private const string uiPath = "UI/";
+
+        private static GM instance;
+
+        public Driver Player;
+        public Shop Shop = new Shop();
+        public Newspaper Newspaper = new Newspaper();
+        public GameController gameController;
+        public GameController.Mode travelToGameMode = GameController.Mode.GARAGE;
+        public Dictionary<string, CarLogic> loadedCars = new Dictionary<string, CarLogic>();
+
+        private struct DelayedEvent
+        {
+            public float due;
+            public GameEventType type;
+            public string name;
+            public string data;
+        }
+
+        private readonly List<DelayedEvent> delayedEvents = new List<DelayedEvent>();
+        private readonly Dictionary<string, GameObject> windows = new Dictionary<string, GameObject>();
+        private readonly Dictionary<string, GameObject> uis = new Dictionary<string, GameObject>();
+        private readonly Dictionary<string, GameObject> popups = new Dictionary<string, GameObject>();
+        private readonly List<PlayerController.MenuButtonHandler> menuButtonHandlers = new List<PlayerController.MenuButtonHandler>();
+
+        public static GM Instance
+        {
+            get
+            {
+                if (instance == null)
+                {
+                    new GameObject("GM").AddComponent<GM>();
+                }
+                return instance;
+            }
+        }
+
+        /// <summary>
+        /// Seconds of play since the game started.
+        /// </summary>
+        public float Time
+        {
+            get { return UnityEngine.Time.time; }
+        }
+
+        private void Awake()
+        {
+            if (instance != null && instance != this)
+            {
+                Destroy(gameObject);
+                return;
+            }
+            instance = this;
+            DontDestroyOnLoad(gameObject);
+            Player = new GameObject("Player").AddComponent<Driver>();
+            Player.isPlayer = true;
+            Player.transform.SetParent(transform);
+            gameController = GetComponent<GameController>() ?? gameObject.AddComponent<GameController>();
+        }
+
+        private void Update()
+        {
+            for (int i = 0; i < delayedEvents.Count; i++)
+            {
+                DelayedEvent e = delayedEvents[i];
+                if (e.due <= Time)
+                {
+                    delayedEvents.RemoveAt(i--);
+                    Deliver(e.type, e.name, e.data);
+                }
+            }
+            if (Input.GetKeyDown(KeyCode.Escape) && menuButtonHandlers.Count > 0)
+            {
+                menuButtonHandlers[menuButtonHandlers.Count - 1]();
+            }
+        }
+
+        /// <summary>
+        /// Raises a game event now, or after delay seconds of play.
+        /// </summary>
+        public void Event(GameEventType type, string eventName, string data = "", float delay = 0f)
+        {
+            if (delay > 0f)
+            {
+                delayedEvents.Add(new DelayedEvent { due = Time + delay, type = type, name = eventName, data = data });
+                return;
+            }
+            Deliver(type, eventName, data);
+        }
+
+        private void Deliver(GameEventType type, string eventName, string data)
+        {
+            GameEvent handlers = null;
+            switch (type)
+            {
+                case GameEventType.UI:
+                    // A popup is answered with an event named after its text; the answer closes it.
+                    GameObject popup;
+                    if (popups.TryGetValue(eventName, out popup))
+                    {
+                        popups.Remove(eventName);
+                        Destroy(popup);
+                    }
+                    handlers = OnUIEvent;
+                    break;
+                case GameEventType.GAME:
+                    handlers = OnGameEvent;
+                    break;
+                case GameEventType.RACE:
+                    handlers = OnRaceEvent;
+                    break;
+                case GameEventType.CAR:
+                    handlers = OnCarEvent;
+                    break;
+            }
+            if (handlers != null)
+            {
+                handlers(eventName, data);
+            }
+        }
+
+        private GameObject Create(string name)
+        {
+            GameObject prefab = Resources.Load<GameObject>(uiPath + name);
+            if (prefab == null)
+            {
+                Debug.LogError("No UI prefab " + uiPath + name);
+                return null;
+            }
+            GameObject ui = Instantiate(prefab);
+            ui.name = name;
+            return ui;
+        }
+
+        /// <summary>
+        /// Shows the named window, made from its prefab the first time, and returns it.
+        /// </summary>
+        public GameObject ShowWindow(string name)
+        {
+            GameObject window;
+            if (!windows.TryGetValue(name, out window) || window == null)
+            {
+                window = Create(name);
+                if (window == null)
+                {
+                    return null;
+                }
+                windows[name] = window;
+            }
+            window.SetActive(true);
+            return window;
+        }
+
+        public void HideWindow(string name)
+        {
+            GameObject window;
+            if (windows.TryGetValue(name, out window) && window != null)
+            {
+                window.SetActive(false);
+            }
+        }
+
+        /// <summary>
+        /// Makes a UI from its prefab, drawn above those of a lower order. With unique, a UI of
+        /// that name that is already open is returned instead of a second one.
+        /// </summary>
+        public GameObject CreateUI(string name, int order = 0, bool unique = false)
+        {
+            GameObject ui;
+            if (unique && uis.TryGetValue(name, out ui) && ui != null)
+            {
+                return ui;
+            }
+            ui = Create(name);
+            if (ui != null)
+            {
+                Canvas canvas = ui.GetComponent<Canvas>();
+                if (canvas != null)
+                {
+                    canvas.sortingOrder = order;
+                }
+                uis[name] = ui;
+            }
+            return ui;
+        }
+
+        public void DestroyUI(string name)
+        {
+            GameObject ui;
+            if (uis.TryGetValue(name, out ui))
+            {
+                uis.Remove(name);
+                if (ui != null)
+                {
+                    Destroy(ui);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Opens a popup; its answer comes back as a UI event named textKey with the answer's key.
+        /// </summary>
+        public void ShowPopup(string titleKey, string textKey, string answer1Key, string answer2Key = null)
+        {
+            GameObject popup = Create("Popup");
+            popups[textKey] = popup;
+            popup.GetComponent<Popup>().Init(titleKey, textKey, answer1Key, answer2Key);
+        }
+
+        /// <summary>
+        /// Has the speaker say the dialog of that id, or with translate false a text as it is.
+        /// </summary>
+        public void Dialog(string speaker, string key, bool translate = true, float delay = 0f)
+        {
+            Event(GameEventType.UI, translate ? "Dialog" : "DialogNoTranslate", speaker.escape() + "," + key.escape(), delay);
+        }
+
+        /// <summary>
+        /// Shows the message of that key to the player.
+        /// </summary>
+        public void Message(string key, float delay = 0f)
+        {
+            Event(GameEventType.UI, "Message", key, delay);
+        }
+
+        /// <summary>
+        /// The named car, from the level or else loaded from the save; null when there is none.
+        /// </summary>
+        public CarLogic GetCar(string carName)
+        {
+            CarLogic car;
+            if (string.IsNullOrEmpty(carName))
+            {
+                return null;
+            }
+            if (!loadedCars.TryGetValue(carName, out car) || car == null)
+            {
+                car = VFactory.Instance.LoadCar(carName);
+                if (car == null)
+                {
+                    return null;
+                }
+                loadedCars[carName] = car;
+            }
+            return car;
+        }
+
+        /// <summary>
+        /// Ids of the drivers of that skill (drivers.&lt;id&gt;.skill holds a Driver.Skills name), in
+        /// random order; count of them, or all with -1.
+        /// </summary>
+        public string[] GetDriverNames(int count, Race.Skill skill)
+        {
+            var names = new List<string>();
+            foreach (string id in I18n.Instance.Keys("drivers"))
+            {
+                string skillKey = "drivers." + id + ".skill";
+                if (I18n.Instance.ContainsKey(skillKey) && IsOfSkill(skillKey.i18n().ToEnum<Driver.Skills>(), skill))
+                {
+                    names.Add(id);
+                }
+            }
+            for (int i = names.Count - 1; i > 0; i--)
+            {
+                int j = UnityEngine.Random.Range(0, i + 1);
+                string name = names[i];
+                names[i] = names[j];
+                names[j] = name;
+            }
+            if (count >= 0 && names.Count > count)
+            {
+                names.RemoveRange(count, names.Count - count);
+            }
+            return names.ToArray();
+        }
+
+        private static bool IsOfSkill(Driver.Skills driverSkill, Race.Skill skill)
+        {
+            switch (skill)
+            {
+                case Race.Skill.AMATEUR_AND_PRO:
+                    return driverSkill == Driver.Skills.AMATEUR || driverSkill == Driver.Skills.PRO;
+            }
+            return false;
+        }
+
+        public void RegisterMenuButtonHandler(PlayerController.MenuButtonHandler handler)
+        {
+            menuButtonHandlers.Add(handler);
+        }
+
+        public void UnregisterMenuButtonHandler(PlayerController.MenuButtonHandler handler)
+        {
+            menuButtonHandlers.Remove(handler);
+        }
+
+        public void LoadLevel(string level)
+        {
+            windows.Clear();
+            uis.Clear();
+            popups.Clear();
+            SceneManager.LoadScene(level);
+        }
+
+        /// <summary>
+        /// Starts the game of a newly created profile: the player owns no car yet, and play begins
+        /// in the garage.
+        /// </summary>
+        public void StartNewGame()
+        {
+            Player.RemoveCars();
+            Player.Busy = false;
+            travelToGameMode = GameController.Mode.GARAGE;
+        }
+
+        public void RemoveCar(string carName, bool destroy)
+        {
+            CarLogic car;
+            if (loadedCars.TryGetValue(carName, out car))
+            {
+                loadedCars.Remove(carName);
+                if (destroy && car != null)
+                {
+                    Destroy(car.gameObject);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Writes what the machine reports about itself to systeminfo.txt beside the save.
+        /// </summary>
+        public static void GenerateSystemInfoFile()
+        {
+            var text = new StringBuilder();
+            text.AppendLine("Version: " + VersionNumber);
+            text.AppendLine("OS: " + SystemInfo.operatingSystem);
+            text.AppendLine("CPU: " + SystemInfo.processorType + " x" + SystemInfo.processorCount + " @ " + SystemInfo.processorFrequency + " MHz");
+            text.AppendLine("Memory: " + SystemInfo.systemMemorySize + " MB");
+            text.AppendLine("GPU: " + SystemInfo.graphicsDeviceName + " (" + SystemInfo.graphicsDeviceType + ", " + SystemInfo.graphicsMemorySize + " MB)");
+            text.AppendLine("Resolution: " + Screen.currentResolution);
+            Directory.CreateDirectory(Application.persistentDataPath);
+            File.WriteAllText(Path.Combine(Application.persistentDataPath, "systeminfo.txt"), text.ToString());
+        }
+    }
+}

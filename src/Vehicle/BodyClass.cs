@@ -1,0 +1,7 @@
+namespace JALVIVIK.Vehicle
+{
+    public enum BodyClass
+    {
+        Sedan
+    }
+}

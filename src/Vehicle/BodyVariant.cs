@@ -1,0 +1,8 @@
+namespace JALVIVIK.Vehicle
+{
+    public enum BodyVariant
+    {
+        Normal,
+        Pickup
+    }
+}

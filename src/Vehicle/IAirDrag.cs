@@ -1,0 +1,7 @@
+namespace JALVIVIK.Vehicle
+{
+    public interface IAirDrag
+    {
+        float Drag { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace JALVIVIK.Vehicle
+{
+    public interface IAirIntake
+    {
+        float CFM { get; }
+    }
+}

@@ -1,0 +1,40 @@
+namespace JALVIVIK.Vehicle
+{
+    /// <summary>
+    /// The car's record: number plate and the dirt, wear and rust it gathers, which the painted
+    /// parts take over on UpdateMaterials.
+    /// </summary>
+    public class Stats : VComp
+    {
+        public string NumberPlate = "";
+        public float Dirt;
+        public float Wear;
+        public float Rust;
+
+        /// <summary>
+        /// The car's rating for races.
+        /// </summary>
+        public float RacePoints { get; set; }
+
+        public override void SetProp(VProp newProp)
+        {
+            base.SetProp(newProp);
+            NumberPlate = newProp.GetString("numberPlate", NumberPlate);
+            Dirt = newProp.GetFloat("dirt", Dirt);
+            Wear = newProp.GetFloat("wear", Wear);
+            Rust = newProp.GetFloat("rust", Rust);
+            RacePoints = newProp.GetFloat("racePoints", RacePoints);
+        }
+
+        public override VProp GetProp()
+        {
+            VProp prop = base.GetProp();
+            prop.SetString("numberPlate", NumberPlate);
+            prop.SetFloat("dirt", Dirt);
+            prop.SetFloat("wear", Wear);
+            prop.SetFloat("rust", Rust);
+            prop.SetFloat("racePoints", RacePoints);
+            return prop;
+        }
+    }
+}

@@ -1,0 +1,128 @@
+// Stand-in for Unity UI's EventSystem and event data types (not the real package): selection and pointer-click plumbing.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace UnityEngine.EventSystems
+{
+    public interface IEventSystemHandler { }
+    public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
+    public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
+    public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
+    public interface IPointerEnterHandler : IEventSystemHandler { void OnPointerEnter(PointerEventData eventData); }
+    public interface IPointerExitHandler : IEventSystemHandler { void OnPointerExit(PointerEventData eventData); }
+    public interface ISelectHandler : IEventSystemHandler { void OnSelect(BaseEventData eventData); }
+    public interface IDeselectHandler : IEventSystemHandler { void OnDeselect(BaseEventData eventData); }
+    public interface ISubmitHandler : IEventSystemHandler { void OnSubmit(BaseEventData eventData); }
+    public interface ICancelHandler : IEventSystemHandler { void OnCancel(BaseEventData eventData); }
+    public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
+    public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
+    public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
+    public interface IScrollHandler : IEventSystemHandler { void OnScroll(PointerEventData eventData); }
+    public interface IUpdateSelectedHandler : IEventSystemHandler { void OnUpdateSelected(BaseEventData eventData); }
+    public interface IMoveHandler : IEventSystemHandler { void OnMove(AxisEventData eventData); }
+
+    public abstract class AbstractEventData
+    {
+        protected bool m_Used;
+        public virtual void Reset() { m_Used = false; }
+        public virtual void Use() { m_Used = true; }
+        public virtual bool used => m_Used;
+    }
+    public class BaseEventData : AbstractEventData
+    {
+        readonly EventSystem m_EventSystem;
+        public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
+        public GameObject selectedObject { get => m_EventSystem?.currentSelectedGameObject; set => m_EventSystem?.SetSelectedGameObject(value, this); }
+    }
+    public enum MoveDirection { Left, Up, Right, Down, None }
+    public class AxisEventData : BaseEventData
+    {
+        public AxisEventData(EventSystem eventSystem) : base(eventSystem) { }
+        public Vector2 moveVector { get; set; }
+        public MoveDirection moveDir { get; set; }
+    }
+    public class PointerEventData : BaseEventData
+    {
+        public enum InputButton { Left, Right, Middle }
+        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
+        public InputButton button { get; set; }
+        public Vector2 position { get; set; }
+        public Vector2 delta { get; set; }
+        public Vector2 pressPosition { get; set; }
+        public int clickCount { get; set; } = 1;
+        public float clickTime { get; set; }
+        public int pointerId { get; set; } = -1;
+        public GameObject pointerPress { get; set; }
+        public GameObject pointerEnter { get; set; }
+        public GameObject pointerDrag { get; set; }
+        public bool dragging { get; set; }
+        public Vector2 scrollDelta { get; set; }
+        public bool eligibleForClick { get; set; }
+    }
+
+    public abstract class UIBehaviour : MonoBehaviour
+    {
+        protected UIBehaviour() { }
+        public virtual bool IsActive() => isActiveAndEnabled;
+        public bool IsDestroyed() => this == null;
+    }
+
+    /// <summary>
+    /// EventSystem.current is the last enabled EventSystem; if the scene has none, reading it creates one on a hidden
+    /// "EventSystem" object (so game code that assumes the scene's EventSystem works in tests).
+    /// </summary>
+    public class EventSystem : UIBehaviour
+    {
+        internal static EventSystem s_Current;
+        static readonly List<EventSystem> s_Systems = new List<EventSystem>();
+        GameObject m_Selected;
+        public bool sendNavigationEvents = true;
+        public int pixelDragThreshold = 10;
+        public GameObject firstSelectedGameObject;
+
+        public static EventSystem current
+        {
+            get
+            {
+                if (s_Current == null)
+                {
+                    s_Current = null;
+                    foreach (var s in s_Systems) if (s != null && s.isActiveAndEnabled) s_Current = s;
+                    if (s_Current == null) new GameObject("EventSystem").AddComponent<EventSystem>();
+                }
+                return s_Current;
+            }
+            set => s_Current = value;
+        }
+        protected virtual void OnEnable() { s_Systems.Add(this); s_Current = this; }
+        protected virtual void OnDisable() { s_Systems.Remove(this); if (s_Current == this) s_Current = null; }
+        protected virtual void Start() { if (firstSelectedGameObject != null && m_Selected == null) SetSelectedGameObject(firstSelectedGameObject); }
+
+        public GameObject currentSelectedGameObject => m_Selected;
+        public bool alreadySelecting { get; private set; }
+        public bool isFocused => true;
+        public void SetSelectedGameObject(GameObject selected) => SetSelectedGameObject(selected, new BaseEventData(this));
+        public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
+        {
+            if (alreadySelecting || selected == m_Selected) return;
+            alreadySelecting = true;
+            try
+            {
+                var old = m_Selected;
+                if (old != null) foreach (var h in old.GetComponents<IDeselectHandler>()) h.OnDeselect(pointer ?? new BaseEventData(this));
+                m_Selected = selected;
+                if (selected != null) foreach (var h in selected.GetComponents<ISelectHandler>()) h.OnSelect(pointer ?? new BaseEventData(this));
+            }
+            finally { alreadySelecting = false; }
+        }
+        public bool IsPointerOverGameObject() => false;
+        public bool IsPointerOverGameObject(int pointerId) => false;
+        public void RaycastAll(PointerEventData eventDataCurrentPosition, List<RaycastResult> raycastResults) => raycastResults.Clear();
+    }
+    public struct RaycastResult { public GameObject gameObject; public float distance; }
+    public class BaseInputModule : UIBehaviour { }
+    public class StandaloneInputModule : BaseInputModule { }
+    public class BaseRaycaster : UIBehaviour { }
+    public class PhysicsRaycaster : BaseRaycaster { }
+}

@@ -1,0 +1,409 @@
+// Stand-in for the Unity engine's asset types (not the real engine): TextAsset, Texture2D (keeps pixels), Material (keeps properties), Shader, Sprite, Mesh, Font, AudioClip.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Runtime.InteropServices;
+using System.Text;
+
+namespace UnityEngine
+{
+    public class TextAsset : Object
+    {
+        readonly byte[] m_Bytes;
+        public TextAsset() : this("") { }
+        public TextAsset(string text) { m_Bytes = Encoding.UTF8.GetBytes(text ?? ""); }
+        internal TextAsset(byte[] bytes) { m_Bytes = bytes; }
+        public string text
+        {
+            get
+            {
+                int skip = m_Bytes.Length >= 3 && m_Bytes[0] == 0xEF && m_Bytes[1] == 0xBB && m_Bytes[2] == 0xBF ? 3 : 0;
+                return Encoding.UTF8.GetString(m_Bytes, skip, m_Bytes.Length - skip);
+            }
+        }
+        public byte[] bytes => (byte[])m_Bytes.Clone();
+        public long dataSize => m_Bytes.Length;
+        public override string ToString() => text;
+    }
+
+    public enum TextureFormat
+    {
+        Alpha8 = 1, ARGB4444 = 2, RGB24 = 3, RGBA32 = 4, ARGB32 = 5, RGB565 = 7, R16 = 9, DXT1 = 10, DXT5 = 12, RGBA4444 = 13,
+        BGRA32 = 14, RHalf = 15, RGHalf = 16, RGBAHalf = 17, RFloat = 18, RGFloat = 19, RGBAFloat = 20, YUY2 = 21, RGB9e5Float = 22,
+        BC6H = 24, BC7 = 25, BC4 = 26, BC5 = 27, DXT1Crunched = 28, DXT5Crunched = 29, RG16 = 62, R8 = 63
+    }
+    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
+
+    public class Texture : Object
+    {
+        internal int m_Width, m_Height;
+        public virtual int width { get => m_Width; set => m_Width = value; }
+        public virtual int height { get => m_Height; set => m_Height = value; }
+        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
+        public TextureWrapMode wrapMode { get; set; }
+        public int anisoLevel { get; set; } = 1;
+        public float mipMapBias { get; set; }
+        public virtual int mipmapCount => 1;
+        public Vector2 texelSize => new Vector2(m_Width == 0 ? 0 : 1f / m_Width, m_Height == 0 ? 0 : 1f / m_Height);
+    }
+
+    /// <summary>Keeps the level-0 pixel data in the layout of its format (mip levels are not stored).</summary>
+    public class Texture2D : Texture
+    {
+        TextureFormat m_Format;
+        byte[] m_Data;
+        bool m_MipChain;
+
+        public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain, false) { }
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear)
+        {
+            m_Width = width; m_Height = height; m_Format = textureFormat; m_MipChain = mipChain;
+            m_Data = new byte[Math.Max(0, width * height * BytesPerPixel(textureFormat))];
+        }
+        internal override Object CloneObject() { var t = (Texture2D)base.CloneObject(); t.m_Data = (byte[])m_Data.Clone(); return t; }
+
+        public TextureFormat format => m_Format;
+        public override int mipmapCount => m_MipChain ? 1 + (int)Math.Floor(Math.Log(Math.Max(1, Math.Max(m_Width, m_Height)), 2)) : 1;
+        public bool isReadable => true;
+        public static Texture2D whiteTexture => Filled(Color.white);
+        public static Texture2D blackTexture => Filled(Color.black);
+        static Texture2D Filled(Color c) { var t = new Texture2D(4, 4); t.SetPixels(Enumerable.Repeat(c, 16).ToArray()); t.Apply(); return t; }
+
+        internal static int BytesPerPixel(TextureFormat f) => f switch
+        {
+            TextureFormat.Alpha8 or TextureFormat.R8 => 1,
+            TextureFormat.RGB24 => 3,
+            TextureFormat.R16 or TextureFormat.RHalf or TextureFormat.RG16 or TextureFormat.RGB565 or TextureFormat.ARGB4444 or TextureFormat.RGBA4444 => 2,
+            TextureFormat.RFloat or TextureFormat.RGHalf => 4,
+            TextureFormat.RGFloat or TextureFormat.RGBAHalf => 8,
+            TextureFormat.RGBAFloat => 16,
+            _ => 4
+        };
+
+        Color32 Read(int i)
+        {
+            int bpp = BytesPerPixel(m_Format), o = i * bpp;
+            switch (m_Format)
+            {
+                case TextureFormat.Alpha8: return new Color32(255, 255, 255, m_Data[o]);
+                case TextureFormat.R8: return new Color32(m_Data[o], 0, 0, 255);
+                case TextureFormat.RGB24: return new Color32(m_Data[o], m_Data[o + 1], m_Data[o + 2], 255);
+                case TextureFormat.ARGB32: return new Color32(m_Data[o + 1], m_Data[o + 2], m_Data[o + 3], m_Data[o]);
+                case TextureFormat.BGRA32: return new Color32(m_Data[o + 2], m_Data[o + 1], m_Data[o], m_Data[o + 3]);
+                case TextureFormat.RFloat: return (Color32)new Color(BitConverter.ToSingle(m_Data, o), 0, 0, 1);
+                case TextureFormat.RGBAFloat: return (Color32)new Color(BitConverter.ToSingle(m_Data, o), BitConverter.ToSingle(m_Data, o + 4), BitConverter.ToSingle(m_Data, o + 8), BitConverter.ToSingle(m_Data, o + 12));
+                default:
+                    if (bpp == 4) return new Color32(m_Data[o], m_Data[o + 1], m_Data[o + 2], m_Data[o + 3]);
+                    return new Color32(m_Data[o], bpp > 1 ? m_Data[o + 1] : (byte)0, 0, 255);
+            }
+        }
+        void Write(int i, Color c)
+        {
+            int bpp = BytesPerPixel(m_Format), o = i * bpp;
+            Color32 c32 = c;
+            switch (m_Format)
+            {
+                case TextureFormat.Alpha8: m_Data[o] = c32.a; break;
+                case TextureFormat.R8: m_Data[o] = c32.r; break;
+                case TextureFormat.RGB24: m_Data[o] = c32.r; m_Data[o + 1] = c32.g; m_Data[o + 2] = c32.b; break;
+                case TextureFormat.ARGB32: m_Data[o] = c32.a; m_Data[o + 1] = c32.r; m_Data[o + 2] = c32.g; m_Data[o + 3] = c32.b; break;
+                case TextureFormat.BGRA32: m_Data[o] = c32.b; m_Data[o + 1] = c32.g; m_Data[o + 2] = c32.r; m_Data[o + 3] = c32.a; break;
+                case TextureFormat.RFloat: BitConverter.GetBytes(c.r).CopyTo(m_Data, o); break;
+                case TextureFormat.RGBAFloat: BitConverter.GetBytes(c.r).CopyTo(m_Data, o); BitConverter.GetBytes(c.g).CopyTo(m_Data, o + 4); BitConverter.GetBytes(c.b).CopyTo(m_Data, o + 8); BitConverter.GetBytes(c.a).CopyTo(m_Data, o + 12); break;
+                default:
+                    if (bpp == 4) { m_Data[o] = c32.r; m_Data[o + 1] = c32.g; m_Data[o + 2] = c32.b; m_Data[o + 3] = c32.a; }
+                    else { m_Data[o] = c32.r; if (bpp > 1) m_Data[o + 1] = c32.g; }
+                    break;
+            }
+        }
+        int Index(int x, int y) => Mathf.Clamp(y, 0, m_Height - 1) * m_Width + Mathf.Clamp(x, 0, m_Width - 1);
+
+        public Color GetPixel(int x, int y) => Read(Index(x, y));
+        public Color GetPixel(int x, int y, int mipLevel) => GetPixel(x, y);
+        public Color GetPixelBilinear(float u, float v) => GetPixel((int)(u * m_Width), (int)(v * m_Height));
+        public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < m_Width && y < m_Height) Write(y * m_Width + x, color); }
+        public void SetPixel(int x, int y, Color color, int mipLevel) => SetPixel(x, y, color);
+        public Color[] GetPixels() => GetPixels(0);
+        public Color[] GetPixels(int miplevel) { var r = new Color[m_Width * m_Height]; for (int i = 0; i < r.Length; i++) r[i] = Read(i); return r; }
+        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
+        {
+            var r = new Color[blockWidth * blockHeight];
+            for (int j = 0; j < blockHeight; j++) for (int i = 0; i < blockWidth; i++) r[j * blockWidth + i] = GetPixel(x + i, y + j);
+            return r;
+        }
+        public void SetPixels(Color[] colors) => SetPixels(colors, 0);
+        public void SetPixels(Color[] colors, int miplevel)
+        {
+            if (colors == null) throw new ArgumentNullException(nameof(colors));
+            if (colors.Length < m_Width * m_Height) throw new ArgumentException("Array size must be at least width*height");
+            for (int i = 0; i < m_Width * m_Height; i++) Write(i, colors[i]);
+        }
+        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
+        {
+            for (int j = 0; j < blockHeight; j++) for (int i = 0; i < blockWidth; i++) SetPixel(x + i, y + j, colors[j * blockWidth + i]);
+        }
+        public Color32[] GetPixels32() => GetPixels32(0);
+        public Color32[] GetPixels32(int miplevel) { var r = new Color32[m_Width * m_Height]; for (int i = 0; i < r.Length; i++) r[i] = Read(i); return r; }
+        public void SetPixels32(Color32[] colors) => SetPixels32(colors, 0);
+        public void SetPixels32(Color32[] colors, int miplevel)
+        {
+            if (colors.Length < m_Width * m_Height) throw new ArgumentException("Array size must be at least width*height");
+            for (int i = 0; i < m_Width * m_Height; i++) Write(i, colors[i]);
+        }
+        public void LoadRawTextureData(byte[] data)
+        {
+            if (data == null || data.Length < m_Data.Length) throw new UnityException("LoadRawTextureData: not enough data provided (will result in overread).");
+            Buffer.BlockCopy(data, 0, m_Data, 0, m_Data.Length);
+        }
+        public void LoadRawTextureData(IntPtr data, int size)
+        {
+            if (size < m_Data.Length) throw new UnityException("LoadRawTextureData: not enough data provided (will result in overread).");
+            Marshal.Copy(data, m_Data, 0, m_Data.Length);
+        }
+        public byte[] GetRawTextureData() => (byte[])m_Data.Clone();
+        public void Apply() { }
+        public void Apply(bool updateMipmaps) { }
+        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
+        public bool Resize(int width, int height) => Reinitialize(width, height);
+        public bool Resize(int width, int height, TextureFormat format, bool hasMipMap) => Reinitialize(width, height, format, hasMipMap);
+        public bool Reinitialize(int width, int height) => Reinitialize(width, height, m_Format, m_MipChain);
+        public bool Reinitialize(int width, int height, TextureFormat format, bool hasMipMap)
+        {
+            m_Width = width; m_Height = height; m_Format = format; m_MipChain = hasMipMap;
+            m_Data = new byte[width * height * BytesPerPixel(format)];
+            return true;
+        }
+        public void Compress(bool highQuality) { }
+    }
+
+    public class UnityException : Exception { public UnityException() { } public UnityException(string m) : base(m) { } }
+
+    public class Shader : Object
+    {
+        static readonly Dictionary<string, int> s_Ids = new Dictionary<string, int>();
+        static readonly Dictionary<int, object> s_Globals = new Dictionary<int, object>();
+        static readonly HashSet<string> s_GlobalKeywords = new HashSet<string>();
+        static readonly Dictionary<string, Shader> s_Shaders = new Dictionary<string, Shader>();
+
+        /// <summary>A stable id per property name (the same for the whole run).</summary>
+        public static int PropertyToID(string name)
+        {
+            lock (s_Ids)
+            {
+                if (!s_Ids.TryGetValue(name ?? "", out var id)) { id = s_Ids.Count + 1; s_Ids[name ?? ""] = id; }
+                return id;
+            }
+        }
+        internal static string NameOf(int id) { lock (s_Ids) return s_Ids.FirstOrDefault(kv => kv.Value == id).Key; }
+        public static Shader Find(string name)
+        {
+            if (!s_Shaders.TryGetValue(name, out var s)) s_Shaders[name] = s = new Shader { name = name };
+            return s;
+        }
+        public int maximumLOD { get; set; }
+        public static int globalMaximumLOD { get; set; }
+        public bool isSupported => true;
+        public static void EnableKeyword(string keyword) => s_GlobalKeywords.Add(keyword);
+        public static void DisableKeyword(string keyword) => s_GlobalKeywords.Remove(keyword);
+        public static bool IsKeywordEnabled(string keyword) => s_GlobalKeywords.Contains(keyword);
+        public static void SetGlobalFloat(string name, float value) => s_Globals[PropertyToID(name)] = value;
+        public static void SetGlobalFloat(int id, float value) => s_Globals[id] = value;
+        public static float GetGlobalFloat(string name) => s_Globals.TryGetValue(PropertyToID(name), out var v) && v is float f ? f : 0f;
+        public static void SetGlobalInt(string name, int value) => s_Globals[PropertyToID(name)] = (float)value;
+        public static void SetGlobalColor(string name, Color value) => s_Globals[PropertyToID(name)] = value;
+        public static void SetGlobalColor(int id, Color value) => s_Globals[id] = value;
+        public static Color GetGlobalColor(string name) => s_Globals.TryGetValue(PropertyToID(name), out var v) && v is Color c ? c : Color.clear;
+        public static void SetGlobalVector(string name, Vector4 value) => s_Globals[PropertyToID(name)] = value;
+        public static void SetGlobalVector(int id, Vector4 value) => s_Globals[id] = value;
+        public static void SetGlobalTexture(string name, Texture value) => s_Globals[PropertyToID(name)] = value;
+        public static void SetGlobalTexture(int id, Texture value) => s_Globals[id] = value;
+    }
+
+    /// <summary>Keeps the colours, floats, vectors, textures and keywords set on it (by name or by Shader.PropertyToID id).</summary>
+    public class Material : Object
+    {
+        Dictionary<int, Color> m_Colors = new Dictionary<int, Color>();
+        Dictionary<int, float> m_Floats = new Dictionary<int, float>();
+        Dictionary<int, Vector4> m_Vectors = new Dictionary<int, Vector4>();
+        Dictionary<int, Texture> m_Textures = new Dictionary<int, Texture>();
+        Dictionary<int, Vector2> m_Offsets = new Dictionary<int, Vector2>(), m_Scales = new Dictionary<int, Vector2>();
+        HashSet<string> m_Keywords = new HashSet<string>();
+
+        public Material(Shader shader) { this.shader = shader; }
+        public Material(Material source)
+        {
+            name = source.name;
+            CopyFrom(source);
+        }
+        void CopyFrom(Material s)
+        {
+            shader = s.shader; renderQueue = s.renderQueue;
+            m_Colors = new Dictionary<int, Color>(s.m_Colors); m_Floats = new Dictionary<int, float>(s.m_Floats);
+            m_Vectors = new Dictionary<int, Vector4>(s.m_Vectors); m_Textures = new Dictionary<int, Texture>(s.m_Textures);
+            m_Offsets = new Dictionary<int, Vector2>(s.m_Offsets); m_Scales = new Dictionary<int, Vector2>(s.m_Scales);
+            m_Keywords = new HashSet<string>(s.m_Keywords);
+        }
+        internal override Object CloneObject() { var m = (Material)base.CloneObject(); m.CopyFrom(this); return m; }
+        public void CopyPropertiesFromMaterial(Material mat) => CopyFrom(mat);
+
+        public Shader shader { get; set; }
+        public int renderQueue { get; set; } = -1;
+        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
+        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
+        public Vector2 mainTextureOffset { get => GetTextureOffset("_MainTex"); set => SetTextureOffset("_MainTex", value); }
+        public Vector2 mainTextureScale { get => GetTextureScale("_MainTex"); set => SetTextureScale("_MainTex", value); }
+        public string[] shaderKeywords { get => m_Keywords.OrderBy(k => k, StringComparer.Ordinal).ToArray(); set => m_Keywords = new HashSet<string>(value ?? new string[0]); }
+        public int passCount => 1;
+
+        static int Id(string n) => Shader.PropertyToID(n);
+        public bool HasProperty(string name) => HasProperty(Id(name));
+        public bool HasProperty(int id) => m_Colors.ContainsKey(id) || m_Floats.ContainsKey(id) || m_Vectors.ContainsKey(id) || m_Textures.ContainsKey(id);
+        public void SetColor(string name, Color value) => SetColor(Id(name), value);
+        public void SetColor(int id, Color value) { m_Colors[id] = value; m_Vectors[id] = value; }
+        public Color GetColor(string name) => GetColor(Id(name));
+        public Color GetColor(int id) => m_Colors.TryGetValue(id, out var c) ? c : (m_Vectors.TryGetValue(id, out var v) ? (Color)v : new Color(0, 0, 0, 0));
+        public void SetFloat(string name, float value) => SetFloat(Id(name), value);
+        public void SetFloat(int id, float value) => m_Floats[id] = value;
+        public float GetFloat(string name) => GetFloat(Id(name));
+        public float GetFloat(int id) => m_Floats.TryGetValue(id, out var f) ? f : 0f;
+        public void SetInt(string name, int value) => SetFloat(name, value);
+        public void SetInt(int id, int value) => SetFloat(id, value);
+        public int GetInt(string name) => (int)GetFloat(name);
+        public int GetInt(int id) => (int)GetFloat(id);
+        public void SetInteger(string name, int value) => SetFloat(name, value);
+        public void SetInteger(int id, int value) => SetFloat(id, value);
+        public int GetInteger(string name) => (int)GetFloat(name);
+        public int GetInteger(int id) => (int)GetFloat(id);
+        public void SetVector(string name, Vector4 value) => SetVector(Id(name), value);
+        public void SetVector(int id, Vector4 value) { m_Vectors[id] = value; m_Colors[id] = value; }
+        public Vector4 GetVector(string name) => GetVector(Id(name));
+        public Vector4 GetVector(int id) => m_Vectors.TryGetValue(id, out var v) ? v : Vector4.zero;
+        public void SetTexture(string name, Texture value) => SetTexture(Id(name), value);
+        public void SetTexture(int id, Texture value) => m_Textures[id] = value;
+        public Texture GetTexture(string name) => GetTexture(Id(name));
+        public Texture GetTexture(int id) => m_Textures.TryGetValue(id, out var t) ? t : null;
+        public int[] GetTexturePropertyNameIDs() => m_Textures.Keys.ToArray();
+        public string[] GetTexturePropertyNames() => m_Textures.Keys.Select(Shader.NameOf).ToArray();
+        public void SetTextureOffset(string name, Vector2 value) => m_Offsets[Id(name)] = value;
+        public void SetTextureOffset(int id, Vector2 value) => m_Offsets[id] = value;
+        public Vector2 GetTextureOffset(string name) => m_Offsets.TryGetValue(Id(name), out var v) ? v : Vector2.zero;
+        public Vector2 GetTextureOffset(int id) => m_Offsets.TryGetValue(id, out var v) ? v : Vector2.zero;
+        public void SetTextureScale(string name, Vector2 value) => m_Scales[Id(name)] = value;
+        public void SetTextureScale(int id, Vector2 value) => m_Scales[id] = value;
+        public Vector2 GetTextureScale(string name) => m_Scales.TryGetValue(Id(name), out var v) ? v : Vector2.one;
+        public Vector2 GetTextureScale(int id) => m_Scales.TryGetValue(id, out var v) ? v : Vector2.one;
+        public void EnableKeyword(string keyword) => m_Keywords.Add(keyword);
+        public void DisableKeyword(string keyword) => m_Keywords.Remove(keyword);
+        public bool IsKeywordEnabled(string keyword) => m_Keywords.Contains(keyword);
+        public void Lerp(Material start, Material end, float t)
+        {
+            foreach (var id in start.m_Colors.Keys.Intersect(end.m_Colors.Keys).ToArray()) SetColor(id, Color.Lerp(start.m_Colors[id], end.m_Colors[id], t));
+            foreach (var id in start.m_Floats.Keys.Intersect(end.m_Floats.Keys).ToArray()) SetFloat(id, Mathf.Lerp(start.m_Floats[id], end.m_Floats[id], t));
+        }
+    }
+
+    public enum SpriteMeshType { FullRect, Tight }
+    public class Sprite : Object
+    {
+        public Texture2D texture { get; private set; }
+        public Rect rect { get; private set; }
+        public Vector2 pivot { get; private set; }
+        public float pixelsPerUnit { get; private set; } = 100f;
+        public Vector4 border { get; private set; }
+        public Rect textureRect => rect;
+        public Bounds bounds => new Bounds(Vector3.zero, new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0));
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100f);
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude = 0, SpriteMeshType meshType = SpriteMeshType.Tight, Vector4 border = default) =>
+            new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit, border = border };
+    }
+
+    public class Mesh : Object
+    {
+        public Vector3[] vertices { get; set; } = new Vector3[0];
+        public Vector3[] normals { get; set; } = new Vector3[0];
+        public Vector4[] tangents { get; set; } = new Vector4[0];
+        public Vector2[] uv { get; set; } = new Vector2[0];
+        public Vector2[] uv2 { get; set; } = new Vector2[0];
+        public Color[] colors { get; set; } = new Color[0];
+        public int[] triangles { get; set; } = new int[0];
+        public Bounds bounds { get; set; }
+        public int vertexCount => vertices.Length;
+        public int subMeshCount { get; set; } = 1;
+        public bool isReadable => true;
+        public void Clear() { vertices = new Vector3[0]; normals = new Vector3[0]; uv = new Vector2[0]; triangles = new int[0]; colors = new Color[0]; }
+        public void RecalculateNormals() { }
+        public void RecalculateBounds()
+        {
+            if (vertices.Length == 0) { bounds = default; return; }
+            var b = new Bounds(vertices[0], Vector3.zero);
+            foreach (var v in vertices) b.Encapsulate(v);
+            bounds = b;
+        }
+        public void RecalculateTangents() { }
+        public void MarkDynamic() { }
+        public void UploadMeshData(bool markNoLongerReadable) { }
+        public void SetVertices(List<Vector3> inVertices) => vertices = inVertices.ToArray();
+        public void SetTriangles(int[] tris, int submesh) => triangles = tris;
+        public void SetTriangles(List<int> tris, int submesh) => triangles = tris.ToArray();
+        public int[] GetTriangles(int submesh) => triangles;
+        internal override Object CloneObject()
+        {
+            var m = (Mesh)base.CloneObject();
+            m.vertices = (Vector3[])vertices.Clone(); m.normals = (Vector3[])normals.Clone(); m.uv = (Vector2[])uv.Clone(); m.triangles = (int[])triangles.Clone();
+            return m;
+        }
+    }
+
+    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+    public class Font : Object
+    {
+        public Font() { }
+        public Font(string name) { this.name = name; }
+        public int fontSize { get; set; }
+        public Material material { get; set; }
+        public bool dynamic => true;
+        public static Font CreateDynamicFontFromOSFont(string fontname, int size) => new Font(fontname) { fontSize = size };
+        public static string[] GetOSInstalledFontNames() => new string[0];
+    }
+
+    public enum AudioDataLoadState { Unloaded, Loading, Loaded, Failed }
+    public class AudioClip : Object
+    {
+        public float length => frequency > 0 ? (float)samples / frequency : 0f;
+        public int samples { get; private set; }
+        public int channels { get; private set; } = 1;
+        public int frequency { get; private set; } = 44100;
+        public bool preloadAudioData => true;
+        public AudioDataLoadState loadState => AudioDataLoadState.Loaded;
+        public bool LoadAudioData() => true;
+        public bool UnloadAudioData() => true;
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
+            new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency };
+        public bool GetData(float[] data, int offsetSamples) => true;
+        public bool SetData(float[] data, int offsetSamples) => true;
+    }
+
+    public static class ColorUtility
+    {
+        public static bool TryParseHtmlString(string htmlString, out Color color)
+        {
+            color = default;
+            if (string.IsNullOrEmpty(htmlString)) return false;
+            var named = typeof(Color).GetProperty(htmlString.ToLowerInvariant(), System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static);
+            if (named != null && named.PropertyType == typeof(Color)) { color = (Color)named.GetValue(null); return true; }
+            if (htmlString[0] != '#') return false;
+            string h = htmlString.Substring(1);
+            if (h.Length == 3 || h.Length == 4) h = string.Concat(h.Select(ch => new string(ch, 2)));
+            if (h.Length != 6 && h.Length != 8) return false;
+            if (!uint.TryParse(h, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out var v)) return false;
+            if (h.Length == 6) v = (v << 8) | 0xFF;
+            color = new Color32((byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v);
+            return true;
+        }
+        public static string ToHtmlStringRGB(Color color) { Color32 c = color; return $"{c.r:X2}{c.g:X2}{c.b:X2}"; }
+        public static string ToHtmlStringRGBA(Color color) { Color32 c = color; return $"{c.r:X2}{c.g:X2}{c.b:X2}{c.a:X2}"; }
+    }
+}

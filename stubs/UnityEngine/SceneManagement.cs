@@ -1,0 +1,140 @@
+// Stand-in for the Unity engine's SceneManager and Scene (not the real engine): no scene files; loading swaps the root objects and raises sceneLoaded.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine.Events;
+
+namespace UnityEngine.SceneManagement
+{
+    public enum LoadSceneMode { Single, Additive }
+
+    [Serializable]
+    public struct Scene : IEquatable<Scene>
+    {
+        internal int m_Handle;
+        internal Scene(int handle) { m_Handle = handle; }
+        public int handle => m_Handle;
+        public string name => SceneManager.Info(m_Handle)?.name;
+        public string path => SceneManager.Info(m_Handle) is SceneManager.SceneInfo i ? "Assets/Scenes/" + i.name + ".unity" : null;
+        public int buildIndex => SceneManager.Info(m_Handle)?.buildIndex ?? -1;
+        public bool isLoaded => SceneManager.Info(m_Handle)?.loaded ?? false;
+        public bool isDirty => false;
+        public int rootCount => GetRootGameObjects().Length;
+        public bool IsValid() => SceneManager.Info(m_Handle) != null;
+        public GameObject[] GetRootGameObjects() { int h = m_Handle; return Engine.LiveObjects().Where(g => g.m_Transform.m_Parent == null && g.m_SceneHandle == h).ToArray(); }
+        public void GetRootGameObjects(List<GameObject> roots) { roots.Clear(); roots.AddRange(GetRootGameObjects()); }
+        public static bool operator ==(Scene a, Scene b) => a.m_Handle == b.m_Handle;
+        public static bool operator !=(Scene a, Scene b) => a.m_Handle != b.m_Handle;
+        public bool Equals(Scene o) => m_Handle == o.m_Handle;
+        public override bool Equals(object o) => o is Scene s && s.m_Handle == m_Handle;
+        public override int GetHashCode() => m_Handle;
+    }
+
+    /// <summary>
+    /// Build settings are the list in <see cref="BuildScenes"/> (the host may replace it); a name not in the list is
+    /// appended on first load so every scene name has a stable build index. A load happens at the end of the frame
+    /// that asked for it (immediately when called outside a frame).
+    /// </summary>
+    public static class SceneManager
+    {
+        internal class SceneInfo { public string name; public int buildIndex; public bool loaded; }
+        static readonly Dictionary<int, SceneInfo> s_Scenes = new Dictionary<int, SceneInfo>();
+        static int s_NextHandle = 1;
+        internal static int s_ActiveHandle;
+        internal const int DontDestroyOnLoadHandle = -1;
+        static readonly List<KeyValuePair<string, LoadSceneMode>> s_Pending = new List<KeyValuePair<string, LoadSceneMode>>();
+
+        /// <summary>Host-facing: scene names in build order (index = buildIndex).</summary>
+        public static List<string> BuildScenes = new List<string> { "Start" };
+        /// <summary>Host-facing: name of the scene that is active after a reset.</summary>
+        public static string InitialScene = "Start";
+
+        public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
+        public static event UnityAction<Scene> sceneUnloaded;
+        public static event UnityAction<Scene, Scene> activeSceneChanged;
+
+        static SceneManager() { ResetScenes(); }
+        internal static SceneInfo Info(int handle) => s_Scenes.TryGetValue(handle, out var i) ? i : null;
+        internal static Scene SceneFromHandle(int h) => new Scene(h);
+
+        internal static void ResetScenes()
+        {
+            s_Scenes.Clear(); s_Pending.Clear();
+            s_Scenes[DontDestroyOnLoadHandle] = new SceneInfo { name = "DontDestroyOnLoad", buildIndex = -1, loaded = true };
+            s_ActiveHandle = NewScene(InitialScene);
+        }
+        static int NewScene(string name)
+        {
+            int idx = BuildScenes.IndexOf(name);
+            if (idx < 0) { BuildScenes.Add(name); idx = BuildScenes.Count - 1; }
+            int h = s_NextHandle++;
+            s_Scenes[h] = new SceneInfo { name = name, buildIndex = idx, loaded = true };
+            return h;
+        }
+
+        public static int sceneCount => s_Scenes.Count(kv => kv.Key != DontDestroyOnLoadHandle && kv.Value.loaded);
+        public static int sceneCountInBuildSettings => BuildScenes.Count;
+        public static Scene GetActiveScene() => new Scene(s_ActiveHandle);
+        public static bool SetActiveScene(Scene scene)
+        {
+            if (!scene.IsValid()) return false;
+            var old = GetActiveScene(); s_ActiveHandle = scene.m_Handle;
+            activeSceneChanged?.Invoke(old, scene);
+            return true;
+        }
+        public static Scene GetSceneAt(int index) => new Scene(s_Scenes.Where(kv => kv.Key != DontDestroyOnLoadHandle && kv.Value.loaded).Select(kv => kv.Key).ElementAt(index));
+        public static Scene GetSceneByName(string name) => new Scene(s_Scenes.FirstOrDefault(kv => kv.Value.loaded && kv.Value.name == name).Key);
+        public static Scene GetSceneByBuildIndex(int index) => new Scene(s_Scenes.FirstOrDefault(kv => kv.Value.loaded && kv.Value.buildIndex == index).Key);
+
+        public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
+        public static void LoadScene(int sceneBuildIndex) => LoadScene(sceneBuildIndex, LoadSceneMode.Single);
+        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode)
+        {
+            if (sceneBuildIndex < 0 || sceneBuildIndex >= BuildScenes.Count) { Debug.LogError("Scene with build index " + sceneBuildIndex + " couldn't be loaded because it is not in the build settings"); return; }
+            LoadScene(BuildScenes[sceneBuildIndex], mode);
+        }
+        public static void LoadScene(string sceneName, LoadSceneMode mode)
+        {
+            s_Pending.Add(new KeyValuePair<string, LoadSceneMode>(sceneName, mode));
+            if (!EngineHost.InFrame) ProcessPendingLoads();
+        }
+        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) { LoadScene(sceneName, mode); return new AsyncOperation(); }
+        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) { LoadScene(sceneBuildIndex, mode); return new AsyncOperation(); }
+        public static AsyncOperation UnloadSceneAsync(string sceneName) { Unload(GetSceneByName(sceneName)); return new AsyncOperation(); }
+        public static AsyncOperation UnloadSceneAsync(Scene scene) { Unload(scene); return new AsyncOperation(); }
+
+        static void Unload(Scene scene)
+        {
+            if (!scene.IsValid() || scene.m_Handle == DontDestroyOnLoadHandle) return;
+            foreach (var g in scene.GetRootGameObjects()) Engine.DestroyNow(g);
+            s_Scenes[scene.m_Handle].loaded = false;
+            sceneUnloaded?.Invoke(scene);
+        }
+
+        internal static void ProcessPendingLoads()
+        {
+            while (s_Pending.Count > 0)
+            {
+                var (name, mode) = (s_Pending[0].Key, s_Pending[0].Value);
+                s_Pending.RemoveAt(0);
+                if (mode == LoadSceneMode.Single)
+                {
+                    foreach (var kv in s_Scenes.ToArray())
+                        if (kv.Key != DontDestroyOnLoadHandle && kv.Value.loaded) Unload(new Scene(kv.Key));
+                }
+                var old = GetActiveScene();
+                int h = NewScene(name);
+                var scene = new Scene(h);
+                if (mode == LoadSceneMode.Single)
+                {
+                    s_ActiveHandle = h;
+                    Time.s_TimeAtLevelLoad = Time.s_Time;
+                    activeSceneChanged?.Invoke(old, scene);
+                }
+                if (sceneLoaded != null)
+                    foreach (UnityAction<Scene, LoadSceneMode> handler in sceneLoaded.GetInvocationList())
+                        try { handler(scene, mode); } catch (Exception ex) { Engine.HandleException(ex); }
+            }
+        }
+    }
+}

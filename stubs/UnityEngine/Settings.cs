@@ -1,0 +1,142 @@
+// Stand-in for the Unity engine's Screen, Resolution, QualitySettings, SystemInfo and Cursor (not the real engine): value holders; SystemInfo reads the real machine where .NET can.
+using System;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+using UnityEngine.Rendering;
+
+namespace UnityEngine
+{
+    [Serializable]
+    public struct Resolution
+    {
+        public int width, height, refreshRate;
+        public override string ToString() => $"{width} x {height} @ {refreshRate}Hz";
+    }
+    public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
+    public enum ScreenOrientation { Portrait = 1, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation, Landscape = 3 }
+
+    /// <summary>Host-facing: Screen.SetAvailableResolutions / SetResolution change what the game sees.</summary>
+    public static class Screen
+    {
+        static readonly Resolution[] s_Default =
+        {
+            R(1024, 768), R(1152, 864), R(1280, 720), R(1280, 1024), R(1344, 756), R(1366, 768), R(1600, 900), R(1920, 1080), R(2048, 1152), R(2560, 1440)
+        };
+        static Resolution R(int w, int h) => new Resolution { width = w, height = h, refreshRate = 60 };
+        static Resolution[] s_Resolutions;
+        static Resolution s_Current;
+        static int s_Width, s_Height;
+        static bool s_FullScreen;
+        static Screen() { Reset(); }
+        internal static void Reset()
+        {
+            s_Resolutions = (Resolution[])s_Default.Clone();
+            s_Current = R(1920, 1080); s_Width = 1920; s_Height = 1080; s_FullScreen = true;
+            fullScreenMode = FullScreenMode.FullScreenWindow; sleepTimeout = -2;
+        }
+        public static int width => s_Width;
+        public static int height => s_Height;
+        public static float dpi => 96f;
+        public static bool fullScreen { get => s_FullScreen; set { s_FullScreen = value; fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed; } }
+        public static FullScreenMode fullScreenMode { get; set; }
+        public static Resolution[] resolutions => (Resolution[])s_Resolutions.Clone();
+        public static Resolution currentResolution => s_Current;
+        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Landscape;
+        public static int sleepTimeout { get; set; }
+        public static Rect safeArea => new Rect(0, 0, s_Width, s_Height);
+        public static void SetResolution(int width, int height, bool fullscreen) => SetResolution(width, height, fullscreen, 0);
+        public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate)
+        {
+            s_Width = width; s_Height = height; fullScreen = fullscreen;
+            s_Current = new Resolution { width = width, height = height, refreshRate = preferredRefreshRate > 0 ? preferredRefreshRate : s_Current.refreshRate };
+        }
+        public static void SetResolution(int width, int height, FullScreenMode mode, int preferredRefreshRate = 0) => SetResolution(width, height, mode != FullScreenMode.Windowed, preferredRefreshRate);
+        /// <summary>Host-facing: the display modes Screen.resolutions reports.</summary>
+        public static void SetAvailableResolutions(params Resolution[] modes) => s_Resolutions = (Resolution[])modes.Clone();
+    }
+
+    public static class QualitySettings
+    {
+        static readonly string[] s_Names = { "Fastest", "Fast", "Simple", "Good", "Beautiful", "Fantastic" };
+        static readonly int[] s_AA = { 0, 0, 0, 2, 4, 8 };
+        static readonly int[] s_VSync = { 0, 0, 1, 1, 1, 1 };
+        static int s_Level;
+        static QualitySettings() { Reset(); }
+        internal static void Reset() { s_Level = 5; antiAliasing = s_AA[5]; vSyncCount = s_VSync[5]; shadowDistance = 150f; lodBias = 2f; }
+        public static string[] names => (string[])s_Names.Clone();
+        public static int GetQualityLevel() => s_Level;
+        /// <summary>Also applies that level's default antiAliasing and vSyncCount, like switching levels in Unity.</summary>
+        public static void SetQualityLevel(int index) => SetQualityLevel(index, true);
+        public static void SetQualityLevel(int index, bool applyExpensiveChanges)
+        {
+            s_Level = Mathf.Clamp(index, 0, s_Names.Length - 1);
+            antiAliasing = s_AA[s_Level]; vSyncCount = s_VSync[s_Level];
+        }
+        public static void IncreaseLevel(bool applyExpensiveChanges = false) => SetQualityLevel(s_Level + 1, applyExpensiveChanges);
+        public static void DecreaseLevel(bool applyExpensiveChanges = false) => SetQualityLevel(s_Level - 1, applyExpensiveChanges);
+        public static int vSyncCount { get; set; }
+        public static int antiAliasing { get; set; }
+        public static float shadowDistance { get; set; }
+        public static float lodBias { get; set; }
+        public static int masterTextureLimit { get; set; }
+        public static int pixelLightCount { get; set; } = 4;
+        public static bool realtimeReflectionProbes { get; set; } = true;
+        public static bool softParticles { get; set; } = true;
+    }
+
+    public static class SystemInfo
+    {
+        static string CpuInfo(string key)
+        {
+            try
+            {
+                if (!File.Exists("/proc/cpuinfo")) return null;
+                var line = File.ReadLines("/proc/cpuinfo").FirstOrDefault(l => l.StartsWith(key, StringComparison.Ordinal));
+                return line?.Substring(line.IndexOf(':') + 1).Trim();
+            }
+            catch { return null; }
+        }
+        public static string operatingSystem => RuntimeInformation.OSDescription;
+        public static string processorType => CpuInfo("model name") ?? RuntimeInformation.ProcessArchitecture.ToString();
+        public static int processorCount => Environment.ProcessorCount;
+        public static int processorFrequency => double.TryParse(CpuInfo("cpu MHz"), NumberStyles.Float, CultureInfo.InvariantCulture, out var mhz) ? (int)mhz : 0;
+        public static int systemMemorySize => (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024));
+        public static string deviceName => Environment.MachineName;
+        public static string deviceModel => RuntimeInformation.OSArchitecture.ToString();
+        public static string deviceUniqueIdentifier
+        {
+            get
+            {
+                uint h = 2166136261u;
+                foreach (char c in Environment.MachineName + Environment.UserName) h = (h ^ c) * 16777619u;
+                return h.ToString("x8");
+            }
+        }
+        public static string graphicsDeviceName => "Null Device";
+        public static string graphicsDeviceVendor => "Unknown";
+        public static string graphicsDeviceVersion => "NULL 1.0 [1.0]";
+        public static int graphicsDeviceID => 0;
+        public static int graphicsDeviceVendorID => 0;
+        public static int graphicsMemorySize => 0;
+        public static int graphicsShaderLevel => 50;
+        public static GraphicsDeviceType graphicsDeviceType => GraphicsDeviceType.Null;
+        public static bool graphicsMultiThreaded => false;
+        public static bool supportsComputeShaders => false;
+        public static bool supportsInstancing => false;
+        public static bool supportsAudio => false;
+        public static int maxTextureSize => 16384;
+        public static string unsupportedIdentifier => "n/a";
+        public static bool SupportsTextureFormat(TextureFormat format) => true;
+    }
+
+    public enum CursorLockMode { None, Locked, Confined }
+    public enum CursorMode { Auto, ForceSoftware }
+    public static class Cursor
+    {
+        public static bool visible { get; set; } = true;
+        public static CursorLockMode lockState { get; set; }
+        public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) { }
+    }
+}

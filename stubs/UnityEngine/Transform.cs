@@ -1,0 +1,280 @@
+// Stand-in for the Unity engine's Transform and RectTransform (not the real engine): hierarchy with local/world position, rotation and scale maths.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public enum Space { World, Self }
+
+    public class Transform : Component, IEnumerable
+    {
+        internal Vector3 m_LocalPosition = Vector3.zero;
+        internal Quaternion m_LocalRotation = Quaternion.identity;
+        internal Vector3 m_LocalScale = Vector3.one;
+        internal Transform m_Parent;
+        internal readonly List<Transform> m_Children = new List<Transform>();
+
+        protected internal Transform() { }
+
+        public Vector3 localPosition { get => m_LocalPosition; set => m_LocalPosition = value; }
+        public Quaternion localRotation { get => m_LocalRotation; set => m_LocalRotation = Quaternion.Normalize(value); }
+        public Vector3 localScale { get => m_LocalScale; set => m_LocalScale = value; }
+        public Vector3 localEulerAngles { get => m_LocalRotation.eulerAngles; set => m_LocalRotation = Quaternion.Euler(value); }
+
+        public Vector3 position
+        {
+            get => m_Parent == null ? m_LocalPosition : m_Parent.TransformPoint(m_LocalPosition);
+            set => m_LocalPosition = m_Parent == null ? value : m_Parent.InverseTransformPoint(value);
+        }
+        public Quaternion rotation
+        {
+            get => m_Parent == null ? m_LocalRotation : m_Parent.rotation * m_LocalRotation;
+            set => m_LocalRotation = Quaternion.Normalize(m_Parent == null ? value : Quaternion.Inverse(m_Parent.rotation) * value);
+        }
+        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
+        /// <summary>World scale, ignoring skew from rotated non-uniform parents.</summary>
+        public Vector3 lossyScale => m_Parent == null ? m_LocalScale : Vector3.Scale(m_Parent.lossyScale, m_LocalScale);
+
+        public Vector3 forward { get => rotation * Vector3.forward; set => rotation = Quaternion.LookRotation(value); }
+        public Vector3 right { get => rotation * Vector3.right; set => rotation = Quaternion.FromToRotation(Vector3.right, value); }
+        public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
+
+        public Vector3 TransformPoint(Vector3 p)
+        {
+            Vector3 r = m_LocalRotation * Vector3.Scale(m_LocalScale, p) + m_LocalPosition;
+            return m_Parent == null ? r : m_Parent.TransformPoint(r);
+        }
+        public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
+        public Vector3 InverseTransformPoint(Vector3 p)
+        {
+            if (m_Parent != null) p = m_Parent.InverseTransformPoint(p);
+            Vector3 r = Quaternion.Inverse(m_LocalRotation) * (p - m_LocalPosition);
+            return new Vector3(Div(r.x, m_LocalScale.x), Div(r.y, m_LocalScale.y), Div(r.z, m_LocalScale.z));
+        }
+        public Vector3 InverseTransformPoint(float x, float y, float z) => InverseTransformPoint(new Vector3(x, y, z));
+        static float Div(float a, float b) => b == 0f ? 0f : a / b;
+        public Vector3 TransformDirection(Vector3 d) => rotation * d;
+        public Vector3 TransformDirection(float x, float y, float z) => TransformDirection(new Vector3(x, y, z));
+        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
+        public Vector3 InverseTransformDirection(float x, float y, float z) => InverseTransformDirection(new Vector3(x, y, z));
+        public Vector3 TransformVector(Vector3 v) => TransformPoint(v) - TransformPoint(Vector3.zero);
+        public Vector3 InverseTransformVector(Vector3 v) => InverseTransformPoint(v) - InverseTransformPoint(Vector3.zero);
+
+        public void SetPositionAndRotation(Vector3 position, Quaternion rotation) { this.position = position; this.rotation = rotation; }
+        public void Translate(Vector3 translation) => Translate(translation, Space.Self);
+        public void Translate(Vector3 translation, Space relativeTo) => position += relativeTo == Space.World ? translation : TransformDirection(translation);
+        public void Translate(float x, float y, float z, Space relativeTo = Space.Self) => Translate(new Vector3(x, y, z), relativeTo);
+        public void Translate(Vector3 translation, Transform relativeTo) => position += relativeTo != null ? relativeTo.TransformDirection(translation) : translation;
+        public void Rotate(Vector3 eulers, Space relativeTo = Space.Self)
+        {
+            var q = Quaternion.Euler(eulers);
+            if (relativeTo == Space.Self) localRotation = m_LocalRotation * q;
+            else rotation = q * rotation;
+        }
+        public void Rotate(float x, float y, float z, Space relativeTo = Space.Self) => Rotate(new Vector3(x, y, z), relativeTo);
+        public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self)
+        {
+            if (relativeTo == Space.Self) localRotation = m_LocalRotation * Quaternion.AngleAxis(angle, axis);
+            else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
+        }
+        public void RotateAround(Vector3 point, Vector3 axis, float angle)
+        {
+            var q = Quaternion.AngleAxis(angle, axis);
+            position = point + q * (position - point);
+            rotation = q * rotation;
+        }
+        public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
+        public void LookAt(Transform target, Vector3 worldUp) => LookAt(target.position, worldUp);
+        public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
+        public void LookAt(Vector3 worldPosition, Vector3 worldUp)
+        {
+            Vector3 d = worldPosition - position;
+            if (d.sqrMagnitude > 0f) rotation = Quaternion.LookRotation(d, worldUp);
+        }
+
+        // ----- hierarchy -----
+        public Transform parent { get => m_Parent; set => SetParent(value, true); }
+        public Transform root { get { var t = this; while (t.m_Parent != null) t = t.m_Parent; return t; } }
+        public int childCount => m_Children.Count;
+        public Transform GetChild(int index) => m_Children[index];
+        public int GetSiblingIndex() => m_Parent == null ? Engine.RootSiblingIndex(this) : m_Parent.m_Children.IndexOf(this);
+        public void SetSiblingIndex(int index)
+        {
+            if (m_Parent == null) return;
+            var list = m_Parent.m_Children;
+            list.Remove(this);
+            list.Insert(Mathf.Clamp(index, 0, list.Count), this);
+        }
+        public void SetAsFirstSibling() => SetSiblingIndex(0);
+        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
+        public bool IsChildOf(Transform parent) { for (var t = this; t != null; t = t.m_Parent) if (t == parent) return true; return false; }
+        public void DetachChildren() { foreach (var c in m_Children.ToArray()) c.SetParent(null, true); }
+        public void SetParent(Transform p) => SetParent(p, true);
+        public void SetParent(Transform p, bool worldPositionStays)
+        {
+            if (p == m_Parent) return;
+            if (p != null && p.IsChildOf(this)) { Debug.LogError("Cannot make a transform a child of itself or of its descendants."); return; }
+            Vector3 wp = position, ws = lossyScale; Quaternion wr = rotation;
+            bool wasActive = gameObject.activeInHierarchy;
+            int oldScene = root.gameObject.m_SceneHandle;
+            m_Parent?.m_Children.Remove(this);
+            m_Parent = p;
+            if (p != null) p.m_Children.Add(this);
+            else gameObject.m_SceneHandle = oldScene;
+            if (worldPositionStays)
+            {
+                position = wp; rotation = wr;
+                if (p == null) m_LocalScale = ws;
+                else { var ps = p.lossyScale; m_LocalScale = new Vector3(Div(ws.x, ps.x), Div(ws.y, ps.y), Div(ws.z, ps.z)); }
+            }
+            bool nowActive = gameObject.activeInHierarchy;
+            if (wasActive && !nowActive) Engine.Deactivate(gameObject);
+            else if (!wasActive && nowActive) Engine.Activate(gameObject);
+        }
+
+        /// <summary>Finds a descendant by path "a/b/c" (names of children at each level; ".." goes up). Inactive children are included.</summary>
+        public Transform Find(string n)
+        {
+            if (n == null) return null;
+            if (n == "") return this;
+            return FindPath(this, n.Split('/'), 0);
+        }
+        static Transform FindPath(Transform t, string[] parts, int i)
+        {
+            if (i == parts.Length) return t;
+            string p = parts[i];
+            if (p == "" || p == ".") return FindPath(t, parts, i + 1);
+            if (p == "..") return t.m_Parent == null ? null : FindPath(t.m_Parent, parts, i + 1);
+            foreach (var c in t.m_Children)
+                if (c.gameObject.name == p) { var r = FindPath(c, parts, i + 1); if (r != null) return r; }
+            return null;
+        }
+        public Transform FindChild(string n) => Find(n);
+
+        public IEnumerator GetEnumerator() => m_Children.ToArray().GetEnumerator();
+
+        public Matrix4x4 localToWorldMatrix => Matrix4x4.TRS(position, rotation, lossyScale);
+        public Matrix4x4 worldToLocalMatrix => localToWorldMatrix.inverse;
+        public bool hasChanged { get; set; }
+    }
+
+    public class RectTransform : Transform
+    {
+        public enum Edge { Left, Right, Top, Bottom }
+        public enum Axis { Horizontal, Vertical }
+
+        internal Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f), m_AnchorMax = new Vector2(0.5f, 0.5f);
+        internal Vector2 m_SizeDelta = new Vector2(100f, 100f), m_Pivot = new Vector2(0.5f, 0.5f);
+
+        /// <summary>Kept as the x and y of localPosition (the anchor reference point is taken as the parent's pivot).</summary>
+        public Vector2 anchoredPosition { get => new Vector2(m_LocalPosition.x, m_LocalPosition.y); set { m_LocalPosition.x = value.x; m_LocalPosition.y = value.y; } }
+        public Vector3 anchoredPosition3D { get => m_LocalPosition; set => m_LocalPosition = value; }
+        public Vector2 anchorMin { get => m_AnchorMin; set => m_AnchorMin = value; }
+        public Vector2 anchorMax { get => m_AnchorMax; set => m_AnchorMax = value; }
+        public Vector2 sizeDelta { get => m_SizeDelta; set => m_SizeDelta = value; }
+        public Vector2 pivot { get => m_Pivot; set => m_Pivot = value; }
+        public Vector2 offsetMin
+        {
+            get => anchoredPosition - Vector2.Scale(m_SizeDelta, m_Pivot);
+            set { Vector2 d = value - offsetMin; m_SizeDelta -= d; anchoredPosition += Vector2.Scale(d, Vector2.one - m_Pivot); }
+        }
+        public Vector2 offsetMax
+        {
+            get => anchoredPosition + Vector2.Scale(m_SizeDelta, Vector2.one - m_Pivot);
+            set { Vector2 d = value - offsetMax; m_SizeDelta += d; anchoredPosition += Vector2.Scale(d, m_Pivot); }
+        }
+        /// <summary>The rectangle in local space; its size is the parent's rect size times the anchor spread plus sizeDelta.</summary>
+        public Rect rect
+        {
+            get
+            {
+                Vector2 parentSize = m_Parent is RectTransform pr ? pr.rect.size : Vector2.zero;
+                Vector2 size = Vector2.Scale(parentSize, m_AnchorMax - m_AnchorMin) + m_SizeDelta;
+                return new Rect(-m_Pivot.x * size.x, -m_Pivot.y * size.y, size.x, size.y);
+            }
+        }
+        public void SetSizeWithCurrentAnchors(Axis axis, float size)
+        {
+            Vector2 parentSize = m_Parent is RectTransform pr ? pr.rect.size : Vector2.zero;
+            int i = (int)axis;
+            var sd = m_SizeDelta; sd[i] = size - parentSize[i] * (m_AnchorMax[i] - m_AnchorMin[i]); m_SizeDelta = sd;
+        }
+        public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
+        {
+            int axis = edge == Edge.Top || edge == Edge.Bottom ? 1 : 0;
+            bool end = edge == Edge.Top || edge == Edge.Right;
+            float anchor = end ? 1f : 0f;
+            var amin = m_AnchorMin; amin[axis] = anchor; m_AnchorMin = amin;
+            var amax = m_AnchorMax; amax[axis] = anchor; m_AnchorMax = amax;
+            var sd = m_SizeDelta; sd[axis] = size; m_SizeDelta = sd;
+            var ap = anchoredPosition; ap[axis] = end ? -inset - size * (1f - m_Pivot[axis]) : inset + size * m_Pivot[axis]; anchoredPosition = ap;
+        }
+        public void GetWorldCorners(Vector3[] corners) => GetCorners(corners, true);
+        public void GetLocalCorners(Vector3[] corners) => GetCorners(corners, false);
+        void GetCorners(Vector3[] c, bool world)
+        {
+            var r = rect;
+            c[0] = new Vector3(r.xMin, r.yMin); c[1] = new Vector3(r.xMin, r.yMax); c[2] = new Vector3(r.xMax, r.yMax); c[3] = new Vector3(r.xMax, r.yMin);
+            if (world) for (int i = 0; i < 4; i++) c[i] = TransformPoint(c[i]);
+        }
+        public void ForceUpdateRectTransforms() { }
+    }
+
+    [Serializable]
+    public struct Matrix4x4
+    {
+        public float m00, m10, m20, m30, m01, m11, m21, m31, m02, m12, m22, m32, m03, m13, m23, m33;
+        public static Matrix4x4 identity => new Matrix4x4 { m00 = 1, m11 = 1, m22 = 1, m33 = 1 };
+        public float this[int row, int col]
+        {
+            get => this[row + col * 4];
+            set => this[row + col * 4] = value;
+        }
+        public float this[int i]
+        {
+            get => i switch { 0 => m00, 1 => m10, 2 => m20, 3 => m30, 4 => m01, 5 => m11, 6 => m21, 7 => m31, 8 => m02, 9 => m12, 10 => m22, 11 => m32, 12 => m03, 13 => m13, 14 => m23, 15 => m33, _ => throw new IndexOutOfRangeException() };
+            set { switch (i) { case 0: m00 = value; break; case 1: m10 = value; break; case 2: m20 = value; break; case 3: m30 = value; break; case 4: m01 = value; break; case 5: m11 = value; break; case 6: m21 = value; break; case 7: m31 = value; break; case 8: m02 = value; break; case 9: m12 = value; break; case 10: m22 = value; break; case 11: m32 = value; break; case 12: m03 = value; break; case 13: m13 = value; break; case 14: m23 = value; break; case 15: m33 = value; break; default: throw new IndexOutOfRangeException(); } }
+        }
+        public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
+        {
+            var m = identity;
+            Vector3 x = q * new Vector3(s.x, 0, 0), y = q * new Vector3(0, s.y, 0), z = q * new Vector3(0, 0, s.z);
+            m.m00 = x.x; m.m10 = x.y; m.m20 = x.z; m.m01 = y.x; m.m11 = y.y; m.m21 = y.z; m.m02 = z.x; m.m12 = z.y; m.m22 = z.z;
+            m.m03 = pos.x; m.m13 = pos.y; m.m23 = pos.z;
+            return m;
+        }
+        public static Matrix4x4 operator *(Matrix4x4 a, Matrix4x4 b)
+        {
+            var r = new Matrix4x4();
+            for (int i = 0; i < 4; i++) for (int j = 0; j < 4; j++) { float s = 0; for (int k = 0; k < 4; k++) s += a[i, k] * b[k, j]; r[i, j] = s; }
+            return r;
+        }
+        public Vector3 MultiplyPoint(Vector3 p)
+        {
+            float w = m30 * p.x + m31 * p.y + m32 * p.z + m33; if (w == 0) w = 1;
+            return new Vector3((m00 * p.x + m01 * p.y + m02 * p.z + m03) / w, (m10 * p.x + m11 * p.y + m12 * p.z + m13) / w, (m20 * p.x + m21 * p.y + m22 * p.z + m23) / w);
+        }
+        public Vector3 MultiplyPoint3x4(Vector3 p) => new Vector3(m00 * p.x + m01 * p.y + m02 * p.z + m03, m10 * p.x + m11 * p.y + m12 * p.z + m13, m20 * p.x + m21 * p.y + m22 * p.z + m23);
+        public Vector3 MultiplyVector(Vector3 v) => new Vector3(m00 * v.x + m01 * v.y + m02 * v.z, m10 * v.x + m11 * v.y + m12 * v.z, m20 * v.x + m21 * v.y + m22 * v.z);
+        public Matrix4x4 inverse
+        {
+            get
+            {
+                var a = new double[4, 8];
+                for (int i = 0; i < 4; i++) { for (int j = 0; j < 4; j++) a[i, j] = this[i, j]; a[i, i + 4] = 1; }
+                for (int c = 0; c < 4; c++)
+                {
+                    int p = c; for (int r = c + 1; r < 4; r++) if (Math.Abs(a[r, c]) > Math.Abs(a[p, c])) p = r;
+                    if (Math.Abs(a[p, c]) < 1e-12) return new Matrix4x4();
+                    for (int j = 0; j < 8; j++) { var t = a[c, j]; a[c, j] = a[p, j]; a[p, j] = t; }
+                    double d = a[c, c]; for (int j = 0; j < 8; j++) a[c, j] /= d;
+                    for (int r = 0; r < 4; r++) if (r != c) { double f = a[r, c]; for (int j = 0; j < 8; j++) a[r, j] -= f * a[c, j]; }
+                }
+                var m = new Matrix4x4();
+                for (int i = 0; i < 4; i++) for (int j = 0; j < 4; j++) m[i, j] = (float)a[i, j + 4];
+                return m;
+            }
+        }
+    }
+}

@@ -131,10 +131,10 @@ namespace JALVIVIK.DirtyRace
         /// <summary>
         /// Makes the named car this driver's active car, loading it from the save unless it is in
         /// the level already, and places it when a position is given. With drive the driver takes
-        /// the wheel; otherwise the car stands parked. Unless silent, the car event "Changed" tells
-        /// that the active car changed.
+        /// the wheel; otherwise the car stands parked. With keepOnLoad the car stays when the next
+        /// level loads.
         /// </summary>
-        public CarLogic SetActiveCar(string carName, bool drive = false, Vector3? position = null, Quaternion? rotation = null, bool silent = false)
+        public CarLogic SetActiveCar(string carName, bool drive = false, Vector3? position = null, Quaternion? rotation = null, bool keepOnLoad = false)
         {
             CarLogic newCar;
             if (!GM.Instance.loadedCars.TryGetValue(carName, out newCar) || newCar == null)
@@ -156,11 +156,11 @@ namespace JALVIVIK.DirtyRace
                 newCar.transform.rotation = rotation.Value;
             }
             newCar.AiMode = drive ? (isPlayer ? AIMode.Player : AIMode.Race) : AIMode.Parking;
-            car = newCar;
-            if (!silent)
+            if (keepOnLoad)
             {
-                GM.Instance.Event(GameEventType.CAR, "Changed");
+                DontDestroyOnLoad(newCar.gameObject);
             }
+            car = newCar;
             return newCar;
         }
     }

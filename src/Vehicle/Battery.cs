@@ -176,9 +176,8 @@ namespace JALVIVIK.Vehicle
 				float num4 = component.consumption;
 				num += num4;
 			}
-			// Fraction of demand the battery can meet, capped at 1; zero demand gives a division
-			// by zero before clamping.
-			actualConsumptionRatio = Mathf.Clamp01(currentAmper / num);
+			// Fraction of demand the battery can meet, capped at 1; zero demand is fully met.
+			actualConsumptionRatio = num > 0f ? Mathf.Clamp01(currentAmper / num) : 1f;
 			chargeLevel -= (num * actualConsumptionRatio / ah) * 1.6666667E-05f;
 		}
 

@@ -11,7 +11,7 @@ namespace JALVIVIK.Vehicle {
 		[Tooltip("Limits the maximum brake force depending on the simulated temperature from 0.0 to 1.0 ratio.")]
 		public AnimationCurve forceTempCurve;
 		[Tooltip("Check the wheel specifications.")]
-		public float radius = 125/1000;
+		public float radius = 125f/1000;
 		public float Radius{
 			get{return radius;}
 		}

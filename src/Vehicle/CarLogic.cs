@@ -7,9 +7,29 @@ namespace JALVIVIK.Vehicle
     /// <summary>
     /// A car: the root of a tree of parts. It finds its parts by id, name and mount, holds the
     /// driving state its parts read, and passes commands and volume changes on to them.
+    /// Each physics step it starts a new frame: the last one becomes oldFrame, and newFrame is
+    /// filled from the controls, the engine and the drive, for the parts to read and add to
+    /// during the step.
     /// </summary>
     public class CarLogic : MonoBehaviour
     {
+        public delegate void UpdateEvent(int carId, UpdateCommand command, float value, VComponent component, SubSystem subsystem);
+
+        /// <summary>
+        /// Raised for every event a car gets and for every change of gear.
+        /// </summary>
+        public static event UpdateEvent OnUpdateEvent;
+
+        /// <summary>
+        /// Seconds of cranking after which the starter gives up on an engine that does not fire,
+        /// until the key is turned off and on again.
+        /// </summary>
+        private const float maxCrankTime = 5f;
+        private const float gravity = 9.81f;
+        private const float rollingResistance = 0.015f;
+        private const float airResistance = 0.4f;
+        private const float drivetrainEfficiency = 0.9f;
+
         /// <summary>
         /// The car data this car was built from.
         /// </summary>
@@ -20,7 +40,38 @@ namespace JALVIVIK.Vehicle
         public bool IsGrounded = true;
         public SurfaceType Surface = SurfaceType.TARMAC;
 
+        /// <summary>
+        /// The state of this physics step, which the parts fill in, and that of the last one.
+        /// </summary>
+        public VFrame newFrame = new VFrame();
+        public VFrame oldFrame = new VFrame();
+
+        /// <summary>
+        /// Pedals 0..1: throttle, brake, handbrake and clutch (1 pressed, the engine free of the
+        /// gearbox).
+        /// </summary>
+        public float acceleration;
+        public float brake;
+        public float handbrake;
+        public float clutch;
+        /// <summary>
+        /// Angle of the front wheels in degrees.
+        /// </summary>
+        public float SteerAngle;
+        /// <summary>
+        /// Set by the brakes while they brake.
+        /// </summary>
+        public bool brakeLightSwitch;
+
         private AIMode aiMode = AIMode.None;
+        private int gear = (int)GearBox.Gears.Neutral;
+        private bool ignition;
+        private bool crankFailed;
+        private float crankTimer;
+        /// <summary>
+        /// Forward speed in metres a second.
+        /// </summary>
+        private float velocity;
 
         public string Name
         {
@@ -48,6 +99,56 @@ namespace JALVIVIK.Vehicle
                 aiMode = value;
                 Command(InternalCommandType.AiModeChanged);
             }
+        }
+
+        /// <summary>
+        /// The key: on, the starter cranks the engine until it runs; off, it stops.
+        /// </summary>
+        public bool Ignition
+        {
+            get { return ignition; }
+            set
+            {
+                ignition = value;
+                if (!value)
+                {
+                    crankFailed = false;
+                }
+            }
+        }
+
+        /// <summary>
+        /// The gear number as GearBox.Gears counts it; kept within the gears of the gearbox, and
+        /// a change raises OnUpdateEvent.
+        /// </summary>
+        public int Gear
+        {
+            get { return gear; }
+            set
+            {
+                var box = (GearBox)Get(VComponent.GearBox);
+                int top = box != null ? box.TopGear : (int)GearBox.Gears.Neutral;
+                int next = Mathf.Clamp(value, 0, top);
+                if (next == gear)
+                {
+                    return;
+                }
+                gear = next;
+                if (OnUpdateEvent != null)
+                {
+                    OnUpdateEvent(GetInstanceID(), UpdateCommand.GEAR, gear, VComponent.GearBox, SubSystem.None);
+                }
+            }
+        }
+
+        public bool IsUpside
+        {
+            get { return transform.up.y < 0f; }
+        }
+
+        public Body body
+        {
+            get { return (Body)Get(VComponent.Body); }
         }
 
         public VComp[] Parts
@@ -78,6 +179,22 @@ namespace JALVIVIK.Vehicle
                 VComp body = Get(VComponent.Body);
                 return body != null ? body.Brand.ToString() : "";
             }
+        }
+
+        /// <summary>
+        /// The parts of the named subsystem, e.g. "Electric".
+        /// </summary>
+        public List<VComp> GetComponentsByType(string type)
+        {
+            var list = new List<VComp>();
+            foreach (VComp part in Parts)
+            {
+                if (part.subsystem.ToString() == type)
+                {
+                    list.Add(part);
+                }
+            }
+            return list;
         }
 
         public VComp Get(VComponent id)
@@ -154,12 +271,376 @@ namespace JALVIVIK.Vehicle
             }
         }
 
+        /// <summary>
+        /// An event for the car's parts: InternalCommand sends the command numbered value to
+        /// the parts of that id (All for every one) in that subsystem (None for any). Listeners
+        /// of OnUpdateEvent hear every event.
+        /// </summary>
+        public void Event(UpdateCommand command, float value, float data, VComponent component, SubSystem subsystem)
+        {
+            if (command == UpdateCommand.InternalCommand)
+            {
+                foreach (VComp part in Parts)
+                {
+                    if ((component == VComponent.All || part.Id == component) && (subsystem == SubSystem.None || part.subsystem == subsystem))
+                    {
+                        part.Command((InternalCommandType)(int)value);
+                    }
+                }
+            }
+            if (OnUpdateEvent != null)
+            {
+                OnUpdateEvent(GetInstanceID(), command, value, component, subsystem);
+            }
+        }
+
         public void SetSFXVolume(float volume)
         {
             VComp.sfxVolume = volume;
             foreach (VComp part in Parts)
             {
                 part.OnSFXVolumeChanged(volume);
+            }
+        }
+
+        /// <summary>
+        /// A car is a rigid body.
+        /// </summary>
+        private void Awake()
+        {
+            if (GetComponent<Rigidbody>() == null)
+            {
+                gameObject.AddComponent<Rigidbody>();
+            }
+        }
+
+        private void Start()
+        {
+            SetWeight(true);
+        }
+
+        /// <summary>
+        /// One physics step: the frames turn over, then the engine and the drive run from the
+        /// controls and from what the parts wrote into the last frame (brake torque, the air the
+        /// filter and turbos let through), and the new frame is filled in.
+        /// </summary>
+        private void FixedUpdate()
+        {
+            float dt = Time.fixedDeltaTime;
+            VFrame frame = oldFrame;
+            oldFrame = newFrame;
+            newFrame = frame;
+            newFrame.Clear();
+            newFrame.frameCounter = oldFrame.frameCounter + 1;
+
+            VComp[] all = Parts;
+            var motor = (Motor)Find(all, VComponent.Motor);
+            var gearBox = (GearBox)Find(all, VComponent.GearBox);
+            var carburetor = (Carburetor)Find(all, VComponent.Carburetor);
+            var starter = (Starter)Find(all, VComponent.Starter);
+            var ignitionPart = (Ignition)Find(all, VComponent.Ignition);
+            var fuel = (Fuel)Find(all, VComponent.Fuel);
+            var battery = (Battery)Find(all, VComponent.Battery);
+            Hub[] hubs = GetComponentsInChildren<Hub>(true);
+
+            if (hubs.Length > 0)
+            {
+                IsGrounded = false;
+                foreach (Hub hub in hubs)
+                {
+                    IsGrounded |= hub.Grounded;
+                }
+            }
+
+            if (ignitionPart != null)
+            {
+                ignitionPart.SwitchedOn = ignition;
+            }
+            UpdateMotorState(motor, starter, ignitionPart, fuel, carburetor, battery, dt);
+            bool running = motor != null && motor.state == MotorState.Idle;
+            float throttle = running ? Mathf.Clamp01(acceleration) : 0f;
+
+            // The engine gets the air the filter and the turbos let through in the last step.
+            float airRatio = oldFrame.airCarb > 0f ? oldFrame.airFlow / oldFrame.airCarb : 0f;
+            float torque = running ? motor.Torque(throttle, airRatio) : 0f;
+            float ratio = gearBox != null ? gearBox.Ratio(gear) : 0f;
+            float radius = WheelRadius(hubs);
+            bool limited = Drive(motor, starter, torque, ratio, radius, dt);
+
+            if (running && fuel != null)
+            {
+                fuel.Amount -= motor.fuelConsumption * (0.1f + 0.9f * throttle) * (RPM / motor.MaxRPM) * dt;
+            }
+            if (motor != null)
+            {
+                motor.UpdateTemperature(throttle, dt);
+            }
+
+            float wheelRpm = velocity / (2f * Mathf.PI * radius) * 60f;
+            foreach (Hub hub in hubs)
+            {
+                if (hub.wheel == null)
+                {
+                    continue;
+                }
+                hub.wheel.rpm = wheelRpm;
+                if (hub.IsFront)
+                {
+                    hub.wheel.steerAngle = SteerAngle;
+                }
+                SetHubRpm(hub, wheelRpm);
+            }
+            speed = velocity * 3.6f;
+            RigidBody.velocity = transform.forward * velocity;
+
+            newFrame.carName = name;
+            newFrame.stateMotor = motor != null ? motor.state : MotorState.Stop;
+            newFrame.isRunningMotor = running;
+            newFrame.isGrounded = IsGrounded;
+            newFrame.isUpside = IsUpside;
+            newFrame.surfaceType = Surface;
+            newFrame.steering = SteerAngle;
+            newFrame.acceleration = acceleration;
+            newFrame.clutch = clutch;
+            newFrame.brake = brake;
+            newFrame.handbrake = handbrake;
+            newFrame.gear = gear;
+            newFrame.ratioGear = ratio;
+            newFrame.ratioDiff = gearBox != null ? gearBox.finalRatio : 0f;
+            newFrame.speed = speed;
+            newFrame.wheelSpeed = wheelRpm;
+            newFrame.fuelAmount = fuel != null ? fuel.Amount : 0f;
+            newFrame.rpmMotor = RPM;
+            newFrame.rpmLimited = limited;
+            newFrame.switchIgnition = ignition;
+            newFrame.switchStarter = starter != null && starter.Cranking;
+            newFrame.tempAir = VFactory.envAirTemperature;
+            newFrame.tempAirMotorIntake = VFactory.envAirTemperature;
+            newFrame.throttleCarb = throttle;
+            newFrame.loadMotor = throttle;
+            newFrame.torqueMotor = torque;
+            newFrame.powerMotor = torque * RPM / 9549f;
+            newFrame.airFlowMotor = running ? oldFrame.airFlow : 0f;
+            newFrame.airOutFlowMotor = newFrame.airFlowMotor;
+            newFrame.airBoost = oldFrame.airCarb > 0f ? oldFrame.cfmTurbo / oldFrame.airCarb : 0f;
+            if (motor != null)
+            {
+                newFrame.modifierEngine = motor.modifier;
+                newFrame.rpmMotorMax = motor.MaxRPM;
+                newFrame.rpmMotorLimited = motor.MaxRPM;
+                newFrame.tempMotor = motor.temperature;
+                newFrame.airReqFlow = motor.RequiredFlow(RPM);
+            }
+            if (carburetor != null)
+            {
+                newFrame.modifierCarb = carburetor.modifier;
+                newFrame.mixtureCarb = 1f;
+                // Only a turning engine draws air; the filter and turbos change airFlow in this
+                // step.
+                newFrame.airCarb = RPM > 0f ? carburetor.Flow(newFrame.airReqFlow, throttle) : 0f;
+                newFrame.airFlow = newFrame.airCarb;
+            }
+            newFrame.airIntakeFlow = Mathf.Max(IntakeCapacity(all, newFrame.airCarb) - newFrame.airCarb, 0f);
+            if (ignitionPart != null)
+            {
+                newFrame.modifierIgnition = ignitionPart.modifier;
+                newFrame.amperIgnition = ignitionPart.consumption;
+                newFrame.actualConsumptionIgnition = ignitionPart.consumption;
+            }
+            if (starter != null)
+            {
+                newFrame.modifierStarter = starter.modifier;
+                newFrame.rpmStarter = starter.Cranking ? starter.rpm : 0f;
+                newFrame.amperStarter = starter.consumption;
+                newFrame.actualConsumptionStarter = starter.consumption;
+            }
+            var water = (Water)Find(all, VComponent.Water);
+            if (water != null)
+            {
+                newFrame.tempWater = water.temperature;
+            }
+        }
+
+        private static VComp Find(VComp[] all, VComponent id)
+        {
+            foreach (VComp part in all)
+            {
+                if (part.Id == id)
+                {
+                    return part;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Stop, Start (the starter cranks) and Idle (running). The starter cranks while the key
+        /// is on and the battery gives it its current; after its crank time an engine with a
+        /// good ignition, a carburetor and fuel runs, and it stops when one of these goes.
+        /// </summary>
+        private void UpdateMotorState(Motor motor, Starter starter, Ignition ignitionPart, Fuel fuel, Carburetor carburetor, Battery battery, float dt)
+        {
+            if (motor == null)
+            {
+                if (starter != null)
+                {
+                    starter.Cranking = false;
+                }
+                return;
+            }
+            bool canFire = ignition && ignitionPart != null && ignitionPart.IsGood() && carburetor != null && fuel != null && fuel.Amount > 0f;
+            bool canCrank = ignition && !crankFailed && starter != null && starter.IsGood() && battery != null && battery.CurrentAmper >= starter.requiredAmper;
+            switch (motor.state)
+            {
+                case MotorState.Stop:
+                    if (canCrank)
+                    {
+                        motor.state = MotorState.Start;
+                        crankTimer = 0f;
+                    }
+                    break;
+                case MotorState.Start:
+                    crankTimer += dt;
+                    if (!canCrank)
+                    {
+                        motor.state = MotorState.Stop;
+                    }
+                    else if (crankTimer >= starter.crankTime && canFire)
+                    {
+                        motor.state = MotorState.Idle;
+                    }
+                    else if (crankTimer >= maxCrankTime)
+                    {
+                        crankFailed = true;
+                        motor.state = MotorState.Stop;
+                    }
+                    break;
+                case MotorState.Idle:
+                    if (!canFire)
+                    {
+                        motor.state = MotorState.Stop;
+                    }
+                    break;
+            }
+            if (starter != null)
+            {
+                starter.Cranking = motor.state == MotorState.Start;
+            }
+        }
+
+        /// <summary>
+        /// Moves the car and turns the engine. With a gear in and the clutch up the engine turns
+        /// with the wheels (the clutch slips below idle) and its torque drives the car; otherwise
+        /// the engine runs free toward the RPM its torque holds and the car rolls. The brakes'
+        /// torque and rolling and air resistance slow the car. Returns whether the engine hit its
+        /// maximum RPM.
+        /// </summary>
+        private bool Drive(Motor motor, Starter starter, float torque, float ratio, float radius, float dt)
+        {
+            float mass = Mathf.Max(RigidBody.mass, 1f);
+            float resistance = (oldFrame.brakeTorque / radius + (IsGrounded ? rollingResistance * mass * gravity : 0f) + airResistance * velocity * velocity) / mass * dt;
+            bool running = motor != null && motor.state == MotorState.Idle;
+            if (running && ratio != 0f && clutch < 0.5f)
+            {
+                velocity += torque * ratio * drivetrainEfficiency / radius / mass * dt;
+                velocity = Slow(velocity, resistance);
+                float engineRpm = Mathf.Abs(velocity / (2f * Mathf.PI * radius) * 60f * ratio);
+                bool limited = engineRpm > motor.MaxRPM;
+                if (limited)
+                {
+                    engineRpm = motor.MaxRPM;
+                    velocity = Mathf.Sign(velocity) * motor.MaxRPM / Mathf.Abs(ratio) / 60f * 2f * Mathf.PI * radius;
+                }
+                RPM = Mathf.Max(engineRpm, motor.idleRPM);
+                return limited;
+            }
+            velocity = Slow(velocity, resistance);
+            float target = 0f;
+            if (running)
+            {
+                target = motor.idleRPM + (motor.MaxRPM - motor.idleRPM) * Mathf.Clamp01(torque / motor.maxTorque);
+            }
+            else if (motor != null && motor.state == MotorState.Start && starter != null)
+            {
+                target = starter.rpm;
+            }
+            RPM = Mathf.Lerp(RPM, target, dt * 4f);
+            if (RPM < 1f && target == 0f)
+            {
+                RPM = 0f;
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// Takes decrease off the speed toward zero, never past it.
+        /// </summary>
+        private static float Slow(float value, float decrease)
+        {
+            if (Mathf.Abs(value) <= decrease)
+            {
+                return 0f;
+            }
+            return value - Mathf.Sign(value) * decrease;
+        }
+
+        private static float WheelRadius(Hub[] hubs)
+        {
+            float sum = 0f;
+            int count = 0;
+            foreach (Hub hub in hubs)
+            {
+                if (hub.wheel != null && hub.wheel.radius > 0f)
+                {
+                    sum += hub.wheel.radius;
+                    count++;
+                }
+            }
+            return count > 0 ? sum / count : 0.3f;
+        }
+
+        /// <summary>
+        /// Air in cfm the car can take in: what its intakes (body, air intakes) let in; without
+        /// any, what the air filter lets through, or else what the carburetor draws.
+        /// </summary>
+        private static float IntakeCapacity(VComp[] all, float carburetorFlow)
+        {
+            float capacity = 0f;
+            bool any = false;
+            foreach (VComp part in all)
+            {
+                var intake = part as IAirIntake;
+                if (intake != null)
+                {
+                    capacity += intake.CFM;
+                    any = true;
+                }
+            }
+            if (any)
+            {
+                return capacity;
+            }
+            var filter = (AirFilter)Find(all, VComponent.AirFilter);
+            return filter != null ? filter.cfm : carburetorFlow;
+        }
+
+        private void SetHubRpm(Hub hub, float wheelRpm)
+        {
+            if (hub.IsFront && hub.IsLeft)
+            {
+                newFrame.rpmHubFL = wheelRpm;
+            }
+            else if (hub.IsFront)
+            {
+                newFrame.rpmHubFR = wheelRpm;
+            }
+            else if (hub.IsLeft)
+            {
+                newFrame.rpmHubRL = wheelRpm;
+            }
+            else
+            {
+                newFrame.rpmHubRR = wheelRpm;
             }
         }
     }

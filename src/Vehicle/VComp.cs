@@ -28,9 +28,14 @@ namespace JALVIVIK.Vehicle
         public VComponent Id;
         public Brand brand;
         public string mountPoint = "";
+        public MountPosition mountPosition;
+        public SubSystem subsystem;
         public float modifier = 1f;
         public float mass;
-        public float maxDamage = 1f;
+        /// <summary>
+        /// Condition below which the part no longer works.
+        /// </summary>
+        public float maxDamage = 0.1f;
         public float maxRepairDamage = 1f;
         public float damageFactor = 1f;
         public float consumption;
@@ -66,6 +71,23 @@ namespace JALVIVIK.Vehicle
         public List<float> Damages
         {
             get { return damages; }
+        }
+
+        /// <summary>
+        /// Shows or hides the part's own renderers; the parts mounted on it keep theirs.
+        /// </summary>
+        public bool Visible3D
+        {
+            set
+            {
+                foreach (Renderer item in GetComponentsInChildren<Renderer>(true))
+                {
+                    if (item.GetComponentInParent<VComp>() == this)
+                    {
+                        item.enabled = value;
+                    }
+                }
+            }
         }
 
         /// <summary>

@@ -12,7 +12,7 @@ namespace JALVIVIK.Vehicle
     public sealed class VFactory
     {
         public const int CurrentVersion = 1;
-        private const string partPath = "Parts/{0}/{1}";
+        private const string partPath = "Parts/{0}";
         private const string blueprintPath = "Cars/{0}";
 
         public static bool useAutoClutch = true;
@@ -108,10 +108,14 @@ namespace JALVIVIK.Vehicle
             return !string.IsNullOrEmpty(name) && instance.saveManager.GetString(instance.Key(name), "").Length > 0;
         }
 
+        /// <summary>
+        /// A copy of the named part's prefab; type is the kind of part the caller expects, or
+        /// "VComp" for any.
+        /// </summary>
         private VComp Instantiate(string type, string name)
         {
-            GameObject prefab = Resources.Load<GameObject>(string.Format(partPath, type, name));
-            if (prefab == null)
+            GameObject prefab = Resources.Load<GameObject>(string.Format(partPath, name));
+            if (prefab == null || (type != "VComp" && prefab.GetComponent<VComp>().Id.ToString() != type))
             {
                 Debug.LogError(string.Format("No part {0} of type {1}", name, type));
                 return null;

@@ -1,5 +1,5 @@
 using UnityEngine;
-using CP.SurfaceMapLegacy;
+using JALVIVIK.SurfaceMapLegacy;
 
 namespace JALVIVIK.Vehicle
 {

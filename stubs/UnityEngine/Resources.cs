@@ -121,6 +121,14 @@ namespace UnityEngine
         {
             string key = "so:" + t.FullName + ":" + path;
             if (s_Cache.TryGetValue(key, out var cached)) return cached;
+            // An asset type with its own data format reads it with its static Load(string path).
+            var load = t.GetMethod("Load", System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static, new[] { typeof(string) });
+            if (load != null && t.IsAssignableFrom(load.ReturnType))
+            {
+                var loaded = (Object)load.Invoke(null, new object[] { path });
+                if (loaded != null) s_Cache[key] = loaded;
+                return loaded;
+            }
             var file = FindFile(path, f => f.EndsWith(".json", StringComparison.OrdinalIgnoreCase));
             if (file == null) return null;
             var so = (ScriptableObject)Cloner.Create(t);

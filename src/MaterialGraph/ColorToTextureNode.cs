@@ -9,9 +9,11 @@ namespace JALVIVIK.MaterialGraph {
 		[Input] public Color color;
 		[Output] public Texture2D texture;
 
-		void Awake() {
-			// Awake runs on creation, so graph must already be set by then.
-			texture = new Texture2D(graph.textureSize, graph.textureSize, TextureFormat.RGBA32, false);
+		public override void Init(Graph parent = null) {
+			base.Init(parent);
+			if (graph != null) {
+				texture = new Texture2D(graph.textureSize, graph.textureSize, TextureFormat.RGBA32, false);
+			}
 		}
 
 		private void ReadInputs() {

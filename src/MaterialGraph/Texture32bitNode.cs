@@ -60,7 +60,7 @@ namespace JALVIVIK.MaterialGraph {
 				}
 			} else if (format == TextureFormat.RGBA32) {
 				for (int i = 0; i < graph.textureSize * graph.textureSize; i++) {
-					texture.pixels[i] = 	textureData[i];
+					texture.pixels[i] = (uint)(textureData[i * 4] | textureData[i * 4 + 1] << 8 | textureData[i * 4 + 2] << 16 | textureData[i * 4 + 3] << 24);
 				}
 				status = Status.COMPLETED;
 			}

@@ -97,7 +97,6 @@ namespace JALVIVIK
             Player = new GameObject("Player").AddComponent<Driver>();
             Player.isPlayer = true;
             Player.transform.SetParent(transform);
-            gameController = GetComponent<GameController>() ?? gameObject.AddComponent<GameController>();
         }
 
         private void Update()

@@ -23,6 +23,13 @@ namespace DirtyRace.Start
                     break;
                 case "Redland":
                     new GameObject("GameController").AddComponent<GameController>();
+                    var garage = new GameObject("Garage").transform;
+                    for (int i = 0; i < 11; i++)
+                    {
+                        var place = new GameObject("garage_" + i).transform;
+                        place.SetParent(garage);
+                        place.position = new Vector3(i * 4f, 0f, 0f);
+                    }
                     break;
             }
         }

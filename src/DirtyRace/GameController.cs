@@ -4,7 +4,8 @@ namespace JALVIVIK.DirtyRace
 {
     /// <summary>
     /// The game mode of the level. A level starts in the mode GM.travelToGameMode asks for; each
-    /// switch raises the game event "ChangeGameMode" with the new mode's name.
+    /// switch raises the game events "ChangeGameMode" with the new mode's name and then
+    /// "GameModeChanged". In the garage the player's car stands on its garage place.
     /// </summary>
     public class GameController : MonoBehaviour
     {
@@ -33,6 +34,11 @@ namespace JALVIVIK.DirtyRace
             get { return previousMode; }
         }
 
+        private void Awake()
+        {
+            GM.Instance.gameController = this;
+        }
+
         private void Start()
         {
             SetMode(GM.Instance.travelToGameMode);
@@ -46,7 +52,12 @@ namespace JALVIVIK.DirtyRace
             }
             previousMode = activeMode;
             activeMode = mode;
+            if (mode == Mode.GARAGE && GM.Instance.Player.car != null)
+            {
+                ParkingManager.Instance.ParkCar(GM.Instance.Player.car);
+            }
             GM.Instance.Event(GameEventType.GAME, "ChangeGameMode", mode.ToString());
+            GM.Instance.Event(GameEventType.GAME, "GameModeChanged", mode.ToString());
         }
     }
 }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using JALVIVIK.Vehicle;
+using UnityEngine;
 
 namespace JALVIVIK.DirtyRace
 {
@@ -99,6 +100,41 @@ namespace JALVIVIK.DirtyRace
                 RemoveCar(carName);
                 place.car = carName;
             }
+        }
+
+        /// <summary>
+        /// Puts the car on the place it is parked on, in the garage when it has none: at the
+        /// level's object named after the place, when the level has one.
+        /// </summary>
+        public void ParkCar(CarLogic car)
+        {
+            ParkingPlace place = FindPlaceOf(car.Name);
+            if (place == null)
+            {
+                MoveCarToGarage(car.Name);
+                place = FindPlaceOf(car.Name);
+            }
+            GameObject spot = place != null ? GameObject.Find(place.id) : null;
+            if (spot != null)
+            {
+                car.transform.position = spot.transform.position;
+                car.transform.rotation = spot.transform.rotation;
+            }
+        }
+
+        private ParkingPlace FindPlaceOf(string carName)
+        {
+            foreach (ParkingHouse house in houses.Values)
+            {
+                foreach (ParkingPlace place in house.places)
+                {
+                    if (place.car == carName)
+                    {
+                        return place;
+                    }
+                }
+            }
+            return null;
         }
 
         /// <summary>

@@ -39,7 +39,7 @@ namespace JALVIVIK.Vehicle
 
             if (timer.Tick())
             {
-                if (motor.temperature >= 300)
+                if (motor.temperature >= 300 && modifier > maxDamage)
                 {
                     // Scaled by the fixed step, not by the 100 ms tick period, so wear per tick is
                     // small.

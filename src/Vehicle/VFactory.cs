@@ -140,16 +140,45 @@ namespace JALVIVIK.Vehicle
         }
 
         /// <summary>
-        /// A new part as a car's blueprint lists it, with the parts mounted on it.
+        /// A new part as a car's blueprint lists it, with the parts mounted on it: the part of
+        /// the blueprint's first line without a mount path.
         /// </summary>
         public VComp LoadFromBlueprint(string name)
+        {
+            List<VComp> roots = Build(name, null);
+            return roots != null && roots.Count > 0 ? roots[0] : null;
+        }
+
+        /// <summary>
+        /// A new car of that name built from the blueprint's parts, each with a fresh serial, and
+        /// set up; null when there is no such blueprint.
+        /// </summary>
+        public CarLogic CreateCar(string blueprint, string carName)
+        {
+            var car = new GameObject(carName).AddComponent<CarLogic>();
+            car.blueprint = blueprint;
+            if (Build(blueprint, car.transform) == null)
+            {
+                Object.Destroy(car.gameObject);
+                return null;
+            }
+            InitParts(car);
+            return car;
+        }
+
+        /// <summary>
+        /// Creates the parts of a blueprint, each on the part it is mounted on. The parts without
+        /// a mount path go under root when one is given; they are returned in the blueprint's
+        /// order, or null when there is no such blueprint.
+        /// </summary>
+        private List<VComp> Build(string name, Transform root)
         {
             TextAsset blueprint = Resources.Load<TextAsset>(string.Format(blueprintPath, name));
             if (blueprint == null)
             {
                 return null;
             }
-            VComp root = null;
+            var roots = new List<VComp>();
             var created = new Dictionary<string, VComp>();
             foreach (string line in blueprint.text.Split('\n'))
             {
@@ -167,7 +196,11 @@ namespace JALVIVIK.Vehicle
                 int slash = fields[0].LastIndexOf('/');
                 if (slash < 0)
                 {
-                    root = part;
+                    roots.Add(part);
+                    if (root != null)
+                    {
+                        part.transform.SetParent(root, false);
+                    }
                 }
                 else
                 {
@@ -176,7 +209,25 @@ namespace JALVIVIK.Vehicle
                 }
                 created[fields[0]] = part;
             }
-            return root;
+            return roots;
+        }
+
+        /// <summary>
+        /// Sets up every part of the car in the order of VCompComparer. Each part knows its car
+        /// first, since a part may call on one set up after it (the body shows the bed's cargo).
+        /// </summary>
+        private static void InitParts(CarLogic car)
+        {
+            VComp[] parts = car.Parts;
+            foreach (VComp part in parts)
+            {
+                part.car = car;
+            }
+            System.Array.Sort(parts, new VCompComparer());
+            foreach (VComp part in parts)
+            {
+                part.Init();
+            }
         }
 
         private static void Mount(VComp part, VComp parent, string mountPoint)
@@ -243,10 +294,7 @@ namespace JALVIVIK.Vehicle
                     part.transform.SetParent(car.transform, false);
                 }
             }
-            foreach (VComp part in car.Parts)
-            {
-                part.Init();
-            }
+            InitParts(car);
             return car;
         }
 
@@ -262,13 +310,15 @@ namespace JALVIVIK.Vehicle
         }
 
         /// <summary>
-        /// Writes every part of the car and the car's list of serials; flush also writes the
-        /// save file.
+        /// Writes every part of the car and the car's list of serials, in the order of
+        /// VCompComparer; flush also writes the save file.
         /// </summary>
         public void Save(CarLogic car, bool flush = true)
         {
             var record = new List<string> { car.blueprint };
-            foreach (VComp part in car.Parts)
+            VComp[] parts = car.Parts;
+            System.Array.Sort(parts, new VCompComparer(false, true));
+            foreach (VComp part in parts)
             {
                 Save(part, false);
                 record.Add(part.serial.ToString());

@@ -3,6 +3,8 @@ using System.IO;
 using JALVIVIK;
 using JALVIVIK.DirtyRace;
 using UnityEngine;
+using DirtyRace.Start;
+using UnityEngine.SceneManagement;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -20,6 +22,7 @@ namespace DirtyRace.Tests
         protected Game()
         {
             Environment.SetEnvironmentVariable("DIRTYRACE_DATA", DataPath);
+            SceneManager.sceneLoaded -= CreateLevel;
             EngineHost.Reset();
             EngineHost.ThrowExceptions = true;
             Profile.Instance.saveManager.DeleteAll();
@@ -28,15 +31,18 @@ namespace DirtyRace.Tests
             I18n.Instance.SetLang(Language.ENG);
         }
 
-        protected static StartGame Boot()
+        /// <summary>
+        /// Makes the boot scene, and each level once it loads, as the start program does.
+        /// </summary>
+        protected static void Boot()
         {
-            new GameObject("GM").AddComponent<GM>();
-            var startGame = new GameObject("StartGame");
-            startGame.SetActive(false);
-            var start = startGame.AddComponent<StartGame>();
-            start.languages = new[] { Language.ENG, Language.AUS };
-            startGame.SetActive(true);
-            return start;
+            SceneManager.sceneLoaded += CreateLevel;
+            Scenes.Create("Start");
+        }
+
+        private static void CreateLevel(Scene scene, LoadSceneMode mode)
+        {
+            Scenes.Create(scene.name);
         }
 
         protected static void Run(float seconds)

@@ -166,5 +166,23 @@ namespace DirtyRace.Tests
             AssertPixel(Color.yellow, Main(bed), 10, 30);
             AssertPixel(new Color32(100, 100, 100, 255), Main(bed), 50, 30);
         }
+
+        [Fact]
+        public void RimWingAndAirIntakeOfABuiltCarWearTheirPaint()
+        {
+            CarLogic car = VFactory.Instance.CreateCar("Sedan", "Painted");
+            VCompPaintable[] parts = { car.GetComponentInChildren<Rim>(), car.GetComponentInChildren<Wing>(), car.GetComponentInChildren<AirIntake>() };
+            foreach (VCompPaintable part in parts)
+            {
+                part.PaintColor = Color.blue;
+            }
+            EngineHost.Run(0.1f, 1f / 60f);
+
+            foreach (VCompPaintable part in parts)
+            {
+                Assert.Same(part.materialGraph.GetTexture("Albedo"), Main(part));
+                AssertPixel(Color.blue, Main(part), 10, 10);
+            }
+        }
     }
 }

@@ -169,8 +169,15 @@ namespace JALVIVIK.Vehicle
         {
         }
 
+        /// <summary>
+        /// The part's own sounds follow the effects volume.
+        /// </summary>
         public virtual void OnSFXVolumeChanged(float volume)
         {
+            foreach (AudioSource source in GetComponents<AudioSource>())
+            {
+                source.volume = volume;
+            }
         }
 
         /// <summary>

@@ -40,6 +40,25 @@ namespace JALVIVIK
         public const double OneHour = 60.0 * OneMinute;
         public const double OneDay = 24.0 * OneHour;
 
+        /// <summary>
+        /// Profile.time 0 is 08:00 of the first day, the hour the sky is started at
+        /// (TimeOfDayManager.SetProfileTime).
+        /// </summary>
+        private const double StartHour = 8.0;
+
+        /// <summary>
+        /// Real minutes a game day lasts: the sky's cycle length that TimeOfDayManager sets.
+        /// </summary>
+        private const double RealMinutesPerDay = 60.0;
+
+        public enum TimeOfDayEnum
+        {
+            DAY,
+            SUNSET,
+            NIGHT,
+            DAWN
+        }
+
         private const string uiPath = "UI/";
 
         private static GM instance;
@@ -50,6 +69,8 @@ namespace JALVIVIK
         public GameController gameController;
         public GameController.Mode travelToGameMode = GameController.Mode.GARAGE;
         public Dictionary<string, CarLogic> loadedCars = new Dictionary<string, CarLogic>();
+
+        private TimeOfDayEnum timeOfDay = TimeOfDayEnum.DAY;
 
         private struct DelayedEvent
         {
@@ -85,6 +106,28 @@ namespace JALVIVIK
             get { return UnityEngine.Time.time; }
         }
 
+        /// <summary>
+        /// The hour of the game day (0 to 24) that Profile.time has reached.
+        /// </summary>
+        public float Clock
+        {
+            get { return (float)((Profile.time + StartHour * OneHour) % OneDay / OneHour); }
+        }
+
+        /// <summary>
+        /// The part of the day the sky shows; setting it raises the game event "TimeOfDay" with its
+        /// name.
+        /// </summary>
+        public TimeOfDayEnum TimeOfDay
+        {
+            get { return timeOfDay; }
+            set
+            {
+                timeOfDay = value;
+                Event(GameEventType.GAME, "TimeOfDay", value.ToString());
+            }
+        }
+
         private void Awake()
         {
             if (instance != null && instance != this)
@@ -102,6 +145,8 @@ namespace JALVIVIK
 
         private void Update()
         {
+            // The game clock runs while the game does: a day in RealMinutesPerDay.
+            Profile.time += UnityEngine.Time.deltaTime * OneDay / (RealMinutesPerDay * 60.0);
             for (int i = 0; i < delayedEvents.Count; i++)
             {
                 DelayedEvent e = delayedEvents[i];

@@ -1,6 +1,8 @@
 using JALVIVIK;
 using JALVIVIK.DirtyRace;
 using UnityEngine;
+using UnityEngine.PostProcessing;
+using UnityEngine.UI;
 
 namespace DirtyRace.Start
 {
@@ -23,8 +25,90 @@ namespace DirtyRace.Start
                     break;
                 case "Redland":
                     new GameObject("GameController").AddComponent<GameController>();
+                    CreateSky();
+                    CreateScenery();
                     break;
             }
+        }
+
+        /// <summary>
+        /// The sky, the camera with its post-processing, the time of day with its day and night
+        /// looks, and the clocks: the wall clock in the garage and the one on the HUD.
+        /// </summary>
+        private static void CreateSky()
+        {
+            new GameObject("EnviroSky").AddComponent<EnviroSky>();
+
+            var camera = new GameObject("Main Camera");
+            camera.tag = "MainCamera";
+            camera.AddComponent<Camera>();
+            camera.AddComponent<PostProcessingBehaviour>().profile = Look(0.5f, 1.1f, 0.2f);
+
+            var tod = new GameObject("TimeOfDayManager");
+            tod.SetActive(false);
+            var manager = tod.AddComponent<TimeOfDayManager>();
+            manager.profileDay = Look(0.5f, 1.1f, 0.2f);
+            manager.profileNight = Look(1.5f, 0.8f, 0.45f);
+            manager.profileGarageDay = Look(0.3f, 1f, 0.15f);
+            manager.profileGarageNight = Look(0.8f, 0.9f, 0.3f);
+            tod.SetActive(true);
+
+            var clock = new GameObject("GarageClock");
+            clock.SetActive(false);
+            foreach (string hand in new[] { "HoursHandle", "MinutesHandle" })
+            {
+                new GameObject(hand).AddComponent<MeshRenderer>().transform.SetParent(clock.transform, false);
+            }
+            foreach (string digit in new[] { "h1", "h2", "m1", "m2" })
+            {
+                new GameObject(digit).AddComponent<TextMesh>().transform.SetParent(clock.transform, false);
+            }
+            clock.AddComponent<Clock>();
+            clock.SetActive(true);
+
+            var hud = new GameObject("HUD");
+            hud.SetActive(false);
+            new GameObject("Clock").AddComponent<Text>().transform.SetParent(hud.transform, false);
+            hud.AddComponent<ClockText>();
+            hud.SetActive(true);
+        }
+
+        /// <summary>
+        /// A post-processing profile: bloom, contrast and vignette strength.
+        /// </summary>
+        private static PostProcessingProfile Look(float bloom, float contrast, float vignette)
+        {
+            var profile = ScriptableObject.CreateInstance<PostProcessingProfile>();
+            var bloomSettings = profile.bloom.settings;
+            bloomSettings.bloom.intensity = bloom;
+            bloomSettings.bloom.threshold = 1.1f;
+            bloomSettings.bloom.softKnee = 0.5f;
+            bloomSettings.bloom.radius = 4f;
+            profile.bloom.settings = bloomSettings;
+            var grading = profile.colorGrading.settings;
+            grading.basic.contrast = contrast;
+            grading.basic.saturation = 1f;
+            grading.tonemapping.neutralWhiteLevel = 5.3f;
+            grading.tonemapping.neutralWhiteClip = 10f;
+            profile.colorGrading.settings = grading;
+            var vignetteSettings = profile.vignette.settings;
+            vignetteSettings.intensity = vignette;
+            vignetteSettings.smoothness = 0.2f;
+            vignetteSettings.roundness = 1f;
+            profile.vignette.settings = vignetteSettings;
+            return profile;
+        }
+
+        /// <summary>
+        /// The terrain and the content manager that sets its detail by quality and shows or hides
+        /// scenery by game mode.
+        /// </summary>
+        private static void CreateScenery()
+        {
+            var terrain = new GameObject("Terrain");
+            terrain.AddComponent<Terrain>();
+            terrain.AddComponent<ContentVisibility>();
+            new GameObject("ContentManager").AddComponent<ContentManager>();
         }
     }
 }

@@ -4,7 +4,8 @@ namespace JALVIVIK.DirtyRace
 {
     /// <summary>
     /// The game mode of the level. A level starts in the mode GM.travelToGameMode asks for; each
-    /// switch raises the game event "ChangeGameMode" with the new mode's name.
+    /// switch raises the game events "ChangeGameMode" and then "GameModeChanged" with the new
+    /// mode's name.
     /// </summary>
     public class GameController : MonoBehaviour
     {
@@ -47,6 +48,7 @@ namespace JALVIVIK.DirtyRace
             previousMode = activeMode;
             activeMode = mode;
             GM.Instance.Event(GameEventType.GAME, "ChangeGameMode", mode.ToString());
+            GM.Instance.Event(GameEventType.GAME, "GameModeChanged", mode.ToString());
         }
     }
 }

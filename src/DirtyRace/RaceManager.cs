@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using UnityEngine.SceneManagement;
 
 namespace JALVIVIK.DirtyRace
 {
@@ -15,6 +16,14 @@ namespace JALVIVIK.DirtyRace
         public static RaceManager Instance
         {
             get { return instance; }
+        }
+
+        /// <summary>
+        /// The track the player is on: each track is a level of its name (LoadTrack).
+        /// </summary>
+        public string TrackID
+        {
+            get { return SceneManager.GetActiveScene().name; }
         }
 
         /// <summary>

@@ -20,6 +20,10 @@ namespace JALVIVIK.Vehicle
         public static float envAirTemperature = 25f;
         public static float minAerodynamicSpeed = 30f;
         public static float aerodynamicFactor = 0.0001f;
+        /// <summary>
+        /// Scales the distance within which scene lights stay on (TOD_Light).
+        /// </summary>
+        public static float lightDistanceFactor = 1f;
 
         private static readonly VFactory instance = new VFactory();
 

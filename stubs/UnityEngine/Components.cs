@@ -90,6 +90,29 @@ namespace UnityEngine
         public float colorTemperature = 6570f;
     }
 
+    /// <summary>Value holder: the intensity the probe's reflections are drawn with.</summary>
+    public class ReflectionProbe : Behaviour
+    {
+        public float intensity = 1f;
+    }
+
+    /// <summary>Value holder: the scene's lighting values (the sky sets the ambient colour).</summary>
+    public static class RenderSettings
+    {
+        public static Color ambientLight { get; set; } = Color.black;
+        internal static void Reset() => ambientLight = Color.black;
+    }
+
+    /// <summary>Value holder: the draw distances and tree detail a terrain is rendered with.</summary>
+    public class Terrain : Behaviour
+    {
+        public float basemapDistance = 1000f;
+        public float treeDistance = 5000f;
+        public float treeBillboardDistance = 50f;
+        public float treeCrossFadeLength = 5f;
+        public int treeMaximumFullLODCount = 50;
+    }
+
     public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
     public class Camera : Behaviour
     {
@@ -213,31 +236,31 @@ namespace UnityEngine
     public enum ParticleSystemCurveMode { Constant, Curve, TwoCurves, TwoConstants }
     public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
     public enum ParticleSystemSimulationSpace { Local, World, Custom }
-    [Serializable]
-    public struct MinMaxCurve
-    {
-        public ParticleSystemCurveMode mode;
-        public float constantMin, constantMax, curveMultiplier;
-        public AnimationCurve curveMin, curveMax;
-        public MinMaxCurve(float constant) { mode = ParticleSystemCurveMode.Constant; constantMin = constantMax = constant; curveMultiplier = 1f; curveMin = curveMax = null; }
-        public MinMaxCurve(float min, float max) { mode = ParticleSystemCurveMode.TwoConstants; constantMin = min; constantMax = max; curveMultiplier = 1f; curveMin = curveMax = null; }
-        public float constant { get => constantMax; set { constantMax = value; constantMin = value; } }
-        public AnimationCurve curve { get => curveMax; set => curveMax = value; }
-        public float Evaluate(float time) => mode == ParticleSystemCurveMode.Curve && curveMax != null ? curveMax.Evaluate(time) * curveMultiplier : constantMax;
-        public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
-    }
-    [Serializable]
-    public struct MinMaxGradient
-    {
-        public Color colorMin, colorMax;
-        public Gradient gradientMin, gradientMax;
-        public MinMaxGradient(Color color) { colorMin = colorMax = color; gradientMin = gradientMax = null; }
-        public Color color { get => colorMax; set { colorMax = value; colorMin = value; } }
-        public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
-    }
-
     public class ParticleSystem : Component
     {
+        [Serializable]
+        public struct MinMaxCurve
+        {
+            public ParticleSystemCurveMode mode;
+            public float constantMin, constantMax, curveMultiplier;
+            public AnimationCurve curveMin, curveMax;
+            public MinMaxCurve(float constant) { mode = ParticleSystemCurveMode.Constant; constantMin = constantMax = constant; curveMultiplier = 1f; curveMin = curveMax = null; }
+            public MinMaxCurve(float min, float max) { mode = ParticleSystemCurveMode.TwoConstants; constantMin = min; constantMax = max; curveMultiplier = 1f; curveMin = curveMax = null; }
+            public float constant { get => constantMax; set { constantMax = value; constantMin = value; } }
+            public AnimationCurve curve { get => curveMax; set => curveMax = value; }
+            public float Evaluate(float time) => mode == ParticleSystemCurveMode.Curve && curveMax != null ? curveMax.Evaluate(time) * curveMultiplier : constantMax;
+            public static implicit operator MinMaxCurve(float constant) => new MinMaxCurve(constant);
+        }
+        [Serializable]
+        public struct MinMaxGradient
+        {
+            public Color colorMin, colorMax;
+            public Gradient gradientMin, gradientMax;
+            public MinMaxGradient(Color color) { colorMin = colorMax = color; gradientMin = gradientMax = null; }
+            public Color color { get => colorMax; set { colorMax = value; colorMin = value; } }
+            public static implicit operator MinMaxGradient(Color color) => new MinMaxGradient(color);
+        }
+
         [Serializable]
         internal class Data
         {

@@ -101,6 +101,7 @@ namespace UnityEngine
             Rewired.ReInput.Reset();
             Screen.Reset();
             QualitySettings.Reset();
+            RenderSettings.Reset();
             Analytics.Analytics.Events.Clear();
             Application.ResetState();
             AudioListener.volume = 1f; AudioListener.pause = false;

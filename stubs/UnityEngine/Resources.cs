@@ -88,6 +88,9 @@ namespace UnityEngine
             return result.ToArray();
         }
 
+        /// <summary>Every live object of that type, inactive ones included.</summary>
+        public static T[] FindObjectsOfTypeAll<T>() where T : Object => Engine.FindObjects(typeof(T), true).Cast<T>().ToArray();
+
         public static void UnloadAsset(Object assetToUnload) { }
         public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation();
 

@@ -63,7 +63,7 @@ namespace JALVIVIK.DirtyRace
         private bool CheckMode()
         {
             // The light stays off unless the driver mode is ON, whatever the game mode.
-            if (driver.Mode != JALVIVIK.Vehicle.VBuilderCombined.DriverMode.ON)
+            if (driver.Mode != DriverAvatarModes.Driver)
                 return false;
 
             bool lights = false;

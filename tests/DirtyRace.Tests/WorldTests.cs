@@ -318,5 +318,21 @@ namespace DirtyRace.Tests
             Assert.False(fine.gameObject.activeSelf);
             Assert.False(other.gameObject.activeSelf);
         }
+
+        [Fact]
+        public void TheDriversLightShinesFromSunsetOnlyWhileSeatedAndNotAtHome()
+        {
+            var avatar = Make<JALVIVIK.AvatarExtensions.Driving.DriverAvatar>("Driver", null, typeof(Light));
+            var light = Make<TOD_DriverAvatarLight>("DriverLight", l => { l.driver = avatar; l.lightSource = avatar.GetComponent<Light>(); });
+            GM.Instance.TimeOfDay = GM.TimeOfDayEnum.SUNSET;
+            Run(0.5f);
+            Assert.False(light.lightSource.enabled);
+            avatar.Mode = JALVIVIK.AvatarExtensions.Driving.DriverAvatarModes.Driver;
+            Run(0.5f);
+            Assert.True(light.lightSource.enabled);
+            GM.Instance.gameController.SetMode(GameController.Mode.HOME);
+            Run(0.5f);
+            Assert.False(light.lightSource.enabled);
+        }
     }
 }

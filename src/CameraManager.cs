@@ -25,6 +25,44 @@ namespace JALVIVIK
         }
 
         /// <summary>
+        /// The draw distance of each quality level, used while the player has set none.
+        /// </summary>
+        public float[] qualityDrawDistances = { 400f, 600f, 800f, 1200f, 1600f, 2000f };
+
+        /// <summary>
+        /// How far the active camera sees. The player's setting is kept in the profile; without one
+        /// (-1) it follows the quality level.
+        /// </summary>
+        public float drawDistance
+        {
+            get
+            {
+                if (Profile.VisualQualitySettings.drawDistance > 0f)
+                {
+                    return Profile.VisualQualitySettings.drawDistance;
+                }
+                return qualityDrawDistances[Mathf.Clamp(QualitySettings.GetQualityLevel(), 0, qualityDrawDistances.Length - 1)];
+            }
+            set
+            {
+                Profile.VisualQualitySettings.drawDistance = value;
+                if (ActiveCamera != null)
+                {
+                    ActiveCamera.farClipPlane = drawDistance;
+                }
+            }
+        }
+
+        /// <summary>
+        /// The field of view of the cockpit camera, kept in the profile.
+        /// </summary>
+        public float CockpitFoV
+        {
+            get { return Profile.Instance.cockpitCameraFoV; }
+            set { Profile.Instance.cockpitCameraFoV = value; }
+        }
+
+        /// <summary>
         /// The camera the player looks through.
         /// </summary>
         public Camera ActiveCamera

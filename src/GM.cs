@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using JALVIVIK.DirtyRace;
+using JALVIVIK.Util;
 using JALVIVIK.Vehicle;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -64,6 +65,7 @@ namespace JALVIVIK
         private readonly Dictionary<string, GameObject> uis = new Dictionary<string, GameObject>();
         private readonly Dictionary<string, GameObject> popups = new Dictionary<string, GameObject>();
         private readonly List<PlayerController.MenuButtonHandler> menuButtonHandlers = new List<PlayerController.MenuButtonHandler>();
+        private int menuRefCount;
 
         public static GM Instance
         {
@@ -74,6 +76,29 @@ namespace JALVIVIK
                     new GameObject("GM").AddComponent<GM>();
                 }
                 return instance;
+            }
+        }
+
+        /// <summary>
+        /// The number of menus open. The game pauses and its sounds are muted while one is open,
+        /// and runs again when the last one closes (each menu puts its own volume back).
+        /// </summary>
+        public int MenuRefCount
+        {
+            get { return menuRefCount; }
+            set
+            {
+                int previous = menuRefCount;
+                menuRefCount = Mathf.Max(0, value);
+                if (previous == 0 && menuRefCount > 0)
+                {
+                    AudioManager.Instance.ToggleMuteSFX(true);
+                    UnityEngine.Time.timeScale = 0f;
+                }
+                else if (previous > 0 && menuRefCount == 0)
+                {
+                    UnityEngine.Time.timeScale = 1f;
+                }
             }
         }
 
@@ -158,6 +183,25 @@ namespace JALVIVIK
             if (handlers != null)
             {
                 handlers(eventName, data);
+            }
+            // The UI's buttons open and close windows by name and ask questions in popups; a UI
+            // made with CreateUI is left to its own handlers.
+            if (type == GameEventType.UI && !uis.ContainsKey(data ?? ""))
+            {
+                if (eventName == "Show")
+                {
+                    ShowWindow(data);
+                }
+                else if (eventName == "Popup")
+                {
+                    // A yes/no question by its key group, e.g. "common.quit"; answered as
+                    // "common.quit.text" with "common.quit.no" or "common.quit.yes".
+                    ShowPopup(data + ".title", data + ".text", data + ".no", data + ".yes");
+                }
+                else if (eventName == "Hide")
+                {
+                    HideWindow(data);
+                }
             }
         }
 
@@ -250,11 +294,34 @@ namespace JALVIVIK
         }
 
         /// <summary>
+        /// Closes the popups that are open.
+        /// </summary>
+        public void HidePopup()
+        {
+            foreach (GameObject popup in popups.Values)
+            {
+                if (popup != null)
+                {
+                    Destroy(popup);
+                }
+            }
+            popups.Clear();
+        }
+
+        /// <summary>
         /// Has the speaker say the dialog of that id, or with translate false a text as it is.
         /// </summary>
         public void Dialog(string speaker, string key, bool translate = true, float delay = 0f)
         {
             Event(GameEventType.UI, translate ? "Dialog" : "DialogNoTranslate", speaker.escape() + "," + key.escape(), delay);
+        }
+
+        /// <summary>
+        /// Has the speaker say the dialog of that id, its text formatted with the value.
+        /// </summary>
+        public void DialogWithParam<T>(string speaker, string key, T value, float delay = 0f)
+        {
+            Event(GameEventType.UI, "Dialog", speaker.escape() + "," + key.escape() + "," + value.ToString().escape(), delay);
         }
 
         /// <summary>
@@ -302,13 +369,7 @@ namespace JALVIVIK
                     names.Add(id);
                 }
             }
-            for (int i = names.Count - 1; i > 0; i--)
-            {
-                int j = UnityEngine.Random.Range(0, i + 1);
-                string name = names[i];
-                names[i] = names[j];
-                names[j] = name;
-            }
+            names.Shuffle();
             if (count >= 0 && names.Count > count)
             {
                 names.RemoveRange(count, names.Count - count);
@@ -324,6 +385,36 @@ namespace JALVIVIK
                     return driverSkill == Driver.Skills.AMATEUR || driverSkill == Driver.Skills.PRO;
             }
             return false;
+        }
+
+        /// <summary>
+        /// A part's text of that kind: "id" names its type, "brand" its maker, and any other
+        /// kind ("name") is looked up by the part's own name, e.g. vcomp.name.&lt;name&gt;.
+        /// </summary>
+        public string GetVCompData(string kind, VComp part)
+        {
+            string id;
+            switch (kind)
+            {
+                case "id":
+                    id = part.Id.ToString();
+                    break;
+                case "brand":
+                    id = part.Brand.ToString();
+                    break;
+                default:
+                    id = part.name;
+                    break;
+            }
+            return string.Format("vcomp.{0}.{1}", kind, id).i18n();
+        }
+
+        /// <summary>
+        /// Applies the profile's frame cap.
+        /// </summary>
+        public void ResetFPS()
+        {
+            Application.targetFrameRate = Profile.Instance.targetFPS;
         }
 
         public void RegisterMenuButtonHandler(PlayerController.MenuButtonHandler handler)

@@ -23,8 +23,18 @@ namespace DirtyRace.Start
                     break;
                 case "Redland":
                     new GameObject("GameController").AddComponent<GameController>();
+                    Place("UI/Game", "Game");
+                    Place("World/PetrolStationBoard", "PetrolStationBoard");
                     break;
             }
+        }
+
+        /// <summary>
+        /// A prefab instance of the scene, named as in the scene.
+        /// </summary>
+        private static void Place(string prefab, string name)
+        {
+            Object.Instantiate(Resources.Load<GameObject>(prefab)).name = name;
         }
     }
 }

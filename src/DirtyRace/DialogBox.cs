@@ -204,7 +204,7 @@ namespace JALVIVIK.DirtyRace
                 int num3 = 2 + j * 2;
                 if (data.Length > num3)
                 {
-                    this.actions[num2].GetComponentInChildren<Text>().text = I18nExtension.i18n(data[num3]);
+                    this.actions[num2].GetComponentInChildren<Text>(true).text = I18nExtension.i18n(data[num3]);
                     // Event stored at num2 + 1 to match the 1-based id that button reports.
                     this.actionEvents[num2 + 1] = data[num3 + 1];
                     this.actions[num2].gameObject.SetActive(true);
@@ -270,7 +270,7 @@ namespace JALVIVIK.DirtyRace
                 string text3 = text + ".action_text" + (j + 1).ToString();
                 if (I18n.Instance.ContainsKey(text3))
                 {
-                    this.actions[num].GetComponentInChildren<Text>().text = I18nExtension.i18n(text3);
+                    this.actions[num].GetComponentInChildren<Text>(true).text = I18nExtension.i18n(text3);
                     this.actions[num].gameObject.SetActive(true);
                     num++;
                 }

@@ -35,12 +35,32 @@ namespace JALVIVIK.DirtyRace
 
         private string driverName = "";
         private double balance;
+        private bool autoShifter = true;
         private readonly List<string> loadedCars = new List<string>();
 
         public string Name
         {
             get { return isPlayer ? Profile.Instance.Name : driverName; }
             set { driverName = value; }
+        }
+
+        /// <summary>
+        /// Whether the gearbox shifts by itself; the player's choice is the profile's.
+        /// </summary>
+        public bool AutoShifter
+        {
+            get { return isPlayer ? Profile.Instance.autoShifter : autoShifter; }
+            set
+            {
+                if (isPlayer)
+                {
+                    Profile.Instance.autoShifter = value;
+                }
+                else
+                {
+                    autoShifter = value;
+                }
+            }
         }
 
         /// <summary>

@@ -20,6 +20,11 @@ namespace JALVIVIK.DirtyRace
             PHOTO
         }
 
+        /// <summary>
+        /// The player walking or driving in the level, set in the scene.
+        /// </summary>
+        public PlayerController player;
+
         private Mode activeMode = Mode.NONE;
         private Mode previousMode = Mode.NONE;
 

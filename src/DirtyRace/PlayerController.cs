@@ -1,4 +1,6 @@
+using System.Collections;
 using System.Collections.Generic;
+using JALVIVIK.Vehicle;
 using Rewired;
 using UnityEngine;
 
@@ -6,7 +8,9 @@ namespace JALVIVIK.DirtyRace
 {
     /// <summary>
     /// The player's input over Rewired's player 0: the controllers, the joystick dead zone and
-    /// the key bindings saved with the profile as "action=key;action=key".
+    /// the key bindings saved with the profile as "action=key;action=key". A keyboard binding is
+    /// kept under the action's name, a joystick's under "Joystick.action"; with nothing saved the
+    /// keyboard has its default keys.
     /// </summary>
     public class PlayerController : MonoBehaviour
     {
@@ -14,7 +18,43 @@ namespace JALVIVIK.DirtyRace
 
         public static string KeymapSettings = "";
 
+        /// <summary>
+        /// The actions the player can bind, in the order the options screen lists them.
+        /// </summary>
+        public static readonly string[] KeymapActions =
+        {
+            "Throttle", "Brake", "SteerLeft", "SteerRight", "Clutch", "HandBrake",
+            "ShiftUp", "ShiftDown", "Ignition", "Horn", "Lights", "Camera"
+        };
+
+        private static readonly string[] defaultKeys =
+        {
+            "W", "S", "A", "D", "LeftShift", "Space",
+            "E", "Q", "I", "H", "L", "C"
+        };
+
+        /// <summary>
+        /// Litres a petrol pump gives per second.
+        /// </summary>
+        public const float PetrolFlow = 2f;
+
         private static readonly Dictionary<string, string> keymap = new Dictionary<string, string>();
+        private static readonly List<Controller> controllers = new List<Controller>();
+
+        /// <summary>
+        /// The controller whose settings and bindings the options screen shows; null when the
+        /// player has none.
+        /// </summary>
+        public static Controller currentController;
+
+        /// <summary>
+        /// Whether the player's own input moves the player; menus turn it off while open.
+        /// </summary>
+        public bool IsActive
+        {
+            get { return enabled; }
+            set { enabled = value; }
+        }
 
         public static Player playerInput
         {
@@ -27,6 +67,14 @@ namespace JALVIVIK.DirtyRace
         public static void ApplySaveData()
         {
             keymap.Clear();
+            if (KeymapSettings.Length == 0)
+            {
+                for (int i = 0; i < KeymapActions.Length; i++)
+                {
+                    keymap[KeymapActions[i]] = defaultKeys[i];
+                }
+                return;
+            }
             foreach (string binding in KeymapSettings.Split(';'))
             {
                 string[] pair = binding.Split('=');
@@ -63,6 +111,179 @@ namespace JALVIVIK.DirtyRace
                 {
                     joystick.calibrationMap.GetAxis(i).deadZone = Profile.JoystickDeadzone;
                 }
+            }
+        }
+
+        /// <summary>
+        /// Lists the keyboard and the player's joysticks, and takes the bindings from
+        /// KeymapSettings, so a reset of the settings shows at once.
+        /// </summary>
+        public static void CollectControllers()
+        {
+            controllers.Clear();
+            if (playerInput.controllers.hasKeyboard)
+            {
+                controllers.Add(playerInput.controllers.Keyboard);
+            }
+            foreach (Joystick joystick in playerInput.controllers.Joysticks)
+            {
+                controllers.Add(joystick);
+            }
+            ApplySaveData();
+            InitActiveController();
+        }
+
+        /// <summary>
+        /// Keeps the current controller while it is still there, or else takes the first one.
+        /// </summary>
+        public static void InitActiveController()
+        {
+            if (currentController == null || !controllers.Contains(currentController) || !currentController.isConnected)
+            {
+                currentController = controllers.Count > 0 ? controllers[0] : null;
+            }
+        }
+
+        /// <summary>
+        /// Steps through the controllers by direction, round from the last to the first; 0
+        /// keeps the current one.
+        /// </summary>
+        public static void SetActiveController(int direction)
+        {
+            InitActiveController();
+            if (currentController == null)
+            {
+                return;
+            }
+            int index = (controllers.IndexOf(currentController) + direction) % controllers.Count;
+            if (index < 0)
+            {
+                index += controllers.Count;
+            }
+            currentController = controllers[index];
+        }
+
+        private static string KeymapKey(string action)
+        {
+            if (currentController == null || currentController.type == ControllerType.Keyboard)
+            {
+                return action;
+            }
+            return currentController.type + "." + action;
+        }
+
+        /// <summary>
+        /// The element bound to the action on the current controller, or null.
+        /// </summary>
+        public static string BindingForAction(string action)
+        {
+            string binding;
+            return keymap.TryGetValue(KeymapKey(action), out binding) ? binding : null;
+        }
+
+        /// <summary>
+        /// What the binding row shows while it waits for the new key.
+        /// </summary>
+        public static string PollingLabelForAction(string action)
+        {
+            return "options.press_key".i18n(("options.actions." + action).i18n());
+        }
+
+        /// <summary>
+        /// Asks the current controller for the first element pressed this frame.
+        /// </summary>
+        public static ControllerPollingInfo RequestPollingInfo()
+        {
+            if (currentController == null)
+            {
+                return new ControllerPollingInfo();
+            }
+            return ReInput.controllers.polling.PollControllerForFirstElementDown(currentController.type, currentController.id);
+        }
+
+        /// <summary>
+        /// Binds the polled element to the action, taking it from any other action of the same
+        /// controller. Escape opens the menus and cannot be bound; false when the poll is refused.
+        /// </summary>
+        public static bool ValidatePoll(string action, ControllerPollingInfo info)
+        {
+            if (!info.success || currentController == null || info.controllerType != currentController.type)
+            {
+                return false;
+            }
+            if (info.controllerType == ControllerType.Keyboard && info.keyboardKey == KeyCode.Escape)
+            {
+                return false;
+            }
+            foreach (string other in KeymapActions)
+            {
+                if (other != action && BindingForAction(other) == info.elementIdentifierName)
+                {
+                    keymap.Remove(KeymapKey(other));
+                }
+            }
+            keymap[KeymapKey(action)] = info.elementIdentifierName;
+            CreateSaveData();
+            return true;
+        }
+
+        /// <summary>
+        /// Removes the action's binding from the current controller.
+        /// </summary>
+        public static void DeleteAemForAction(string action)
+        {
+            keymap.Remove(KeymapKey(action));
+            CreateSaveData();
+        }
+
+        /// <summary>
+        /// Fills the tank of the car the player drives, or else the garage's petrol can, as long
+        /// as the player can pay the price a litre; then the pump attendant says what it came to.
+        /// </summary>
+        public static void StartBuyingPetrol(string petrolMan, float price)
+        {
+            // The player is busy at the pump; a second start while pumping is ignored.
+            if (!GM.Instance.Player.Busy)
+            {
+                GM.Instance.StartCoroutine(BuyPetrol(petrolMan, price));
+            }
+        }
+
+        private static IEnumerator BuyPetrol(string petrolMan, float price)
+        {
+            Driver player = GM.Instance.Player;
+            player.Busy = true;
+            Fuel tank = player.car != null && player.car.AiMode == AIMode.Player ? (Fuel)player.car.Get(VComponent.Fuel) : null;
+            ParkingHouse garage = ParkingManager.Instance.GetParkingHouse("garage");
+            float litres = 0f;
+            float cost = 0f;
+            float room = tank != null ? tank.Reservoir - tank.Amount : garage.canVolume - garage.petrolInCan;
+            while (room > 0f && player.Balance >= price * 0.01f)
+            {
+                float step = Mathf.Min(PetrolFlow * Time.deltaTime, room, (float)player.Balance / price);
+                if (tank != null)
+                {
+                    tank.Amount += step;
+                }
+                else
+                {
+                    garage.petrolInCan += step;
+                }
+                room -= step;
+                litres += step;
+                cost += step * price;
+                player.Balance -= step * price;
+                GM.Instance.Event(GameEventType.GAME, "Balance");
+                yield return null;
+            }
+            player.Busy = false;
+            if (litres > 0f)
+            {
+                GM.Instance.DialogWithParam(petrolMan, "petrol_bought", I18n.Currency(cost));
+            }
+            else
+            {
+                GM.Instance.Dialog(petrolMan, room > 0f ? "petrol_nomoney" : "petrol_full");
             }
         }
 

@@ -624,6 +624,41 @@ namespace JALVIVIK.Vehicle
             return filter != null ? filter.cfm : carburetorFlow;
         }
 
+        /// <summary>
+        /// The lights of the headlight parts cast shadows when the factory's setting asks for them.
+        /// </summary>
+        public void ChangeHeadlightShadow()
+        {
+            foreach (Light light in HeadLights())
+            {
+                light.shadows = VFactory.Instance.headLightShadows ? LightShadows.Soft : LightShadows.None;
+            }
+        }
+
+        /// <summary>
+        /// With the factory's optimisation on, the headlights light per vertex; otherwise per pixel.
+        /// </summary>
+        public void ChangeHeadlightOptim()
+        {
+            foreach (Light light in HeadLights())
+            {
+                light.renderMode = VFactory.Instance.headLightOptim ? LightRenderMode.ForceVertex : LightRenderMode.ForcePixel;
+            }
+        }
+
+        private List<Light> HeadLights()
+        {
+            var lights = new List<Light>();
+            foreach (VComp part in Parts)
+            {
+                if (part.Id == VComponent.HeadLight)
+                {
+                    lights.AddRange(part.GetComponentsInChildren<Light>(true));
+                }
+            }
+            return lights;
+        }
+
         private void SetHubRpm(Hub hub, float wheelRpm)
         {
             if (hub.IsFront && hub.IsLeft)

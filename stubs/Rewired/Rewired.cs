@@ -48,6 +48,9 @@ namespace Rewired
         public override ControllerType type => ControllerType.Joystick;
         public int axisCount { get => calibrationMap.axisCount; set => calibrationMap.axisCount = value; }
         public CalibrationMap calibrationMap { get; } = new CalibrationMap();
+        internal readonly HashSet<int> m_ButtonsDown = new HashSet<int>();
+        /// <summary>Host-facing: the button of that index is down for the next frame.</summary>
+        public void PressButton(int index) => m_ButtonsDown.Add(index);
         public bool supportsVibration { get; set; }
         public void SetVibration(float leftMotorLevel, float rightMotorLevel) { }
         public void SetVibration(int motorIndex, float motorLevel) { }
@@ -65,6 +68,20 @@ namespace Rewired
         }
         public AxisCalibration GetAxis(int index) => m_Axes[index];
     }
+    public enum ControllerElementType { Axis, Button }
+
+    /// <summary>What a poll found: the first element pressed on a controller this frame.</summary>
+    public struct ControllerPollingInfo
+    {
+        public bool success { get; internal set; }
+        public int controllerId { get; internal set; }
+        public ControllerType controllerType { get; internal set; }
+        public ControllerElementType elementType { get; internal set; }
+        public int elementIndex { get; internal set; }
+        public string elementIdentifierName { get; internal set; }
+        public UnityEngine.KeyCode keyboardKey { get; internal set; }
+    }
+
     public class ControllerStatusChangedEventArgs : EventArgs
     {
         public string name { get; internal set; }
@@ -201,6 +218,7 @@ namespace Rewired
             internal readonly List<Joystick> m_Joysticks = new List<Joystick>();
             int m_NextId;
             public Keyboard Keyboard { get; } = new Keyboard { name = "Keyboard", hardwareName = "Keyboard" };
+            public PollingHelper polling { get; } = new PollingHelper();
             public Mouse Mouse { get; } = new Mouse { name = "Mouse", hardwareName = "Mouse" };
             public int joystickCount => m_Joysticks.Count;
             public int controllerCount => m_Joysticks.Count + 2;
@@ -226,6 +244,29 @@ namespace Rewired
                 j.isConnected = false;
                 foreach (var p in s_Players.m_Players) p.controllers.RemoveController(j);
                 ControllerDisconnectedEvent?.Invoke(new ControllerStatusChangedEventArgs { name = j.name, controllerId = j.id, controllerType = ControllerType.Joystick, controller = j });
+            }
+        }
+        public class PollingHelper
+        {
+            /// <summary>The keyboard answers with a key down this frame (read from UnityEngine.Input), a joystick with a button pressed by the host.</summary>
+            public ControllerPollingInfo PollControllerForFirstElementDown(ControllerType controllerType, int controllerId)
+            {
+                if (controllerType == ControllerType.Keyboard)
+                {
+                    foreach (var key in UnityEngine.Input.KeysDown)
+                        if (key < UnityEngine.KeyCode.Mouse0)
+                            return new ControllerPollingInfo { success = true, controllerId = s_Controllers.Keyboard.id, controllerType = controllerType, elementType = ControllerElementType.Button, elementIndex = (int)key, elementIdentifierName = key.ToString(), keyboardKey = key };
+                }
+                else if (controllerType == ControllerType.Joystick)
+                {
+                    var j = s_Controllers.GetJoystick(controllerId);
+                    if (j != null && j.m_ButtonsDown.Count > 0)
+                    {
+                        int index = j.m_ButtonsDown.Min();
+                        return new ControllerPollingInfo { success = true, controllerId = j.id, controllerType = controllerType, elementType = ControllerElementType.Button, elementIndex = index, elementIdentifierName = "Button " + (index + 1) };
+                    }
+                }
+                return new ControllerPollingInfo();
             }
         }
         public class MappingHelper
@@ -261,6 +302,7 @@ namespace Rewired
         internal static void EndFrame()
         {
             foreach (var p in s_Players.m_Players) p.EndFrame();
+            foreach (var j in s_Controllers.m_Joysticks) j.m_ButtonsDown.Clear();
             s_Players.m_System.EndFrame();
         }
     }

@@ -123,4 +123,10 @@ namespace UnityEngine
         public static void Break() { }
         public static void ClearDeveloperConsole() { }
     }
+
+    /// <summary>The system clipboard, kept as a string.</summary>
+    public static class GUIUtility
+    {
+        public static string systemCopyBuffer { get; set; } = "";
+    }
 }

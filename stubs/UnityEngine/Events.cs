@@ -27,6 +27,7 @@ namespace UnityEngine.Events
         [SerializeField] internal string m_StringArgument;
         [SerializeField] internal float m_FloatArgument;
         [SerializeField] internal bool m_BoolArgument;
+        [SerializeField] internal Object m_ObjectArgument;
         [SerializeField] internal UnityEventCallState m_CallState = UnityEventCallState.RuntimeOnly;
 
         internal void Invoke(object[] dynamicArgs)
@@ -37,6 +38,7 @@ namespace UnityEngine.Events
                 PersistentListenerMode.String => m_StringArgument,
                 PersistentListenerMode.Float => m_FloatArgument,
                 PersistentListenerMode.Bool => m_BoolArgument,
+                PersistentListenerMode.Object => m_ObjectArgument,
                 _ => null
             };
             bool hasArg = arg != null;
@@ -65,6 +67,7 @@ namespace UnityEngine.Events
         static object ConvertArg(object a, Type t)
         {
             if (t.IsInstanceOfType(a)) return a;
+            if (a is GameObject go && typeof(Component).IsAssignableFrom(t)) return go.GetComponent(t);
             if (t.IsEnum) return a is string s ? Enum.Parse(t, s) : Enum.ToObject(t, System.Convert.ToInt32(a));
             return System.Convert.ChangeType(a, t, CultureInfo.InvariantCulture);
         }

@@ -1,0 +1,104 @@
+using JALVIVIK;
+using JALVIVIK.DirtyRace;
+using UnityEngine;
+using Xunit;
+
+namespace DirtyRace.Tests
+{
+    public class DialogTests : Game
+    {
+        /// <summary>
+        /// The level's UI as the level scene holds it, with a new profile playing.
+        /// </summary>
+        internal static void Level()
+        {
+            new GameObject("GM").AddComponent<GM>();
+            Profile.Instance.CreateProfile(1);
+            Profile.Instance.Name = "Ann";
+            Object.Instantiate(Resources.Load<GameObject>("UI/Game")).name = "Game";
+            EngineHost.Step(0.1f);
+        }
+
+        private const string Box = "Game/Canvas/Dialogs/DialogBox/";
+        private const string Bubble = "Game/Canvas/Dialogs/SpeechBubble/";
+
+        [Fact]
+        public void AnswerBoxRaisesItsEventAndFollowUpAndRepeatsAreDropped()
+        {
+            Level();
+            string answered = null;
+            GM.OnUIEvent += (name, data) => { if (name == "tutorial_start") answered = data; };
+
+            GM.Instance.Dialog("Charlie", "tutorial");
+            GM.Instance.Dialog("Charlie", "tutorial");
+            EngineHost.Step(0.1f);
+            Assert.True(Shown("DialogBox"));
+            Assert.Equal("Charlie", TextAt(Box + "Speaker"));
+            Assert.Equal("Welcome to the garage! Shall I show you around?", TextAt(Box + "Message"));
+            Assert.Equal("I know my way", TextAt(Box + "Action1/Text"));
+            Assert.Equal("Show me around", TextAt(Box + "Action2/Text"));
+            Assert.False(Shown("Action3"));
+
+            EngineHost.Click(GameObject.Find(Box + "Action2"));
+            EngineHost.Step(0.1f);
+            Assert.Equal("2", answered);
+            Assert.False(Shown("DialogBox"));
+            Assert.True(Shown("SpeechBubble"));
+            Assert.StartsWith("Have a look around first.", TextAt(Bubble + "Message"));
+
+            // The repeated request was dropped: once the bubble goes, nothing follows.
+            Run(8f);
+            Assert.False(Shown("SpeechBubble"));
+            Assert.False(Shown("DialogBox"));
+        }
+
+        [Fact]
+        public void BubblesQueueAndKeepEscapedCommasAndClearEmptiesTheQueue()
+        {
+            Level();
+            GM.Instance.DialogWithParam("petrolman", "petrol_bought", I18n.Currency(1234.5));
+            GM.Instance.Dialog("Bo, the welder", "Hi, Ann", false);
+            EngineHost.Step(0.1f);
+            Assert.Equal("Petrol station attendant", TextAt(Bubble + "Speaker"));
+            Assert.Equal("That comes to $1,234.50. Drive safe!", TextAt(Bubble + "Message"));
+            Assert.True(Shown("More"));
+
+            EngineHost.Click(GameObject.Find(Bubble.TrimEnd('/')));
+            EngineHost.Step(0.1f);
+            Assert.Equal("Bo, the welder", TextAt(Bubble + "Speaker"));
+            Assert.Equal("Hi, Ann", TextAt(Bubble + "Message"));
+            Assert.False(Shown("More"));
+
+            GM.Instance.Dialog("Charlie", "petrol_full");
+            UI("DialogClear");
+            EngineHost.Step(0.1f);
+            Assert.False(Shown("SpeechBubble"));
+        }
+
+        [Fact]
+        public void QuitPopupOfTheFreeRideMenuSavesAndQuitsAndNoOnlyClosesIt()
+        {
+            Level();
+            UI("Show", "FreerideMenu");
+            Assert.Equal(0f, Time.timeScale);
+            UI("Popup", "common.quit");
+            Assert.Equal("Do you really want to quit? Your game is saved.", TextAt("Popup/Text"));
+            EngineHost.Click(GameObject.Find("Popup/Answer1"));
+            EngineHost.Step(0.1f);
+            Assert.Null(GameObject.Find("Popup"));
+            Assert.False(Application.QuitRequested);
+
+            Input.PressKey(KeyCode.Escape);
+            EngineHost.Step(0.1f);
+            Assert.False(Shown("FreerideMenu"));
+            Assert.Equal(1f, Time.timeScale);
+
+            GM.Instance.Player.Balance = 777;
+            UI("Show", "FreerideMenu");
+            UI("Popup", "common.quit");
+            EngineHost.Click(GameObject.Find("Popup/Answer2"));
+            Assert.True(Application.QuitRequested);
+            Assert.Equal(777.0, new SaveManager().GetDouble("p1.balance", 0.0));
+        }
+    }
+}

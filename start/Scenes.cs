@@ -34,6 +34,8 @@ namespace DirtyRace.Start
                     }
                     CreateSky();
                     CreateScenery();
+                    Place("UI/Game", "Game");
+                    Place("World/PetrolStationBoard", "PetrolStationBoard");
                     break;
             }
         }
@@ -116,6 +118,14 @@ namespace DirtyRace.Start
             terrain.AddComponent<Terrain>();
             terrain.AddComponent<ContentVisibility>();
             new GameObject("ContentManager").AddComponent<ContentManager>();
+        }
+
+        /// <summary>
+        /// A prefab instance of the scene, named as in the scene.
+        /// </summary>
+        private static void Place(string prefab, string name)
+        {
+            Object.Instantiate(Resources.Load<GameObject>(prefab)).name = name;
         }
     }
 }

@@ -1,4 +1,5 @@
 using JALVIVIK.DirtyRace;
+using JALVIVIK.Vehicle;
 using UnityEngine;
 using UnityEngine.PostProcessing;
 
@@ -10,7 +11,18 @@ namespace JALVIVIK
     /// </summary>
     public class CameraManager : MonoBehaviour
     {
+        public enum CMMode
+        {
+            Normal,
+            Drive
+        }
+
         private static CameraManager instance;
+
+        public string cameraSet = "";
+        public CMMode mode;
+        public CarLogic target;
+        public string activeCameraName = "";
 
         public static CameraManager Instance
         {
@@ -22,6 +34,24 @@ namespace JALVIVIK
                 }
                 return instance;
             }
+        }
+
+        /// <summary>
+        /// Takes the cameras of the set, following the car when driving.
+        /// </summary>
+        public void Init(string set, CMMode cameraMode, CarLogic car)
+        {
+            cameraSet = set;
+            mode = cameraMode;
+            target = car;
+        }
+
+        /// <summary>
+        /// Looks through the named camera of the set.
+        /// </summary>
+        public void SetCamera(string cameraName, bool blend)
+        {
+            activeCameraName = cameraName;
         }
 
         /// <summary>

@@ -5,6 +5,7 @@ using System.Text;
 using JALVIVIK.DirtyRace;
 using JALVIVIK.Vehicle;
 using UnityEngine;
+using JALVIVIK.Util;
 using UnityEngine.SceneManagement;
 
 namespace JALVIVIK
@@ -50,6 +51,26 @@ namespace JALVIVIK
         public GameController gameController;
         public GameController.Mode travelToGameMode = GameController.Mode.GARAGE;
         public Dictionary<string, CarLogic> loadedCars = new Dictionary<string, CarLogic>();
+        public string travelToTrack = "";
+        public string travelToCarPosition = "";
+        public int MenuRefCount;
+
+        public enum TimeOfDayEnum
+        {
+            DAY,
+            DAWN,
+            SUNSET,
+            NIGHT
+        }
+
+        public TimeOfDayEnum TimeOfDay = TimeOfDayEnum.DAY;
+
+        /// <summary>
+        /// The bosses of the tracks: racers met only once the player has beaten them.
+        /// </summary>
+        public List<string> trackBosses = new List<string>();
+
+        private readonly Dictionary<string, Driver> drivers = new Dictionary<string, Driver>();
 
         private struct DelayedEvent
         {
@@ -323,6 +344,106 @@ namespace JALVIVIK
                     return driverSkill == Driver.Skills.AMATEUR || driverSkill == Driver.Skills.PRO;
             }
             return false;
+        }
+
+        /// <summary>
+        /// Puts the list in a random order.
+        /// </summary>
+        public static void Randomize(List<string> list)
+        {
+            list.Shuffle();
+        }
+
+        /// <summary>
+        /// Ids of every racer (drivers.&lt;id&gt;.skill set).
+        /// </summary>
+        public List<string> driverNames
+        {
+            get
+            {
+                var names = new List<string>();
+                foreach (string id in I18n.Instance.Keys("drivers"))
+                {
+                    if (I18n.Instance.ContainsKey("drivers." + id + ".skill"))
+                    {
+                        names.Add(id);
+                    }
+                }
+                return names;
+            }
+        }
+
+        /// <summary>
+        /// The racer of that id in the level, brought in with a car of the kind asked: with
+        /// ownCar the racer's own (drivers.&lt;id&gt;.car), else the model race.cars.&lt;type&gt;
+        /// gives. Null for an unknown id.
+        /// </summary>
+        public Driver GetDriver(Driver.CarType type, string id, bool ownCar = false)
+        {
+            Driver driver;
+            if (drivers.TryGetValue(id, out driver) && driver != null)
+            {
+                return driver;
+            }
+            string skillKey = "drivers." + id + ".skill";
+            if (!I18n.Instance.ContainsKey(skillKey))
+            {
+                return null;
+            }
+            driver = new GameObject("Driver_" + id).AddComponent<Driver>();
+            driver.Id = id;
+            driver.Name = ("drivers." + id + ".name").i18n();
+            driver.Skill = skillKey.i18n().ToEnum<Driver.Skills>();
+            driver.DefaultCar = ownCar ? ("drivers." + id + ".car").i18n() : ("race.cars." + type).i18n();
+            CarLogic car = VFactory.Instance.CreateCar(driver.DefaultCar, "npc_" + id);
+            if (car != null)
+            {
+                loadedCars[car.Name] = car;
+                driver.car = car;
+            }
+            drivers[id] = driver;
+            return driver;
+        }
+
+        /// <summary>
+        /// Takes the racer and the racer's car out of the level.
+        /// </summary>
+        public void RemoveDriver(Driver driver)
+        {
+            if (driver == null || driver.isPlayer)
+            {
+                return;
+            }
+            drivers.Remove(driver.Id);
+            if (driver.car != null)
+            {
+                RemoveCar(driver.car.Name, true);
+            }
+            Destroy(driver.gameObject);
+        }
+
+        /// <summary>
+        /// Makes the named HUD from its prefab under Resources/UI.
+        /// </summary>
+        public GameObject AddHud(string name)
+        {
+            return CreateUI(name, 50, true);
+        }
+
+        /// <summary>
+        /// The message box the messages show in, e.g. "MessageBoxRace" in the race game mode.
+        /// </summary>
+        public void SetMessageBox(string name)
+        {
+            Event(GameEventType.UI, "MessageBox", name);
+        }
+
+        /// <summary>
+        /// Has the speaker say the dialog of that id with its [param] filled by value.
+        /// </summary>
+        public void DialogWithParam<T>(string speaker, string key, T value)
+        {
+            Event(GameEventType.UI, "Dialog", speaker.escape() + "," + key.escape() + "," + Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture).escape());
         }
 
         public void RegisterMenuButtonHandler(PlayerController.MenuButtonHandler handler)

@@ -32,15 +32,92 @@ namespace JALVIVIK.DirtyRace
         public bool isPlayer;
         public bool Busy;
         public CarLogic car;
+        public string Id = "";
+        public Skills Skill = Skills.NONE;
+        /// <summary>
+        /// The model of the car the driver brings to races.
+        /// </summary>
+        public string DefaultCar = "";
+        public RaceResult result = new RaceResult();
+
+        // The race: when the lap began, the checkpoint to reach next and those passed, and the
+        // track's midline with the car's place along it.
+        public float laptimeStart;
+        public bool resultApplied;
+        public int nextCheckpoint;
+        public int checkpointCount;
+        public TrackType trackType;
 
         private string driverName = "";
         private double balance;
+        private bool autoShifter = true;
+        private Midpoint[] midline;
         private readonly List<string> loadedCars = new List<string>();
 
         public string Name
         {
             get { return isPlayer ? Profile.Instance.Name : driverName; }
             set { driverName = value; }
+        }
+
+        /// <summary>
+        /// Whether the gearbox shifts by itself; the player's choice is the profile's.
+        /// </summary>
+        public bool AutoShifter
+        {
+            get { return isPlayer ? Profile.Instance.autoShifter : autoShifter; }
+            set
+            {
+                if (isPlayer)
+                {
+                    Profile.Instance.autoShifter = value;
+                }
+                else
+                {
+                    autoShifter = value;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Who drives the car: the player, the race AI, or nobody while parked or stopped.
+        /// </summary>
+        public AIMode AI
+        {
+            get { return car != null ? car.AiMode : AIMode.None; }
+            set
+            {
+                if (car != null)
+                {
+                    car.AiMode = value;
+                }
+            }
+        }
+
+        public Midpoint[] Midline
+        {
+            get { return midline; }
+            set { midline = value; }
+        }
+
+        /// <summary>
+        /// Seconds since the driver's current lap began.
+        /// </summary>
+        public float Laptime
+        {
+            get { return GM.Instance.Time - laptimeStart; }
+        }
+
+        /// <summary>
+        /// Keeps the result of the race just driven, once it is finished; once a race.
+        /// </summary>
+        public void ApplyLastResult()
+        {
+            if (result.finished && !resultApplied)
+            {
+                resultApplied = true;
+                RaceManager.Instance.ApplyResult(this, result);
+            }
         }
 
         /// <summary>

@@ -21,6 +21,11 @@ namespace JALVIVIK.DirtyRace
             PHOTO
         }
 
+        /// <summary>
+        /// The player walking or driving in the level, set in the scene.
+        /// </summary>
+        public PlayerController player;
+
         private Mode activeMode = Mode.NONE;
         private Mode previousMode = Mode.NONE;
 
@@ -44,6 +49,22 @@ namespace JALVIVIK.DirtyRace
             SetMode(GM.Instance.travelToGameMode);
         }
 
+        /// <summary>
+        /// Switches to the mode; with showGarage the player's car stands in the garage first.
+        /// </summary>
+        public void SwitchMode(Mode mode, bool showGarage, string carPosition = null, bool keepCar = false)
+        {
+            if (carPosition != null)
+            {
+                GM.Instance.travelToCarPosition = carPosition;
+            }
+            if (!keepCar && GM.Instance.Player.car != null && mode != Mode.GARAGE)
+            {
+                GM.Instance.Player.AI = Vehicle.AIMode.Player;
+            }
+            SetMode(mode);
+        }
+
         public void SetMode(Mode mode)
         {
             if (mode == activeMode)
@@ -52,11 +73,25 @@ namespace JALVIVIK.DirtyRace
             }
             previousMode = activeMode;
             activeMode = mode;
+            foreach (Game game in FindObjectsOfType<Game>())
+            {
+                if (game.mode == previousMode)
+                {
+                    game.ExitGame();
+                }
+            }
             if (mode == Mode.GARAGE && GM.Instance.Player.car != null)
             {
                 ParkingManager.Instance.ParkCar(GM.Instance.Player.car);
             }
             GM.Instance.Event(GameEventType.GAME, "ChangeGameMode", mode.ToString());
+            foreach (Game game in FindObjectsOfType<Game>())
+            {
+                if (game.mode == mode)
+                {
+                    game.StartGame();
+                }
+            }
             GM.Instance.Event(GameEventType.GAME, "GameModeChanged", mode.ToString());
         }
     }

@@ -498,6 +498,23 @@ namespace JALVIVIK.DirtyRace
         }
 
         /// <summary>
+        /// Whether the lobby's other race events wait until the mission is done; none do unless
+        /// a mission says so.
+        /// </summary>
+        public virtual bool BlocksRaceEvents()
+        {
+            return false;
+        }
+
+        /// <summary>
+        /// Whether the mission's race event is a practice run; none is unless a mission says so.
+        /// </summary>
+        public virtual bool IsPractice()
+        {
+            return false;
+        }
+
+        /// <summary>
         /// The place the map marks for the mission: the track of its race event, the part of the
         /// event id before the first '_'.
         /// </summary>

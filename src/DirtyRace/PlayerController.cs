@@ -12,7 +12,27 @@ namespace JALVIVIK.DirtyRace
     {
         public delegate void MenuButtonHandler();
 
+        public enum State
+        {
+            WALK,
+            DRIVE
+        }
+
         public static string KeymapSettings = "";
+
+        public State state = State.WALK;
+
+        /// <summary>
+        /// The player walks, or sits in the car and drives it.
+        /// </summary>
+        public void SetState(State newState)
+        {
+            state = newState;
+            if (GM.Instance.Player.car != null)
+            {
+                GM.Instance.Player.AI = newState == State.DRIVE ? Vehicle.AIMode.Player : Vehicle.AIMode.Parking;
+            }
+        }
 
         private static readonly Dictionary<string, string> keymap = new Dictionary<string, string>();
 

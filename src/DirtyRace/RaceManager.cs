@@ -1,9 +1,14 @@
 using System.Collections.Generic;
+using JALVIVIK.Vehicle;
+using UnityEngine;
+using UnityEngine.SceneManagement;
 
 namespace JALVIVIK.DirtyRace
 {
     /// <summary>
-    /// The tracks and their races, and which races the player has unlocked.
+    /// The tracks and their races, and which races the player has unlocked. In the race game mode
+    /// it opens the lobby of the track; AddRace makes a race from its prefab under
+    /// Resources/Races/&lt;track&gt;/&lt;race&gt;.
     /// </summary>
     public sealed class RaceManager
     {
@@ -12,9 +17,48 @@ namespace JALVIVIK.DirtyRace
         private readonly HashSet<string> unlockedRaces = new HashSet<string>();
         private Driver player;
 
+        public Race Race;
+        public Transform defCarPosition;
+        public Dictionary<string, int> raceLobbyGroup = new Dictionary<string, int>();
+        public Dictionary<string, int> raceLobbyPage = new Dictionary<string, int>();
+
         public static RaceManager Instance
         {
             get { return instance; }
+        }
+
+        private RaceManager()
+        {
+            GM.OnRaceEvent += ProcessRaceEvent;
+        }
+
+        public bool IsRacing
+        {
+            get { return Race != null; }
+        }
+
+        /// <summary>
+        /// The track the player is on: the race game mode's track, else the level's.
+        /// </summary>
+        public string TrackID
+        {
+            get
+            {
+                Racing racing = Object.FindObjectOfType<Racing>();
+                if (racing != null && !string.IsNullOrEmpty(racing.currentTrackID))
+                {
+                    return racing.currentTrackID;
+                }
+                return SceneManager.GetActiveScene().name;
+            }
+        }
+
+        /// <summary>
+        /// The car the player drives.
+        /// </summary>
+        public CarLogic ActiveCar
+        {
+            get { return GM.Instance.Player.car; }
         }
 
         /// <summary>
@@ -56,8 +100,125 @@ namespace JALVIVIK.DirtyRace
                 return false;
             }
             GM.Instance.travelToGameMode = GameController.Mode.DRIVE;
+            GM.Instance.travelToTrack = trackId;
             GM.Instance.LoadLevel(trackId);
             return true;
+        }
+
+        /// <summary>
+        /// The unlocked races, of the current track only with currentTrack, each with the
+        /// player's best position in it (0 without a result).
+        /// </summary>
+        public List<RaceResult> GetAvailableRaces(bool currentTrack)
+        {
+            var races = new List<RaceResult>();
+            string track = TrackID;
+            foreach (string unlocked in unlockedRaces)
+            {
+                string[] parts = unlocked.Split('.');
+                if (currentTrack && parts[1] != track)
+                {
+                    continue;
+                }
+                var result = new RaceResult();
+                result.mode = parts[0].ToEnum<Race.Mode>();
+                result.trackID = parts[1];
+                result.race = parts[2];
+                result.driver = player != null ? player.Name : GM.Instance.Player.Name;
+                RaceResult best;
+                if (Profile.Instance.bestResults.TryGetValue(result.Key, out best))
+                {
+                    result.position = best.position;
+                }
+                races.Add(result);
+            }
+            return races;
+        }
+
+        /// <summary>
+        /// Makes the race of the current track; with showMenu it asks for its mode, else the
+        /// option decides.
+        /// </summary>
+        public void AddRace(string race, bool showMenu, string option)
+        {
+            GameObject prefab = Resources.Load<GameObject>(string.Format("Races/{0}/{1}", TrackID, race));
+            if (prefab == null)
+            {
+                Debug.LogError("No race " + TrackID + "/" + race);
+                return;
+            }
+            GameObject instance = Object.Instantiate(prefab);
+            instance.name = race;
+            Race = instance.GetComponent<Race>();
+            Race.SetOption(showMenu ? null : option);
+        }
+
+        /// <summary>
+        /// Keeps a finished result: pays its money, keeps it when it is the best of its key, and
+        /// when its position is within the one an unlocked event asks for, unlocks those events
+        /// and tells with the game event "UnlockRace" and the track.
+        /// </summary>
+        public void ApplyResult(Driver driver, RaceResult result)
+        {
+            driver.Balance += result.money;
+            RaceResult best;
+            if (!Profile.Instance.bestResults.TryGetValue(result.Key, out best) || IsBetter(result, best))
+            {
+                Profile.Instance.bestResults[result.Key] = new RaceResult(result);
+            }
+            string eventId = result.trackID + "_" + result.race;
+            string unlockKey = "events." + eventId + ".unlock";
+            if (result.position > 0 && I18n.Instance.ContainsKey(unlockKey))
+            {
+                foreach (string unlock in unlockKey.i18n().Split(','))
+                {
+                    string positionKey = "events." + unlock + ".position";
+                    int needed = I18n.Instance.ContainsKey(positionKey) ? int.Parse(positionKey.i18n()) : 1;
+                    string track = EventCard.GetTrackName(unlock);
+                    if (result.position <= needed && track != null)
+                    {
+                        bool wasLocked = IsLocked(track);
+                        UnlockRace(("events." + unlock + ".mode").i18n().ToEnum<Race.Mode>(), track, unlock.Substring(track.Length + 1));
+                        if (wasLocked)
+                        {
+                            GM.Instance.Event(GameEventType.GAME, "UnlockRace", track);
+                        }
+                    }
+                }
+            }
+            Profile.Instance.Save();
+        }
+
+        /// <summary>
+        /// A placed result beats an unplaced one, a better place a worse one, and at the same
+        /// place a speed trial the higher top speed, other races the shorter time.
+        /// </summary>
+        private static bool IsBetter(RaceResult result, RaceResult best)
+        {
+            if (result.position == 0 || best.position == 0)
+            {
+                return result.position != 0;
+            }
+            if (result.position != best.position)
+            {
+                return result.position < best.position;
+            }
+            return result.mode == Race.Mode.SPEED ? result.topSpeed > best.topSpeed : result.time < best.time;
+        }
+
+        private void ProcessRaceEvent(string eventName, string data)
+        {
+            switch (eventName)
+            {
+                case "Lobby":
+                case "Next":
+                case "Cancel":
+                    if (GM.Instance.gameController != null && GM.Instance.gameController.ActiveMode == GameController.Mode.RACE)
+                    {
+                        GM.Instance.CreateUI("RaceLobby", 100, true);
+                    }
+                    break;
+            }
         }
 
         /// <summary>

@@ -141,6 +141,55 @@ namespace JALVIVIK.Vehicle
             }
         }
 
+        public GearBox gearBox
+        {
+            get { return (GearBox)Get(VComponent.GearBox); }
+        }
+
+        /// <summary>
+        /// The engine's top power in kW: its torque at the top of its revs.
+        /// </summary>
+        public float Power
+        {
+            get
+            {
+                var motor = (Motor)Get(VComponent.Motor);
+                return motor != null ? motor.maxTorque * motor.MaxRPM / 9549f : 0f;
+            }
+        }
+
+        /// <summary>
+        /// The car's weight in kg, the sum of its parts.
+        /// </summary>
+        public float Mass
+        {
+            get
+            {
+                float total = 0f;
+                foreach (VComp part in Parts)
+                {
+                    total += part.mass;
+                }
+                return total;
+            }
+        }
+
+        /// <summary>
+        /// Puts the car down at the place, height metres above it, at a standstill.
+        /// </summary>
+        public void SetPosition(Vector3 position, Quaternion rotation, float height)
+        {
+            transform.SetPositionAndRotation(position + Vector3.up * height, rotation);
+            speed = 0f;
+            velocity = 0f;
+            Rigidbody body = RigidBody;
+            if (body != null)
+            {
+                body.velocity = Vector3.zero;
+                body.angularVelocity = Vector3.zero;
+            }
+        }
+
         public bool IsUpside
         {
             get { return transform.up.y < 0f; }

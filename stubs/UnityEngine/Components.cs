@@ -531,3 +531,24 @@ namespace UnityEngine.Rendering
     public enum ReflectionProbeMode { Baked, Realtime, Custom }
     public enum AmbientMode { Skybox = 0, Trilight = 1, Flat = 3, Custom = 4 }
 }
+namespace UnityEngine
+{
+    /// <summary>Value holder for one contact: the other collider and the impulse the physics engine gave it.</summary>
+    public class Collision
+    {
+        public Collider collider;
+        public Vector3 impulse;
+        public GameObject gameObject => collider != null ? collider.gameObject : null;
+        public Transform transform => collider != null ? collider.transform : null;
+    }
+}
+namespace UnityEngine
+{
+    /// <summary>Value holder: a flat terrain whose ground lies at height above its position.</summary>
+    public class Terrain : Behaviour
+    {
+        public float height;
+        public static Terrain activeTerrain => Object.FindObjectOfType<Terrain>();
+        public float SampleHeight(Vector3 worldPosition) => height;
+    }
+}

@@ -16,6 +16,12 @@ namespace JALVIVIK.DirtyRace
     {
         public delegate void MenuButtonHandler();
 
+        public enum State
+        {
+            WALK,
+            DRIVE
+        }
+
         public static string KeymapSettings = "";
 
         /// <summary>
@@ -37,6 +43,19 @@ namespace JALVIVIK.DirtyRace
         /// Litres a petrol pump gives per second.
         /// </summary>
         public const float PetrolFlow = 2f;
+        public State state = State.WALK;
+
+        /// <summary>
+        /// The player walks, or sits in the car and drives it.
+        /// </summary>
+        public void SetState(State newState)
+        {
+            state = newState;
+            if (GM.Instance.Player.car != null)
+            {
+                GM.Instance.Player.AI = newState == State.DRIVE ? Vehicle.AIMode.Player : Vehicle.AIMode.Parking;
+            }
+        }
 
         private static readonly Dictionary<string, string> keymap = new Dictionary<string, string>();
         private static readonly List<Controller> controllers = new List<Controller>();

@@ -111,6 +111,10 @@ namespace UnityEngine
         public float treeBillboardDistance = 50f;
         public float treeCrossFadeLength = 5f;
         public int treeMaximumFullLODCount = 50;
+        /// <summary>The ground lies flat at height above the terrain's position.</summary>
+        public float height;
+        public static Terrain activeTerrain => Object.FindObjectOfType<Terrain>();
+        public float SampleHeight(Vector3 worldPosition) => height;
     }
 
     public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
@@ -553,4 +557,15 @@ namespace UnityEngine.Rendering
     public enum GraphicsDeviceType { Direct3D11 = 2, Null = 4, OpenGLES2 = 8, OpenGLES3 = 11, Metal = 16, OpenGLCore = 17, Direct3D12 = 18, Vulkan = 21 }
     public enum ReflectionProbeMode { Baked, Realtime, Custom }
     public enum AmbientMode { Skybox = 0, Trilight = 1, Flat = 3, Custom = 4 }
+}
+namespace UnityEngine
+{
+    /// <summary>Value holder for one contact: the other collider and the impulse the physics engine gave it.</summary>
+    public class Collision
+    {
+        public Collider collider;
+        public Vector3 impulse;
+        public GameObject gameObject => collider != null ? collider.gameObject : null;
+        public Transform transform => collider != null ? collider.transform : null;
+    }
 }

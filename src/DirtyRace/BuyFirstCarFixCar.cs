@@ -309,7 +309,7 @@ namespace JALVIVIK.DirtyRace
 			{
 				// Null player.car would throw here; all four mounts must hold a tire.
 				Tire tire = ( Tire )player.car.Get( "Tire", wheel );
-				if ( tire == null || tire.Type != Tire.TireType.offroad )
+				if ( tire == null || tire.tireType != Tire.TireType.offroad )
 				{
 					return false;
 				}

@@ -1,5 +1,4 @@
 using UnityEngine;
-using cpI18n;
 
 namespace JALVIVIK.DirtyRace
 {

@@ -120,6 +120,39 @@ namespace JALVIVIK.DirtyRace
             GM.Instance.RemoveCar(carName, true);
         }
 
+        /// <summary>
+        /// Gives every car away.
+        /// </summary>
+        public void DeleteCars()
+        {
+            var carNames = new List<string>(loadedCars);
+            if (isPlayer && Profile.Instance.CarList != null)
+            {
+                carNames.AddRange(Profile.Instance.CarList);
+            }
+            foreach (string carName in carNames)
+            {
+                DeleteCar(carName);
+            }
+        }
+
+        /// <summary>
+        /// The loose parts of that id (a VComponent name) in the garage's storage.
+        /// </summary>
+        public IEnumerable<VComp> GetFromInventory(string compId)
+        {
+            var found = new List<VComp>();
+            foreach (string serial in ParkingManager.Instance.GetParkingHouse("garage").storage.Split(','))
+            {
+                VComp part = serial.Length > 0 ? VFactory.Instance.GetPart(int.Parse(serial)) : null;
+                if (part != null && part.Id.ToString() == compId)
+                {
+                    found.Add(part);
+                }
+            }
+            return found;
+        }
+
         public void RemoveCars()
         {
             foreach (string carName in loadedCars.ToArray())

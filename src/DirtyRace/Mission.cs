@@ -83,6 +83,9 @@ namespace JALVIVIK.DirtyRace
         [HideInInspector] public int requestedRacePoints;
         [HideInInspector] public Driver.CarType carTypeForEvent = Driver.CarType.RACE;
         [HideInInspector] public string[] opponents;
+        public string[] requiredParts;
+        public string[] requiredCars;
+        [HideInInspector] public bool newspaperEnabled = true;
 
         [HideInInspector] public int stateId;
         [HideInInspector] public List<MissionState> states = new List<MissionState>();
@@ -107,6 +110,8 @@ namespace JALVIVIK.DirtyRace
         private bool advancing;
         private int dispatching;
         private Result result = Result.UNFINISHED;
+        // The parts' state kept by SaveCarState, by serial.
+        private readonly Dictionary<int, VProp> carState = new Dictionary<int, VProp>();
 
         public bool InfoShown { get; set; }
 
@@ -467,6 +472,63 @@ namespace JALVIVIK.DirtyRace
             return !IsFinished;
         }
 
+        /// <summary>
+        /// Whether the race lobby runs the mission's race event as a practice.
+        /// </summary>
+        public virtual bool IsPractice()
+        {
+            return false;
+        }
+
+        /// <summary>
+        /// Whether the race lobby keeps its other events closed while the mission runs.
+        /// </summary>
+        public virtual bool BlocksRaceEvents()
+        {
+            return false;
+        }
+
+        public virtual bool IsJobEnabled()
+        {
+            return true;
+        }
+
+        /// <summary>
+        /// Whether the main icons may be used while the mission runs.
+        /// </summary>
+        public virtual bool AllowButtons()
+        {
+            return true;
+        }
+
+        public virtual bool AllowToBuy(Ad ad, bool dialog = false)
+        {
+            return true;
+        }
+
+        public virtual bool AllowToSell(VComp comp, bool dialog = false)
+        {
+            return true;
+        }
+
+        public virtual bool AllowPartToRemove(VComp comp, bool dialog = false)
+        {
+            return true;
+        }
+
+        public virtual bool AllowPartToFix(VComp comp, bool dialog = false)
+        {
+            return true;
+        }
+
+        /// <summary>
+        /// Whether the player owns a car.
+        /// </summary>
+        public bool CheckPlayerCars()
+        {
+            return player.NumberOfCars > 0;
+        }
+
         public virtual bool HasHelp()
         {
             MissionState state = ActiveState;
@@ -560,9 +622,112 @@ namespace JALVIVIK.DirtyRace
         /// </summary>
         public void SetGarageButtons(bool enable)
         {
-            lastUIButton = "GarageButtons";
-            lastUIButtonAction = enable ? "button_enable" : "button_disable";
-            GM.Instance.Event(GameEventType.UI, lastUIButtonAction, lastUIButton);
+            SetButton(enable ? "button_enable" : "button_disable", "GarageButtons");
+        }
+
+        public void EnableGarageButtons()
+        {
+            SetGarageButtons(true);
+        }
+
+        /// <summary>
+        /// Switches the garage buttons off, after delay seconds when one is given.
+        /// </summary>
+        public void DisableGarageButtons(float delay = 0f)
+        {
+            SetButton("button_disable", "GarageButtons", delay);
+        }
+
+        /// <summary>
+        /// Sends a button action ("button_enable", "button_disable") for the named button; the
+        /// last one is kept so that Init can send it again.
+        /// </summary>
+        public void SetButton(string action, string button, float delay = 0f)
+        {
+            lastUIButton = button;
+            lastUIButtonAction = action;
+            GM.Instance.Event(GameEventType.UI, action, button, delay);
+        }
+
+        /// <summary>
+        /// Switches one button on or off, after delay seconds.
+        /// </summary>
+        public void EnableButton(string button, float delay, bool enable)
+        {
+            GM.Instance.Event(GameEventType.UI, enable ? "button_enable" : "button_disable", button, delay);
+        }
+
+        /// <summary>
+        /// Makes a button flash after delay seconds to show the player where to go on; with
+        /// enable it is switched on too, so that it can be pressed.
+        /// </summary>
+        public void FlashButton(string button, float delay, bool enable = false)
+        {
+            if (enable)
+            {
+                EnableButton(button, delay, true);
+            }
+            GM.Instance.Event(GameEventType.UI, "button_flash", button, delay);
+        }
+
+        /// <summary>
+        /// Marks a newspaper ad for the player, or takes the mark off.
+        /// </summary>
+        public void MarkNewspaperAd(string adId, bool marked)
+        {
+            Ad ad = GM.Instance.Newspaper.Get(adId);
+            if (ad != null)
+            {
+                ad.favorite = marked;
+            }
+        }
+
+        /// <summary>
+        /// Keeps the state of every part of the car, to be put back by LoadCarState.
+        /// </summary>
+        public void SaveCarState(CarLogic car)
+        {
+            carState.Clear();
+            if (car == null)
+            {
+                return;
+            }
+            foreach (VComp part in car.Parts)
+            {
+                carState[part.serial] = part.GetProp();
+            }
+        }
+
+        /// <summary>
+        /// Puts back the state SaveCarState kept of the car's parts, undoing what happened to it
+        /// since; with forget the kept state is dropped, so it is put back only once.
+        /// </summary>
+        public void LoadCarState(CarLogic car, bool forget)
+        {
+            if (car == null)
+            {
+                return;
+            }
+            foreach (VComp part in car.Parts)
+            {
+                VProp prop;
+                if (carState.TryGetValue(part.serial, out prop))
+                {
+                    part.SetProp(prop);
+                }
+            }
+            if (forget)
+            {
+                carState.Clear();
+            }
+        }
+
+        /// <summary>
+        /// Closes the dialogs on screen and those waiting.
+        /// </summary>
+        public void DialogClear()
+        {
+            GM.Instance.Event(GameEventType.UI, "DialogClear");
         }
 
         /// <summary>

@@ -1,3 +1,6 @@
+// The steps name the mission's task states as their own.
+global using TaskState = JALVIVIK.DirtyRace.Mission.TaskState;
+
 namespace JALVIVIK.DirtyRace
 {
     /// <summary>

@@ -14,6 +14,9 @@ namespace JALVIVIK.DirtyRace
     {
         private const float priceSpread = 0.1f;
 
+        // The page the newspaper opens on.
+        public int activePage;
+
         private Dictionary<string, Ad> ads;
         private readonly Dictionary<string, float> listPrices = new Dictionary<string, float>();
 

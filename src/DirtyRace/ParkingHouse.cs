@@ -28,6 +28,14 @@ namespace JALVIVIK.DirtyRace
             }
         }
 
+        /// <summary>
+        /// Gives away every loose part kept in the storage.
+        /// </summary>
+        public void RemoveAllItemsFromStorage()
+        {
+            storage = "";
+        }
+
         public VProp GetProp()
         {
             var prop = new VProp();

@@ -12,6 +12,9 @@ namespace JALVIVIK.DirtyRace
         private readonly HashSet<string> unlockedRaces = new HashSet<string>();
         private Driver player;
 
+        // The race being driven, while there is one.
+        public Race Race;
+
         public static RaceManager Instance
         {
             get { return instance; }

@@ -73,6 +73,11 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         private float velocity;
 
+        /// <summary>
+        /// Who the car belongs to: "player", or the id of the client it is kept for.
+        /// </summary>
+        public string Owner { get; set; }
+
         public string Name
         {
             get { return name; }

@@ -6,6 +6,12 @@ namespace JALVIVIK.Vehicle
     /// </summary>
     public class ExhaustMidpipe : VComp
     {
+        // The engines and outlets the pipe is made for: a V engine's two banks, two pipes, a
+        // tip at the side skirt.
+        public bool forV;
+        public bool twin;
+        public bool sideSkirtTip;
+
         /// <summary>
         /// A muffler fits when it leads out the same way and is of the same brand.
         /// </summary>

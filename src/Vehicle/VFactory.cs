@@ -262,6 +262,21 @@ namespace JALVIVIK.Vehicle
         }
 
         /// <summary>
+        /// The part with that serial: the one in the level, or else the one in the save.
+        /// </summary>
+        public VComp GetPart(int serial)
+        {
+            foreach (VComp part in Object.FindObjectsOfType<VComp>())
+            {
+                if (part.serial == serial)
+                {
+                    return part;
+                }
+            }
+            return Load(serial);
+        }
+
+        /// <summary>
         /// Builds the saved car of that name with all its parts, each on the part it is mounted on.
         /// </summary>
         public CarLogic LoadCar(string name)

@@ -143,6 +143,15 @@ namespace JALVIVIK
                         Destroy(popup);
                     }
                     handlers = OnUIEvent;
+                    // The windows the UI asks for by name.
+                    if (eventName == "Show")
+                    {
+                        ShowWindow(data);
+                    }
+                    else if (eventName == "Hide")
+                    {
+                        HideWindow(data);
+                    }
                     break;
                 case GameEventType.GAME:
                     handlers = OnGameEvent;

@@ -58,6 +58,12 @@ namespace JALVIVIK.DirtyRace
             }
             GM.Instance.Event(GameEventType.GAME, "ChangeGameMode", mode.ToString());
             GM.Instance.Event(GameEventType.GAME, "GameModeChanged", mode.ToString());
+            // In the garage the next mission is offered, or the one in progress resumed.
+            if (mode == Mode.GARAGE)
+            {
+                MissionControl.Instance.Init();
+                MissionControl.Instance.InitMission();
+            }
         }
     }
 }

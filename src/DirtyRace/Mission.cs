@@ -308,6 +308,11 @@ namespace JALVIVIK.DirtyRace
             if (state != null && !state.isComplete)
             {
                 state.OnEvent(type, eventName, data);
+                // Some steps take the mode change as the menu's event.
+                if (modeChanged)
+                {
+                    state.OnEvent(GameEventType.MENU, eventName, data);
+                }
             }
             if (type == GameEventType.UI)
             {

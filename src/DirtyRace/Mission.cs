@@ -246,12 +246,15 @@ namespace JALVIVIK.DirtyRace
                     return;
                 }
                 state.OnExit(Mode);
+                // The mission stays at its last step when it finishes: the missions judge their
+                // result by the step they are at.
+                if (stateId == states.Count - 1)
+                {
+                    Finish();
+                    return;
+                }
                 stateId++;
                 entered = false;
-            }
-            if (!IsFinished && states.Count > 0 && stateId >= states.Count)
-            {
-                Finish();
             }
         }
 

@@ -31,11 +31,12 @@ namespace JALVIVIK.DirtyRace
 
         /// <summary>
         /// Called every frame while the step runs. Unless a step says otherwise, it is over once
-        /// the mission is decided.
+        /// the mission is decided, and the mission goes on to its last step, which ends it in its
+        /// own way.
         /// </summary>
         public virtual void OnUpdate(GameController.Mode mode)
         {
-            if (mission.IsMissionComplete() != Mission.TaskState.UNFINISHED)
+            if (id < mission.states.Count - 1 && mission.IsMissionComplete() != Mission.TaskState.UNFINISHED)
             {
                 isComplete = true;
             }

@@ -221,12 +221,33 @@ namespace JALVIVIK.Vehicle
         {
             foreach (VComp part in Parts)
             {
-                if (part.Id.ToString() == id && MountOf(part) == mount)
+                if (part.Id.ToString() == id && (MountOf(part) == mount || OnWheel(part, mount)))
                 {
                     return part;
                 }
             }
             return null;
+        }
+
+        /// <summary>
+        /// A wheel is named by its suspension's mount, "SuspensionMountFL" for the frame's
+        /// "SuspensionFL": the parts of that wheel are found by it.
+        /// </summary>
+        private static bool OnWheel(VComp part, string mount)
+        {
+            if (!mount.StartsWith("SuspensionMount"))
+            {
+                return false;
+            }
+            string wheel = "Suspension" + mount.Substring("SuspensionMount".Length);
+            for (Transform t = part.transform.parent; t != null; t = t.parent)
+            {
+                if (t.name == wheel)
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         public VComp Get(VComponent id, VMountPoint mount)

@@ -1,0 +1,289 @@
+using System;
+using System.Linq;
+using JALVIVIK;
+using JALVIVIK.DirtyRace;
+using JALVIVIK.Vehicle;
+using UnityEngine;
+using Xunit;
+
+namespace DirtyRace.Tests
+{
+    /// <summary>
+    /// The missions as the garage offers them, driven by the game events their steps wait for.
+    /// </summary>
+    public class MissionTests : Game, IDisposable
+    {
+        private static MissionControl MC
+        {
+            get { return MissionControl.Instance; }
+        }
+
+        public MissionTests()
+        {
+            VFactory.Instance.Init(Profile.Instance.saveManager);
+            VFactory.Instance.Reset();
+        }
+
+        public void Dispose()
+        {
+            VFactory.Instance.Init(Profile.Instance.saveManager);
+        }
+
+        /// <summary>
+        /// Saves the profile "Flo" (set up by setup) and loads it into the garage, as a restart.
+        /// </summary>
+        private static void Garage(Action setup = null, bool create = true)
+        {
+            if (create)
+            {
+                Profile.Instance.CreateProfile(1);
+                Profile.Instance.Name = "Flo";
+                setup?.Invoke();
+            }
+            Profile.Instance.Save();
+            EngineHost.Reset();
+            Boot();
+            Run(1.2f);
+            UI("Next");
+            UI("SelectProfile", "1");
+            UI("Profile", "AnswerB");
+            Run(0.2f);
+            I18n.Instance.SetLang(Language.ENG);
+        }
+
+        private static void Seen(string mission, Mission.Result result, int runs = 0, double lastEnd = 0)
+        {
+            MC.completedMissions[mission] = new Mission.SaveData(runs, 0, 0, 0, 0, lastEnd, result);
+        }
+
+        /// <summary>
+        /// A car of the player's, built from a blueprint and standing in the garage as the active car.
+        /// </summary>
+        private static CarLogic OwnCar(string blueprint, string name)
+        {
+            CarLogic car = VFactory.Instance.CreateCar(blueprint, name);
+            VFactory.Instance.Save(car);
+            Profile.Instance.AddCar(name);
+            GM.Instance.loadedCars[name] = car;
+            return GM.Instance.Player.SetActiveCar(name);
+        }
+
+        private static void Car(string name, string data = "")
+        {
+            GM.Instance.Event(GameEventType.CAR, name, data);
+            EngineHost.Step(1f / 60f);
+        }
+
+        private static T Part<T>(CarLogic car) where T : VComp
+        {
+            return car.GetComponentInChildren<T>(true);
+        }
+
+        [Fact]
+        public void ANewProfileGetsTheTutorialThenTheFirstCarWhichResumesAfterARestartAndTheNotepadShowsTheResult()
+        {
+            Garage();
+            Assert.Equal("Tutorial", MC.MissionName);
+            Profile.balance = 5000;
+            Run(0.1f);
+            ParkingManager.Instance.GetParkingHouse("garage").storage = "7,8";
+            GM.Instance.Player.Balance -= 1200;
+
+            UI("Show", "MissionInfo");
+            Assert.Equal("Charlie", TextAt("MissionInfo/Labels/Customer_value"));
+            Assert.True(EngineHost.FindByPath("MissionInfo/Cancel").activeSelf);
+            UI("tutorial_cancel");
+            Assert.Equal(5000, GM.Instance.Player.Balance);
+            Assert.Equal("", ParkingManager.Instance.GetParkingHouse("garage").storage);
+            Assert.Equal(Mission.Result.SKIPPED, MC.completedMissions["Tutorial"].lastResult);
+            UI("Hide", "MissionInfo");
+            Assert.Equal("Tutorial", MC.MissionName);
+
+            // a notepad opened on an ended mission shows its result; closing it retires the mission
+            UI("Show", "MissionInfo");
+            Assert.Equal("Skipped", TextAt("MissionInfo/Result"));
+            Assert.False(EngineHost.FindByPath("MissionInfo/Cancel").activeSelf);
+            UI("Hide", "MissionInfo");
+            Assert.Equal("BuyFirstCar", MC.MissionName);
+            Run(0.2f);
+            UI("getfirstcar_start");
+            Assert.Equal(1, MC.Mission.stateId);
+
+            Garage(create: false);
+            Assert.Equal("BuyFirstCar", MC.MissionName);
+            Assert.Equal(1, MC.Mission.stateId);
+            Assert.Equal(Mission.TaskState.UNFINISHED, MC.Mission.GetSemaphoreValue("testrun"));
+        }
+
+        [Fact]
+        public void AfterTheStartersTheMostFrequentValidNewMissionComesThenTheLeastRepeatedWhoseCooldownIsOver()
+        {
+            Garage(() =>
+            {
+                Profile.time = 10 * GM.OneDay;
+                Profile.Instance.skill = Driver.Skills.AMATEUR;
+                Seen("Tutorial", Mission.Result.COMPLETED);
+                Seen("BuyFirstCar", Mission.Result.COMPLETED);
+            });
+            Assert.Equal("DealerFamilyLow", MC.MissionName);
+
+            Garage(() =>
+            {
+                Profile.time = 10 * GM.OneDay;
+                MC.LastMissionTime = 0;
+                foreach (string mission in "common.mission.missions".i18n().Split(','))
+                {
+                    Seen(mission, Mission.Result.COMPLETED, 6);
+                }
+                // two runs at frequency 2 count one repeat; the family order's cooldown is not over
+                Seen("DealerWorkerMedium", Mission.Result.FAILED, 2);
+                Seen("DealerFamilyLow", Mission.Result.FAILED, 0, 9 * GM.OneDay);
+            });
+            Assert.Equal("DealerWorkerMedium", MC.MissionName);
+        }
+
+        [Fact]
+        public void TheTutorialTakesTheCarThroughWashEngineServiceAndPaintAndPaysOnCompletion()
+        {
+            Garage();
+            Run(0.1f);
+            UI("tutorial_start");
+            Run(0.1f);
+            Mission tutorial = MC.Mission;
+            Assert.True(GM.Instance.Newspaper.Get("newspaper_used.Sedan").favorite);
+
+            CarLogic car = OwnCar("Sedan", "Sedan");
+            Car("buy_car", "Sedan");
+            Assert.Equal(Mission.TaskState.DONE, tutorial.GetSemaphoreValue("purchased"));
+            Assert.False(GM.Instance.Newspaper.Get("newspaper_used.Sedan").favorite);
+            UI("car_info");
+            UI("tutorial_carinfo_done");
+            Assert.Equal(0.3f, Part<Tire>(car).AirPressure, 3);
+            UI("missioninfo_close");
+            Run(0.1f);
+            Assert.Equal(2, tutorial.stateId);
+
+            Car("wash_car");
+            UI("liftup_msg_done");
+            Assert.Equal(2, tutorial.stateId);
+            UI("carlift_position_up");
+            UI("liftup_msg_done");
+            Run(0.1f);
+            Assert.Equal(3, tutorial.stateId);
+
+            // the V6 swap, then the V6 manifold and the single midpipe for a V
+            VComp motor = VFactory.Instance.CreatePart("Motor", "Motor_L4", "Walea");
+            ((Motor)motor).distribution = Motor.Distributions.V6;
+            UI("install_component", motor.serial.ToString());
+            UI("ComponentChanged", "Motor");
+            var manifold = (ExhaustManifold)VFactory.Instance.CreatePart("ExhaustManifold", "Manifold_staged", "Walea");
+            manifold.distribution = Motor.Distributions.Flat6;
+            UI("newspaper_ad_bought", "newspaper_walea.ExhaustManifold_V6_Walea_new");
+            UI("newspaper_ad_bought", "newspaper_walea.Exhaust_Walea_V_single");
+            UI("install_component", manifold.serial.ToString());
+            var midpipe = (ExhaustMidpipe)VFactory.Instance.CreatePart("ExhaustMidpipe", "Midpipe_rear", "Walea");
+            midpipe.forV = true;
+            UI("install_component", midpipe.serial.ToString());
+            Assert.Equal(Mission.TaskState.UNFINISHED, tutorial.GetSemaphoreValue("exhaustdone"));
+            manifold.distribution = Motor.Distributions.V6;
+            UI("install_component", manifold.serial.ToString());
+            Assert.Equal(new[] { Mission.TaskState.DONE, Mission.TaskState.DONE, Mission.TaskState.DONE },
+                new[] { "engineswap", "enginedone", "exhaustdone" }.Select(tutorial.GetSemaphoreValue));
+            Assert.False(tutorial.AllowPartToRemove(Part<ExhaustManifold>(car)));
+            Assert.True(tutorial.AllowPartToRemove(Part<OilFilter>(car)));
+            Part<AirFilter>(car).modifier = 0.9f;
+            UI("install_component", Part<AirFilter>(car).serial.ToString());
+            Part<AirFilter>(car).modifier = 1f;
+            UI("install_component", Part<AirFilter>(car).serial.ToString());
+            UI("install_component", Part<OilFilter>(car).serial.ToString());
+            Assert.Equal(Mission.TaskState.DONE, tutorial.GetSemaphoreValue("filtersdone"));
+            Assert.False(tutorial.AllowPartToRemove(Part<OilFilter>(car)));
+            UI("carlift_position_down");
+            Run(0.1f);
+            Assert.Equal(4, tutorial.stateId);
+
+            UI("tutorial_service_start");
+            Car("add_oil_car", "5");
+            Car("ignition_timing_car", "1");
+            Run(0.1f);
+            Assert.Equal(Mission.TaskState.DONE, tutorial.GetSemaphoreValue("servicedone"));
+            Assert.Equal(5, tutorial.stateId);
+            Car("paint_car");
+            Run(0.1f);
+            UI("garage_no_service");
+            Profile.balance = 100;
+            UI("tutorial_should_be_finished");
+
+            Assert.Equal(Mission.Result.COMPLETED, MC.completedMissions["Tutorial"].lastResult);
+            Assert.Equal(600, GM.Instance.Player.Balance);
+            Assert.Equal(0, GM.Instance.Player.NumberOfCars);
+            Assert.All(tutorial.GetTasklist(), t => Assert.Equal(Mission.TaskState.DONE, t.state));
+        }
+
+        [Fact]
+        public void TheFirstCarIsTestDrivenRestoredAfterTheLapsFixedToTheListAndWonOnTheTrack()
+        {
+            CarLogic car = null;
+            Garage(() =>
+            {
+                Seen("Tutorial", Mission.Result.COMPLETED);
+                car = OwnCar("Pickup", "Pickup");
+                Part<Stats>(car).NumberPlate = "FIRST-1";
+                VFactory.Instance.Save(car);
+            });
+            car = GM.Instance.Player.car;
+            Run(0.1f);
+            Mission mission = MC.Mission;
+            UI("getfirstcar_start");
+            Assert.Equal("FIRST-1", mission.GetNumberplate());
+            UI("go_to_track");
+            Run(0.1f);
+            Assert.Equal(2, mission.stateId);
+
+            RaceManager.Instance.Race = new GameObject("Mission_TimeLap_FirstCar").AddComponent<Race>();
+            GM.Instance.gameController.SetMode(GameController.Mode.RACE);
+            GM.Instance.Event(GameEventType.RACE, "NewLap");
+            Part<Oil>(car).Amount = 1f;
+            GM.Instance.gameController.SetMode(GameController.Mode.GARAGE);
+            Assert.Equal(Mission.TaskState.UNFINISHED, mission.GetSemaphoreValue("testrun"));
+            GM.Instance.gameController.SetMode(GameController.Mode.RACE);
+            GM.Instance.Event(GameEventType.RACE, "NewLap");
+            Part<Oil>(car).Amount = 1f;
+            GM.Instance.gameController.SetMode(GameController.Mode.GARAGE);
+            Assert.Equal(Mission.TaskState.DONE, mission.GetSemaphoreValue("testrun"));
+            Assert.NotEqual(1f, Part<Oil>(car).Amount);
+            UI("fix_first_car");
+            Run(0.1f);
+
+            UI("missioninfo_close");
+            UI("ComponentChanged", "Motor");
+            UI("ComponentChanged", "Carburetor");
+            Car("ignition_timing_car", "1");
+            AntiRollBar bar = Part<AntiRollBar>(car);
+            bar.isFront = true;
+            bar.antiRollValue = 2f;
+            UI("install_component", bar.serial.ToString());
+            foreach (Tire tire in car.GetComponentsInChildren<Tire>())
+            {
+                tire.tireType = Tire.TireType.offroad;
+                tire.Refill(2.5f - tire.AirPressure);
+            }
+            Car("tires_changed");
+            Assert.Equal(Mission.TaskState.DONE, mission.GetSemaphoreValue("tirechanged"));
+            Car("ignition_timing_car", "1.2");
+            Car("add_air_car");
+            Run(0.2f);
+            Assert.Equal(Mission.TaskState.FAILED, mission.GetSemaphoreValue("ignitionfix"));
+            Assert.Equal(3, mission.stateId);
+            Car("ignition_timing_car", "1");
+            Run(0.1f);
+            Assert.Equal(4, mission.stateId);
+
+            Profile.Instance.bestResults["Flo.Redland.Mission_TimeLap_FirstCar"] = new RaceResult { position = 1 };
+            UI("buyfirstcar_done");
+            Run(0.1f);
+            Assert.Equal(Mission.Result.COMPLETED, MC.completedMissions["BuyFirstCar"].lastResult);
+            Assert.Equal(Mission.TaskState.DONE, mission.GetTasklist().Last().state);
+        }
+    }
+}

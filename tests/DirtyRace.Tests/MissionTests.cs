@@ -285,5 +285,89 @@ namespace DirtyRace.Tests
             Assert.Equal(Mission.Result.COMPLETED, MC.completedMissions["BuyFirstCar"].lastResult);
             Assert.Equal(Mission.TaskState.DONE, mission.GetTasklist().Last().state);
         }
+
+        private static void Starters()
+        {
+            Profile.time = 10 * GM.OneDay;
+            MC.raceMissionPoints = MC.dealerMissionPoints = 0;
+            Seen("Tutorial", Mission.Result.COMPLETED);
+            Seen("BuyFirstCar", Mission.Result.COMPLETED);
+        }
+
+        [Fact]
+        public void ADealerOrderIsPricedAndPlacedThenTheCarIsCheckedDeliveredAndPaidAndRaceOrdersLosePointsForSwaps()
+        {
+            Garage(Starters);
+            Run(0.1f);
+            var order = (DealerMission)MC.Mission;
+            Assert.Contains(order.requestedBrand, new[] { "Buthanbang", "Wanja" });
+            Assert.Contains(order.deliverPoi, new[] { "KINGS_PARK", "BIG_STONES" });
+            Assert.Contains(order.client, new[] { "bruce", "sheila", "dazza" });
+            // a tenth around the list price, times 0.6 for a low grade, 10 to 25 percent on top
+            float list = order.requestedBrand == "Wanja" ? 12000 : 13000;
+            Assert.InRange(order.finishMoney, Mathf.Floor(list * 0.9f * 0.6f * 1.1f / 100) * 100, list * 1.1f * 0.6f * 1.25f);
+            Assert.Equal(0, order.finishMoney % 100);
+            UI("mission_start");
+            Run(0.1f);
+
+            CarLogic car = OwnCar("Sedan", "Family");
+            order.missionCar = "Family";
+            Part<Body>(car).Dirt = 0.8f;
+            Part<Oil>(car).Amount = 1f;
+            GM.Instance.Event(GameEventType.GAME, "EnterPoi", order.deliverPoi);
+            Assert.False(order.ValidateCar());
+            Assert.Equal(new[] { true, true, true, false }, new[] { order.missingpartProblem, order.paintProblem, order.oilProblem, order.safetyProblem });
+            Assert.Equal(Mission.TaskState.UNFINISHED, order.GetSemaphoreValue("missioncar_delivered"));
+
+            // an order delivered before a restart finishes on load: paid and counted
+            order.SetSemaphoreValue("missioncar_delivered", Mission.TaskState.DONE);
+            double paid = GM.Instance.Player.Balance + order.finishMoney;
+            Garage(create: false);
+            Assert.Equal(paid, GM.Instance.Player.Balance);
+            Assert.Equal(Mission.Result.COMPLETED, MC.completedMissions["DealerFamilyLow"].lastResult);
+            Assert.Equal(1, MC.dealerMissionPoints);
+            Assert.False(GM.Instance.Player.HasCar("Family"));
+
+            MC.Load("DealerRaceLow");
+            Run(0.1f);
+            var race = (DealerMission)MC.Mission;
+            Assert.InRange(race.requestedRacePoints, 2, 5);
+            UI("mission_start");
+            Run(0.1f);
+            car = OwnCar("Sedan", "Racer");
+            race.missionCar = "Racer";
+            Part<Stats>(car).RacePoints = 20;
+            UI("ComponentChanged", "Motor");
+            Assert.Equal(13, Part<Stats>(car).RacePoints, 3);
+            UI("mission_cancel");
+            Assert.Equal(Mission.Result.SKIPPED, MC.completedMissions["DealerRaceLow"].lastResult);
+            Assert.Equal(0, MC.dealerMissionPoints);
+        }
+
+        [Fact]
+        public void ARaceMissionIsDoneWhenTheBestResultReachesThePlaceAndAsksForACarUntilOneIsSet()
+        {
+            Garage(Starters);
+            MC.Load("RaceQuickyRedland");
+            Run(0.1f);
+            Mission race = MC.Mission;
+            UI("mission_start");
+            Run(0.1f);
+            Assert.Equal(1, race.stateId);
+            Assert.Equal(Mission.TaskState.UNFINISHED, race.GetTasklist()[0].state);
+            Assert.True(race.HasHelp());
+
+            Profile.Instance.bestResults["Flo.Redland.Quicky"] = new RaceResult { position = 2 };
+            GM.Instance.Event(GameEventType.GAME, "CheckMissionProgress");
+            Run(0.1f);
+            Assert.Equal(1, race.stateId);
+            Profile.Instance.bestResults["Flo.Redland.Quicky"] = new RaceResult { position = 1 };
+            double paid = GM.Instance.Player.Balance + 800;
+            GM.Instance.Event(GameEventType.GAME, "CheckMissionProgress");
+            Run(0.1f);
+            Assert.Equal(Mission.Result.COMPLETED, MC.completedMissions["RaceQuickyRedland"].lastResult);
+            Assert.Equal(1, MC.raceMissionPoints);
+            Assert.Equal(paid, GM.Instance.Player.Balance);
+        }
     }
 }

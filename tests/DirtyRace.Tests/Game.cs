@@ -36,6 +36,7 @@ namespace DirtyRace.Tests
         /// </summary>
         protected static void Boot()
         {
+            SceneManager.sceneLoaded -= CreateLevel;
             SceneManager.sceneLoaded += CreateLevel;
             Scenes.Create("Start");
         }

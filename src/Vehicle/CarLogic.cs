@@ -59,6 +59,14 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         public float SteerAngle;
         /// <summary>
+        /// The horn button.
+        /// </summary>
+        public bool hornSwitch;
+        /// <summary>
+        /// Seconds a change of gear takes.
+        /// </summary>
+        public float shiftTime = 0.3f;
+        /// <summary>
         /// Set by the brakes while they brake.
         /// </summary>
         public bool brakeLightSwitch;
@@ -68,6 +76,7 @@ namespace JALVIVIK.Vehicle
         private bool ignition;
         private bool crankFailed;
         private float crankTimer;
+        private float shiftTimer;
         /// <summary>
         /// Forward speed in metres a second.
         /// </summary>
@@ -77,6 +86,14 @@ namespace JALVIVIK.Vehicle
         {
             get { return name; }
             set { name = value; }
+        }
+
+        /// <summary>
+        /// Whether a change of gear is under way, for shiftTime seconds after it.
+        /// </summary>
+        public bool shiftInProgress
+        {
+            get { return shiftTimer > 0f; }
         }
 
         public Rigidbody RigidBody
@@ -134,6 +151,7 @@ namespace JALVIVIK.Vehicle
                     return;
                 }
                 gear = next;
+                shiftTimer = shiftTime;
                 if (OnUpdateEvent != null)
                 {
                     OnUpdateEvent(GetInstanceID(), UpdateCommand.GEAR, gear, VComponent.GearBox, SubSystem.None);
@@ -332,6 +350,7 @@ namespace JALVIVIK.Vehicle
             newFrame = frame;
             newFrame.Clear();
             newFrame.frameCounter = oldFrame.frameCounter + 1;
+            shiftTimer = Mathf.Max(0f, shiftTimer - dt);
 
             VComp[] all = Parts;
             var motor = (Motor)Find(all, VComponent.Motor);

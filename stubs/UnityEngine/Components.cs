@@ -456,7 +456,7 @@ namespace UnityEngine
     public class RuntimeAnimatorController : Object { }
     public enum AvatarIKGoal { LeftFoot, RightFoot, LeftHand, RightHand }
     public enum AvatarIKHint { LeftKnee, RightKnee, LeftElbow, RightElbow }
-    public enum HumanBodyBones { Hips, LeftUpperLeg, RightUpperLeg, LeftLowerLeg, RightLowerLeg, LeftFoot, RightFoot, Spine, Chest, Neck = 9, Head = 10, LeftShoulder, RightShoulder, LeftUpperArm, RightUpperArm, LeftLowerArm, RightLowerArm, LeftHand, RightHand }
+    public enum HumanBodyBones { Hips, LeftUpperLeg, RightUpperLeg, LeftLowerLeg, RightLowerLeg, LeftFoot, RightFoot, Spine, Chest, Neck = 9, Head = 10, LeftShoulder, RightShoulder, LeftUpperArm, RightUpperArm, LeftLowerArm, RightLowerArm, LeftHand, RightHand, LeftEye = 21, RightEye = 22 }
 
     /// <summary>Value holder. The current state is what Play/CrossFade set (host and tests may call Play too).</summary>
     public class Animator : Behaviour
@@ -518,7 +518,18 @@ namespace UnityEngine
         public bool IsTriggerSet(string name) => m_Triggers.Contains(StringToHash(name));
         public void SetLayerWeight(int layerIndex, float weight) { }
         public float GetLayerWeight(int layerIndex) => layerIndex == 0 ? 1f : 0f;
-        public Transform GetBoneTransform(HumanBodyBones humanBoneId) => null;
+        /// <summary>Stand-in: the rig's bone is the object below the animator named after it (e.g. "Hips"); null when there is none.</summary>
+        public Transform GetBoneTransform(HumanBodyBones humanBoneId) => FindBone(transform, humanBoneId.ToString());
+        static Transform FindBone(Transform t, string name)
+        {
+            foreach (Transform child in t)
+            {
+                if (child.name == name) return child;
+                Transform found = FindBone(child, name);
+                if (found != null) return found;
+            }
+            return null;
+        }
         public void SetIKPosition(AvatarIKGoal goal, Vector3 goalPosition) { }
         public void SetIKRotation(AvatarIKGoal goal, Quaternion goalRotation) { }
         public void SetIKPositionWeight(AvatarIKGoal goal, float value) { }

@@ -115,6 +115,15 @@ namespace JALVIVIK
         }
 
         /// <summary>
+        /// A click on the world counts while no menu, window or popup that takes the menu button
+        /// is open.
+        /// </summary>
+        public bool IsValidClick
+        {
+            get { return menuButtonHandlers.Count == 0; }
+        }
+
+        /// <summary>
         /// The part of the day the sky shows; setting it raises the game event "TimeOfDay" with its
         /// name.
         /// </summary>

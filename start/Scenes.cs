@@ -24,7 +24,12 @@ namespace DirtyRace.Start
                     startGame.SetActive(true);
                     break;
                 case "Redland":
-                    new GameObject("GameController").AddComponent<GameController>();
+                    var gameController = new GameObject("GameController");
+                    gameController.SetActive(false);
+                    gameController.AddComponent<GameController>().player = gameController.AddComponent<PlayerController>();
+                    gameController.SetActive(true);
+                    CreateMapIcon("MapIcon", "Map");
+                    CreateMapIcon("HelpIcon", "Help");
                     var garage = new GameObject("Garage").transform;
                     for (int i = 0; i < 11; i++)
                     {
@@ -36,6 +41,20 @@ namespace DirtyRace.Start
                     CreateScenery();
                     break;
             }
+        }
+
+        /// <summary>
+        /// An icon on the garage wall that opens the window of eventName when clicked.
+        /// </summary>
+        private static void CreateMapIcon(string name, string eventName)
+        {
+            var icon = new GameObject(name);
+            icon.SetActive(false);
+            icon.AddComponent<MeshCollider>();
+            var mapIcon = icon.AddComponent<MapIcon>();
+            mapIcon.eventName = eventName;
+            mapIcon.icon = icon.AddComponent<SpriteRenderer>();
+            icon.SetActive(true);
         }
 
         /// <summary>

@@ -32,6 +32,11 @@ namespace JALVIVIK.DirtyRace
         public bool isPlayer;
         public bool Busy;
         public CarLogic car;
+        /// <summary>
+        /// The work the driver is busy with by hand, null while free; the map and help icons
+        /// take no clicks meanwhile.
+        /// </summary>
+        public Mission job;
 
         private string driverName = "";
         private double balance;

@@ -21,6 +21,8 @@ namespace JALVIVIK.DirtyRace
             PHOTO
         }
 
+        public PlayerController player;
+
         private Mode activeMode = Mode.NONE;
         private Mode previousMode = Mode.NONE;
 

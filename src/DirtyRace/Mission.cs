@@ -467,6 +467,15 @@ namespace JALVIVIK.DirtyRace
             return !IsFinished;
         }
 
+        /// <summary>
+        /// The world's buttons, such as the map, take clicks unless the mission switched the
+        /// garage buttons off.
+        /// </summary>
+        public virtual bool AllowButtons()
+        {
+            return lastUIButtonAction != "button_disable";
+        }
+
         public virtual bool HasHelp()
         {
             MissionState state = ActiveState;

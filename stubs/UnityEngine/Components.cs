@@ -44,6 +44,7 @@ namespace UnityEngine
         public void GetSharedMaterials(List<Material> m) { m.Clear(); m.AddRange(m_Materials); }
     }
     public class MeshRenderer : Renderer { }
+    public class SpriteRenderer : Renderer { }
     public class SkinnedMeshRenderer : Renderer
     {
         public Mesh sharedMesh { get; set; }

@@ -369,6 +369,30 @@ namespace JALVIVIK
             return names.ToArray();
         }
 
+        /// <summary>
+        /// The ids of every other driver: the groups of the drivers localisation.
+        /// </summary>
+        public List<string> driverNames
+        {
+            get { return new List<string>(I18n.Instance.Keys("drivers")); }
+        }
+
+        /// <summary>
+        /// The driver of that id, kept under GM once made; named drivers.&lt;id&gt;.name.
+        /// </summary>
+        public Driver GetDriver(Driver.CarType type, string id)
+        {
+            Transform found = transform.Find(id);
+            if (found != null)
+            {
+                return found.GetComponent<Driver>();
+            }
+            Driver driver = new GameObject(id).AddComponent<Driver>();
+            driver.transform.SetParent(transform);
+            driver.Name = I18nExtension.i18n("drivers." + id + ".name");
+            return driver;
+        }
+
         private static bool IsOfSkill(Driver.Skills driverSkill, Race.Skill skill)
         {
             switch (skill)

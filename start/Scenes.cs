@@ -26,7 +26,10 @@ namespace DirtyRace.Start
                 case "Redland":
                     var gameController = new GameObject("GameController");
                     gameController.SetActive(false);
-                    gameController.AddComponent<GameController>().player = gameController.AddComponent<PlayerController>();
+                    var controller = gameController.AddComponent<GameController>();
+                    controller.player = gameController.AddComponent<PlayerController>();
+                    controller.driveMode = new GameObject("DriveMode");
+                    controller.garageMode = new GameObject("GarageMode");
                     gameController.SetActive(true);
                     CreateMapIcon("MapIcon", "Map");
                     CreateMapIcon("HelpIcon", "Help");
@@ -36,6 +39,12 @@ namespace DirtyRace.Start
                         var place = new GameObject("garage_" + i).transform;
                         place.SetParent(garage);
                         place.position = new Vector3(i * 4f, 0f, 0f);
+                    }
+                    // the roadside places of tow jobs, a kilometre apart along the road
+                    string[] towPlaces = System.Enum.GetNames(typeof(Map.TowPlaces));
+                    for (int i = 0; i < towPlaces.Length; i++)
+                    {
+                        new GameObject(towPlaces[i]).transform.position = new Vector3(0f, 0f, 1000f * (i + 1));
                     }
                     CreateSky();
                     CreateScenery();

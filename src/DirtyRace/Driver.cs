@@ -125,6 +125,18 @@ namespace JALVIVIK.DirtyRace
             GM.Instance.RemoveCar(carName, true);
         }
 
+        /// <summary>
+        /// Takes the car in the level as this driver's.
+        /// </summary>
+        public void AddCar(CarLogic newCar)
+        {
+            if (!loadedCars.Contains(newCar.Name))
+            {
+                loadedCars.Add(newCar.Name);
+            }
+            GM.Instance.loadedCars[newCar.Name] = newCar;
+        }
+
         public void RemoveCars()
         {
             foreach (string carName in loadedCars.ToArray())

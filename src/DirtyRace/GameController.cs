@@ -22,6 +22,11 @@ namespace JALVIVIK.DirtyRace
         }
 
         public PlayerController player;
+        /// <summary>
+        /// The roots of what the drive and the garage mode show; tow places hang under driveMode.
+        /// </summary>
+        public GameObject driveMode;
+        public GameObject garageMode;
 
         private Mode activeMode = Mode.NONE;
         private Mode previousMode = Mode.NONE;
@@ -57,6 +62,12 @@ namespace JALVIVIK.DirtyRace
             if (mode == Mode.GARAGE && GM.Instance.Player.car != null)
             {
                 ParkingManager.Instance.ParkCar(GM.Instance.Player.car);
+            }
+            // Out on the road of a level with a garage a tow job appears, comes back or runs out.
+            if (mode == Mode.DRIVE && driveMode != null && garageMode != null)
+            {
+                TowPlaceManager.Instance.Init();
+                TowPlaceManager.Instance.ManageTowPlaces();
             }
             GM.Instance.Event(GameEventType.GAME, "ChangeGameMode", mode.ToString());
             GM.Instance.Event(GameEventType.GAME, "GameModeChanged", mode.ToString());

@@ -67,6 +67,16 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         public float shiftTime = 0.3f;
         /// <summary>
+        /// The driver id the car belongs to, and the price of the car new.
+        /// </summary>
+        public string Owner = "";
+        public float price = 3000f;
+        /// <summary>
+        /// Whether a tow truck may hook the car.
+        /// </summary>
+        public bool isHookable;
+        public Tow tow;
+        /// <summary>
         /// Set by the brakes while they brake.
         /// </summary>
         public bool brakeLightSwitch;
@@ -94,6 +104,38 @@ namespace JALVIVIK.Vehicle
         public bool shiftInProgress
         {
             get { return shiftTimer > 0f; }
+        }
+
+        /// <summary>
+        /// The new price by the parts' average condition.
+        /// </summary>
+        public float SellPrice
+        {
+            get
+            {
+                VComp[] all = Parts;
+                float condition = 0f;
+                foreach (VComp part in all)
+                {
+                    condition += part.Modifier;
+                }
+                return all.Length > 0 ? price * condition / all.Length : 0f;
+            }
+        }
+
+        /// <summary>
+        /// Puts the car there, its rigidbody at rest when it has one, moving forward at speed.
+        /// </summary>
+        public void SetPosition(Vector3 position, Quaternion rotation, float speed)
+        {
+            transform.SetPositionAndRotation(position, rotation);
+            this.speed = speed;
+            Rigidbody body = RigidBody;
+            if (body != null)
+            {
+                body.velocity = transform.forward * speed;
+                body.angularVelocity = Vector3.zero;
+            }
         }
 
         public Rigidbody RigidBody
@@ -228,13 +270,14 @@ namespace JALVIVIK.Vehicle
         }
 
         /// <summary>
-        /// The part of that kind mounted at the named mount; "Root" is the car itself.
+        /// The part of that kind mounted at the named mount, or at any without one; "Root" is the
+        /// car itself.
         /// </summary>
-        public VComp Get(string id, string mount)
+        public VComp Get(string id, string mount = null)
         {
             foreach (VComp part in Parts)
             {
-                if (part.Id.ToString() == id && MountOf(part) == mount)
+                if (part.Id.ToString() == id && (mount == null || MountOf(part) == mount))
                 {
                     return part;
                 }

@@ -24,7 +24,15 @@ namespace DirtyRace.Start
                     startGame.SetActive(true);
                     break;
                 case "Redland":
-                    new GameObject("GameController").AddComponent<GameController>();
+                    var gameController = new GameObject("GameController");
+                    gameController.SetActive(false);
+                    var controller = gameController.AddComponent<GameController>();
+                    controller.player = gameController.AddComponent<PlayerController>();
+                    controller.driveMode = new GameObject("DriveMode");
+                    controller.garageMode = new GameObject("GarageMode");
+                    gameController.SetActive(true);
+                    CreateMapIcon("MapIcon", "Map");
+                    CreateMapIcon("HelpIcon", "Help");
                     var garage = new GameObject("Garage").transform;
                     for (int i = 0; i < 11; i++)
                     {
@@ -32,12 +40,32 @@ namespace DirtyRace.Start
                         place.SetParent(garage);
                         place.position = new Vector3(i * 4f, 0f, 0f);
                     }
+                    // the roadside places of tow jobs, a kilometre apart along the road
+                    string[] towPlaces = System.Enum.GetNames(typeof(Map.TowPlaces));
+                    for (int i = 0; i < towPlaces.Length; i++)
+                    {
+                        new GameObject(towPlaces[i]).transform.position = new Vector3(0f, 0f, 1000f * (i + 1));
+                    }
                     CreateSky();
                     CreateScenery();
                     Place("UI/Game", "Game");
                     Place("World/PetrolStationBoard", "PetrolStationBoard");
                     break;
             }
+        }
+
+        /// <summary>
+        /// An icon on the garage wall that opens the window of eventName when clicked.
+        /// </summary>
+        private static void CreateMapIcon(string name, string eventName)
+        {
+            var icon = new GameObject(name);
+            icon.SetActive(false);
+            icon.AddComponent<MeshCollider>();
+            var mapIcon = icon.AddComponent<MapIcon>();
+            mapIcon.eventName = eventName;
+            mapIcon.icon = icon.AddComponent<SpriteRenderer>();
+            icon.SetActive(true);
         }
 
         /// <summary>

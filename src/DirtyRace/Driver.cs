@@ -48,6 +48,12 @@ namespace JALVIVIK.DirtyRace
         public int checkpointCount;
         public TrackType trackType;
 
+        /// <summary>
+        /// The work the driver is busy with by hand, null while free; the map and help icons
+        /// take no clicks meanwhile.
+        /// </summary>
+        public Mission job;
+
         private string driverName = "";
         private double balance;
         private bool autoShifter = true;
@@ -228,6 +234,18 @@ namespace JALVIVIK.DirtyRace
                 }
             }
             return found;
+        }
+
+        /// <summary>
+        /// Takes the car in the level as this driver's.
+        /// </summary>
+        public void AddCar(CarLogic newCar)
+        {
+            if (!loadedCars.Contains(newCar.Name))
+            {
+                loadedCars.Add(newCar.Name);
+            }
+            GM.Instance.loadedCars[newCar.Name] = newCar;
         }
 
         public void RemoveCars()

@@ -25,6 +25,11 @@ namespace JALVIVIK.DirtyRace
         /// The player walking or driving in the level, set in the scene.
         /// </summary>
         public PlayerController player;
+        /// <summary>
+        /// The roots of what the drive and the garage mode show; tow places hang under driveMode.
+        /// </summary>
+        public GameObject driveMode;
+        public GameObject garageMode;
 
         private Mode activeMode = Mode.NONE;
         private Mode previousMode = Mode.NONE;
@@ -83,6 +88,12 @@ namespace JALVIVIK.DirtyRace
             if (mode == Mode.GARAGE && GM.Instance.Player.car != null)
             {
                 ParkingManager.Instance.ParkCar(GM.Instance.Player.car);
+            }
+            // Out on the road of a level with a garage a tow job appears, comes back or runs out.
+            if (mode == Mode.DRIVE && driveMode != null && garageMode != null)
+            {
+                TowPlaceManager.Instance.Init();
+                TowPlaceManager.Instance.ManageTowPlaces();
             }
             GM.Instance.Event(GameEventType.GAME, "ChangeGameMode", mode.ToString());
             foreach (Game game in FindObjectsOfType<Game>())

@@ -502,11 +502,12 @@ namespace JALVIVIK.DirtyRace
         }
 
         /// <summary>
-        /// Whether the main icons may be used while the mission runs.
+        /// The world's buttons, such as the map, take clicks unless the mission switched the
+        /// garage buttons off.
         /// </summary>
         public virtual bool AllowButtons()
         {
-            return true;
+            return lastUIButtonAction != "button_disable";
         }
 
         public virtual bool AllowToBuy(Ad ad, bool dialog = false)

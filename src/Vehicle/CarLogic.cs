@@ -59,6 +59,23 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         public float SteerAngle;
         /// <summary>
+        /// The horn button.
+        /// </summary>
+        public bool hornSwitch;
+        /// <summary>
+        /// Seconds a change of gear takes.
+        /// </summary>
+        public float shiftTime = 0.3f;
+        /// <summary>
+        /// The price of the car new.
+        /// </summary>
+        public float price = 3000f;
+        /// <summary>
+        /// Whether a tow truck may hook the car.
+        /// </summary>
+        public bool isHookable;
+        public Tow tow;
+        /// <summary>
         /// Set by the brakes while they brake.
         /// </summary>
         public bool brakeLightSwitch;
@@ -68,6 +85,7 @@ namespace JALVIVIK.Vehicle
         private bool ignition;
         private bool crankFailed;
         private float crankTimer;
+        private float shiftTimer;
         /// <summary>
         /// Forward speed in metres a second.
         /// </summary>
@@ -82,6 +100,47 @@ namespace JALVIVIK.Vehicle
         {
             get { return name; }
             set { name = value; }
+        }
+
+        /// <summary>
+        /// Whether a change of gear is under way, for shiftTime seconds after it.
+        /// </summary>
+        public bool shiftInProgress
+        {
+            get { return shiftTimer > 0f; }
+        }
+
+        /// <summary>
+        /// The new price by the parts' average condition.
+        /// </summary>
+        public float SellPrice
+        {
+            get
+            {
+                VComp[] all = Parts;
+                float condition = 0f;
+                foreach (VComp part in all)
+                {
+                    condition += part.Modifier;
+                }
+                return all.Length > 0 ? price * condition / all.Length : 0f;
+            }
+        }
+
+        /// <summary>
+        /// Puts the car there, moving forward at speed (km/h; 0 stands it still), not turning.
+        /// </summary>
+        public void SetPosition(Vector3 position, Quaternion rotation, float speed)
+        {
+            transform.SetPositionAndRotation(position, rotation);
+            this.speed = speed;
+            velocity = speed / 3.6f;
+            Rigidbody body = RigidBody;
+            if (body != null)
+            {
+                body.velocity = transform.forward * velocity;
+                body.angularVelocity = Vector3.zero;
+            }
         }
 
         public Rigidbody RigidBody
@@ -139,6 +198,7 @@ namespace JALVIVIK.Vehicle
                     return;
                 }
                 gear = next;
+                shiftTimer = shiftTime;
                 if (OnUpdateEvent != null)
                 {
                     OnUpdateEvent(GetInstanceID(), UpdateCommand.GEAR, gear, VComponent.GearBox, SubSystem.None);
@@ -176,22 +236,6 @@ namespace JALVIVIK.Vehicle
                     total += part.mass;
                 }
                 return total;
-            }
-        }
-
-        /// <summary>
-        /// Puts the car down at the place, height metres above it, at a standstill.
-        /// </summary>
-        public void SetPosition(Vector3 position, Quaternion rotation, float height)
-        {
-            transform.SetPositionAndRotation(position + Vector3.up * height, rotation);
-            speed = 0f;
-            velocity = 0f;
-            Rigidbody body = RigidBody;
-            if (body != null)
-            {
-                body.velocity = Vector3.zero;
-                body.angularVelocity = Vector3.zero;
             }
         }
 
@@ -264,13 +308,14 @@ namespace JALVIVIK.Vehicle
         }
 
         /// <summary>
-        /// The part of that kind mounted at the named mount; "Root" is the car itself.
+        /// The part of that kind mounted at the named mount, or at any without one; "Root" is the
+        /// car itself.
         /// </summary>
-        public VComp Get(string id, string mount)
+        public VComp Get(string id, string mount = null)
         {
             foreach (VComp part in Parts)
             {
-                if (part.Id.ToString() == id && (MountOf(part) == mount || OnWheel(part, mount)))
+                if (part.Id.ToString() == id && (mount == null || MountOf(part) == mount || OnWheel(part, mount)))
                 {
                     return part;
                 }
@@ -407,6 +452,7 @@ namespace JALVIVIK.Vehicle
             newFrame = frame;
             newFrame.Clear();
             newFrame.frameCounter = oldFrame.frameCounter + 1;
+            shiftTimer = Mathf.Max(0f, shiftTimer - dt);
 
             VComp[] all = Parts;
             var motor = (Motor)Find(all, VComponent.Motor);

@@ -361,6 +361,14 @@ namespace JALVIVIK
         }
 
         /// <summary>
+        /// Drops the dialogs waiting to be said.
+        /// </summary>
+        public void DialogClear()
+        {
+            Event(GameEventType.UI, "DialogClear");
+        }
+
+        /// <summary>
         /// Has the speaker say the dialog of that id, its text formatted with the value.
         /// </summary>
         public void DialogWithParam<T>(string speaker, string key, T value, float delay = 0f)

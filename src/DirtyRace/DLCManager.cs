@@ -71,5 +71,17 @@ namespace JALVIVIK.DirtyRace
             }
             return null;
         }
+
+        /// <summary>
+        /// The sprite at that path in the first purchased DLC's files; null without one.
+        /// </summary>
+        public Sprite LoadSprite(string path)
+        {
+            foreach (string dlc in Purchased())
+            {
+                return Resources.Load<Sprite>("DLC/" + dlc + "/" + path);
+            }
+            return null;
+        }
     }
 }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Globalization;
+using JALVIVIK.Vehicle;
 using UnityEngine;
 
 namespace JALVIVIK.DirtyRace
@@ -8,7 +9,8 @@ namespace JALVIVIK.DirtyRace
     /// The classified ads. Each ad is a products entry, its id the entry's "group.key", e.g.
     /// products.newspaper_wanja.Wanja_75_new="Newcar,12000,Wanja,Wanja_75,Wanja_75": category,
     /// list price, brand, model and the items sold, separated by ';'. Every issue sells the ads
-    /// at up to a tenth above or below their list price.
+    /// at up to a tenth above or below their list price, in a new random order; its title and text
+    /// are common.newspaper.title.&lt;category&gt; and .text.&lt;category&gt;, Parts for every parts category.
     /// </summary>
     public class Newspaper
     {
@@ -16,6 +18,21 @@ namespace JALVIVIK.DirtyRace
 
         private Dictionary<string, Ad> ads;
         private readonly Dictionary<string, float> listPrices = new Dictionary<string, float>();
+        private readonly List<Ad> order = new List<Ad>();
+
+        public int activePage;
+        /// <summary>
+        /// Time.time of the last new issue.
+        /// </summary>
+        public float lastRefresh;
+        /// <summary>
+        /// Ads expired since the last new issue.
+        /// </summary>
+        public int expiredItems;
+        /// <summary>
+        /// The number of the next issue on the buy button, 0 to 5.
+        /// </summary>
+        public int nextIssue;
 
         private void Load()
         {
@@ -40,7 +57,11 @@ namespace JALVIVIK.DirtyRace
                     ad.brand = fields[2];
                     ad.model = fields[3];
                     ad.items = fields[4].Split(';');
+                    string kind = ad.category > Ad.Category.Parts ? "Parts" : fields[0];
+                    ad.Title = "common.newspaper.title." + kind;
+                    ad.Text = "common.newspaper.text." + kind;
                     ads[ad.id] = ad;
+                    order.Add(ad);
                     listPrices[ad.id] = ad.price;
                 }
             }
@@ -57,7 +78,8 @@ namespace JALVIVIK.DirtyRace
         }
 
         /// <summary>
-        /// A new issue: every ad is on offer again, at a new price near its list price.
+        /// A new issue: every ad is on offer again, at a new price near its list price, and the
+        /// ads come in a new order; favourites stay marked.
         /// </summary>
         public void Randomize()
         {
@@ -66,7 +88,108 @@ namespace JALVIVIK.DirtyRace
             {
                 ad.price = Mathf.Round(listPrices[ad.id] * Random.Range(1f - priceSpread, 1f + priceSpread));
                 ad.status = Ad.Status.Available;
+                ad.strikethrough = -1;
+                ad.inNewspaper = false;
             }
+            for (int i = order.Count - 1; i > 0; i--)
+            {
+                int j = Random.Range(0, i + 1);
+                Ad swap = order[i];
+                order[i] = order[j];
+                order[j] = swap;
+            }
+            lastRefresh = Time.time;
+            expiredItems = 0;
+            nextIssue = (nextIssue + 1) % 6;
+        }
+
+        /// <summary>
+        /// Up to max ads of the category in the issue's order, the favourites first.
+        /// </summary>
+        public Ad[] GetAds(Ad.Category category, int max)
+        {
+            Load();
+            var list = new List<Ad>();
+            foreach (bool favorite in new[] { true, false })
+            {
+                foreach (Ad ad in order)
+                {
+                    if (ad.category == category && ad.favorite == favorite && list.Count < max)
+                    {
+                        list.Add(ad);
+                    }
+                }
+            }
+            return list.ToArray();
+        }
+
+        /// <summary>
+        /// One more ad of those in the newspaper and on offer expires, unseen until it is picked.
+        /// </summary>
+        public void ExpireOneItem()
+        {
+            expiredItems++;
+            var open = order.FindAll(ad => ad.inNewspaper && ad.status == Ad.Status.Available);
+            if (open.Count > 0)
+            {
+                open[Random.Range(0, open.Count)].status = Ad.Status.ExpiredHidden;
+            }
+        }
+
+        /// <summary>
+        /// Buys an ad on offer that the player can pay: a car goes to a free place of the garage,
+        /// parts to the garage storage; the profile is saved and "newspaper_ad_bought" raised.
+        /// </summary>
+        public void BuyItem(string id)
+        {
+            Ad ad = Get(id);
+            if (ad == null || ad.status != Ad.Status.Available)
+            {
+                return;
+            }
+            Driver player = GM.Instance.Player;
+            if (player.Balance < ad.price)
+            {
+                AudioManager.Instance.PlaySound("sfx.ui.fail");
+                GM.Instance.Dialog(I18nExtension.i18n("drivers.seller.name"), "item_nomoney", true);
+                return;
+            }
+            if (ad.category == Ad.Category.Newcar || ad.category == Ad.Category.Usedcar)
+            {
+                string carName = ad.items[0];
+                for (int n = 2; player.HasCar(carName); n++)
+                {
+                    carName = ad.items[0] + " " + n;
+                }
+                CarLogic car = VFactory.Instance.CreateCar(ad.items[0], carName);
+                if (car == null)
+                {
+                    return;
+                }
+                VFactory.Instance.Save(car);
+                Profile.Instance.AddCar(carName);
+                ParkingManager.Instance.MoveCarToGarage(carName);
+                ParkingManager.Instance.ParkCar(car);
+                GM.Instance.loadedCars[carName] = car;
+            }
+            else
+            {
+                ParkingHouse garage = ParkingManager.Instance.GetParkingHouse("garage");
+                foreach (string item in ad.items)
+                {
+                    VComp part = VFactory.Instance.CreatePart("VComp", item, ad.brand);
+                    if (part != null)
+                    {
+                        garage.AddItemToStore(null, part);
+                        Object.Destroy(part.gameObject);
+                    }
+                }
+            }
+            player.Balance -= ad.price;
+            ad.status = Ad.Status.Sold;
+            Profile.Instance.Save();
+            AudioManager.Instance.PlaySound("sfx.ui.pay");
+            GM.Instance.Event(GameEventType.UI, "newspaper_ad_bought", id);
         }
     }
 }

@@ -475,8 +475,9 @@ namespace JALVIVIK.DirtyRace
 			for(int i=0;i<count;i++)
 			{
 				Ad.Category category = (Ad.Category)i;
-				// Every category after Usedcar in declaration order counts as a parts category.
-				if (category > Ad.Category.Usedcar)
+				// Every category after Parts in declaration order is a parts category; Parts
+				// itself has no limit in FillPartsSection.
+				if (category > Ad.Category.Parts)
 				{
 					currentParts.Add(category);
 				}

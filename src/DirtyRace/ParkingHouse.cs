@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using JALVIVIK.Vehicle;
+using UnityEngine;
 
 namespace JALVIVIK.DirtyRace
 {
@@ -25,6 +26,23 @@ namespace JALVIVIK.DirtyRace
             for (int i = 0; i < numberOfPlaces; i++)
             {
                 places.Add(new ParkingPlace { id = string.Format("{0}_{1}", id, i) });
+            }
+        }
+
+        /// <summary>
+        /// Puts the part and the parts on it into storage, saved; under the storage object when
+        /// one is given, where it stays in the scene.
+        /// </summary>
+        public void AddItemToStore(Transform storageObject, VComp item)
+        {
+            foreach (VComp part in item.Parts)
+            {
+                storage = storage.Length == 0 ? part.serial.ToString() : storage + "," + part.serial;
+            }
+            VFactory.Instance.Save(item, true);
+            if (storageObject != null)
+            {
+                item.transform.SetParent(storageObject, false);
             }
         }
 

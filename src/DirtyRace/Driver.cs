@@ -74,6 +74,7 @@ namespace JALVIVIK.DirtyRace
                 if (isPlayer)
                 {
                     Profile.balance = value;
+                    GM.Instance.Event(GameEventType.GAME, "Balance");
                 }
                 else
                 {

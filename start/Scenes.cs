@@ -36,6 +36,7 @@ namespace DirtyRace.Start
                     CreateScenery();
                     Place("UI/Game", "Game");
                     Place("World/PetrolStationBoard", "PetrolStationBoard");
+                    CreateRacing();
                     break;
             }
         }
@@ -80,6 +81,22 @@ namespace DirtyRace.Start
             new GameObject("Clock").AddComponent<Text>().transform.SetParent(hud.transform, false);
             hud.AddComponent<ClockText>();
             hud.SetActive(true);
+        }
+
+        /// <summary>
+        /// The race game mode with the tracks it takes the player to, each with its lobby camera.
+        /// </summary>
+        private static void CreateRacing()
+        {
+            var racing = new GameObject("Racing").AddComponent<Racing>();
+            racing.mode = GameController.Mode.RACE;
+            racing.trackID = "Redland";
+            racing.carPosition = new GameObject("RaceCarPosition").transform;
+            racing.tracks = new[]
+            {
+                new RaceTracks { ID = "Redland", lobbyCamera = "LobbyRedland" },
+                new RaceTracks { ID = "Gutta", lobbyCamera = "LobbyGutta" }
+            };
         }
 
         /// <summary>

@@ -147,15 +147,18 @@ namespace JALVIVIK.DirtyRace
                 Debug.LogError("No race " + TrackID + "/" + race);
                 return;
             }
+            // The race prefab is stored inactive: it is named and given its option before it
+            // enables, as its set-up reads both.
             GameObject instance = Object.Instantiate(prefab);
             instance.name = race;
             Race = instance.GetComponent<Race>();
             Race.SetOption(showMenu ? null : option);
+            instance.SetActive(true);
         }
 
         /// <summary>
         /// Keeps a finished result: pays its money, keeps it when it is the best of its key, and
-        /// when its position is within the one an unlocked event asks for, unlocks those events
+        /// when its position is within the one its event asks for (events.<id>.position), unlocks those events
         /// and tells with the game event "UnlockRace" and the track.
         /// </summary>
         public void ApplyResult(Driver driver, RaceResult result)
@@ -168,12 +171,12 @@ namespace JALVIVIK.DirtyRace
             }
             string eventId = result.trackID + "_" + result.race;
             string unlockKey = "events." + eventId + ".unlock";
+            string positionKey = "events." + eventId + ".position";
+            int needed = I18n.Instance.ContainsKey(positionKey) ? int.Parse(positionKey.i18n()) : 1;
             if (result.position > 0 && I18n.Instance.ContainsKey(unlockKey))
             {
                 foreach (string unlock in unlockKey.i18n().Split(','))
                 {
-                    string positionKey = "events." + unlock + ".position";
-                    int needed = I18n.Instance.ContainsKey(positionKey) ? int.Parse(positionKey.i18n()) : 1;
                     string track = EventCard.GetTrackName(unlock);
                     if (result.position <= needed && track != null)
                     {

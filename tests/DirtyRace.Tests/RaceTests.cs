@@ -8,6 +8,77 @@ namespace DirtyRace.Tests
 {
     public class RaceTests : Game
     {
+        private const string Box = "Game/Canvas/Dialogs/";
+
+        /// <summary>
+        /// The level's UI in the race game mode on Redland, the player in a sedan of his own.
+        /// </summary>
+        private static Driver RaceMode()
+        {
+            new GameObject("GM").AddComponent<GM>();
+            Profile.Instance.CreateProfile(1);
+            Profile.Instance.Name = "Ann";
+            DirtyRace.Start.Scenes.Create("Redland");
+            RaceManager.Instance.Init(GM.Instance.Player);
+            RaceManager.Instance.UnlockRace(Race.Mode.TIME, "Redland", "TimeLap");
+            GM.Instance.Player.car = VFactory.Instance.CreateCar("Sedan", "Car1");
+            EngineHost.Step(0.1f);
+            GM.Instance.gameController.SwitchMode(GameController.Mode.RACE, false);
+            EngineHost.Step(0.1f);
+            return GM.Instance.Player;
+        }
+
+        private static EventCard[] Cards()
+        {
+            return System.Array.FindAll(Object.FindObjectsOfType<EventCard>(), c => c.gameObject.activeInHierarchy);
+        }
+
+        [Fact]
+        public void TheLobbyListsEventsByGroupAndPageAndStartsOnlyConformingCars()
+        {
+            RaceMode();
+            GM.Instance.Event(GameEventType.RACE, "Lobby", "");
+            EngineHost.Step(0.1f);
+            RaceLobby lobby = Object.FindObjectOfType<RaceLobby>();
+            Assert.Equal("Speed trials", lobby.groupText.text);
+            EventCard[] cards = Cards();
+            Assert.Equal(new[] { "Redland speed trap: practice", "Redland speed trap", "Redland speed duel", "Redland small engines" }, System.Array.ConvertAll(cards, c => c.title.text));
+            Assert.False(cards[1].locked);
+            Assert.Equal("$100.00 - $400.00", cards[1].bet.text);
+            Assert.True(cards[2].locked);
+            Assert.Equal("Finish 3. or better in Redland: Redland speed trap", cards[2].lockedText.text);
+            Assert.True(lobby.nextButton.enabled);
+            EngineHost.Click(lobby.nextButton.gameObject);
+            Assert.Equal("Redland long run", Assert.Single(Cards()).title.text);
+            Assert.Equal(1, RaceManager.Instance.raceLobbyPage["Redland_0"]);
+
+            RaceManager.Instance.UnlockRace(Race.Mode.SPEED, "Redland", "PowerTrial");
+            lobby.PrevPage();
+            lobby.NextGroup();
+            EngineHost.Step(0.1f);
+            Assert.Equal("Convertibles", lobby.groupText.text);
+            Assert.All(Cards(), c => Assert.Equal("Needs the Convertible pack", c.lockedText.text));
+            Assert.Equal(2, Cards().Length);
+            lobby.PrevGroup();
+            EngineHost.Step(0.1f);
+            EventCard power = Cards()[3];
+            Assert.False(power.locked);
+            EngineHost.Click(power.gameObject);
+            EngineHost.Step(0.1f);
+            Assert.StartsWith("Your car does not meet the rules of this event:\n- Power: max. 60 kW", TextAt(Box + "SpeechBubble/Message"));
+
+            EngineHost.Click(Cards()[1].gameObject);
+            EngineHost.Step(0.1f);
+            Assert.Null(Object.FindObjectOfType<RaceLobby>());
+            Assert.Equal("TimeLap", RaceManager.Instance.Race.name);
+            GM.Instance.Event(GameEventType.RACE, "Stop", "");
+            GM.Instance.Event(GameEventType.RACE, "Lobby", "");
+            GM.Instance.Event(GameEventType.GAME, "LeaveTrack", "");
+            EngineHost.Step(0.1f);
+            Assert.Null(Object.FindObjectOfType<RaceLobby>());
+            Assert.Equal("Backyard", GM.Instance.travelToCarPosition);
+        }
+
         [Fact]
         public void ARoadBlockFollowsItsTracksLockAndARoadSignFallsWhenHitHard()
         {

@@ -24,7 +24,8 @@ namespace DirtyRace.Start
                     startGame.SetActive(true);
                     break;
                 case "Redland":
-                    new GameObject("GameController").AddComponent<GameController>();
+                    var controller = new GameObject("GameController").AddComponent<GameController>();
+                    controller.player = new GameObject("Player").AddComponent<PlayerController>();
                     var garage = new GameObject("Garage").transform;
                     for (int i = 0; i < 11; i++)
                     {

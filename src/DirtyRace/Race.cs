@@ -288,7 +288,12 @@ namespace JALVIVIK.DirtyRace
             }
             running = false;
             stopTime = GM.Instance.Time;
-            GetRaceResult();
+            // A solo run keeps the position its scoring gave (a speed trial's medal); only a
+            // field of drivers is put in order.
+            if (drivers.Count > 1)
+            {
+                GetRaceResult();
+            }
             if (updateResults && accepted)
             {
                 player.ApplyLastResult();

@@ -149,5 +149,34 @@ namespace DirtyRace.Tests
             Assert.Equal("Cy", loaded.otherDriver);
             Assert.Equal(BinaryTypes.ByteArray, store.GetTypeOfKey("p1.Bo.Gutta.RaceLap"));
         }
+
+        [Fact]
+        public void ASpeedTrialPaysItsMedalByTopSpeedAndKeepsTheResult()
+        {
+            Driver player = RaceMode();
+            Profile.balance = 1000.0;
+            RaceManager.Instance.AddRace("TimeLap", true, null);
+            EngineHost.Step(0.1f);
+            Assert.Equal("Beat the speed limit at the checkpoints. Which medal do you go for?", TextAt(Box + "DialogBox/Message"));
+            var counts = new System.Collections.Generic.List<string>();
+            GM.OnRaceEvent += (name, data) => { if (name == "Countdown") counts.Add(data); };
+            UI("gold");
+            Assert.Equal(600.0, Profile.balance);
+            Run(3.5f);
+            Assert.Equal(new[] { "3", "2", "1", "0" }, counts);
+            Transform race = RaceManager.Instance.Race.transform;
+            var body = player.car.gameObject.AddComponent<BoxCollider>();
+            foreach (var (gate, speed) in new[] { ("Start", 120f), ("CP1", 165.555f), ("CP2", 150f) })
+            {
+                player.car.speed = speed;
+                EngineHost.SendMessage(race.Find(gate).gameObject, "OnTriggerEnter", body);
+                EngineHost.Step(0.5f);
+            }
+            Run(1.5f);
+            Assert.Null(RaceManager.Instance.Race);
+            RaceResult best = Profile.Instance.bestResults["Ann.Redland.TimeLap"];
+            Assert.Equal((1, 165.56f, 800f), (best.position, best.topSpeed, best.money));
+            Assert.Equal(1400.0, Profile.balance);
+        }
     }
 }

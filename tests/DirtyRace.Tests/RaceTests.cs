@@ -178,5 +178,21 @@ namespace DirtyRace.Tests
             Assert.Equal((1, 165.56f, 800f), (best.position, best.topSpeed, best.money));
             Assert.Equal(1400.0, Profile.balance);
         }
+
+        [Fact]
+        public void TheRaceModeSwitchesLobbyAndRaceCamerasAndGoesBackToTheGarage()
+        {
+            RaceMode();
+            Assert.Equal(("LobbyRedland", "Panorama1"), (CameraManager.Instance.cameraSet, CameraManager.Instance.activeCameraName));
+            Assert.NotNull(Object.FindObjectOfType<RaceLobby>());
+            RaceManager.Instance.AddRace("TimeLap", false, "accept_practice");
+            EngineHost.Step(0.1f);
+            Assert.Equal((CameraManager.CMMode.Drive, "Race"), (CameraManager.Instance.mode, CameraManager.Instance.cameraSet));
+            Assert.Equal(PlayerController.State.DRIVE, GM.Instance.gameController.player.state);
+            GM.Instance.Event(GameEventType.GAME, "goto_garage", "");
+            EngineHost.Step(0.1f);
+            Assert.Null(RaceManager.Instance.Race);
+            Assert.Equal(GameController.Mode.GARAGE, GM.Instance.gameController.ActiveMode);
+        }
     }
 }

@@ -161,7 +161,7 @@ namespace UnityEngine.UI
         public static Navigation defaultNavigation => new Navigation { mode = Mode.Automatic };
     }
     [Serializable]
-    public class SpriteState { public Sprite highlightedSprite, pressedSprite, selectedSprite, disabledSprite; }
+    public struct SpriteState { public Sprite highlightedSprite, pressedSprite, selectedSprite, disabledSprite; }
     [Serializable]
     public class AnimationTriggers { public string normalTrigger = "Normal", highlightedTrigger = "Highlighted", pressedTrigger = "Pressed", selectedTrigger = "Selected", disabledTrigger = "Disabled"; }
 
@@ -174,7 +174,7 @@ namespace UnityEngine.UI
         [SerializeField] Transition m_Transition = Transition.ColorTint;
         [SerializeField] ColorBlock m_Colors = ColorBlock.defaultColorBlock;
         [SerializeField] Navigation m_Navigation = Navigation.defaultNavigation;
-        [SerializeField] SpriteState m_SpriteState = new SpriteState();
+        [SerializeField] SpriteState m_SpriteState;
         [SerializeField] AnimationTriggers m_AnimationTriggers = new AnimationTriggers();
 
         public bool interactable { get => m_Interactable; set => m_Interactable = value; }

@@ -247,6 +247,7 @@ namespace DirtyRace.Tests
             GM.Instance.gameController.SetMode(GameController.Mode.GARAGE);
             Assert.Equal(Mission.TaskState.UNFINISHED, mission.GetSemaphoreValue("testrun"));
             GM.Instance.gameController.SetMode(GameController.Mode.RACE);
+            RaceManager.Instance.Race = new GameObject("Mission_TimeLap_FirstCar").AddComponent<Race>();
             GM.Instance.Event(GameEventType.RACE, "NewLap");
             Part<Oil>(car).Amount = 1f;
             GM.Instance.gameController.SetMode(GameController.Mode.GARAGE);

@@ -1,5 +1,6 @@
 using JALVIVIK;
 using JALVIVIK.DirtyRace;
+using JALVIVIK.Vehicle;
 using UnityEngine;
 using Xunit;
 
@@ -7,6 +8,79 @@ namespace DirtyRace.Tests
 {
     public class RaceTests : Game
     {
+        private const string Box = "Game/Canvas/Dialogs/";
+
+        /// <summary>
+        /// The level's UI in the race game mode on Redland, the player in a sedan of his own.
+        /// </summary>
+        private static Driver RaceMode()
+        {
+            new GameObject("GM").AddComponent<GM>();
+            Profile.Instance.CreateProfile(1);
+            Profile.Instance.Name = "Ann";
+            // travelling to the track: no mission is offered in the garage on the way
+            GM.Instance.travelToGameMode = GameController.Mode.DRIVE;
+            DirtyRace.Start.Scenes.Create("Redland");
+            RaceManager.Instance.Init(GM.Instance.Player);
+            RaceManager.Instance.UnlockRace(Race.Mode.TIME, "Redland", "TimeLap");
+            GM.Instance.Player.car = VFactory.Instance.CreateCar("Sedan", "Car1");
+            EngineHost.Step(0.1f);
+            GM.Instance.gameController.SwitchMode(GameController.Mode.RACE, false);
+            EngineHost.Step(0.1f);
+            return GM.Instance.Player;
+        }
+
+        private static EventCard[] Cards()
+        {
+            return System.Array.FindAll(Object.FindObjectsOfType<EventCard>(), c => c.gameObject.activeInHierarchy);
+        }
+
+        [Fact]
+        public void TheLobbyListsEventsByGroupAndPageAndStartsOnlyConformingCars()
+        {
+            RaceMode();
+            GM.Instance.Event(GameEventType.RACE, "Lobby", "");
+            EngineHost.Step(0.1f);
+            RaceLobby lobby = Object.FindObjectOfType<RaceLobby>();
+            Assert.Equal("Speed trials", lobby.groupText.text);
+            EventCard[] cards = Cards();
+            Assert.Equal(new[] { "Redland speed trap: practice", "Redland speed trap", "Redland speed duel", "Redland small engines" }, System.Array.ConvertAll(cards, c => c.title.text));
+            Assert.False(cards[1].locked);
+            Assert.Equal("$100.00 - $400.00", cards[1].bet.text);
+            Assert.True(cards[2].locked);
+            Assert.Equal("Finish 3. or better in Redland: Redland speed trap", cards[2].lockedText.text);
+            Assert.True(lobby.nextButton.enabled);
+            EngineHost.Click(lobby.nextButton.gameObject);
+            Assert.Equal("Redland long run", Assert.Single(Cards()).title.text);
+            Assert.Equal(1, RaceManager.Instance.raceLobbyPage["Redland_0"]);
+
+            RaceManager.Instance.UnlockRace(Race.Mode.SPEED, "Redland", "PowerTrial");
+            lobby.PrevPage();
+            lobby.NextGroup();
+            EngineHost.Step(0.1f);
+            Assert.Equal("Convertibles", lobby.groupText.text);
+            Assert.All(Cards(), c => Assert.Equal("Needs the Convertible pack", c.lockedText.text));
+            Assert.Equal(2, Cards().Length);
+            lobby.PrevGroup();
+            EngineHost.Step(0.1f);
+            EventCard power = Cards()[3];
+            Assert.False(power.locked);
+            EngineHost.Click(power.gameObject);
+            EngineHost.Step(0.1f);
+            Assert.StartsWith("Your car does not meet the rules of this event:\n- Power: max. 60 kW", TextAt(Box + "SpeechBubble/Message"));
+
+            EngineHost.Click(Cards()[1].gameObject);
+            EngineHost.Step(0.1f);
+            Assert.Null(Object.FindObjectOfType<RaceLobby>());
+            Assert.Equal("TimeLap", RaceManager.Instance.Race.name);
+            GM.Instance.Event(GameEventType.RACE, "Stop", "");
+            GM.Instance.Event(GameEventType.RACE, "Lobby", "");
+            GM.Instance.Event(GameEventType.GAME, "LeaveTrack", "");
+            EngineHost.Step(0.1f);
+            Assert.Null(Object.FindObjectOfType<RaceLobby>());
+            Assert.Equal("Backyard", GM.Instance.travelToCarPosition);
+        }
+
         [Fact]
         public void ARoadBlockFollowsItsTracksLockAndARoadSignFallsWhenHitHard()
         {
@@ -38,6 +112,89 @@ namespace DirtyRace.Tests
             sign.GetComponent<RoadSign>().Reset(true);
             Assert.True(body.isKinematic);
             Assert.Equal(Vector3.zero, sign.transform.position);
+        }
+
+        [Fact]
+        public void ResultsKeepTheirKeysAndBestLapAndSurviveSaveLoadAndTheCsvForm()
+        {
+            var result = new RaceResult { driver = "Ann", trackID = "Redland", race = "TimeLap", mode = Race.Mode.SPEED, position = 2, money = 150f, carName = "Car1", numberOfLaps = 3, topSpeed = 181.5f };
+            result.AddLap(61f);
+            result.AddLap(58f);
+            result.AddLap(58f);
+            Assert.Equal("Ann.Redland.TimeLap", result.Key);
+            Assert.Equal(1, result.BestLap);
+            Assert.Equal(58f, result.BestLaptime);
+            var copy = new RaceResult(result);
+            copy.Reset("", Race.Mode.STREETRACE);
+            Assert.Equal("Ann.Redland.STREETRACE", copy.Key);
+            Assert.Equal(0f, copy.LastLaptime);
+            Assert.Equal(3, result.laps.Count);
+            Assert.Equal("Redland,Ann,TimeLap,SPEED,0,0,2,150,Car1,,,3", result.ToString());
+
+            Profile.Instance.CreateProfile(1);
+            Profile.Instance.Name = "Ann";
+            Profile.Instance.bestResults.Add(result.Key, result);
+            Profile.Instance.Save();
+            Profile.Instance.LoadProfile(1);
+            RaceResult loaded = Profile.Instance.bestResults["Ann.Redland.TimeLap"];
+            Assert.Equal(2, loaded.position);
+            Assert.Equal(181.5f, loaded.topSpeed);
+            Assert.Equal(Race.Mode.SPEED, loaded.mode);
+
+            SaveManager store = Profile.Instance.saveManager;
+            store.SetInt("p1.version", 4);
+            store.SetString("p1.results", "Bo.Gutta.RaceLap");
+            store.SetString("p1.Bo.Gutta.RaceLap", "Gutta,Bo,RaceLap,RACE,0,95,1,400,Car2,Car3,Cy,2");
+            Profile.Instance.LoadProfile(1);
+            loaded = Profile.Instance.bestResults["Bo.Gutta.RaceLap"];
+            Assert.Equal(400f, loaded.money);
+            Assert.Equal("Cy", loaded.otherDriver);
+            Assert.Equal(BinaryTypes.ByteArray, store.GetTypeOfKey("p1.Bo.Gutta.RaceLap"));
+        }
+
+        [Fact]
+        public void ASpeedTrialPaysItsMedalByTopSpeedAndKeepsTheResult()
+        {
+            Driver player = RaceMode();
+            Profile.balance = 1000.0;
+            RaceManager.Instance.AddRace("TimeLap", true, null);
+            EngineHost.Step(0.1f);
+            Assert.Equal("Beat the speed limit at the checkpoints. Which medal do you go for?", TextAt(Box + "DialogBox/Message"));
+            var counts = new System.Collections.Generic.List<string>();
+            GM.OnRaceEvent += (name, data) => { if (name == "Countdown") counts.Add(data); };
+            UI("gold");
+            Assert.Equal(600.0, Profile.balance);
+            Run(3.5f);
+            Assert.Equal(new[] { "3", "2", "1", "0" }, counts);
+            Transform race = RaceManager.Instance.Race.transform;
+            var body = player.car.gameObject.AddComponent<BoxCollider>();
+            foreach (var (gate, speed) in new[] { ("Start", 120f), ("CP1", 165.555f), ("CP2", 150f) })
+            {
+                player.car.speed = speed;
+                EngineHost.SendMessage(race.Find(gate).gameObject, "OnTriggerEnter", body);
+                EngineHost.Step(0.5f);
+            }
+            Run(1.5f);
+            Assert.Null(RaceManager.Instance.Race);
+            RaceResult best = Profile.Instance.bestResults["Ann.Redland.TimeLap"];
+            Assert.Equal((1, 165.56f, 800f), (best.position, best.topSpeed, best.money));
+            Assert.Equal(1400.0, Profile.balance);
+        }
+
+        [Fact]
+        public void TheRaceModeSwitchesLobbyAndRaceCamerasAndGoesBackToTheGarage()
+        {
+            RaceMode();
+            Assert.Equal(("LobbyRedland", "Panorama1"), (CameraManager.Instance.cameraSet, CameraManager.Instance.activeCameraName));
+            Assert.NotNull(Object.FindObjectOfType<RaceLobby>());
+            RaceManager.Instance.AddRace("TimeLap", false, "accept_practice");
+            EngineHost.Step(0.1f);
+            Assert.Equal((CameraManager.CMMode.Drive, "Race"), (CameraManager.Instance.mode, CameraManager.Instance.cameraSet));
+            Assert.Equal(PlayerController.State.DRIVE, GM.Instance.gameController.player.state);
+            GM.Instance.Event(GameEventType.GAME, "goto_garage", "");
+            EngineHost.Step(0.1f);
+            Assert.Null(RaceManager.Instance.Race);
+            Assert.Equal(GameController.Mode.GARAGE, GM.Instance.gameController.ActiveMode);
         }
     }
 }

@@ -49,6 +49,28 @@ namespace JALVIVIK.DirtyRace
             GM.Instance.gameController = this;
         }
 
+        private void OnEnable()
+        {
+            GM.OnUIEvent += ProcessUIEvent;
+        }
+
+        private void OnDisable()
+        {
+            GM.OnUIEvent -= ProcessUIEvent;
+        }
+
+        /// <summary>
+        /// "Race" (the garage's race button, the map's backyard) takes the player to the races of
+        /// the level.
+        /// </summary>
+        private void ProcessUIEvent(string eventName, string data)
+        {
+            if (eventName == "Race")
+            {
+                SwitchMode(Mode.RACE, false);
+            }
+        }
+
         private void Start()
         {
             SetMode(GM.Instance.travelToGameMode);

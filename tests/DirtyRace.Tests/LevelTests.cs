@@ -46,5 +46,26 @@ namespace DirtyRace.Tests
             GM.OnGameEvent -= record;
             Assert.Contains("ChangeGameMode DRIVE", events);
         }
+
+        [Fact]
+        public void TheRaceButtonTakesThePlayerToTheRacesOfTheLevel()
+        {
+            Boot();
+            Run(1.2f);
+            UI("Next");
+            Input.TypeText("Gus");
+            EngineHost.Step(0.1f);
+            UI("Profile", "AnswerB");
+            UI("Next");
+            Input.PressKey(KeyCode.Space);
+            EngineHost.Step(0.1f);
+            EngineHost.Step(0.1f);
+            Assert.Equal(GameController.Mode.GARAGE, GM.Instance.gameController.ActiveMode);
+
+            UI("Race");
+            EngineHost.Step(0.1f);
+            Assert.Equal(GameController.Mode.RACE, GM.Instance.gameController.ActiveMode);
+            Assert.NotNull(Object.FindObjectOfType<RaceLobby>());
+        }
     }
 }

@@ -268,6 +268,35 @@ namespace JALVIVIK.Vehicle
         }
 
         /// <summary>
+        /// The year, kilometres and top speed (km/h) of the car's record, the Stats part; 0
+        /// without one.
+        /// </summary>
+        public int ModelYear
+        {
+            get { return stats != null ? stats.ModelYear : 0; }
+        }
+
+        public float Mileage
+        {
+            get { return stats != null ? stats.Mileage : 0f; }
+        }
+
+        public float TopSpeed
+        {
+            get { return stats != null ? stats.TopSpeed : 0f; }
+        }
+
+        /// <summary>
+        /// What the player is doing to the car in the garage; NONE while it is not worked on.
+        /// </summary>
+        public CarEditMode EditMode { get; set; }
+
+        private Stats stats
+        {
+            get { return (Stats)Get(VComponent.Stats); }
+        }
+
+        /// <summary>
         /// The maker of the car, the brand of its body; "" without a body.
         /// </summary>
         public string carBrand
@@ -513,6 +542,12 @@ namespace JALVIVIK.Vehicle
             }
             speed = velocity * 3.6f;
             RigidBody.velocity = transform.forward * velocity;
+            var record = (Stats)Find(all, VComponent.Stats);
+            if (record != null)
+            {
+                record.Mileage += Mathf.Abs(velocity) * dt / 1000f;
+                record.TopSpeed = Mathf.Max(record.TopSpeed, speed);
+            }
 
             newFrame.carName = name;
             newFrame.stateMotor = motor != null ? motor.state : MotorState.Stop;

@@ -10,6 +10,12 @@ namespace JALVIVIK.Vehicle
         public float Dirt;
         public float Wear;
         public float Rust;
+        public int ModelYear;
+        /// <summary>
+        /// Kilometres driven and the highest speed reached in km/h, kept up by the car.
+        /// </summary>
+        public float Mileage;
+        public float TopSpeed;
 
         /// <summary>
         /// The car's rating for races.
@@ -24,6 +30,9 @@ namespace JALVIVIK.Vehicle
             Wear = newProp.GetFloat("wear", Wear);
             Rust = newProp.GetFloat("rust", Rust);
             RacePoints = newProp.GetFloat("racePoints", RacePoints);
+            ModelYear = newProp.GetInt("modelYear", ModelYear);
+            Mileage = newProp.GetFloat("mileage", Mileage);
+            TopSpeed = newProp.GetFloat("topSpeed", TopSpeed);
         }
 
         public override VProp GetProp()
@@ -34,6 +43,9 @@ namespace JALVIVIK.Vehicle
             prop.SetFloat("wear", Wear);
             prop.SetFloat("rust", Rust);
             prop.SetFloat("racePoints", RacePoints);
+            prop.SetInt("modelYear", ModelYear);
+            prop.SetFloat("mileage", Mileage);
+            prop.SetFloat("topSpeed", TopSpeed);
             return prop;
         }
     }

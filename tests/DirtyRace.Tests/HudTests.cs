@@ -1,6 +1,7 @@
 using System.Globalization;
 using JALVIVIK;
 using JALVIVIK.DirtyRace;
+using JALVIVIK.Vehicle;
 using UnityEngine;
 using Xunit;
 
@@ -25,6 +26,47 @@ namespace DirtyRace.Tests
             GM.Instance.Player.Balance = 1234.5;
             GM.Instance.Event(GameEventType.GAME, "Balance");
             Assert.Equal("$1,234.50", TextAt("Game/Canvas/CashHUD/Balance"));
+        }
+
+        [Fact]
+        public void CarCardAndCarInfoAndGearHudsShowTheActiveCar()
+        {
+            DialogTests.Level();
+            CarLogic car = VFactory.Instance.CreateCar("Sedan", "Blue");
+            VFactory.Instance.Save(car);
+            Profile.Instance.AddCar("Blue");
+            GM.Instance.loadedCars["Blue"] = car;
+            GM.Instance.Player.SetActiveCar("Blue");
+            Stats stats = car.GetComponentInChildren<Stats>(true);
+            stats.Mileage = 123456f;
+            stats.TopSpeed = 181f;
+
+            const string card = "CarInfo/Panel/CardCar/";
+            UI("Show", "CarInfo");
+            Assert.Equal("Sedan", TextAt(card + "Model"));
+            Assert.Equal("1996", TextAt(card + "Year"));
+            Assert.Equal("123456", TextAt(card + "Mileage"));
+            Assert.Equal("181", TextAt(card + "TopSpeed"));
+            Assert.Equal(car.SellPrice.ToString(), TextAt(card + "SellPrice"));
+            Assert.Equal(car.Power.ToString(), TextAt(card + "Power"));
+            Assert.True(car.SellPrice > 0f && car.Power > 0f);
+            Assert.False(EngineHost.FindByPath(card + "Select").GetComponent<UnityEngine.UI.Button>().interactable);
+            Assert.Equal(0.3f, EngineHost.FindByPath(card + "Select/Text").GetComponent<UnityEngine.UI.Text>().color.a, 3);
+            Profile.Instance.AddCar("Red");
+            GM.Instance.Event(GameEventType.CAR, "Changed");
+            Assert.True(EngineHost.FindByPath(card + "Select").GetComponent<UnityEngine.UI.Button>().interactable);
+            EngineHost.Click(EngineHost.FindByPath("CarInfo/Outside"));
+            Assert.False(Shown("CarInfo"));
+
+            GM.Instance.AddHud("CarInfoHUD");
+            GM.Instance.AddHud("GearHud");
+            EngineHost.Step(0.1f);
+            Assert.Equal("Ann", TextAt("CarInfoHUD/PlayerName"));
+            Assert.Equal("Blue", TextAt("CarInfoHUD/CarName"));
+            Assert.Equal("N", TextAt("GearHud/Gear"));
+            car.Gear = 3;
+            EngineHost.Step(0.1f);
+            Assert.Equal("2", TextAt("GearHud/Gear"));
         }
 
         [Fact]

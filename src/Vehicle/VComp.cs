@@ -107,6 +107,20 @@ namespace JALVIVIK.Vehicle
             inited = car != null;
         }
 
+        /// <summary>
+        /// Sets the part's graphics for a photo of it: straight on the part and every renderer
+        /// in them shown.
+        /// </summary>
+        public void SetPhotoPose(Transform gfx)
+        {
+            gfx.localPosition = Vector3.zero;
+            gfx.localRotation = Quaternion.identity;
+            foreach (Renderer item in gfx.GetComponentsInChildren<Renderer>(true))
+            {
+                item.enabled = true;
+            }
+        }
+
         public void AddDamage(Vector3 position, float amount)
         {
             damages.Add(position.x);

@@ -164,6 +164,12 @@ namespace UnityEngine
             Marshal.Copy(data, m_Data, 0, m_Data.Length);
         }
         public byte[] GetRawTextureData() => (byte[])m_Data.Clone();
+        /// <summary>Copies the block of the active render target into this texture at destX, destY. Nothing renders here, so
+        /// the target holds what it was cleared to: transparent black.</summary>
+        public void ReadPixels(Rect source, int destX, int destY)
+        {
+            for (int j = 0; j < (int)source.height; j++) for (int i = 0; i < (int)source.width; i++) SetPixel(destX + i, destY + j, Color.clear);
+        }
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }

@@ -172,9 +172,12 @@ namespace UnityEngine
         }
         public Ray ViewportPointToRay(Vector3 p) => ScreenPointToRay(ViewportToScreenPoint(p));
     }
+    public enum RenderTextureFormat { ARGB32 = 0 }
+    public enum RenderTextureReadWrite { Linear = 1 }
     public class RenderTexture : Texture
     {
         public RenderTexture(int width, int height, int depth) { m_Width = width; m_Height = height; }
+        public RenderTexture(int width, int height, int depth, RenderTextureFormat format, RenderTextureReadWrite readWrite) { m_Width = width; m_Height = height; }
         public static RenderTexture active { get; set; }
         public bool Create() => true;
         public void Release() { }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using JALVIVIK;
 using JALVIVIK.DirtyRace;
 using UnityEngine;
@@ -122,6 +123,88 @@ namespace DirtyRace.Tests
             Assert.Equal(Ad.Status.Expired, expired.status);
             Run(60f);
             Assert.Equal(2, Paper.expiredItems);
+        }
+
+        private static readonly string[] Columns =
+        {
+            "LayoutCarsParts/AdvSlots/Column1", "LayoutCarsParts/AdvSlots/Column2", "LayoutParts/AdvSlots/Column1", "LayoutParts/AdvSlots/Column2"
+        };
+
+        /// <summary>
+        /// The column space an item of the parts columns takes, as the layout counts it: a category
+        /// header its height, an ad its measured text, its separator and a gap of 2.
+        /// </summary>
+        private static float Space(Transform item, out float needed)
+        {
+            AdvertTemplate ad = item.GetComponent<AdvertTemplate>();
+            if (ad == null)
+            {
+                needed = item.GetComponent<RectTransform>().rect.height;
+                return needed;
+            }
+            TextTools tools = GameObject.Find("Game/Canvas/TextTools").GetComponent<TextTools>();
+            needed = tools.GetHeight("AdDescription", ad.description.text) + Mathf.Abs(ad.separator.rectTransform.anchoredPosition.y);
+            return needed + 2;
+        }
+
+        [Fact]
+        public void FaultsABuyWithoutMoneyIsRefusedAFavouriteLeadsTheNewIssueAndAnOverflowingAdStartsTheNextColumn()
+        {
+            Open();
+            GM.Instance.Player.Balance = 100;
+            Click(Used1);
+            Click("Dialog_Newspaper_Car/Buy");
+            Assert.Equal(100, GM.Instance.Player.Balance);
+            Assert.False(GM.Instance.Player.HasCar("Sedan"));
+            Assert.Equal(Ad.Status.Available, Paper.Get("newspaper_cars.Sedan_used").status);
+            Assert.Equal("Come back when you have the money.", Said());
+
+            UI("newspaper_next_page");
+            var filters = new List<string>();
+            for (int c = 0; c < Columns.Length; c++)
+            {
+                RectTransform column = EngineHost.FindByPath("Newspaper/Pages/" + Columns[c]).GetComponent<RectTransform>();
+                float end = 0f;
+                for (int i = 0; i < column.childCount; i++)
+                {
+                    Transform item = column.GetChild(i);
+                    float needed;
+                    float space = Space(item, out needed);
+                    Assert.Equal(-end, item.localPosition.y, 3);
+                    Assert.True(end + needed <= column.rect.height);
+                    end += space;
+                    AdvertTemplate ad = item.GetComponent<AdvertTemplate>();
+                    if (ad != null && Paper.Get(ad.id).category == Ad.Category.Filter) filters.Add(ad.id);
+                }
+                if (c == 0)
+                {
+                    float needed;
+                    Space(EngineHost.FindByPath("Newspaper/Pages/" + Columns[1]).GetComponent<RectTransform>().GetChild(0), out needed);
+                    Assert.True(end + needed > column.rect.height);
+                }
+            }
+            Assert.Equal(3, filters.Count);
+
+            string last = filters[2];
+            GameObject.Find("Newspaper").GetComponent<NewspaperUI>().SelectItem(last);
+            EngineHost.Step(0.1f);
+            Click("Dialog_Newspaper_Parts/Favor");
+            GM.Instance.Player.Balance = 10;
+            UI("newspaper_randomize");
+            Assert.Equal(8, GM.Instance.Player.Balance);
+            Assert.Equal(last, Paper.GetAds(Ad.Category.Filter, 20)[0].id);
+            foreach (string path in Columns)
+            {
+                foreach (AdvertTemplate ad in EngineHost.FindByPath("Newspaper/Pages/" + path).GetComponentsInChildren<AdvertTemplate>())
+                {
+                    if (Paper.Get(ad.id).category == Ad.Category.Filter)
+                    {
+                        Assert.Equal(last, ad.id);
+                        return;
+                    }
+                }
+            }
+            Assert.Fail("no filter ad shown");
         }
     }
 }

@@ -542,12 +542,6 @@ namespace JALVIVIK.Vehicle
             }
             speed = velocity * 3.6f;
             RigidBody.velocity = transform.forward * velocity;
-            var record = (Stats)Find(all, VComponent.Stats);
-            if (record != null)
-            {
-                record.Mileage += Mathf.Abs(velocity) * dt / 1000f;
-                record.TopSpeed = Mathf.Max(record.TopSpeed, speed);
-            }
 
             newFrame.carName = name;
             newFrame.stateMotor = motor != null ? motor.state : MotorState.Stop;

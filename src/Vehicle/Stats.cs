@@ -12,7 +12,7 @@ namespace JALVIVIK.Vehicle
         public float Rust;
         public int ModelYear;
         /// <summary>
-        /// Kilometres driven and the highest speed reached in km/h, kept up by the car.
+        /// Kilometres on the clock and top speed in km/h, as the car's papers give them.
         /// </summary>
         public float Mileage;
         public float TopSpeed;

@@ -28,6 +28,15 @@ namespace DirtyRace.Tests
             Profile.Instance.saveManager.DeleteAll();
             Profile.Instance.saveManager.Save();
             Profile.Instance.currentLang = Language.NONE;
+            // The tow job lives in a process-wide manager: a new process has none.
+            var noTowJob = new JALVIVIK.Vehicle.VProp();
+            foreach (string key in new[] { "npcName", "car", "poi" })
+            {
+                noTowJob.SetString(key, "");
+            }
+            noTowJob.SetDouble("expiry", 0);
+            noTowJob.SetDouble("cooldownExpiry", 0);
+            TowPlaceManager.Instance.SetTowPlaceProps(noTowJob);
             I18n.Instance.SetLang(Language.ENG);
         }
 

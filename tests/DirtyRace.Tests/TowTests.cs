@@ -34,14 +34,6 @@ namespace DirtyRace.Tests
         public void ATowPlaceAppearsExpiresIntoACooldownComesBackAfterARestartAndStartsTheMission()
         {
             Profile.time = 0;
-            var none = new VProp();
-            foreach (string key in new[] { "npcName", "car", "poi" })
-            {
-                none.SetString(key, "");
-            }
-            none.SetDouble("expiry", 0);
-            none.SetDouble("cooldownExpiry", 0);
-            TowPlaceManager.Instance.SetTowPlaceProps(none);
             GameController controller = Level();
             controller.SetMode(GameController.Mode.DRIVE);
             TowPlaceManager tows = TowPlaceManager.Instance;

@@ -47,6 +47,28 @@ namespace JALVIVIK.DirtyRace
         public int nextCheckpoint;
         public int checkpointCount;
         public TrackType trackType;
+        /// <summary>
+        /// Where the car is along the midline, the point of the midline beside it, the next
+        /// midline point ahead, the normal to the left of the midline there, and the car's signed
+        /// offset from it; the race updates them each frame.
+        /// </summary>
+        public float positionOnTrack;
+        public Vector3 positionOnMidline;
+        public Vector3 nextMidPoint;
+        public Vector3 overtakeNormal;
+        public float distanceFromMidline;
+
+        // What the AI sees on the track: curves, the sides blocked by other cars, and the side it
+        // overtakes on.
+        public bool leftCurve;
+        public bool rightCurve;
+        public bool noOvertake;
+        public bool blockedLeft;
+        public bool blockedRight;
+        public bool overtakeLeft;
+        public bool overtakeRight;
+        public bool canOvertakeLeft;
+        public bool canOvertakeRight;
 
         /// <summary>
         /// The work the driver is busy with by hand, null while free; the map and help icons
@@ -86,18 +108,59 @@ namespace JALVIVIK.DirtyRace
         }
 
         /// <summary>
-        /// Who drives the car: the player, the race AI, or nobody while parked or stopped.
+        /// Who drives the car: the player, the race AI, or nobody while parked or stopped; the
+        /// car's AI sets the controls for each.
         /// </summary>
         public AIMode AI
         {
-            get { return car != null ? car.AiMode : AIMode.None; }
+            get { return car != null ? car.GetAI().Mode : AIMode.None; }
             set
             {
                 if (car != null)
                 {
-                    car.AiMode = value;
+                    car.GetAI().Mode = value;
                 }
             }
+        }
+
+        public bool IsOvertaking
+        {
+            get { return car != null && car.GetAI().IsOvertaking; }
+        }
+
+        /// <summary>
+        /// The AI follows the AIWaypoint children of wpList.
+        /// </summary>
+        public void SetWaypoints(GameObject wpList)
+        {
+            if (car != null)
+            {
+                car.GetAI().SetWaypoints(wpList);
+            }
+        }
+
+        /// <summary>
+        /// Finds the car's place along the midline: how far along, the point beside it, the next
+        /// point ahead, the left normal of that stretch and the offset from it.
+        /// </summary>
+        public void UpdatePositionOnTrack()
+        {
+            if (car == null || midline == null || midline.Length < 2)
+            {
+                return;
+            }
+            positionOnTrack = car.GetAI().GetPositionOnTrack(car.transform.position, ref distanceFromMidline);
+            int i = 0;
+            while (i < midline.Length - 2 && midline[i + 1].distance < positionOnTrack)
+            {
+                i++;
+            }
+            Vector3 a = midline[i].position;
+            nextMidPoint = midline[i + 1].position;
+            float stretch = midline[i + 1].distance - midline[i].distance;
+            positionOnMidline = Vector3.Lerp(a, nextMidPoint, stretch > 0f ? (positionOnTrack - midline[i].distance) / stretch : 0f);
+            Vector3 along = nextMidPoint - a;
+            overtakeNormal = new Vector3(-along.z, 0f, along.x).normalized;
         }
 
         public Midpoint[] Midline

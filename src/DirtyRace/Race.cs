@@ -115,6 +115,17 @@ namespace JALVIVIK.DirtyRace
         }
 
         /// <summary>
+        /// Each frame every driver's place along the midline is found again.
+        /// </summary>
+        public virtual void Update()
+        {
+            foreach (Driver driver in drivers)
+            {
+                driver.UpdatePositionOnTrack();
+            }
+        }
+
+        /// <summary>
         /// The midline runs through the children of "Midline" in order, each point's distance
         /// summed from the start.
         /// </summary>
@@ -376,6 +387,7 @@ namespace JALVIVIK.DirtyRace
             driver.resultApplied = false;
             driver.Midline = Midline.ToArray();
             driver.trackType = trackType;
+            driver.SetWaypoints(waypoints);
             if (driver != player)
             {
                 driver.result.Reset(player.result.race, mode);

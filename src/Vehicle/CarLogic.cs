@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using JALVIVIK.DirtyRace;
 using JALVIVIK.SurfaceMapLegacy;
 using UnityEngine;
 
@@ -37,6 +38,7 @@ namespace JALVIVIK.Vehicle
         public float RPM;
         public float speed;
         public float length = 4f;
+        public float width = 1.8f;
         public bool IsGrounded = true;
         public SurfaceType Surface = SurfaceType.TARMAC;
 
@@ -79,10 +81,30 @@ namespace JALVIVIK.Vehicle
         /// Set by the brakes while they brake.
         /// </summary>
         public bool brakeLightSwitch;
+        /// <summary>
+        /// Holds the car still with its brakes locked, as on the grid or parked.
+        /// </summary>
+        public bool brakeLock;
+        /// <summary>
+        /// Whether the gearbox may change gear by itself (an automatic or a driver who lets it).
+        /// </summary>
+        public bool ShiftAllowed;
+        /// <summary>
+        /// Launch control: with the clutch in the engine is held at its best launch revs.
+        /// </summary>
+        public bool isLaunchControl;
+        /// <summary>
+        /// The joint a tow truck's hook holds the car by; null while not hooked.
+        /// </summary>
+        public Joint hookJoint;
 
         private AIMode aiMode = AIMode.None;
         private int gear = (int)GearBox.Gears.Neutral;
-        private bool ignition;
+        private bool ignitionOn;
+        private bool lights;
+        private float ignitionDelay = -1f;
+        private Driver driver;
+        private Transform frontPoint;
         private bool crankFailed;
         private float crankTimer;
         private float shiftTimer;
@@ -149,13 +171,24 @@ namespace JALVIVIK.Vehicle
         }
 
         /// <summary>
-        /// Setting another mode tells every part through AiModeChanged.
+        /// Who drives: once the car has its AI, the AI's mode, which sets the controls for it;
+        /// before, a setting of another mode tells every part through AiModeChanged.
         /// </summary>
         public AIMode AiMode
         {
-            get { return aiMode; }
+            get
+            {
+                CarAI ai = GetComponent<CarAI>();
+                return ai != null ? ai.Mode : aiMode;
+            }
             set
             {
+                CarAI ai = GetComponent<CarAI>();
+                if (ai != null)
+                {
+                    ai.Mode = value;
+                    return;
+                }
                 if (aiMode == value)
                 {
                     return;
@@ -166,14 +199,287 @@ namespace JALVIVIK.Vehicle
         }
 
         /// <summary>
+        /// The car's driving AI; with add it is given to the car the first time it is asked for.
+        /// </summary>
+        public CarAI GetAI(bool add = true)
+        {
+            CarAI ai = GetComponent<CarAI>();
+            return ai != null || !add ? ai : gameObject.AddComponent<CarAI>();
+        }
+
+        /// <summary>
+        /// The driver whose car this is.
+        /// </summary>
+        public Driver Driver
+        {
+            get
+            {
+                if (driver == null || driver.car != this)
+                {
+                    driver = null;
+                    foreach (Driver d in FindObjectsOfType<Driver>())
+                    {
+                        if (d.car == this)
+                        {
+                            driver = d;
+                        }
+                    }
+                }
+                return driver;
+            }
+        }
+
+        /// <summary>
+        /// Set once the parts are built and initialised.
+        /// </summary>
+        public bool Inited { get; internal set; }
+
+        /// <summary>
+        /// A point at the middle of the car's front.
+        /// </summary>
+        public Transform front
+        {
+            get
+            {
+                if (frontPoint == null)
+                {
+                    frontPoint = new GameObject("Front").transform;
+                    frontPoint.SetParent(transform, false);
+                }
+                frontPoint.localPosition = new Vector3(0f, 0f, length / 2f);
+                return frontPoint;
+            }
+        }
+
+        /// <summary>
+        /// The headlight switch: the lights of the headlight parts shine while it is on.
+        /// </summary>
+        public bool lightSwitch
+        {
+            get { return lights; }
+            set
+            {
+                lights = value;
+                foreach (Light light in HeadLights())
+                {
+                    light.enabled = value;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Turns the key on after delay seconds, unless it is on or already about to be.
+        /// </summary>
+        public void DelayedIgnition(float delay)
+        {
+            if (!ignitionOn && ignitionDelay < 0f)
+            {
+                ignitionDelay = delay;
+            }
+        }
+
+        /// <summary>
+        /// Stops the car dead: no speed, no turning.
+        /// </summary>
+        public void RemoveForces()
+        {
+            velocity = 0f;
+            speed = 0f;
+            Rigidbody body = RigidBody;
+            if (body != null)
+            {
+                body.velocity = Vector3.zero;
+                body.angularVelocity = Vector3.zero;
+            }
+        }
+
+        /// <summary>
+        /// The point of the segment a-b nearest to p, in result.
+        /// </summary>
+        public static void getMidlinePosition(Vector3 a, Vector3 b, Vector3 p, ref Vector3 result)
+        {
+            Vector3 ab = b - a;
+            float lengthSquared = Vector3.Dot(ab, ab);
+            float t = lengthSquared > 0f ? Mathf.Clamp01(Vector3.Dot(p - a, ab) / lengthSquared) : 0f;
+            result = a + ab * t;
+        }
+
+        public bool IsMotorRunning
+        {
+            get { return motor != null && motor.state == MotorState.Idle; }
+        }
+
+        /// <summary>
+        /// Whether the front wheels are driven: a half axle sits on a front wheel.
+        /// </summary>
+        public bool IsFrontWheelDrive
+        {
+            get { return Get("HalfAxle", "SuspensionMountFL") != null || Get("HalfAxle", "SuspensionMountFR") != null; }
+        }
+
+        /// <summary>
+        /// Whether the car's tow rig has a car on it.
+        /// </summary>
+        public bool towing
+        {
+            get { return tow != null && tow.CurrentState == Tow.State.TOWING; }
+        }
+
+        /// <summary>
+        /// The torque all the brakes give at full pedal.
+        /// </summary>
+        public float MaxBrakePower
+        {
+            get
+            {
+                float power = 0f;
+                foreach (Brake b in brakes)
+                {
+                    power += b.brakePower;
+                }
+                return power;
+            }
+        }
+
+        /// <summary>
+        /// How well the ground under the car grips, tarmac 1.
+        /// </summary>
+        public float SurfaceFriction
+        {
+            get
+            {
+                switch (Surface)
+                {
+                    case SurfaceType.RACETARMAC: return 1.1f;
+                    case SurfaceType.GRAVEL: return 0.7f;
+                    case SurfaceType.DIRT: return 0.65f;
+                    case SurfaceType.SAND: return 0.5f;
+                    case SurfaceType.SALTLAKE: return 0.8f;
+                    case SurfaceType.GRASS: return 0.55f;
+                }
+                return 1f;
+            }
+        }
+
+        /// <summary>
+        /// The tread of the car's tires, street without any.
+        /// </summary>
+        public Tire.TireType TireType
+        {
+            get { return tires.Count > 0 ? tires[0].tireType : Tire.TireType.street; }
+        }
+
+        /// <summary>
+        /// Sideways grip of the front and rear tires: their wheels' sideways stiffness by the
+        /// tires' condition.
+        /// </summary>
+        public float frontGrip
+        {
+            get { return WheelAverage(true, false); }
+        }
+
+        public float rearGrip
+        {
+            get { return WheelAverage(false, false); }
+        }
+
+        /// <summary>
+        /// How much the front and rear wheels slide sideways on the ground.
+        /// </summary>
+        public float frontSideSlide
+        {
+            get { return WheelAverage(true, true); }
+        }
+
+        public float rearSideSlide
+        {
+            get { return WheelAverage(false, true); }
+        }
+
+        private float WheelAverage(bool atFront, bool slide)
+        {
+            float sum = 0f;
+            int count = 0;
+            foreach (Tire tire in tires)
+            {
+                Hub hub = tire.GetComponentInParent<Hub>();
+                if (hub == null || hub.wheel == null || hub.IsFront != atFront)
+                {
+                    continue;
+                }
+                WheelHit hit;
+                if (slide)
+                {
+                    sum += hub.wheel.GetGroundHit(out hit) ? Mathf.Abs(hit.sidewaysSlip) : 0f;
+                }
+                else
+                {
+                    sum += hub.wheel.sidewaysFriction.stiffness * tire.Modifier;
+                }
+                count++;
+            }
+            return count > 0 ? sum / count : 0f;
+        }
+
+        public Motor motor
+        {
+            get { return (Motor)Get(VComponent.Motor); }
+        }
+
+        public Fuel fuel
+        {
+            get { return (Fuel)Get(VComponent.Fuel); }
+        }
+
+        public Oil oil
+        {
+            get { return (Oil)Get(VComponent.Oil); }
+        }
+
+        public Water water
+        {
+            get { return (Water)Get(VComponent.Water); }
+        }
+
+        public AirFilter airfilter
+        {
+            get { return (AirFilter)Get(VComponent.AirFilter); }
+        }
+
+        public Ignition ignition
+        {
+            get { return (Ignition)Get(VComponent.Ignition); }
+        }
+
+        public Steering steering
+        {
+            get { return (Steering)Get(VComponent.Steering); }
+        }
+
+        public VComp clutchPlate
+        {
+            get { return Get(VComponent.Clutch); }
+        }
+
+        public List<Tire> tires
+        {
+            get { return new List<Tire>(GetComponentsInChildren<Tire>(true)); }
+        }
+
+        public List<Brake> brakes
+        {
+            get { return new List<Brake>(GetComponentsInChildren<Brake>(true)); }
+        }
+
+        /// <summary>
         /// The key: on, the starter cranks the engine until it runs; off, it stops.
         /// </summary>
         public bool Ignition
         {
-            get { return ignition; }
+            get { return ignitionOn; }
             set
             {
-                ignition = value;
+                ignitionOn = value;
                 if (!value)
                 {
                     crankFailed = false;
@@ -453,6 +759,14 @@ namespace JALVIVIK.Vehicle
             newFrame.Clear();
             newFrame.frameCounter = oldFrame.frameCounter + 1;
             shiftTimer = Mathf.Max(0f, shiftTimer - dt);
+            if (ignitionDelay >= 0f)
+            {
+                ignitionDelay -= dt;
+                if (ignitionDelay < 0f)
+                {
+                    Ignition = true;
+                }
+            }
 
             VComp[] all = Parts;
             var motor = (Motor)Find(all, VComponent.Motor);
@@ -475,7 +789,7 @@ namespace JALVIVIK.Vehicle
 
             if (ignitionPart != null)
             {
-                ignitionPart.SwitchedOn = ignition;
+                ignitionPart.SwitchedOn = ignitionOn;
             }
             UpdateMotorState(motor, starter, ignitionPart, fuel, carburetor, battery, dt);
             bool running = motor != null && motor.state == MotorState.Idle;
@@ -487,6 +801,15 @@ namespace JALVIVIK.Vehicle
             float ratio = gearBox != null ? gearBox.Ratio(gear) : 0f;
             float radius = WheelRadius(hubs);
             bool limited = Drive(motor, starter, torque, ratio, radius, dt);
+            if (brakeLock)
+            {
+                velocity = 0f;
+            }
+            if (isLaunchControl && running && clutch >= 0.5f)
+            {
+                RPM = Mathf.Min(RPM, motor.BestRPM);
+            }
+            AutoShift(motor, gearBox, running);
 
             if (running && fuel != null)
             {
@@ -533,7 +856,7 @@ namespace JALVIVIK.Vehicle
             newFrame.fuelAmount = fuel != null ? fuel.Amount : 0f;
             newFrame.rpmMotor = RPM;
             newFrame.rpmLimited = limited;
-            newFrame.switchIgnition = ignition;
+            newFrame.switchIgnition = ignitionOn;
             newFrame.switchStarter = starter != null && starter.Cranking;
             newFrame.tempAir = VFactory.envAirTemperature;
             newFrame.tempAirMotorIntake = VFactory.envAirTemperature;
@@ -582,6 +905,34 @@ namespace JALVIVIK.Vehicle
             }
         }
 
+        /// <summary>
+        /// When allowed and the driver lets the box shift, it puts first gear in from neutral on
+        /// throttle, changes up near the top revs and down when the revs fall low.
+        /// </summary>
+        private void AutoShift(Motor motor, GearBox box, bool running)
+        {
+            Driver owner = Driver;
+            if (!ShiftAllowed || !running || box == null || shiftInProgress || clutch >= 0.5f || gear == (int)GearBox.Gears.Reverse || (owner != null && !owner.AutoShifter))
+            {
+                return;
+            }
+            if (gear == (int)GearBox.Gears.Neutral)
+            {
+                if (acceleration > 0f)
+                {
+                    Gear = (int)GearBox.Gears.First;
+                }
+            }
+            else if (RPM > motor.MaxRPM * 0.9f && gear < box.TopGear)
+            {
+                Gear = gear + 1;
+            }
+            else if (RPM < motor.idleRPM * 1.5f && gear > (int)GearBox.Gears.First)
+            {
+                Gear = gear - 1;
+            }
+        }
+
         private static VComp Find(VComp[] all, VComponent id)
         {
             foreach (VComp part in all)
@@ -609,8 +960,8 @@ namespace JALVIVIK.Vehicle
                 }
                 return;
             }
-            bool canFire = ignition && ignitionPart != null && ignitionPart.IsGood() && carburetor != null && fuel != null && fuel.Amount > 0f;
-            bool canCrank = ignition && !crankFailed && starter != null && starter.IsGood() && battery != null && battery.CurrentAmper >= starter.requiredAmper;
+            bool canFire = ignitionOn && ignitionPart != null && ignitionPart.IsGood() && carburetor != null && fuel != null && fuel.Amount > 0f;
+            bool canCrank = ignitionOn && !crankFailed && starter != null && starter.IsGood() && battery != null && battery.CurrentAmper >= starter.requiredAmper;
             switch (motor.state)
             {
                 case MotorState.Stop:

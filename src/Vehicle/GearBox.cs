@@ -27,6 +27,14 @@ namespace JALVIVIK.Vehicle
         public float finalRatio = 4.1f;
 
         /// <summary>
+        /// Whether a change of gear is under way.
+        /// </summary>
+        public bool Shifting
+        {
+            get { return car != null && car.shiftInProgress; }
+        }
+
+        /// <summary>
         /// The highest gear number this box has.
         /// </summary>
         public int TopGear

@@ -66,6 +66,14 @@ namespace JALVIVIK.Vehicle
         }
 
         /// <summary>
+        /// The revs a start is best made at, midway between idle and the top.
+        /// </summary>
+        public float BestRPM
+        {
+            get { return (idleRPM + maxRPM) / 2f; }
+        }
+
+        /// <summary>
         /// The engine turns with the car's RPM.
         /// </summary>
         public float RPM

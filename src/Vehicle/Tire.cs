@@ -63,6 +63,18 @@ namespace JALVIVIK.Vehicle
         }
 
         /// <summary>
+        /// The wheel collider of the hub the tire turns on.
+        /// </summary>
+        public WheelCollider WheelC
+        {
+            get
+            {
+                Hub hub = GetComponentInParent<Hub>();
+                return hub != null ? hub.wheel : null;
+            }
+        }
+
+        /// <summary>
         /// Rotational inertia of the tire as a thin ring, m·r².
         /// </summary>
         public float Inertia

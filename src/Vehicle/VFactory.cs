@@ -232,6 +232,7 @@ namespace JALVIVIK.Vehicle
             {
                 part.Init();
             }
+            car.Inited = true;
         }
 
         private static void Mount(VComp part, VComp parent, string mountPoint)

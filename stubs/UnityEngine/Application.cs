@@ -77,6 +77,14 @@ namespace UnityEngine
         internal static void ResetState() { QuitRequested = false; QuitExitCode = 0; OpenedUrls.Clear(); targetFrameRate = -1; }
     }
 
+    /// <summary>Editor debug drawing: draws nothing here.</summary>
+    public static class Gizmos
+    {
+        public static Color color { get; set; } = Color.white;
+        public static void DrawSphere(Vector3 center, float radius) { }
+        public static void DrawLine(Vector3 from, Vector3 to) { }
+    }
+
     public static class Debug
     {
         public static bool isDebugBuild => false;

@@ -390,6 +390,8 @@ namespace UnityEngine
     {
         public float dynamicFriction = 0.6f, staticFriction = 0.6f, bounciness;
     }
+    /// <summary>A physics joint; the tow hook holds a car by one.</summary>
+    public class Joint : Component { }
     public class Collider : Component
     {
         [SerializeField] bool m_Enabled = true;

@@ -196,5 +196,89 @@ namespace DirtyRace.Tests
             Assert.Null(RaceManager.Instance.Race);
             Assert.Equal(GameController.Mode.GARAGE, GM.Instance.gameController.ActiveMode);
         }
-    }
+    
+        /// <summary>
+        /// A duel on Redland's loop under way: the player against an NPC in a sedan.
+        /// </summary>
+        private static Driver Duel(out Driver npc)
+        {
+            Driver player = RaceMode();
+            RaceManager.Instance.AddRace("SpeedDuel", true, null);
+            EngineHost.Step(0.1f);
+            UI("accept_bet_low");
+            Run(3.5f);
+            npc = RaceManager.Instance.Race.drivers.Find(d => !d.isPlayer);
+            return player;
+        }
+
+        [Fact]
+        public void TheAIDrivesAnNpcAlongTheWaypointsOfTheTrack()
+        {
+            Duel(out Driver npc);
+            CarLogic car = npc.car;
+            Assert.Equal((AIMode.Race, false, true), (npc.AI, car.brakeLock, car.Ignition));
+            Run(4f);
+            Assert.True(car.IsMotorRunning && car.speed > 20f && car.Gear > 2);
+            CarAI ai = car.GetAI();
+            // on the grid left of the line through the waypoints: the first one ahead, steering right
+            Assert.Equal("0", ai.activeWaypoint.name);
+            Assert.True(car.transform.position.x < 0f && car.SteerAngle > 0f && car.SteerAngle < 10f);
+        }
+
+        [Fact]
+        public void EachAIModeSetsTheCarsControls()
+        {
+            Duel(out Driver npc);
+            CarLogic car = npc.car;
+            npc.AI = AIMode.Stop;
+            Assert.Equal((1f, true, false, false, 1), (car.handbrake, car.brakeLock, car.Ignition, car.ShiftAllowed, car.Gear));
+            npc.AI = AIMode.Ready;
+            Assert.Equal((true, 1f, 2, 0f), (car.brakeLock, car.clutch, car.Gear, car.handbrake));
+            npc.AI = AIMode.Finish;
+            Assert.Equal((false, 0f, 0f, true), (car.brakeLock, car.acceleration, car.clutch, car.ShiftAllowed));
+            car.lightSwitch = true;
+            npc.AI = AIMode.Parking;
+            Assert.Equal((false, 1f, false), (car.Ignition, car.handbrake, car.lightSwitch));
+            // a tow mode without a hooked car goes back to the driver
+            npc.AI = AIMode.TowPullIn;
+            Assert.Equal(AIMode.Player, npc.AI);
+        }
+
+        [Fact]
+        public void TheAIFollowsTheMidlineOvertakesAndIsResetWhenStuck()
+        {
+            Driver player = Duel(out Driver npc);
+            CarLogic car = npc.car;
+            // 90 along the midline from its start at z -100, 3 left of it
+            Assert.Equal((90f, 3f), (npc.positionOnTrack, npc.distanceFromMidline));
+            Assert.Equal(200f, RaceManager.Instance.Race.waypoints.transform.Find("0").GetComponent<AIWaypoint>().positionOnTrack);
+            car.SetPosition(new Vector3(0f, 0f, 100f), Quaternion.identity, 80f);
+            player.car.SetPosition(new Vector3(0f, 0f, 115f), Quaternion.identity, 20f);
+            Run(0.1f);
+            Assert.True(npc.IsOvertaking && (npc.overtakeLeft || npc.overtakeRight));
+            player.car.SetPosition(new Vector3(0f, 0f, 400f), Quaternion.identity, 0f);
+            car.transform.rotation = Quaternion.Euler(0f, 0f, 180f);
+            Run(7f);
+            // put back upright on its lane beside the midline, half a car back, and racing again
+            Assert.Equal((false, AIMode.Race), (car.IsUpside, npc.AI));
+            Assert.Equal(-1.45f, car.transform.position.x, 2);
+            Assert.Equal(98f, car.transform.position.z, 2);
+        }
+
+        [Fact]
+        public void TheNpcGetsPitWorkOnANewLapAndLightsAfterDark()
+        {
+            Driver player = Duel(out Driver npc);
+            CarLogic car = npc.car;
+            car.fuel.Amount = 5f;
+            car.oil.Amount = 0f;
+            car.motor.Modifier = 0.5f;
+            GM.Instance.Event(GameEventType.RACE, "NewLap", npc.Name);
+            Assert.Equal((20f, car.oil.MaxAmount, 0.9f, 0.9f), (car.fuel.Amount, car.oil.Amount, car.oil.Modifier, car.motor.Modifier));
+            GM.Instance.TimeOfDay = GM.TimeOfDayEnum.NIGHT;
+            Assert.Equal((true, false), (car.lightSwitch, player.car.lightSwitch));
+            GM.Instance.TimeOfDay = GM.TimeOfDayEnum.DAY;
+            Assert.False(car.lightSwitch);
+        }
+}
 }

@@ -123,6 +123,14 @@ namespace JALVIVIK.DirtyRace
             }
         }
 
+        /// <summary>
+        /// Whether the racer of that id is the player's friend; only the player has friends.
+        /// </summary>
+        public bool IsFriend(string id)
+        {
+            return isPlayer && Profile.Instance.friends.Contains(id);
+        }
+
         public bool IsOvertaking
         {
             get { return car != null && car.GetAI().IsOvertaking; }

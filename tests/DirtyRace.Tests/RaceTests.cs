@@ -280,5 +280,61 @@ namespace DirtyRace.Tests
             GM.Instance.TimeOfDay = GM.TimeOfDayEnum.DAY;
             Assert.False(car.lightSwitch);
         }
+
+        /// <summary>
+        /// A street race on Redland with 200 bet against the opponent it picked; the first of
+        /// the two to pass start, CP1 and the finish wins.
+        /// </summary>
+        private static Driver StreetRace(out Driver npc)
+        {
+            Driver player = RaceMode();
+            Profile.balance = 1000.0;
+            RaceManager.Instance.AddRace("StreetSprint", true, null);
+            EngineHost.Step(0.1f);
+            npc = RaceManager.Instance.Race.drivers.Find(d => !d.isPlayer);
+            Assert.Equal((AIMode.Parking, "Fancy a race to the end of the strip? How much do you bet?"), (npc.AI, TextAt(Box + "DialogBox/Message")));
+            UI("accept_bet_med");
+            Assert.Equal(800.0, Profile.balance);
+            Run(3.5f);
+            return player;
+        }
+
+        private static void Drive(Driver driver, params string[] gates)
+        {
+            var body = driver.car.gameObject.GetComponent<BoxCollider>() ?? driver.car.gameObject.AddComponent<BoxCollider>();
+            foreach (string gate in gates)
+            {
+                EngineHost.SendMessage(RaceManager.Instance.Race.transform.Find(gate).gameObject, "OnTriggerEnter", body);
+                EngineHost.Step(0.5f);
+            }
+        }
+
+        [Fact]
+        public void AStreetRaceWinnerGetsTwiceTheBet()
+        {
+            Driver player = StreetRace(out Driver npc);
+            Assert.Contains(npc.Id, new[] { "bruce", "sheila", "dazza" });
+            Assert.Equal((AIMode.Race, 2), (npc.AI, RaceManager.Instance.Race.drivers.Count));
+            Drive(player, "Start", "CP1", "Finish");
+            string shown = Object.FindObjectOfType<StreetRaceInfoHUD>().resultText.text;
+            Run(1.5f);
+            Assert.Null(RaceManager.Instance.Race);
+            RaceResult best = Profile.Instance.bestResults["Ann.Redland.StreetSprint"];
+            Assert.Equal((1, 400f, npc.Id, shown), (best.position, best.money, best.otherDriver, best.time.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture)));
+            Assert.Equal(1200.0, Profile.balance);
+        }
+
+        [Fact]
+        public void AStreetRaceTheNpcWinsEndsTenSecondsLater()
+        {
+            Driver player = StreetRace(out Driver npc);
+            Drive(npc, "Start", "CP1", "Finish");
+            Run(8f);
+            Assert.NotNull(RaceManager.Instance.Race);
+            Run(2f);
+            Assert.Null(RaceManager.Instance.Race);
+            Assert.Equal((2, 0f), (Profile.Instance.bestResults["Ann.Redland.StreetSprint"].position, Profile.Instance.bestResults["Ann.Redland.StreetSprint"].money));
+            Assert.Equal(800.0, Profile.balance);
+        }
 }
 }

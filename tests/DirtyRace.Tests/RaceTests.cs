@@ -299,11 +299,12 @@ namespace DirtyRace.Tests
             return player;
         }
 
-        private static void Drive(Driver driver, params string[] gates)
+        private static void Drive(Driver driver, float speed, params string[] gates)
         {
             var body = driver.car.gameObject.GetComponent<BoxCollider>() ?? driver.car.gameObject.AddComponent<BoxCollider>();
             foreach (string gate in gates)
             {
+                driver.car.speed = speed;
                 EngineHost.SendMessage(RaceManager.Instance.Race.transform.Find(gate).gameObject, "OnTriggerEnter", body);
                 EngineHost.Step(0.5f);
             }
@@ -315,7 +316,7 @@ namespace DirtyRace.Tests
             Driver player = StreetRace(out Driver npc);
             Assert.Contains(npc.Id, new[] { "bruce", "sheila", "dazza" });
             Assert.Equal((AIMode.Race, 2), (npc.AI, RaceManager.Instance.Race.drivers.Count));
-            Drive(player, "Start", "CP1", "Finish");
+            Drive(player, 100f, "Start", "CP1", "Finish");
             string shown = Object.FindObjectOfType<StreetRaceInfoHUD>().resultText.text;
             Run(1.5f);
             Assert.Null(RaceManager.Instance.Race);
@@ -328,13 +329,51 @@ namespace DirtyRace.Tests
         public void AStreetRaceTheNpcWinsEndsTenSecondsLater()
         {
             Driver player = StreetRace(out Driver npc);
-            Drive(npc, "Start", "CP1", "Finish");
+            Drive(npc, 100f, "Start", "CP1", "Finish");
             Run(8f);
             Assert.NotNull(RaceManager.Instance.Race);
             Run(2f);
             Assert.Null(RaceManager.Instance.Race);
             Assert.Equal((2, 0f), (Profile.Instance.bestResults["Ann.Redland.StreetSprint"].position, Profile.Instance.bestResults["Ann.Redland.StreetSprint"].money));
             Assert.Equal(800.0, Profile.balance);
+        }
+
+        [Fact]
+        public void ADuelAgainstAnNpcRanksByTopSpeed()
+        {
+            Driver player = Duel(out Driver npc);
+            Assert.Equal(4950.0, Profile.balance);
+            Drive(npc, 190f, "Start", "CP1", "CP2", "CP1", "CP2");
+            Drive(player, 170f, "Start", "CP1", "CP2", "CP1", "CP2");
+            Assert.Equal((1, 2), (npc.result.position, player.result.position));
+            Run(1.5f);
+            Assert.Null(RaceManager.Instance.Race);
+            Assert.Equal((2, 170f), (Profile.Instance.bestResults["Ann.Redland.SpeedDuel"].position, Profile.Instance.bestResults["Ann.Redland.SpeedDuel"].topSpeed));
+        }
+
+        [Fact]
+        public void TheCountdownShowsTheSecondsThenGoAndTheRaceMenuPausesTheRace()
+        {
+            RaceMode();
+            RaceManager.Instance.AddRace("TimeLap", false, "accept_practice");
+            EngineHost.Step(0.1f);
+            Countdown countdown = Object.FindObjectOfType<Countdown>();
+            Assert.Equal("3", countdown.counter.text);
+            Run(1f);
+            Assert.Equal("2", countdown.counter.text);
+            Run(2f);
+            Assert.Equal("GO!", countdown.counter.text);
+            Run(1.1f);
+            Assert.True(countdown == null);
+
+            UI("Show", "RaceMenu");
+            Assert.Equal((true, 1, 0f), (Shown("RaceMenu"), GM.Instance.MenuRefCount, Time.timeScale));
+            Input.PressKey(KeyCode.Escape);
+            EngineHost.Step(0.1f);
+            Assert.Equal((false, 0, 1f), (Shown("RaceMenu"), GM.Instance.MenuRefCount, Time.timeScale));
+            UI("Show", "RaceMenu");
+            UI("CloseMenu");
+            Assert.False(Shown("RaceMenu"));
         }
 }
 }

@@ -911,8 +911,12 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         private void AutoShift(Motor motor, GearBox box, bool running)
         {
+            if (!ShiftAllowed || !running || box == null || shiftInProgress || clutch >= 0.5f || gear == (int)GearBox.Gears.Reverse)
+            {
+                return;
+            }
             Driver owner = Driver;
-            if (!ShiftAllowed || !running || box == null || shiftInProgress || clutch >= 0.5f || gear == (int)GearBox.Gears.Reverse || (owner != null && !owner.AutoShifter))
+            if (owner != null && !owner.AutoShifter)
             {
                 return;
             }

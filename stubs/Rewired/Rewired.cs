@@ -15,17 +15,7 @@ namespace Rewired
         public float joystickAxisSensitivity { get; set; } = 1f;
         public float digitalAxisSensitivity { get; set; } = 3f;
         public float digitalAxisGravity { get; set; } = 3f;
-        public bool digitalAxisSnap { get; set; } = true;
-        public bool digitalAxisInstantReverse { get; set; }
-        public float mouseXYAxisSensitivity { get; set; } = 1f;
-        public float mouseOtherAxisSensitivity { get; set; } = 1f;
-        public float customControllerAxisSensitivity { get; set; } = 1f;
         public float buttonDeadZone { get; set; } = 0.5f;
-        public float buttonDoublePressSpeed { get; set; } = 0.3f;
-        public float buttonShortPressTime { get; set; } = 0.25f;
-        public float buttonLongPressTime { get; set; } = 1f;
-        public float buttonRepeatRate { get; set; } = 30f;
-        public float buttonRepeatDelay { get; set; }
     }
 
     public abstract class Controller
@@ -37,8 +27,6 @@ namespace Rewired
         public abstract ControllerType type { get; }
         public bool enabled { get; set; } = true;
         public bool isConnected { get; internal set; } = true;
-        public Guid hardwareTypeGuid { get; set; }
-        public int buttonCount { get; set; }
         public override string ToString() => name;
     }
     public class Keyboard : Controller { public override ControllerType type => ControllerType.Keyboard; }
@@ -51,10 +39,6 @@ namespace Rewired
         internal readonly HashSet<int> m_ButtonsDown = new HashSet<int>();
         /// <summary>Host-facing: the button of that index is down for the next frame.</summary>
         public void PressButton(int index) => m_ButtonsDown.Add(index);
-        public bool supportsVibration { get; set; }
-        public void SetVibration(float leftMotorLevel, float rightMotorLevel) { }
-        public void SetVibration(int motorIndex, float motorLevel) { }
-        public void StopVibration() { }
     }
 
     public class AxisCalibration { public float deadZone { get; set; } }
@@ -103,14 +87,6 @@ namespace Rewired
                 return b;
             }
             public InputBehavior GetInputBehavior(string name) => m_Behaviors.Values.FirstOrDefault(b => b.name == name);
-            public IList<InputBehavior> GetInputBehaviors() => m_Behaviors.Values.ToList();
-            public bool SetInputBehavior(int id, InputBehavior b) { m_Behaviors[id] = b; return true; }
-            public void SetMapsEnabled(bool state, string categoryName) { }
-            public void SetMapsEnabled(bool state, string categoryName, string layoutName) { }
-            public void SetMapsEnabled(bool state, ControllerType controllerType, string categoryName) { }
-            public void SetAllMapsEnabled(bool state) { }
-            public void LoadDefaultMaps(ControllerType controllerType) { }
-            public void ClearAllMaps(bool userAssignableOnly) { }
         }
         public class ControllerHelper
         {
@@ -122,13 +98,9 @@ namespace Rewired
             public Mouse Mouse => ReInput.controllers.Mouse;
             public int joystickCount => m_Joysticks.Count;
             public IList<Joystick> Joysticks => m_Joysticks.AsReadOnly();
-            public int controllerCount => m_Joysticks.Count + (hasKeyboard ? 1 : 0) + (hasMouse ? 1 : 0);
             public void AddController(Controller controller, bool removeFromOtherPlayers) { if (controller is Joystick j && !m_Joysticks.Contains(j)) m_Joysticks.Add(j); }
             public void AddController(ControllerType type, int id, bool removeFromOtherPlayers) { var j = ReInput.controllers.GetJoystick(id); if (type == ControllerType.Joystick && j != null) AddController(j, removeFromOtherPlayers); }
             public void RemoveController(Controller controller) { if (controller is Joystick j) m_Joysticks.Remove(j); }
-            public void ClearAllControllers() => m_Joysticks.Clear();
-            public bool ContainsController(Controller controller) => controller is Joystick j ? m_Joysticks.Contains(j) : true;
-            public Controller GetLastActiveController() => (Controller)m_Joysticks.LastOrDefault() ?? Keyboard;
             public Controller GetController(ControllerType type, int id) => type == ControllerType.Keyboard ? Keyboard : type == ControllerType.Mouse ? (Controller)Mouse : m_Joysticks.FirstOrDefault(j => j.id == id);
         }
 
@@ -154,7 +126,6 @@ namespace Rewired
         }
         /// <summary>Holds the axis value until changed.</summary>
         public void SetAxis(string action, float value) { if (value == 0f) m_Axes.Remove(action); else m_Axes[action] = value; }
-        public void ClearInput() { m_Held.Clear(); m_Down.Clear(); m_Up.Clear(); m_Release.Clear(); m_Axes.Clear(); m_Prev.Clear(); }
         internal void EndFrame()
         {
             m_Prev.Clear(); foreach (var a in m_Held) m_Prev.Add(a);
@@ -171,24 +142,10 @@ namespace Rewired
         public bool GetButtonDown(int actionId) => GetButtonDown(N(actionId));
         public bool GetButtonUp(string actionName) => m_Up.Contains(actionName);
         public bool GetButtonUp(int actionId) => GetButtonUp(N(actionId));
-        public bool GetButtonPrev(string actionName) => m_Prev.Contains(actionName);
-        public bool GetButtonDoublePressDown(string actionName) => false;
-        public bool GetButtonLongPress(string actionName) => false;
-        public bool GetNegativeButton(string actionName) => GetAxis(actionName) < -0.5f;
-        public bool GetNegativeButton(int actionId) => GetNegativeButton(N(actionId));
-        public bool GetNegativeButtonDown(string actionName) => false;
-        public bool GetNegativeButtonDown(int actionId) => false;
-        public bool GetNegativeButtonUp(string actionName) => false;
-        public bool GetAnyButton() => m_Held.Count > 0;
-        public bool GetAnyButtonDown() => m_Down.Count > 0;
-        public bool GetAnyButtonUp() => m_Up.Count > 0;
-        public bool GetAnyNegativeButton() => m_Axes.Values.Any(v => v < -0.5f);
         public float GetAxis(string actionName) => m_Axes.TryGetValue(actionName, out var v) ? v : 0f;
         public float GetAxis(int actionId) => GetAxis(N(actionId));
         public float GetAxisRaw(string actionName) => GetAxis(actionName);
         public float GetAxisRaw(int actionId) => GetAxis(actionId);
-        public float GetAxisPrev(string actionName) => GetAxis(actionName);
-        public Vector2Like GetAxis2D(string xAction, string yAction) => new Vector2Like(GetAxis(xAction), GetAxis(yAction));
     }
     public struct Vector2Like
     {
@@ -204,13 +161,9 @@ namespace Rewired
         {
             internal readonly List<Player> m_Players = new List<Player>();
             internal Player m_System;
-            public int playerCount => m_Players.Count;
-            public int allPlayerCount => m_Players.Count + 1;
             public IList<Player> Players => m_Players.AsReadOnly();
-            public IList<Player> AllPlayers => new[] { m_System }.Concat(m_Players).ToList();
             public Player GetPlayer(int playerId) => playerId == 9999999 ? m_System : m_Players.FirstOrDefault(p => p.id == playerId);
             public Player GetPlayer(string name) => m_Players.FirstOrDefault(p => p.name == name) ?? (m_System.name == name ? m_System : null);
-            public Player GetSystemPlayer() => m_System;
             public Player AddPlayer(string name) { var p = new Player(m_Players.Count, name, s_Actions); m_Players.Add(p); return p; }
         }
         public class ControllerHelper
@@ -221,14 +174,9 @@ namespace Rewired
             public PollingHelper polling { get; } = new PollingHelper();
             public Mouse Mouse { get; } = new Mouse { name = "Mouse", hardwareName = "Mouse" };
             public int joystickCount => m_Joysticks.Count;
-            public int controllerCount => m_Joysticks.Count + 2;
             public IList<Joystick> Joysticks => m_Joysticks.AsReadOnly();
             public Joystick GetJoystick(int joystickId) => m_Joysticks.FirstOrDefault(j => j.id == joystickId);
             public Controller GetController(ControllerType type, int id) => type == ControllerType.Keyboard ? Keyboard : type == ControllerType.Mouse ? (Controller)Mouse : GetJoystick(id);
-            public int GetControllerCount(ControllerType type) => type == ControllerType.Joystick ? m_Joysticks.Count : type == ControllerType.Custom ? 0 : 1;
-            public Controller GetLastActiveController() => (Controller)m_Joysticks.LastOrDefault() ?? Keyboard;
-            public bool IsControllerAssigned(ControllerType type, int id) => s_Players.m_Players.Any(p => p.controllers.GetController(type, id) != null);
-            public void AutoAssignJoysticks() { var p = s_Players.GetPlayer(0); if (p != null) foreach (var j in m_Joysticks) p.controllers.AddController(j, true); }
             /// <summary>Host-facing: connects a joystick (assigned to player 0) and raises ControllerConnectedEvent.</summary>
             public Joystick AddJoystick(string name)
             {
@@ -237,13 +185,6 @@ namespace Rewired
                 s_Players.GetPlayer(0)?.controllers.AddController(j, true);
                 ControllerConnectedEvent?.Invoke(new ControllerStatusChangedEventArgs { name = name, controllerId = j.id, controllerType = ControllerType.Joystick, controller = j });
                 return j;
-            }
-            public void RemoveJoystick(Joystick j)
-            {
-                if (!m_Joysticks.Remove(j)) return;
-                j.isConnected = false;
-                foreach (var p in s_Players.m_Players) p.controllers.RemoveController(j);
-                ControllerDisconnectedEvent?.Invoke(new ControllerStatusChangedEventArgs { name = j.name, controllerId = j.id, controllerType = ControllerType.Joystick, controller = j });
             }
         }
         public class PollingHelper
@@ -271,9 +212,6 @@ namespace Rewired
         }
         public class MappingHelper
         {
-            public InputAction GetAction(string name) => s_Actions.Where(kv => kv.Value == name).Select(kv => new InputAction { id = kv.Key, name = kv.Value }).FirstOrDefault();
-            public InputAction GetAction(int id) => s_Actions.TryGetValue(id, out var n) ? new InputAction { id = id, name = n } : null;
-            public IEnumerable<InputAction> Actions => s_Actions.Select(kv => new InputAction { id = kv.Key, name = kv.Value });
             /// <summary>Host-facing: names an action id so int-based queries match the name the host presses.</summary>
             public void SetAction(int id, string name) => s_Actions[id] = name;
         }
@@ -281,14 +219,11 @@ namespace Rewired
         static readonly Dictionary<int, string> s_Actions = new Dictionary<int, string>();
         static PlayerHelper s_Players;
         static ControllerHelper s_Controllers;
-        public static bool isReady => true;
         public static PlayerHelper players => s_Players;
         public static ControllerHelper controllers => s_Controllers;
         public static MappingHelper mapping { get; } = new MappingHelper();
         public static event Action<ControllerStatusChangedEventArgs> ControllerConnectedEvent;
         public static event Action<ControllerStatusChangedEventArgs> ControllerDisconnectedEvent;
-        public static event Action<ControllerStatusChangedEventArgs> ControllerPreDisconnectEvent;
-        public static event Action ShutDownEvent;
 
         static ReInput() { Reset(); }
         /// <summary>One player ("Player0", id 0) plus the system player, keyboard and mouse, no joysticks.</summary>
@@ -308,5 +243,4 @@ namespace Rewired
     }
     public class InputAction { public int id { get; internal set; } public string name { get; internal set; } public string descriptiveName => name; }
 
-    public class InputManager : UnityEngine.MonoBehaviour { }
 }

@@ -14,13 +14,7 @@ namespace UnityEngine.EventSystems
     public interface ISelectHandler : IEventSystemHandler { void OnSelect(BaseEventData eventData); }
     public interface IDeselectHandler : IEventSystemHandler { void OnDeselect(BaseEventData eventData); }
     public interface ISubmitHandler : IEventSystemHandler { void OnSubmit(BaseEventData eventData); }
-    public interface ICancelHandler : IEventSystemHandler { void OnCancel(BaseEventData eventData); }
-    public interface IBeginDragHandler : IEventSystemHandler { void OnBeginDrag(PointerEventData eventData); }
-    public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
-    public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
-    public interface IScrollHandler : IEventSystemHandler { void OnScroll(PointerEventData eventData); }
     public interface IUpdateSelectedHandler : IEventSystemHandler { void OnUpdateSelected(BaseEventData eventData); }
-    public interface IMoveHandler : IEventSystemHandler { void OnMove(AxisEventData eventData); }
 
     public abstract class AbstractEventData
     {
@@ -33,14 +27,11 @@ namespace UnityEngine.EventSystems
     {
         readonly EventSystem m_EventSystem;
         public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
-        public GameObject selectedObject { get => m_EventSystem?.currentSelectedGameObject; set => m_EventSystem?.SetSelectedGameObject(value, this); }
     }
     public enum MoveDirection { Left, Up, Right, Down, None }
     public class AxisEventData : BaseEventData
     {
         public AxisEventData(EventSystem eventSystem) : base(eventSystem) { }
-        public Vector2 moveVector { get; set; }
-        public MoveDirection moveDir { get; set; }
     }
     public class PointerEventData : BaseEventData
     {
@@ -49,23 +40,13 @@ namespace UnityEngine.EventSystems
         public InputButton button { get; set; }
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
-        public Vector2 pressPosition { get; set; }
-        public int clickCount { get; set; } = 1;
-        public float clickTime { get; set; }
         public int pointerId { get; set; } = -1;
-        public GameObject pointerPress { get; set; }
-        public GameObject pointerEnter { get; set; }
-        public GameObject pointerDrag { get; set; }
-        public bool dragging { get; set; }
-        public Vector2 scrollDelta { get; set; }
-        public bool eligibleForClick { get; set; }
     }
 
     public abstract class UIBehaviour : MonoBehaviour
     {
         protected UIBehaviour() { }
         public virtual bool IsActive() => isActiveAndEnabled;
-        public bool IsDestroyed() => this == null;
     }
 
     /// <summary>
@@ -77,8 +58,6 @@ namespace UnityEngine.EventSystems
         internal static EventSystem s_Current;
         static readonly List<EventSystem> s_Systems = new List<EventSystem>();
         GameObject m_Selected;
-        public bool sendNavigationEvents = true;
-        public int pixelDragThreshold = 10;
         public GameObject firstSelectedGameObject;
 
         public static EventSystem current
@@ -116,13 +95,8 @@ namespace UnityEngine.EventSystems
             }
             finally { alreadySelecting = false; }
         }
-        public bool IsPointerOverGameObject() => false;
-        public bool IsPointerOverGameObject(int pointerId) => false;
-        public void RaycastAll(PointerEventData eventDataCurrentPosition, List<RaycastResult> raycastResults) => raycastResults.Clear();
     }
     public struct RaycastResult { public GameObject gameObject; public float distance; }
     public class BaseInputModule : UIBehaviour { }
-    public class StandaloneInputModule : BaseInputModule { }
     public class BaseRaycaster : UIBehaviour { }
-    public class PhysicsRaycaster : BaseRaycaster { }
 }

@@ -17,32 +17,19 @@ namespace UnityEngine.UI
 
         public static Material defaultGraphicMaterial => s_DefaultMaterial ??= new Material(Shader.Find("UI/Default")) { name = "Default UI Material" };
         public virtual Color color { get => m_Color; set => m_Color = value; }
-        public virtual bool raycastTarget { get => m_RaycastTarget; set => m_RaycastTarget = value; }
         public virtual Material defaultMaterial => defaultGraphicMaterial;
         /// <summary>The material set on it, or the default UI material.</summary>
         public virtual Material material { get => m_Material != null ? m_Material : defaultMaterial; set => m_Material = value; }
-        public virtual Material materialForRendering => material;
         public virtual Texture mainTexture => null;
         public RectTransform rectTransform => transform as RectTransform;
         public Canvas canvas => GetComponentInParent<Canvas>();
         public CanvasRenderer canvasRenderer => GetComponent<CanvasRenderer>();
         public int depth => -1;
-        public virtual void SetAllDirty() { }
-        public virtual void SetLayoutDirty() { }
-        public virtual void SetVerticesDirty() { }
-        public virtual void SetMaterialDirty() { }
-        public virtual void SetNativeSize() { }
-        public virtual void Rebuild(CanvasUpdate update) { }
-        /// <summary>Applied at once (no tween).</summary>
-        public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha) => color = useAlpha ? targetColor : new Color(targetColor.r, targetColor.g, targetColor.b, color.a);
-        public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha, bool useRGB) => CrossFadeColor(targetColor, duration, ignoreTimeScale, useAlpha);
-        public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { var c = color; c.a = alpha; color = c; }
     }
     public enum CanvasUpdate { Prelayout, Layout, PostLayout, PreRender, LatePreRender, MaxUpdateValue }
 
     public abstract class MaskableGraphic : Graphic
     {
-        public bool maskable { get; set; } = true;
     }
 
     public enum HorizontalWrapMode { Wrap, Overflow }
@@ -67,14 +54,7 @@ namespace UnityEngine.UI
         public int fontSize { get => m_FontSize; set => m_FontSize = value; }
         public FontStyle fontStyle { get => m_FontStyle; set => m_FontStyle = value; }
         public TextAnchor alignment { get => m_Alignment; set => m_Alignment = value; }
-        public bool supportRichText { get => m_RichText; set => m_RichText = value; }
-        public bool resizeTextForBestFit { get => m_BestFit; set => m_BestFit = value; }
-        public int resizeTextMinSize { get => m_MinSize; set => m_MinSize = value; }
-        public int resizeTextMaxSize { get => m_MaxSize; set => m_MaxSize = value; }
         public float lineSpacing { get => m_LineSpacing; set => m_LineSpacing = value; }
-        public HorizontalWrapMode horizontalOverflow { get => m_HorizontalOverflow; set => m_HorizontalOverflow = value; }
-        public VerticalWrapMode verticalOverflow { get => m_VerticalOverflow; set => m_VerticalOverflow = value; }
-        public bool alignByGeometry { get; set; }
         /// <summary>Rough layout size: characters times half the font size wide, lines times the font size high.</summary>
         public virtual float preferredWidth { get { float w = 0; foreach (var l in m_Text.Split('\n')) w = Mathf.Max(w, l.Length * m_FontSize * 0.5f); return w; } }
         public virtual float preferredHeight => m_Text.Split('\n').Length * m_FontSize * m_LineSpacing;
@@ -86,9 +66,6 @@ namespace UnityEngine.UI
     {
         public enum Type { Simple, Sliced, Tiled, Filled }
         public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
-        public enum OriginHorizontal { Left, Right }
-        public enum OriginVertical { Bottom, Top }
-        public enum Origin360 { Bottom, Right, Top, Left }
 
         [SerializeField] Sprite m_Sprite;
         [NonSerialized] Sprite m_OverrideSprite;
@@ -103,14 +80,8 @@ namespace UnityEngine.UI
         public Sprite sprite { get => m_Sprite; set => m_Sprite = value; }
         public Sprite overrideSprite { get => m_OverrideSprite != null ? m_OverrideSprite : m_Sprite; set => m_OverrideSprite = value; }
         public Type type { get => m_Type; set => m_Type = value; }
-        public bool preserveAspect { get => m_PreserveAspect; set => m_PreserveAspect = value; }
-        public bool fillCenter { get => m_FillCenter; set => m_FillCenter = value; }
-        public FillMethod fillMethod { get => m_FillMethod; set => m_FillMethod = value; }
         /// <summary>Clamped to 0..1.</summary>
         public float fillAmount { get => m_FillAmount; set => m_FillAmount = Mathf.Clamp01(value); }
-        public bool fillClockwise { get => m_FillClockwise; set => m_FillClockwise = value; }
-        public int fillOrigin { get => m_FillOrigin; set => m_FillOrigin = value; }
-        public float alphaHitTestMinimumThreshold { get; set; }
         public override Texture mainTexture => overrideSprite != null ? overrideSprite.texture : null;
     }
 
@@ -119,7 +90,6 @@ namespace UnityEngine.UI
         [SerializeField] Texture m_Texture;
         [SerializeField] Rect m_UVRect = new Rect(0f, 0f, 1f, 1f);
         public Texture texture { get => m_Texture; set => m_Texture = value; }
-        public Rect uvRect { get => m_UVRect; set => m_UVRect = value; }
         public override Texture mainTexture => m_Texture;
     }
 
@@ -134,11 +104,8 @@ namespace UnityEngine.UI
         [SerializeField] Vector2 m_EffectDistance = new Vector2(1f, -1f);
         [SerializeField] bool m_UseGraphicAlpha = true;
         public Color effectColor { get => m_EffectColor; set => m_EffectColor = value; }
-        public Vector2 effectDistance { get => m_EffectDistance; set => m_EffectDistance = value; }
-        public bool useGraphicAlpha { get => m_UseGraphicAlpha; set => m_UseGraphicAlpha = value; }
     }
     public class Outline : Shadow { }
-    public class PositionAsUV1 : BaseMeshEffect { }
 
     // ----- selectables -----
     [Serializable]
@@ -182,9 +149,7 @@ namespace UnityEngine.UI
         public Image image { get => m_TargetGraphic as Image; set => m_TargetGraphic = value; }
         public Transition transition { get => m_Transition; set => m_Transition = value; }
         public ColorBlock colors { get => m_Colors; set => m_Colors = value; }
-        public Navigation navigation { get => m_Navigation; set => m_Navigation = value; }
         public SpriteState spriteState { get => m_SpriteState; set => m_SpriteState = value; }
-        public AnimationTriggers animationTriggers { get => m_AnimationTriggers; set => m_AnimationTriggers = value; }
         public Animator animator => GetComponent<Animator>();
 
         protected virtual void Awake() { if (m_TargetGraphic == null) m_TargetGraphic = GetComponent<Graphic>(); }
@@ -207,10 +172,6 @@ namespace UnityEngine.UI
         public virtual void OnSelect(BaseEventData eventData) { }
         public virtual void OnDeselect(BaseEventData eventData) { }
         public virtual void OnMove(AxisEventData eventData) { }
-        public Selectable FindSelectableOnUp() => m_Navigation.selectOnUp;
-        public Selectable FindSelectableOnDown() => m_Navigation.selectOnDown;
-        public Selectable FindSelectableOnLeft() => m_Navigation.selectOnLeft;
-        public Selectable FindSelectableOnRight() => m_Navigation.selectOnRight;
     }
 
     public class Button : Selectable, IPointerClickHandler, ISubmitHandler
@@ -232,10 +193,7 @@ namespace UnityEngine.UI
         internal void Register(Toggle t) { if (!m_Toggles.Contains(t)) m_Toggles.Add(t); }
         internal void Unregister(Toggle t) => m_Toggles.Remove(t);
         internal void NotifyOn(Toggle t) { foreach (var o in m_Toggles.ToArray()) if (o != t && o.isOn) o.isOn = false; }
-        public bool AnyTogglesOn() => m_Toggles.Exists(t => t.isOn);
         internal bool AnyOtherOn(Toggle t) => m_Toggles.Exists(o => o != t && o.isOn);
-        public IEnumerable<Toggle> ActiveToggles() => m_Toggles.FindAll(t => t.isOn);
-        public void SetAllTogglesOff(bool sendCallback = true) { foreach (var t in m_Toggles.ToArray()) { if (sendCallback) t.isOn = false; else t.SetIsOnWithoutNotify(false); } }
     }
 
     public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
@@ -244,7 +202,6 @@ namespace UnityEngine.UI
         [Serializable] public class ToggleEvent : UnityEvent<bool> { }
         [SerializeField] bool m_IsOn;
         [SerializeField] ToggleGroup m_Group;
-        public ToggleTransition toggleTransition = ToggleTransition.Fade;
         public Graphic graphic;
         public ToggleEvent onValueChanged = new ToggleEvent();
 
@@ -288,17 +245,9 @@ namespace UnityEngine.UI
         public float maxValue { get => m_MaxValue; set { m_MaxValue = value; Set(m_Value, true); } }
         public bool wholeNumbers { get => m_WholeNumbers; set { m_WholeNumbers = value; Set(m_Value, true); } }
         public Direction direction { get => m_Direction; set => m_Direction = value; }
-        public RectTransform fillRect { get => m_FillRect; set => m_FillRect = value; }
-        public RectTransform handleRect { get => m_HandleRect; set => m_HandleRect = value; }
         public SliderEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
         /// <summary>Clamped to min..max (rounded when wholeNumbers); a change raises onValueChanged.</summary>
         public virtual float value { get => m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; set => Set(value, true); }
-        public float normalizedValue
-        {
-            get => Mathf.Approximately(m_MinValue, m_MaxValue) ? 0f : Mathf.InverseLerp(m_MinValue, m_MaxValue, value);
-            set => this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value);
-        }
-        public virtual void SetValueWithoutNotify(float input) => Set(input, false);
         protected virtual void Set(float input, bool sendCallback)
         {
             float v = Mathf.Clamp(input, Mathf.Min(m_MinValue, m_MaxValue), Mathf.Max(m_MinValue, m_MaxValue));
@@ -317,7 +266,6 @@ namespace UnityEngine.UI
         public ScrollEvent onValueChanged = new ScrollEvent();
         public float value { get => m_Value; set { float v = Mathf.Clamp01(value); if (v == m_Value) return; m_Value = v; onValueChanged.Invoke(v); } }
         public float size { get => m_Size; set => m_Size = Mathf.Clamp01(value); }
-        public int numberOfSteps { get; set; }
     }
 
     /// <summary>
@@ -350,7 +298,6 @@ namespace UnityEngine.UI
         [NonSerialized] public OnValidateInput onValidateInput;
 
         public string text { get => m_Text; set => SetText(value, true); }
-        public void SetTextWithoutNotify(string input) => SetText(input, false);
         void SetText(string value, bool notify)
         {
             value ??= "";
@@ -362,36 +309,14 @@ namespace UnityEngine.UI
             if (m_TextComponent != null) m_TextComponent.text = m_ContentType == ContentType.Password ? new string('*', m_Text.Length) : m_Text;
             if (notify) m_OnValueChanged.Invoke(m_Text);
         }
-        public Text textComponent { get => m_TextComponent; set => m_TextComponent = value; }
         public Graphic placeholder { get => m_Placeholder; set => m_Placeholder = value; }
-        public int characterLimit { get => m_CharacterLimit; set => m_CharacterLimit = Math.Max(0, value); }
-        public ContentType contentType { get => m_ContentType; set => m_ContentType = value; }
-        public LineType lineType { get => m_LineType; set => m_LineType = value; }
-        public InputType inputType { get; set; }
-        public CharacterValidation characterValidation { get; set; }
-        public TouchScreenKeyboardType keyboardType { get; set; }
-        public bool readOnly { get => m_ReadOnly; set => m_ReadOnly = value; }
-        public bool multiLine => m_LineType != LineType.SingleLine;
         public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-        [Obsolete] public OnChangeEvent onValueChange { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-        public SubmitEvent onSubmit { get => m_OnSubmit; set => m_OnSubmit = value; }
-        public EndEditEvent onEndEdit { get => m_OnEndEdit; set => m_OnEndEdit = value; }
         public bool isFocused => m_Focused;
         public int caretPosition { get; set; }
-        public int selectionAnchorPosition { get; set; }
-        public int selectionFocusPosition { get; set; }
-        public bool shouldHideMobileInput { get; set; }
-        public Color caretColor { get; set; } = Color.black;
-        public Color selectionColor { get; set; } = new Color(0.66f, 0.8f, 1f, 0.75f);
-        public float caretBlinkRate { get; set; } = 0.85f;
-        public int caretWidth { get; set; } = 1;
 
         public void ActivateInputField() { if (IsActive() && IsInteractable() && !m_ReadOnly) { m_Focused = true; caretPosition = m_Text.Length; } }
         public void DeactivateInputField() => DeactivateInputField(false);
         public void DeactivateInputField(bool clearSelection) { if (!m_Focused) return; m_Focused = false; m_OnEndEdit.Invoke(m_Text); }
-        public void MoveTextEnd(bool shift) => caretPosition = m_Text.Length;
-        public void MoveTextStart(bool shift) => caretPosition = 0;
-        public void ForceLabelUpdate() { if (m_TextComponent != null) m_TextComponent.text = m_Text; }
         public override void OnSelect(BaseEventData eventData) { base.OnSelect(eventData); ActivateInputField(); }
         public override void OnDeselect(BaseEventData eventData) { DeactivateInputField(); base.OnDeselect(eventData); }
         public virtual void OnPointerClick(PointerEventData eventData) { ActivateInputField(); }
@@ -426,83 +351,21 @@ namespace UnityEngine.UI
     }
     public enum TouchScreenKeyboardType { Default, ASCIICapable, NumbersAndPunctuation, URL, NumberPad, PhonePad, NamePhonePad, EmailAddress }
 
-    public class Dropdown : Selectable, IPointerClickHandler, ISubmitHandler
-    {
-        [Serializable] public class OptionData { public string text; public Sprite image; public OptionData() { } public OptionData(string text) { this.text = text; } public OptionData(string text, Sprite image) { this.text = text; this.image = image; } }
-        [Serializable] public class DropdownEvent : UnityEvent<int> { }
-        [SerializeField] int m_Value;
-        [SerializeField] List<OptionData> m_Options = new List<OptionData>();
-        [SerializeField] Text m_CaptionText;
-        public DropdownEvent onValueChanged = new DropdownEvent();
-        public List<OptionData> options { get => m_Options; set => m_Options = value; }
-        public Text captionText { get => m_CaptionText; set => m_CaptionText = value; }
-        public int value { get => m_Value; set => Set(value, true); }
-        public void SetValueWithoutNotify(int input) => Set(input, false);
-        void Set(int v, bool notify)
-        {
-            v = m_Options.Count == 0 ? 0 : Mathf.Clamp(v, 0, m_Options.Count - 1);
-            if (v == m_Value) return;
-            m_Value = v; RefreshShownValue();
-            if (notify) onValueChanged.Invoke(v);
-        }
-        public void RefreshShownValue() { if (m_CaptionText != null && m_Value < m_Options.Count) m_CaptionText.text = m_Options[m_Value].text; }
-        public void AddOptions(List<string> o) { foreach (var s in o) m_Options.Add(new OptionData(s)); RefreshShownValue(); }
-        public void AddOptions(List<OptionData> o) { m_Options.AddRange(o); RefreshShownValue(); }
-        public void ClearOptions() { m_Options.Clear(); m_Value = 0; }
-        public virtual void OnPointerClick(PointerEventData eventData) { }
-        public virtual void OnSubmit(BaseEventData eventData) { }
-    }
-
     public class ScrollRect : UIBehaviour
     {
         [Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
         public RectTransform content;
-        public RectTransform viewport;
-        public bool horizontal = true, vertical = true;
-        public float scrollSensitivity = 1f;
         public Scrollbar horizontalScrollbar, verticalScrollbar;
         public ScrollRectEvent onValueChanged = new ScrollRectEvent();
         [SerializeField] Vector2 m_NormalizedPosition;
         public Vector2 normalizedPosition { get => m_NormalizedPosition; set { m_NormalizedPosition = value; onValueChanged.Invoke(value); } }
-        public float horizontalNormalizedPosition { get => m_NormalizedPosition.x; set => normalizedPosition = new Vector2(value, m_NormalizedPosition.y); }
         public float verticalNormalizedPosition { get => m_NormalizedPosition.y; set => normalizedPosition = new Vector2(m_NormalizedPosition.x, value); }
         public Vector2 velocity { get; set; }
-        public void StopMovement() => velocity = Vector2.zero;
     }
 
     public class Mask : UIBehaviour { public bool showMaskGraphic = true; }
-    public class RectMask2D : UIBehaviour { }
-    public class CanvasScaler : UIBehaviour
-    {
-        public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
-        public enum ScreenMatchMode { MatchWidthOrHeight, Expand, Shrink }
-        public ScaleMode uiScaleMode;
-        public Vector2 referenceResolution = new Vector2(800, 600);
-        public ScreenMatchMode screenMatchMode;
-        public float matchWidthOrHeight;
-        public float scaleFactor = 1f;
-    }
-    public class GraphicRaycaster : BaseRaycaster { }
-    public class LayoutElement : UIBehaviour
-    {
-        public bool ignoreLayout;
-        public float minWidth = -1, minHeight = -1, preferredWidth = -1, preferredHeight = -1, flexibleWidth = -1, flexibleHeight = -1;
-    }
     public abstract class LayoutGroup : UIBehaviour { public RectOffset padding = new RectOffset(); public TextAnchor childAlignment; }
     public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup { public float spacing; public bool childForceExpandWidth = true, childForceExpandHeight = true, childControlWidth = true, childControlHeight = true; }
-    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
-    public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
-    public class GridLayoutGroup : LayoutGroup { public Vector2 cellSize = new Vector2(100, 100); public Vector2 spacing; }
-    public class ContentSizeFitter : UIBehaviour
-    {
-        public enum FitMode { Unconstrained, MinSize, PreferredSize }
-        public FitMode horizontalFit, verticalFit;
-    }
-    public static class LayoutRebuilder
-    {
-        public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
-        public static void MarkLayoutForRebuild(RectTransform rect) { }
-    }
 }
 
 namespace UnityEngine
@@ -513,7 +376,6 @@ namespace UnityEngine
         public int left, right, top, bottom;
         public RectOffset() { }
         public RectOffset(int left, int right, int top, int bottom) { this.left = left; this.right = right; this.top = top; this.bottom = bottom; }
-        public int horizontal => left + right;
         public int vertical => top + bottom;
     }
 }

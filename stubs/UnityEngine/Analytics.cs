@@ -17,8 +17,6 @@ namespace UnityEngine.Analytics
         /// <summary>Every CustomEvent, in order (cleared by EngineHost.Reset).</summary>
         public static readonly List<AnalyticsEventRecord> Events = new List<AnalyticsEventRecord>();
         public static bool enabled { get; set; } = true;
-        public static bool limitUserTracking { get; set; }
-        public static bool deviceStatsEnabled { get; set; } = true;
 
         public static AnalyticsResult CustomEvent(string customEventName) => CustomEvent(customEventName, (IDictionary<string, object>)null);
         public static AnalyticsResult CustomEvent(string customEventName, IDictionary<string, object> eventData)
@@ -31,9 +29,5 @@ namespace UnityEngine.Analytics
         }
         public static AnalyticsResult CustomEvent(string customEventName, Vector3 position) =>
             CustomEvent(customEventName, new Dictionary<string, object> { { "x", position.x }, { "y", position.y }, { "z", position.z } });
-        public static AnalyticsResult Transaction(string productId, decimal amount, string currency) =>
-            CustomEvent("transaction", new Dictionary<string, object> { { "productId", productId }, { "amount", amount }, { "currency", currency } });
-        public static AnalyticsResult SetUserId(string userId) => AnalyticsResult.Ok;
-        public static AnalyticsResult FlushEvents() => AnalyticsResult.Ok;
     }
 }

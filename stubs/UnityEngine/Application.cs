@@ -36,34 +36,14 @@ namespace UnityEngine
             }
         }
         public static string dataPath => AppContext.BaseDirectory.TrimEnd('/', '\\').Replace('\\', '/');
-        public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets").Replace('\\', '/');
-        public static string temporaryCachePath => Path.Combine(Path.GetTempPath(), "DirtyRace").Replace('\\', '/');
-        public static string consoleLogPath => "";
         public static bool isPlaying => true;
         public static bool isEditor => false;
-        public static bool isBatchMode => true;
-        public static bool isMobilePlatform => false;
-        public static bool isConsolePlatform => false;
         public static bool isFocused { get; set; } = true;
-        public static bool runInBackground { get; set; } = true;
         public static int targetFrameRate { get; set; } = -1;
         /// <summary>Host-facing settable.</summary>
         public static string version { get; set; } = "1.0";
         public static string productName { get; set; } = "DirtyRace";
         public static string companyName { get; set; } = "JALVIVIK";
-        public static string identifier => "com." + companyName + "." + productName;
-        public static string unityVersion => "2019.4.40f1";
-        public static string buildGUID => "00000000000000000000000000000000";
-        public static bool genuine => true;
-        public static bool genuineCheckAvailable => false;
-        public static ApplicationInstallMode installMode => ApplicationInstallMode.Unknown;
-        public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
-        public static NetworkReachability internetReachability { get; set; } = NetworkReachability.NotReachable;
-        public static RuntimePlatform platform =>
-            RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? RuntimePlatform.WindowsPlayer :
-            RuntimeInformation.IsOSPlatform(OSPlatform.OSX) ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer;
-        /// <summary>Stand-in: the URLs passed to OpenURL (nothing is opened).</summary>
-        public static readonly System.Collections.Generic.List<string> OpenedUrls = new System.Collections.Generic.List<string>();
 
         public static void Quit() => Quit(0);
         public static void Quit(int exitCode)
@@ -72,14 +52,11 @@ namespace UnityEngine
             QuitRequested = true; QuitExitCode = exitCode;
             quitting?.Invoke();
         }
-        public static void OpenURL(string url) { OpenedUrls.Add(url); Debug.Log("OpenURL: " + url); }
-        public static bool CanStreamedLevelBeLoaded(string levelName) => true;
-        internal static void ResetState() { QuitRequested = false; QuitExitCode = 0; OpenedUrls.Clear(); targetFrameRate = -1; }
+        internal static void ResetState() { QuitRequested = false; QuitExitCode = 0; targetFrameRate = -1; }
     }
 
     public static class Debug
     {
-        public static bool isDebugBuild => false;
         public static ILogger unityLogger { get; } = new Logger();
         public interface ILogger { bool logEnabled { get; set; } void Log(object message); }
         class Logger : ILogger { public bool logEnabled { get; set; } = true; public void Log(object message) => Debug.Log(message); }
@@ -100,28 +77,18 @@ namespace UnityEngine
         static string S(object o) => o == null ? "Null" : o.ToString();
         public static void Log(object message) => Write(LogType.Log, S(message));
         public static void Log(object message, Object context) => Write(LogType.Log, S(message));
-        public static void LogFormat(string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
-        public static void LogFormat(Object context, string format, params object[] args) => Write(LogType.Log, string.Format(format, args));
         public static void LogWarning(object message) => Write(LogType.Warning, S(message));
         public static void LogWarning(object message, Object context) => Write(LogType.Warning, S(message));
-        public static void LogWarningFormat(string format, params object[] args) => Write(LogType.Warning, string.Format(format, args));
-        public static void LogWarningFormat(Object context, string format, params object[] args) => Write(LogType.Warning, string.Format(format, args));
         public static void LogError(object message) => Write(LogType.Error, S(message));
         public static void LogError(object message, Object context) => Write(LogType.Error, S(message));
-        public static void LogErrorFormat(string format, params object[] args) => Write(LogType.Error, string.Format(format, args));
-        public static void LogErrorFormat(Object context, string format, params object[] args) => Write(LogType.Error, string.Format(format, args));
         public static void LogException(Exception exception) => Write(LogType.Exception, exception?.ToString());
         public static void LogException(Exception exception, Object context) => LogException(exception);
-        public static void LogAssertion(object message) => Write(LogType.Assert, S(message));
         public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
         public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, S(message)); }
         public static void Assert(bool condition, string message) { if (!condition) Write(LogType.Assert, message); }
         public static void DrawLine(Vector3 start, Vector3 end) { }
         public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f, bool depthTest = true) { }
-        public static void DrawRay(Vector3 start, Vector3 dir) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color, float duration = 0f, bool depthTest = true) { }
         public static void Break() { }
-        public static void ClearDeveloperConsole() { }
     }
 
     /// <summary>The system clipboard, kept as a string.</summary>

@@ -23,7 +23,6 @@ namespace UnityEngine
             }
         }
         public byte[] bytes => (byte[])m_Bytes.Clone();
-        public long dataSize => m_Bytes.Length;
         public override string ToString() => text;
     }
 
@@ -41,12 +40,6 @@ namespace UnityEngine
         internal int m_Width, m_Height;
         public virtual int width { get => m_Width; set => m_Width = value; }
         public virtual int height { get => m_Height; set => m_Height = value; }
-        public FilterMode filterMode { get; set; } = FilterMode.Bilinear;
-        public TextureWrapMode wrapMode { get; set; }
-        public int anisoLevel { get; set; } = 1;
-        public float mipMapBias { get; set; }
-        public virtual int mipmapCount => 1;
-        public Vector2 texelSize => new Vector2(m_Width == 0 ? 0 : 1f / m_Width, m_Height == 0 ? 0 : 1f / m_Height);
     }
 
     /// <summary>Keeps the level-0 pixel data in the layout of its format (mip levels are not stored).</summary>
@@ -66,10 +59,6 @@ namespace UnityEngine
         internal override Object CloneObject() { var t = (Texture2D)base.CloneObject(); t.m_Data = (byte[])m_Data.Clone(); return t; }
 
         public TextureFormat format => m_Format;
-        public override int mipmapCount => m_MipChain ? 1 + (int)Math.Floor(Math.Log(Math.Max(1, Math.Max(m_Width, m_Height)), 2)) : 1;
-        public bool isReadable => true;
-        public static Texture2D whiteTexture => Filled(Color.white);
-        public static Texture2D blackTexture => Filled(Color.black);
         static Texture2D Filled(Color c) { var t = new Texture2D(4, 4); t.SetPixels(Enumerable.Repeat(c, 16).ToArray()); t.Apply(); return t; }
 
         internal static int BytesPerPixel(TextureFormat f) => f switch
@@ -123,17 +112,8 @@ namespace UnityEngine
 
         public Color GetPixel(int x, int y) => Read(Index(x, y));
         public Color GetPixel(int x, int y, int mipLevel) => GetPixel(x, y);
-        public Color GetPixelBilinear(float u, float v) => GetPixel((int)(u * m_Width), (int)(v * m_Height));
         public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < m_Width && y < m_Height) Write(y * m_Width + x, color); }
         public void SetPixel(int x, int y, Color color, int mipLevel) => SetPixel(x, y, color);
-        public Color[] GetPixels() => GetPixels(0);
-        public Color[] GetPixels(int miplevel) { var r = new Color[m_Width * m_Height]; for (int i = 0; i < r.Length; i++) r[i] = Read(i); return r; }
-        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
-        {
-            var r = new Color[blockWidth * blockHeight];
-            for (int j = 0; j < blockHeight; j++) for (int i = 0; i < blockWidth; i++) r[j * blockWidth + i] = GetPixel(x + i, y + j);
-            return r;
-        }
         public void SetPixels(Color[] colors) => SetPixels(colors, 0);
         public void SetPixels(Color[] colors, int miplevel)
         {
@@ -167,8 +147,6 @@ namespace UnityEngine
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
-        public bool Resize(int width, int height) => Reinitialize(width, height);
-        public bool Resize(int width, int height, TextureFormat format, bool hasMipMap) => Reinitialize(width, height, format, hasMipMap);
         public bool Reinitialize(int width, int height) => Reinitialize(width, height, m_Format, m_MipChain);
         public bool Reinitialize(int width, int height, TextureFormat format, bool hasMipMap)
         {
@@ -176,7 +154,6 @@ namespace UnityEngine
             m_Data = new byte[width * height * BytesPerPixel(format)];
             return true;
         }
-        public void Compress(bool highQuality) { }
     }
 
     public class UnityException : Exception { public UnityException() { } public UnityException(string m) : base(m) { } }
@@ -203,23 +180,9 @@ namespace UnityEngine
             if (!s_Shaders.TryGetValue(name, out var s)) s_Shaders[name] = s = new Shader { name = name };
             return s;
         }
-        public int maximumLOD { get; set; }
-        public static int globalMaximumLOD { get; set; }
-        public bool isSupported => true;
         public static void EnableKeyword(string keyword) => s_GlobalKeywords.Add(keyword);
         public static void DisableKeyword(string keyword) => s_GlobalKeywords.Remove(keyword);
         public static bool IsKeywordEnabled(string keyword) => s_GlobalKeywords.Contains(keyword);
-        public static void SetGlobalFloat(string name, float value) => s_Globals[PropertyToID(name)] = value;
-        public static void SetGlobalFloat(int id, float value) => s_Globals[id] = value;
-        public static float GetGlobalFloat(string name) => s_Globals.TryGetValue(PropertyToID(name), out var v) && v is float f ? f : 0f;
-        public static void SetGlobalInt(string name, int value) => s_Globals[PropertyToID(name)] = (float)value;
-        public static void SetGlobalColor(string name, Color value) => s_Globals[PropertyToID(name)] = value;
-        public static void SetGlobalColor(int id, Color value) => s_Globals[id] = value;
-        public static Color GetGlobalColor(string name) => s_Globals.TryGetValue(PropertyToID(name), out var v) && v is Color c ? c : Color.clear;
-        public static void SetGlobalVector(string name, Vector4 value) => s_Globals[PropertyToID(name)] = value;
-        public static void SetGlobalVector(int id, Vector4 value) => s_Globals[id] = value;
-        public static void SetGlobalTexture(string name, Texture value) => s_Globals[PropertyToID(name)] = value;
-        public static void SetGlobalTexture(int id, Texture value) => s_Globals[id] = value;
     }
 
     /// <summary>Keeps the colours, floats, vectors, textures and keywords set on it (by name or by Shader.PropertyToID id).</summary>
@@ -247,20 +210,13 @@ namespace UnityEngine
             m_Keywords = new HashSet<string>(s.m_Keywords);
         }
         internal override Object CloneObject() { var m = (Material)base.CloneObject(); m.CopyFrom(this); return m; }
-        public void CopyPropertiesFromMaterial(Material mat) => CopyFrom(mat);
 
         public Shader shader { get; set; }
         public int renderQueue { get; set; } = -1;
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
-        public Vector2 mainTextureOffset { get => GetTextureOffset("_MainTex"); set => SetTextureOffset("_MainTex", value); }
-        public Vector2 mainTextureScale { get => GetTextureScale("_MainTex"); set => SetTextureScale("_MainTex", value); }
-        public string[] shaderKeywords { get => m_Keywords.OrderBy(k => k, StringComparer.Ordinal).ToArray(); set => m_Keywords = new HashSet<string>(value ?? new string[0]); }
-        public int passCount => 1;
 
         static int Id(string n) => Shader.PropertyToID(n);
-        public bool HasProperty(string name) => HasProperty(Id(name));
-        public bool HasProperty(int id) => m_Colors.ContainsKey(id) || m_Floats.ContainsKey(id) || m_Vectors.ContainsKey(id) || m_Textures.ContainsKey(id);
         public void SetColor(string name, Color value) => SetColor(Id(name), value);
         public void SetColor(int id, Color value) { m_Colors[id] = value; m_Vectors[id] = value; }
         public Color GetColor(string name) => GetColor(Id(name));
@@ -277,16 +233,10 @@ namespace UnityEngine
         public void SetInteger(int id, int value) => SetFloat(id, value);
         public int GetInteger(string name) => (int)GetFloat(name);
         public int GetInteger(int id) => (int)GetFloat(id);
-        public void SetVector(string name, Vector4 value) => SetVector(Id(name), value);
-        public void SetVector(int id, Vector4 value) { m_Vectors[id] = value; m_Colors[id] = value; }
-        public Vector4 GetVector(string name) => GetVector(Id(name));
-        public Vector4 GetVector(int id) => m_Vectors.TryGetValue(id, out var v) ? v : Vector4.zero;
         public void SetTexture(string name, Texture value) => SetTexture(Id(name), value);
         public void SetTexture(int id, Texture value) => m_Textures[id] = value;
         public Texture GetTexture(string name) => GetTexture(Id(name));
         public Texture GetTexture(int id) => m_Textures.TryGetValue(id, out var t) ? t : null;
-        public int[] GetTexturePropertyNameIDs() => m_Textures.Keys.ToArray();
-        public string[] GetTexturePropertyNames() => m_Textures.Keys.Select(Shader.NameOf).ToArray();
         public void SetTextureOffset(string name, Vector2 value) => m_Offsets[Id(name)] = value;
         public void SetTextureOffset(int id, Vector2 value) => m_Offsets[id] = value;
         public Vector2 GetTextureOffset(string name) => m_Offsets.TryGetValue(Id(name), out var v) ? v : Vector2.zero;
@@ -313,7 +263,6 @@ namespace UnityEngine
         public Vector2 pivot { get; private set; }
         public float pixelsPerUnit { get; private set; } = 100f;
         public Vector4 border { get; private set; }
-        public Rect textureRect => rect;
         public Bounds bounds => new Bounds(Vector3.zero, new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0));
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100f);
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude = 0, SpriteMeshType meshType = SpriteMeshType.Tight, Vector4 border = default) =>
@@ -324,31 +273,11 @@ namespace UnityEngine
     {
         public Vector3[] vertices { get; set; } = new Vector3[0];
         public Vector3[] normals { get; set; } = new Vector3[0];
-        public Vector4[] tangents { get; set; } = new Vector4[0];
         public Vector2[] uv { get; set; } = new Vector2[0];
-        public Vector2[] uv2 { get; set; } = new Vector2[0];
         public Color[] colors { get; set; } = new Color[0];
         public int[] triangles { get; set; } = new int[0];
         public Bounds bounds { get; set; }
-        public int vertexCount => vertices.Length;
-        public int subMeshCount { get; set; } = 1;
-        public bool isReadable => true;
         public void Clear() { vertices = new Vector3[0]; normals = new Vector3[0]; uv = new Vector2[0]; triangles = new int[0]; colors = new Color[0]; }
-        public void RecalculateNormals() { }
-        public void RecalculateBounds()
-        {
-            if (vertices.Length == 0) { bounds = default; return; }
-            var b = new Bounds(vertices[0], Vector3.zero);
-            foreach (var v in vertices) b.Encapsulate(v);
-            bounds = b;
-        }
-        public void RecalculateTangents() { }
-        public void MarkDynamic() { }
-        public void UploadMeshData(bool markNoLongerReadable) { }
-        public void SetVertices(List<Vector3> inVertices) => vertices = inVertices.ToArray();
-        public void SetTriangles(int[] tris, int submesh) => triangles = tris;
-        public void SetTriangles(List<int> tris, int submesh) => triangles = tris.ToArray();
-        public int[] GetTriangles(int submesh) => triangles;
         internal override Object CloneObject()
         {
             var m = (Mesh)base.CloneObject();
@@ -364,9 +293,6 @@ namespace UnityEngine
         public Font(string name) { this.name = name; }
         public int fontSize { get; set; }
         public Material material { get; set; }
-        public bool dynamic => true;
-        public static Font CreateDynamicFontFromOSFont(string fontname, int size) => new Font(fontname) { fontSize = size };
-        public static string[] GetOSInstalledFontNames() => new string[0];
     }
 
     public enum AudioDataLoadState { Unloaded, Loading, Loaded, Failed }
@@ -376,14 +302,8 @@ namespace UnityEngine
         public int samples { get; private set; }
         public int channels { get; private set; } = 1;
         public int frequency { get; private set; } = 44100;
-        public bool preloadAudioData => true;
-        public AudioDataLoadState loadState => AudioDataLoadState.Loaded;
-        public bool LoadAudioData() => true;
-        public bool UnloadAudioData() => true;
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
             new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency };
-        public bool GetData(float[] data, int offsetSamples) => true;
-        public bool SetData(float[] data, int offsetSamples) => true;
     }
 
     public static class ColorUtility
@@ -403,7 +323,5 @@ namespace UnityEngine
             color = new Color32((byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v);
             return true;
         }
-        public static string ToHtmlStringRGB(Color color) { Color32 c = color; return $"{c.r:X2}{c.g:X2}{c.b:X2}"; }
-        public static string ToHtmlStringRGBA(Color color) { Color32 c = color; return $"{c.r:X2}{c.g:X2}{c.b:X2}{c.a:X2}"; }
     }
 }

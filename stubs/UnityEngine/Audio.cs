@@ -14,17 +14,9 @@ namespace UnityEngine
         public bool loop;
         public bool playOnAwake = true;
         public bool mute;
-        public bool bypassEffects;
-        public float spatialBlend;
-        public float panStereo;
-        public float dopplerLevel = 1f;
         public float spread;
         public int priority = 128;
-        public float minDistance = 1f;
         public float maxDistance = 500f;
-        public AudioRolloffMode rolloffMode;
-        public bool ignoreListenerPause;
-        public bool ignoreListenerVolume;
 
         [NonSerialized] bool m_Playing, m_Paused;
         [NonSerialized] double m_StartedAt;
@@ -45,21 +37,16 @@ namespace UnityEngine
             }
         }
         public float time { get => m_Playing ? (float)(Time.s_UnscaledTime - m_StartedAt) : 0f; set => m_StartedAt = Time.s_UnscaledTime - value; }
-        public int timeSamples { get; set; }
 
         void OnEnable() { if (playOnAwake && clip != null) Play(); }
         void OnDisable() { m_Playing = false; }
 
         public void Play() { m_Playing = true; m_Paused = false; m_StartedAt = Time.s_UnscaledTime; }
         public void Play(ulong delay) => Play();
-        public void PlayDelayed(float delay) => Play();
-        public void PlayScheduled(double time) => Play();
         public void Stop() { m_Playing = false; m_Paused = false; }
         public void Pause() { m_Paused = true; }
-        public void UnPause() { m_Paused = false; }
         public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
         public void PlayOneShot(AudioClip clip, float volumeScale) { if (clip != null) oneShots.Add(new KeyValuePair<AudioClip, float>(clip, volumeScale)); }
-        public static void PlayClipAtPoint(AudioClip clip, Vector3 position, float volume = 1f) { }
     }
 
     public class AudioListener : Behaviour
@@ -69,6 +56,4 @@ namespace UnityEngine
         public static bool pause { get; set; }
     }
 
-    public class AudioReverbZone : Behaviour { }
-    public class AudioLowPassFilter : Behaviour { public float cutoffFrequency = 5000f; }
 }

@@ -15,9 +15,6 @@ namespace UnityEngine
         public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
         public Keyframe(float time, float value, float inTangent, float outTangent)
         { this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent; m_InWeight = m_OutWeight = 1f / 3f; m_WeightedMode = WeightedMode.None; }
-        public float inWeight { get => m_InWeight; set => m_InWeight = value; }
-        public float outWeight { get => m_OutWeight; set => m_OutWeight = value; }
-        public WeightedMode weightedMode { get => m_WeightedMode; set => m_WeightedMode = value; }
     }
 
     /// <summary>Keys with Hermite interpolation between them using their tangents; outside the keys the wrap modes apply (default: clamp).</summary>
@@ -37,8 +34,6 @@ namespace UnityEngine
         }
         public int length => m_Keys.Count;
         public Keyframe this[int index] => m_Keys[index];
-        public WrapMode preWrapMode { get => m_PreWrap; set => m_PreWrap = value; }
-        public WrapMode postWrapMode { get => m_PostWrap; set => m_PostWrap = value; }
 
         public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
         public int AddKey(Keyframe key)
@@ -49,9 +44,6 @@ namespace UnityEngine
             m_Keys.Insert(idx, key);
             return idx;
         }
-        public int MoveKey(int index, Keyframe key) { m_Keys.RemoveAt(index); return AddKey(key); }
-        public void RemoveKey(int index) => m_Keys.RemoveAt(index);
-        public void SmoothTangents(int index, float weight) { }
 
         public float Evaluate(float time)
         {
@@ -91,11 +83,6 @@ namespace UnityEngine
             if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
             float tangent = (valueEnd - valueStart) / (timeEnd - timeStart);
             return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
-        }
-        public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, 0f), new Keyframe(timeEnd, valueEnd, 0f, 0f));
         }
     }
 
@@ -194,7 +181,6 @@ namespace UnityEngine
             if (max <= min) return min;
             return (int)(min + (long)(Next() % (uint)((long)max - min)));
         }
-        public static Vector2 insideUnitCircle { get { float a = Range(0f, Mathf.PI * 2f), r = Mathf.Sqrt(value); return new Vector2(Mathf.Cos(a) * r, Mathf.Sin(a) * r); } }
         public static Vector3 onUnitSphere
         {
             get
@@ -203,15 +189,6 @@ namespace UnityEngine
                 return new Vector3(Mathf.Cos(a) * r, Mathf.Sin(a) * r, zz);
             }
         }
-        public static Vector3 insideUnitSphere => onUnitSphere * Mathf.Pow(value, 1f / 3f);
         public static Quaternion rotation => Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f));
-        public static Quaternion rotationUniform => rotation;
-        public static Color ColorHSV() => ColorHSV(0f, 1f, 0f, 1f, 0f, 1f, 1f, 1f);
-        public static Color ColorHSV(float hueMin, float hueMax, float saturationMin, float saturationMax, float valueMin, float valueMax, float alphaMin = 1f, float alphaMax = 1f)
-        {
-            var c = Color.HSVToRGB(Mathf.Lerp(hueMin, hueMax, value), Mathf.Lerp(saturationMin, saturationMax, value), Mathf.Lerp(valueMin, valueMax, value), true);
-            c.a = Mathf.Lerp(alphaMin, alphaMax, value);
-            return c;
-        }
     }
 }

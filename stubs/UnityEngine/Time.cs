@@ -9,26 +9,15 @@ namespace UnityEngine
         static float s_FixedDeltaTime = 0.02f, s_TimeScale = 1f;
 
         public static float time => (float)(s_InFixed ? s_FixedTime : s_Time);
-        public static double timeAsDouble => s_InFixed ? s_FixedTime : s_Time;
         public static float deltaTime => s_InFixed ? s_FixedDeltaTime : s_DeltaTime;
-        public static float fixedTime => (float)s_FixedTime;
-        public static double fixedTimeAsDouble => s_FixedTime;
         public static float fixedDeltaTime { get => s_FixedDeltaTime; set => s_FixedDeltaTime = Mathf.Max(0.0001f, value); }
-        public static float fixedUnscaledDeltaTime => s_FixedDeltaTime;
         public static float unscaledTime => (float)s_UnscaledTime;
-        public static double unscaledTimeAsDouble => s_UnscaledTime;
-        public static float unscaledDeltaTime => s_UnscaledDeltaTime;
-        public static float smoothDeltaTime => deltaTime;
         /// <summary>Accumulated unscaled frame time (deterministic under tests, not the wall clock).</summary>
         public static float realtimeSinceStartup => (float)s_UnscaledTime;
-        public static double realtimeSinceStartupAsDouble => s_UnscaledTime;
-        public static float timeSinceLevelLoad => (float)(s_Time - s_TimeAtLevelLoad);
         public static float timeScale { get => s_TimeScale; set => s_TimeScale = Mathf.Max(0f, value); }
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static int frameCount { get; internal set; }
-        public static int renderedFrameCount => frameCount;
         public static int captureFramerate { get; set; }
-        public static bool inFixedTimeStep => s_InFixed;
 
         internal static void Reset()
         {

@@ -69,10 +69,8 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         [NonSerialized] internal bool m_Awoken, m_Started, m_StartQueued, m_EnabledCalled;
-        public bool useGUILayout { get; set; } = true;
 
         public void Invoke(string methodName, float time) => Engine.AddInvoke(this, methodName, time, -1f);
-        public void InvokeRepeating(string methodName, float time, float repeatRate) => Engine.AddInvoke(this, methodName, time, repeatRate);
         public void CancelInvoke() => Engine.CancelInvoke(this, null);
         public void CancelInvoke(string methodName) => Engine.CancelInvoke(this, methodName);
         public bool IsInvoking() => Engine.IsInvoking(this, null);
@@ -92,7 +90,6 @@ namespace UnityEngine
         public void StopCoroutine(string methodName) => Engine.StopCoroutine(this, null, null, methodName);
         public void StopAllCoroutines() => Engine.StopAllCoroutines(this);
 
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class ScriptableObject : Object
@@ -110,6 +107,5 @@ namespace UnityEngine
             var t = TypeResolver.Find(className);
             return t == null ? null : CreateInstance(t);
         }
-        public void SetDirty() { }
     }
 }

@@ -13,16 +13,10 @@ namespace UnityEngine
         [SerializeField] bool m_Enabled = true;
 
         public bool enabled { get => m_Enabled; set => m_Enabled = value; }
-        public bool isVisible => m_Enabled && gameObject != null && gameObject.activeInHierarchy;
-        public ShadowCastingMode shadowCastingMode { get; set; } = ShadowCastingMode.On;
-        public bool receiveShadows { get; set; } = true;
         public int sortingOrder { get; set; }
-        public int sortingLayerID { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
         public Bounds bounds => new Bounds(transform.position, Vector3.zero);
 
         public Material sharedMaterial { get => m_Materials.Length > 0 ? m_Materials[0] : null; set { if (m_Materials.Length == 0) m_Materials = new Material[1]; m_Materials[0] = value; } }
-        public Material[] sharedMaterials { get => (Material[])m_Materials.Clone(); set => m_Materials = (Material[])(value ?? new Material[0]).Clone(); }
         /// <summary>First read makes an instance copy of the shared material (named "... (Instance)") and uses it from then on.</summary>
         public Material material
         {
@@ -41,30 +35,9 @@ namespace UnityEngine
             get { for (int i = 0; i < m_Materials.Length; i++) if (m_Materials[i] != null && !(m_Instances ??= new HashSet<Material>()).Contains(m_Materials[i])) { m_Materials[i] = new Material(m_Materials[i]) { name = m_Materials[i].name + " (Instance)" }; m_Instances.Add(m_Materials[i]); } return (Material[])m_Materials.Clone(); }
             set { m_Materials = (Material[])(value ?? new Material[0]).Clone(); foreach (var m in m_Materials) if (m != null) (m_Instances ??= new HashSet<Material>()).Add(m); }
         }
-        public void GetSharedMaterials(List<Material> m) { m.Clear(); m.AddRange(m_Materials); }
     }
     public class MeshRenderer : Renderer { }
     public class SpriteRenderer : Renderer { }
-    public class SkinnedMeshRenderer : Renderer
-    {
-        public Mesh sharedMesh { get; set; }
-        public Transform[] bones { get; set; } = new Transform[0];
-        public Transform rootBone { get; set; }
-        public float GetBlendShapeWeight(int index) => 0f;
-        public void SetBlendShapeWeight(int index, float value) { }
-    }
-    public class LineRenderer : Renderer
-    {
-        public int positionCount { get; set; }
-        public float startWidth { get; set; } = 1f;
-        public float endWidth { get; set; } = 1f;
-        public Color startColor { get; set; } = Color.white;
-        public Color endColor { get; set; } = Color.white;
-        public bool useWorldSpace { get; set; } = true;
-        readonly List<Vector3> m_Positions = new List<Vector3>();
-        public void SetPosition(int index, Vector3 position) { while (m_Positions.Count <= index) m_Positions.Add(Vector3.zero); m_Positions[index] = position; }
-        public Vector3 GetPosition(int index) => index < m_Positions.Count ? m_Positions[index] : Vector3.zero;
-    }
     public class MeshFilter : Component
     {
         [SerializeField] Mesh m_Mesh;
@@ -81,14 +54,8 @@ namespace UnityEngine
         public Color color = Color.white;
         public float intensity = 1f;
         public float range = 10f;
-        public float spotAngle = 30f;
-        public float shadowStrength = 1f;
         public LightShadows shadows;
         public LightRenderMode renderMode;
-        public int cullingMask = -1;
-        public float bounceIntensity = 1f;
-        public Texture cookie;
-        public float colorTemperature = 6570f;
     }
 
     /// <summary>Value holder: the intensity the probe's reflections are drawn with.</summary>
@@ -122,19 +89,12 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         public float fieldOfView = 60f;
-        public float nearClipPlane = 0.3f;
         public float farClipPlane = 1000f;
         public float depth;
         public bool orthographic;
         public float orthographicSize = 5f;
-        public CameraClearFlags clearFlags = CameraClearFlags.Skybox;
-        public Color backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
-        public int cullingMask = -1;
         public Rect rect = new Rect(0, 0, 1, 1);
         public RenderTexture targetTexture;
-        public bool allowHDR = true;
-        public bool allowMSAA = true;
-        public bool useOcclusionCulling = true;
         public float aspect => Screen.height == 0 ? 1f : (float)Screen.width / Screen.height;
         public int pixelWidth => Screen.width;
         public int pixelHeight => Screen.height;
@@ -144,7 +104,6 @@ namespace UnityEngine
                                             .Select(g => g.GetComponent<Camera>()).FirstOrDefault(c => c != null && c.enabled);
         public static Camera current => main;
         public static Camera[] allCameras => Engine.FindObjects(typeof(Camera), false).Cast<Camera>().Where(c => c.enabled).ToArray();
-        public static int allCamerasCount => allCameras.Length;
         public void Render() { }
         public Vector3 WorldToScreenPoint(Vector3 p)
         {
@@ -154,8 +113,6 @@ namespace UnityEngine
             float z = l.z == 0f ? 1e-6f : l.z;
             return new Vector3((l.x * f / aspect / z + 1f) * 0.5f * pixelWidth, (l.y * f / z + 1f) * 0.5f * pixelHeight, l.z);
         }
-        public Vector3 WorldToViewportPoint(Vector3 p) { var s = WorldToScreenPoint(p); return new Vector3(s.x / pixelWidth, s.y / pixelHeight, s.z); }
-        public Vector3 ScreenToViewportPoint(Vector3 p) => new Vector3(p.x / pixelWidth, p.y / pixelHeight, p.z);
         public Vector3 ViewportToScreenPoint(Vector3 p) => new Vector3(p.x * pixelWidth, p.y * pixelHeight, p.z);
         public Vector3 ScreenToWorldPoint(Vector3 p)
         {
@@ -164,21 +121,17 @@ namespace UnityEngine
             float t = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
             return transform.TransformPoint(new Vector3(nx * t * aspect * p.z, ny * t * p.z, p.z));
         }
-        public Vector3 ViewportToWorldPoint(Vector3 p) => ScreenToWorldPoint(ViewportToScreenPoint(p));
         public Ray ScreenPointToRay(Vector3 p)
         {
             var far = ScreenToWorldPoint(new Vector3(p.x, p.y, 1f));
             return new Ray(transform.position, far - transform.position);
         }
-        public Ray ViewportPointToRay(Vector3 p) => ScreenPointToRay(ViewportToScreenPoint(p));
     }
     public class RenderTexture : Texture
     {
         public RenderTexture(int width, int height, int depth) { m_Width = width; m_Height = height; }
         public static RenderTexture active { get; set; }
         public bool Create() => true;
-        public void Release() { }
-        public bool IsCreated() => true;
     }
     [Serializable]
     public struct Ray
@@ -187,7 +140,6 @@ namespace UnityEngine
         public Ray(Vector3 origin, Vector3 direction) { m_Origin = origin; m_Direction = direction.normalized; }
         public Vector3 origin { get => m_Origin; set => m_Origin = value; }
         public Vector3 direction { get => m_Direction; set => m_Direction = value.normalized; }
-        public Vector3 GetPoint(float distance) => m_Origin + m_Direction * distance;
     }
 
     public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
@@ -196,31 +148,21 @@ namespace UnityEngine
     {
         public RenderMode renderMode;
         public Camera worldCamera;
-        public float planeDistance = 100f;
         public int sortingOrder;
-        public bool overrideSorting;
-        public float scaleFactor = 1f;
-        public bool pixelPerfect;
-        public string sortingLayerName = "Default";
-        public Canvas rootCanvas { get { Canvas c = this; foreach (var p in GetComponentsInParent<Canvas>(true)) c = p; return c; } }
-        public bool isRootCanvas => transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null;
         public static void ForceUpdateCanvases() { }
     }
     public class CanvasGroup : Behaviour
     {
         public float alpha = 1f;
         public bool interactable = true;
-        public bool blocksRaycasts = true;
         public bool ignoreParentGroups;
     }
     public class CanvasRenderer : Component
     {
         public Color GetColor() => m_Color;
         public void SetColor(Color c) => m_Color = c;
-        public float GetAlpha() => m_Color.a;
         public void SetAlpha(float a) => m_Color.a = a;
         [SerializeField] Color m_Color = Color.white;
-        public bool cull { get; set; }
     }
 
     public class TextMesh : Component
@@ -228,7 +170,6 @@ namespace UnityEngine
         public string text = "";
         public Color color = Color.white;
         public int fontSize;
-        public float characterSize = 1f;
         public Font font;
         public FontStyle fontStyle;
         public TextAnchor anchor;
@@ -271,13 +212,11 @@ namespace UnityEngine
         {
             public bool emissionEnabled = true;
             public MinMaxCurve rateOverTime = new MinMaxCurve(10f);
-            public MinMaxCurve rateOverDistance = new MinMaxCurve(0f);
             public MinMaxGradient startColor = new MinMaxGradient(Color.white);
             public MinMaxCurve startSize = new MinMaxCurve(1f), startSpeed = new MinMaxCurve(5f), startLifetime = new MinMaxCurve(5f), gravityModifier = new MinMaxCurve(0f);
             public bool loop = true, playOnAwake = true;
             public float duration = 5f, simulationSpeed = 1f;
             public int maxParticles = 1000;
-            public ParticleSystemSimulationSpace simulationSpace;
         }
         [SerializeField] internal Data m_Data = new Data();
         [NonSerialized] bool m_Playing, m_Paused, m_PlayChecked;
@@ -288,8 +227,6 @@ namespace UnityEngine
             internal Data d;
             public bool enabled { get => d.emissionEnabled; set => d.emissionEnabled = value; }
             public MinMaxCurve rateOverTime { get => d.rateOverTime; set => d.rateOverTime = value; }
-            public float rateOverTimeMultiplier { get => d.rateOverTime.constantMax; set => d.rateOverTime.constantMax = value; }
-            public MinMaxCurve rateOverDistance { get => d.rateOverDistance; set => d.rateOverDistance = value; }
         }
         public struct MainModule
         {
@@ -304,7 +241,6 @@ namespace UnityEngine
             public float duration { get => d.duration; set => d.duration = value; }
             public float simulationSpeed { get => d.simulationSpeed; set => d.simulationSpeed = value; }
             public int maxParticles { get => d.maxParticles; set => d.maxParticles = value; }
-            public ParticleSystemSimulationSpace simulationSpace { get => d.simulationSpace; set => d.simulationSpace = value; }
         }
         public EmissionModule emission => new EmissionModule { d = m_Data };
         public MainModule main => new MainModule { d = m_Data };
@@ -314,10 +250,7 @@ namespace UnityEngine
         /// <summary>A system with playOnAwake counts as playing once its object is active, until Stop.</summary>
         void CheckAutoPlay() { if (!m_PlayChecked && gameObject != null && gameObject.activeInHierarchy) { m_PlayChecked = true; if (m_Data.playOnAwake) m_Playing = true; } }
         public bool isPlaying { get { CheckAutoPlay(); return m_Playing && !m_Paused; } }
-        public bool isEmitting => isPlaying && m_Data.emissionEnabled;
         public bool isStopped { get { CheckAutoPlay(); return !m_Playing && !m_Paused; } }
-        public bool isPaused => m_Paused;
-        public int particleCount => m_Particles;
         public float time { get; set; }
         public void Play() => Play(true);
         public void Play(bool withChildren) { m_PlayChecked = true; m_Playing = true; m_Paused = false; if (withChildren) ForChildren(p => p.Play(false)); }
@@ -325,8 +258,6 @@ namespace UnityEngine
         public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting) { m_PlayChecked = true; m_Playing = false; m_Paused = false; if (withChildren) ForChildren(p => p.Stop(false, stopBehavior)); }
         public void Pause(bool withChildren = true) { m_Paused = true; if (withChildren) ForChildren(p => p.Pause(false)); }
         public void Clear(bool withChildren = true) { m_Particles = 0; }
-        public void Emit(int count) { m_Particles = Math.Min(m_Data.maxParticles, m_Particles + count); }
-        public void Simulate(float t, bool withChildren = true, bool restart = true) { }
         public bool IsAlive(bool withChildren = true) => isPlaying || m_Particles > 0;
         void ForChildren(Action<ParticleSystem> a) { foreach (var p in GetComponentsInChildren<ParticleSystem>(true)) if (p != this) a(p); }
     }
@@ -336,7 +267,6 @@ namespace UnityEngine
     public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
     public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic, ContinuousSpeculative }
     [Flags] public enum RigidbodyConstraints { None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64, FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126 }
-    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
 
     /// <summary>Value holder: forces are summed in accumulatedForce/accumulatedTorque; nothing is simulated.</summary>
     public class Rigidbody : Component
@@ -345,63 +275,40 @@ namespace UnityEngine
         public Vector3 angularVelocity { get; set; }
         public float mass { get; set; } = 1f;
         public float drag { get; set; }
-        public float angularDrag { get; set; } = 0.05f;
         public bool useGravity { get; set; } = true;
         public bool isKinematic { get; set; }
-        public bool detectCollisions { get; set; } = true;
-        public float maxAngularVelocity { get; set; } = 7f;
-        public float sleepThreshold { get; set; } = 0.005f;
-        public int solverIterations { get; set; } = 6;
         public Vector3 centerOfMass { get; set; }
-        public Vector3 inertiaTensor { get; set; } = Vector3.one;
-        public Quaternion inertiaTensorRotation { get; set; } = Quaternion.identity;
         public RigidbodyInterpolation interpolation { get; set; }
         public CollisionDetectionMode collisionDetectionMode { get; set; }
-        public RigidbodyConstraints constraints { get; set; }
         public Vector3 position { get => transform.position; set => transform.position = value; }
         public Quaternion rotation { get => transform.rotation; set => transform.rotation = value; }
         public Vector3 worldCenterOfMass => transform.TransformPoint(centerOfMass);
         public Vector3 accumulatedForce { get; private set; }
         public Vector3 accumulatedTorque { get; private set; }
-        public bool IsSleeping() => false;
         public void Sleep() { }
-        public void WakeUp() { }
-        public void ResetCenterOfMass() => centerOfMass = Vector3.zero;
-        public void ResetInertiaTensor() { }
         public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) => accumulatedForce += force;
         public void AddForce(float x, float y, float z, ForceMode mode = ForceMode.Force) => AddForce(new Vector3(x, y, z), mode);
-        public void AddRelativeForce(Vector3 force, ForceMode mode = ForceMode.Force) => AddForce(transform.TransformDirection(force), mode);
         public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) => accumulatedTorque += torque;
-        public void AddRelativeTorque(Vector3 torque, ForceMode mode = ForceMode.Force) => AddTorque(transform.TransformDirection(torque), mode);
         public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode = ForceMode.Force)
         {
             accumulatedForce += force;
             accumulatedTorque += Vector3.Cross(position - worldCenterOfMass, force);
         }
-        public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius, float upwardsModifier = 0f, ForceMode mode = ForceMode.Force) { }
         public Vector3 GetPointVelocity(Vector3 worldPoint) => velocity + Vector3.Cross(angularVelocity, worldPoint - worldCenterOfMass);
-        public Vector3 GetRelativePointVelocity(Vector3 relativePoint) => GetPointVelocity(transform.TransformPoint(relativePoint));
-        public void MovePosition(Vector3 position) => transform.position = position;
-        public void MoveRotation(Quaternion rot) => transform.rotation = rot;
         public void ClearAccumulatedForces() { accumulatedForce = Vector3.zero; accumulatedTorque = Vector3.zero; }
     }
 
     public class PhysicMaterial : Object
     {
-        public float dynamicFriction = 0.6f, staticFriction = 0.6f, bounciness;
     }
     public class Collider : Component
     {
         [SerializeField] bool m_Enabled = true;
         public bool enabled { get => m_Enabled; set => m_Enabled = value; }
         public bool isTrigger { get; set; }
-        public float contactOffset { get; set; } = 0.01f;
         public PhysicMaterial material { get; set; }
         public PhysicMaterial sharedMaterial { get => material; set => material = value; }
-        public Rigidbody attachedRigidbody => GetComponentInParent<Rigidbody>();
         public Bounds bounds => new Bounds(transform.position, Vector3.zero);
-        public Vector3 ClosestPoint(Vector3 position) => transform.position;
-        public Vector3 ClosestPointOnBounds(Vector3 position) => transform.position;
     }
     public class BoxCollider : Collider { public Vector3 center { get; set; } public Vector3 size { get; set; } = Vector3.one; }
     public class SphereCollider : Collider { public Vector3 center { get; set; } public float radius { get; set; } = 0.5f; }
@@ -423,24 +330,17 @@ namespace UnityEngine
     {
         public float radius { get; set; } = 0.5f;
         public float suspensionDistance { get; set; } = 0.3f;
-        public JointSpring suspensionSpring { get; set; } = new JointSpring { spring = 35000f, damper = 4500f, targetPosition = 0.5f };
-        public float forceAppPointDistance { get; set; }
         public float mass { get; set; } = 20f;
         public float wheelDampingRate { get; set; } = 0.25f;
-        public WheelFrictionCurve forwardFriction { get; set; } = new WheelFrictionCurve { extremumSlip = 0.4f, extremumValue = 1f, asymptoteSlip = 0.8f, asymptoteValue = 0.5f, stiffness = 1f };
         public WheelFrictionCurve sidewaysFriction { get; set; } = new WheelFrictionCurve { extremumSlip = 0.2f, extremumValue = 1f, asymptoteSlip = 0.5f, asymptoteValue = 0.75f, stiffness = 1f };
         public Vector3 center { get; set; }
-        public float motorTorque { get; set; }
         public float brakeTorque { get; set; }
         public float steerAngle { get; set; }
         public float rpm { get; set; }
-        public float sprungMass { get; set; }
         /// <summary>Host-facing: what GetGroundHit reports (null = not grounded).</summary>
         public WheelHit? groundHit { get; set; }
         public bool isGrounded => groundHit.HasValue;
         public bool GetGroundHit(out WheelHit hit) { hit = groundHit ?? default; return groundHit.HasValue; }
-        public void GetWorldPose(out Vector3 pos, out Quaternion quat) { pos = transform.position; quat = transform.rotation; }
-        public void ConfigureVehicleSubsteps(float speedThreshold, int stepsBelowThreshold, int stepsAboveThreshold) { }
     }
 
     // ----- animation -----
@@ -449,14 +349,10 @@ namespace UnityEngine
         internal int m_FullPath, m_Name;
         internal float m_NormalizedTime, m_Length;
         public int fullPathHash => m_FullPath;
-        public int shortNameHash => m_Name;
-        [Obsolete] public int nameHash => m_FullPath;
         public float normalizedTime => m_NormalizedTime;
         public float length => m_Length;
         public float speed => 1f;
         public bool loop => false;
-        public bool IsName(string name) { int h = Animator.StringToHash(name); return h == m_FullPath || h == m_Name; }
-        public bool IsTag(string tag) => false;
     }
     public class RuntimeAnimatorController : Object { }
     public enum AvatarIKGoal { LeftFoot, RightFoot, LeftHand, RightHand }
@@ -471,12 +367,7 @@ namespace UnityEngine
         [NonSerialized] readonly Dictionary<int, int> m_Ints = new Dictionary<int, int>();
         [NonSerialized] readonly HashSet<int> m_Triggers = new HashSet<int>();
         [NonSerialized] AnimatorStateInfo m_State;
-        public RuntimeAnimatorController runtimeAnimatorController;
         public float speed = 1f;
-        public bool applyRootMotion;
-        public bool isHuman => false;
-        public bool isInitialized => true;
-        public int layerCount => 1;
 
         /// <summary>CRC32 of the name, like Unity.</summary>
         public static int StringToHash(string name)
@@ -490,8 +381,6 @@ namespace UnityEngine
             return (int)~crc;
         }
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => m_State;
-        public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex) => default;
-        public bool IsInTransition(int layerIndex) => false;
         /// <summary>Sets the current state: fullPathHash = StringToHash("Base Layer." + stateName) unless the name already has a layer.</summary>
         public void Play(string stateName, int layer = -1, float normalizedTime = 0f)
         {
@@ -500,8 +389,6 @@ namespace UnityEngine
             m_State = new AnimatorStateInfo { m_FullPath = StringToHash(full), m_Name = StringToHash(shortName), m_NormalizedTime = float.IsNegativeInfinity(normalizedTime) ? 0f : normalizedTime };
         }
         public void Play(int stateNameHash, int layer = -1, float normalizedTime = 0f) => m_State = new AnimatorStateInfo { m_FullPath = stateNameHash, m_Name = stateNameHash };
-        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = 0f) => Play(stateName, layer, normalizedTimeOffset);
-        public void CrossFadeInFixedTime(string stateName, float fixedTransitionDuration, int layer = -1, float fixedTimeOffset = 0f) => Play(stateName, layer, 0f);
         public void SetFloat(string name, float value) => m_Floats[StringToHash(name)] = value;
         public void SetFloat(int id, float value) => m_Floats[id] = value;
         public void SetFloat(string name, float value, float dampTime, float deltaTime) => SetFloat(name, value);
@@ -515,14 +402,6 @@ namespace UnityEngine
         public void SetInteger(int id, int value) => m_Ints[id] = value;
         public int GetInteger(string name) => m_Ints.TryGetValue(StringToHash(name), out var v) ? v : 0;
         public int GetInteger(int id) => m_Ints.TryGetValue(id, out var v) ? v : 0;
-        public void SetTrigger(string name) => m_Triggers.Add(StringToHash(name));
-        public void SetTrigger(int id) => m_Triggers.Add(id);
-        public void ResetTrigger(string name) => m_Triggers.Remove(StringToHash(name));
-        public void ResetTrigger(int id) => m_Triggers.Remove(id);
-        /// <summary>Stand-in helper: whether a trigger is set.</summary>
-        public bool IsTriggerSet(string name) => m_Triggers.Contains(StringToHash(name));
-        public void SetLayerWeight(int layerIndex, float weight) { }
-        public float GetLayerWeight(int layerIndex) => layerIndex == 0 ? 1f : 0f;
         /// <summary>Stand-in: the rig's bone is the object below the animator named after it (e.g. "Hips"); null when there is none.</summary>
         public Transform GetBoneTransform(HumanBodyBones humanBoneId) => FindBone(transform, humanBoneId.ToString());
         static Transform FindBone(Transform t, string name)
@@ -535,15 +414,6 @@ namespace UnityEngine
             }
             return null;
         }
-        public void SetIKPosition(AvatarIKGoal goal, Vector3 goalPosition) { }
-        public void SetIKRotation(AvatarIKGoal goal, Quaternion goalRotation) { }
-        public void SetIKPositionWeight(AvatarIKGoal goal, float value) { }
-        public void SetIKRotationWeight(AvatarIKGoal goal, float value) { }
-        public void SetIKHintPosition(AvatarIKHint hint, Vector3 hintPosition) { }
-        public void SetIKHintPositionWeight(AvatarIKHint hint, float value) { }
-        public void SetLookAtPosition(Vector3 lookAtPosition) { }
-        public void SetLookAtWeight(float weight) { }
-        public void Rebind() { }
         public void Update(float deltaTime) { }
     }
 
@@ -555,11 +425,7 @@ namespace UnityEngine
         public int value { get => m_Mask; set => m_Mask = value; }
         public static implicit operator int(LayerMask mask) => mask.m_Mask;
         public static implicit operator LayerMask(int intVal) => new LayerMask { m_Mask = intVal };
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? s_Names[layer] ?? "" : "";
         public static int NameToLayer(string layerName) => Array.IndexOf(s_Names, layerName);
-        public static int GetMask(params string[] layerNames) { int m = 0; foreach (var n in layerNames) { int l = NameToLayer(n); if (l >= 0) m |= 1 << l; } return m; }
-        /// <summary>Host-facing: names a user layer (the project's tag manager is not shipped).</summary>
-        public static void SetLayerName(int layer, string name) => s_Names[layer] = name;
     }
 }
 
@@ -567,8 +433,6 @@ namespace UnityEngine.Rendering
 {
     public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
     public enum GraphicsDeviceType { Direct3D11 = 2, Null = 4, OpenGLES2 = 8, OpenGLES3 = 11, Metal = 16, OpenGLCore = 17, Direct3D12 = 18, Vulkan = 21 }
-    public enum ReflectionProbeMode { Baked, Realtime, Custom }
-    public enum AmbientMode { Skybox = 0, Trilight = 1, Flat = 3, Custom = 4 }
 }
 namespace UnityEngine
 {

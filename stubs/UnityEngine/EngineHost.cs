@@ -21,7 +21,7 @@
 //   EngineHost.Logs                      everything Debug.Log* printed (type, message).
 //   EngineHost.QuitRequested             true once Application.Quit() was called (same as Application.QuitRequested).
 //   Input: Input.PressKey(KeyCode) (down + held for the next frame), Input.HoldKey/ReleaseKey, Input.TypeText(string),
-//          Input.SetAxis(name, value), Input.SetMousePosition(Vector3), Input.PressMouseButton(int).
+//          Input.SetAxis(name, value), Input.PressMouseButton(int).
 //   Rewired: ReInput.players.GetPlayer(0).PressButton(name) / SetButton(name, bool) / SetAxis(name, value).
 //   Analytics: UnityEngine.Analytics.Analytics.Events (name + data of each CustomEvent).
 using System;

@@ -86,20 +86,11 @@ namespace UnityEngine.Events
             foreach (var pc in m_PersistentCalls.ToArray()) pc.Invoke(args);
             foreach (var d in m_Runtime.ToArray()) d.DynamicInvoke(args);
         }
-        public void RemoveAllListeners() => m_Runtime.Clear();
-        public int GetPersistentEventCount() => m_PersistentCalls.Count;
-        public string GetPersistentMethodName(int index) => m_PersistentCalls[index].m_MethodName;
-        public Object GetPersistentTarget(int index) => m_PersistentCalls[index].m_Target;
-        public void SetPersistentListenerState(int index, UnityEventCallState state) => m_PersistentCalls[index].m_CallState = state;
-        /// <summary>Number of listeners added with AddListener (stand-in helper for tests).</summary>
-        public int RuntimeListenerCount => m_Runtime.Count;
     }
 
     [Serializable]
     public class UnityEvent : UnityEventBase
     {
-        public void AddListener(UnityAction call) => AddDelegate(call);
-        public void RemoveListener(UnityAction call) => RemoveDelegate(call);
         public void Invoke()
         {
             foreach (var pc in m_PersistentCalls.ToArray()) pc.Invoke(new object[0]);
@@ -109,8 +100,6 @@ namespace UnityEngine.Events
     [Serializable]
     public class UnityEvent<T0> : UnityEventBase
     {
-        public void AddListener(UnityAction<T0> call) => AddDelegate(call);
-        public void RemoveListener(UnityAction<T0> call) => RemoveDelegate(call);
         public void Invoke(T0 arg0)
         {
             foreach (var pc in m_PersistentCalls.ToArray()) pc.Invoke(new object[] { arg0 });
@@ -120,15 +109,11 @@ namespace UnityEngine.Events
     [Serializable]
     public class UnityEvent<T0, T1> : UnityEventBase
     {
-        public void AddListener(UnityAction<T0, T1> call) => AddDelegate(call);
-        public void RemoveListener(UnityAction<T0, T1> call) => RemoveDelegate(call);
         public void Invoke(T0 arg0, T1 arg1) => InvokeAll(new object[] { arg0, arg1 });
     }
     [Serializable]
     public class UnityEvent<T0, T1, T2> : UnityEventBase
     {
-        public void AddListener(UnityAction<T0, T1, T2> call) => AddDelegate(call);
-        public void RemoveListener(UnityAction<T0, T1, T2> call) => RemoveDelegate(call);
         public void Invoke(T0 arg0, T1 arg1, T2 arg2) => InvokeAll(new object[] { arg0, arg1, arg2 });
     }
 }

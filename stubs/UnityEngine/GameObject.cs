@@ -45,7 +45,6 @@ namespace UnityEngine
         public Transform transform => m_Transform;
         public bool activeSelf => m_ActiveSelf;
         public bool activeInHierarchy => !m_IsAsset && !m_Destroyed && m_ActiveSelf && (m_Transform.m_Parent == null || m_Transform.m_Parent.gameObject.activeInHierarchy);
-        public bool isStatic { get; set; }
         public string tag { get => m_Tag; set => m_Tag = string.IsNullOrEmpty(value) ? "Untagged" : value; }
         public int layer { get => m_Layer; set => m_Layer = value; }
         public Scene scene => SceneManager.SceneFromHandle(m_Transform.root.gameObject.m_SceneHandle);
@@ -164,24 +163,8 @@ namespace UnityEngine
         // ----- find -----
         /// <summary>Finds an active object by name, or by path "a/b/c" (a leading '/' anchors the path at a root).</summary>
         public static GameObject Find(string name) => Engine.FindGameObject(name, false);
-        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
         public static GameObject FindGameObjectWithTag(string tag) => Engine.LiveObjects().FirstOrDefault(g => g.activeInHierarchy && g.m_Tag == tag);
-        public static GameObject[] FindGameObjectsWithTag(string tag) => Engine.LiveObjects().Where(g => g.activeInHierarchy && g.m_Tag == tag).ToArray();
-        public static GameObject CreatePrimitive(PrimitiveType type)
-        {
-            var go = new GameObject(type.ToString());
-            go.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = type.ToString() };
-            go.AddComponent<MeshRenderer>();
-            switch (type)
-            {
-                case PrimitiveType.Sphere: go.AddComponent<SphereCollider>(); break;
-                case PrimitiveType.Capsule: go.AddComponent<CapsuleCollider>(); break;
-                default: go.AddComponent<BoxCollider>(); break;
-            }
-            return go;
-        }
     }
 
     public class MissingReferenceException : Exception { public MissingReferenceException(string m) : base(m) { } }
-    public class UnassignedReferenceException : Exception { public UnassignedReferenceException(string m) : base(m) { } }
 }

@@ -67,9 +67,6 @@ namespace UnityEngine
             if (IsPlaceholderType(t)) return Placeholder(path, t);
             return null;
         }
-        public static ResourceRequest LoadAsync(string path) => new ResourceRequest { asset = Load(path) };
-        public static ResourceRequest LoadAsync<T>(string path) where T : Object => new ResourceRequest { asset = Load<T>(path) };
-        public static ResourceRequest LoadAsync(string path, Type type) => new ResourceRequest { asset = Load(path, type) };
 
         public static T[] LoadAll<T>(string path) where T : Object => LoadAll(path, typeof(T)).Cast<T>().ToArray();
         public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
@@ -90,9 +87,6 @@ namespace UnityEngine
 
         /// <summary>Every live object of that type, inactive ones included.</summary>
         public static T[] FindObjectsOfTypeAll<T>() where T : Object => Engine.FindObjects(typeof(T), true).Cast<T>().ToArray();
-
-        public static void UnloadAsset(Object assetToUnload) { }
-        public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation();
 
         static bool IsPlaceholderType(Type t) =>
             typeof(Texture).IsAssignableFrom(t) || t == typeof(Sprite) || t == typeof(AudioClip) || t == typeof(Material) || t == typeof(Mesh) || t == typeof(Font) || t == typeof(Shader);

@@ -17,9 +17,6 @@ namespace UnityEngine.SceneManagement
         public string name => SceneManager.Info(m_Handle)?.name;
         public string path => SceneManager.Info(m_Handle) is SceneManager.SceneInfo i ? "Assets/Scenes/" + i.name + ".unity" : null;
         public int buildIndex => SceneManager.Info(m_Handle)?.buildIndex ?? -1;
-        public bool isLoaded => SceneManager.Info(m_Handle)?.loaded ?? false;
-        public bool isDirty => false;
-        public int rootCount => GetRootGameObjects().Length;
         public bool IsValid() => SceneManager.Info(m_Handle) != null;
         public GameObject[] GetRootGameObjects() { int h = m_Handle; return Engine.LiveObjects().Where(g => g.m_Transform.m_Parent == null && g.m_SceneHandle == h).ToArray(); }
         public void GetRootGameObjects(List<GameObject> roots) { roots.Clear(); roots.AddRange(GetRootGameObjects()); }
@@ -72,19 +69,8 @@ namespace UnityEngine.SceneManagement
             return h;
         }
 
-        public static int sceneCount => s_Scenes.Count(kv => kv.Key != DontDestroyOnLoadHandle && kv.Value.loaded);
-        public static int sceneCountInBuildSettings => BuildScenes.Count;
         public static Scene GetActiveScene() => new Scene(s_ActiveHandle);
-        public static bool SetActiveScene(Scene scene)
-        {
-            if (!scene.IsValid()) return false;
-            var old = GetActiveScene(); s_ActiveHandle = scene.m_Handle;
-            activeSceneChanged?.Invoke(old, scene);
-            return true;
-        }
-        public static Scene GetSceneAt(int index) => new Scene(s_Scenes.Where(kv => kv.Key != DontDestroyOnLoadHandle && kv.Value.loaded).Select(kv => kv.Key).ElementAt(index));
         public static Scene GetSceneByName(string name) => new Scene(s_Scenes.FirstOrDefault(kv => kv.Value.loaded && kv.Value.name == name).Key);
-        public static Scene GetSceneByBuildIndex(int index) => new Scene(s_Scenes.FirstOrDefault(kv => kv.Value.loaded && kv.Value.buildIndex == index).Key);
 
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
         public static void LoadScene(int sceneBuildIndex) => LoadScene(sceneBuildIndex, LoadSceneMode.Single);
@@ -98,10 +84,6 @@ namespace UnityEngine.SceneManagement
             s_Pending.Add(new KeyValuePair<string, LoadSceneMode>(sceneName, mode));
             if (!EngineHost.InFrame) ProcessPendingLoads();
         }
-        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) { LoadScene(sceneName, mode); return new AsyncOperation(); }
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) { LoadScene(sceneBuildIndex, mode); return new AsyncOperation(); }
-        public static AsyncOperation UnloadSceneAsync(string sceneName) { Unload(GetSceneByName(sceneName)); return new AsyncOperation(); }
-        public static AsyncOperation UnloadSceneAsync(Scene scene) { Unload(scene); return new AsyncOperation(); }
 
         static void Unload(Scene scene)
         {

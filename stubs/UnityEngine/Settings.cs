@@ -38,14 +38,12 @@ namespace UnityEngine
         }
         public static int width => s_Width;
         public static int height => s_Height;
-        public static float dpi => 96f;
         public static bool fullScreen { get => s_FullScreen; set { s_FullScreen = value; fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed; } }
         public static FullScreenMode fullScreenMode { get; set; }
         public static Resolution[] resolutions => (Resolution[])s_Resolutions.Clone();
         public static Resolution currentResolution => s_Current;
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Landscape;
         public static int sleepTimeout { get; set; }
-        public static Rect safeArea => new Rect(0, 0, s_Width, s_Height);
         public static void SetResolution(int width, int height, bool fullscreen) => SetResolution(width, height, fullscreen, 0);
         public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate)
         {
@@ -53,8 +51,6 @@ namespace UnityEngine
             s_Current = new Resolution { width = width, height = height, refreshRate = preferredRefreshRate > 0 ? preferredRefreshRate : s_Current.refreshRate };
         }
         public static void SetResolution(int width, int height, FullScreenMode mode, int preferredRefreshRate = 0) => SetResolution(width, height, mode != FullScreenMode.Windowed, preferredRefreshRate);
-        /// <summary>Host-facing: the display modes Screen.resolutions reports.</summary>
-        public static void SetAvailableResolutions(params Resolution[] modes) => s_Resolutions = (Resolution[])modes.Clone();
     }
 
     public static class QualitySettings
@@ -74,16 +70,10 @@ namespace UnityEngine
             s_Level = Mathf.Clamp(index, 0, s_Names.Length - 1);
             antiAliasing = s_AA[s_Level]; vSyncCount = s_VSync[s_Level];
         }
-        public static void IncreaseLevel(bool applyExpensiveChanges = false) => SetQualityLevel(s_Level + 1, applyExpensiveChanges);
-        public static void DecreaseLevel(bool applyExpensiveChanges = false) => SetQualityLevel(s_Level - 1, applyExpensiveChanges);
         public static int vSyncCount { get; set; }
         public static int antiAliasing { get; set; }
         public static float shadowDistance { get; set; }
         public static float lodBias { get; set; }
-        public static int masterTextureLimit { get; set; }
-        public static int pixelLightCount { get; set; } = 4;
-        public static bool realtimeReflectionProbes { get; set; } = true;
-        public static bool softParticles { get; set; } = true;
     }
 
     public static class SystemInfo
@@ -103,40 +93,11 @@ namespace UnityEngine
         public static int processorCount => Environment.ProcessorCount;
         public static int processorFrequency => double.TryParse(CpuInfo("cpu MHz"), NumberStyles.Float, CultureInfo.InvariantCulture, out var mhz) ? (int)mhz : 0;
         public static int systemMemorySize => (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024));
-        public static string deviceName => Environment.MachineName;
-        public static string deviceModel => RuntimeInformation.OSArchitecture.ToString();
-        public static string deviceUniqueIdentifier
-        {
-            get
-            {
-                uint h = 2166136261u;
-                foreach (char c in Environment.MachineName + Environment.UserName) h = (h ^ c) * 16777619u;
-                return h.ToString("x8");
-            }
-        }
         public static string graphicsDeviceName => "Null Device";
-        public static string graphicsDeviceVendor => "Unknown";
-        public static string graphicsDeviceVersion => "NULL 1.0 [1.0]";
-        public static int graphicsDeviceID => 0;
-        public static int graphicsDeviceVendorID => 0;
         public static int graphicsMemorySize => 0;
-        public static int graphicsShaderLevel => 50;
         public static GraphicsDeviceType graphicsDeviceType => GraphicsDeviceType.Null;
-        public static bool graphicsMultiThreaded => false;
-        public static bool supportsComputeShaders => false;
-        public static bool supportsInstancing => false;
-        public static bool supportsAudio => false;
-        public static int maxTextureSize => 16384;
-        public static string unsupportedIdentifier => "n/a";
-        public static bool SupportsTextureFormat(TextureFormat format) => true;
     }
 
     public enum CursorLockMode { None, Locked, Confined }
     public enum CursorMode { Auto, ForceSoftware }
-    public static class Cursor
-    {
-        public static bool visible { get; set; } = true;
-        public static CursorLockMode lockState { get; set; }
-        public static void SetCursor(Texture2D texture, Vector2 hotspot, CursorMode cursorMode) { }
-    }
 }

@@ -93,15 +93,12 @@ namespace Rewired
             internal readonly List<Joystick> m_Joysticks = new List<Joystick>();
             public MapHelper maps { get; } = new MapHelper();
             public bool hasKeyboard { get; set; } = true;
-            public bool hasMouse { get; set; } = true;
             public Keyboard Keyboard => ReInput.controllers.Keyboard;
             public Mouse Mouse => ReInput.controllers.Mouse;
             public int joystickCount => m_Joysticks.Count;
             public IList<Joystick> Joysticks => m_Joysticks.AsReadOnly();
             public void AddController(Controller controller, bool removeFromOtherPlayers) { if (controller is Joystick j && !m_Joysticks.Contains(j)) m_Joysticks.Add(j); }
             public void AddController(ControllerType type, int id, bool removeFromOtherPlayers) { var j = ReInput.controllers.GetJoystick(id); if (type == ControllerType.Joystick && j != null) AddController(j, removeFromOtherPlayers); }
-            public void RemoveController(Controller controller) { if (controller is Joystick j) m_Joysticks.Remove(j); }
-            public Controller GetController(ControllerType type, int id) => type == ControllerType.Keyboard ? Keyboard : type == ControllerType.Mouse ? (Controller)Mouse : m_Joysticks.FirstOrDefault(j => j.id == id);
         }
 
         readonly HashSet<string> m_Held = new HashSet<string>(), m_Down = new HashSet<string>(), m_Up = new HashSet<string>(), m_Release = new HashSet<string>();
@@ -136,22 +133,8 @@ namespace Rewired
 
         // ----- game side -----
         string N(int actionId) => m_ActionNames.TryGetValue(actionId, out var n) ? n : actionId.ToString();
-        public bool GetButton(string actionName) => m_Held.Contains(actionName) || GetAxis(actionName) > 0.5f;
-        public bool GetButton(int actionId) => GetButton(N(actionId));
-        public bool GetButtonDown(string actionName) => m_Down.Contains(actionName);
-        public bool GetButtonDown(int actionId) => GetButtonDown(N(actionId));
-        public bool GetButtonUp(string actionName) => m_Up.Contains(actionName);
-        public bool GetButtonUp(int actionId) => GetButtonUp(N(actionId));
         public float GetAxis(string actionName) => m_Axes.TryGetValue(actionName, out var v) ? v : 0f;
         public float GetAxis(int actionId) => GetAxis(N(actionId));
-        public float GetAxisRaw(string actionName) => GetAxis(actionName);
-        public float GetAxisRaw(int actionId) => GetAxis(actionId);
-    }
-    public struct Vector2Like
-    {
-        public float x, y;
-        public Vector2Like(float x, float y) { this.x = x; this.y = y; }
-        public static implicit operator UnityEngine.Vector2(Vector2Like v) => new UnityEngine.Vector2(v.x, v.y);
     }
 
     /// <summary>Host-facing: ReInput.players.AddPlayer, ReInput.controllers.AddJoystick/RemoveJoystick, ReInput.mapping.SetAction.</summary>
@@ -176,7 +159,6 @@ namespace Rewired
             public int joystickCount => m_Joysticks.Count;
             public IList<Joystick> Joysticks => m_Joysticks.AsReadOnly();
             public Joystick GetJoystick(int joystickId) => m_Joysticks.FirstOrDefault(j => j.id == joystickId);
-            public Controller GetController(ControllerType type, int id) => type == ControllerType.Keyboard ? Keyboard : type == ControllerType.Mouse ? (Controller)Mouse : GetJoystick(id);
             /// <summary>Host-facing: connects a joystick (assigned to player 0) and raises ControllerConnectedEvent.</summary>
             public Joystick AddJoystick(string name)
             {
@@ -223,7 +205,6 @@ namespace Rewired
         public static ControllerHelper controllers => s_Controllers;
         public static MappingHelper mapping { get; } = new MappingHelper();
         public static event Action<ControllerStatusChangedEventArgs> ControllerConnectedEvent;
-        public static event Action<ControllerStatusChangedEventArgs> ControllerDisconnectedEvent;
 
         static ReInput() { Reset(); }
         /// <summary>One player ("Player0", id 0) plus the system player, keyboard and mouse, no joysticks.</summary>
@@ -241,6 +222,5 @@ namespace Rewired
             s_Players.m_System.EndFrame();
         }
     }
-    public class InputAction { public int id { get; internal set; } public string name { get; internal set; } public string descriptiveName => name; }
 
 }

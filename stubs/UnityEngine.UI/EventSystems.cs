@@ -28,11 +28,6 @@ namespace UnityEngine.EventSystems
         readonly EventSystem m_EventSystem;
         public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
     }
-    public enum MoveDirection { Left, Up, Right, Down, None }
-    public class AxisEventData : BaseEventData
-    {
-        public AxisEventData(EventSystem eventSystem) : base(eventSystem) { }
-    }
     public class PointerEventData : BaseEventData
     {
         public enum InputButton { Left, Right, Middle }
@@ -40,7 +35,6 @@ namespace UnityEngine.EventSystems
         public InputButton button { get; set; }
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
-        public int pointerId { get; set; } = -1;
     }
 
     public abstract class UIBehaviour : MonoBehaviour
@@ -78,9 +72,7 @@ namespace UnityEngine.EventSystems
         protected virtual void OnDisable() { s_Systems.Remove(this); if (s_Current == this) s_Current = null; }
         protected virtual void Start() { if (firstSelectedGameObject != null && m_Selected == null) SetSelectedGameObject(firstSelectedGameObject); }
 
-        public GameObject currentSelectedGameObject => m_Selected;
         public bool alreadySelecting { get; private set; }
-        public bool isFocused => true;
         public void SetSelectedGameObject(GameObject selected) => SetSelectedGameObject(selected, new BaseEventData(this));
         public void SetSelectedGameObject(GameObject selected, BaseEventData pointer)
         {
@@ -96,7 +88,4 @@ namespace UnityEngine.EventSystems
             finally { alreadySelecting = false; }
         }
     }
-    public struct RaycastResult { public GameObject gameObject; public float distance; }
-    public class BaseInputModule : UIBehaviour { }
-    public class BaseRaycaster : UIBehaviour { }
 }

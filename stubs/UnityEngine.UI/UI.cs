@@ -20,13 +20,11 @@ namespace UnityEngine.UI
         public virtual Material defaultMaterial => defaultGraphicMaterial;
         /// <summary>The material set on it, or the default UI material.</summary>
         public virtual Material material { get => m_Material != null ? m_Material : defaultMaterial; set => m_Material = value; }
-        public virtual Texture mainTexture => null;
         public RectTransform rectTransform => transform as RectTransform;
         public Canvas canvas => GetComponentInParent<Canvas>();
         public CanvasRenderer canvasRenderer => GetComponent<CanvasRenderer>();
         public int depth => -1;
     }
-    public enum CanvasUpdate { Prelayout, Layout, PostLayout, PreRender, LatePreRender, MaxUpdateValue }
 
     public abstract class MaskableGraphic : Graphic
     {
@@ -52,12 +50,9 @@ namespace UnityEngine.UI
         public virtual string text { get => m_Text; set => m_Text = value ?? ""; }
         public Font font { get => m_Font; set => m_Font = value; }
         public int fontSize { get => m_FontSize; set => m_FontSize = value; }
-        public FontStyle fontStyle { get => m_FontStyle; set => m_FontStyle = value; }
-        public TextAnchor alignment { get => m_Alignment; set => m_Alignment = value; }
         public float lineSpacing { get => m_LineSpacing; set => m_LineSpacing = value; }
         /// <summary>Rough layout size: characters times half the font size wide, lines times the font size high.</summary>
         public virtual float preferredWidth { get { float w = 0; foreach (var l in m_Text.Split('\n')) w = Mathf.Max(w, l.Length * m_FontSize * 0.5f); return w; } }
-        public virtual float preferredHeight => m_Text.Split('\n').Length * m_FontSize * m_LineSpacing;
         public float pixelsPerUnit => 1f;
         public override string ToString() => m_Text;
     }
@@ -78,11 +73,9 @@ namespace UnityEngine.UI
         [SerializeField] int m_FillOrigin;
 
         public Sprite sprite { get => m_Sprite; set => m_Sprite = value; }
-        public Sprite overrideSprite { get => m_OverrideSprite != null ? m_OverrideSprite : m_Sprite; set => m_OverrideSprite = value; }
         public Type type { get => m_Type; set => m_Type = value; }
         /// <summary>Clamped to 0..1.</summary>
         public float fillAmount { get => m_FillAmount; set => m_FillAmount = Mathf.Clamp01(value); }
-        public override Texture mainTexture => overrideSprite != null ? overrideSprite.texture : null;
     }
 
     public class RawImage : MaskableGraphic
@@ -90,7 +83,6 @@ namespace UnityEngine.UI
         [SerializeField] Texture m_Texture;
         [SerializeField] Rect m_UVRect = new Rect(0f, 0f, 1f, 1f);
         public Texture texture { get => m_Texture; set => m_Texture = value; }
-        public override Texture mainTexture => m_Texture;
     }
 
     // ----- effects -----
@@ -171,7 +163,6 @@ namespace UnityEngine.UI
         public virtual void OnPointerExit(PointerEventData eventData) { }
         public virtual void OnSelect(BaseEventData eventData) { }
         public virtual void OnDeselect(BaseEventData eventData) { }
-        public virtual void OnMove(AxisEventData eventData) { }
     }
 
     public class Button : Selectable, IPointerClickHandler, ISubmitHandler
@@ -198,7 +189,6 @@ namespace UnityEngine.UI
 
     public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
     {
-        public enum ToggleTransition { None, Fade }
         [Serializable] public class ToggleEvent : UnityEvent<bool> { }
         [SerializeField] bool m_IsOn;
         [SerializeField] ToggleGroup m_Group;
@@ -212,7 +202,6 @@ namespace UnityEngine.UI
         }
         /// <summary>Setting a new value raises onValueChanged; in a group, turning one on turns the others off.</summary>
         public bool isOn { get => m_IsOn; set => Set(value, true); }
-        public void SetIsOnWithoutNotify(bool value) => Set(value, false);
         void Set(bool value, bool notify)
         {
             if (m_IsOn == value) return;
@@ -278,8 +267,6 @@ namespace UnityEngine.UI
         public delegate char OnValidateInput(string text, int charIndex, char addedChar);
         public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
         public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
-        public enum InputType { Standard, AutoCorrect, Password }
-        public enum CharacterValidation { None, Integer, Decimal, Alphanumeric, Name, EmailAddress }
         [Serializable] public class OnChangeEvent : UnityEvent<string> { }
         [Serializable] public class SubmitEvent : UnityEvent<string> { }
         [Serializable] public class EndEditEvent : UnityEvent<string> { }
@@ -311,7 +298,6 @@ namespace UnityEngine.UI
         }
         public Graphic placeholder { get => m_Placeholder; set => m_Placeholder = value; }
         public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-        public bool isFocused => m_Focused;
         public int caretPosition { get; set; }
 
         public void ActivateInputField() { if (IsActive() && IsInteractable() && !m_ReadOnly) { m_Focused = true; caretPosition = m_Text.Length; } }
@@ -349,7 +335,6 @@ namespace UnityEngine.UI
             }
         }
     }
-    public enum TouchScreenKeyboardType { Default, ASCIICapable, NumbersAndPunctuation, URL, NumberPad, PhonePad, NamePhonePad, EmailAddress }
 
     public class ScrollRect : UIBehaviour
     {
@@ -364,18 +349,8 @@ namespace UnityEngine.UI
     }
 
     public class Mask : UIBehaviour { public bool showMaskGraphic = true; }
-    public abstract class LayoutGroup : UIBehaviour { public RectOffset padding = new RectOffset(); public TextAnchor childAlignment; }
-    public abstract class HorizontalOrVerticalLayoutGroup : LayoutGroup { public float spacing; public bool childForceExpandWidth = true, childForceExpandHeight = true, childControlWidth = true, childControlHeight = true; }
 }
 
 namespace UnityEngine
 {
-    [Serializable]
-    public class RectOffset
-    {
-        public int left, right, top, bottom;
-        public RectOffset() { }
-        public RectOffset(int left, int right, int top, int bottom) { this.left = left; this.right = right; this.top = top; this.bottom = bottom; }
-        public int vertical => top + bottom;
-    }
 }

@@ -5,11 +5,7 @@ using System.Runtime.InteropServices;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, LinuxPlayer = 13, LinuxEditor = 16 }
-    public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-    public enum SystemLanguage { Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian, Faroese, Finnish, French, German, Greek, Hebrew, Hungarian = 18, Icelandic, Indonesian, Italian, Japanese, Korean, Latvian, Lithuanian, Norwegian, Polish, Portuguese, Romanian, Russian, SerboCroatian, Slovak, Slovenian, Spanish, Swedish, Thai, Turkish, Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown }
     public enum LogType { Error, Assert, Warning, Log, Exception }
-    public enum ApplicationInstallMode { Unknown, Store, DeveloperBuild, Adhoc, Enterprise, Editor }
 
     public static class Application
     {
@@ -35,15 +31,11 @@ namespace UnityEngine
                 return path.Replace('\\', '/');
             }
         }
-        public static string dataPath => AppContext.BaseDirectory.TrimEnd('/', '\\').Replace('\\', '/');
         public static bool isPlaying => true;
         public static bool isEditor => false;
-        public static bool isFocused { get; set; } = true;
         public static int targetFrameRate { get; set; } = -1;
         /// <summary>Host-facing settable.</summary>
         public static string version { get; set; } = "1.0";
-        public static string productName { get; set; } = "DirtyRace";
-        public static string companyName { get; set; } = "JALVIVIK";
 
         public static void Quit() => Quit(0);
         public static void Quit(int exitCode)

@@ -32,8 +32,6 @@ namespace UnityEngine
         BGRA32 = 14, RHalf = 15, RGHalf = 16, RGBAHalf = 17, RFloat = 18, RGFloat = 19, RGBAFloat = 20, YUY2 = 21, RGB9e5Float = 22,
         BC6H = 24, BC7 = 25, BC4 = 26, BC5 = 27, DXT1Crunched = 28, DXT5Crunched = 29, RG16 = 62, R8 = 63
     }
-    public enum FilterMode { Point, Bilinear, Trilinear }
-    public enum TextureWrapMode { Repeat, Clamp, Mirror, MirrorOnce }
 
     public class Texture : Object
     {
@@ -147,13 +145,6 @@ namespace UnityEngine
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
-        public bool Reinitialize(int width, int height) => Reinitialize(width, height, m_Format, m_MipChain);
-        public bool Reinitialize(int width, int height, TextureFormat format, bool hasMipMap)
-        {
-            m_Width = width; m_Height = height; m_Format = format; m_MipChain = hasMipMap;
-            m_Data = new byte[width * height * BytesPerPixel(format)];
-            return true;
-        }
     }
 
     public class UnityException : Exception { public UnityException() { } public UnityException(string m) : base(m) { } }
@@ -174,7 +165,6 @@ namespace UnityEngine
                 return id;
             }
         }
-        internal static string NameOf(int id) { lock (s_Ids) return s_Ids.FirstOrDefault(kv => kv.Value == id).Key; }
         public static Shader Find(string name)
         {
             if (!s_Shaders.TryGetValue(name, out var s)) s_Shaders[name] = s = new Shader { name = name };
@@ -214,7 +204,6 @@ namespace UnityEngine
         public Shader shader { get; set; }
         public int renderQueue { get; set; } = -1;
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
-        public Texture mainTexture { get => GetTexture("_MainTex"); set => SetTexture("_MainTex", value); }
 
         static int Id(string n) => Shader.PropertyToID(n);
         public void SetColor(string name, Color value) => SetColor(Id(name), value);
@@ -237,14 +226,6 @@ namespace UnityEngine
         public void SetTexture(int id, Texture value) => m_Textures[id] = value;
         public Texture GetTexture(string name) => GetTexture(Id(name));
         public Texture GetTexture(int id) => m_Textures.TryGetValue(id, out var t) ? t : null;
-        public void SetTextureOffset(string name, Vector2 value) => m_Offsets[Id(name)] = value;
-        public void SetTextureOffset(int id, Vector2 value) => m_Offsets[id] = value;
-        public Vector2 GetTextureOffset(string name) => m_Offsets.TryGetValue(Id(name), out var v) ? v : Vector2.zero;
-        public Vector2 GetTextureOffset(int id) => m_Offsets.TryGetValue(id, out var v) ? v : Vector2.zero;
-        public void SetTextureScale(string name, Vector2 value) => m_Scales[Id(name)] = value;
-        public void SetTextureScale(int id, Vector2 value) => m_Scales[id] = value;
-        public Vector2 GetTextureScale(string name) => m_Scales.TryGetValue(Id(name), out var v) ? v : Vector2.one;
-        public Vector2 GetTextureScale(int id) => m_Scales.TryGetValue(id, out var v) ? v : Vector2.one;
         public void EnableKeyword(string keyword) => m_Keywords.Add(keyword);
         public void DisableKeyword(string keyword) => m_Keywords.Remove(keyword);
         public bool IsKeywordEnabled(string keyword) => m_Keywords.Contains(keyword);
@@ -295,7 +276,6 @@ namespace UnityEngine
         public Material material { get; set; }
     }
 
-    public enum AudioDataLoadState { Unloaded, Loading, Loaded, Failed }
     public class AudioClip : Object
     {
         public float length => frequency > 0 ? (float)samples / frequency : 0f;

@@ -38,12 +38,6 @@ namespace UnityEngine
     }
     public class MeshRenderer : Renderer { }
     public class SpriteRenderer : Renderer { }
-    public class MeshFilter : Component
-    {
-        [SerializeField] Mesh m_Mesh;
-        public Mesh sharedMesh { get => m_Mesh; set => m_Mesh = value; }
-        public Mesh mesh { get => m_Mesh; set => m_Mesh = value; }
-    }
 
     public enum LightType { Spot, Directional, Point, Area, Rectangle = 3, Disc = 4 }
     public enum LightShadows { None, Hard, Soft }
@@ -85,61 +79,25 @@ namespace UnityEngine
         public float SampleHeight(Vector3 worldPosition) => height;
     }
 
-    public enum CameraClearFlags { Skybox = 1, Color = 2, SolidColor = 2, Depth = 3, Nothing = 4 }
     public class Camera : Behaviour
     {
-        public float fieldOfView = 60f;
         public float farClipPlane = 1000f;
         public float depth;
-        public bool orthographic;
-        public float orthographicSize = 5f;
         public Rect rect = new Rect(0, 0, 1, 1);
         public RenderTexture targetTexture;
         public float aspect => Screen.height == 0 ? 1f : (float)Screen.width / Screen.height;
-        public int pixelWidth => Screen.width;
-        public int pixelHeight => Screen.height;
 
         /// <summary>The first enabled camera tagged "MainCamera" on an active object.</summary>
         public static Camera main => Engine.LiveObjects().Where(g => g.activeInHierarchy && g.m_Tag == "MainCamera")
                                             .Select(g => g.GetComponent<Camera>()).FirstOrDefault(c => c != null && c.enabled);
         public static Camera current => main;
-        public static Camera[] allCameras => Engine.FindObjects(typeof(Camera), false).Cast<Camera>().Where(c => c.enabled).ToArray();
         public void Render() { }
-        public Vector3 WorldToScreenPoint(Vector3 p)
-        {
-            Vector3 l = transform.InverseTransformPoint(p);
-            if (orthographic) return new Vector3((l.x / (orthographicSize * aspect) + 1f) * 0.5f * pixelWidth, (l.y / orthographicSize + 1f) * 0.5f * pixelHeight, l.z);
-            float f = 1f / Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
-            float z = l.z == 0f ? 1e-6f : l.z;
-            return new Vector3((l.x * f / aspect / z + 1f) * 0.5f * pixelWidth, (l.y * f / z + 1f) * 0.5f * pixelHeight, l.z);
-        }
-        public Vector3 ViewportToScreenPoint(Vector3 p) => new Vector3(p.x * pixelWidth, p.y * pixelHeight, p.z);
-        public Vector3 ScreenToWorldPoint(Vector3 p)
-        {
-            float nx = p.x / pixelWidth * 2f - 1f, ny = p.y / pixelHeight * 2f - 1f;
-            if (orthographic) return transform.TransformPoint(new Vector3(nx * orthographicSize * aspect, ny * orthographicSize, p.z));
-            float t = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
-            return transform.TransformPoint(new Vector3(nx * t * aspect * p.z, ny * t * p.z, p.z));
-        }
-        public Ray ScreenPointToRay(Vector3 p)
-        {
-            var far = ScreenToWorldPoint(new Vector3(p.x, p.y, 1f));
-            return new Ray(transform.position, far - transform.position);
-        }
     }
     public class RenderTexture : Texture
     {
         public RenderTexture(int width, int height, int depth) { m_Width = width; m_Height = height; }
         public static RenderTexture active { get; set; }
         public bool Create() => true;
-    }
-    [Serializable]
-    public struct Ray
-    {
-        Vector3 m_Origin, m_Direction;
-        public Ray(Vector3 origin, Vector3 direction) { m_Origin = origin; m_Direction = direction.normalized; }
-        public Vector3 origin { get => m_Origin; set => m_Origin = value; }
-        public Vector3 direction { get => m_Direction; set => m_Direction = value.normalized; }
     }
 
     public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
@@ -171,17 +129,12 @@ namespace UnityEngine
         public Color color = Color.white;
         public int fontSize;
         public Font font;
-        public FontStyle fontStyle;
-        public TextAnchor anchor;
-        public TextAlignment alignment;
     }
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
-    public enum TextAlignment { Left, Center, Right }
 
     // ----- particles -----
     public enum ParticleSystemCurveMode { Constant, Curve, TwoCurves, TwoConstants }
     public enum ParticleSystemStopBehavior { StopEmittingAndClear, StopEmitting }
-    public enum ParticleSystemSimulationSpace { Local, World, Custom }
     public class ParticleSystem : Component
     {
         [Serializable]
@@ -216,7 +169,6 @@ namespace UnityEngine
             public MinMaxCurve startSize = new MinMaxCurve(1f), startSpeed = new MinMaxCurve(5f), startLifetime = new MinMaxCurve(5f), gravityModifier = new MinMaxCurve(0f);
             public bool loop = true, playOnAwake = true;
             public float duration = 5f, simulationSpeed = 1f;
-            public int maxParticles = 1000;
         }
         [SerializeField] internal Data m_Data = new Data();
         [NonSerialized] bool m_Playing, m_Paused, m_PlayChecked;
@@ -240,7 +192,6 @@ namespace UnityEngine
             public bool playOnAwake { get => d.playOnAwake; set => d.playOnAwake = value; }
             public float duration { get => d.duration; set => d.duration = value; }
             public float simulationSpeed { get => d.simulationSpeed; set => d.simulationSpeed = value; }
-            public int maxParticles { get => d.maxParticles; set => d.maxParticles = value; }
         }
         public EmissionModule emission => new EmissionModule { d = m_Data };
         public MainModule main => new MainModule { d = m_Data };
@@ -258,7 +209,6 @@ namespace UnityEngine
         public void Stop(bool withChildren, ParticleSystemStopBehavior stopBehavior = ParticleSystemStopBehavior.StopEmitting) { m_PlayChecked = true; m_Playing = false; m_Paused = false; if (withChildren) ForChildren(p => p.Stop(false, stopBehavior)); }
         public void Pause(bool withChildren = true) { m_Paused = true; if (withChildren) ForChildren(p => p.Pause(false)); }
         public void Clear(bool withChildren = true) { m_Particles = 0; }
-        public bool IsAlive(bool withChildren = true) => isPlaying || m_Particles > 0;
         void ForChildren(Action<ParticleSystem> a) { foreach (var p in GetComponentsInChildren<ParticleSystem>(true)) if (p != this) a(p); }
     }
 
@@ -266,7 +216,6 @@ namespace UnityEngine
     public enum ForceMode { Force = 0, Acceleration = 5, Impulse = 1, VelocityChange = 2 }
     public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
     public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic, ContinuousSpeculative }
-    [Flags] public enum RigidbodyConstraints { None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64, FreezePosition = 14, FreezeRotation = 112, FreezeAll = 126 }
 
     /// <summary>Value holder: forces are summed in accumulatedForce/accumulatedTorque; nothing is simulated.</summary>
     public class Rigidbody : Component
@@ -286,15 +235,11 @@ namespace UnityEngine
         public Vector3 accumulatedForce { get; private set; }
         public Vector3 accumulatedTorque { get; private set; }
         public void Sleep() { }
-        public void AddForce(Vector3 force, ForceMode mode = ForceMode.Force) => accumulatedForce += force;
-        public void AddForce(float x, float y, float z, ForceMode mode = ForceMode.Force) => AddForce(new Vector3(x, y, z), mode);
-        public void AddTorque(Vector3 torque, ForceMode mode = ForceMode.Force) => accumulatedTorque += torque;
         public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode = ForceMode.Force)
         {
             accumulatedForce += force;
             accumulatedTorque += Vector3.Cross(position - worldCenterOfMass, force);
         }
-        public Vector3 GetPointVelocity(Vector3 worldPoint) => velocity + Vector3.Cross(angularVelocity, worldPoint - worldCenterOfMass);
         public void ClearAccumulatedForces() { accumulatedForce = Vector3.zero; accumulatedTorque = Vector3.zero; }
     }
 
@@ -311,8 +256,6 @@ namespace UnityEngine
         public Bounds bounds => new Bounds(transform.position, Vector3.zero);
     }
     public class BoxCollider : Collider { public Vector3 center { get; set; } public Vector3 size { get; set; } = Vector3.one; }
-    public class SphereCollider : Collider { public Vector3 center { get; set; } public float radius { get; set; } = 0.5f; }
-    public class CapsuleCollider : Collider { public Vector3 center { get; set; } public float radius { get; set; } = 0.5f; public float height { get; set; } = 2f; public int direction { get; set; } = 1; }
     public class MeshCollider : Collider { public Mesh sharedMesh { get; set; } public bool convex { get; set; } }
 
     [Serializable]
@@ -320,8 +263,6 @@ namespace UnityEngine
     {
         public float extremumSlip, extremumValue, asymptoteSlip, asymptoteValue, stiffness;
     }
-    [Serializable]
-    public struct JointSpring { public float spring, damper, targetPosition; }
     public struct WheelHit
     {
         public Collider collider; public Vector3 point, normal, forwardDir, sidewaysDir; public float force, forwardSlip, sidewaysSlip;
@@ -354,9 +295,6 @@ namespace UnityEngine
         public float speed => 1f;
         public bool loop => false;
     }
-    public class RuntimeAnimatorController : Object { }
-    public enum AvatarIKGoal { LeftFoot, RightFoot, LeftHand, RightHand }
-    public enum AvatarIKHint { LeftKnee, RightKnee, LeftElbow, RightElbow }
     public enum HumanBodyBones { Hips, LeftUpperLeg, RightUpperLeg, LeftLowerLeg, RightLowerLeg, LeftFoot, RightFoot, Spine, Chest, Neck = 9, Head = 10, LeftShoulder, RightShoulder, LeftUpperArm, RightUpperArm, LeftLowerArm, RightLowerArm, LeftHand, RightHand, LeftEye = 21, RightEye = 22 }
 
     /// <summary>Value holder. The current state is what Play/CrossFade set (host and tests may call Play too).</summary>
@@ -431,7 +369,6 @@ namespace UnityEngine
 
 namespace UnityEngine.Rendering
 {
-    public enum ShadowCastingMode { Off, On, TwoSided, ShadowsOnly }
     public enum GraphicsDeviceType { Direct3D11 = 2, Null = 4, OpenGLES2 = 8, OpenGLES3 = 11, Metal = 16, OpenGLCore = 17, Direct3D12 = 18, Vulkan = 21 }
 }
 namespace UnityEngine

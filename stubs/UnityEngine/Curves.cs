@@ -35,16 +35,6 @@ namespace UnityEngine
         public int length => m_Keys.Count;
         public Keyframe this[int index] => m_Keys[index];
 
-        public int AddKey(float time, float value) => AddKey(new Keyframe(time, value));
-        public int AddKey(Keyframe key)
-        {
-            for (int i = 0; i < m_Keys.Count; i++) if (m_Keys[i].time == key.time) return -1;
-            int idx = 0;
-            while (idx < m_Keys.Count && m_Keys[idx].time < key.time) idx++;
-            m_Keys.Insert(idx, key);
-            return idx;
-        }
-
         public float Evaluate(float time)
         {
             int n = m_Keys.Count;
@@ -180,14 +170,6 @@ namespace UnityEngine
         {
             if (max <= min) return min;
             return (int)(min + (long)(Next() % (uint)((long)max - min)));
-        }
-        public static Vector3 onUnitSphere
-        {
-            get
-            {
-                float zz = Range(-1f, 1f), a = Range(0f, Mathf.PI * 2f), r = Mathf.Sqrt(1f - zz * zz);
-                return new Vector3(Mathf.Cos(a) * r, Mathf.Sin(a) * r, zz);
-            }
         }
         public static Quaternion rotation => Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f));
     }

@@ -182,8 +182,6 @@ namespace UnityEngine
         }
         internal static void AddInvoke(MonoBehaviour mb, string name, float time, float repeat) =>
             invokes.Add(new InvokeEntry { mb = mb, name = name, time = Time.time + Mathf.Max(0f, time), repeat = repeat });
-        internal static void CancelInvoke(MonoBehaviour mb, string name) => invokes.RemoveAll(e => e.mb == (object)mb && (name == null || e.name == name));
-        internal static bool IsInvoking(MonoBehaviour mb, string name) => invokes.Any(e => e.mb == (object)mb && (name == null || e.name == name));
 
         // ----- coroutines -----
         enum Wait { NextFrame, Seconds, EndOfFrame, Fixed, Nested }
@@ -250,12 +248,6 @@ namespace UnityEngine
                 };
                 if (go) { waits.Remove(co); Advance(co); }
             }
-        }
-        internal static void StopCoroutine(MonoBehaviour mb, IEnumerator routine, Coroutine c, string name)
-        {
-            foreach (var co in coroutines.ToArray())
-                if (co.owner == (object)mb && ((routine != null && co.routine == routine) || (c != null && co == c) || (name != null && co.methodName == name)))
-                { co.done = true; waits.Remove(co); coroutines.Remove(co); }
         }
         internal static void StopAllCoroutines(MonoBehaviour mb)
         {
@@ -375,11 +367,6 @@ namespace UnityEngine
                 if (ok && (!anchored || t.m_Parent == null)) return g;
             }
             return null;
-        }
-        internal static int RootSiblingIndex(Transform t)
-        {
-            var scene = t.gameObject.m_SceneHandle;
-            return objects.Where(g => g.m_Transform.m_Parent == null && g.m_SceneHandle == scene).ToList().IndexOf(t.gameObject);
         }
 
         // ----- reset -----

@@ -79,8 +79,6 @@ namespace UnityEngine.Events
         [SerializeField] internal List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
         [NonSerialized] internal List<Delegate> m_Runtime = new List<Delegate>();
 
-        internal void AddDelegate(Delegate d) { if (d != null) m_Runtime.Add(d); }
-        internal void RemoveDelegate(Delegate d) { int i = m_Runtime.FindLastIndex(x => x.Equals(d)); if (i >= 0) m_Runtime.RemoveAt(i); }
         protected void InvokeAll(object[] args)
         {
             foreach (var pc in m_PersistentCalls.ToArray()) pc.Invoke(args);

@@ -7,7 +7,6 @@ using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
-    public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
     public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
 
     public sealed class GameObject : Object
@@ -48,7 +47,6 @@ namespace UnityEngine
         public string tag { get => m_Tag; set => m_Tag = string.IsNullOrEmpty(value) ? "Untagged" : value; }
         public int layer { get => m_Layer; set => m_Layer = value; }
         public Scene scene => SceneManager.SceneFromHandle(m_Transform.root.gameObject.m_SceneHandle);
-        public bool CompareTag(string tag) => m_Tag == tag;
 
         public void SetActive(bool value)
         {
@@ -108,8 +106,6 @@ namespace UnityEngine
         public T GetComponent<T>() { foreach (var c in m_Components) if (c is T t && !c.m_Destroyed) return t; return default; }
         public Component GetComponent(Type type) { foreach (var c in m_Components) if (Matches(c, type)) return c; return null; }
         public Component GetComponent(string type) { foreach (var c in m_Components) if (!c.m_Destroyed && (c.GetType().Name == type || c.GetType().FullName == type)) return c; return null; }
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
-        public bool TryGetComponent(Type type, out Component component) { component = GetComponent(type); return component != null; }
         public T[] GetComponents<T>() => m_Components.Where(c => !c.m_Destroyed).OfType<T>().ToArray();
         public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
         public Component[] GetComponents(Type type) => m_Components.Where(c => Matches(c, type)).ToArray();
@@ -139,9 +135,6 @@ namespace UnityEngine
         public T GetComponentInParent<T>(bool includeInactive) { foreach (var g in Ancestors(includeInactive)) { var c = g.GetComponent<T>(); if (c != null) return c; } return default; }
         public Component GetComponentInParent(Type type) => GetComponentInParent(type, false);
         public Component GetComponentInParent(Type type, bool includeInactive) { foreach (var g in Ancestors(includeInactive)) { var c = g.GetComponent(type); if (c != null) return c; } return null; }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false) => Ancestors(includeInactive).SelectMany(g => g.GetComponents<T>()).ToArray();
-        public void GetComponentsInParent<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInParent<T>(includeInactive)); }
-        public Component[] GetComponentsInParent(Type type, bool includeInactive = false) => Ancestors(includeInactive).SelectMany(g => g.GetComponents(type)).ToArray();
 
         // ----- messages -----
         public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
@@ -155,15 +148,10 @@ namespace UnityEngine
             if (!any && options == SendMessageOptions.RequireReceiver)
                 Debug.LogError("SendMessage " + methodName + " has no receiver!");
         }
-        public void SendMessageUpwards(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        { foreach (var g in Ancestors(true).ToArray()) g.SendMessage(methodName, value, SendMessageOptions.DontRequireReceiver); }
-        public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        { foreach (var g in Descendants(false).ToArray()) g.SendMessage(methodName, parameter, SendMessageOptions.DontRequireReceiver); }
 
         // ----- find -----
         /// <summary>Finds an active object by name, or by path "a/b/c" (a leading '/' anchors the path at a root).</summary>
         public static GameObject Find(string name) => Engine.FindGameObject(name, false);
-        public static GameObject FindGameObjectWithTag(string tag) => Engine.LiveObjects().FirstOrDefault(g => g.activeInHierarchy && g.m_Tag == tag);
     }
 
     public class MissingReferenceException : Exception { public MissingReferenceException(string m) : base(m) { } }

@@ -6,8 +6,6 @@ using System.Threading;
 
 namespace UnityEngine
 {
-    [Flags]
-    public enum HideFlags { None = 0, HideInHierarchy = 1, HideInInspector = 2, DontSaveInEditor = 4, NotEditable = 8, DontSaveInBuild = 16, DontUnloadUnusedAsset = 32, DontSave = 52, HideAndDontSave = 61 }
 
     public class Object
     {
@@ -21,7 +19,6 @@ namespace UnityEngine
 
         public virtual string name { get => m_Name; set => m_Name = value ?? ""; }
         public int GetInstanceID() => m_InstanceID;
-        internal bool IsAlive => !m_Destroyed;
 
         /// <summary>Copy used by Instantiate for plain assets (materials, textures, ...).</summary>
         internal virtual Object CloneObject()

@@ -98,6 +98,4 @@ namespace UnityEngine
         public static GraphicsDeviceType graphicsDeviceType => GraphicsDeviceType.Null;
     }
 
-    public enum CursorLockMode { None, Locked, Confined }
-    public enum CursorMode { Auto, ForceSoftware }
 }

@@ -12,8 +12,6 @@ namespace UnityEngine
         public static float deltaTime => s_InFixed ? s_FixedDeltaTime : s_DeltaTime;
         public static float fixedDeltaTime { get => s_FixedDeltaTime; set => s_FixedDeltaTime = Mathf.Max(0.0001f, value); }
         public static float unscaledTime => (float)s_UnscaledTime;
-        /// <summary>Accumulated unscaled frame time (deterministic under tests, not the wall clock).</summary>
-        public static float realtimeSinceStartup => (float)s_UnscaledTime;
         public static float timeScale { get => s_TimeScale; set => s_TimeScale = Mathf.Max(0f, value); }
         public static float maximumDeltaTime { get; set; } = 0.3333333f;
         public static int frameCount { get; internal set; }

@@ -13,7 +13,6 @@ namespace UnityEngine.UI
         static Material s_DefaultMaterial;
         [SerializeField] protected Material m_Material;
         [SerializeField] Color m_Color = Color.white;
-        [SerializeField] bool m_RaycastTarget = true;
 
         public static Material defaultGraphicMaterial => s_DefaultMaterial ??= new Material(Shader.Find("UI/Default")) { name = "Default UI Material" };
         public virtual Color color { get => m_Color; set => m_Color = value; }
@@ -30,22 +29,12 @@ namespace UnityEngine.UI
     {
     }
 
-    public enum HorizontalWrapMode { Wrap, Overflow }
-    public enum VerticalWrapMode { Truncate, Overflow }
-
     public class Text : MaskableGraphic
     {
         [SerializeField] protected string m_Text = "";
         [SerializeField] Font m_Font;
         [SerializeField] int m_FontSize = 14;
-        [SerializeField] FontStyle m_FontStyle;
-        [SerializeField] TextAnchor m_Alignment;
-        [SerializeField] bool m_RichText = true;
-        [SerializeField] bool m_BestFit;
-        [SerializeField] int m_MinSize = 10, m_MaxSize = 40;
         [SerializeField] float m_LineSpacing = 1f;
-        [SerializeField] HorizontalWrapMode m_HorizontalOverflow;
-        [SerializeField] VerticalWrapMode m_VerticalOverflow;
 
         public virtual string text { get => m_Text; set => m_Text = value ?? ""; }
         public Font font { get => m_Font; set => m_Font = value; }
@@ -60,17 +49,10 @@ namespace UnityEngine.UI
     public class Image : MaskableGraphic
     {
         public enum Type { Simple, Sliced, Tiled, Filled }
-        public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
 
         [SerializeField] Sprite m_Sprite;
-        [NonSerialized] Sprite m_OverrideSprite;
         [SerializeField] Type m_Type;
-        [SerializeField] bool m_PreserveAspect;
-        [SerializeField] bool m_FillCenter = true;
-        [SerializeField] FillMethod m_FillMethod = FillMethod.Radial360;
         [SerializeField] float m_FillAmount = 1f;
-        [SerializeField] bool m_FillClockwise = true;
-        [SerializeField] int m_FillOrigin;
 
         public Sprite sprite { get => m_Sprite; set => m_Sprite = value; }
         public Type type { get => m_Type; set => m_Type = value; }
@@ -81,7 +63,6 @@ namespace UnityEngine.UI
     public class RawImage : MaskableGraphic
     {
         [SerializeField] Texture m_Texture;
-        [SerializeField] Rect m_UVRect = new Rect(0f, 0f, 1f, 1f);
         public Texture texture { get => m_Texture; set => m_Texture = value; }
     }
 
@@ -93,8 +74,6 @@ namespace UnityEngine.UI
     public class Shadow : BaseMeshEffect
     {
         [SerializeField] Color m_EffectColor = new Color(0f, 0f, 0f, 0.5f);
-        [SerializeField] Vector2 m_EffectDistance = new Vector2(1f, -1f);
-        [SerializeField] bool m_UseGraphicAlpha = true;
         public Color effectColor { get => m_EffectColor; set => m_EffectColor = value; }
     }
     public class Outline : Shadow { }
@@ -112,17 +91,7 @@ namespace UnityEngine.UI
         };
     }
     [Serializable]
-    public struct Navigation
-    {
-        [Flags] public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
-        public Mode mode;
-        public Selectable selectOnUp, selectOnDown, selectOnLeft, selectOnRight;
-        public static Navigation defaultNavigation => new Navigation { mode = Mode.Automatic };
-    }
-    [Serializable]
     public struct SpriteState { public Sprite highlightedSprite, pressedSprite, selectedSprite, disabledSprite; }
-    [Serializable]
-    public class AnimationTriggers { public string normalTrigger = "Normal", highlightedTrigger = "Highlighted", pressedTrigger = "Pressed", selectedTrigger = "Selected", disabledTrigger = "Disabled"; }
 
     [RequireComponent(typeof(RectTransform))]
     public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
@@ -132,9 +101,7 @@ namespace UnityEngine.UI
         [SerializeField] Graphic m_TargetGraphic;
         [SerializeField] Transition m_Transition = Transition.ColorTint;
         [SerializeField] ColorBlock m_Colors = ColorBlock.defaultColorBlock;
-        [SerializeField] Navigation m_Navigation = Navigation.defaultNavigation;
         [SerializeField] SpriteState m_SpriteState;
-        [SerializeField] AnimationTriggers m_AnimationTriggers = new AnimationTriggers();
 
         public bool interactable { get => m_Interactable; set => m_Interactable = value; }
         public Graphic targetGraphic { get => m_TargetGraphic; set => m_TargetGraphic = value; }
@@ -227,7 +194,6 @@ namespace UnityEngine.UI
         [SerializeField] bool m_WholeNumbers;
         [SerializeField] protected float m_Value;
         [SerializeField] Direction m_Direction;
-        [SerializeField] RectTransform m_FillRect, m_HandleRect;
         [SerializeField] SliderEvent m_OnValueChanged = new SliderEvent();
 
         public float minValue { get => m_MinValue; set { m_MinValue = value; Set(m_Value, true); } }

@@ -152,7 +152,6 @@ namespace UnityEngine
     public class Shader : Object
     {
         static readonly Dictionary<string, int> s_Ids = new Dictionary<string, int>();
-        static readonly Dictionary<int, object> s_Globals = new Dictionary<int, object>();
         static readonly HashSet<string> s_GlobalKeywords = new HashSet<string>();
         static readonly Dictionary<string, Shader> s_Shaders = new Dictionary<string, Shader>();
 
@@ -267,7 +266,6 @@ namespace UnityEngine
         }
     }
 
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
     public class Font : Object
     {
         public Font() { }

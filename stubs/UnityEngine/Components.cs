@@ -130,7 +130,6 @@ namespace UnityEngine
         public int fontSize;
         public Font font;
     }
-    public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
 
     // ----- particles -----
     public enum ParticleSystemCurveMode { Constant, Curve, TwoCurves, TwoConstants }
@@ -303,7 +302,6 @@ namespace UnityEngine
         [NonSerialized] readonly Dictionary<int, float> m_Floats = new Dictionary<int, float>();
         [NonSerialized] readonly Dictionary<int, bool> m_Bools = new Dictionary<int, bool>();
         [NonSerialized] readonly Dictionary<int, int> m_Ints = new Dictionary<int, int>();
-        [NonSerialized] readonly HashSet<int> m_Triggers = new HashSet<int>();
         [NonSerialized] AnimatorStateInfo m_State;
         public float speed = 1f;
 

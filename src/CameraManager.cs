@@ -93,6 +93,14 @@ namespace JALVIVIK
         }
 
         /// <summary>
+        /// Puts the active camera at the pose.
+        /// </summary>
+        public void SetTransform(Vector3 position, Quaternion rotation)
+        {
+            ActiveCamera.transform.SetPositionAndRotation(position, rotation);
+        }
+
+        /// <summary>
         /// The camera the player looks through.
         /// </summary>
         public Camera ActiveCamera

@@ -51,6 +51,7 @@ namespace DirtyRace.Start
                     Place("UI/Game", "Game");
                     Place("World/PetrolStationBoard", "PetrolStationBoard");
                     CreateRacing();
+                    CreateHome();
                     break;
             }
         }
@@ -125,6 +126,31 @@ namespace DirtyRace.Start
                 new RaceTracks { ID = "Redland", lobbyCamera = "LobbyRedland" },
                 new RaceTracks { ID = "Gutta", lobbyCamera = "LobbyGutta" }
             };
+        }
+
+        /// <summary>
+        /// The home game mode: the motel room, with the car's way out, the camera's pose in bed and
+        /// the room's light.
+        /// </summary>
+        private static void CreateHome()
+        {
+            var homeMode = new GameObject("HomeMode").AddComponent<HomeMode>();
+            homeMode.mode = GameController.Mode.HOME;
+            homeMode.homeID = "motel";
+            var home = new GameObject("Motel").AddComponent<Home>();
+            home.transform.SetParent(homeMode.transform);
+            home.id = "motel";
+            home.exitPosition = new GameObject("ExitPosition").transform;
+            home.exitPosition.SetParent(home.transform);
+            home.exitPosition.position = new Vector3(20f, 0f, 60f);
+            home.cameraSleepPosition = new GameObject("CameraSleepPosition").transform;
+            home.cameraSleepPosition.SetParent(home.transform);
+            home.cameraSleepPosition.position = new Vector3(22f, 1f, 64f);
+            var light = new GameObject("Light");
+            light.AddComponent<Light>();
+            light.transform.SetParent(home.transform);
+            home.lights = new[] { light };
+            homeMode.homes.Add(home);
         }
 
         /// <summary>

@@ -122,6 +122,37 @@ namespace JALVIVIK.DirtyRace
             }
         }
 
+        /// <summary>
+        /// Parks the car on the first free place of the house, when it has one.
+        /// </summary>
+        public void MoveCar(string carName, string houseId)
+        {
+            ParkingPlace place = FindFreePlace(houses[houseId], false);
+            if (place != null)
+            {
+                RemoveCar(carName);
+                place.car = carName;
+            }
+        }
+
+        /// <summary>
+        /// The name of the car parked on the place, "" when it is free.
+        /// </summary>
+        public string GetCarForPlace(string placeId)
+        {
+            foreach (ParkingHouse house in houses.Values)
+            {
+                foreach (ParkingPlace place in house.places)
+                {
+                    if (place.id == placeId)
+                    {
+                        return place.car;
+                    }
+                }
+            }
+            return "";
+        }
+
         private ParkingPlace FindPlaceOf(string carName)
         {
             foreach (ParkingHouse house in houses.Values)

@@ -100,6 +100,8 @@ namespace JALVIVIK.DirtyRace
             }
             previousMode = activeMode;
             activeMode = mode;
+            // Saved with the profile: a player saved at home starts at home next time.
+            Profile.lastMode = mode.ToString();
             foreach (Game game in FindObjectsOfType<Game>())
             {
                 if (game.mode == previousMode)

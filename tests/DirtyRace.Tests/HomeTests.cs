@@ -1,4 +1,3 @@
-using System.Reflection;
 using JALVIVIK;
 using JALVIVIK.DirtyRace;
 using JALVIVIK.Vehicle;
@@ -15,24 +14,6 @@ namespace DirtyRace.Tests
     /// </summary>
     public class HomeTests : Game
     {
-        /// <summary>
-        /// A home destroyed with its level while the player was in (another test loading a profile
-        /// saved at home) keeps its handler on GM's static UI event: a new process has none.
-        /// </summary>
-        public HomeTests()
-        {
-            FieldInfo field = typeof(GM).GetField("OnUIEvent", BindingFlags.NonPublic | BindingFlags.Static);
-            var handlers = (GM.GameEvent)field.GetValue(null);
-            foreach (GM.GameEvent handler in handlers?.GetInvocationList() ?? new System.Delegate[0])
-            {
-                if (handler.Target is Home home && home == null)
-                {
-                    handlers -= handler;
-                }
-            }
-            field.SetValue(null, handlers);
-        }
-
         /// <summary>
         /// Redland as the start program makes it, entered in home mode at that hour with the
         /// player in the car.
@@ -55,6 +36,7 @@ namespace DirtyRace.Tests
             Assert.Equal(GameController.Mode.HOME, GM.Instance.gameController.ActiveMode);
             Assert.Equal(car.name, ParkingManager.Instance.GetCarForPlace("motel_0"));
             Assert.Equal(AIMode.Stop, car.AiMode);
+            Assert.Equal("HOME", Profile.lastMode);
             Assert.True(EngineHost.FindByPath("HomeUI/Image_Drive").GetComponent<Image>().enabled);
             Assert.False(EngineHost.FindByPath("HomeUI/Image_Walk").GetComponent<Image>().enabled);
             Vector3 homeView = Camera.main.transform.position;

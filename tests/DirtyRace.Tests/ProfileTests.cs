@@ -67,6 +67,8 @@ namespace DirtyRace.Tests
             Assert.Equal(GameController.Mode.HOME, GM.Instance.travelToGameMode);
             Assert.Equal("Di", GM.Instance.Player.Name);
             Assert.Equal(1234.0, Profile.balance);
+            // out of the home again, as the player leaves it
+            GM.Instance.gameController.SetMode(GameController.Mode.DRIVE);
         }
 
         [Fact]

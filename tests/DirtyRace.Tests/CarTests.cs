@@ -65,7 +65,7 @@ namespace DirtyRace.Tests
         {
             CarLogic car = VFactory.Instance.CreateCar("Pickup", "Mine");
             VComp[] parts = car.Parts;
-            Assert.Equal(Enumerable.Range(1, 56), parts.Select(p => p.serial).OrderBy(s => s));
+            Assert.Equal(Enumerable.Range(1, 73), parts.Select(p => p.serial).OrderBy(s => s));
             Assert.All(parts, p => Assert.Equal(p.transform.parent == car.transform ? 0 : p.transform.parent.GetComponentInParent<VComp>().serial, p.parentSerial));
             Assert.All(parts, p => Assert.True(p.inited, p.name));
 
@@ -307,7 +307,7 @@ namespace DirtyRace.Tests
                 prop.Deserialize(save.GetByteArray(profile + serial));
                 return Array.IndexOf(VCompComparer.initOrder, prop.GetString("id", "").ToEnum<VComponent>());
             }).ToArray();
-            Assert.Equal(56, order.Length);
+            Assert.Equal(73, order.Length);
             Assert.Equal(order.OrderBy(i => i), order);
         }
 

@@ -27,6 +27,8 @@ namespace DirtyRace.Tests
         public void Dispose()
         {
             VFactory.Instance.Init(Profile.Instance.saveManager);
+            // a finished order stamps the mission clock, which a new profile takes over
+            MC.LastMissionTime = 0;
         }
 
         /// <summary>
@@ -315,6 +317,7 @@ namespace DirtyRace.Tests
             order.missionCar = "Family";
             Part<Body>(car).Dirt = 0.8f;
             Part<Oil>(car).Amount = 1f;
+            UnityEngine.Object.DestroyImmediate(car.Get(VComponent.Horn).gameObject);
             GM.Instance.Event(GameEventType.GAME, "EnterPoi", order.deliverPoi);
             Assert.False(order.ValidateCar());
             Assert.Equal(new[] { true, true, true, false }, new[] { order.missingpartProblem, order.paintProblem, order.oilProblem, order.safetyProblem });
@@ -343,6 +346,31 @@ namespace DirtyRace.Tests
             UI("mission_cancel");
             Assert.Equal(Mission.Result.SKIPPED, MC.completedMissions["DealerRaceLow"].lastResult);
             Assert.Equal(0, MC.dealerMissionPoints);
+        }
+
+        [Fact]
+        public void AWorkerOrderIsMetByTheShippedPickupWithAFullTankAndDeliveredAtItsPlace()
+        {
+            Garage(Starters);
+            MC.Load("DealerWorkerMedium");
+            Run(0.1f);
+            var order = (DealerMission)MC.Mission;
+            UI("mission_start");
+            Run(0.1f);
+            CarLogic car = OwnCar("Pickup", "Work");
+            order.missionCar = "Work";
+            Assert.False(order.ValidateCar());
+            Assert.True(order.fuelProblem);
+            Part<Fuel>(car).Amount = 40f;
+            Assert.True(order.ValidateCar());
+
+            double paid = GM.Instance.Player.Balance + order.finishMoney;
+            GM.Instance.Event(GameEventType.GAME, "EnterPoi", order.deliverPoi);
+            Run(0.2f);
+            Assert.Equal(paid, GM.Instance.Player.Balance);
+            Assert.Equal(Mission.Result.COMPLETED, MC.completedMissions["DealerWorkerMedium"].lastResult);
+            Assert.Equal(1, MC.dealerMissionPoints);
+            Assert.False(GM.Instance.Player.HasCar("Work"));
         }
 
         [Fact]

@@ -515,6 +515,10 @@ namespace JALVIVIK.DirtyRace {
 			this.customBoxes.Clear();
 			this.customBoxId = 0;
 			MissionControl.Instance.completedMissions.Clear();
+			MissionControl.Instance.LastMissionTime = 0.0;
+			MissionControl.Instance.raceMissionPoints = 0;
+			MissionControl.Instance.dealerMissionPoints = 0;
+			MissionControl.Instance.triggeredMissions = 0;
 		}
 		/// <summary>
 		/// Resets key bindings and steering options. The general control values are restored last,

@@ -27,8 +27,6 @@ namespace DirtyRace.Tests
         public void Dispose()
         {
             VFactory.Instance.Init(Profile.Instance.saveManager);
-            // a finished order stamps the mission clock, which a new profile takes over
-            MC.LastMissionTime = 0;
         }
 
         /// <summary>

@@ -99,5 +99,21 @@ namespace DirtyRace.Tests
             Profile.Instance.CheckBuildVersion();
             Assert.False(store.HasKey("p1.name"));
         }
+
+        [Fact]
+        public void ANewSlotTakesNoMissionProgressFromTheSlotLoadedBefore()
+        {
+            Profile.Instance.CreateProfile(1);
+            Profile.Instance.Name = "Hal";
+            MissionControl.Instance.dealerMissionPoints = 3;
+            MissionControl.Instance.LastMissionTime = 5 * GM.OneDay;
+            Profile.Instance.Save();
+
+            Profile.Instance.LoadProfile(1);
+            Assert.Equal(3, MissionControl.Instance.dealerMissionPoints);
+            Profile.Instance.CreateProfile(2);
+            Assert.Equal(0, Profile.Instance.saveManager.GetInt("p2.dealerMissionPoints", -1));
+            Assert.Equal(0.0, Profile.Instance.saveManager.GetDouble("p2.lastMissionTime", -1));
+        }
     }
 }

@@ -13,28 +13,19 @@ namespace DirtyRace.Tests
     /// </summary>
     public class MapTests : Game
     {
-        private static GameObject Icon(string eventName)
+        /// <summary>
+        /// Redland as the start program makes it, entered out on the road, where no mission is
+        /// offered.
+        /// </summary>
+        private static void Level()
         {
-            var icon = new GameObject(eventName + "Icon");
-            icon.SetActive(false);
-            icon.AddComponent<MeshCollider>();
-            var mapIcon = icon.AddComponent<MapIcon>();
-            mapIcon.eventName = eventName;
-            mapIcon.icon = icon.AddComponent<SpriteRenderer>();
-            icon.SetActive(true);
-            return icon;
+            GM.Instance.travelToGameMode = GameController.Mode.DRIVE;
+            DirtyRace.Start.Scenes.Create("Redland");
         }
 
-        private static GameController Level()
+        private static GameObject Icon(string eventName)
         {
-            // out on the road: no mission is offered there
-            GM.Instance.travelToGameMode = GameController.Mode.DRIVE;
-            var go = new GameObject("GameController");
-            go.SetActive(false);
-            var controller = go.AddComponent<GameController>();
-            controller.player = go.AddComponent<PlayerController>();
-            go.SetActive(true);
-            return controller;
+            return GameObject.Find(eventName + "Icon");
         }
 
         private static bool Active(string path)

@@ -109,22 +109,11 @@ namespace DirtyRace.Tests
         [Fact]
         public void WallClockAndHudClockShowTheGameClock()
         {
-            var clock = new GameObject("GarageClock");
-            clock.SetActive(false);
-            var hourHand = new GameObject("HoursHandle").AddComponent<MeshRenderer>().transform;
-            hourHand.SetParent(clock.transform, false);
-            foreach (string digit in new[] { "h1", "h2", "m1", "m2" })
-            {
-                new GameObject(digit).AddComponent<TextMesh>().transform.SetParent(clock.transform, false);
-            }
-            clock.AddComponent<Clock>();
-            clock.SetActive(true);
-            var hud = new GameObject("HUD");
-            hud.SetActive(false);
-            var text = new GameObject("Clock").AddComponent<Text>();
-            text.transform.SetParent(hud.transform, false);
-            hud.AddComponent<ClockText>();
-            hud.SetActive(true);
+            GM.Instance.travelToGameMode = GameController.Mode.DRIVE;
+            DirtyRace.Start.Scenes.Create("Redland");
+            GameObject clock = GameObject.Find("GarageClock");
+            Transform hourHand = clock.transform.Find("HoursHandle");
+            Text text = EngineHost.FindByPath("HUD/Clock").GetComponent<Text>();
 
             Profile.time = 6.5 * GM.OneHour;
             Run(0.1f);

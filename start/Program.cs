@@ -1,8 +1,5 @@
 using System;
-using System.Collections.Concurrent;
-using System.Diagnostics;
 using System.Globalization;
-using System.Threading;
 using JALVIVIK;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -11,8 +8,8 @@ using UnityEngine.UI;
 namespace DirtyRace.Start
 {
     /// <summary>
-    /// Plays the engine's part: makes the boot scene, runs the frame loop in real time and passes
-    /// typed commands in (see README.md).
+    /// Plays the engine's part: makes the boot scene, passes typed commands in and runs the frame
+    /// loop for the game time they ask, without waiting for the clock (see README.md).
     /// </summary>
     public static class Program
     {
@@ -27,54 +24,23 @@ namespace DirtyRace.Start
             };
             Scenes.Create("Start");
 
-            var lines = new BlockingCollection<string>();
-            var reader = new Thread(() =>
+            string line;
+            while (!EngineHost.QuitRequested && (line = Console.ReadLine()) != null)
             {
-                string line;
-                while ((line = Console.ReadLine()) != null)
-                {
-                    lines.Add(line);
-                }
-                lines.CompleteAdding();
-            }) { IsBackground = true };
-            reader.Start();
-
-            var clock = Stopwatch.StartNew();
-            double waitUntil = 0;
-            while (!EngineHost.QuitRequested)
-            {
-                if (Time.unscaledTime >= waitUntil)
-                {
-                    string line;
-                    if (lines.TryTake(out line))
-                    {
-                        waitUntil = Execute(line.Trim());
-                        continue;
-                    }
-                    if (lines.IsCompleted)
-                    {
-                        break;
-                    }
-                }
-                EngineHost.Step(FrameTime);
-                double ahead = Time.unscaledTime - clock.Elapsed.TotalSeconds;
-                if (ahead > 0)
-                {
-                    Thread.Sleep(TimeSpan.FromSeconds(ahead));
-                }
+                Execute(line.Trim());
             }
             return Application.QuitExitCode;
         }
 
         /// <summary>
-        /// Runs one command; returns the time until which the loop runs before the next one.
+        /// Runs one command; an exception thrown by the game's handlers is printed, as Unity logs it.
         /// </summary>
-        private static double Execute(string line)
+        public static void Execute(string line)
         {
             string[] words = line.Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
             if (words.Length == 0 || words[0].StartsWith("#"))
             {
-                return 0;
+                return;
             }
             try
             {
@@ -87,7 +53,15 @@ namespace DirtyRace.Start
                         Click(line.Substring(6).Trim());
                         break;
                     case "key":
-                        Input.PressKey(Enum.Parse<KeyCode>(words[1]));
+                        KeyCode key = Enum.Parse<KeyCode>(words[1]);
+                        if (words.Length < 3)
+                        {
+                            Input.PressKey(key);
+                            break;
+                        }
+                        Input.HoldKey(key);
+                        Wait(words[2]);
+                        Input.ReleaseKey(key);
                         break;
                     case "type":
                         Input.TypeText(line.Substring(5));
@@ -97,8 +71,15 @@ namespace DirtyRace.Start
                         GameObject other = Find(words[2]);
                         EngineHost.SendMessage(first, "OnTriggerEnter", other.GetComponent<Collider>());
                         break;
+                    case "collide":
+                        string[] hit = words[2].Split(' ');
+                        Collider body = Find(hit[0]).GetComponent<Collider>();
+                        Vector3 impulse = body.transform.forward * float.Parse(hit[1], CultureInfo.InvariantCulture);
+                        EngineHost.SendMessage(Find(words[1]), "OnCollisionEnter", new Collision { collider = body, impulse = impulse });
+                        break;
                     case "wait":
-                        return Time.unscaledTime + double.Parse(words[1], CultureInfo.InvariantCulture);
+                        Wait(words[1]);
+                        break;
                     case "screen":
                         foreach (var text in EngineHost.VisibleTexts())
                         {
@@ -113,11 +94,23 @@ namespace DirtyRace.Start
                         break;
                 }
             }
-            catch (Exception e) when (e is ArgumentException || e is IndexOutOfRangeException || e is FormatException || e is InvalidOperationException)
+            // a command that cannot be read; what the game's own code throws is the game's, and is logged
+            catch (Exception e) when (!e.StackTrace.Contains("JALVIVIK.") && (e is ArgumentException || e is IndexOutOfRangeException || e is FormatException || e is InvalidOperationException))
             {
                 Console.WriteLine("bad command '{0}': {1}", line, e.Message);
             }
-            return 0;
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+            }
+        }
+
+        /// <summary>
+        /// Runs the frames of that many seconds of game time.
+        /// </summary>
+        private static void Wait(string seconds)
+        {
+            EngineHost.Run(float.Parse(seconds, CultureInfo.InvariantCulture), FrameTime);
         }
 
         private static GameObject Find(string path)

@@ -1,4 +1,5 @@
 using JALVIVIK;
+using JALVIVIK.AvatarExtensions.Driving;
 using JALVIVIK.DirtyRace;
 using UnityEngine;
 using UnityEngine.PostProcessing;
@@ -24,13 +25,7 @@ namespace DirtyRace.Start
                     startGame.SetActive(true);
                     break;
                 case "Redland":
-                    var gameController = new GameObject("GameController");
-                    gameController.SetActive(false);
-                    var controller = gameController.AddComponent<GameController>();
-                    controller.player = gameController.AddComponent<PlayerController>();
-                    controller.driveMode = new GameObject("DriveMode");
-                    controller.garageMode = new GameObject("GarageMode");
-                    gameController.SetActive(true);
+                    CreateLevel(true, scene, "Gutta");
                     CreateMapIcon("MapIcon", "Map");
                     CreateMapIcon("HelpIcon", "Help");
                     var garage = new GameObject("Garage").transform;
@@ -46,14 +41,43 @@ namespace DirtyRace.Start
                     {
                         new GameObject(towPlaces[i]).transform.position = new Vector3(0f, 0f, 1000f * (i + 1));
                     }
-                    CreateSky();
-                    CreateScenery();
-                    Place("UI/Game", "Game");
                     Place("World/PetrolStationBoard", "PetrolStationBoard");
-                    CreateRacing();
                     CreateHome();
+                    CreateRedlandRoadside(garage);
+                    break;
+                case "Imalona":
+                case "Gutta":
+                case "Yanagin":
+                case "MountYanagin":
+                case "DoogaMine":
+                case "BulletRun":
+                case "BoodjaLake400":
+                case "BoodjaLake800":
+                case "BoodjaLake1600":
+                    CreateLevel(false, scene);
                     break;
             }
+        }
+
+        /// <summary>
+        /// What every level holds: the game controller with its modes (the garage mode only where
+        /// there is a garage), the sky, the scenery, the game's windows, the race mode with the
+        /// level's tracks (the first is the level's own) and the things by the road.
+        /// </summary>
+        private static void CreateLevel(bool garage, params string[] tracks)
+        {
+            var gameController = new GameObject("GameController");
+            gameController.SetActive(false);
+            var controller = gameController.AddComponent<GameController>();
+            controller.player = gameController.AddComponent<PlayerController>();
+            controller.driveMode = new GameObject("DriveMode");
+            controller.garageMode = garage ? new GameObject("GarageMode") : null;
+            gameController.SetActive(true);
+            CreateSky();
+            CreateScenery();
+            Place("UI/Game", "Game");
+            CreateRacing(tracks);
+            CreateRoadside(tracks[0]);
         }
 
         /// <summary>
@@ -115,17 +139,13 @@ namespace DirtyRace.Start
         /// <summary>
         /// The race game mode with the tracks it takes the player to, each with its lobby camera.
         /// </summary>
-        private static void CreateRacing()
+        private static void CreateRacing(string[] tracks)
         {
             var racing = new GameObject("Racing").AddComponent<Racing>();
             racing.mode = GameController.Mode.RACE;
-            racing.trackID = "Redland";
+            racing.trackID = tracks[0];
             racing.carPosition = new GameObject("RaceCarPosition").transform;
-            racing.tracks = new[]
-            {
-                new RaceTracks { ID = "Redland", lobbyCamera = "LobbyRedland" },
-                new RaceTracks { ID = "Gutta", lobbyCamera = "LobbyGutta" }
-            };
+            racing.tracks = System.Array.ConvertAll(tracks, id => new RaceTracks { ID = id, lobbyCamera = "Lobby" + id });
         }
 
         /// <summary>
@@ -189,6 +209,133 @@ namespace DirtyRace.Start
             terrain.AddComponent<Terrain>();
             terrain.AddComponent<ContentVisibility>();
             new GameObject("ContentManager").AddComponent<ContentManager>();
+        }
+
+        /// <summary>
+        /// Along the road of every level: a street lamp whose light and glass glow at night, the
+        /// reflection probe, the chimney smoke and the sandstorm tinted by the time of day, the
+        /// walking driver under "Humans" with his lamp, the wind's sound, a road sign, a race cone
+        /// put back when a race starts and the race fence shown only in races on this track.
+        /// </summary>
+        private static void CreateRoadside(string track)
+        {
+            Make<TOD_Light>("StreetLamp", new Vector3(8f, 0f, 30f), lamp =>
+            {
+                lamp.lightSource = lamp.gameObject.AddComponent<Light>();
+                lamp.gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Standard"));
+                lamp.gameObject.AddComponent<TOD_Emission>().nightColor = new Color(1f, 0.85f, 0.6f);
+            });
+            Make<TOD_ReflectionProbe>("ReflectionProbe", new Vector3(0f, 2f, 10f), probe => probe.gameObject.AddComponent<ReflectionProbe>());
+            var smoke = new Material(Shader.Find("Particles/Additive"));
+            smoke.SetColor("_TintColor", Color.grey);
+            Make<TOD_Particles>("ChimneySmoke", new Vector3(-20f, 6f, 40f), chimney =>
+            {
+                chimney.gameObject.AddComponent<ParticleSystem>();
+                chimney.materials.Add(new TOD_MaterialProperty { material = smoke, dayColor = Color.white, nightColor = new Color(0.1f, 0.1f, 0.15f) });
+            });
+            Make<TOD_Sandstorm>("Sandstorm", new Vector3(0f, 0f, 600f), storm =>
+            {
+                new GameObject("Dust").AddComponent<ParticleSystem>().transform.SetParent(storm.transform, false);
+                storm.startGradient2 = Gradient(new Color(0.25f, 0.12f, 0.08f), new Color(0.85f, 0.6f, 0.35f));
+                storm.endGradient2 = Gradient(new Color(0.15f, 0.08f, 0.05f), new Color(0.7f, 0.45f, 0.25f));
+            });
+            var humans = new GameObject("Humans").transform;
+            Make<TOD_DriverAvatarLight>("Driver", new Vector3(2f, 0f, 2f), light =>
+            {
+                light.transform.SetParent(humans, true);
+                var character = new GameObject("Character");
+                character.transform.SetParent(light.transform, false);
+                string[] bones = { "Hips", "LeftLowerLeg", "RightLowerLeg", "RightUpperArm", "LeftEye", "RightEye" };
+                float[] heights = { 0.9f, 0.45f, 0.45f, 1.4f, 1.6f, 1.6f };
+                for (int i = 0; i < bones.Length; i++)
+                {
+                    var bone = new GameObject(bones[i]).transform;
+                    bone.SetParent(character.transform, false);
+                    bone.localPosition = new Vector3(0f, heights[i], 0f);
+                }
+                var animator = light.gameObject.AddComponent<DriverAnimator>();
+                animator.animator = light.gameObject.AddComponent<Animator>();
+                light.driver = light.gameObject.AddComponent<DriverAvatar>();
+                light.driver.character = character;
+                light.driver.DriverAnimator = animator;
+                light.lightSource = light.gameObject.AddComponent<Light>();
+            });
+            Make<EnvAudio>("Wind", new Vector3(0f, 5f, 100f), wind =>
+            {
+                wind.sfx = wind.gameObject.AddComponent<AudioSource>();
+                wind.sfxOwnVolume = 0.5f;
+            });
+            Make<RoadSign>("RoadSign", new Vector3(6f, 0f, 60f), sign =>
+            {
+                sign.gameObject.AddComponent<Rigidbody>();
+                sign.gameObject.AddComponent<BoxCollider>();
+            });
+            Make<ObjectRepositioner>("Cone", new Vector3(-4f, 0f, 80f), cone => cone.gameObject.AddComponent<BoxCollider>());
+            Make<ContentVisibility2>("RaceFence", new Vector3(-8f, 0f, 80f), fence =>
+            {
+                fence.driveMode = false;
+                typeof(ContentVisibility2).GetField("race" + track).SetValue(fence, true);
+            });
+        }
+
+        /// <summary>
+        /// Redland's own: the garage's newspaper and mission board that open their windows when
+        /// clicked, the petrol station's sandwich board, the road block on the road to Gutta while
+        /// its races are locked, and the start spot of the street race on the strip.
+        /// </summary>
+        private static void CreateRedlandRoadside(Transform garage)
+        {
+            string[] clickables = { "TableNewspaper", "MissionBoard" };
+            string[] windows = { "Newspaper", "MissionInfo" };
+            for (int i = 0; i < clickables.Length; i++)
+            {
+                string window = windows[i];
+                Make<ClickEvent>(clickables[i], new Vector3(2f + i, 1f, 4f), click =>
+                {
+                    click.transform.SetParent(garage, true);
+                    click.eventName = "Show";
+                    click.data = window;
+                    click.gameObject.AddComponent<BoxCollider>();
+                });
+            }
+            Make<ObjectRepositionerDriveMode>("ShopBoard", new Vector3(-10f, 0f, 200f), board => board.gameObject.AddComponent<BoxCollider>());
+            Make<RoadBlock>("RoadBlockGutta", new Vector3(0f, 0f, 2500f), block =>
+            {
+                block.trackID = "Gutta";
+                new GameObject("Barrier").AddComponent<BoxCollider>().transform.SetParent(block.transform, false);
+            });
+            Make<TriggerOnSpot>("StreetRaceSpot", new Vector3(0f, 0f, 150f), spot =>
+            {
+                spot.eventType = GameEventType.RACE;
+                spot.eventName = "StreetRace";
+                spot.data = "StreetSprint";
+                spot.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+            });
+        }
+
+        /// <summary>
+        /// An object of the level at that place with the component T, whose inspector values setup
+        /// sets before it wakes.
+        /// </summary>
+        private static T Make<T>(string name, Vector3 position, System.Action<T> setup) where T : Component
+        {
+            var go = new GameObject(name);
+            go.SetActive(false);
+            go.transform.position = position;
+            T component = go.AddComponent<T>();
+            setup(component);
+            go.SetActive(true);
+            return component;
+        }
+
+        /// <summary>
+        /// A gradient from the night's colour to the day's.
+        /// </summary>
+        private static Gradient Gradient(Color night, Color day)
+        {
+            var gradient = new Gradient();
+            gradient.SetKeys(new[] { new GradientColorKey(night, 0f), new GradientColorKey(day, 1f) }, new[] { new GradientAlphaKey(1f, 0f) });
+            return gradient;
         }
 
         /// <summary>

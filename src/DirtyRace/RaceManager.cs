@@ -221,6 +221,13 @@ namespace JALVIVIK.DirtyRace
                         GM.Instance.CreateUI("RaceLobby", 100, true);
                     }
                     break;
+                case "StreetRace":
+                    // A street race's start spot: the race of that name is offered unless one is on.
+                    if (Race == null)
+                    {
+                        AddRace(data, true, null);
+                    }
+                    break;
             }
         }
 

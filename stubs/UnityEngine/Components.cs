@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's built-in components (not the real engine): renderers, lights, cameras, canvas, particles, physics bodies and colliders, animator, text mesh — value holders.
+// Stand-in for the Unity engine's built-in components (not the real engine): renderers, lights, cameras, canvas, particles, physics bodies and colliders (a wheel touches the flat ground of the terrain), animator, text mesh — value holders.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -273,6 +273,7 @@ namespace UnityEngine
     }
     public class WheelCollider : Collider
     {
+        static Terrain s_Ground;
         public float radius { get; set; } = 0.5f;
         public float suspensionDistance { get; set; } = 0.3f;
         public float mass { get; set; } = 20f;
@@ -282,10 +283,22 @@ namespace UnityEngine
         public float brakeTorque { get; set; }
         public float steerAngle { get; set; }
         public float rpm { get; set; }
-        /// <summary>Host-facing: what GetGroundHit reports (null = not grounded).</summary>
+        /// <summary>Host-facing: what GetGroundHit reports; when not set, the flat ground of the level's terrain.</summary>
         public WheelHit? groundHit { get; set; }
-        public bool isGrounded => groundHit.HasValue;
-        public bool GetGroundHit(out WheelHit hit) { hit = groundHit ?? default; return groundHit.HasValue; }
+        public bool isGrounded => GetGroundHit(out _);
+        /// <summary>The ground under the wheel's centre, when it lies within the suspension's reach and the wheel's radius.</summary>
+        public bool GetGroundHit(out WheelHit hit)
+        {
+            hit = groundHit ?? default;
+            if (groundHit.HasValue) return true;
+            if (s_Ground == null) s_Ground = Terrain.activeTerrain;
+            if (s_Ground == null || !enabled) return false;
+            Vector3 c = transform.TransformPoint(center);
+            float ground = s_Ground.transform.position.y + s_Ground.SampleHeight(c);
+            if (c.y - ground > suspensionDistance + radius) return false;
+            hit = new WheelHit { point = new Vector3(c.x, ground, c.z), normal = Vector3.up, forwardDir = transform.forward, sidewaysDir = transform.right };
+            return true;
+        }
     }
 
     // ----- animation -----

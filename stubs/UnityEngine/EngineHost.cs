@@ -14,7 +14,8 @@
 //   EngineHost.FindByPath(string path, bool includeInactive = true)   root-anchored path lookup.
 //   EngineHost.VisibleTexts()            (path, text) of every active object with an enabled UI Text, TextMesh or InputField.
 //   EngineHost.Click(GameObject)         what a mouse click does: Button.onClick (if active and interactable), Toggle flips,
-//                                        InputField gets focus. Returns false if nothing was clickable.
+//                                        InputField gets focus; on an enabled collider the mouse messages from OnMouseEnter
+//                                        to OnMouseExit. Returns false if nothing was clickable.
 //   EngineHost.SendMessage(GameObject, string, object arg = null)   calls the message on every MonoBehaviour of the object.
 //   EngineHost.Exceptions                exceptions thrown by game messages (they are logged and the frame goes on, like Unity);
 //   EngineHost.ThrowExceptions           set true to rethrow them instead.
@@ -166,7 +167,11 @@ namespace UnityEngine
             bool any = false;
             foreach (var c in go.m_Components.ToArray())
                 if (c is EventSystems.IPointerClickHandler h && (!(c is Behaviour b) || b.isActiveAndEnabled)) { h.OnPointerClick(ev); any = true; }
-            return any;
+            var collider = go.GetComponent<Collider>();
+            if (collider == null || !collider.enabled) return any;
+            foreach (var message in new[] { "OnMouseEnter", "OnMouseOver", "OnMouseDown", "OnMouseUp", "OnMouseUpAsButton", "OnMouseExit" })
+                SendMessage(go, message);
+            return true;
         }
 
         public static void SendMessage(GameObject go, string message, object arg = null) =>

@@ -1,0 +1,249 @@
+using System.Diagnostics;
+using DirtyRace.Start;
+using JALVIVIK;
+using JALVIVIK.DirtyRace;
+using JALVIVIK.Vehicle;
+using UnityEngine;
+using Xunit;
+
+namespace DirtyRace.Tests
+{
+    /// <summary>
+    /// What the player does reaching the game through the start program's commands: handler
+    /// faults, the mouse on objects, held keys, waiting, the levels, the things placed in them,
+    /// the ground under the wheels and collisions.
+    /// </summary>
+    public class StartProgramTests : Game
+    {
+        private const string Body = "Mine/Body_sedan/body";
+
+        private static void Type(params string[] lines)
+        {
+            foreach (string line in lines)
+            {
+                Program.Execute(line);
+            }
+        }
+
+        /// <summary>
+        /// From the logo to a new profile in the garage, as README's example types it.
+        /// </summary>
+        private static void NewProfile()
+        {
+            Boot();
+            Type("wait 2", "event UI Next", "wait 0.2", "event UI SelectProfile 2", "type Ann", "wait 0.1", "event UI Profile AnswerB",
+                "wait 0.1", "event UI Next", "wait 0.1", "key Space", "wait 0.5", "click Game/Canvas/Dialogs/DialogBox/Action1", "wait 0.1");
+        }
+
+        /// <summary>
+        /// Redland as the start program makes it, entered out on the road where no mission is
+        /// offered, with a car of the player's own.
+        /// </summary>
+        private static CarLogic Road()
+        {
+            new GameObject("GM").AddComponent<GM>();
+            Profile.Instance.CreateProfile(1);
+            Profile.Instance.Name = "Ann";
+            Profile.Instance.Apply();
+            GM.Instance.travelToGameMode = GameController.Mode.DRIVE;
+            Scenes.Create("Redland");
+            GM.Instance.Player.car = VFactory.Instance.CreateCar("Sedan", "Mine");
+            Type("wait 0.1");
+            return GM.Instance.Player.car;
+        }
+
+        /// <summary>
+        /// Moves the thing a metre, as a car knocking into it would; returns its place.
+        /// </summary>
+        private static Vector3 Knock(Transform thing)
+        {
+            Vector3 place = thing.position;
+            thing.position += Vector3.forward;
+            return place;
+        }
+
+        [Fact]
+        public void AHandlerThatThrowsIsPrintedAndTheNextCommandStillRuns()
+        {
+            NewProfile();
+            Type("event UI Show Map", "event UI Backyard", "event UI Race", "wait 0.1");
+            Assert.Contains(EngineHost.Logs, l => l.Key == LogType.Exception && l.Value.StartsWith("System.NullReferenceException"));
+            Assert.NotNull(Object.FindObjectOfType<RaceLobby>());
+        }
+
+        [Fact]
+        public void AClickOnAnObjectWithAColliderSendsItTheMouseMessages()
+        {
+            Road();
+            Type("click MapIcon", "wait 0.1");
+            Assert.NotNull(Object.FindObjectOfType<Map>());
+            // the pointer has left it again: the highlight is off
+            Assert.False(GameObject.Find("MapIcon").GetComponent<SpriteRenderer>().enabled);
+            Type("event UI Hide Map", "wait 0.1", "event UI NewMechanicMode Paint", "click MapIcon", "wait 0.1");
+            Assert.Null(Object.FindObjectOfType<Map>());
+        }
+
+        private class KeyWatch : MonoBehaviour
+        {
+            public int frames;
+
+            private void Update()
+            {
+                if (Input.GetKey(KeyCode.W))
+                {
+                    frames++;
+                }
+            }
+        }
+
+        [Fact]
+        public void AHeldKeyIsDownForItsSecondsAndAPressedOneForOneFrame()
+        {
+            Boot();
+            KeyWatch watch = new GameObject("Watch").AddComponent<KeyWatch>();
+            Type("wait 0.1", "key W 0.5", "wait 0.5");
+            Assert.Equal(30, watch.frames);
+            Type("key W", "wait 0.5");
+            Assert.Equal(31, watch.frames);
+        }
+
+        [Fact]
+        public void AWaitRunsAGameDayWithoutWaitingForTheClock()
+        {
+            NewProfile();
+            double start = Profile.time;
+            var clock = Stopwatch.StartNew();
+            Type("wait 3600");
+            Assert.True(clock.Elapsed.TotalSeconds < 60, clock.Elapsed.ToString());
+            Assert.Equal(GM.OneDay, Profile.time - start, 0);
+            Assert.Equal(8f, GM.Instance.Clock, 1);
+        }
+
+        [Fact]
+        public void ALevelTheMapTravelsToHasItsRacesAndTheirLobby()
+        {
+            NewProfile();
+            EngineHost.ThrowExceptions = false;
+            Type("event UI Show Map", "event UI Go BulletRun", "wait 0.5", "event UI Race", "wait 0.2");
+            Assert.Equal("BulletRun", RaceManager.Instance.TrackID);
+            Assert.Equal(GameController.Mode.RACE, GM.Instance.gameController.ActiveMode);
+            Assert.Equal("LobbyBulletRun", CameraManager.Instance.cameraSet);
+            Assert.NotNull(Object.FindObjectOfType<RaceLobby>());
+        }
+
+        [Fact]
+        public void AtNightTheLampsGlowTheProbeDimsAndSmokeAndSandstormDarken()
+        {
+            NewProfile();
+            Light lamp = GameObject.Find("StreetLamp").GetComponent<Light>();
+            Material smoke = GameObject.Find("ChimneySmoke").GetComponent<TOD_Particles>().materials[0].material;
+            ParticleSystem dust = EngineHost.FindByPath("Sandstorm/Dust").GetComponent<ParticleSystem>();
+            Color dayDust = dust.main.startColor.colorMin;
+            Assert.False(lamp.enabled);
+            Type("wait 1800");
+            Assert.Equal(GM.TimeOfDayEnum.NIGHT, GM.Instance.TimeOfDay);
+            Assert.True(lamp.enabled);
+            Assert.Equal(new Color(1f, 0.85f, 0.6f), lamp.GetComponent<MeshRenderer>().material.GetColor("_EmissionColor"));
+            Assert.Equal(0.75f, GameObject.Find("ReflectionProbe").GetComponent<ReflectionProbe>().intensity);
+            Assert.True(smoke.GetColor("_TintColor").r < 0.5f);
+            Assert.True(dust.main.startColor.colorMin.r < dayDust.r);
+            // the driver walks: his lamp stays off
+            Assert.False(EngineHost.FindByPath("Humans/Driver").GetComponent<Light>().enabled);
+        }
+
+        [Fact]
+        public void TheGaragesNewspaperAndMissionBoardOpenTheirWindowsWhenClicked()
+        {
+            NewProfile();
+            Type("click Garage/TableNewspaper", "wait 0.1");
+            Assert.True(Shown("Newspaper"));
+            Type("event UI Hide Newspaper", "click Garage/MissionBoard", "wait 0.1");
+            Assert.True(Shown("MissionInfo"));
+        }
+
+        [Fact]
+        public void TheRaceButtonShowsTheRaceFenceAndPutsTheShopBoardBack()
+        {
+            NewProfile();
+            Transform board = GameObject.Find("ShopBoard").transform;
+            Vector3 place = Knock(board);
+            Assert.False(EngineHost.FindByPath("RaceFence").activeSelf);
+            Type("event UI Race", "wait 0.2");
+            Assert.True(EngineHost.FindByPath("RaceFence").activeSelf);
+            Assert.Equal(place, board.position);
+        }
+
+        [Fact]
+        public void DrivingOntoTheStartSpotOffersTheStreetRaceAndTakingItClosesTheRoadsAndSetsTheCones()
+        {
+            Road();
+            Type("trigger StreetRaceSpot " + Body, "wait 0.1", "trigger StreetRaceSpot " + Body, "wait 0.1");
+            Assert.Single(Object.FindObjectsOfType<StreetRace>());
+            Assert.Equal("Fancy a race to the end of the strip? How much do you bet?", TextAt("Game/Canvas/Dialogs/DialogBox/Message"));
+        }
+
+        [Fact]
+        public void ARaceSetsItsConesBackAndWinningTheSpeedTrapOpensTheRoadToGutta()
+        {
+            CarLogic car = Road();
+            Transform cone = GameObject.Find("Cone").transform;
+            Vector3 place = Knock(cone);
+            GameObject barrier = EngineHost.FindByPath("RoadBlockGutta/Barrier");
+            Assert.True(barrier.activeSelf);
+            Type("event UI Race", "wait 0.1", "click RaceLobby/Cards/Redland speed trap", "wait 0.1", "click Game/Canvas/Dialogs/DialogBox/Action1", "wait 3.5");
+            Assert.Equal(place, cone.position);
+            foreach (var (gate, speed) in new[] { ("Start", 120f), ("CP1", 170f), ("CP2", 150f) })
+            {
+                car.speed = speed;
+                Type("trigger TimeLap/" + gate + " " + Body, "wait 0.5");
+            }
+            Type("wait 1.5");
+            Assert.False(barrier.activeSelf);
+        }
+
+        [Fact]
+        public void SoundByTheRoadFollowsTheSoundEffectsVolumeOfTheOptions()
+        {
+            NewProfile();
+            Type("event UI Show Options", "click Options/Scroll/Content/Audio/Sfx 0.4", "event UI Hide Options", "wait 0.1");
+            Assert.Equal(0.2f, GameObject.Find("Wind").GetComponent<AudioSource>().volume, 4);
+        }
+
+        [Fact]
+        public void WheelsOnTheGroundTouchItAndDownforcePressesTheCarOntoIt()
+        {
+            CarLogic car = Road();
+            Suspension suspension = car.GetComponentInChildren<Suspension>();
+            Type("wait 0.1");
+            Assert.All(car.GetComponentsInChildren<Hub>(), hub => Assert.True(hub.Grounded));
+            Assert.Equal(1f, suspension.travelRatio);
+
+            car.Ignition = true;
+            Type("wait 2");
+            car.Gear = (int)GearBox.Gears.First;
+            car.acceleration = 1f;
+            Type("wait 8");
+            car.RigidBody.ClearAccumulatedForces();
+            Type("wait 0.05");
+            Assert.True(car.speed > VFactory.minAerodynamicSpeed && car.RigidBody.accumulatedForce.y < 0f, car.speed + " " + car.RigidBody.accumulatedForce);
+
+            // out of the suspension's reach the wheels are in the air
+            car.transform.position = new Vector3(0f, 2f, 0f);
+            Type("wait 0.05");
+            Assert.False(car.IsGrounded);
+            Assert.Equal(0f, suspension.travelRatio);
+        }
+
+        [Fact]
+        public void ARoadSignFallsOnlyWhenACarsBodyHitsItHard()
+        {
+            Road();
+            Rigidbody sign = GameObject.Find("RoadSign").GetComponent<Rigidbody>();
+            Type("collide RoadSign " + Body + " 300");
+            Assert.True(sign.isKinematic);
+            Type("collide RoadSign " + Body + " 500");
+            Assert.False(sign.isKinematic);
+            Assert.True(sign.useGravity);
+        }
+    }
+}

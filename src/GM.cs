@@ -202,6 +202,26 @@ namespace JALVIVIK
             {
                 menuButtonHandlers[menuButtonHandlers.Count - 1]();
             }
+            else if (Input.GetKeyDown(KeyCode.Escape) && gameController != null)
+            {
+                ShowModeMenu(gameController.ActiveMode);
+            }
+        }
+
+        /// <summary>
+        /// The menu button with nothing open that takes it opens the menu of the game mode: the
+        /// race menu in a race, the free-ride menu (MainMenu) in the garage and on the road.
+        /// </summary>
+        private void ShowModeMenu(GameController.Mode mode)
+        {
+            if (mode == GameController.Mode.RACE)
+            {
+                ShowWindow("RaceMenu");
+            }
+            else if (mode == GameController.Mode.GARAGE || mode == GameController.Mode.DRIVE)
+            {
+                ShowWindow("MainMenu");
+            }
         }
 
         /// <summary>
@@ -247,8 +267,12 @@ namespace JALVIVIK
                 handlers(eventName, data);
             }
             // The UI's buttons open and close windows by name and ask questions in popups; a UI
-            // made with CreateUI is left to its own handlers.
-            if (type == GameEventType.UI && !uis.ContainsKey(data ?? ""))
+            // made with CreateUI is left to its own handlers, and closed on Hide.
+            if (type == GameEventType.UI && eventName == "Hide" && uis.ContainsKey(data ?? ""))
+            {
+                DestroyUI(data);
+            }
+            else if (type == GameEventType.UI && !uis.ContainsKey(data ?? ""))
             {
                 if (eventName == "Show")
                 {
@@ -350,6 +374,12 @@ namespace JALVIVIK
         /// </summary>
         public void ShowPopup(string titleKey, string textKey, string answer1Key, string answer2Key = null)
         {
+            // A popup already open under that key gives way to the new one.
+            GameObject open;
+            if (popups.TryGetValue(textKey, out open) && open != null)
+            {
+                Destroy(open);
+            }
             GameObject popup = Create("Popup");
             popups[textKey] = popup;
             popup.GetComponent<Popup>().Init(titleKey, textKey, answer1Key, answer2Key);

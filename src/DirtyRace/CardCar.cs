@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using JALVIVIK.Vehicle;
@@ -251,6 +252,21 @@ namespace JALVIVIK.DirtyRace
                 UpdateCard();
             }
         }
+        /// <summary>
+        /// The select button: the player's next car, after the current one in the profile's list,
+        /// takes the current one's place in the garage and becomes the active car.
+        /// </summary>
+        public void SelectNextCar()
+        {
+            Driver player = GM.Instance.Player;
+            List<string> cars = Profile.Instance.CarList;
+            string next = cars[(cars.IndexOf(player.car.name) + 1) % cars.Count];
+            ParkingManager.Instance.MoveCarToNextFreeParkingPlace(player.car.name, true);
+            player.SetActiveCar(next);
+            GM.Instance.Event(GameEventType.CAR, "Changed");
+            ParkingManager.Instance.MoveCarToGarage(next);
+        }
+
         /// <summary>
         /// 点击窗口外部，隐藏窗口
         /// </summary>

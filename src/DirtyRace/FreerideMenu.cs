@@ -44,7 +44,7 @@ namespace JALVIVIK.DirtyRace
 
         private void OnMenuButtonDown()
         {
-			GM.Instance.Event(GameEventType.UI, "Hide", "FreerideMenu");
+			GM.Instance.Event(GameEventType.UI, "Hide", name);
         }
     }
 }

@@ -32,11 +32,13 @@ namespace JALVIVIK.DirtyRace {
 
     void OnEnable() {
       GM.Instance.RegisterMenuButtonHandler(this.OnMenuButtonDown);
+      GM.OnUIEvent += this.ProcessUIEvent;
       Redraw();
     }
 
     void OnDisable() {
       GM.Instance.UnregisterMenuButtonHandler(this.OnMenuButtonDown);
+      GM.OnUIEvent -= this.ProcessUIEvent;
       GM.Instance.Event(GameEventType.UI, "missioninfo_close");
       MissionControl.Instance.missionInfo = null;
       // Closing the notepad after an ended mission is what retires it and triggers selection of
@@ -229,6 +231,13 @@ namespace JALVIVIK.DirtyRace {
 
     private void OnMenuButtonDown() {
       HideNotepad();
+    }
+
+    // The map hides the notepad when it opens.
+    private void ProcessUIEvent(string eventName, string data) {
+      if(eventName == "hide_notepad") {
+        HideNotepad();
+      }
     }
   }
 }

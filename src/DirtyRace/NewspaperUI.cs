@@ -413,7 +413,8 @@ namespace JALVIVIK.DirtyRace
 			}
 
 			// Setting ActivePage after filling, because FillPartsSection sets hiddenPages, which
-			// fixes the page count.
+			// fixes the page count. The ads of an earlier opening go first.
+			DeleteAllAds();
 			ExtreamInit();
 			GM.Instance.RegisterMenuButtonHandler(OnMenuButtonDown);
 			if (newspaper != null)

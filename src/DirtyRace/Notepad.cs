@@ -56,13 +56,11 @@ namespace JALVIVIK.DirtyRace
 			}
 		}
 
-		/// <summary>
-		/// Only two lists are hidden here, so itemList stays visible after switching away.
-		/// </summary>
 		void HideAll()
 		{
 			checkingList.SetActive(false);
 			problemsList.SetActive(false);
+			itemList.SetActive(false);
 		}
 
 		void ShowCheckingList()
@@ -80,7 +78,6 @@ namespace JALVIVIK.DirtyRace
 		void ShowItemList()
 		{
 			HideAll();
-			// itemList is not checked in Awake, so an unset field shows up only here.
 			itemList.SetActive(true);
 		}
 		#endregion

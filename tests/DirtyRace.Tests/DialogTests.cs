@@ -74,31 +74,5 @@ namespace DirtyRace.Tests
             EngineHost.Step(0.1f);
             Assert.False(Shown("SpeechBubble"));
         }
-
-        [Fact]
-        public void QuitPopupOfTheFreeRideMenuSavesAndQuitsAndNoOnlyClosesIt()
-        {
-            Level();
-            UI("Show", "FreerideMenu");
-            Assert.Equal(0f, Time.timeScale);
-            UI("Popup", "common.quit");
-            Assert.Equal("Do you really want to quit? Your game is saved.", TextAt("Popup/Text"));
-            EngineHost.Click(GameObject.Find("Popup/Answer1"));
-            EngineHost.Step(0.1f);
-            Assert.Null(GameObject.Find("Popup"));
-            Assert.False(Application.QuitRequested);
-
-            Input.PressKey(KeyCode.Escape);
-            EngineHost.Step(0.1f);
-            Assert.False(Shown("FreerideMenu"));
-            Assert.Equal(1f, Time.timeScale);
-
-            GM.Instance.Player.Balance = 777;
-            UI("Show", "FreerideMenu");
-            UI("Popup", "common.quit");
-            EngineHost.Click(GameObject.Find("Popup/Answer2"));
-            Assert.True(Application.QuitRequested);
-            Assert.Equal(777.0, new SaveManager().GetDouble("p1.balance", 0.0));
-        }
     }
 }

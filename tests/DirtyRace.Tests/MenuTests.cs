@@ -1,0 +1,287 @@
+using JALVIVIK;
+using JALVIVIK.DirtyRace;
+using JALVIVIK.Vehicle;
+using UnityEngine;
+using Xunit;
+
+namespace DirtyRace.Tests
+{
+    /// <summary>
+    /// The windows' buttons, the menus the menu button opens and the messages, as a player clicks
+    /// and presses Escape.
+    /// </summary>
+    public class MenuTests : Game
+    {
+        private static void Click(string path)
+        {
+            EngineHost.Click(EngineHost.FindByPath(path));
+            EngineHost.Step(1f / 60f);
+        }
+
+        private static void Escape()
+        {
+            Input.PressKey(KeyCode.Escape);
+            EngineHost.Step(1f / 60f);
+        }
+
+        /// <summary>
+        /// A click on the map on the garage wall.
+        /// </summary>
+        private static void OpenMap()
+        {
+            GameObject.Find("MapIcon").SendMessage("OnMouseDown");
+            EngineHost.Step(0.1f);
+        }
+
+        private static int Popups()
+        {
+            return Object.FindObjectsOfType<Popup>().Length;
+        }
+
+        /// <summary>
+        /// Redland entered in the mode given, the player in a sedan of his own.
+        /// </summary>
+        private static CarLogic Level(GameController.Mode mode)
+        {
+            new GameObject("GM").AddComponent<GM>();
+            Profile.Instance.CreateProfile(1);
+            Profile.Instance.Name = "Ann";
+            CarLogic car = VFactory.Instance.CreateCar("Sedan", "Car1");
+            GM.Instance.Player.AddCar(car);
+            Profile.Instance.AddCar(car.name);
+            GM.Instance.Player.car = car;
+            GM.Instance.travelToGameMode = mode;
+            DirtyRace.Start.Scenes.Create("Redland");
+            Run(0.1f);
+            return car;
+        }
+
+        [Fact]
+        public void CreateStaysOffWithoutANameAndTheMissionNotepadGivesHelpAndGivesWayToTheMap()
+        {
+            Boot();
+            Run(1.2f);
+            Click("GameTitle/Panel/Language/Next");
+            Click("GameTitle/Panel/Start");
+            Click("GameProfile/Slots/Profile2");
+            Click("GameProfile/AnswerB");
+            Assert.True(Shown("GameProfile"));
+            Assert.False(Profile.Instance.IsProfileExists(2));
+
+            Input.TypeText("Ann");
+            Run(0.1f);
+            Click("GameProfile/AnswerB");
+            Assert.Equal("Ann", new SaveManager().GetString("p2.name", ""));
+            Click("Intro/Continue");
+            Input.PressKey(KeyCode.Space);
+            Run(0.2f);
+            Assert.Equal(GameController.Mode.GARAGE, GM.Instance.gameController.ActiveMode);
+
+            Click("Game/Canvas/Dialogs/DialogBox/Action2");
+            Run(3f);
+            // Charlie's instructions read, the notepad's help says the step's again
+            for (int i = 0; i < 5 && Shown("SpeechBubble"); i++)
+            {
+                Click("Game/Canvas/Dialogs/SpeechBubble");
+                Run(0.1f);
+            }
+            Assert.False(Shown("SpeechBubble"));
+            UI("Show", "MissionInfo");
+            Click("MissionInfo/Help");
+            Run(0.1f);
+            Assert.Equal("Buy the marked car in the newspaper.", TextAt("Game/Canvas/Dialogs/SpeechBubble/Message"));
+            UI("Show", "Map");
+            Assert.True(Shown("Map"));
+            Assert.False(Shown("MissionInfo"));
+        }
+
+        [Fact]
+        public void EveryWindowsButtonsDoTheirJobs()
+        {
+            CarLogic car = Level(GameController.Mode.DRIVE);
+            OpenMap();
+            Click("Map/Regions/Boodja");
+            Assert.True(Shown("DoogaMap"));
+            Click("Map/Close");
+            Assert.Null(Object.FindObjectOfType<Map>());
+
+            UI("Show", "Newspaper");
+            Click("Newspaper/Next");
+            Assert.Equal("14", TextAt("Newspaper/PageLeft"));
+            Click("Newspaper/Prev");
+            Assert.Equal("12", TextAt("Newspaper/PageLeft"));
+            Escape();
+
+            Escape();
+            Click("MainMenu/Settings");
+            Click("Options/Scroll/Content/Controls/ResetToDefaults");
+            Assert.Equal("Set all controls back to their defaults?", TextAt("Popup/Text"));
+            Click("Popup/Answer1");
+            Assert.Equal(0, Popups());
+            Click("Options/Close");
+            Assert.False(Shown("Options"));
+            Escape();
+            Assert.False(Shown("MainMenu"));
+
+            UI("Show", "Notepad");
+            Click("Notepad/Tabs/Item");
+            Click("Notepad/Tabs/Problems");
+            Assert.Equal((false, true, false), (Shown("Notepad/Checklist"), Shown("Notepad/Problems"), Shown("Notepad/Item")));
+
+            // the car card's select button takes the player's next car, round to the first
+            CarLogic second = VFactory.Instance.CreateCar("Pickup", "Car2");
+            GM.Instance.Player.AddCar(second);
+            Profile.Instance.AddCar(second.name);
+            UI("Show", "CarInfo");
+            Click("CarInfo/Panel/CardCar/Select");
+            Assert.Equal(second, GM.Instance.Player.car);
+            Assert.Equal("Car2", ParkingManager.Instance.GetCarForPlace("garage_0"));
+            Click("CarInfo/Panel/CardCar/Select");
+            Assert.Equal(car, GM.Instance.Player.car);
+        }
+
+        [Fact]
+        public void ASecondDeleteLeavesOnePopupThatNoCloses()
+        {
+            SaveManager store = Profile.Instance.saveManager;
+            store.SetInt("selectedIndex", 1);
+            store.SetString("p1.name", "Bo");
+            store.SetInt("p1.version", 15);
+            Boot();
+            Run(1.2f);
+            Click("GameTitle/Panel/Start");
+            Click("GameProfile/AnswerA");
+            Click("GameProfile/AnswerA");
+            Assert.Equal(1, Popups());
+            Click("Popup/Answer1");
+            Assert.Equal(0, Popups());
+            Click("GameProfile/AnswerA");
+            Escape();
+            Assert.Equal(0, Popups());
+            Assert.Equal("Bo", TextAt("GameProfile/Slots/Profile1"));
+            Click("GameProfile/AnswerA");
+            Click("Popup/Answer2");
+            Assert.Equal("empty", TextAt("GameProfile/Slots/Profile1"));
+        }
+
+        [Fact]
+        public void HelpOpensFromItsIconAndClosesEachTime()
+        {
+            Level(GameController.Mode.DRIVE);
+            for (int i = 0; i < 2; i++)
+            {
+                GameObject.Find("HelpIcon").SendMessage("OnMouseDown");
+                EngineHost.Step(0.1f);
+                Assert.Equal("Help", TextAt("Help/Title"));
+                Click("Help/Close");
+                Assert.Null(EngineHost.FindByPath("Help"));
+            }
+        }
+
+        [Fact]
+        public void EscapeOpensTheMenuOfTheGameModeAtHomeOnTheRoadAndInARace()
+        {
+            Level(GameController.Mode.HOME);
+            Escape();
+            Assert.True(Shown("MainMenu"));
+            Escape();
+            Assert.False(Shown("MainMenu"));
+
+            Click("HomeUI/LeaveHome");
+            Assert.Equal(GameController.Mode.DRIVE, GM.Instance.gameController.ActiveMode);
+            Escape();
+            Assert.Equal((true, 0f), (Shown("MainMenu"), Time.timeScale));
+            Escape();
+            Assert.Equal((false, 1f), (Shown("MainMenu"), Time.timeScale));
+
+            OpenMap();
+            Click("Map/Backyard");
+            Assert.Equal(GameController.Mode.RACE, GM.Instance.gameController.ActiveMode);
+            Escape();
+            Assert.True(Shown("RaceMenu"));
+            Click("RaceMenu/Menu");
+            Assert.True(Shown("MainMenu"));
+            Escape();
+            Assert.Equal((false, true), (Shown("MainMenu"), Shown("RaceMenu")));
+            Click("RaceMenu/Resume");
+            Assert.Equal((false, 1f), (Shown("RaceMenu"), Time.timeScale));
+        }
+
+        [Fact]
+        public void QuitInTheGaragesMenuSavesAndQuitsAndNoOnlyClosesTheQuestion()
+        {
+            // the menu button answers Charlie's question, then closes the notepad it brings, then
+            // opens the menu
+            Level(GameController.Mode.GARAGE);
+            Escape();
+            Run(0.5f);
+            Assert.Equal((false, true), (Shown("DialogBox"), Shown("MissionInfo")));
+            Escape();
+            Assert.False(Shown("MissionInfo"));
+            Escape();
+            Assert.True(Shown("MainMenu"));
+            Click("MainMenu/Quit");
+            Assert.Equal("Do you really want to quit? Your game is saved.", TextAt("Popup/Text"));
+            Click("Popup/Answer1");
+            Assert.Equal((0, true, false), (Popups(), Shown("MainMenu"), Application.QuitRequested));
+
+            GM.Instance.Player.Balance = 777;
+            Click("MainMenu/Quit");
+            Click("Popup/Answer2");
+            Assert.True(Application.QuitRequested);
+            Assert.Equal(777.0, new SaveManager().GetDouble("p1.balance", 0.0));
+        }
+
+        [Fact]
+        public void ARaceShowsItsMessagesInTheRaceBoxAndALockedTrackItsRefusal()
+        {
+            CarLogic car = Level(GameController.Mode.DRIVE);
+            OpenMap();
+            Click("Map/NoorduMap/Gutta");
+            Assert.Null(Object.FindObjectOfType<Map>());
+            Assert.Equal("That track is locked.", TextAt("Game/Canvas/Messages/MessageBox"));
+            Run(4.1f);
+            Assert.False(Shown("Messages/MessageBox"));
+
+            RaceManager.Instance.Init(GM.Instance.Player);
+            RaceManager.Instance.UnlockRace(Race.Mode.TIME, "Redland", "TimeLap");
+            OpenMap();
+            Click("Map/Backyard");
+            Click("RaceLobby/Cards/Redland speed trap");
+            EngineHost.Step(0.1f);
+            Click("Game/Canvas/Dialogs/DialogBox/Action1");
+            Assert.Equal("Beat the speed limit at the speed trap!", TextAt("Game/Canvas/Messages/MessageBoxRace"));
+            Assert.False(Shown("Messages/MessageBox"));
+            Run(3.5f);
+
+            var body = car.gameObject.AddComponent<BoxCollider>();
+            Transform race = RaceManager.Instance.Race.transform;
+            EngineHost.SendMessage(race.Find("CP2").gameObject, "OnTriggerEnter", body);
+            EngineHost.Step(0.1f);
+            Assert.Equal("Checkpoint missed!", TextAt("Game/Canvas/Messages/MessageBoxRace"));
+            foreach (string gate in new[] { "Start", "CP1", "CP2" })
+            {
+                car.speed = 170f;
+                EngineHost.SendMessage(race.Find(gate).gameObject, "OnTriggerEnter", body);
+                EngineHost.Step(0.5f);
+            }
+            Assert.Equal("Race finished", TextAt("Game/Canvas/Messages/MessageBoxRace"));
+        }
+
+        [Fact]
+        public void TheNewspaperShowsEachAdOnceHoweverOftenItIsOpened()
+        {
+            Level(GameController.Mode.DRIVE);
+            UI("Show", "Newspaper");
+            int inColumn = EngineHost.FindByPath("Newspaper/Pages/LayoutCarsParts/AdvSlots/Column1").transform.childCount;
+            for (int i = 0; i < 3; i++)
+            {
+                Escape();
+                Assert.Equal((false, false), (Shown("Newspaper"), Shown("MainMenu")));
+                UI("Show", "Newspaper");
+            }
+            Assert.Equal(1, EngineHost.FindByPath("Newspaper/Pages/LayoutCars/AdvSlots/Used1").transform.childCount);
+            Assert.Equal(inColumn, EngineHost.FindByPath("Newspaper/Pages/LayoutCarsParts/AdvSlots/Column1").transform.childCount);
+        }
+    }
+}

@@ -52,22 +52,39 @@ namespace JALVIVIK.DirtyRace
         private void OnEnable()
         {
             GM.OnUIEvent += ProcessUIEvent;
+            GM.OnGameEvent += ProcessGameEvent;
         }
 
         private void OnDisable()
         {
             GM.OnUIEvent -= ProcessUIEvent;
+            GM.OnGameEvent -= ProcessGameEvent;
         }
 
         /// <summary>
         /// "Race" (the garage's race button, the map's backyard) takes the player to the races of
-        /// the level.
+        /// the level, "GoGarage" (leaving a track without a car) to the garage.
         /// </summary>
         private void ProcessUIEvent(string eventName, string data)
         {
             if (eventName == "Race")
             {
                 SwitchMode(Mode.RACE, false);
+            }
+            else if (eventName == "GoGarage")
+            {
+                SwitchMode(Mode.GARAGE, true);
+            }
+        }
+
+        /// <summary>
+        /// "Drive" (leaving a track in the car) puts the player on the road.
+        /// </summary>
+        private void ProcessGameEvent(string eventName, string data)
+        {
+            if (eventName == "Drive")
+            {
+                SwitchMode(Mode.DRIVE, false);
             }
         }
 
@@ -128,9 +145,11 @@ namespace JALVIVIK.DirtyRace
                 }
             }
             GM.Instance.Event(GameEventType.GAME, "GameModeChanged", mode.ToString());
-            // In the garage the next mission is offered, or the one in progress resumed.
+            // In the garage what belongs to the track closes ("Garage"), and the next mission is
+            // offered, or the one in progress resumed.
             if (mode == Mode.GARAGE)
             {
+                GM.Instance.Event(GameEventType.GAME, "Garage");
                 MissionControl.Instance.Init();
                 MissionControl.Instance.InitMission();
             }

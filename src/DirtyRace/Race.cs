@@ -237,10 +237,11 @@ namespace JALVIVIK.DirtyRace
 
         /// <summary>
         /// The drivers wait at the line while the race event "Countdown" counts 3, 2, 1 a second
-        /// apart; at 0 the race starts.
+        /// apart, shown by a countdown of its own each time; at 0 the race starts.
         /// </summary>
         protected void StartCountDown()
         {
+            GM.Instance.AddHud("Countdown");
             foreach (Driver driver in drivers)
             {
                 driver.AI = AIMode.Ready;
@@ -289,7 +290,7 @@ namespace JALVIVIK.DirtyRace
 
         /// <summary>
         /// The race ends: the order is taken, and the player's result is kept in the profile's
-        /// best results when it beats the one there, and saved.
+        /// best results when it beats the one there, and saved; the lobby comes back ("Next").
         /// </summary>
         void StopRace()
         {
@@ -311,11 +312,21 @@ namespace JALVIVIK.DirtyRace
             }
             player.AI = AIMode.Player;
             RaceCleanup();
+            // The race's HUD stays for the next race, hidden until it is ready.
+            if (raceHUD != null)
+            {
+                raceHUD.SetActive(false);
+            }
             if (RaceManager.Instance.Race == this)
             {
                 RaceManager.Instance.Race = null;
             }
             Destroy(gameObject);
+            // In the race game mode the lobby comes back for the next race.
+            if (GM.Instance.gameController != null && GM.Instance.gameController.ActiveMode == GameController.Mode.RACE)
+            {
+                GM.Instance.Event(GameEventType.RACE, "Next", name);
+            }
         }
 
         protected virtual void RaceCleanup()

@@ -8,7 +8,7 @@ namespace JALVIVIK.DirtyRace
     /// <summary>
     /// The tracks and their races, and which races the player has unlocked. In the race game mode
     /// it opens the lobby of the track; AddRace makes a race from its prefab under
-    /// Resources/Races/&lt;track&gt;/&lt;race&gt;.
+    /// Resources/Races/&lt;track&gt;/&lt;race&gt;, for a lobby card or a street race's spot.
     /// </summary>
     public sealed class RaceManager
     {
@@ -62,12 +62,16 @@ namespace JALVIVIK.DirtyRace
         }
 
         /// <summary>
-        /// Starts the race progress of a player anew: nothing is unlocked yet.
+        /// Starts the race progress of a player anew: what the saved best results unlocked.
         /// </summary>
         public void Init(Driver driver)
         {
             player = driver;
             unlockedRaces.Clear();
+            foreach (RaceResult best in Profile.Instance.bestResults.Values)
+            {
+                Unlock(best);
+            }
         }
 
         public void UnlockRace(Race.Mode mode, string track, string race)
@@ -158,8 +162,7 @@ namespace JALVIVIK.DirtyRace
 
         /// <summary>
         /// Keeps a finished result: pays its money, keeps it when it is the best of its key, and
-        /// when its position is within the one its event asks for (events.<id>.position), unlocks those events
-        /// and tells with the game event "UnlockRace" and the track.
+        /// unlocks what its position opens.
         /// </summary>
         public void ApplyResult(Driver driver, RaceResult result)
         {
@@ -169,6 +172,16 @@ namespace JALVIVIK.DirtyRace
             {
                 Profile.Instance.bestResults[result.Key] = new RaceResult(result);
             }
+            Unlock(result);
+            Profile.Instance.Save();
+        }
+
+        /// <summary>
+        /// When the result's position is within the one its event asks for (events.<id>.position),
+        /// unlocks those events and tells of each track it opens with the game event "UnlockRace".
+        /// </summary>
+        private void Unlock(RaceResult result)
+        {
             string eventId = result.trackID + "_" + result.race;
             string unlockKey = "events." + eventId + ".unlock";
             string positionKey = "events." + eventId + ".position";
@@ -189,7 +202,6 @@ namespace JALVIVIK.DirtyRace
                     }
                 }
             }
-            Profile.Instance.Save();
         }
 
         /// <summary>
@@ -219,6 +231,13 @@ namespace JALVIVIK.DirtyRace
                     if (GM.Instance.gameController != null && GM.Instance.gameController.ActiveMode == GameController.Mode.RACE)
                     {
                         GM.Instance.CreateUI("RaceLobby", 100, true);
+                    }
+                    break;
+                case "StreetRace":
+                    // A street race's spot on the road, driven onto while no race is on.
+                    if (!IsRacing)
+                    {
+                        AddRace(data, true, null);
                     }
                     break;
             }

@@ -50,6 +50,23 @@ namespace DirtyRace.Tests
             Scenes.Create("Start");
         }
 
+        /// <summary>
+        /// Saves the profile and starts the program again: from the boot scene into the level
+        /// with the profile of slot 1.
+        /// </summary>
+        protected static void Restart()
+        {
+            Profile.Instance.Save();
+            EngineHost.Reset();
+            Boot();
+            Run(1.2f);
+            UI("Next");
+            UI("SelectProfile", "1");
+            UI("Profile", "AnswerB");
+            Run(0.2f);
+            I18n.Instance.SetLang(Language.ENG);
+        }
+
         private static void CreateLevel(Scene scene, LoadSceneMode mode)
         {
             Scenes.Create(scene.name);

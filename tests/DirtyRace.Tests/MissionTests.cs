@@ -40,15 +40,7 @@ namespace DirtyRace.Tests
                 Profile.Instance.Name = "Flo";
                 setup?.Invoke();
             }
-            Profile.Instance.Save();
-            EngineHost.Reset();
-            Boot();
-            Run(1.2f);
-            UI("Next");
-            UI("SelectProfile", "1");
-            UI("Profile", "AnswerB");
-            Run(0.2f);
-            I18n.Instance.SetLang(Language.ENG);
+            Restart();
         }
 
         private static void Seen(string mission, Mission.Result result, int runs = 0, double lastEnd = 0)

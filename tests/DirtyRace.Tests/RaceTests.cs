@@ -21,8 +21,9 @@ namespace DirtyRace.Tests
             // travelling to the track: no mission is offered in the garage on the way
             GM.Instance.travelToGameMode = GameController.Mode.DRIVE;
             DirtyRace.Start.Scenes.Create("Redland");
-            RaceManager.Instance.Init(GM.Instance.Player);
-            RaceManager.Instance.UnlockRace(Race.Mode.TIME, "Redland", "TimeLap");
+            Profile.Instance.Apply();
+            // a new process shows the lobby's first page
+            RaceManager.Instance.raceLobbyPage.Clear();
             GM.Instance.Player.car = VFactory.Instance.CreateCar("Sedan", "Car1");
             EngineHost.Step(0.1f);
             GM.Instance.gameController.SwitchMode(GameController.Mode.RACE, false);
@@ -74,16 +75,25 @@ namespace DirtyRace.Tests
             Assert.Null(Object.FindObjectOfType<RaceLobby>());
             Assert.Equal("TimeLap", RaceManager.Instance.Race.name);
             GM.Instance.Event(GameEventType.RACE, "Stop", "");
-            GM.Instance.Event(GameEventType.RACE, "Lobby", "");
+            EngineHost.Step(0.1f);
             GM.Instance.Event(GameEventType.GAME, "LeaveTrack", "");
             EngineHost.Step(0.1f);
             Assert.Null(Object.FindObjectOfType<RaceLobby>());
-            Assert.Equal("Backyard", GM.Instance.travelToCarPosition);
+            Assert.Equal(("Backyard", GameController.Mode.DRIVE), (GM.Instance.travelToCarPosition, GM.Instance.gameController.ActiveMode));
+            UI("Race");
+            Assert.NotNull(Object.FindObjectOfType<RaceLobby>());
+
+            // without a car the player goes back to the garage
+            GM.Instance.Player.car = null;
+            GM.Instance.Event(GameEventType.GAME, "LeaveTrack", "");
+            EngineHost.Step(0.1f);
+            Assert.Equal(GameController.Mode.GARAGE, GM.Instance.gameController.ActiveMode);
         }
 
         [Fact]
         public void ARoadBlockFollowsItsTracksLockAndARoadSignFallsWhenHitHard()
         {
+            Profile.Instance.CreateProfile(1);
             RaceManager.Instance.Init(GM.Instance.Player);
             var block = new GameObject("Block");
             block.SetActive(false);
@@ -168,12 +178,15 @@ namespace DirtyRace.Tests
             Assert.Equal(new[] { "3", "2", "1", "0" }, counts);
             Transform race = RaceManager.Instance.Race.transform;
             var body = player.car.gameObject.AddComponent<BoxCollider>();
+            var shown = new System.Collections.Generic.List<string>();
             foreach (var (gate, speed) in new[] { ("Start", 120f), ("CP1", 165.555f), ("CP2", 150f) })
             {
                 player.car.speed = speed;
                 EngineHost.SendMessage(race.Find(gate).gameObject, "OnTriggerEnter", body);
                 EngineHost.Step(0.5f);
+                shown.Add(TextAt("SpeedRaceInfo/CheckpointSpeed"));
             }
+            Assert.Equal(new[] { "", "165.56 km/h", "150 km/h" }, shown);
             Run(1.5f);
             Assert.Null(RaceManager.Instance.Race);
             RaceResult best = Profile.Instance.bestResults["Ann.Redland.TimeLap"];
@@ -195,6 +208,7 @@ namespace DirtyRace.Tests
             EngineHost.Step(0.1f);
             Assert.Null(RaceManager.Instance.Race);
             Assert.Equal(GameController.Mode.GARAGE, GM.Instance.gameController.ActiveMode);
+            Assert.Null(Object.FindObjectOfType<RaceLobby>());
         }
     
         /// <summary>
@@ -365,6 +379,9 @@ namespace DirtyRace.Tests
             Assert.Equal("GO!", countdown.counter.text);
             Run(1.1f);
             Assert.True(countdown == null);
+            GM.Instance.Event(GameEventType.RACE, "Restart");
+            EngineHost.Step(0.1f);
+            Assert.Equal("3", Object.FindObjectOfType<Countdown>().counter.text);
 
             UI("Show", "RaceMenu");
             Assert.Equal((true, 1, 0f), (Shown("RaceMenu"), GM.Instance.MenuRefCount, Time.timeScale));
@@ -374,6 +391,158 @@ namespace DirtyRace.Tests
             UI("Show", "RaceMenu");
             UI("CloseMenu");
             Assert.False(Shown("RaceMenu"));
+        }
+
+        private static EventCard Card(string title)
+        {
+            return System.Array.Find(Cards(), c => c.title.text == title);
+        }
+
+        /// <summary>
+        /// Clicks the card of that title in the lobby on screen.
+        /// </summary>
+        private static void Click(string title)
+        {
+            EngineHost.Click(Card(title).gameObject);
+            EngineHost.Step(0.1f);
+        }
+
+        /// <summary>
+        /// Clicks the answer of that text in the dialog box.
+        /// </summary>
+        private static void Answer(string text)
+        {
+            int n = 1;
+            while (TextAt(Box + "DialogBox/Action" + n + "/Text") != text)
+            {
+                n++;
+            }
+            EngineHost.Click(GameObject.Find(Box + "DialogBox/Action" + n));
+            EngineHost.Step(0.1f);
+        }
+
+        /// <summary>
+        /// A bronze in Redland's speed trap from its card: the car passes the gates at 125 km/h,
+        /// standing for the driving of the player's input.
+        /// </summary>
+        private static void Bronze(Driver player)
+        {
+            Click("Redland speed trap");
+            Answer("Bronze");
+            Run(3.5f);
+            Drive(player, 125f, "Start", "CP1", "CP2");
+            Run(1.5f);
+        }
+
+        [Fact]
+        public void EveryRedlandLobbyCardStartsItsRaceOrSaysWhyNot()
+        {
+            Driver player = RaceMode();
+            Click("Redland speed duel");
+            Assert.False(RaceManager.Instance.IsRacing);
+
+            Bronze(player);
+            Assert.Equal(3, Profile.Instance.bestResults["Ann.Redland.TimeLap"].position);
+            Click("Redland speed duel");
+            Run(1f);
+            Assert.Equal(("SpeedDuel", "How much do you bet?"), (RaceManager.Instance.Race.name, TextAt(Box + "DialogBox/Message")));
+            Answer("$50.00");
+            Run(3.5f);
+            Drive(player, 170f, "Start", "CP1", "CP2", "CP1", "CP2");
+            Run(1.5f);
+            Assert.Equal(1, Profile.Instance.bestResults["Ann.Redland.SpeedDuel"].position);
+
+            Run(10f);
+            Click("Redland small engines");
+            Assert.False(RaceManager.Instance.IsRacing);
+            Assert.StartsWith("Your car does not meet the rules of this event:", TextAt(Box + "SpeechBubble/Message"));
+            Click("Redland speed trap: practice");
+            Assert.Equal("TimeLap", RaceManager.Instance.Race.name);
+            Run(3.5f);
+            Drive(player, 100f, "Start", "CP1", "CP2");
+            Run(1.5f);
+            EngineHost.Click(Object.FindObjectOfType<RaceLobby>().nextButton.gameObject);
+            Click("Redland long run");
+            Run(8f);
+            Assert.Equal(("Marathon", "Beat the speed limit at the checkpoints. Which medal do you go for?"), (RaceManager.Instance.Race.name, TextAt(Box + "DialogBox/Message")));
+        }
+
+        [Fact]
+        public void WhatAResultUnlockedStaysUnlockedAfterARestart()
+        {
+            Bronze(RaceMode());
+            Restart();
+            Assert.False(RaceManager.Instance.IsLocked("Gutta"));
+            UI("Race");
+            Assert.Equal((false, false, true), (Card("Redland speed duel").locked, Card("Redland small engines").locked, RaceManager.Instance.IsLocked("Imalona")));
+        }
+
+        /// <summary>
+        /// Each track the map travels to offers its speed trial. The levels of these tracks are not
+        /// built yet by the start program, nor does the player's car come along, so their lobby is
+        /// opened as the race mode opens it and the card's race is added as its click adds it.
+        /// </summary>
+        [Fact]
+        public void TheCardsOfTheOtherTracksOfferTheirSpeedTrials()
+        {
+            Bronze(RaceMode());
+            string said = null;
+            GM.OnUIEvent += (name, data) => { if (name == "Dialog") said = data; };
+            foreach (var (track, title, bets) in new[] { ("Gutta", "Gutta sprint", "$100.00 - $400.00"), ("BulletRun", "Bullet Run top speed", "$100.00 - $500.00"), ("BoodjaLake400", "Boodja Lake 400 m drag", "$75.00 - $300.00"), ("BoodjaLake800", "Boodja Lake 800 m drag", "$100.00 - $400.00"), ("BoodjaLake1600", "Boodja Lake mile drag", "$125.00 - $500.00") })
+            {
+                UI("Show", "Map");
+                UI("Go", track);
+                Run(0.1f);
+                GM.Instance.CreateUI("RaceLobby", 100, true);
+                EngineHost.Step(0.1f);
+                EventCard card = Assert.Single(Cards());
+                Assert.Equal((title, false, bets), (card.title.text, card.locked, card.bet.text));
+                RaceManager.Instance.AddRace(card.race, true, null);
+                Run(0.1f);
+                // the level's dialog box is not there yet: what it is asked to say
+                Assert.Equal("Charlie," + track + ".speedtrial_select", said);
+                Assert.Equal("Beat the speed limit at the checkpoints. Which medal do you go for?", ("dialog." + said.Split(',')[1] + ".text").i18n());
+            }
+        }
+
+        /// <summary>
+        /// A quick race mission's card shows its reward and asks for the mission's car (which the
+        /// mission does not set yet); its race, as the card adds it, is against the client.
+        /// </summary>
+        [Fact]
+        public void AQuickRaceMissionsCardAndRaceAreAgainstTheClientForTheReward()
+        {
+            Driver player = RaceMode();
+            MissionControl.Instance.Load("RaceQuickyRedland");
+            Run(0.1f);
+            Answer("Deal");
+            GM.Instance.Event(GameEventType.GAME, "LeaveTrack", "");
+            EngineHost.Step(0.1f);
+            UI("Race");
+            Assert.Equal(("Quick race", "Mission reward"), (Cards()[0].title.text, Cards()[0].rewards.text));
+            Click("Quick race");
+            Assert.False(RaceManager.Instance.IsRacing);
+            Assert.Equal("Bring the car the client asked for.", TextAt(Box + "SpeechBubble/Message"));
+
+            double balance = player.Balance;
+            RaceManager.Instance.AddRace(Cards()[0].race, false, "accept_race_prize");
+            Run(3.5f);
+            Driver npc = RaceManager.Instance.Race.drivers.Find(d => !d.isPlayer);
+            Assert.Equal(("Quicky", "dazza", AIMode.Race, balance), (RaceManager.Instance.Race.name, npc.Id, npc.AI, player.Balance));
+        }
+
+        [Fact]
+        public void EveryEventOfTheDataHasItsRaceWithGatesAGridAMidlineAndWaypoints()
+        {
+            foreach (string id in I18n.Instance.Keys("events"))
+            {
+                string track = EventCard.GetTrackName(id);
+                GameObject race = Resources.Load<GameObject>("Races/" + track + "/" + id.Substring(track.Length + 1));
+                Assert.True(race != null, id);
+                Assert.True(race.GetComponentsInChildren<Checkpoint>(true).Length >= 2, id);
+                Assert.True(race.transform.Find("Grid/1") != null && race.transform.Find("Midline").childCount >= 2, id);
+                Assert.Equal(race.transform.Find("Waypoints").childCount, race.GetComponentsInChildren<AIWaypoint>(true).Length);
+            }
         }
 }
 }

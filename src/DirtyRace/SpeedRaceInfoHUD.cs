@@ -1,0 +1,32 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace JALVIVIK.DirtyRace
+{
+    /// <summary>
+    /// The speed trial HUD: the speed the player's car was measured at the last checkpoint.
+    /// </summary>
+    public class SpeedRaceInfoHUD : MonoBehaviour
+    {
+        public Text checkpointSpeed;
+
+        void OnEnable()
+        {
+            checkpointSpeed.text = "";
+            GM.OnUIEvent += ProcessUIEvent;
+        }
+
+        void OnDisable()
+        {
+            GM.OnUIEvent -= ProcessUIEvent;
+        }
+
+        void ProcessUIEvent(string eventName, string data)
+        {
+            if (eventName == "checkpoint_speed")
+            {
+                checkpointSpeed.text = "race.hud.checkpoint_speed".i18n(data);
+            }
+        }
+    }
+}

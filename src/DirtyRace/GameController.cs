@@ -113,6 +113,11 @@ namespace JALVIVIK.DirtyRace
             {
                 ParkingManager.Instance.ParkCar(GM.Instance.Player.car);
             }
+            // Out on the road the player drives the car.
+            if (mode == Mode.DRIVE && player != null)
+            {
+                player.SetState(PlayerController.State.DRIVE);
+            }
             // Out on the road of a level with a garage a tow job appears, comes back or runs out.
             if (mode == Mode.DRIVE && driveMode != null && garageMode != null)
             {

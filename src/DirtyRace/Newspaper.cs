@@ -139,8 +139,11 @@ namespace JALVIVIK.DirtyRace
         }
 
         /// <summary>
-        /// Buys an ad on offer that the player can pay: a car goes to a free place of the garage,
-        /// parts to the garage storage; the profile is saved and "newspaper_ad_bought" raised.
+        /// Buys an ad on offer that the player can pay and the current mission allows (it says
+        /// why not): a car goes to a free place of the garage and becomes the player's car, and
+        /// CAR "buy_car" is raised with its name; parts go to the garage storage, and nothing is
+        /// charged unless each of them was made. The profile is saved and "newspaper_ad_bought"
+        /// raised.
         /// </summary>
         public void BuyItem(string id)
         {
@@ -156,9 +159,15 @@ namespace JALVIVIK.DirtyRace
                 GM.Instance.Dialog(I18nExtension.i18n("drivers.seller.name"), "item_nomoney", true);
                 return;
             }
+            Mission mission = MissionControl.Instance.Mission;
+            if (mission != null && !mission.AllowToBuy(ad, true))
+            {
+                return;
+            }
+            string carName = null;
             if (ad.category == Ad.Category.Newcar || ad.category == Ad.Category.Usedcar)
             {
-                string carName = ad.items[0];
+                carName = ad.items[0];
                 for (int n = 2; player.HasCar(carName); n++)
                 {
                     carName = ad.items[0] + " " + n;
@@ -172,23 +181,37 @@ namespace JALVIVIK.DirtyRace
                 Profile.Instance.AddCar(carName);
                 ParkingManager.Instance.MoveCarToGarage(carName);
                 ParkingManager.Instance.ParkCar(car);
-                GM.Instance.loadedCars[carName] = car;
+                player.AddCar(car);
+                player.SetActiveCar(carName, false, null, null, true);
             }
             else
             {
-                ParkingHouse garage = ParkingManager.Instance.GetParkingHouse("garage");
+                var parts = new List<VComp>();
                 foreach (string item in ad.items)
                 {
-                    VComp part = VFactory.Instance.CreatePart("VComp", item, ad.brand);
-                    if (part != null)
+                    parts.Add(VFactory.Instance.CreatePart("VComp", item, ad.brand));
+                }
+                bool made = !parts.Contains(null);
+                ParkingHouse garage = ParkingManager.Instance.GetParkingHouse("garage");
+                foreach (VComp part in parts.FindAll(p => p != null))
+                {
+                    if (made)
                     {
                         garage.AddItemToStore(null, part);
-                        Object.Destroy(part.gameObject);
                     }
+                    Object.Destroy(part.gameObject);
+                }
+                if (!made)
+                {
+                    return;
                 }
             }
             player.Balance -= ad.price;
             ad.status = Ad.Status.Sold;
+            if (carName != null)
+            {
+                GM.Instance.Event(GameEventType.CAR, "buy_car", carName);
+            }
             Profile.Instance.Save();
             AudioManager.Instance.PlaySound("sfx.ui.pay");
             GM.Instance.Event(GameEventType.UI, "newspaper_ad_bought", id);

@@ -81,6 +81,73 @@ namespace JALVIVIK.DirtyRace
         }
 
         /// <summary>
+        /// While the player drives the car, the bound actions work it: the pedals, the steering,
+        /// the gears, the key, the horn and the lights.
+        /// </summary>
+        private void Update()
+        {
+            CarLogic car = GM.Instance.Player.car;
+            if (car == null || car.AiMode != AIMode.Player)
+            {
+                return;
+            }
+            car.acceleration = Held("Throttle") ? 1f : 0f;
+            car.brake = Held("Brake") ? 1f : 0f;
+            car.clutch = Held("Clutch") ? 1f : 0f;
+            car.handbrake = Held("HandBrake") ? 1f : 0f;
+            car.hornSwitch = Held("Horn");
+            if (car.steering != null)
+            {
+                car.steering.SteerAngle = (Held("SteerRight") ? 1f : 0f) - (Held("SteerLeft") ? 1f : 0f);
+            }
+            if (Held("ShiftUp", true))
+            {
+                car.Gear++;
+            }
+            if (Held("ShiftDown", true))
+            {
+                car.Gear--;
+            }
+            if (Held("Ignition", true))
+            {
+                car.Ignition = !car.Ignition;
+            }
+            if (Held("Lights", true))
+            {
+                car.lightSwitch = !car.lightSwitch;
+            }
+        }
+
+        /// <summary>
+        /// Whether the key bound to the action is held on the keyboard, or its button on one of
+        /// the player's joysticks; with down, only in the frame it goes down.
+        /// </summary>
+        private static bool Held(string action, bool down = false)
+        {
+            string binding;
+            if (keymap.TryGetValue(action, out binding))
+            {
+                KeyCode key = binding.ToEnum<KeyCode>();
+                if (down ? playerInput.controllers.Keyboard.GetKeyDown(key) : playerInput.controllers.Keyboard.GetKey(key))
+                {
+                    return true;
+                }
+            }
+            if (keymap.TryGetValue(ControllerType.Joystick + "." + action, out binding))
+            {
+                int button = int.Parse(binding.Substring(binding.LastIndexOf(' ') + 1)) - 1;
+                foreach (Joystick joystick in playerInput.controllers.Joysticks)
+                {
+                    if (down ? joystick.GetButtonDown(button) : joystick.GetButton(button))
+                    {
+                        return true;
+                    }
+                }
+            }
+            return false;
+        }
+
+        /// <summary>
         /// Puts the bindings of KeymapSettings in place of the current ones.
         /// </summary>
         public static void ApplySaveData()

@@ -195,12 +195,11 @@ namespace JALVIVIK.Vehicle
         }
 
         /// <summary>
-        /// Returns the part to new condition, then applies newProp when one is given.
+        /// Sets the part's running state back (each part its own) and applies newProp when one
+        /// is given; the condition and damages stay.
         /// </summary>
         public virtual void Reset(VProp newProp = null)
         {
-            modifier = 1f;
-            damages.Clear();
             if (newProp != null)
             {
                 SetProp(newProp);

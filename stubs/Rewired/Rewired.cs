@@ -29,7 +29,13 @@ namespace Rewired
         public bool isConnected { get; internal set; } = true;
         public override string ToString() => name;
     }
-    public class Keyboard : Controller { public override ControllerType type => ControllerType.Keyboard; }
+    public class Keyboard : Controller
+    {
+        public override ControllerType type => ControllerType.Keyboard;
+        /// <summary>Reads the key from UnityEngine.Input, as the host sets it.</summary>
+        public bool GetKey(UnityEngine.KeyCode key) => UnityEngine.Input.GetKey(key);
+        public bool GetKeyDown(UnityEngine.KeyCode key) => UnityEngine.Input.GetKeyDown(key);
+    }
     public class Mouse : Controller { public override ControllerType type => ControllerType.Mouse; }
     public class Joystick : Controller
     {
@@ -39,6 +45,9 @@ namespace Rewired
         internal readonly HashSet<int> m_ButtonsDown = new HashSet<int>();
         /// <summary>Host-facing: the button of that index is down for the next frame.</summary>
         public void PressButton(int index) => m_ButtonsDown.Add(index);
+        /// <summary>A button pressed by the host is down, and held, for the frame.</summary>
+        public bool GetButton(int index) => m_ButtonsDown.Contains(index);
+        public bool GetButtonDown(int index) => m_ButtonsDown.Contains(index);
     }
 
     public class AxisCalibration { public float deadZone { get; set; } }

@@ -1,0 +1,241 @@
+using System;
+using JALVIVIK;
+using JALVIVIK.DirtyRace;
+using JALVIVIK.Vehicle;
+using UnityEngine;
+using Xunit;
+
+namespace DirtyRace.Tests
+{
+    /// <summary>
+    /// The player's car: bought in the newspaper, kept through a restart, driven with the keys.
+    /// </summary>
+    public class PlayerCarTests : Game, IDisposable
+    {
+        private const string Used = "Newspaper/Pages/LayoutCars/AdvSlots/Used";
+
+        /// <summary>
+        /// The key bindings live in the process: the next test starts with the default keys.
+        /// </summary>
+        public void Dispose()
+        {
+            PlayerController.KeymapSettings = "";
+            PlayerController.ApplySaveData();
+        }
+
+        private static Driver Player
+        {
+            get { return GM.Instance.Player; }
+        }
+
+        /// <summary>
+        /// From the title to the garage with a new profile, in English.
+        /// </summary>
+        private static void NewProfile()
+        {
+            Boot();
+            Run(1.2f);
+            UI("Next");
+            Input.TypeText("Ann");
+            EngineHost.Step(0.1f);
+            UI("Profile", "AnswerB");
+            UI("Next");
+            Input.PressKey(KeyCode.Space);
+            EngineHost.Step(0.1f);
+            EngineHost.Step(0.1f);
+            I18n.Instance.SetLang(Language.ENG);
+            Run(0.5f);
+        }
+
+        private static void Click(string path)
+        {
+            EngineHost.Click(EngineHost.FindByPath(path));
+            Run(0.2f);
+        }
+
+        private static string Said()
+        {
+            return TextAt("Game/Canvas/Dialogs/SpeechBubble/Message");
+        }
+
+        /// <summary>
+        /// Clicks the used-car ad of that slot and its buy button; returns the ad.
+        /// </summary>
+        private static Ad BuyUsed(int slot)
+        {
+            UI("Show", "Newspaper");
+            Ad ad = GM.Instance.Newspaper.Get(EngineHost.FindByPath(Used + slot + "/AdvCar").GetComponent<AdvertTemplate>().id);
+            Click(Used + slot + "/AdvCar");
+            Click("Dialog_Newspaper_Car/Buy");
+            return ad;
+        }
+
+        [Fact]
+        public void TheTutorialsMarkedCarIsBoughtAsThePlayersCarAndTheTaskIsTicked()
+        {
+            NewProfile();
+            Click("Game/Canvas/Dialogs/DialogBox/Action2");
+            Ad other = BuyUsed(2);
+            Assert.Equal("Not that car, the marked one.", Said());
+            Assert.Equal(5000, Player.Balance);
+            Assert.Null(Player.car);
+            Assert.Equal(Ad.Status.Available, other.status);
+
+            Ad marked = BuyUsed(1);
+            Assert.Equal("newspaper_used.Sedan", marked.id);
+            Assert.Equal(5000 - marked.price, Player.Balance, 3);
+            CarLogic car = Player.car;
+            Assert.Equal("Sedan", car.Name);
+            Assert.Equal(AIMode.Parking, car.AiMode);
+            Assert.Equal(GameObject.Find("garage_0").transform.position, car.transform.position);
+            UI("Show", "CarInfo");
+            Assert.Equal("Sedan", TextAt("CarInfo/Panel/CardCar/Model"));
+            UI("Hide", "CarInfo");
+            UI("Show", "MissionInfo");
+            Assert.Equal("Buy a car", TextAt("MissionInfo/Tasks/task/Description"));
+            Assert.Equal("x", TextAt("MissionInfo/Tasks/task/Checkmark"));
+            Assert.Equal("Sedan", new SaveManager().GetString("p1.activecar", ""));
+        }
+        private static T Part<T>(CarLogic car) where T : VComp
+        {
+            return car.GetComponentInChildren<T>(true);
+        }
+
+        [Fact]
+        public void AfterQuittingAndARestartThePlayerHasTheSameCarWithItsPartsStates()
+        {
+            NewProfile();
+            Click("Game/Canvas/Dialogs/DialogBox/Action2");
+            BuyUsed(1);
+            CarLogic car = Player.car;
+            Part<Radiator>(car).AddDamage(new Vector3(0.2f, 0f, 0.5f), 0.5f);
+            car.GetComponentsInChildren<Turbo>()[1].Modifier = 0.6f;
+            Part<Brake>(car).Modifier = 0.7f;
+            Part<Oil>(car).Amount = 3f;
+
+            UI("Show", "FreerideMenu");
+            UI("Popup", "common.quit");
+            Click("Popup/Answer2");
+            Assert.True(EngineHost.QuitRequested);
+            EngineHost.Reset();
+            Boot();
+            Run(1.2f);
+            UI("Next");
+            UI("SelectProfile", "1");
+            UI("Profile", "AnswerB");
+            Run(0.2f);
+
+            car = Player.car;
+            Assert.Equal("Sedan", car.Name);
+            Assert.Equal(GameObject.Find("garage_0").transform.position, car.transform.position);
+            Radiator radiator = Part<Radiator>(car);
+            Assert.Equal(0.5f, radiator.modifier);
+            Assert.Equal(new[] { 0.2f, 0f, 0.5f, 0.5f }, radiator.Damages);
+            Assert.Equal(VFactory.envAirTemperature, radiator.temperature);
+            Turbo[] turbos = car.GetComponentsInChildren<Turbo>();
+            Assert.Equal((1f, 0.6f), (turbos[0].modifier, turbos[1].modifier));
+            Assert.Equal(0.7f, Part<Brake>(car).modifier);
+            Assert.Equal(3f, Part<Oil>(car).Amount);
+        }
+        /// <summary>
+        /// A new profile past the tutorial, its first car bought and taken out on the road by the
+        /// map, the wheels on the ground (the physics engine's part) and the engine running.
+        /// </summary>
+        private static CarLogic OnTheRoad(Action inTheGarage = null)
+        {
+            NewProfile();
+            Click("Game/Canvas/Dialogs/DialogBox/Action1");
+            UI("Hide", "MissionInfo");
+            Run(1f);
+            BuyUsed(1);
+            inTheGarage?.Invoke();
+            UI("Show", "Map");
+            UI("Go", "Redland");
+            Run(0.5f);
+            CarLogic car = Player.car;
+            foreach (Hub hub in car.GetComponentsInChildren<Hub>())
+            {
+                hub.wheel.groundHit = new WheelHit();
+            }
+            Run(2f);
+            return car;
+        }
+
+        private static void Hold(KeyCode key, float seconds)
+        {
+            Input.HoldKey(key);
+            Run(seconds);
+            Input.ReleaseKey(key);
+        }
+
+        [Fact]
+        public void OnTheRoadTheHeldKeysDriveTheCarThroughTheGearsWithTurboBoostDownforceAndBrakeHeat()
+        {
+            CarLogic car = OnTheRoad();
+            Assert.Equal(GameController.Mode.DRIVE, GM.Instance.gameController.ActiveMode);
+            Assert.Equal(AIMode.Player, car.AiMode);
+            Assert.Equal(MotorState.Idle, car.motor.state);
+            Assert.Equal((int)GearBox.Gears.Neutral, car.Gear);
+
+            Input.PressKey(KeyCode.E);
+            Run(0.1f);
+            Assert.Equal((int)GearBox.Gears.First, car.Gear);
+            Input.HoldKey(KeyCode.W);
+            for (int i = 0; i < 8; i++)
+            {
+                Run(1f);
+                if (car.RPM > 5000f)
+                {
+                    Input.PressKey(KeyCode.E);
+                }
+            }
+            Assert.True(car.speed > 80f, "speed " + car.speed);
+            Assert.True(car.Gear >= (int)GearBox.Gears.Third, "gear " + car.Gear);
+            Assert.True(car.newFrame.loadTurbo > 0f && car.newFrame.cfmTurbo > 0f && car.newFrame.airBoost > 0f);
+            car.RigidBody.ClearAccumulatedForces();
+            Run(0.05f);
+            Assert.True(car.RigidBody.accumulatedForce.y < 0f);
+            Hold(KeyCode.D, 0.1f);
+            Assert.Equal(Part<Steering>(car).maxAngle, car.SteerAngle);
+            Input.ReleaseKey(KeyCode.W);
+
+            float speed = car.speed;
+            Hold(KeyCode.S, 2f);
+            Assert.True(car.speed < speed - 20f, "speed " + car.speed);
+            Assert.All(car.GetComponentsInChildren<Brake>(), b => Assert.True(b.Temperature > VFactory.envAirTemperature + 20f, "brake at " + b.Temperature));
+            Run(0.1f);
+            Assert.Equal((0f, 0f, 0f), (car.acceleration, car.brake, car.SteerAngle));
+        }
+        [Fact]
+        public void FaultsTheKeysMoveNoParkedCarNorOneWhileAMenuIsOpenAndFollowTheBindingsOptionsSets()
+        {
+            CarLogic car = OnTheRoad(() =>
+            {
+                Input.HoldKey(KeyCode.W);
+                Run(1f);
+                Assert.Equal((AIMode.Parking, 0f, 0f), (Player.car.AiMode, Player.car.acceleration, Player.car.speed));
+                Input.ReleaseKey(KeyCode.W);
+            });
+            const string Throttle = "Options/Scroll/Content/Controls/Bindings/Throttle";
+            UI("Show", "Options");
+            Click(Throttle);
+            Input.PressKey(KeyCode.UpArrow);
+            Run(0.2f);
+            Assert.Equal("UpArrow", TextAt(Throttle + "/Text_Key"));
+            Input.HoldKey(KeyCode.UpArrow);
+            Run(0.2f);
+            Assert.Equal(0f, car.acceleration);
+            UI("Hide", "Options");
+            Assert.Equal(1f, car.acceleration);
+            Input.ReleaseKey(KeyCode.UpArrow);
+            Input.HoldKey(KeyCode.W);
+            Run(0.2f);
+            Assert.Equal(0f, car.acceleration);
+
+            Input.PressKey(KeyCode.I);
+            Run(0.5f);
+            Assert.False(car.Ignition);
+            Assert.Equal(MotorState.Stop, car.motor.state);
+        }
+    }
+}

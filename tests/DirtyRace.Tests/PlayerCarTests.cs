@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using JALVIVIK;
 using JALVIVIK.DirtyRace;
 using JALVIVIK.Vehicle;
@@ -236,6 +237,60 @@ namespace DirtyRace.Tests
             Run(0.5f);
             Assert.False(car.Ignition);
             Assert.Equal(MotorState.Stop, car.motor.state);
+        }
+        [Fact]
+        public void EveryAdDeliversTheCarOrThePartsItNamesFromTheShippedData()
+        {
+            DialogTests.Level();
+            Player.Balance = 1000000;
+            Newspaper paper = GM.Instance.Newspaper;
+            ParkingHouse garage = ParkingManager.Instance.GetParkingHouse("garage");
+            var ads = new List<Ad>();
+            foreach (Ad.Category category in Enum.GetValues(typeof(Ad.Category)))
+            {
+                ads.AddRange(paper.GetAds(category, 100));
+            }
+            Assert.Equal(32, ads.Count);
+            foreach (Ad ad in ads)
+            {
+                Assert.False((ad.Title + ad.Text).Contains("vcomp."), ad.Title + " " + ad.Text);
+                int stored = garage.storage.Length == 0 ? 0 : garage.storage.Split(',').Length;
+                paper.BuyItem(ad.id);
+                Assert.Equal(Ad.Status.Sold, ad.status);
+                if (ad.category == Ad.Category.Newcar || ad.category == Ad.Category.Usedcar)
+                {
+                    Assert.Equal(ad.model, Player.car.Model);
+                    Assert.All(Player.car.Parts, p => Assert.Equal(ad.brand, p.Brand.ToString()));
+                    Assert.Contains(ad.brand, ad.Text);
+                    continue;
+                }
+                string[] serials = garage.storage.Split(',');
+                Assert.Equal(stored + ad.items.Length, serials.Length);
+                for (int i = 0; i < ad.items.Length; i++)
+                {
+                    VComp part = VFactory.Instance.GetPart(int.Parse(serials[stored + i]));
+                    Assert.Equal((ad.items[i], ad.brand), (part.name, part.Brand.ToString()));
+                    // the sway bar ads sell front bars
+                    Assert.True(!(part is AntiRollBar) || ((AntiRollBar)part).isFront);
+                }
+            }
+        }
+        [Fact]
+        public void FaultsTheTutorialRefusesASecondCarAndAPartAdWithoutDataIsNotCharged()
+        {
+            NewProfile();
+            Click("Game/Canvas/Dialogs/DialogBox/Action2");
+            BuyUsed(1);
+            Click("Game/Canvas/Dialogs/DialogBox/Action1");
+            double balance = Player.Balance = 9000;
+            Ad second = BuyUsed(2);
+            Assert.Equal("You have the car already.", Said());
+            Assert.Equal((balance, 1, Ad.Status.Available), (Player.Balance, Player.NumberOfCars, second.status));
+
+            Ad radiator = GM.Instance.Newspaper.Get("newspaper_parts.Radiator");
+            radiator.items = new[] { "Radiator", "Radiator_gone" };
+            GM.Instance.Newspaper.BuyItem(radiator.id);
+            Assert.Equal((balance, "", Ad.Status.Available), (Player.Balance, ParkingManager.Instance.GetParkingHouse("garage").storage, radiator.status));
         }
     }
 }

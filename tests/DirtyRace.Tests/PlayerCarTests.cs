@@ -292,5 +292,25 @@ namespace DirtyRace.Tests
             GM.Instance.Newspaper.BuyItem(radiator.id);
             Assert.Equal((balance, "", Ad.Status.Available), (Player.Balance, ParkingManager.Instance.GetParkingHouse("garage").storage, radiator.status));
         }
+        [Fact]
+        public void TheShippedBodiesShowThePaintedStripesTheStripeTypeTurnsOn()
+        {
+            foreach (string blueprint in new[] { "Sedan", "Pickup" })
+            {
+                Body body = VFactory.Instance.CreateCar(blueprint, blueprint).body;
+                body.PaintColor = Color.red;
+                body.Stripecolor = Color.white;
+                var stripes = new List<int>();
+                foreach (int type in new[] { 0, 1, 2, 3 })
+                {
+                    body.Stripetype = type;
+                    EngineHost.Step(1f / 60f);
+                    var main = (Texture2D)body.meshRenderer.sharedMaterial.GetTexture(JALVIVIK.MaterialGraph.ShaderTexture.main);
+                    stripes.Add(Array.FindAll(main.GetPixels32(), c => c.r == 255 && c.g == 255 && c.b == 255).Length);
+                }
+                // a band down the middle, one across, both where they cross once
+                Assert.Equal(new[] { 0, 12 * 64, 8 * 64, 12 * 64 + 8 * 64 - 12 * 8 }, stripes);
+            }
+        }
     }
 }

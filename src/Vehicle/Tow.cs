@@ -1,3 +1,4 @@
+using JALVIVIK.DirtyRace;
 using UnityEngine;
 
 namespace JALVIVIK.Vehicle
@@ -40,6 +41,37 @@ namespace JALVIVIK.Vehicle
         }
 
         /// <summary>
+        /// The rig is its car's tow rig.
+        /// </summary>
+        public override void Init()
+        {
+            base.Init();
+            if (inited)
+            {
+                car.tow = this;
+            }
+        }
+
+        /// <summary>
+        /// The empty rig of the player's car meets a car that may be hooked (a tow job's car): it
+        /// holds the car by a joint to its own car, starts pulling it in and raises GAME
+        /// "hook_attached".
+        /// </summary>
+        private void OnTriggerEnter(Collider other)
+        {
+            CarLogic hooked = other != null ? other.GetComponentInParent<CarLogic>() : null;
+            if (!inited || othercar != null || hooked == null || !hooked.isHookable || car.AiMode != AIMode.Player)
+            {
+                return;
+            }
+            othercar = hooked;
+            hooked.hookJoint = hooked.gameObject.AddComponent<FixedJoint>();
+            hooked.hookJoint.connectedBody = car.RigidBody;
+            car.AiMode = AIMode.TowPullIn;
+            GM.Instance.Event(GameEventType.GAME, "hook_attached", hooked.Name);
+        }
+
+        /// <summary>
         /// One step of pulling in or letting down: the hooked car moves onto the rig, or back to
         /// the ground a car length behind it; when done the rig is towing, or empty.
         /// </summary>
@@ -70,12 +102,14 @@ namespace JALVIVIK.Vehicle
         }
 
         /// <summary>
-        /// Unhooks the car: it stands parked and waits where it is, and the rig is empty.
+        /// Unhooks the car: it stands parked and waits where it is, the rig is empty and GAME
+        /// "hook_detached" is raised.
         /// </summary>
         public void ReleaseCar()
         {
             if (othercar != null)
             {
+                GM.Instance.Event(GameEventType.GAME, "hook_detached", othercar.Name);
                 if (othercar.hookJoint != null)
                 {
                     Destroy(othercar.hookJoint);

@@ -249,7 +249,8 @@ namespace UnityEngine
     {
     }
     /// <summary>A physics joint; the tow hook holds a car by one.</summary>
-    public class Joint : Component { }
+    public class Joint : Component { public Rigidbody connectedBody { get; set; } }
+    public class FixedJoint : Joint { }
     public class Collider : Component
     {
         [SerializeField] bool m_Enabled = true;

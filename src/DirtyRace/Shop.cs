@@ -6,7 +6,7 @@ namespace JALVIVIK.DirtyRace
 {
     /// <summary>
     /// The products on sale, read from Resources/Data/shop: one line a product,
-    /// "id,name,type,brand,blueprint" (blueprint 1 for a whole car).
+    /// "id,name,type,brand,blueprint" (blueprint 1 for a part built with the parts mounted on it).
     /// </summary>
     public class Shop
     {

@@ -115,5 +115,19 @@ namespace DirtyRace.Tests
             Assert.Equal(0, Profile.Instance.saveManager.GetInt("p2.dealerMissionPoints", -1));
             Assert.Equal(0.0, Profile.Instance.saveManager.GetDouble("p2.lastMissionTime", -1));
         }
+        [Fact]
+        public void AVersion3SaveHasItsShopProductsInTheGarageMadeIntoParts()
+        {
+            SaveManager store = Profile.Instance.saveManager;
+            store.SetString("p1.name", "Ivy");
+            store.SetInt("p1.version", 3);
+            store.SetString("p1.parking.garage", "storagePending=PART0037,PART0053");
+
+            Profile.Instance.LoadProfile(1);
+
+            Assert.Equal(15, store.GetInt("p1.version", 0));
+            string[] stored = ParkingManager.Instance.GetParkingHouse("garage").storage.Split(',');
+            Assert.Equal(new[] { "Radiator", "Turbo" }, System.Array.ConvertAll(stored, serial => VFactory.Instance.GetPart(int.Parse(serial)).name));
+        }
     }
 }

@@ -225,12 +225,18 @@ namespace DirtyRace.Tests
                 Assert.Equal((AIMode.Parking, 0f, 0f), (Player.car.AiMode, Player.car.acceleration, Player.car.speed));
                 Input.ReleaseKey(KeyCode.W);
             });
-            const string Throttle = "Options/Scroll/Content/Controls/Bindings/Throttle";
+            const string Controls = "Options/Scroll/Content/Controls/";
+            Rewired.Joystick wheel = Rewired.ReInput.controllers.AddJoystick("Wheel");
             UI("Show", "Options");
-            Click(Throttle);
+            Click(Controls + "Bindings/Throttle");
             Input.PressKey(KeyCode.UpArrow);
             Run(0.2f);
-            Assert.Equal("UpArrow", TextAt(Throttle + "/Text_Key"));
+            Assert.Equal("UpArrow", TextAt(Controls + "Bindings/Throttle/Text_Key"));
+            Click(Controls + "Controller/Next");
+            Click(Controls + "Bindings/Brake");
+            wheel.PressButton(1);
+            Run(0.2f);
+            Assert.Equal("Button 2", TextAt(Controls + "Bindings/Brake/Text_Key"));
             Input.HoldKey(KeyCode.UpArrow);
             Run(0.2f);
             Assert.Equal(0f, car.acceleration);
@@ -240,6 +246,9 @@ namespace DirtyRace.Tests
             Input.HoldKey(KeyCode.W);
             Run(0.2f);
             Assert.Equal(0f, car.acceleration);
+            wheel.PressButton(1);
+            EngineHost.Step(1f / 60f);
+            Assert.Equal(1f, car.brake);
 
             Input.PressKey(KeyCode.I);
             Run(0.5f);

@@ -128,7 +128,7 @@ namespace DirtyRace.Tests
             Part<Brake>(car).Modifier = 0.7f;
             Part<Oil>(car).Amount = 3f;
 
-            UI("Show", "FreerideMenu");
+            UI("Show", "MainMenu");
             UI("Popup", "common.quit");
             Click("Popup/Answer2");
             Assert.True(EngineHost.QuitRequested);
@@ -148,7 +148,7 @@ namespace DirtyRace.Tests
         }
         /// <summary>
         /// A new profile past the tutorial, its first car bought and taken out on the road by the
-        /// map, the wheels on the ground (the physics engine's part) and the engine running.
+        /// map, and the engine running.
         /// </summary>
         private static CarLogic OnTheRoad(Action inTheGarage = null)
         {
@@ -162,10 +162,6 @@ namespace DirtyRace.Tests
             UI("Go", "Redland");
             Run(0.5f);
             CarLogic car = Player.car;
-            foreach (Hub hub in car.GetComponentsInChildren<Hub>())
-            {
-                hub.wheel.groundHit = new WheelHit();
-            }
             Run(2f);
             return car;
         }

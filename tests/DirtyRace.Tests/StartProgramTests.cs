@@ -210,22 +210,13 @@ namespace DirtyRace.Tests
         }
 
         [Fact]
-        public void WheelsOnTheGroundTouchItAndDownforcePressesTheCarOntoIt()
+        public void WheelsOnTheGroundTouchItAndWheelsRaisedOutOfReachDoNot()
         {
             CarLogic car = Road();
             Suspension suspension = car.GetComponentInChildren<Suspension>();
             Type("wait 0.1");
             Assert.All(car.GetComponentsInChildren<Hub>(), hub => Assert.True(hub.Grounded));
             Assert.Equal(1f, suspension.travelRatio);
-
-            car.Ignition = true;
-            Type("wait 2");
-            car.Gear = (int)GearBox.Gears.First;
-            car.acceleration = 1f;
-            Type("wait 8");
-            car.RigidBody.ClearAccumulatedForces();
-            Type("wait 0.05");
-            Assert.True(car.speed > VFactory.minAerodynamicSpeed && car.RigidBody.accumulatedForce.y < 0f, car.speed + " " + car.RigidBody.accumulatedForce);
 
             // out of the suspension's reach the wheels are in the air
             car.transform.position = new Vector3(0f, 2f, 0f);

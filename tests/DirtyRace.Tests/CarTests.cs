@@ -259,6 +259,7 @@ namespace DirtyRace.Tests
                 "Mass 8.0 kg, cooling 1.0",
                 "Mass 90.0 kg",
                 "Performance 10%",
+                "Stage pipe of a staged turbo",
                 "Type: Rear, performance 15%"
             }, texts);
         }

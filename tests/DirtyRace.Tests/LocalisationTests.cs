@@ -1,6 +1,10 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using JALVIVIK;
 using JALVIVIK.DirtyRace;
+using JALVIVIK.Vehicle;
 using UnityEngine;
 using Xunit;
 
@@ -8,6 +12,218 @@ namespace DirtyRace.Tests
 {
     public class LocalisationTests : Game
     {
+        /// <summary>
+        /// A dotted lowercase key such as "mission.task.buycar", or a text holding a key of a
+        /// localisation file such as "New Walea vcomp.id.Camira".
+        /// </summary>
+        private static readonly Regex RawKey = new Regex(@"^[a-z][a-z0-9_]*(\.\w+)+$|\b(common|garage|message|dialog|job|drivers|vcomp|race|options|notepad|events|mission|products)\.\w");
+
+        private const string Box = "Game/Canvas/Dialogs/DialogBox/";
+
+        private static void Click(string path)
+        {
+            EngineHost.Click(EngineHost.FindByPath(path));
+            Run(0.1f);
+        }
+
+        private static void Escape()
+        {
+            Input.PressKey(KeyCode.Escape);
+            Run(0.1f);
+        }
+
+        /// <summary>
+        /// Fails on every visible text that is a raw key, naming the screen and the object.
+        /// </summary>
+        private static void NoRawKey(string screen)
+        {
+            var raw = EngineHost.VisibleTexts().FindAll(t => RawKey.IsMatch(t.Value));
+            Assert.True(raw.Count == 0, screen + ": " + string.Join("; ", raw.ConvertAll(t => t.Key + " = " + t.Value)));
+        }
+
+        /// <summary>
+        /// From the title, where the language is picked (Australian English unless the player
+        /// turns to the next), to a new profile in the garage.
+        /// </summary>
+        private static void NewProfile(Language lang)
+        {
+            Boot();
+            Run(1.2f);
+            if (lang == Language.ENG)
+            {
+                Click("GameTitle/Panel/Language/Next");
+            }
+            Assert.Equal(lang, Profile.Instance.currentLang);
+            NoRawKey("title");
+            Click("GameTitle/Panel/Start");
+            Click("GameProfile/Slots/Profile2");
+            Input.TypeText("Ann");
+            Run(0.1f);
+            NoRawKey("profile");
+            Click("GameProfile/AnswerB");
+            NoRawKey("intro");
+            Click("Intro/Continue");
+            Input.PressKey(KeyCode.Space);
+            Run(0.2f);
+        }
+
+        [Theory]
+        [InlineData(Language.AUS)]
+        [InlineData(Language.ENG)]
+        public void TheGaragesScreensShowNoRawKey(Language lang)
+        {
+            NewProfile(lang);
+            Assert.True(Shown("DialogBox"));
+            NoRawKey("tutorial dialog");
+            Click(Box + "Action2");
+            Assert.True(Shown("SpeechBubble"));
+            NoRawKey("speech bubble");
+            Click("Garage/MissionBoard");
+            Assert.True(Shown("MissionInfo"));
+            NoRawKey("notepad");
+            Click("MissionInfo/Cancel");
+            for (int i = 0; i < 5 && Shown("SpeechBubble"); i++)
+            {
+                Click("Game/Canvas/Dialogs/SpeechBubble");
+            }
+            Assert.True(Shown("DialogBox"));
+            NoRawKey("cancel dialog");
+            Click(Box + "Action1");
+            Run(10f);
+
+            Click("Garage/TableNewspaper");
+            NoRawKey("newspaper's cars");
+            Click("Newspaper/Next");
+            NoRawKey("newspaper's parts");
+            Click("Newspaper/Pages/LayoutCarsParts/AdvSlots/Column1/AdvParts");
+            Assert.NotNull(EngineHost.FindByPath("Dialog_Newspaper_Parts", false));
+            NoRawKey("parts ad");
+            Click("Dialog_Newspaper_Parts/Reject");
+            Click("Newspaper/Next");
+            NoRawKey("newspaper's parts");
+            Escape();
+            Escape();
+            Click("MainMenu/Settings");
+            Assert.True(Shown("Options"));
+            NoRawKey("options");
+        }
+
+        [Theory]
+        [InlineData(Language.AUS)]
+        [InlineData(Language.ENG)]
+        public void TheRoadsAndRacesScreensShowNoRawKey(Language lang)
+        {
+            NewProfile(lang);
+            Click(Box + "Action1");
+            UI("Show", "Map");
+            NoRawKey("map");
+            UI("Go", "Gutta");
+            Assert.True(Shown("MessageBox"));
+            NoRawKey("message");
+            UI("Show", "Map");
+            UI("Go", "Redland");
+            Run(1f);
+            Assert.NotNull(EngineHost.FindByPath("DriveMode/TowPlace/Customer", false));
+            NoRawKey("road with the tow customer");
+            Click(Box + "Action1");
+            NoRawKey("first car refused");
+
+            GM.Instance.Player.car = VFactory.Instance.CreateCar("Sedan", "Mine");
+            UI("Race");
+            Run(0.1f);
+            NoRawKey("race lobby");
+            EngineHost.Click(System.Array.Find(Object.FindObjectsOfType<EventCard>(), c => c.eventID == "Redland_TimeLap" && !c.practice).gameObject);
+            Run(0.1f);
+            Assert.True(Shown("DialogBox"));
+            NoRawKey("speed trial");
+            Click(Box + "Action1");
+            NoRawKey("speed trial's bet");
+            Run(3.5f);
+            Assert.True(Shown("MessageBoxRace"));
+            NoRawKey("countdown");
+        }
+
+        /// <summary>
+        /// The keys that the shipped prefabs and data name: the prefabs' LocalizedText keys and
+        /// popups, and for the ids of the events, drivers, missions and newspaper products the
+        /// keys that the game builds from them.
+        /// </summary>
+        private static List<string> NamedKeys()
+        {
+            var keys = new List<string>();
+            foreach (string file in Directory.GetFiles(Resources.Root, "*.json", SearchOption.AllDirectories))
+            {
+                string json = File.ReadAllText(file);
+                foreach (Match m in Regex.Matches(json, "\"key\": \"([^\"]+)\""))
+                {
+                    keys.Add(m.Groups[1].Value);
+                }
+                foreach (Match m in Regex.Matches(json, "\"eventName\": \"Popup\", \"data\": \"([^\"]+)\""))
+                {
+                    keys.AddRange(new[] { ".title", ".text", ".no", ".yes" }.Select(k => m.Groups[1].Value + k));
+                }
+            }
+            foreach (string id in I18n.Instance.Keys("events").Where(id => I18n.Instance.ContainsKey("events." + id + ".group")))
+            {
+                string e = "events." + id;
+                keys.AddRange(new[] { e + ".title", "race.groups." + (e + ".group").i18n(), "race." + EventCard.GetTrackName(id) + ".name" });
+                if ((e + ".has_practice").i18n() == "1")
+                {
+                    keys.Add(e + ".practice_title");
+                }
+                if (I18n.Instance.ContainsKey(e + ".limitations"))
+                {
+                    keys.AddRange((e + ".limitations").i18n().Split(',').Select(l => "race.limits." + l.Split(':')[0]));
+                }
+            }
+            keys.AddRange(I18n.Instance.Keys("drivers").Where(id => I18n.Instance.ContainsKey("drivers." + id + ".skill")).Select(id => "drivers." + id + ".name"));
+            foreach (string id in "common.mission.missions".i18n().Split(','))
+            {
+                Mission mission = Resources.Load<GameObject>("Prefabs/Missions/" + id).GetComponent<Mission>();
+                bool offered = mission is DealerMission || mission is RaceMission;
+                keys.AddRange(new[] { "title", "description", "intro", "help" }.Take(offered ? 4 : 2).Select(k => "mission." + mission.GetTemplateKey() + "." + k));
+            }
+            foreach (string group in I18n.Instance.Keys("products"))
+            {
+                foreach (string product in I18n.Instance.Keys("products", group))
+                {
+                    string[] fields = ("products." + group + "." + product).i18n().Split(',');
+                    string[] items = fields[4].Split(';');
+                    keys.Add("vcomp.brand." + fields[2]);
+                    bool car = fields[0] == "Newcar" || fields[0] == "Usedcar";
+                    keys.AddRange(car ? new[] { "vcomp.id." + fields[3], "vcomp.car." + items[0] }
+                        : items.Select(i => "vcomp.name." + i).Append("common.newspaper.category." + fields[0]));
+                }
+            }
+            return keys;
+        }
+
+        [Fact]
+        public void EveryKeyTheDataNamesAndEveryEnglishKeyExistsInEachLanguage()
+        {
+            I18n.Instance.SetLang(Language.AUS);
+            I18n.Instance.SetLang(Language.ENG);
+            string[] english = I18n.Instance.allKeys;
+            foreach (Language lang in new[] { Language.ENG, Language.AUS })
+            {
+                I18n.Instance.SetLang(lang);
+                List<string> missing = NamedKeys().Concat(english).Where(k => !I18n.Instance.ContainsKey(k)).Distinct().ToList();
+                // the name of every part of the shipped cars, and the detailed info of those that
+                // have one, with the labels it fills in
+                foreach (string car in Directory.GetFiles(Path.Combine(Resources.Root, "Cars")).Select(Path.GetFileNameWithoutExtension))
+                {
+                    foreach (VComp part in VFactory.Instance.CreateCar(car, lang + car).Parts)
+                    {
+                        bool hasInfo = part.GetType().GetMethod("GetDetailedInfo").DeclaringType != typeof(VComp);
+                        string info = hasInfo ? part.GetDetailedInfo(("vcomp.info." + part.Id).i18n()) : "";
+                        missing.AddRange(new[] { ("vcomp.name." + part.name).i18n(), info }.Where(t => RawKey.IsMatch(t)));
+                    }
+                }
+                Assert.True(missing.Count == 0, lang + " lacks " + string.Join(", ", missing));
+                Assert.Equal(english.Length, I18n.Instance.allKeys.Length);
+            }
+        }
+
         [Fact]
         public void IniFilesAreParsedByTheirRules()
         {

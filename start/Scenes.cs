@@ -281,7 +281,8 @@ namespace DirtyRace.Start
         /// <summary>
         /// Redland's own: the garage's newspaper and mission board that open their windows when
         /// clicked, the petrol station's sandwich board, the road block on the road to Gutta while
-        /// its races are locked, and the start spot of the street race on the strip.
+        /// its races are locked, the start spot of the street race on the strip and the places
+        /// where dealer orders are delivered.
         /// </summary>
         private static void CreateRedlandRoadside(Transform garage)
         {
@@ -304,11 +305,24 @@ namespace DirtyRace.Start
                 block.trackID = "Gutta";
                 new GameObject("Barrier").AddComponent<BoxCollider>().transform.SetParent(block.transform, false);
             });
-            Make<TriggerOnSpot>("StreetRaceSpot", new Vector3(0f, 0f, 150f), spot =>
+            Spot("StreetRaceSpot", new Vector3(0f, 0f, 150f), GameEventType.RACE, "StreetRace", "StreetSprint");
+            // Redland's places of Map.Places, where dealer orders are delivered
+            for (Map.Places place = Map.Places.BABYROO; place <= Map.Places.YANAGIN_ROAD_REST; place++)
             {
-                spot.eventType = GameEventType.RACE;
-                spot.eventName = "StreetRace";
-                spot.data = "StreetSprint";
+                Spot(place.ToString(), new Vector3(30f, 0f, 500f + 1000f * (int)place), GameEventType.GAME, "EnterPoi", place.ToString());
+            }
+        }
+
+        /// <summary>
+        /// A spot on the road that raises its game event when the player's car drives onto it.
+        /// </summary>
+        private static void Spot(string name, Vector3 position, GameEventType type, string eventName, string data)
+        {
+            Make<TriggerOnSpot>(name, position, spot =>
+            {
+                spot.eventType = type;
+                spot.eventName = eventName;
+                spot.data = data;
                 spot.gameObject.AddComponent<BoxCollider>().isTrigger = true;
             });
         }

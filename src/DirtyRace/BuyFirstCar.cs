@@ -48,7 +48,8 @@ namespace JALVIVIK.DirtyRace
             }
 
             states.Clear();
-            player.HasCar(startCar);
+            // The player's first car is the start car whatever its model.
+            if (player.car != null && !player.HasCar(startCar)) startCar = player.car.Name;
 
             // Semaphores are only seeded when empty, so progress loaded before Start is kept.
             if (semaphores.Count == 0)

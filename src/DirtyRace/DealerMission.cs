@@ -212,11 +212,13 @@ namespace JALVIVIK.DirtyRace
             genericProblem = false;
             paintProblem = false;
 
+            // The levels are the order's also before a car is chosen, as the notepad shows them.
+            SetMinimumLevels();
+
             // No mission car always fails validation, and all flags stay false.
             if (string.IsNullOrEmpty(missionCar))
                 return false;
 
-            SetMinimumLevels();
             CheckCar(customer);
 
             // filterProblem is not in this list, so worn filters never fail validation.

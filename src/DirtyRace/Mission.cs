@@ -340,6 +340,16 @@ namespace JALVIVIK.DirtyRace
             {
                 CheckProgress();
             }
+            // The order is filled with the car bought for it: one that suits it becomes the
+            // mission car, unless the mission already has a car.
+            if (type == GameEventType.CAR && eventName == "buy_car" && GM.Instance.GetCar(missionCar) == null)
+            {
+                CarLogic car = GM.Instance.GetCar(data);
+                if (car != null && car.body != null && isCarSuitable(car.Name, car.carBrand, car.body.bodyClass, car.body.bodyVariant))
+                {
+                    missionCar = data;
+                }
+            }
         }
 
         /// <summary>

@@ -106,9 +106,8 @@ namespace JALVIVIK.DirtyRace
             player.DeleteCars();
             GM.Instance.Event(GameEventType.UI, "enable_save", "true", 0);
 
-            // The result is reported before the mission controller is re-initialised, so the next
-            // mission is chosen with the tutorial already recorded.
-            mc.CompleteMission("Tutorial", r);
+            // base.Finish has recorded the result, so the next mission is chosen with the tutorial
+            // already recorded.
             mc.Init();
             mc.InitMission();
 

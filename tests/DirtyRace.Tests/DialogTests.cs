@@ -42,11 +42,11 @@ namespace DirtyRace.Tests
             EngineHost.Click(GameObject.Find(Box + "Action2"));
             EngineHost.Step(0.1f);
             Assert.Equal("2", answered);
-            Assert.False(Shown("DialogBox"));
-            Assert.True(Shown("SpeechBubble"));
-            Assert.StartsWith("Have a look around first.", TextAt(Bubble + "Message"));
+            Assert.StartsWith("Have a look around first.", TextAt(Box + "Message"));
+            Assert.Equal("OK", TextAt(Box + "Action1/Text"));
+            EngineHost.Click(GameObject.Find(Box + "Action1"));
 
-            // The repeated request was dropped: once the bubble goes, nothing follows.
+            // The repeated request was dropped: once the follow-up is answered, nothing follows.
             Run(8f);
             Assert.False(Shown("SpeechBubble"));
             Assert.False(Shown("DialogBox"));

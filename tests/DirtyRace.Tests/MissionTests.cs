@@ -71,6 +71,48 @@ namespace DirtyRace.Tests
             return car.GetComponentInChildren<T>(true);
         }
 
+        private const string Box = "Game/Canvas/Dialogs/DialogBox/";
+        private const string Bubble = "Game/Canvas/Dialogs/SpeechBubble/";
+
+        /// <summary>
+        /// Reads the remarks on screen until the dialog box comes; its question.
+        /// </summary>
+        private static string Question()
+        {
+            for (int i = 0; i < 10 && !Shown("DialogBox"); i++)
+            {
+                EngineHost.Click(EngineHost.FindByPath(Bubble.TrimEnd('/')));
+                Run(0.1f);
+            }
+            return TextAt(Box + "Message");
+        }
+
+        /// <summary>
+        /// Clicks the answer n of the dialog box once it comes; its question.
+        /// </summary>
+        private static string Answer(int n)
+        {
+            string question = Question();
+            Assert.True(EngineHost.Click(EngineHost.FindByPath(Box + "Action" + n)));
+            Run(0.1f);
+            return question;
+        }
+
+        /// <summary>
+        /// The car drives onto the level's spot of that name.
+        /// </summary>
+        private static void Drive(CarLogic car, string spot)
+        {
+            EngineHost.SendMessage(GameObject.Find(spot), "OnTriggerEnter", car.GetComponentInChildren<Collider>());
+            Run(0.1f);
+        }
+
+        private static void Escape()
+        {
+            Input.PressKey(KeyCode.Escape);
+            Run(0.1f);
+        }
+
         [Fact]
         public void ANewProfileGetsTheTutorialThenTheFirstCarWhichResumesAfterARestartAndTheNotepadShowsTheResult()
         {
@@ -105,6 +147,53 @@ namespace DirtyRace.Tests
             Assert.Equal("BuyFirstCar", MC.MissionName);
             Assert.Equal(1, MC.Mission.stateId);
             Assert.Equal(Mission.TaskState.UNFINISHED, MC.Mission.GetSemaphoreValue("testrun"));
+        }
+
+        [Fact]
+        public void ATutorialSkippedByItsAnswerIsRecordedOnceAndItsNotepadTakesTheClicksUntilClosed()
+        {
+            Garage();
+            Run(0.2f);
+            Answer(1);
+            Mission.SaveData record = MC.completedMissions["Tutorial"];
+            Assert.Equal((0, 0, 1, 0), (record.successes, record.fails, record.skips, record.timeouts));
+            // the notepad shows the skip; the ended tutorial stays until the notepad is closed
+            Assert.True(Shown("MissionInfo"));
+            Assert.False(GM.Instance.IsValidClick);
+            Assert.Equal("Tutorial", MC.MissionName);
+            Escape();
+            Assert.Equal("BuyFirstCar", MC.MissionName);
+            Assert.True(GM.Instance.IsValidClick);
+        }
+
+        [Fact]
+        public void TheTutorialsAnswersLeadThePlayerOnToTheCar()
+        {
+            Garage();
+            Run(0.2f);
+            Answer(2);
+            Assert.StartsWith("Have a look around first.", Answer(1));
+            Assert.Equal("Buy the marked car in the newspaper.", TextAt(Bubble + "Message"));
+
+            // with the car in the garage, a second one is refused, and the answer leads to the car
+            OwnCar("Sedan", "Sedan");
+            Assert.False(MC.Mission.AllowToBuy(GM.Instance.Newspaper.Get("newspaper_used.Sedan"), true));
+            Answer(1);
+            Assert.Equal("Check the car: press the car button.", TextAt(Bubble + "Message"));
+        }
+
+        [Fact]
+        public void AFirstCarOfAnotherModelThanTheStartCarIsTheFirstCarMissionsCar()
+        {
+            Garage(() =>
+            {
+                Seen("Tutorial", Mission.Result.COMPLETED);
+                OwnCar("Sedan", "Sedan");
+            });
+            Run(0.1f);
+            Assert.Equal("BuyFirstCar", MC.MissionName);
+            Assert.Equal("Sedan", MC.Mission.missionCar);
+            Assert.False(MC.Mission.AllowToSell(GM.Instance.Player.car));
         }
 
         [Fact]
@@ -300,7 +389,7 @@ namespace DirtyRace.Tests
             float list = order.requestedBrand == "Wanja" ? 12000 : 13000;
             Assert.InRange(order.finishMoney, Mathf.Floor(list * 0.9f * 0.6f * 1.1f / 100) * 100, list * 1.1f * 0.6f * 1.25f);
             Assert.Equal(0, order.finishMoney % 100);
-            UI("mission_start");
+            Answer(2);
             Run(0.1f);
 
             CarLogic car = OwnCar("Sedan", "Family");
@@ -308,7 +397,7 @@ namespace DirtyRace.Tests
             Part<Body>(car).Dirt = 0.8f;
             Part<Oil>(car).Amount = 1f;
             UnityEngine.Object.DestroyImmediate(car.Get(VComponent.Horn).gameObject);
-            GM.Instance.Event(GameEventType.GAME, "EnterPoi", order.deliverPoi);
+            Drive(car, order.deliverPoi);
             Assert.False(order.ValidateCar());
             Assert.Equal(new[] { true, true, true, false }, new[] { order.missingpartProblem, order.paintProblem, order.oilProblem, order.safetyProblem });
             Assert.Equal(Mission.TaskState.UNFINISHED, order.GetSemaphoreValue("missioncar_delivered"));
@@ -322,20 +411,57 @@ namespace DirtyRace.Tests
             Assert.Equal(1, MC.dealerMissionPoints);
             Assert.False(GM.Instance.Player.HasCar("Family"));
 
+            Escape();
             MC.Load("DealerRaceLow");
             Run(0.1f);
             var race = (DealerMission)MC.Mission;
             Assert.InRange(race.requestedRacePoints, 2, 5);
-            UI("mission_start");
+            Answer(2);
             Run(0.1f);
             car = OwnCar("Sedan", "Racer");
             race.missionCar = "Racer";
             Part<Stats>(car).RacePoints = 20;
             UI("ComponentChanged", "Motor");
             Assert.Equal(13, Part<Stats>(car).RacePoints, 3);
-            UI("mission_cancel");
+            // the notepad's cancel asks first: the menu button keeps the order, the yes drops it
+            UI("Show", "MissionInfo");
+            EngineHost.Click(EngineHost.FindByPath("MissionInfo/Cancel"));
+            Assert.Equal(("Drop this job?", "Yes, drop it"), (Question(), TextAt(Box + "Action2/Text")));
+            Escape();
+            Assert.False(Shown("DialogBox"));
+            Assert.False(MC.completedMissions.ContainsKey("DealerRaceLow"));
+            UI("Show", "MissionInfo");
+            EngineHost.Click(EngineHost.FindByPath("MissionInfo/Cancel"));
+            Answer(2);
             Assert.Equal(Mission.Result.SKIPPED, MC.completedMissions["DealerRaceLow"].lastResult);
             Assert.Equal(0, MC.dealerMissionPoints);
+        }
+
+        [Fact]
+        public void EveryOrdersOfferNotepadAndHelpHoldNoPlaceholderLeft()
+        {
+            Garage(Starters);
+            OwnCar("Sedan", "Mine");
+            var texts = new System.Collections.Generic.List<string>();
+            GM.GameEvent said = (name, data) => { if (name == "DialogNoTranslate") texts.Add(data); };
+            GM.OnUIEvent += said;
+            foreach (string name in new[] { "DealerFamilyLow", "DealerWorkerMedium", "DealerOriginalNormal", "DealerRaceLow", "RaceQuickyRedland", "RaceChallengeRedland" })
+            {
+                if (MC.MissionName != name)
+                {
+                    MC.Load(name);
+                }
+                Run(0.1f);
+                texts.Add(Answer(2));
+                MC.Mission.missionCar = "Mine";
+                UI("Show", "MissionInfo");
+                texts.AddRange(EngineHost.VisibleTexts().Select(t => t.Value));
+                EngineHost.Click(EngineHost.FindByPath("MissionInfo/Help"));
+                Escape();
+            }
+            GM.OnUIEvent -= said;
+            Assert.Equal(6, texts.Count(t => t.StartsWith("charlie,")));
+            Assert.DoesNotContain(texts, t => t.Contains('['));
         }
 
         [Fact]
@@ -345,8 +471,11 @@ namespace DirtyRace.Tests
             MC.Load("DealerWorkerMedium");
             Run(0.1f);
             var order = (DealerMission)MC.Mission;
-            UI("mission_start");
-            Run(0.1f);
+            Answer(2);
+            // before a car is chosen the notepad gives the order's levels
+            UI("Show", "MissionInfo");
+            Assert.Contains(EngineHost.VisibleTexts(), t => t.Value == "Every other part at least used");
+            Escape();
             CarLogic car = OwnCar("Pickup", "Work");
             order.missionCar = "Work";
             Assert.False(order.ValidateCar());
@@ -355,7 +484,9 @@ namespace DirtyRace.Tests
             Assert.True(order.ValidateCar());
 
             double paid = GM.Instance.Player.Balance + order.finishMoney;
-            GM.Instance.Event(GameEventType.GAME, "EnterPoi", order.deliverPoi);
+            Drive(car, order.deliverPoi == "BABYROO" ? "MOZZIE_SERVO" : "BABYROO");
+            Assert.Equal(Mission.TaskState.UNFINISHED, order.GetSemaphoreValue("missioncar_delivered"));
+            Drive(car, order.deliverPoi);
             Run(0.2f);
             Assert.Equal(paid, GM.Instance.Player.Balance);
             Assert.Equal(Mission.Result.COMPLETED, MC.completedMissions["DealerWorkerMedium"].lastResult);

@@ -76,6 +76,8 @@ namespace DirtyRace.Tests
             Assert.True(Shown("DialogBox"));
             NoRawKey("tutorial dialog");
             Click(Box + "Action2");
+            NoRawKey("look-around dialog");
+            Click(Box + "Action1");
             Assert.True(Shown("SpeechBubble"));
             NoRawKey("speech bubble");
             Click("Garage/MissionBoard");
@@ -88,7 +90,9 @@ namespace DirtyRace.Tests
             }
             Assert.True(Shown("DialogBox"));
             NoRawKey("cancel dialog");
-            Click(Box + "Action1");
+            Click(Box + "Action2");
+            NoRawKey("skipped notepad");
+            Escape();
             Run(10f);
 
             Click("Garage/TableNewspaper");

@@ -297,7 +297,7 @@ namespace DirtyRace.Tests
             Click("Game/Canvas/Dialogs/DialogBox/Action1");
             double balance = Player.Balance = 9000;
             Ad second = BuyUsed(2);
-            Assert.Equal("You have the car already.", Said());
+            Assert.Equal("You have the car already.", TextAt("Game/Canvas/Dialogs/DialogBox/Message"));
             Assert.Equal((balance, 1, Ad.Status.Available), (Player.Balance, Player.NumberOfCars, second.status));
 
             Ad radiator = GM.Instance.Newspaper.Get("newspaper_parts.Radiator");

@@ -114,15 +114,16 @@ namespace JALVIVIK.DirtyRace
         {
             if (id > 0 && id <= this.actions.Length)
             {
+                if (this.actionDialogs[id] != null && this.actionDialogs[id].Length > 0)
+                {
+                    GM.Instance.Event(GameEventType.UI, "Dialog", this.Speaker + "," + this.actionDialogs[id], this.delay);
+                }
                 if (this.actionEvents[id] != null && this.actionEvents[id].Length > 0)
                 {
                     // Both an event and a follow-up dialog may fire for one answer, each after the
                     // delay read for the current dialog.
+                    // The follow-up, queued first, shows before the dialogs the event's handlers raise.
                     GM.Instance.Event(GameEventType.UI, this.actionEvents[id], id.ToString(), this.delay);
-                }
-                if (this.actionDialogs[id] != null && this.actionDialogs[id].Length > 0)
-                {
-                    GM.Instance.Event(GameEventType.UI, "Dialog", this.Speaker + "," + this.actionDialogs[id], this.delay);
                 }
             }
             // Hiding the box lets DialogManager show the next queued entry on its next Update.

@@ -78,6 +78,7 @@ namespace DirtyRace.Tests
             Assert.Equal(GameController.Mode.GARAGE, GM.Instance.gameController.ActiveMode);
 
             Click("Game/Canvas/Dialogs/DialogBox/Action2");
+            Click("Game/Canvas/Dialogs/DialogBox/Action1");
             Run(3f);
             // Charlie's instructions read, the notepad's help says the step's again
             for (int i = 0; i < 5 && Shown("SpeechBubble"); i++)

@@ -172,6 +172,8 @@ namespace DirtyRace.Tests
             Garage();
             Run(0.2f);
             Answer(2);
+            // the look-around box comes first, before the step's hint
+            Assert.False(Shown("SpeechBubble"));
             Assert.StartsWith("Have a look around first.", Answer(1));
             Assert.Equal("Buy the marked car in the newspaper.", TextAt(Bubble + "Message"));
 

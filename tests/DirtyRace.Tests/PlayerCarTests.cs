@@ -90,6 +90,7 @@ namespace DirtyRace.Tests
         {
             NewProfile();
             Click("Game/Canvas/Dialogs/DialogBox/Action2");
+            Click("Game/Canvas/Dialogs/DialogBox/Action1");
             Ad other = BuyUsed(2);
             Assert.Equal("Not that car, the marked one.", Said());
             Assert.Equal(5000, Player.Balance);
@@ -293,10 +294,12 @@ namespace DirtyRace.Tests
         {
             NewProfile();
             Click("Game/Canvas/Dialogs/DialogBox/Action2");
+            Click("Game/Canvas/Dialogs/DialogBox/Action1");
             BuyUsed(1);
             Click("Game/Canvas/Dialogs/DialogBox/Action1");
             double balance = Player.Balance = 9000;
-            Ad second = BuyUsed(2);
+            // the bought ad, no longer marked, may have moved to either slot
+            Ad second = BuyUsed(GM.Instance.Newspaper.GetAds(Ad.Category.Usedcar, 2)[0].status == Ad.Status.Sold ? 2 : 1);
             Assert.Equal("You have the car already.", TextAt("Game/Canvas/Dialogs/DialogBox/Message"));
             Assert.Equal((balance, 1, Ad.Status.Available), (Player.Balance, Player.NumberOfCars, second.status));
 

@@ -113,9 +113,30 @@ namespace DirtyRace.Start
             EngineHost.Run(float.Parse(seconds, CultureInfo.InvariantCulture), FrameTime);
         }
 
+        /// <summary>
+        /// The object at the path; "name#n" in it is the n-th of the children of that name, in
+        /// the order screen lists them (e.g. the ads of a newspaper column).
+        /// </summary>
         private static GameObject Find(string path)
         {
-            GameObject found = EngineHost.FindByPath(path);
+            string[] names = path.Split('/');
+            int marked = Array.FindIndex(names, name => name.Contains('#'));
+            GameObject found = EngineHost.FindByPath(marked < 0 ? path : string.Join("/", names, 0, marked));
+            for (int i = marked; found != null && marked > 0 && i < names.Length; i++)
+            {
+                string[] nth = (names[i] + "#1").Split('#');
+                int count = int.Parse(nth[1], CultureInfo.InvariantCulture);
+                Transform child = null;
+                foreach (Transform each in found.transform)
+                {
+                    if (each.name == nth[0] && --count == 0)
+                    {
+                        child = each;
+                        break;
+                    }
+                }
+                found = child != null ? child.gameObject : null;
+            }
             if (found == null)
             {
                 throw new ArgumentException("no object " + path);
@@ -132,7 +153,16 @@ namespace DirtyRace.Start
             float value;
             if (space > 0 && float.TryParse(arguments.Substring(space + 1), NumberStyles.Float, CultureInfo.InvariantCulture, out value))
             {
-                Find(arguments.Substring(0, space)).GetComponent<Slider>().value = value;
+                // a hidden or switched-off slider cannot be moved
+                Slider slider = Find(arguments.Substring(0, space)).GetComponent<Slider>();
+                if (slider.gameObject.activeInHierarchy && slider.IsInteractable())
+                {
+                    slider.value = value;
+                }
+                else
+                {
+                    Console.WriteLine("nothing to click at " + arguments.Substring(0, space));
+                }
                 return;
             }
             if (!EngineHost.Click(Find(arguments)))

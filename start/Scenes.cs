@@ -60,9 +60,10 @@ namespace DirtyRace.Start
         }
 
         /// <summary>
-        /// What every level holds: the game controller with its modes (the garage mode only where
-        /// there is a garage), the sky, the scenery, the game's windows, the race mode with the
-        /// level's tracks (the first is the level's own) and the things by the road.
+        /// What every level holds: the game controller with its modes (the garage mode, with its
+        /// icons and the work on the car, only where there is a garage), the sky, the scenery, the
+        /// game's windows, the race mode with the level's tracks (the first is the level's own)
+        /// and the things by the road.
         /// </summary>
         private static void CreateLevel(bool garage, params string[] tracks)
         {
@@ -71,7 +72,7 @@ namespace DirtyRace.Start
             var controller = gameController.AddComponent<GameController>();
             controller.player = gameController.AddComponent<PlayerController>();
             controller.driveMode = new GameObject("DriveMode");
-            controller.garageMode = garage ? new GameObject("GarageMode") : null;
+            controller.garageMode = garage ? Place("World/GarageMode", "GarageMode") : null;
             gameController.SetActive(true);
             CreateSky();
             CreateScenery();
@@ -341,9 +342,11 @@ namespace DirtyRace.Start
         /// <summary>
         /// A prefab instance of the scene, named as in the scene.
         /// </summary>
-        private static void Place(string prefab, string name)
+        private static GameObject Place(string prefab, string name)
         {
-            Object.Instantiate(Resources.Load<GameObject>(prefab)).name = name;
+            GameObject placed = Object.Instantiate(Resources.Load<GameObject>(prefab));
+            placed.name = name;
+            return placed;
         }
     }
 }

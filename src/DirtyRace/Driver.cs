@@ -292,7 +292,8 @@ namespace JALVIVIK.DirtyRace
         }
 
         /// <summary>
-        /// The loose parts of that id (a VComponent name) in the garage's storage.
+        /// The loose parts of that id (a VComponent name) in the garage's storage; all of them
+        /// for null.
         /// </summary>
         public IEnumerable<VComp> GetFromInventory(string compId)
         {
@@ -300,7 +301,7 @@ namespace JALVIVIK.DirtyRace
             foreach (string serial in ParkingManager.Instance.GetParkingHouse("garage").storage.Split(','))
             {
                 VComp part = serial.Length > 0 ? VFactory.Instance.GetPart(int.Parse(serial)) : null;
-                if (part != null && part.Id.ToString() == compId)
+                if (part != null && (compId == null || part.Id.ToString() == compId))
                 {
                     found.Add(part);
                 }

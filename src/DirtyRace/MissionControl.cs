@@ -347,7 +347,7 @@ namespace JALVIVIK.DirtyRace {
       if(missionInfo == null) {
         GM.Instance.Event(GameEventType.UI, "Show", "MissionInfo");
       }
-      GM.Instance.Event(GameEventType.UI, "carlift_down");
+      GM.Instance.Event(GameEventType.UI, "carlift_position_down");
       // Starts the global cooldown that SelectMission compares against.
       this.LastMissionTime = Profile.time;
     }

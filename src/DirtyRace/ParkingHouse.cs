@@ -54,6 +54,16 @@ namespace JALVIVIK.DirtyRace
             }
         }
 
+        /// <summary>
+        /// Takes the part of that serial out of the storage.
+        /// </summary>
+        public void RemoveItemFromStore(int serial)
+        {
+            var kept = new List<string>(storage.Split(','));
+            kept.Remove(serial.ToString());
+            storage = string.Join(",", kept);
+        }
+
         public VProp GetProp()
         {
             var prop = new VProp();

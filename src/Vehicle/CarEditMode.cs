@@ -5,6 +5,10 @@ namespace JALVIVIK.Vehicle
     /// </summary>
     public enum CarEditMode
     {
-        NONE
+        NONE,
+        /// <summary>
+        /// Up on the garage's lift, where its parts are taken off and fitted.
+        /// </summary>
+        LIFT
     }
 }

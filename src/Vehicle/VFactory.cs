@@ -220,7 +220,7 @@ namespace JALVIVIK.Vehicle
         /// Sets up every part of the car in the order of VCompComparer. Each part knows its car
         /// first, since a part may call on one set up after it (the body shows the bed's cargo).
         /// </summary>
-        private static void InitParts(CarLogic car)
+        public static void InitParts(CarLogic car)
         {
             VComp[] parts = car.Parts;
             foreach (VComp part in parts)
@@ -235,7 +235,7 @@ namespace JALVIVIK.Vehicle
             car.Inited = true;
         }
 
-        private static void Mount(VComp part, VComp parent, string mountPoint)
+        public static void Mount(VComp part, VComp parent, string mountPoint)
         {
             part.parentSerial = parent.serial;
             part.MountPoint = mountPoint;

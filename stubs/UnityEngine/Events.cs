@@ -89,6 +89,7 @@ namespace UnityEngine.Events
     [Serializable]
     public class UnityEvent : UnityEventBase
     {
+        public void AddListener(UnityAction call) => m_Runtime.Add(call);
         public void Invoke()
         {
             foreach (var pc in m_PersistentCalls.ToArray()) pc.Invoke(new object[0]);

@@ -70,7 +70,7 @@ namespace DirtyRace.Tests
             Assert.All(parts, p => Assert.True(p.inited, p.name));
 
             Get<Oil>(car).Amount = 3.5f;
-            Get<Water>(car).Amount = 6f;
+            Get<Water>(car).Amount = 4f;
             Get<Battery>(car).ChargeLevel = 0.4f;
             Get<OilFilter>(car).modifier = 0.6f;
             Get<Stats>(car).NumberPlate = "RUST-42";
@@ -98,7 +98,7 @@ namespace DirtyRace.Tests
             Assert.Equal(layout, Layout(loaded));
             Assert.All(loaded.Parts, p => Assert.True(p.inited, p.name));
             Assert.Equal(3.5f, Get<Oil>(loaded).Amount);
-            Assert.Equal(6f, Get<Water>(loaded).Amount);
+            Assert.Equal(4f, Get<Water>(loaded).Amount);
             Assert.Equal(0.4f, Get<Battery>(loaded).ChargeLevel);
             Assert.Equal(0.6f, Get<OilFilter>(loaded).modifier);
             Assert.Equal("RUST-42", Get<Numberplate>(loaded).GetComponentInChildren<TextMesh>().text);

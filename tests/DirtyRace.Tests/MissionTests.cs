@@ -135,84 +135,6 @@ namespace DirtyRace.Tests
         }
 
         [Fact]
-        public void TheTutorialTakesTheCarThroughWashEngineServiceAndPaintAndPaysOnCompletion()
-        {
-            Garage();
-            Run(0.1f);
-            UI("tutorial_start");
-            Run(0.1f);
-            Mission tutorial = MC.Mission;
-            Assert.True(GM.Instance.Newspaper.Get("newspaper_used.Sedan").favorite);
-
-            CarLogic car = OwnCar("Sedan", "Sedan");
-            Car("buy_car", "Sedan");
-            Assert.Equal(Mission.TaskState.DONE, tutorial.GetSemaphoreValue("purchased"));
-            Assert.False(GM.Instance.Newspaper.Get("newspaper_used.Sedan").favorite);
-            UI("car_info");
-            UI("tutorial_carinfo_done");
-            Assert.Equal(0.3f, Part<Tire>(car).AirPressure, 3);
-            UI("missioninfo_close");
-            Run(0.1f);
-            Assert.Equal(2, tutorial.stateId);
-
-            Car("wash_car");
-            UI("liftup_msg_done");
-            Assert.Equal(2, tutorial.stateId);
-            UI("carlift_position_up");
-            UI("liftup_msg_done");
-            Run(0.1f);
-            Assert.Equal(3, tutorial.stateId);
-
-            // the V6 swap, then the V6 manifold and the single midpipe for a V
-            VComp motor = VFactory.Instance.CreatePart("Motor", "Motor_L4", "Walea");
-            ((Motor)motor).distribution = Motor.Distributions.V6;
-            UI("install_component", motor.serial.ToString());
-            UI("ComponentChanged", "Motor");
-            var manifold = (ExhaustManifold)VFactory.Instance.CreatePart("ExhaustManifold", "Manifold_staged", "Walea");
-            manifold.distribution = Motor.Distributions.Flat6;
-            UI("newspaper_ad_bought", "newspaper_walea.ExhaustManifold_V6_Walea_new");
-            UI("newspaper_ad_bought", "newspaper_walea.Exhaust_Walea_V_single");
-            UI("install_component", manifold.serial.ToString());
-            var midpipe = (ExhaustMidpipe)VFactory.Instance.CreatePart("ExhaustMidpipe", "Midpipe_rear", "Walea");
-            midpipe.forV = true;
-            UI("install_component", midpipe.serial.ToString());
-            Assert.Equal(Mission.TaskState.UNFINISHED, tutorial.GetSemaphoreValue("exhaustdone"));
-            manifold.distribution = Motor.Distributions.V6;
-            UI("install_component", manifold.serial.ToString());
-            Assert.Equal(new[] { Mission.TaskState.DONE, Mission.TaskState.DONE, Mission.TaskState.DONE },
-                new[] { "engineswap", "enginedone", "exhaustdone" }.Select(tutorial.GetSemaphoreValue));
-            Assert.False(tutorial.AllowPartToRemove(Part<ExhaustManifold>(car)));
-            Assert.True(tutorial.AllowPartToRemove(Part<OilFilter>(car)));
-            Part<AirFilter>(car).modifier = 0.9f;
-            UI("install_component", Part<AirFilter>(car).serial.ToString());
-            Part<AirFilter>(car).modifier = 1f;
-            UI("install_component", Part<AirFilter>(car).serial.ToString());
-            UI("install_component", Part<OilFilter>(car).serial.ToString());
-            Assert.Equal(Mission.TaskState.DONE, tutorial.GetSemaphoreValue("filtersdone"));
-            Assert.False(tutorial.AllowPartToRemove(Part<OilFilter>(car)));
-            UI("carlift_position_down");
-            Run(0.1f);
-            Assert.Equal(4, tutorial.stateId);
-
-            UI("tutorial_service_start");
-            Car("add_oil_car", "5");
-            Car("ignition_timing_car", "1");
-            Run(0.1f);
-            Assert.Equal(Mission.TaskState.DONE, tutorial.GetSemaphoreValue("servicedone"));
-            Assert.Equal(5, tutorial.stateId);
-            Car("paint_car");
-            Run(0.1f);
-            UI("garage_no_service");
-            Profile.balance = 100;
-            UI("tutorial_should_be_finished");
-
-            Assert.Equal(Mission.Result.COMPLETED, MC.completedMissions["Tutorial"].lastResult);
-            Assert.Equal(600, GM.Instance.Player.Balance);
-            Assert.Equal(0, GM.Instance.Player.NumberOfCars);
-            Assert.All(tutorial.GetTasklist(), t => Assert.Equal(Mission.TaskState.DONE, t.state));
-        }
-
-        [Fact]
         public void TheFirstCarIsTestDrivenRestoredAfterTheLapsFixedToTheListAndWonOnTheTrack()
         {
             CarLogic car = null;
@@ -248,28 +170,30 @@ namespace DirtyRace.Tests
             UI("fix_first_car");
             Run(0.1f);
 
-            UI("missioninfo_close");
-            UI("ComponentChanged", "Motor");
-            UI("ComponentChanged", "Carburetor");
-            Car("ignition_timing_car", "1");
-            AntiRollBar bar = Part<AntiRollBar>(car);
-            bar.isFront = true;
-            bar.antiRollValue = 2f;
-            UI("install_component", bar.serial.ToString());
-            foreach (Tire tire in car.GetComponentsInChildren<Tire>())
-            {
-                tire.tireType = Tire.TireType.offroad;
-                tire.Refill(2.5f - tire.AirPressure);
-            }
-            Car("tires_changed");
-            Assert.Equal(Mission.TaskState.DONE, mission.GetSemaphoreValue("tirechanged"));
-            Car("ignition_timing_car", "1.2");
-            Car("add_air_car");
+            // the list by the garage's work: the notepad read, the parts bought, fixed and fitted
+            GarageTests.Click("Garage/MissionBoard");
+            Input.PressKey(KeyCode.Escape);
+            GarageTests.Buy("GarageMode/Main/MainIcon_Newspaper", "newspaper_tires.Tire_offroad_new", "newspaper_swaybar.AntiRollBar_front_new");
+            GarageTests.Click("GarageMode/Main/MainIcon_Repair");
+            GarageTests.Click("GarageMode/Service/ServiceIconLift");
+            GarageTests.Row("Parts", "Motor_L4", "Fix");
+            GarageTests.Row("Parts", "Carburetor_L4", "Fix");
+            GarageTests.Click("GarageMode/Service/ServiceIconIgnition");
+            EngineHost.FindByPath("GarageMode/Timing/Value").GetComponent<UnityEngine.UI.Slider>().value = 1f;
             Run(0.2f);
-            Assert.Equal(Mission.TaskState.FAILED, mission.GetSemaphoreValue("ignitionfix"));
+            Assert.Equal(Mission.TaskState.DONE, mission.GetSemaphoreValue("ignitionfix"));
+            for (int i = 0; i < 4; i++)
+            {
+                GarageTests.Row("Parts", "Tire", "Remove");
+                GarageTests.Row("Stored", "Tire_offroad", "Fit");
+            }
+            Assert.Equal(Mission.TaskState.DONE, mission.GetSemaphoreValue("tirechanged"));
+            GarageTests.Row("Parts", "AntiRollBar_front", "Remove");
+            GarageTests.Row("Stored", "AntiRollBar_front_20", "Fit");
             Assert.Equal(3, mission.stateId);
-            Car("ignition_timing_car", "1");
-            Run(0.1f);
+            GarageTests.Click("GarageMode/Service/ServiceIconAir");
+            EngineHost.FindByPath("GarageMode/Air/Pressure").GetComponent<UnityEngine.UI.Slider>().value = 2.5f;
+            Run(0.2f);
             Assert.Equal(4, mission.stateId);
 
             Profile.Instance.bestResults["Flo.Redland.Mission_TimeLap_FirstCar"] = new RaceResult { position = 1 };

@@ -32,7 +32,7 @@ namespace DirtyRace.Tests
         /// <summary>
         /// From the title to the garage with a new profile, in English.
         /// </summary>
-        private static void NewProfile()
+        internal static void NewProfile()
         {
             Boot();
             Run(1.2f);

@@ -1,0 +1,372 @@
+using System.Linq;
+using JALVIVIK;
+using JALVIVIK.DirtyRace;
+using JALVIVIK.MaterialGraph;
+using JALVIVIK.Vehicle;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace DirtyRace.Tests
+{
+    /// <summary>
+    /// The garage's work on the player's car, done by clicking the garage's icons and the rows of
+    /// the car's and the storage's parts, as the tutorial and the first car's mission ask for it.
+    /// </summary>
+    public class GarageTests : Game
+    {
+        private const string Box = "Game/Canvas/Dialogs/DialogBox/";
+        private const string Service = "GarageMode/Service/";
+
+        private static Driver Player
+        {
+            get { return GM.Instance.Player; }
+        }
+
+        private static Mission Tutorial
+        {
+            get { return MissionControl.Instance.Mission; }
+        }
+
+        private static ParkingHouse Storage
+        {
+            get { return ParkingManager.Instance.GetParkingHouse("garage"); }
+        }
+
+        internal static void Click(string path)
+        {
+            EngineHost.Click(EngineHost.FindByPath(path));
+            Run(0.2f);
+        }
+
+        /// <summary>
+        /// Waits for the dialog box to say the text, then gives its first answer.
+        /// </summary>
+        internal static void Answer(string text, int answer = 1)
+        {
+            for (int i = 0; i < 600 && !(Shown("DialogBox") && TextAt(Box + "Message") == text); i++)
+            {
+                Run(0.1f);
+            }
+            Assert.Equal(text, TextAt(Box + "Message"));
+            Click(Box + "Action" + answer);
+        }
+
+        /// <summary>
+        /// Waits for Charlie to say the text in his bubble.
+        /// </summary>
+        internal static void Said(string text)
+        {
+            const string Bubble = "Game/Canvas/Dialogs/SpeechBubble/Message";
+            for (int i = 0; i < 100 && !(Shown("SpeechBubble") && TextAt(Bubble) == text); i++)
+            {
+                Run(0.1f);
+            }
+            Assert.Equal(text, TextAt(Bubble));
+        }
+
+        /// <summary>
+        /// Buys the ad in the newspaper the icon opens, looking through its pages, and closes it.
+        /// </summary>
+        internal static void Buy(string icon, params string[] ads)
+        {
+            Run(1.2f);
+            Click(icon);
+            foreach (string id in ads)
+            {
+                for (int page = 0; page < 12 && !EngineHost.FindByPath("Newspaper/Pages").GetComponentsInChildren<AdvertTemplate>().Any(a => a.id == id); page++)
+                {
+                    Click(page < 4 ? "Newspaper/Next" : "Newspaper/Prev");
+                }
+                EngineHost.Click(EngineHost.FindByPath("Newspaper/Pages").GetComponentsInChildren<AdvertTemplate>().First(a => a.id == id).gameObject);
+                Run(0.2f);
+                Click("Dialog_Newspaper_Parts/Buy");
+            }
+            Input.PressKey(KeyCode.Escape);
+            Run(0.2f);
+        }
+
+        internal static void Row(string list, string part, string work)
+        {
+            Click("GarageMode/Car/" + list + "/" + part + "/" + work);
+        }
+
+        private static bool Has(string part)
+        {
+            return Player.car.Parts.Any(p => p.name == part);
+        }
+
+        private static bool Stored(string part)
+        {
+            return Player.GetFromInventory(null).Any(p => p.name == part);
+        }
+
+        /// <summary>
+        /// From the title to the garage with a new profile, in English, and the tutorial taken.
+        /// </summary>
+        private static void NewProfile(bool tutorial)
+        {
+            PlayerCarTests.NewProfile();
+            Click(Box + (tutorial ? "Action2" : "Action1"));
+        }
+
+        /// <summary>
+        /// Buys a used sedan on the newspaper's first page.
+        /// </summary>
+        private static void BuyUsedSedan()
+        {
+            Click("GarageMode/Main/MainIcon_Newspaper");
+            EngineHost.Click(EngineHost.FindByPath("Newspaper/Pages/LayoutCars").GetComponentsInChildren<AdvertTemplate>()
+                .First(a => a.id.EndsWith("Sedan") || a.id.EndsWith("Sedan_used")).gameObject);
+            Run(0.2f);
+            Click("Dialog_Newspaper_Car/Buy");
+        }
+
+        /// <summary>
+        /// The tutorial's car bought and looked at, in the workshop, washed and up on the lift.
+        /// </summary>
+        private static CarLogic Workshop()
+        {
+            NewProfile(true);
+            BuyUsedSedan();
+            // a used car, dirty
+            Player.car.body.Dirt = 0.8f;
+            Answer("Good buy. Let's look at it.");
+            Click("GarageMode/Main/Button_Car");
+            Answer("Here is what is wrong with the car.");
+            Click("CarInfo/Outside");
+            Click("GarageMode/Main/Button_Mission");
+            Input.PressKey(KeyCode.Escape);
+            Answer("Into the workshop.");
+            Click("GarageMode/Main/MainIcon_Repair");
+            Run(6.5f);
+            Click(Service + "ServiceIconWash");
+            Answer("Rusty. Let's lift it up.");
+            Click(Service + "ServiceIconLift");
+            Answer("The car is up. Look underneath.");
+            Run(0.5f);
+            return Player.car;
+        }
+
+        /// <summary>
+        /// The tutorial's engine step done: the V6, its manifold and midpipe and new filters
+        /// fitted, and the car let down for the service.
+        /// </summary>
+        private static CarLogic EngineDone()
+        {
+            CarLogic car = Workshop();
+            Row("Parts", "Motor_Flat6", "Remove");
+            Run(1.2f);
+            Click(Service + "ServiceIconStorage");
+            Click("GarageMode/Storage/Close");
+            Buy(Service + "ServiceIconNewspaper", "newspaper_walea.Motor_SV6_Walea_complete");
+            Row("Stored", "Engine_SV6", "Fit");
+            Row("Parts", "Engine_SV6", "Fix");
+            Row("Parts", "Midpipe_rear", "Remove");
+            Buy(Service + "ServiceIconNewspaper", "newspaper_walea.ExhaustManifold_V6_Walea_new", "newspaper_walea.Exhaust_Walea_V_single");
+            Row("Stored", "Manifold_V6", "Fit");
+            Row("Stored", "Midpipe_V_single", "Fit");
+            Buy(Service + "ServiceIconNewspaper", "newspaper_walea.Airfilter_Walea_new", "newspaper_walea.OilFilter_Walea_new");
+            Row("Parts", "AirFilter_inline", "Remove");
+            Row("Parts", "OilFilter", "Remove");
+            Row("Stored", "AirFilter_inline", "Fit");
+            Row("Stored", "OilFilter", "Fit");
+            // the used car's oil is low and dark, its coolant low
+            car.oil.Amount = 3f;
+            car.oil.Modifier = 0.5f;
+            car.water.Amount = 2f;
+            Run(1.2f);
+            Click(Service + "ServiceIconLift");
+            return car;
+        }
+
+        /// <summary>
+        /// A new profile that skipped the tutorial, in the first car's mission with the icons
+        /// on, and the used sedan bought.
+        /// </summary>
+        private static CarLogic FreeGarage()
+        {
+            NewProfile(false);
+            Input.PressKey(KeyCode.Escape);
+            Answer("Time you had a car of your own. Have a look in the newspaper.", 2);
+            BuyUsedSedan();
+            return Player.car;
+        }
+
+        [Fact]
+        public void TheTutorialsWashCleansTheCarAndItsLiftRaisesItForTheWork()
+        {
+            CarLogic car = Workshop();
+            Assert.Equal(0f, car.body.Dirt);
+            Assert.Equal(Mission.TaskState.DONE, Tutorial.GetSemaphoreValue("washed"));
+            Assert.Equal(CarEditMode.LIFT, car.EditMode);
+            Assert.Equal(GameObject.Find("garage_0").transform.position + Vector3.up * 1.8f, car.transform.position);
+            Assert.Equal("flat six engine 100%", TextAt("GarageMode/Car/Parts/Motor_Flat6"));
+            Assert.Equal(3, Tutorial.stateId);
+        }
+
+        [Fact]
+        public void TheIconsAMissionSwitchesOffCannotBePressedAndTheOneItFlashesFlashesUntilPressed()
+        {
+            NewProfile(true);
+            Run(0.5f);
+            Image newspaper = EngineHost.FindByPath("GarageMode/Main/MainIcon_Newspaper").GetComponent<Image>();
+            var seen = new System.Collections.Generic.HashSet<bool>();
+            for (int i = 0; i < 10; i++)
+            {
+                Run(0.1f);
+                seen.Add(newspaper.enabled);
+            }
+            Assert.Equal(2, seen.Count);
+            Click("GarageMode/Main/MainIcon_Repair");
+            Assert.False(Shown("Service"));
+            Click("GarageMode/Main/MainIcon_Newspaper");
+            Assert.True(Shown("Newspaper"));
+            Run(0.5f);
+            Assert.True(newspaper.enabled);
+        }
+
+        [Fact]
+        public void FaultsAPartGoesOnlyWhereTheCarHasAPlaceRepairAndPaintNeedTheMoneyAndTheLiftComesDown()
+        {
+            CarLogic car = FreeGarage();
+            Vector3 place = car.transform.position;
+            Color paint = car.body.PaintColor;
+            // a pickup's bed kept in the storage
+            Storage.AddItemToStore(null, VFactory.Instance.CreatePart("Bed", "Bed_normal", "Walea"));
+            Click("GarageMode/Main/MainIcon_Repair");
+            Click(Service + "ServiceIconLift");
+            Row("Stored", "Bed_normal", "Fit");
+            Assert.True(Stored("Bed_normal") && !Has("Bed_normal"));
+            // a tyre for a car with all four takes the place of the first, which is stored
+            Buy(Service + "ServiceIconNewspaper", "newspaper_tires.Tire_offroad_new");
+            Row("Stored", "Tire_offroad", "Fit");
+            Assert.Equal(4, car.tires.Count);
+            Assert.Equal(Tire.TireType.offroad, ((Tire)car.Get("Tire", "SuspensionMountFL")).tireType);
+            Assert.True(Stored("Tire"));
+
+            Radiator radiator = car.GetComponentInChildren<Radiator>();
+            radiator.AddDamage(Vector3.zero, 0.6f);
+            Player.Balance = 300;
+            Row("Parts", "Radiator", "Fix");
+            Assert.Equal((1f, 0, 300 - 300), (radiator.Modifier, radiator.Damages.Count, (int)Player.Balance));
+            radiator.Modifier = 0.5f;
+            Row("Parts", "Radiator", "Fix");
+            Assert.Equal((0.5f, 0), (radiator.Modifier, (int)Player.Balance));
+            Click(Service + "ServiceIconPaint");
+            Click("GarageMode/Paint/ButtonBodyColor");
+            Click("GarageMode/Paint/ButtonPay");
+            Click(Service + "ServiceIconLift");
+            Click(Service + "ServiceIconBack");
+            Assert.Equal((paint, CarEditMode.NONE, place), (car.body.PaintColor, car.EditMode, car.transform.position));
+            Assert.False(Shown("Car"));
+        }
+
+        [Fact]
+        public void InTheTutorialTheEngineExhaustAndFiltersComeOffIntoStorageAndTheBoughtOnesGoOn()
+        {
+            Workshop();
+            Assert.Equal(3, Tutorial.stateId);
+            Row("Parts", "Motor_Flat6", "Remove");
+            Assert.False(Has("Motor_Flat6"));
+            Assert.True(Stored("Motor_Flat6"));
+            Run(1.2f);
+            Click(Service + "ServiceIconStorage");
+            Assert.Equal("flat six engine 100%", TextAt("GarageMode/Storage/List/Motor_Flat6"));
+            Click("GarageMode/Storage/Close");
+            Buy(Service + "ServiceIconNewspaper", "newspaper_walea.Motor_SV6_Walea_complete");
+            Row("Stored", "Engine_SV6", "Fit");
+            Assert.True(Has("Engine_SV6"));
+            Assert.False(Stored("Engine_SV6"));
+            Assert.Equal(Mission.TaskState.DONE, Tutorial.GetSemaphoreValue("engineswap"));
+            // the tutorial keeps the V6 in
+            Row("Parts", "Engine_SV6", "Remove");
+            Assert.True(Has("Engine_SV6"));
+            Row("Parts", "Engine_SV6", "Fix");
+            Assert.Equal(Mission.TaskState.DONE, Tutorial.GetSemaphoreValue("enginedone"));
+            Row("Parts", "Midpipe_rear", "Remove");
+            Assert.True(Stored("Midpipe_rear") && Stored("Muffler_rear"));
+            Buy(Service + "ServiceIconNewspaper", "newspaper_walea.ExhaustManifold_V6_Walea_new", "newspaper_walea.Exhaust_Walea_V_single");
+            // the manifold stays on until the new one takes its place
+            Row("Parts", "Manifold_staged", "Remove");
+            Assert.True(Has("Manifold_staged"));
+            Row("Stored", "Manifold_V6", "Fit");
+            Row("Stored", "Midpipe_V_single", "Fit");
+            Assert.True(Has("Manifold_V6") && !Has("Manifold_staged") && Stored("Manifold_staged") && Stored("Turbo"));
+            Assert.Equal(Mission.TaskState.DONE, Tutorial.GetSemaphoreValue("exhaustdone"));
+            Buy(Service + "ServiceIconNewspaper", "newspaper_walea.Airfilter_Walea_new", "newspaper_walea.OilFilter_Walea_new");
+            Row("Parts", "AirFilter_inline", "Remove");
+            Row("Parts", "OilFilter", "Remove");
+            Row("Stored", "AirFilter_inline", "Fit");
+            Row("Stored", "OilFilter", "Fit");
+            Assert.Equal("Carburetor_L4", Player.car.Get("AirFilter").transform.parent.parent.name);
+            Assert.Equal(Mission.TaskState.DONE, Tutorial.GetSemaphoreValue("filtersdone"));
+            Run(1.2f);
+            Click(Service + "ServiceIconLift");
+            Assert.Equal(4, Tutorial.stateId);
+            Assert.Equal((CarEditMode.NONE, GameObject.Find("garage_0").transform.position), (Player.car.EditMode, Player.car.transform.position));
+        }
+
+        [Fact]
+        public void TheTutorialsServiceIsTheOilWaterTyresAndTimingOfTheCar()
+        {
+            CarLogic car = EngineDone();
+            Answer("A small service: oil, water, tyres, timing.");
+            Run(0.2f);
+            Click(Service + "ServiceIconOil");
+            Said("The oil is dark. Change it.");
+            Click("GarageMode/Oil/Change");
+            Assert.Equal((5f, 1f), (car.oil.Amount, car.oil.Modifier));
+            Run(0.2f);
+            Click(Service + "ServiceIconWater");
+            Assert.Equal(5f, car.water.Amount);
+            Run(0.2f);
+            Click(Service + "ServiceIconAir");
+            EngineHost.FindByPath("GarageMode/Air/Pressure").GetComponent<Slider>().value = 2.5f;
+            Run(0.2f);
+            Assert.All(car.tires, t => Assert.Equal(2.5f, t.AirPressure));
+            Assert.Equal(4, Tutorial.stateId);
+            Click(Service + "ServiceIconIgnition");
+            EngineHost.FindByPath("GarageMode/Timing/Value").GetComponent<Slider>().value = 1f;
+            Run(0.2f);
+            Assert.Equal(1f, car.ignition.Modifier);
+            Assert.Equal(Mission.TaskState.DONE, Tutorial.GetSemaphoreValue("servicedone"));
+            Assert.Equal(5, Tutorial.stateId);
+        }
+
+        /// <summary>
+        /// The paint of the body's material where no stripe is.
+        /// </summary>
+        private static (int, int, int) Pixel(Body body)
+        {
+            Color32 pixel = ((Texture2D)body.meshRenderer.sharedMaterial.GetTexture(ShaderTexture.main)).GetPixel(5, 10);
+            return (pixel.r, pixel.g, pixel.b);
+        }
+
+        [Fact]
+        public void TheTutorialsPaintIsTheChosenColourPaidForAndLeavingTheWorkshopHandsTheCarOver()
+        {
+            CarLogic car = EngineDone();
+            Answer("A small service: oil, water, tyres, timing.");
+            Click(Service + "ServiceIconIgnition");
+            EngineHost.FindByPath("GarageMode/Timing/Value").GetComponent<Slider>().value = 1f;
+            Run(0.5f);
+            Assert.Equal(5, Tutorial.stateId);
+            double balance = Player.Balance;
+            Click(Service + "ServiceIconPaint");
+            Run(1.2f);
+            Click("GarageMode/Paint/ButtonBodyColor");
+            Assert.Equal((255, 0, 0), Pixel(car.body));
+            Click("GarageMode/Paint/ButtonPay");
+            Assert.Equal(balance - 300, Player.Balance);
+            Assert.Equal(Mission.TaskState.DONE, Tutorial.GetSemaphoreValue("painted"));
+            Run(1.2f);
+            Click(Service + "ServiceIconBack");
+            Run(0.1f);
+            Assert.Equal((255, 0, 0), Pixel(car.body));
+            Assert.Equal(Mission.TaskState.DONE, Tutorial.GetSemaphoreValue("passcar"));
+            Answer("See you tomorrow.");
+            Assert.Equal(Mission.Result.COMPLETED, MissionControl.Instance.completedMissions["Tutorial"].lastResult);
+        }
+    }
+}

@@ -178,7 +178,9 @@ namespace JALVIVIK.DirtyRace
                     StopRace();
                     break;
                 case "Cancel":
-                    Destroy(gameObject);
+                    // The race is given up: ended as a stop that keeps no result.
+                    updateResults = false;
+                    StopRace();
                     break;
             }
         }
@@ -274,6 +276,8 @@ namespace JALVIVIK.DirtyRace
 
         protected virtual void RestartRace()
         {
+            // A countdown still running is not finished: the new one alone starts the race.
+            StopAllCoroutines();
             running = false;
             stopTime = 0f;
             foreach (Driver driver in drivers)
@@ -301,10 +305,12 @@ namespace JALVIVIK.DirtyRace
             running = false;
             stopTime = GM.Instance.Time;
             // A solo run keeps the position its scoring gave (a speed trial's medal); only a
-            // field of drivers is put in order.
+            // field of drivers is put in order, and its winner takes twice the bet, as the
+            // lobby's card shows.
             if (drivers.Count > 1)
             {
                 GetRaceResult();
+                player.result.money = player.result.position == 1 ? bet * 2f : 0f;
             }
             if (updateResults && accepted)
             {
@@ -312,11 +318,13 @@ namespace JALVIVIK.DirtyRace
             }
             player.AI = AIMode.Player;
             RaceCleanup();
-            // The race's HUD stays for the next race, hidden until it is ready.
+            // The race's HUD stays for the next race, hidden until it is ready; a countdown cut
+            // short goes.
             if (raceHUD != null)
             {
                 raceHUD.SetActive(false);
             }
+            GM.Instance.DestroyUI("Countdown");
             if (RaceManager.Instance.Race == this)
             {
                 RaceManager.Instance.Race = null;

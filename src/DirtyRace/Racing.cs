@@ -67,8 +67,8 @@ namespace JALVIVIK.DirtyRace
         {
             base.StartGame();
 
-            // StartGame subscribes and OnDisable unsubscribes. A second StartGame without a
-            // disable in between would register the handlers twice.
+            // StartGame subscribes; ExitGame and OnDisable unsubscribe, so the handlers work only
+            // in the race mode, once.
             GM.OnRaceEvent += ProcessRaceEvent;
             GM.OnGameEvent += ProcessUIEvent;
             GM.Instance.SetMessageBox("MessageBoxRace");
@@ -86,6 +86,7 @@ namespace JALVIVIK.DirtyRace
             base.ExitGame();
 
             GM.Instance.Event(GameEventType.RACE, "Stop", "", 0);
+            OnDisable();
         }
 
         void OnDisable()

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using JALVIVIK;
 using JALVIVIK.DirtyRace;
 using JALVIVIK.Vehicle;
@@ -11,9 +13,9 @@ namespace DirtyRace.Tests
         private const string Box = "Game/Canvas/Dialogs/";
 
         /// <summary>
-        /// The level's UI in the race game mode on Redland, the player in a sedan of his own.
+        /// Redland out on the road, the player in a sedan of his own.
         /// </summary>
-        private static Driver RaceMode()
+        private static Driver Road()
         {
             new GameObject("GM").AddComponent<GM>();
             Profile.Instance.CreateProfile(1);
@@ -26,9 +28,69 @@ namespace DirtyRace.Tests
             RaceManager.Instance.raceLobbyPage.Clear();
             GM.Instance.Player.car = VFactory.Instance.CreateCar("Sedan", "Car1");
             EngineHost.Step(0.1f);
+            return GM.Instance.Player;
+        }
+
+        /// <summary>
+        /// The level's UI in the race game mode on Redland, the player in a sedan of his own.
+        /// </summary>
+        private static Driver RaceMode()
+        {
+            Driver player = Road();
             GM.Instance.gameController.SwitchMode(GameController.Mode.RACE, false);
             EngineHost.Step(0.1f);
-            return GM.Instance.Player;
+            return player;
+        }
+
+        private static Collider Body(Driver driver)
+        {
+            return driver.car.body.transform.Find("body").GetComponent<Collider>();
+        }
+
+        /// <summary>
+        /// The gates of a Redland race in the order they are passed, each at its distance from the
+        /// grid along the track (the loop's second lap comes round by the far side).
+        /// </summary>
+        private static (Driver, string, float)[] Gates(Driver driver, params string[] gates)
+        {
+            float[] metres = { 10f, 410f, 810f, 2410f, 2810f };
+            return gates.Select((gate, i) => (driver, gate, metres[i])).ToArray();
+        }
+
+        /// <summary>
+        /// For at most that long, until the race is over or the cars have passed every gate given,
+        /// the player holds the throttle (with throttle), changing up near the red line, while the
+        /// test plays the physics engine's part: each car covers the way its own speed takes it and
+        /// enters each of its gates on reaching it.
+        /// </summary>
+        private static void Drive(float seconds, bool throttle, params (Driver driver, string gate, float metres)[][] gates)
+        {
+            var ahead = gates.SelectMany(g => g).ToList();
+            var covered = ahead.Select(g => g.driver).Distinct().ToDictionary(d => d, d => 0f);
+            Transform race = RaceManager.Instance.Race.transform;
+            CarLogic car = GM.Instance.Player.car;
+            if (throttle)
+            {
+                Input.HoldKey(KeyCode.W);
+            }
+            for (int frame = 0; frame < seconds * 60f && ahead.Count > 0 && RaceManager.Instance.Race != null; frame++)
+            {
+                if (throttle && frame % 15 == 0 && car.RPM > 5500f)
+                {
+                    Input.PressKey(KeyCode.E);
+                }
+                EngineHost.Step(1f / 60f);
+                foreach (Driver driver in covered.Keys.ToArray())
+                {
+                    covered[driver] += driver.car.speed / 3.6f / 60f;
+                }
+                foreach (var passed in ahead.Where(g => covered[g.driver] >= g.metres).ToArray())
+                {
+                    EngineHost.SendMessage(race.Find(passed.gate).gameObject, "OnTriggerEnter", Body(passed.driver));
+                    ahead.Remove(passed);
+                }
+            }
+            Input.ReleaseKey(KeyCode.W);
         }
 
         private static EventCard[] Cards()
@@ -74,19 +136,41 @@ namespace DirtyRace.Tests
             EngineHost.Step(0.1f);
             Assert.Null(Object.FindObjectOfType<RaceLobby>());
             Assert.Equal("TimeLap", RaceManager.Instance.Race.name);
-            GM.Instance.Event(GameEventType.RACE, "Stop", "");
+        }
+
+        /// <summary>
+        /// Opens the race mode's menu with the menu key and clicks its button of that name.
+        /// </summary>
+        private static void Menu(string button)
+        {
+            Input.PressKey(KeyCode.Escape);
             EngineHost.Step(0.1f);
-            GM.Instance.Event(GameEventType.GAME, "LeaveTrack", "");
+            EngineHost.Click(GameObject.Find("RaceMenu/" + button));
             EngineHost.Step(0.1f);
+        }
+
+        [Fact]
+        public void ThePlayerQuitsARaceLeavesTheTrackAndComesBackByTheMap()
+        {
+            Driver player = RaceMode();
+            Profile.balance = 1000.0;
+            Click("Redland speed trap");
+            Answer("Bronze");
+            Run(1f);
+            EngineHost.Click(GameObject.Find("SpeedRaceInfo/Cancel"));
+            EngineHost.Step(0.1f);
+            Assert.Equal((false, 900.0, false), (RaceManager.Instance.IsRacing, Profile.balance, Profile.Instance.bestResults.ContainsKey("Ann.Redland.TimeLap")));
+            Assert.NotNull(Object.FindObjectOfType<RaceLobby>());
+            Menu("LeaveTrack");
             Assert.Null(Object.FindObjectOfType<RaceLobby>());
-            Assert.Equal(("Backyard", GameController.Mode.DRIVE), (GM.Instance.travelToCarPosition, GM.Instance.gameController.ActiveMode));
-            UI("Race");
+            Assert.Equal(("Backyard", GameController.Mode.DRIVE, AIMode.Player, false), (GM.Instance.travelToCarPosition, GM.Instance.gameController.ActiveMode, player.AI, Shown("RaceMenu")));
+            ComeBack();
+            Assert.Equal(GameController.Mode.RACE, GM.Instance.gameController.ActiveMode);
             Assert.NotNull(Object.FindObjectOfType<RaceLobby>());
 
             // without a car the player goes back to the garage
             GM.Instance.Player.car = null;
-            GM.Instance.Event(GameEventType.GAME, "LeaveTrack", "");
-            EngineHost.Step(0.1f);
+            Menu("LeaveTrack");
             Assert.Equal(GameController.Mode.GARAGE, GM.Instance.gameController.ActiveMode);
         }
 
@@ -163,34 +247,32 @@ namespace DirtyRace.Tests
         }
 
         [Fact]
-        public void ASpeedTrialPaysItsMedalByTopSpeedAndKeepsTheResult()
+        public void AGoldSpeedTrialDrivenWithTheKeysShowsEachCheckpointsSpeedAndPaysByTopSpeed()
         {
             Driver player = RaceMode();
             Profile.balance = 1000.0;
-            RaceManager.Instance.AddRace("TimeLap", true, null);
-            EngineHost.Step(0.1f);
+            Click("Redland speed trap");
             Assert.Equal("Beat the speed limit at the checkpoints. Which medal do you go for?", TextAt(Box + "DialogBox/Message"));
-            var counts = new System.Collections.Generic.List<string>();
+            var counts = new List<string>();
             GM.OnRaceEvent += (name, data) => { if (name == "Countdown") counts.Add(data); };
-            UI("gold");
+            Answer("Gold");
             Assert.Equal(600.0, Profile.balance);
-            Run(3.5f);
+            Run(3.1f);
             Assert.Equal(new[] { "3", "2", "1", "0" }, counts);
-            Transform race = RaceManager.Instance.Race.transform;
-            var body = player.car.gameObject.AddComponent<BoxCollider>();
-            var shown = new System.Collections.Generic.List<string>();
-            foreach (var (gate, speed) in new[] { ("Start", 120f), ("CP1", 165.555f), ("CP2", 150f) })
+            var shown = new List<string>();
+            // from gate to gate, the speed shown as each is passed
+            foreach (var (gate, metres) in new[] { ("Start", 10f), ("CP1", 400f), ("CP2", 400f) })
             {
-                player.car.speed = speed;
-                EngineHost.SendMessage(race.Find(gate).gameObject, "OnTriggerEnter", body);
-                EngineHost.Step(0.5f);
+                Drive(40f, true, new[] { (player, gate, metres) });
                 shown.Add(TextAt("SpeedRaceInfo/CheckpointSpeed"));
             }
-            Assert.Equal(new[] { "", "165.56 km/h", "150 km/h" }, shown);
+            List<float> speeds = player.result.checkpoints;
+            Assert.True(speeds[1] > 120f && speeds[2] > 160f, string.Join(" ", speeds));
+            Assert.Equal(new[] { "", speeds[1] + " km/h", speeds[2] + " km/h" }, shown);
             Run(1.5f);
             Assert.Null(RaceManager.Instance.Race);
             RaceResult best = Profile.Instance.bestResults["Ann.Redland.TimeLap"];
-            Assert.Equal((1, 165.56f, 800f), (best.position, best.topSpeed, best.money));
+            Assert.Equal((1, speeds.Max(), 800f), (best.position, best.topSpeed, best.money));
             Assert.Equal(1400.0, Profile.balance);
         }
 
@@ -204,8 +286,8 @@ namespace DirtyRace.Tests
             EngineHost.Step(0.1f);
             Assert.Equal((CameraManager.CMMode.Drive, "Race"), (CameraManager.Instance.mode, CameraManager.Instance.cameraSet));
             Assert.Equal(PlayerController.State.DRIVE, GM.Instance.gameController.player.state);
-            GM.Instance.Event(GameEventType.GAME, "goto_garage", "");
-            EngineHost.Step(0.1f);
+            Run(4.5f);
+            Menu("Garage");
             Assert.Null(RaceManager.Instance.Race);
             Assert.Equal(GameController.Mode.GARAGE, GM.Instance.gameController.ActiveMode);
             Assert.Null(Object.FindObjectOfType<RaceLobby>());
@@ -296,43 +378,33 @@ namespace DirtyRace.Tests
         }
 
         /// <summary>
-        /// A street race on Redland with 200 bet against the opponent it picked; the first of
-        /// the two to pass start, CP1 and the finish wins.
+        /// Out on the road the player drives onto the street race's spot and bets $200 against the
+        /// opponent it picked; the first of the two to pass start, CP1 and the finish wins.
         /// </summary>
         private static Driver StreetRace(out Driver npc)
         {
-            Driver player = RaceMode();
+            Driver player = Road();
             Profile.balance = 1000.0;
-            RaceManager.Instance.AddRace("StreetSprint", true, null);
+            EngineHost.SendMessage(GameObject.Find("StreetRaceSpot"), "OnTriggerEnter", Body(player));
             EngineHost.Step(0.1f);
             npc = RaceManager.Instance.Race.drivers.Find(d => !d.isPlayer);
             Assert.Equal((AIMode.Parking, "Fancy a race to the end of the strip? How much do you bet?"), (npc.AI, TextAt(Box + "DialogBox/Message")));
-            UI("accept_bet_med");
+            Answer("$200.00");
             Assert.Equal(800.0, Profile.balance);
-            Run(3.5f);
+            Run(3.1f);
             return player;
         }
 
-        private static void Drive(Driver driver, float speed, params string[] gates)
-        {
-            var body = driver.car.gameObject.GetComponent<BoxCollider>() ?? driver.car.gameObject.AddComponent<BoxCollider>();
-            foreach (string gate in gates)
-            {
-                driver.car.speed = speed;
-                EngineHost.SendMessage(RaceManager.Instance.Race.transform.Find(gate).gameObject, "OnTriggerEnter", body);
-                EngineHost.Step(0.5f);
-            }
-        }
-
         [Fact]
-        public void AStreetRaceWinnerGetsTwiceTheBet()
+        public void AStreetRaceFromItsSpotPaysItsWinnerTwiceTheBet()
         {
             Driver player = StreetRace(out Driver npc);
             Assert.Contains(npc.Id, new[] { "bruce", "sheila", "dazza" });
             Assert.Equal((AIMode.Race, 2), (npc.AI, RaceManager.Instance.Race.drivers.Count));
-            Drive(player, 100f, "Start", "CP1", "Finish");
-            string shown = Object.FindObjectOfType<StreetRaceInfoHUD>().resultText.text;
-            Run(1.5f);
+            Drive(60f, true, Gates(player, "Start", "CP1", "Finish"), Gates(npc, "Start"));
+            Run(0.5f);
+            string shown = TextAt("StreetRaceInfo/Result");
+            Run(1f);
             Assert.Null(RaceManager.Instance.Race);
             RaceResult best = Profile.Instance.bestResults["Ann.Redland.StreetSprint"];
             Assert.Equal((1, 400f, npc.Id, shown), (best.position, best.money, best.otherDriver, best.time.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture)));
@@ -343,32 +415,57 @@ namespace DirtyRace.Tests
         public void AStreetRaceTheNpcWinsEndsTenSecondsLater()
         {
             Driver player = StreetRace(out Driver npc);
-            Drive(npc, 100f, "Start", "CP1", "Finish");
-            Run(8f);
+            Drive(180f, false, Gates(npc, "Start", "CP1", "Finish"));
+            Assert.Equal("The race ends in 10 seconds!", TextAt("Game/Canvas/Messages/MessageBox"));
+            Run(9.5f);
             Assert.NotNull(RaceManager.Instance.Race);
-            Run(2f);
+            Run(0.6f);
             Assert.Null(RaceManager.Instance.Race);
             Assert.Equal((2, 0f), (Profile.Instance.bestResults["Ann.Redland.StreetSprint"].position, Profile.Instance.bestResults["Ann.Redland.StreetSprint"].money));
             Assert.Equal(800.0, Profile.balance);
         }
 
         [Fact]
-        public void ADuelAgainstAnNpcRanksByTopSpeed()
+        public void FaultsAStreetRaceQuitFromItsHudEndsCleanlyAndTheRaceModeLeftBeforeStaysOut()
         {
-            Driver player = Duel(out Driver npc);
-            Assert.Equal(4950.0, Profile.balance);
-            Drive(npc, 190f, "Start", "CP1", "CP2", "CP1", "CP2");
-            Drive(player, 170f, "Start", "CP1", "CP2", "CP1", "CP2");
-            Assert.Equal((1, 2), (npc.result.position, player.result.position));
+            Driver player = RaceMode();
+            Menu("LeaveTrack");
+            Profile.balance = 1000.0;
+            EngineHost.SendMessage(GameObject.Find("StreetRaceSpot"), "OnTriggerEnter", Body(player));
+            EngineHost.Step(0.1f);
+            Driver npc = RaceManager.Instance.Race.drivers.Find(d => !d.isPlayer);
+            CarLogic npcCar = npc.car;
+            Answer("$100.00");
             Run(1.5f);
-            Assert.Null(RaceManager.Instance.Race);
-            Assert.Equal((2, 170f), (Profile.Instance.bestResults["Ann.Redland.SpeedDuel"].position, Profile.Instance.bestResults["Ann.Redland.SpeedDuel"].topSpeed));
+            EngineHost.Click(GameObject.Find("StreetRaceInfo/Cancel"));
+            EngineHost.Step(0.1f);
+            // given up in the countdown: the bet is lost, the opponent and its car, the HUD and the
+            // countdown go, and the player drives on with the driving camera
+            Assert.Equal((false, 900.0, AIMode.Player, true, true), (RaceManager.Instance.IsRacing, Profile.balance, player.AI, npc == null, npcCar == null));
+            Assert.Equal((false, false), (Shown("StreetRaceInfo"), Shown("Countdown")));
+            Assert.Equal((GameController.Mode.DRIVE, "Race", CameraManager.CMMode.Drive), (GM.Instance.gameController.ActiveMode, CameraManager.Instance.cameraSet, CameraManager.Instance.mode));
+            Assert.Null(Object.FindObjectOfType<RaceLobby>());
         }
 
         [Fact]
-        public void TheCountdownShowsTheSecondsThenGoAndTheRaceMenuPausesTheRace()
+        public void TheDuelAgainstTheAIDriverRanksByTopSpeedAndPaysItsWinnerTwiceTheBet()
         {
-            RaceMode();
+            Driver player = Duel(out Driver npc);
+            Assert.Equal(4950.0, Profile.balance);
+            Drive(120f, true, Gates(player, "Start", "CP1", "CP2", "CP1", "CP2"), Gates(npc, "Start", "CP1", "CP2", "CP1", "CP2"));
+            Assert.Null(RaceManager.Instance.Race);
+            // the AI drove its car through the gates it reached at its own speed, slower
+            Assert.True(npc.result.topSpeed > 20f && npc.result.topSpeed < player.result.topSpeed, npc.result.topSpeed + " " + player.result.topSpeed);
+            Assert.Equal((2, 1), (npc.result.position, player.result.position));
+            RaceResult best = Profile.Instance.bestResults["Ann.Redland.SpeedDuel"];
+            Assert.Equal((1, player.result.topSpeed, 100f), (best.position, best.topSpeed, best.money));
+            Assert.Equal(5050.0, Profile.balance);
+        }
+
+        [Fact]
+        public void ARestartFromTheRaceHudCountsDownAgainAndTheMenuKeyPausesTheRace()
+        {
+            Driver player = RaceMode();
             RaceManager.Instance.AddRace("TimeLap", false, "accept_practice");
             EngineHost.Step(0.1f);
             Countdown countdown = Object.FindObjectOfType<Countdown>();
@@ -379,17 +476,29 @@ namespace DirtyRace.Tests
             Assert.Equal("GO!", countdown.counter.text);
             Run(1.1f);
             Assert.True(countdown == null);
-            GM.Instance.Event(GameEventType.RACE, "Restart");
+            Drive(10f, true, Gates(player, "Start"));
+            EngineHost.Click(GameObject.Find("SpeedRaceInfo/Restart"));
             EngineHost.Step(0.1f);
-            Assert.Equal("3", Object.FindObjectOfType<Countdown>().counter.text);
+            Assert.Equal(("3", AIMode.Ready, 0, 0f), (Object.FindObjectOfType<Countdown>().counter.text, player.AI, player.checkpointCount, player.car.speed));
+            Assert.Equal(new Vector3(0f, 0f, -10f), player.car.transform.position);
+            // restarted again while counting down: the new countdown alone starts the race
+            Run(1.5f);
+            EngineHost.Click(GameObject.Find("SpeedRaceInfo/Restart"));
+            Run(2.8f);
+            Assert.Equal(AIMode.Ready, player.AI);
+            Run(0.3f);
+            Assert.Equal(AIMode.Player, player.AI);
 
-            UI("Show", "RaceMenu");
+            Run(1.1f);
+            Input.PressKey(KeyCode.Escape);
+            EngineHost.Step(0.1f);
             Assert.Equal((true, 1, 0f), (Shown("RaceMenu"), GM.Instance.MenuRefCount, Time.timeScale));
             Input.PressKey(KeyCode.Escape);
             EngineHost.Step(0.1f);
             Assert.Equal((false, 0, 1f), (Shown("RaceMenu"), GM.Instance.MenuRefCount, Time.timeScale));
-            UI("Show", "RaceMenu");
-            UI("CloseMenu");
+            Input.PressKey(KeyCode.Escape);
+            EngineHost.Step(0.1f);
+            EngineHost.Click(GameObject.Find("RaceMenu/Resume"));
             Assert.False(Shown("RaceMenu"));
         }
 
@@ -422,16 +531,25 @@ namespace DirtyRace.Tests
         }
 
         /// <summary>
-        /// A bronze in Redland's speed trap from its card: the car passes the gates at 125 km/h,
-        /// standing for the driving of the player's input.
+        /// A bronze in Redland's speed trap from its card, driven with the keys.
         /// </summary>
         private static void Bronze(Driver player)
         {
             Click("Redland speed trap");
             Answer("Bronze");
-            Run(3.5f);
-            Drive(player, 125f, "Start", "CP1", "CP2");
+            Run(3.1f);
+            Drive(40f, true, Gates(player, "Start", "CP1", "CP2"));
             Run(1.5f);
+        }
+
+        /// <summary>
+        /// Back to the track from the garage or the road: the map's backyard.
+        /// </summary>
+        private static void ComeBack()
+        {
+            UI("Show", "Map");
+            EngineHost.Click(GameObject.Find("Map/Backyard"));
+            EngineHost.Step(0.1f);
         }
 
         [Fact]
@@ -447,8 +565,8 @@ namespace DirtyRace.Tests
             Run(1f);
             Assert.Equal(("SpeedDuel", "How much do you bet?"), (RaceManager.Instance.Race.name, TextAt(Box + "DialogBox/Message")));
             Answer("$50.00");
-            Run(3.5f);
-            Drive(player, 170f, "Start", "CP1", "CP2", "CP1", "CP2");
+            Run(3.1f);
+            Drive(120f, true, Gates(player, "Start", "CP1", "CP2", "CP1", "CP2"));
             Run(1.5f);
             Assert.Equal(1, Profile.Instance.bestResults["Ann.Redland.SpeedDuel"].position);
 
@@ -458,8 +576,8 @@ namespace DirtyRace.Tests
             Assert.StartsWith("Your car does not meet the rules of this event:", TextAt(Box + "SpeechBubble/Message"));
             Click("Redland speed trap: practice");
             Assert.Equal("TimeLap", RaceManager.Instance.Race.name);
-            Run(3.5f);
-            Drive(player, 100f, "Start", "CP1", "CP2");
+            Run(3.1f);
+            Drive(40f, true, Gates(player, "Start", "CP1", "CP2"));
             Run(1.5f);
             EngineHost.Click(Object.FindObjectOfType<RaceLobby>().nextButton.gameObject);
             Click("Redland long run");
@@ -468,9 +586,14 @@ namespace DirtyRace.Tests
         }
 
         [Fact]
-        public void WhatAResultUnlockedStaysUnlockedAfterARestart()
+        public void ABronzeDrivenWithTheKeysPaysAndWhatItUnlockedStaysUnlockedAfterARestart()
         {
-            Bronze(RaceMode());
+            Driver player = RaceMode();
+            Profile.balance = 1000.0;
+            Bronze(player);
+            RaceResult best = Profile.Instance.bestResults["Ann.Redland.TimeLap"];
+            Assert.Equal((3, 200f, 1100.0), (best.position, best.money, Profile.balance));
+            Assert.False(Card("Redland speed duel").locked);
             Restart();
             Assert.False(RaceManager.Instance.IsLocked("Gutta"));
             UI("Race");
@@ -516,9 +639,8 @@ namespace DirtyRace.Tests
             MissionControl.Instance.Load("RaceQuickyRedland");
             Run(0.1f);
             Answer("Deal");
-            GM.Instance.Event(GameEventType.GAME, "LeaveTrack", "");
-            EngineHost.Step(0.1f);
-            UI("Race");
+            Menu("LeaveTrack");
+            ComeBack();
             Assert.Equal(("Quick race", "Mission reward"), (Cards()[0].title.text, Cards()[0].rewards.text));
             Click("Quick race");
             Assert.False(RaceManager.Instance.IsRacing);

@@ -185,19 +185,17 @@ namespace DirtyRace.Tests
         [Fact]
         public void ARaceSetsItsConesBackAndWinningTheSpeedTrapOpensTheRoadToGutta()
         {
-            CarLogic car = Road();
+            Road();
             Transform cone = GameObject.Find("Cone").transform;
             Vector3 place = Knock(cone);
             GameObject barrier = EngineHost.FindByPath("RoadBlockGutta/Barrier");
             Assert.True(barrier.activeSelf);
-            Type("event UI Race", "wait 0.1", "click RaceLobby/Cards/Redland speed trap", "wait 0.1", "click Game/Canvas/Dialogs/DialogBox/Action1", "wait 3.5");
+            Type("event UI Race", "wait 0.1", "click RaceLobby/Cards/Redland speed trap", "wait 0.1", "click Game/Canvas/Dialogs/DialogBox/Action1", "wait 3.1");
             Assert.Equal(place, cone.position);
-            foreach (var (gate, speed) in new[] { ("Start", 120f), ("CP1", 170f), ("CP2", 150f) })
-            {
-                car.speed = speed;
-                Type("trigger TimeLap/" + gate + " " + Body, "wait 0.5");
-            }
-            Type("wait 1.5");
+            // held throttle, changing up near the red line; each gate entered when the car reaches it
+            Type("key E", "key W 2.5", "trigger TimeLap/Start " + Body, "key W 1.5", "key E", "key W 4", "key E", "key W 5", "key E", "key W 5.5",
+                "trigger TimeLap/CP1 " + Body, "key W 0.5", "key E", "key W 8.5", "trigger TimeLap/CP2 " + Body, "wait 1.5");
+            Assert.Equal(3, Profile.Instance.bestResults["Ann.Redland.TimeLap"].position);
             Assert.False(barrier.activeSelf);
         }
 

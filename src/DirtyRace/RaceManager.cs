@@ -161,7 +161,8 @@ namespace JALVIVIK.DirtyRace
         }
 
         /// <summary>
-        /// Keeps a finished result: pays its money, keeps it when it is the best of its key, and
+        /// Keeps a finished result: pays its money, keeps it when it is the best of its key (the
+        /// player's cups count the gold, silver and bronze places of his best results), and
         /// unlocks what its position opens.
         /// </summary>
         public void ApplyResult(Driver driver, RaceResult result)
@@ -171,6 +172,14 @@ namespace JALVIVIK.DirtyRace
             if (!Profile.Instance.bestResults.TryGetValue(result.Key, out best) || IsBetter(result, best))
             {
                 Profile.Instance.bestResults[result.Key] = new RaceResult(result);
+                var places = new List<int>();
+                foreach (RaceResult kept in Profile.Instance.bestResults.Values)
+                {
+                    places.Add(kept.position);
+                }
+                Profile.gold = places.FindAll(p => p == 1).Count;
+                Profile.silver = places.FindAll(p => p == 2).Count;
+                Profile.bronze = places.FindAll(p => p == 3).Count;
             }
             Unlock(result);
             Profile.Instance.Save();

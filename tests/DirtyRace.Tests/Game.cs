@@ -37,6 +37,9 @@ namespace DirtyRace.Tests
             noTowJob.SetDouble("expiry", 0);
             noTowJob.SetDouble("cooldownExpiry", 0);
             TowPlaceManager.Instance.SetTowPlaceProps(noTowJob);
+            // So do the races unlocked and the results they were unlocked by.
+            Profile.Instance.bestResults.Clear();
+            RaceManager.Instance.Init(null);
             I18n.Instance.SetLang(Language.ENG);
         }
 

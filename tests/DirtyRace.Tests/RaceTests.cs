@@ -596,6 +596,9 @@ namespace DirtyRace.Tests
             Assert.False(Card("Redland speed duel").locked);
             Restart();
             Assert.False(RaceManager.Instance.IsLocked("Gutta"));
+            UI("Show", "PlayerInfo");
+            Assert.Equal("0 gold, 0 silver, 1 bronze", TextAt("PlayerInfo/Panel/CardPlayer/Rewards"));
+            UI("Hide", "PlayerInfo");
             UI("Race");
             Assert.Equal((false, false, true), (Card("Redland speed duel").locked, Card("Redland small engines").locked, RaceManager.Instance.IsLocked("Imalona")));
         }

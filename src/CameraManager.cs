@@ -21,8 +21,12 @@ namespace JALVIVIK
 
         public string cameraSet = "";
         public CMMode mode;
-        public CarLogic target;
         public string activeCameraName = "";
+
+        /// <summary>
+        /// The draw distance of each quality level, used while the player has set none.
+        /// </summary>
+        public float[] qualityDrawDistances = { 400f, 600f, 800f, 1200f, 1600f, 2000f };
 
         public static CameraManager Instance
         {
@@ -30,16 +34,15 @@ namespace JALVIVIK
             {
                 if (instance == null)
                 {
-                    instance = FindObjectOfType<CameraManager>() ?? new GameObject("CameraManager").AddComponent<CameraManager>();
+                    instance = FindObjectOfType<CameraManager>();
+                }
+                if (instance == null)
+                {
+                    instance = new GameObject("CameraManager").AddComponent<CameraManager>();
                 }
                 return instance;
             }
         }
-
-        /// <summary>
-        /// The draw distance of each quality level, used while the player has set none.
-        /// </summary>
-        public float[] qualityDrawDistances = { 400f, 600f, 800f, 1200f, 1600f, 2000f };
 
         /// <summary>
         /// How far the active camera sees. The player's setting is kept in the profile; without one
@@ -75,13 +78,12 @@ namespace JALVIVIK
         }
 
         /// <summary>
-        /// Takes the cameras of the set, following the car when driving.
+        /// Takes the cameras of the set and their mode.
         /// </summary>
         public void Init(string set, CMMode cameraMode, CarLogic car)
         {
             cameraSet = set;
             mode = cameraMode;
-            target = car;
         }
 
         /// <summary>

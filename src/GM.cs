@@ -6,7 +6,6 @@ using JALVIVIK.DirtyRace;
 using JALVIVIK.Util;
 using JALVIVIK.Vehicle;
 using UnityEngine;
-using JALVIVIK.Util;
 using UnityEngine.SceneManagement;
 
 namespace JALVIVIK
@@ -414,14 +413,6 @@ namespace JALVIVIK
         public void DialogClear()
         {
             Event(GameEventType.UI, "DialogClear");
-        }
-
-        /// <summary>
-        /// Has the speaker say the dialog of that id, its text formatted with the value.
-        /// </summary>
-        public void DialogWithParam<T>(string speaker, string key, T value, float delay = 0f)
-        {
-            Event(GameEventType.UI, "Dialog", speaker.escape() + "," + key.escape() + "," + value.ToString().escape(), delay);
         }
 
         /// <summary>

@@ -94,8 +94,7 @@ namespace JALVIVIK
                 return;
             }
             Directory.CreateDirectory(Application.persistentDataPath);
-            string temp = FilePath + ".tmp";
-            using (var writer = new BinaryWriter(File.Create(temp), Encoding.UTF8))
+            using (var writer = new BinaryWriter(File.Create(FilePath), Encoding.UTF8))
             {
                 writer.Write(Values.Count);
                 foreach (var item in Values)
@@ -119,7 +118,6 @@ namespace JALVIVIK
                     }
                 }
             }
-            File.Move(temp, FilePath, true);
         }
 
         /// <summary>

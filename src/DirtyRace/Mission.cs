@@ -415,7 +415,6 @@ namespace JALVIVIK.DirtyRace
             if (result == Result.COMPLETED && finishMoney > 0f)
             {
                 player.Balance += finishMoney;
-                GM.Instance.Event(GameEventType.GAME, "Balance");
             }
             mc.CompleteMission(name, result);
             return result == Result.COMPLETED;

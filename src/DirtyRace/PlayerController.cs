@@ -45,18 +45,6 @@ namespace JALVIVIK.DirtyRace
         public const float PetrolFlow = 2f;
         public State state = State.WALK;
 
-        /// <summary>
-        /// The player walks, or sits in the car and drives it.
-        /// </summary>
-        public void SetState(State newState)
-        {
-            state = newState;
-            if (GM.Instance.Player.car != null)
-            {
-                GM.Instance.Player.AI = newState == State.DRIVE ? Vehicle.AIMode.Player : Vehicle.AIMode.Parking;
-            }
-        }
-
         private static readonly Dictionary<string, string> keymap = new Dictionary<string, string>();
         private static readonly List<Controller> controllers = new List<Controller>();
 
@@ -78,6 +66,18 @@ namespace JALVIVIK.DirtyRace
         public static Player playerInput
         {
             get { return ReInput.players.GetPlayer(0); }
+        }
+
+        /// <summary>
+        /// The player walks, or sits in the car and drives it.
+        /// </summary>
+        public void SetState(State newState)
+        {
+            state = newState;
+            if (GM.Instance.Player.car != null)
+            {
+                GM.Instance.Player.AI = newState == State.DRIVE ? Vehicle.AIMode.Player : Vehicle.AIMode.Parking;
+            }
         }
 
         /// <summary>
@@ -359,7 +359,6 @@ namespace JALVIVIK.DirtyRace
                 litres += step;
                 cost += step * price;
                 player.Balance -= step * price;
-                GM.Instance.Event(GameEventType.GAME, "Balance");
                 yield return null;
             }
             player.Busy = false;

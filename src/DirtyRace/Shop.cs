@@ -25,7 +25,6 @@ namespace JALVIVIK.DirtyRace
                     {
                         items[fields[0]] = new ShopItem
                         {
-                            id = fields[0],
                             name = fields[1],
                             type = fields[2].ToEnum<VComponent>(),
                             brand = fields[3].ToEnum<Brand>(),

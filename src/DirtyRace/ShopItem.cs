@@ -7,7 +7,6 @@ namespace JALVIVIK.DirtyRace
     /// </summary>
     public class ShopItem
     {
-        public string id;
         public string name;
         public VComponent type;
         public Brand brand;

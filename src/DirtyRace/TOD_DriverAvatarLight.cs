@@ -6,7 +6,7 @@ namespace JALVIVIK.DirtyRace
 {
     /// <summary>
     /// Switches the light on the driver avatar for evening and night, at most every 0.3 s, and only
-    /// while the driver mode is ON and the current game mode allows it.
+    /// while the driver avatar is in its Driver mode and the current game mode allows it.
     /// </summary>
     public class TOD_DriverAvatarLight : MonoBehaviour
     {
@@ -62,7 +62,7 @@ namespace JALVIVIK.DirtyRace
 
         private bool CheckMode()
         {
-            // The light stays off unless the driver mode is ON, whatever the game mode.
+            // The light stays off unless the driver avatar is in its Driver mode, whatever the game mode.
             if (driver.Mode != DriverAvatarModes.Driver)
                 return false;
 

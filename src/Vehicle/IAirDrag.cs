@@ -2,6 +2,5 @@ namespace JALVIVIK.Vehicle
 {
     public interface IAirDrag
     {
-        float Drag { get; }
     }
 }

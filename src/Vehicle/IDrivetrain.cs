@@ -5,7 +5,5 @@ namespace JALVIVIK.Vehicle
     /// </summary>
     public interface IDrivetrain
     {
-        float Radius { get; }
-        float Inertia { get; }
     }
 }

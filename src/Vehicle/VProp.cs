@@ -45,11 +45,6 @@ namespace JALVIVIK.Vehicle
             return defaultValue;
         }
 
-        public bool Contains(string key)
-        {
-            return props.ContainsKey(key);
-        }
-
         public void SetInt(string key, int value) { Set(key, value); }
         public void SetFloat(string key, float value) { Set(key, value); }
         public void SetDouble(string key, double value) { Set(key, value); }

@@ -24,7 +24,6 @@ namespace DirtyRace.Tests
             Assert.Equal("$5,000.00", TextAt("PlayerInfo/Panel/CardPlayer/Money"));
 
             GM.Instance.Player.Balance = 1234.5;
-            GM.Instance.Event(GameEventType.GAME, "Balance");
             Assert.Equal("$1,234.50", TextAt("Game/Canvas/CashHUD/Balance"));
         }
 

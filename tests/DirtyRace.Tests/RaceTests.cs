@@ -210,7 +210,7 @@ namespace DirtyRace.Tests
             Assert.Equal(GameController.Mode.GARAGE, GM.Instance.gameController.ActiveMode);
             Assert.Null(Object.FindObjectOfType<RaceLobby>());
         }
-    
+
         /// <summary>
         /// A duel on Redland's loop under way: the player against an NPC in a sedan.
         /// </summary>
@@ -544,5 +544,5 @@ namespace DirtyRace.Tests
                 Assert.Equal(race.transform.Find("Waypoints").childCount, race.GetComponentsInChildren<AIWaypoint>(true).Length);
             }
         }
-}
+    }
 }

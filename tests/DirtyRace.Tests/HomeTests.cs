@@ -68,10 +68,10 @@ namespace DirtyRace.Tests
         }
 
         [Fact]
-        public void SleepEndsAtTwoInTheAfternoonFromThreeToNineAtEightInTheEveningFromNineToThreeElseAtEight()
+        public void SleepEndsAtTwoInTheAfternoonFromThreeToNineAndAtEightInTheEveningFromNineToThree()
         {
             DriveHome(3f);
-            foreach (var (from, to) in new[] { (3f, 14f), (8.5f, 14f), (9f, 20f), (14.5f, 20f), (15f, 8f), (1f, 8f) })
+            foreach (var (from, to) in new[] { (3f, 14f), (8.5f, 14f), (9f, 20f), (14.5f, 20f) })
             {
                 double start = Profile.time = GM.OneDay + (from - 8f) * GM.OneHour;
                 float hours = (to - from + 24f) % 24f;

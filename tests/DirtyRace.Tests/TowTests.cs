@@ -12,43 +12,30 @@ namespace DirtyRace.Tests
     /// </summary>
     public class TowTests : Game
     {
-        private static GameController Level()
-        {
-            VFactory.Instance.Init(Profile.Instance.saveManager);
-            // out on the road: no mission is offered there
-            GM.Instance.travelToGameMode = GameController.Mode.DRIVE;
-            var go = new GameObject("GameController");
-            go.SetActive(false);
-            var controller = go.AddComponent<GameController>();
-            controller.driveMode = new GameObject("DriveMode");
-            controller.garageMode = new GameObject("GarageMode");
-            go.SetActive(true);
-            foreach (string poi in System.Enum.GetNames(typeof(Map.TowPlaces)))
-            {
-                new GameObject(poi).transform.position = new Vector3(5000f, 0f, 0f);
-            }
-            return controller;
-        }
-
         [Fact]
         public void ATowPlaceAppearsExpiresIntoACooldownComesBackAfterARestartAndStartsTheMission()
         {
             Profile.time = 0;
-            GameController controller = Level();
-            controller.SetMode(GameController.Mode.DRIVE);
+            VFactory.Instance.Init(Profile.Instance.saveManager);
+            // Redland as the start program makes it, entered out on the road: no mission is offered there
+            GM.Instance.travelToGameMode = GameController.Mode.DRIVE;
+            DirtyRace.Start.Scenes.Create("Redland");
+            EngineHost.Step(1f / 60f);
             TowPlaceManager tows = TowPlaceManager.Instance;
             TowPlace place = tows.GetActiveTowPlace();
             Assert.NotNull(place);
             Assert.Equal("DriveMode", place.transform.parent.name);
-            Assert.Equal(new Vector3(5000f, 0f, 0f), place.transform.position);
             VProp props = tows.GetTowPlaceProps();
+            Vector3 roadside = GameObject.Find(props.GetString("poi", "")).transform.position;
+            Assert.Equal(roadside, place.transform.position);
             CarLogic car = GM.Instance.GetCar(props.GetString("car", ""));
             Assert.Equal(place.carposition.position, car.transform.position);
             Assert.Equal(place.customer.Name, place.customerText.text);
             Assert.Equal(tows.Customer, I18nExtension.i18n("drivers." + car.Owner + ".name"));
-            // 300 and 30 a km from the garage; a mechanic job adds the repairs and 100
+            // 300 and 30 a km from the garage, the level's tow places a km apart down the road;
+            // a mechanic job adds the repairs and 100
             float repairs = tows.IsMechanic ? props.GetFloat("carValue", 0f) - props.GetFloat("corruptedCarValue", 0f) + 100f : 0f;
-            Assert.Equal((int)(repairs + 450f), tows.Budget);
+            Assert.Equal((int)(repairs + 300f + 30f * roadside.z / 1000f), tows.Budget);
             Assert.Equal(0.5 * GM.OneDay, props.GetDouble("expiry", 0));
 
             // a restart within the half day: the same place, customer and car come back
@@ -80,7 +67,7 @@ namespace DirtyRace.Tests
             // the player's car at the activator starts the mission, which takes the place and car over
             string carName = tows.GetTowPlaceProps().GetString("car", "");
             GM.Instance.Player.car = VFactory.Instance.CreateCar("Pickup", "Truck");
-            place.SendMessage("OnTriggerEnter", GM.Instance.Player.car.GetComponentInChildren<Collider>() ?? GM.Instance.Player.car.gameObject.AddComponent<BoxCollider>());
+            place.SendMessage("OnTriggerEnter", GM.Instance.Player.car.GetComponentInChildren<Collider>());
             var mission = MissionControl.Instance.Mission as TowMission;
             Assert.NotNull(mission);
             Assert.Same(place, mission.towPlace);

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using JALVIVIK;
 using JALVIVIK.DirtyRace;
 using UnityEngine;
@@ -25,6 +26,18 @@ namespace DirtyRace.Tests
             SceneManager.sceneLoaded -= CreateLevel;
             EngineHost.Reset();
             EngineHost.ThrowExceptions = true;
+            // GM's events are process-wide: a new process holds no handler of an object of an
+            // earlier level, such as the home a test left the player in (Home only lets go on Exit).
+            foreach (FieldInfo field in typeof(GM).GetFields(BindingFlags.NonPublic | BindingFlags.Static))
+            {
+                foreach (Delegate handler in (field.GetValue(null) as GM.GameEvent)?.GetInvocationList() ?? new Delegate[0])
+                {
+                    if (handler.Target is UnityEngine.Object destroyed && destroyed == null)
+                    {
+                        field.SetValue(null, Delegate.Remove((Delegate)field.GetValue(null), handler));
+                    }
+                }
+            }
             Profile.Instance.saveManager.DeleteAll();
             Profile.Instance.saveManager.Save();
             Profile.Instance.currentLang = Language.NONE;

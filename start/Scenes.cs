@@ -281,7 +281,7 @@ namespace DirtyRace.Start
 
         /// <summary>
         /// Redland's own: the garage's newspaper and mission board that open their windows when
-        /// clicked, the petrol station's sandwich board, the road block on the road to Gutta while
+        /// clicked, the petrol station's sandwich board and its pump, the road block on the road to Gutta while
         /// its races are locked, the start spot of the street race on the strip and the places
         /// where dealer orders are delivered.
         /// </summary>
@@ -300,6 +300,12 @@ namespace DirtyRace.Start
                     click.gameObject.AddComponent<BoxCollider>();
                 });
             }
+            Make<ClickEvent>("PetrolPump", new Vector3(-12f, 1f, 210f), pump =>
+            {
+                pump.eventName = "Refuel";
+                pump.data = "redland_roadhouse";
+                pump.gameObject.AddComponent<BoxCollider>();
+            });
             Make<ObjectRepositionerDriveMode>("ShopBoard", new Vector3(-10f, 0f, 200f), board => board.gameObject.AddComponent<BoxCollider>());
             Make<RoadBlock>("RoadBlockGutta", new Vector3(0f, 0f, 2500f), block =>
             {

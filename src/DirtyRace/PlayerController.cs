@@ -343,8 +343,9 @@ namespace JALVIVIK.DirtyRace
             ParkingHouse garage = ParkingManager.Instance.GetParkingHouse("garage");
             float litres = 0f;
             float cost = 0f;
-            float room = tank != null ? tank.Reservoir - tank.Amount : garage.canVolume - garage.petrolInCan;
-            while (room > 0f && player.Balance >= price * 0.01f)
+            float room;
+            // The room left is read each step, so the tank ends full, not a rounding short of it.
+            while ((room = tank != null ? tank.Reservoir - tank.Amount : garage.canVolume - garage.petrolInCan) > 0f && player.Balance >= price * 0.01f)
             {
                 float step = Mathf.Min(PetrolFlow * Time.deltaTime, room, (float)player.Balance / price);
                 if (tank != null)
@@ -355,7 +356,6 @@ namespace JALVIVIK.DirtyRace
                 {
                     garage.petrolInCan += step;
                 }
-                room -= step;
                 litres += step;
                 cost += step * price;
                 player.Balance -= step * price;

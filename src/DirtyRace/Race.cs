@@ -186,8 +186,8 @@ namespace JALVIVIK.DirtyRace
         }
 
         /// <summary>
-        /// A dialog answer or the lobby's option: the race kind's own modes, else practice (one
-        /// lap, no stake, no result kept) or the prize race (no stake). Accepting makes the race
+        /// A dialog answer or the lobby's option: the race kind's own modes, else practice (its
+        /// laps, no stake, no result kept) or the prize race (no stake). Accepting makes the race
         /// ready.
         /// </summary>
         void Accept(string action)
@@ -197,7 +197,6 @@ namespace JALVIVIK.DirtyRace
                 switch (action)
                 {
                     case "accept_practice":
-                        numberOfLaps = 1;
                         bet = 0f;
                         updateResults = false;
                         break;

@@ -161,13 +161,19 @@ namespace JALVIVIK.DirtyRace
         }
 
         /// <summary>
-        /// Keeps a finished result: pays its money, keeps it when it is the best of its key (the
-        /// player's cups count the gold, silver and bronze places of his best results), and
+        /// Keeps a finished result: pays its money, gives the car race points for a place on the
+        /// podium (3, 2 or 1, as a race order counts them), keeps it when it is the best of its key
+        /// (the player's cups count the gold, silver and bronze places of his best results), and
         /// unlocks what its position opens.
         /// </summary>
         public void ApplyResult(Driver driver, RaceResult result)
         {
             driver.Balance += result.money;
+            Stats stats = driver.car != null ? (Stats)driver.car.Get(VComponent.Stats) : null;
+            if (stats != null && result.position >= 1 && result.position <= 3)
+            {
+                stats.RacePoints += 4 - result.position;
+            }
             RaceResult best;
             if (!Profile.Instance.bestResults.TryGetValue(result.Key, out best) || IsBetter(result, best))
             {

@@ -26,6 +26,14 @@ namespace JALVIVIK.DirtyRace {
           RaceMission myMission = (RaceMission)mission;
           if(!string.IsNullOrEmpty(myMission.car)) {
             Driver player = GM.Instance.Player;
+            // The client lends a car of the client's own model; it joins the player's cars until
+            // the mission gives it back.
+            if(GM.Instance.GetCar(myMission.car) == null) {
+              CarLogic loan = VFactory.Instance.CreateCar(I18nExtension.i18n("drivers." + mission.client + ".car"), myMission.car);
+              VFactory.Instance.Save(loan);
+              Profile.Instance.AddCar(myMission.car);
+              player.AddCar(loan);
+            }
             if(player != null && player.car != null) {
               // The current car is parked elsewhere first to free the garage for the supplied
               // mission car.

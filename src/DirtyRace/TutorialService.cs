@@ -213,7 +213,9 @@ namespace JALVIVIK.DirtyRace
                     break;
             }
 
-            if (fixedOil && fixedTiming && fixedWater && !fixedTiming && GM.Instance.Player.car.RPM == 0)
+            // Once the service's car work leaves only the timing, the engine is to be started; the
+            // answer (tutorial_engine_test_ready) puts the icons back.
+            if (type == GameEventType.CAR && fixedOil && fixedTire && fixedWater && !fixedTiming && GM.Instance.Player.car.RPM == 0)
             {
                 mission.DisableGarageButtons();
                 mission.Dialog("tutorial_engine_test", true, 0f, "charlie");

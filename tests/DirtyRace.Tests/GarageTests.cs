@@ -105,7 +105,7 @@ namespace DirtyRace.Tests
         /// <summary>
         /// From the title to the garage with a new profile, in English, and the tutorial taken.
         /// </summary>
-        private static void NewProfile(bool tutorial)
+        internal static void NewProfile(bool tutorial)
         {
             PlayerCarTests.NewProfile();
             Click(Box + (tutorial ? "Action2" : "Action1"));
@@ -190,7 +190,7 @@ namespace DirtyRace.Tests
         /// A new profile that skipped the tutorial, in the first car's mission with the icons
         /// on, and the used sedan bought.
         /// </summary>
-        private static CarLogic FreeGarage()
+        internal static CarLogic FreeGarage()
         {
             NewProfile(false);
             Input.PressKey(KeyCode.Escape);
@@ -332,7 +332,10 @@ namespace DirtyRace.Tests
             Run(0.2f);
             Assert.All(car.tires, t => Assert.Equal(2.5f, t.AirPressure));
             Assert.Equal(4, Tutorial.stateId);
+            // with only the timing left, the engine is to be started; the answer brings the icons back
+            Answer("Start the engine to test it.");
             Click(Service + "ServiceIconIgnition");
+            Assert.True(car.Ignition);
             EngineHost.FindByPath("GarageMode/Timing/Value").GetComponent<Slider>().value = 1f;
             Run(0.2f);
             Assert.Equal(1f, car.ignition.Modifier);
@@ -372,7 +375,8 @@ namespace DirtyRace.Tests
             Assert.Equal((255, 0, 0), Pixel(car.body));
             Assert.Equal(Mission.TaskState.DONE, Tutorial.GetSemaphoreValue("passcar"));
             Answer("See you tomorrow.");
-            Assert.Equal(Mission.Result.COMPLETED, MissionControl.Instance.completedMissions["Tutorial"].lastResult);
+            Mission.SaveData record = MissionControl.Instance.completedMissions["Tutorial"];
+            Assert.Equal((Mission.Result.COMPLETED, 1, 0, 0, 0), (record.lastResult, record.successes, record.fails, record.skips, record.timeouts));
         }
     }
 }

@@ -225,41 +225,40 @@ namespace DirtyRace.Tests
             Assert.Equal("DealerWorkerMedium", MC.MissionName);
         }
 
-        [Fact]
-        public void TheFirstCarIsTestDrivenRestoredAfterTheLapsFixedToTheListAndWonOnTheTrack()
+        /// <summary>
+        /// In the race lobby: the mission's card, its race driven with the keys through the gates of
+        /// both its laps.
+        /// </summary>
+        private static void DriveTheMissionsRace()
         {
-            CarLogic car = null;
-            Garage(() =>
-            {
-                Seen("Tutorial", Mission.Result.COMPLETED);
-                car = OwnCar("Pickup", "Pickup");
-                Part<Stats>(car).NumberPlate = "FIRST-1";
-                VFactory.Instance.Save(car);
-            });
-            car = GM.Instance.Player.car;
-            Run(0.1f);
-            Mission mission = MC.Mission;
-            UI("getfirstcar_start");
-            Assert.Equal("FIRST-1", mission.GetNumberplate());
-            UI("go_to_track");
-            Run(0.1f);
-            Assert.Equal(2, mission.stateId);
+            EngineHost.Click(UnityEngine.Object.FindObjectsOfType<EventCard>().First(c => c.mission && c.gameObject.activeInHierarchy).gameObject);
+            Run(3.1f);
+            RaceTests.Drive(60f, true, RaceTests.Gates(GM.Instance.Player, "Start", "CP1", "CP2"));
+            Run(1.1f);
+            Assert.NotNull(RaceManager.Instance.Race);
+            RaceTests.Drive(60f, true, RaceTests.Gates(GM.Instance.Player, "CP1", "CP2"));
+            Run(1.5f);
+        }
 
-            RaceManager.Instance.Race = new GameObject("Mission_TimeLap_FirstCar").AddComponent<Race>();
-            GM.Instance.gameController.SetMode(GameController.Mode.RACE);
-            GM.Instance.Event(GameEventType.RACE, "NewLap");
-            Part<Oil>(car).Amount = 1f;
-            GM.Instance.gameController.SetMode(GameController.Mode.GARAGE);
-            Assert.Equal(Mission.TaskState.UNFINISHED, mission.GetSemaphoreValue("testrun"));
-            GM.Instance.gameController.SetMode(GameController.Mode.RACE);
-            RaceManager.Instance.Race = new GameObject("Mission_TimeLap_FirstCar").AddComponent<Race>();
-            GM.Instance.Event(GameEventType.RACE, "NewLap");
-            Part<Oil>(car).Amount = 1f;
-            GM.Instance.gameController.SetMode(GameController.Mode.GARAGE);
+        [Fact]
+        public void TheFirstCarIsBoughtTestDrivenTwoLapsRestoredFixedToTheListAndWonOnItsShippedTrack()
+        {
+            CarLogic car = GarageTests.FreeGarage();
+            Mission mission = MC.Mission;
+            Assert.Equal(car.Name, mission.missionCar);
+            Escape();
+            GarageTests.Answer("Take it for a test drive on the track.");
+            float fuel = car.fuel.Amount;
+            Assert.Equal(2, mission.stateId);
+            DriveTheMissionsRace();
+            Assert.True(car.fuel.Amount < fuel - 0.01f);
+            Escape();
+            GarageTests.Click("RaceMenu/Garage");
             Assert.Equal(Mission.TaskState.DONE, mission.GetSemaphoreValue("testrun"));
-            Assert.NotEqual(1f, Part<Oil>(car).Amount);
-            UI("fix_first_car");
-            Run(0.1f);
+            // the practice is not kept, and the car comes back as it went
+            Assert.False(Profile.Instance.bestResults.ContainsKey("Ann.Redland.Mission_TimeLap_FirstCar"));
+            Assert.Equal(fuel, car.fuel.Amount, 3);
+            GarageTests.Answer("Not bad. Now let's fix what the laps showed.");
 
             // the list by the garage's work: the notepad read, the parts bought, fixed and fitted
             GarageTests.Click("Garage/MissionBoard");
@@ -267,31 +266,31 @@ namespace DirtyRace.Tests
             GarageTests.Buy("GarageMode/Main/MainIcon_Newspaper", "newspaper_tires.Tire_offroad_new", "newspaper_swaybar.AntiRollBar_front_new");
             GarageTests.Click("GarageMode/Main/MainIcon_Repair");
             GarageTests.Click("GarageMode/Service/ServiceIconLift");
-            GarageTests.Row("Parts", "Motor_L4", "Fix");
+            GarageTests.Row("Parts", "Motor_Flat6", "Fix");
             GarageTests.Row("Parts", "Carburetor_L4", "Fix");
-            GarageTests.Click("GarageMode/Service/ServiceIconIgnition");
+            GarageTests.Click("GarageMode/Service/ServiceIconSpark");
             EngineHost.FindByPath("GarageMode/Timing/Value").GetComponent<UnityEngine.UI.Slider>().value = 1f;
             Run(0.2f);
-            Assert.Equal(Mission.TaskState.DONE, mission.GetSemaphoreValue("ignitionfix"));
             for (int i = 0; i < 4; i++)
             {
                 GarageTests.Row("Parts", "Tire", "Remove");
                 GarageTests.Row("Stored", "Tire_offroad", "Fit");
             }
-            Assert.Equal(Mission.TaskState.DONE, mission.GetSemaphoreValue("tirechanged"));
             GarageTests.Row("Parts", "AntiRollBar_front", "Remove");
             GarageTests.Row("Stored", "AntiRollBar_front_20", "Fit");
-            Assert.Equal(3, mission.stateId);
             GarageTests.Click("GarageMode/Service/ServiceIconAir");
             EngineHost.FindByPath("GarageMode/Air/Pressure").GetComponent<UnityEngine.UI.Slider>().value = 2.5f;
             Run(0.2f);
             Assert.Equal(4, mission.stateId);
 
-            Profile.Instance.bestResults["Flo.Redland.Mission_TimeLap_FirstCar"] = new RaceResult { position = 1 };
-            UI("buyfirstcar_done");
-            Run(0.1f);
-            Assert.Equal(Mission.Result.COMPLETED, MC.completedMissions["BuyFirstCar"].lastResult);
-            Assert.Equal(Mission.TaskState.DONE, mission.GetTasklist().Last().state);
+            // the time beaten on the same track, now for real
+            GarageTests.Answer("The car is ready. Go and beat the time.");
+            DriveTheMissionsRace();
+            Assert.Equal(1, Profile.Instance.bestResults["Ann.Redland.Mission_TimeLap_FirstCar"].position);
+            Mission.SaveData record = MC.completedMissions["BuyFirstCar"];
+            Assert.Equal((Mission.Result.COMPLETED, 1), (record.lastResult, record.successes));
+            Assert.All(mission.GetTasklist(), t => Assert.Equal(Mission.TaskState.DONE, t.state));
+            Assert.Equal("Done", TextAt("MissionInfo/Result"));
         }
 
         private static void Starters()
@@ -390,60 +389,179 @@ namespace DirtyRace.Tests
             Assert.DoesNotContain(texts, t => t.Contains('['));
         }
 
-        [Fact]
-        public void AWorkerOrderIsMetByTheShippedPickupWithAFullTankAndDeliveredAtItsPlace()
+        /// <summary>
+        /// Buys the car of the ad from the garage's newspaper, on its car pages or, when the ad is
+        /// not in this issue, in one of the next issues as they come out; the bought car.
+        /// </summary>
+        private static CarLogic BuyCar(string id)
         {
-            Garage(Starters);
-            MC.Load("DealerWorkerMedium");
-            Run(0.1f);
-            var order = (DealerMission)MC.Mission;
-            Answer(2);
-            // before a car is chosen the notepad gives the order's levels
-            UI("Show", "MissionInfo");
-            Assert.Contains(EngineHost.VisibleTexts(), t => t.Value == "Every other part at least used");
-            Escape();
-            CarLogic car = OwnCar("Pickup", "Work");
-            order.missionCar = "Work";
-            Assert.False(order.ValidateCar());
-            Assert.True(order.fuelProblem);
-            Part<Fuel>(car).Amount = 40f;
-            Assert.True(order.ValidateCar());
-
-            double paid = GM.Instance.Player.Balance + order.finishMoney;
-            Drive(car, order.deliverPoi == "BABYROO" ? "MOZZIE_SERVO" : "BABYROO");
-            Assert.Equal(Mission.TaskState.UNFINISHED, order.GetSemaphoreValue("missioncar_delivered"));
-            Drive(car, order.deliverPoi);
+            GarageTests.Click("GarageMode/Main/MainIcon_Newspaper");
+            for (int issue = 0; !EngineHost.FindByPath("Newspaper/Pages").GetComponentsInChildren<AdvertTemplate>().Any(a => a.id == id); issue++)
+            {
+                Assert.True(issue < 100, id);
+                Run(61f);
+                GarageTests.Click("Newspaper/BuyIssue");
+            }
+            EngineHost.Click(EngineHost.FindByPath("Newspaper/Pages").GetComponentsInChildren<AdvertTemplate>().First(a => a.id == id).gameObject);
             Run(0.2f);
-            Assert.Equal(paid, GM.Instance.Player.Balance);
-            Assert.Equal(Mission.Result.COMPLETED, MC.completedMissions["DealerWorkerMedium"].lastResult);
-            Assert.Equal(1, MC.dealerMissionPoints);
-            Assert.False(GM.Instance.Player.HasCar("Work"));
+            GarageTests.Click("Dialog_Newspaper_Car/Buy");
+            Escape();
+            return GM.Instance.Player.car;
+        }
+
+
+        /// <summary>
+        /// Each kind of dealer order the garage offers, on a profile that has done the ones before
+        /// it: accepted, filled with a car from the newspaper that suits it (which becomes the
+        /// mission car), filled up at the pump with the engine off, as the order wants the tank
+        /// full, and driven onto its place, where it is paid. The race order's car first earns its
+        /// race points with gold in the speed trap.
+        /// </summary>
+        [Fact]
+        public void TheFamilyWorkerAndRaceOrdersAreFilledWithANewspaperCarDeliveredAtTheirPlaceAndPaid()
+        {
+            var orders = new[] { ("DealerFamilyLow", ""), ("DealerWorkerMedium", "newspaper_wanja.Wanja_pickup_new"), ("DealerRaceLow", "newspaper_cars.Sedan_new") };
+            for (int i = 0; i < orders.Length; i++)
+            {
+                Garage(() =>
+                {
+                    Starters();
+                    Profile.balance = 30000;
+                    foreach (string done in new[] { "DealerFamilyLow", "DealerWorkerMedium", "RaceQuickyRedland" }.Take(i == 2 ? 3 : i))
+                    {
+                        Seen(done, Mission.Result.COMPLETED, 1, 9 * GM.OneDay);
+                    }
+                });
+                Run(0.1f);
+                Assert.Equal(orders[i].Item1, MC.MissionName);
+                var order = (DealerMission)MC.Mission;
+                Answer(2);
+                CarLogic car = BuyCar(orders[i].Item2.Length > 0 ? orders[i].Item2 : order.baseAds[order.requestedBrand]);
+                Assert.Equal(car.Name, order.missionCar);
+                if (order.kind == DealerMission.Kind.Race)
+                {
+                    GarageTests.Click("MapIcon");
+                    GarageTests.Click("Map/Backyard");
+                    for (int run = 0; car.GetComponentInChildren<Stats>().RacePoints < order.requestedRacePoints; run++)
+                    {
+                        Assert.True(run < 2);
+                        RaceTests.Click("Redland speed trap");
+                        RaceTests.Answer("Gold");
+                        Run(3.1f);
+                        foreach (var (gate, metres) in new[] { ("Start", 10f), ("CP1", 400f), ("CP2", 400f) })
+                        {
+                            RaceTests.Drive(40f, true, new[] { (GM.Instance.Player, gate, metres) });
+                        }
+                        Run(1.5f);
+                    }
+                    // back in the garage the oil the races burnt is topped up
+                    Escape();
+                    GarageTests.Click("RaceMenu/Garage");
+                    foreach (string icon in new[] { "Main/MainIcon_Repair", "Service/ServiceIconOil", "Oil/Add", "Service/ServiceIconBack" })
+                    {
+                        GarageTests.Click("GarageMode/" + icon);
+                    }
+                }
+                // by the map to the track, and from there out onto the road
+                GarageTests.Click("MapIcon");
+                GarageTests.Click("Map/Backyard");
+                Escape();
+                GarageTests.Click("RaceMenu/LeaveTrack");
+                Input.PressKey(KeyCode.I);
+                Run(1f);
+                GarageTests.Click("PetrolPump");
+                Run(10f);
+                Assert.True(order.ValidateCar(), orders[i].Item1);
+                double paid = GM.Instance.Player.Balance + order.finishMoney;
+                Drive(car, order.deliverPoi);
+                Assert.Equal(paid, GM.Instance.Player.Balance);
+                Assert.Equal(Mission.Result.COMPLETED, MC.completedMissions[orders[i].Item1].lastResult);
+                Assert.Equal(1, MC.dealerMissionPoints);
+                Assert.False(GM.Instance.Player.HasCar(car.Name));
+            }
+        }
+
+        /// <summary>
+        /// In the race lobby: the race mission's card, its race against the client driven with the
+        /// keys, both cars passing the gates at their own speed (the slower client is past its
+        /// first gates when the player finishes), and back to the garage.
+        /// </summary>
+        private static void RaceTheClient(string card)
+        {
+            RaceTests.Click(card);
+            Run(3.5f);
+            Driver npc = RaceManager.Instance.Race.drivers.Find(d => !d.isPlayer);
+            Assert.Equal(MC.Mission.client, npc.Id);
+            RaceTests.Drive(120f, true, RaceTests.Gates(GM.Instance.Player, "Start", "CP1", "CP2", "CP1", "CP2"), RaceTests.Gates(npc, "Start", "CP1"));
+            Run(1.5f);
+            Assert.Equal(1, GM.Instance.Player.result.position);
+            // the race mission is judged back in the garage
+            Escape();
+            GarageTests.Click("RaceMenu/Garage");
         }
 
         [Fact]
-        public void ARaceMissionIsDoneWhenTheBestResultReachesThePlaceAndAsksForACarUntilOneIsSet()
+        public void AQuickRaceMissionIsRunInABoughtCarWonAgainstTheClientPaidAndItsResultAndPointsKeptAfterARestart()
         {
-            Garage(Starters);
-            MC.Load("RaceQuickyRedland");
+            Garage(() =>
+            {
+                Starters();
+                Profile.balance = 12000;
+                Seen("DealerFamilyLow", Mission.Result.COMPLETED, 1, 9 * GM.OneDay);
+                Seen("DealerWorkerMedium", Mission.Result.COMPLETED, 1, 9 * GM.OneDay);
+            });
             Run(0.1f);
-            Mission race = MC.Mission;
-            UI("mission_start");
-            Run(0.1f);
-            Assert.Equal(1, race.stateId);
-            Assert.Equal(Mission.TaskState.UNFINISHED, race.GetTasklist()[0].state);
-            Assert.True(race.HasHelp());
+            Assert.Equal("RaceQuickyRedland", MC.MissionName);
+            Answer(2);
+            CarLogic car = BuyCar("newspaper_cars.Sedan_new");
+            Assert.Equal(car.Name, MC.Mission.missionCar);
+            double balance = GM.Instance.Player.Balance;
+            GarageTests.Click("MapIcon");
+            GarageTests.Click("Map/Backyard");
+            RaceTheClient("Quick race");
+            Mission.SaveData record = MC.completedMissions["RaceQuickyRedland"];
+            Assert.Equal((Mission.Result.COMPLETED, 1, balance + 800), (record.lastResult, MC.raceMissionPoints, GM.Instance.Player.Balance));
+            // the mission's car is the player's to keep
+            Assert.True(GM.Instance.Player.HasCar(car.Name));
 
-            Profile.Instance.bestResults["Flo.Redland.Quicky"] = new RaceResult { position = 2 };
-            GM.Instance.Event(GameEventType.GAME, "CheckMissionProgress");
+            Escape();
+            Garage(create: false);
+            record = MC.completedMissions["RaceQuickyRedland"];
+            Assert.Equal((Mission.Result.COMPLETED, 1, 1, 1), (record.lastResult, record.successes, MC.raceMissionPoints, Profile.Instance.bestResults["Flo.Redland.Quicky"].position));
+            Assert.Equal((Mission.Result.COMPLETED, 1), (MC.completedMissions["DealerWorkerMedium"].lastResult, MC.completedMissions["DealerWorkerMedium"].successes));
+            Assert.Equal(balance + 800, GM.Instance.Player.Balance, 2);
+        }
+
+        /// <summary>
+        /// The challenge's client lends a car of the client's own: it is the mission car the lobby
+        /// asks for while the player's own car is parked, and the one given back on a win.
+        /// </summary>
+        [Fact]
+        public void AChallengesClientLendsHerCarWhichGoesBackOnAWinWhileThePlayersOwnCarStays()
+        {
+            Garage(() =>
+            {
+                Starters();
+                Profile.Instance.skill = Driver.Skills.AMATEUR;
+                foreach (string done in new[] { "DealerFamilyLow", "DealerWorkerMedium", "DealerOriginalNormal", "DealerRaceLow", "RaceQuickyRedland" })
+                {
+                    Seen(done, Mission.Result.COMPLETED, 1, 9 * GM.OneDay);
+                }
+                OwnCar("Sedan", "Sedan");
+            });
             Run(0.1f);
-            Assert.Equal(1, race.stateId);
-            Profile.Instance.bestResults["Flo.Redland.Quicky"] = new RaceResult { position = 1 };
-            double paid = GM.Instance.Player.Balance + 800;
-            GM.Instance.Event(GameEventType.GAME, "CheckMissionProgress");
-            Run(0.1f);
-            Assert.Equal(Mission.Result.COMPLETED, MC.completedMissions["RaceQuickyRedland"].lastResult);
-            Assert.Equal(1, MC.raceMissionPoints);
-            Assert.Equal(paid, GM.Instance.Player.Balance);
+            Assert.Equal("RaceChallengeRedland", MC.MissionName);
+            Answer(2);
+            CarLogic loan = GM.Instance.Player.car;
+            Assert.Equal(("loan_sheila", "Pickup", "loan_sheila"), (loan.Name, loan.blueprint, MC.Mission.missionCar));
+            Assert.True(GM.Instance.Player.HasCar("loan_sheila") && GM.Instance.Player.HasCar("Sedan"));
+            double balance = GM.Instance.Player.Balance;
+            GarageTests.Click("MapIcon");
+            GarageTests.Click("Map/Backyard");
+            RaceTheClient("Challenge");
+            Assert.Equal((Mission.Result.COMPLETED, balance + 1500), (MC.completedMissions["RaceChallengeRedland"].lastResult, GM.Instance.Player.Balance));
+            Assert.False(GM.Instance.Player.HasCar("loan_sheila"));
+            Assert.True(GM.Instance.Player.HasCar("Sedan"));
         }
     }
 }

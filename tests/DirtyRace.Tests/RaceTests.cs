@@ -51,7 +51,7 @@ namespace DirtyRace.Tests
         /// The gates of a Redland race in the order they are passed, each at its distance from the
         /// grid along the track (the loop's second lap comes round by the far side).
         /// </summary>
-        private static (Driver, string, float)[] Gates(Driver driver, params string[] gates)
+        internal static (Driver, string, float)[] Gates(Driver driver, params string[] gates)
         {
             float[] metres = { 10f, 410f, 810f, 2410f, 2810f };
             return gates.Select((gate, i) => (driver, gate, metres[i])).ToArray();
@@ -63,7 +63,7 @@ namespace DirtyRace.Tests
         /// test plays the physics engine's part: each car covers the way its own speed takes it and
         /// enters each of its gates on reaching it.
         /// </summary>
-        private static void Drive(float seconds, bool throttle, params (Driver driver, string gate, float metres)[][] gates)
+        internal static void Drive(float seconds, bool throttle, params (Driver driver, string gate, float metres)[][] gates)
         {
             var ahead = gates.SelectMany(g => g).ToList();
             var covered = ahead.Select(g => g.driver).Distinct().ToDictionary(d => d, d => 0f);
@@ -510,7 +510,7 @@ namespace DirtyRace.Tests
         /// <summary>
         /// Clicks the card of that title in the lobby on screen.
         /// </summary>
-        private static void Click(string title)
+        internal static void Click(string title)
         {
             EngineHost.Click(Card(title).gameObject);
             EngineHost.Step(0.1f);
@@ -519,7 +519,7 @@ namespace DirtyRace.Tests
         /// <summary>
         /// Clicks the answer of that text in the dialog box.
         /// </summary>
-        private static void Answer(string text)
+        internal static void Answer(string text)
         {
             int n = 1;
             while (TextAt(Box + "DialogBox/Action" + n + "/Text") != text)
@@ -629,31 +629,6 @@ namespace DirtyRace.Tests
                 Assert.Equal("Charlie," + track + ".speedtrial_select", said);
                 Assert.Equal("Beat the speed limit at the checkpoints. Which medal do you go for?", ("dialog." + said.Split(',')[1] + ".text").i18n());
             }
-        }
-
-        /// <summary>
-        /// A quick race mission's card shows its reward and asks for the mission's car (which the
-        /// mission does not set yet); its race, as the card adds it, is against the client.
-        /// </summary>
-        [Fact]
-        public void AQuickRaceMissionsCardAndRaceAreAgainstTheClientForTheReward()
-        {
-            Driver player = RaceMode();
-            MissionControl.Instance.Load("RaceQuickyRedland");
-            Run(0.1f);
-            Answer("Deal");
-            Menu("LeaveTrack");
-            ComeBack();
-            Assert.Equal(("Quick race", "Mission reward"), (Cards()[0].title.text, Cards()[0].rewards.text));
-            Click("Quick race");
-            Assert.False(RaceManager.Instance.IsRacing);
-            Assert.Equal("Bring the car the client asked for.", TextAt(Box + "SpeechBubble/Message"));
-
-            double balance = player.Balance;
-            RaceManager.Instance.AddRace(Cards()[0].race, false, "accept_race_prize");
-            Run(3.5f);
-            Driver npc = RaceManager.Instance.Race.drivers.Find(d => !d.isPlayer);
-            Assert.Equal(("Quicky", "dazza", AIMode.Race, balance), (RaceManager.Instance.Race.name, npc.Id, npc.AI, player.Balance));
         }
 
         [Fact]

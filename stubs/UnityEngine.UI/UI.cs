@@ -1,4 +1,4 @@
-// Stand-in for Unity UI (UnityEngine.UI, not the real package): graphics, text, images, buttons, toggles, sliders, input fields and shadow effects as value holders with their events.
+// Stand-in for Unity UI (UnityEngine.UI, not the real package): graphics, text, images, buttons, toggles, sliders, input fields, scroll rects and shadow effects as value holders with their events.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -20,9 +20,7 @@ namespace UnityEngine.UI
         /// <summary>The material set on it, or the default UI material.</summary>
         public virtual Material material { get => m_Material != null ? m_Material : defaultMaterial; set => m_Material = value; }
         public RectTransform rectTransform => transform as RectTransform;
-        public Canvas canvas => GetComponentInParent<Canvas>();
         public CanvasRenderer canvasRenderer => GetComponent<CanvasRenderer>();
-        public int depth => -1;
     }
 
     public abstract class MaskableGraphic : Graphic
@@ -32,17 +30,14 @@ namespace UnityEngine.UI
     public class Text : MaskableGraphic
     {
         [SerializeField] protected string m_Text = "";
-        [SerializeField] Font m_Font;
         [SerializeField] int m_FontSize = 14;
         [SerializeField] float m_LineSpacing = 1f;
 
         public virtual string text { get => m_Text; set => m_Text = value ?? ""; }
-        public Font font { get => m_Font; set => m_Font = value; }
         public int fontSize { get => m_FontSize; set => m_FontSize = value; }
         public float lineSpacing { get => m_LineSpacing; set => m_LineSpacing = value; }
         /// <summary>Rough layout size: characters times half the font size wide, lines times the font size high.</summary>
         public virtual float preferredWidth { get { float w = 0; foreach (var l in m_Text.Split('\n')) w = Mathf.Max(w, l.Length * m_FontSize * 0.5f); return w; } }
-        public float pixelsPerUnit => 1f;
         public override string ToString() => m_Text;
     }
 
@@ -69,7 +64,6 @@ namespace UnityEngine.UI
     // ----- effects -----
     public abstract class BaseMeshEffect : UIBehaviour
     {
-        public Graphic graphic => GetComponent<Graphic>();
     }
     public class Shadow : BaseMeshEffect
     {
@@ -80,36 +74,19 @@ namespace UnityEngine.UI
 
     // ----- selectables -----
     [Serializable]
-    public struct ColorBlock
-    {
-        public Color normalColor, highlightedColor, pressedColor, selectedColor, disabledColor;
-        public float colorMultiplier, fadeDuration;
-        public static ColorBlock defaultColorBlock => new ColorBlock
-        {
-            normalColor = Color.white, highlightedColor = new Color(0.96f, 0.96f, 0.96f), pressedColor = new Color(0.78f, 0.78f, 0.78f),
-            selectedColor = new Color(0.96f, 0.96f, 0.96f), disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f), colorMultiplier = 1f, fadeDuration = 0.1f
-        };
-    }
-    [Serializable]
-    public struct SpriteState { public Sprite highlightedSprite, pressedSprite, selectedSprite, disabledSprite; }
+    public struct SpriteState { public Sprite highlightedSprite, pressedSprite, disabledSprite; }
 
     [RequireComponent(typeof(RectTransform))]
-    public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
+    public class Selectable : UIBehaviour, ISelectHandler, IDeselectHandler
     {
-        public enum Transition { None, ColorTint, SpriteSwap, Animation }
         [SerializeField] bool m_Interactable = true;
         [SerializeField] Graphic m_TargetGraphic;
-        [SerializeField] Transition m_Transition = Transition.ColorTint;
-        [SerializeField] ColorBlock m_Colors = ColorBlock.defaultColorBlock;
         [SerializeField] SpriteState m_SpriteState;
 
         public bool interactable { get => m_Interactable; set => m_Interactable = value; }
         public Graphic targetGraphic { get => m_TargetGraphic; set => m_TargetGraphic = value; }
         public Image image { get => m_TargetGraphic as Image; set => m_TargetGraphic = value; }
-        public Transition transition { get => m_Transition; set => m_Transition = value; }
-        public ColorBlock colors { get => m_Colors; set => m_Colors = value; }
         public SpriteState spriteState { get => m_SpriteState; set => m_SpriteState = value; }
-        public Animator animator => GetComponent<Animator>();
 
         protected virtual void Awake() { if (m_TargetGraphic == null) m_TargetGraphic = GetComponent<Graphic>(); }
         /// <summary>Interactable, and no parent CanvasGroup blocks interaction.</summary>
@@ -123,16 +100,11 @@ namespace UnityEngine.UI
             }
             return true;
         }
-        public virtual void Select() { if (EventSystem.current != null) EventSystem.current.SetSelectedGameObject(gameObject); }
-        public virtual void OnPointerDown(PointerEventData eventData) { if (IsActive() && IsInteractable()) Select(); }
-        public virtual void OnPointerUp(PointerEventData eventData) { }
-        public virtual void OnPointerEnter(PointerEventData eventData) { }
-        public virtual void OnPointerExit(PointerEventData eventData) { }
         public virtual void OnSelect(BaseEventData eventData) { }
         public virtual void OnDeselect(BaseEventData eventData) { }
     }
 
-    public class Button : Selectable, IPointerClickHandler, ISubmitHandler
+    public class Button : Selectable, IPointerClickHandler
     {
         [Serializable] public class ButtonClickedEvent : UnityEvent { }
         [SerializeField] ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
@@ -140,7 +112,6 @@ namespace UnityEngine.UI
         void Press() { if (IsActive() && IsInteractable()) m_OnClick.Invoke(); }
         /// <summary>Invokes onClick when the button is active and interactable (what a left click does).</summary>
         public virtual void OnPointerClick(PointerEventData eventData) { if (eventData == null || eventData.button == PointerEventData.InputButton.Left) Press(); }
-        public virtual void OnSubmit(BaseEventData eventData) => Press();
     }
 
     public class ToggleGroup : UIBehaviour
@@ -154,7 +125,7 @@ namespace UnityEngine.UI
         internal bool AnyOtherOn(Toggle t) => m_Toggles.Exists(o => o != t && o.isOn);
     }
 
-    public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
+    public class Toggle : Selectable, IPointerClickHandler
     {
         [Serializable] public class ToggleEvent : UnityEvent<bool> { }
         [SerializeField] bool m_IsOn;
@@ -162,11 +133,6 @@ namespace UnityEngine.UI
         public Graphic graphic;
         public ToggleEvent onValueChanged = new ToggleEvent();
 
-        public ToggleGroup group
-        {
-            get => m_Group;
-            set { m_Group?.Unregister(this); m_Group = value; if (value != null && isActiveAndEnabled) value.Register(this); }
-        }
         /// <summary>Setting a new value raises onValueChanged; in a group, turning one on turns the others off.</summary>
         public bool isOn { get => m_IsOn; set => Set(value, true); }
         void Set(bool value, bool notify)
@@ -182,24 +148,20 @@ namespace UnityEngine.UI
         protected virtual void OnDisable() { m_Group?.Unregister(this); }
         void InternalToggle() { if (IsActive() && IsInteractable()) isOn = !isOn; }
         public virtual void OnPointerClick(PointerEventData eventData) { if (eventData == null || eventData.button == PointerEventData.InputButton.Left) InternalToggle(); }
-        public virtual void OnSubmit(BaseEventData eventData) => InternalToggle();
     }
 
     public class Slider : Selectable
     {
-        public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
         [Serializable] public class SliderEvent : UnityEvent<float> { }
         [SerializeField] float m_MinValue;
         [SerializeField] float m_MaxValue = 1f;
         [SerializeField] bool m_WholeNumbers;
         [SerializeField] protected float m_Value;
-        [SerializeField] Direction m_Direction;
         [SerializeField] SliderEvent m_OnValueChanged = new SliderEvent();
 
         public float minValue { get => m_MinValue; set { m_MinValue = value; Set(m_Value, true); } }
         public float maxValue { get => m_MaxValue; set { m_MaxValue = value; Set(m_Value, true); } }
         public bool wholeNumbers { get => m_WholeNumbers; set { m_WholeNumbers = value; Set(m_Value, true); } }
-        public Direction direction { get => m_Direction; set => m_Direction = value; }
         public SliderEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
         /// <summary>Clamped to min..max (rounded when wholeNumbers); a change raises onValueChanged.</summary>
         public virtual float value { get => m_WholeNumbers ? Mathf.Round(m_Value) : m_Value; set => Set(value, true); }
@@ -214,67 +176,43 @@ namespace UnityEngine.UI
         }
     }
 
-    public class Scrollbar : Selectable
-    {
-        [Serializable] public class ScrollEvent : UnityEvent<float> { }
-        [SerializeField] float m_Value;
-        [SerializeField] float m_Size = 0.2f;
-        public ScrollEvent onValueChanged = new ScrollEvent();
-        public float value { get => m_Value; set { float v = Mathf.Clamp01(value); if (v == m_Value) return; m_Value = v; onValueChanged.Invoke(v); } }
-        public float size { get => m_Size; set => m_Size = Mathf.Clamp01(value); }
-    }
-
     /// <summary>
-    /// Text entry. When focused (ActivateInputField, OnPointerClick, Select, or selected through the EventSystem) it takes
+    /// Text entry. When focused (ActivateInputField, OnPointerClick, or selected through the EventSystem) it takes
     /// Input.inputString every frame: each character goes through onValidateInput ('\0' drops it), '\b' deletes,
-    /// Enter (single line) ends editing with onEndEdit/onSubmit; text changes raise onValueChanged.
+    /// Enter (single line) ends editing.
     /// </summary>
-    public class InputField : Selectable, IPointerClickHandler, ISubmitHandler, IUpdateSelectedHandler
+    public class InputField : Selectable, IPointerClickHandler
     {
         public delegate char OnValidateInput(string text, int charIndex, char addedChar);
         public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
         public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
-        [Serializable] public class OnChangeEvent : UnityEvent<string> { }
-        [Serializable] public class SubmitEvent : UnityEvent<string> { }
-        [Serializable] public class EndEditEvent : UnityEvent<string> { }
 
         [SerializeField] protected string m_Text = "";
         [SerializeField] protected Text m_TextComponent;
-        [SerializeField] protected Graphic m_Placeholder;
         [SerializeField] int m_CharacterLimit;
         [SerializeField] ContentType m_ContentType;
         [SerializeField] LineType m_LineType;
         [SerializeField] bool m_ReadOnly;
-        [SerializeField] OnChangeEvent m_OnValueChanged = new OnChangeEvent();
-        [SerializeField] SubmitEvent m_OnSubmit = new SubmitEvent();
-        [SerializeField] EndEditEvent m_OnEndEdit = new EndEditEvent();
         [NonSerialized] bool m_Focused;
         [NonSerialized] public OnValidateInput onValidateInput;
 
-        public string text { get => m_Text; set => SetText(value, true); }
-        void SetText(string value, bool notify)
+        public string text { get => m_Text; set => SetText(value); }
+        void SetText(string value)
         {
             value ??= "";
             if (m_LineType == LineType.SingleLine) value = value.Replace("\0", "").Replace("\n", "").Replace("\r", "");
             if (m_CharacterLimit > 0 && value.Length > m_CharacterLimit) value = value.Substring(0, m_CharacterLimit);
             if (m_Text == value) return;
             m_Text = value;
-            caretPosition = m_Text.Length;
             if (m_TextComponent != null) m_TextComponent.text = m_ContentType == ContentType.Password ? new string('*', m_Text.Length) : m_Text;
-            if (notify) m_OnValueChanged.Invoke(m_Text);
         }
-        public Graphic placeholder { get => m_Placeholder; set => m_Placeholder = value; }
-        public OnChangeEvent onValueChanged { get => m_OnValueChanged; set => m_OnValueChanged = value; }
-        public int caretPosition { get; set; }
 
-        public void ActivateInputField() { if (IsActive() && IsInteractable() && !m_ReadOnly) { m_Focused = true; caretPosition = m_Text.Length; } }
+        public void ActivateInputField() { if (IsActive() && IsInteractable() && !m_ReadOnly) m_Focused = true; }
         public void DeactivateInputField() => DeactivateInputField(false);
-        public void DeactivateInputField(bool clearSelection) { if (!m_Focused) return; m_Focused = false; m_OnEndEdit.Invoke(m_Text); }
+        public void DeactivateInputField(bool clearSelection) => m_Focused = false;
         public override void OnSelect(BaseEventData eventData) { base.OnSelect(eventData); ActivateInputField(); }
         public override void OnDeselect(BaseEventData eventData) { DeactivateInputField(); base.OnDeselect(eventData); }
         public virtual void OnPointerClick(PointerEventData eventData) { ActivateInputField(); }
-        public virtual void OnSubmit(BaseEventData eventData) { ActivateInputField(); }
-        public virtual void OnUpdateSelected(BaseEventData eventData) { }
         protected virtual void OnDisable() { m_Focused = false; }
 
         protected virtual void LateUpdate()
@@ -286,38 +224,24 @@ namespace UnityEngine.UI
             foreach (char raw in typed)
             {
                 if (!m_Focused) break;
-                if (raw == '\b') { if (m_Text.Length > 0) SetText(m_Text.Substring(0, m_Text.Length - 1), true); continue; }
+                if (raw == '\b') { if (m_Text.Length > 0) SetText(m_Text.Substring(0, m_Text.Length - 1)); continue; }
                 char c = raw == '\r' ? '\n' : raw;
                 if (onValidateInput != null) c = onValidateInput(m_Text, m_Text.Length, c);
                 if (c == '\0') continue;
                 if (c == '\n' && m_LineType != LineType.MultiLineNewline)
                 {
                     m_Focused = false;
-                    m_OnEndEdit.Invoke(m_Text);
-                    m_OnSubmit.Invoke(m_Text);
                     break;
                 }
                 if (m_CharacterLimit > 0 && m_Text.Length >= m_CharacterLimit) continue;
-                SetText(m_Text + c, true);
+                SetText(m_Text + c);
             }
         }
     }
 
     public class ScrollRect : UIBehaviour
     {
-        [Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
         public RectTransform content;
-        public Scrollbar horizontalScrollbar, verticalScrollbar;
-        public ScrollRectEvent onValueChanged = new ScrollRectEvent();
-        [SerializeField] Vector2 m_NormalizedPosition;
-        public Vector2 normalizedPosition { get => m_NormalizedPosition; set { m_NormalizedPosition = value; onValueChanged.Invoke(value); } }
-        public float verticalNormalizedPosition { get => m_NormalizedPosition.y; set => normalizedPosition = new Vector2(m_NormalizedPosition.x, value); }
-        public Vector2 velocity { get; set; }
+        public float verticalNormalizedPosition { get; set; }
     }
-
-    public class Mask : UIBehaviour { public bool showMaskGraphic = true; }
-}
-
-namespace UnityEngine
-{
 }

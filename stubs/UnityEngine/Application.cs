@@ -1,7 +1,6 @@
 // Stand-in for the Unity engine's Application and Debug (not the real engine): data folder on disk, quit flag, logging to standard output.
 using System;
 using System.IO;
-using System.Runtime.InteropServices;
 
 namespace UnityEngine
 {
@@ -12,11 +11,6 @@ namespace UnityEngine
         /// <summary>Host-facing: set by Quit().</summary>
         public static bool QuitRequested { get; private set; }
         public static int QuitExitCode { get; private set; }
-        public static event Action quitting;
-        public static event Func<bool> wantsToQuit;
-        public delegate void LogCallback(string condition, string stackTrace, LogType type);
-        public static event LogCallback logMessageReceived;
-        internal static void RaiseLog(string message, string stack, LogType type) => logMessageReceived?.Invoke(message, stack, type);
 
         /// <summary>$DIRTYRACE_DATA if set (read on every access), else ~/.local/share/DirtyRace (or the platform's local data folder). Created if missing.</summary>
         public static string persistentDataPath
@@ -34,16 +28,9 @@ namespace UnityEngine
         public static bool isPlaying => true;
         public static bool isEditor => false;
         public static int targetFrameRate { get; set; } = -1;
-        /// <summary>Host-facing settable.</summary>
-        public static string version { get; set; } = "1.0";
 
         public static void Quit() => Quit(0);
-        public static void Quit(int exitCode)
-        {
-            if (wantsToQuit != null) foreach (Func<bool> f in wantsToQuit.GetInvocationList()) if (!f()) return;
-            QuitRequested = true; QuitExitCode = exitCode;
-            quitting?.Invoke();
-        }
+        public static void Quit(int exitCode) { QuitRequested = true; QuitExitCode = exitCode; }
         internal static void ResetState() { QuitRequested = false; QuitExitCode = 0; targetFrameRate = -1; }
     }
 
@@ -58,8 +45,8 @@ namespace UnityEngine
     public static class Debug
     {
         public static ILogger unityLogger { get; } = new Logger();
-        public interface ILogger { bool logEnabled { get; set; } void Log(object message); }
-        class Logger : ILogger { public bool logEnabled { get; set; } = true; public void Log(object message) => Debug.Log(message); }
+        public interface ILogger { bool logEnabled { get; set; } }
+        class Logger : ILogger { public bool logEnabled { get; set; } = true; }
 
         static void Write(LogType type, string msg)
         {
@@ -72,23 +59,12 @@ namespace UnityEngine
             }
             Console.Out.WriteLine(line);
             Console.Out.Flush();
-            Application.RaiseLog(msg, "", type);
         }
         static string S(object o) => o == null ? "Null" : o.ToString();
         public static void Log(object message) => Write(LogType.Log, S(message));
-        public static void Log(object message, Object context) => Write(LogType.Log, S(message));
         public static void LogWarning(object message) => Write(LogType.Warning, S(message));
-        public static void LogWarning(object message, Object context) => Write(LogType.Warning, S(message));
         public static void LogError(object message) => Write(LogType.Error, S(message));
-        public static void LogError(object message, Object context) => Write(LogType.Error, S(message));
         public static void LogException(Exception exception) => Write(LogType.Exception, exception?.ToString());
-        public static void LogException(Exception exception, Object context) => LogException(exception);
-        public static void Assert(bool condition) { if (!condition) Write(LogType.Assert, "Assertion failed"); }
-        public static void Assert(bool condition, object message) { if (!condition) Write(LogType.Assert, S(message)); }
-        public static void Assert(bool condition, string message) { if (!condition) Write(LogType.Assert, message); }
-        public static void DrawLine(Vector3 start, Vector3 end) { }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f, bool depthTest = true) { }
-        public static void Break() { }
     }
 
     /// <summary>The system clipboard, kept as a string.</summary>

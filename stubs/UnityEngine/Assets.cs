@@ -45,19 +45,17 @@ namespace UnityEngine
     {
         TextureFormat m_Format;
         byte[] m_Data;
-        bool m_MipChain;
 
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain, false) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear)
         {
-            m_Width = width; m_Height = height; m_Format = textureFormat; m_MipChain = mipChain;
+            m_Width = width; m_Height = height; m_Format = textureFormat;
             m_Data = new byte[Math.Max(0, width * height * BytesPerPixel(textureFormat))];
         }
         internal override Object CloneObject() { var t = (Texture2D)base.CloneObject(); t.m_Data = (byte[])m_Data.Clone(); return t; }
 
         public TextureFormat format => m_Format;
-        static Texture2D Filled(Color c) { var t = new Texture2D(4, 4); t.SetPixels(Enumerable.Repeat(c, 16).ToArray()); t.Apply(); return t; }
 
         internal static int BytesPerPixel(TextureFormat f) => f switch
         {
@@ -109,9 +107,7 @@ namespace UnityEngine
         int Index(int x, int y) => Mathf.Clamp(y, 0, m_Height - 1) * m_Width + Mathf.Clamp(x, 0, m_Width - 1);
 
         public Color GetPixel(int x, int y) => Read(Index(x, y));
-        public Color GetPixel(int x, int y, int mipLevel) => GetPixel(x, y);
         public void SetPixel(int x, int y, Color color) { if (x >= 0 && y >= 0 && x < m_Width && y < m_Height) Write(y * m_Width + x, color); }
-        public void SetPixel(int x, int y, Color color, int mipLevel) => SetPixel(x, y, color);
         public void SetPixels(Color[] colors) => SetPixels(colors, 0);
         public void SetPixels(Color[] colors, int miplevel)
         {
@@ -119,18 +115,8 @@ namespace UnityEngine
             if (colors.Length < m_Width * m_Height) throw new ArgumentException("Array size must be at least width*height");
             for (int i = 0; i < m_Width * m_Height; i++) Write(i, colors[i]);
         }
-        public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
-        {
-            for (int j = 0; j < blockHeight; j++) for (int i = 0; i < blockWidth; i++) SetPixel(x + i, y + j, colors[j * blockWidth + i]);
-        }
         public Color32[] GetPixels32() => GetPixels32(0);
         public Color32[] GetPixels32(int miplevel) { var r = new Color32[m_Width * m_Height]; for (int i = 0; i < r.Length; i++) r[i] = Read(i); return r; }
-        public void SetPixels32(Color32[] colors) => SetPixels32(colors, 0);
-        public void SetPixels32(Color32[] colors, int miplevel)
-        {
-            if (colors.Length < m_Width * m_Height) throw new ArgumentException("Array size must be at least width*height");
-            for (int i = 0; i < m_Width * m_Height; i++) Write(i, colors[i]);
-        }
         public void LoadRawTextureData(byte[] data)
         {
             if (data == null || data.Length < m_Data.Length) throw new UnityException("LoadRawTextureData: not enough data provided (will result in overread).");
@@ -149,8 +135,6 @@ namespace UnityEngine
             for (int j = 0; j < (int)source.height; j++) for (int i = 0; i < (int)source.width; i++) SetPixel(destX + i, destY + j, Color.clear);
         }
         public void Apply() { }
-        public void Apply(bool updateMipmaps) { }
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
     }
 
     public class UnityException : Exception { public UnityException() { } public UnityException(string m) : base(m) { } }
@@ -158,7 +142,6 @@ namespace UnityEngine
     public class Shader : Object
     {
         static readonly Dictionary<string, int> s_Ids = new Dictionary<string, int>();
-        static readonly HashSet<string> s_GlobalKeywords = new HashSet<string>();
         static readonly Dictionary<string, Shader> s_Shaders = new Dictionary<string, Shader>();
 
         /// <summary>A stable id per property name (the same for the whole run).</summary>
@@ -175,19 +158,14 @@ namespace UnityEngine
             if (!s_Shaders.TryGetValue(name, out var s)) s_Shaders[name] = s = new Shader { name = name };
             return s;
         }
-        public static void EnableKeyword(string keyword) => s_GlobalKeywords.Add(keyword);
-        public static void DisableKeyword(string keyword) => s_GlobalKeywords.Remove(keyword);
-        public static bool IsKeywordEnabled(string keyword) => s_GlobalKeywords.Contains(keyword);
     }
 
-    /// <summary>Keeps the colours, floats, vectors, textures and keywords set on it (by name or by Shader.PropertyToID id).</summary>
+    /// <summary>Keeps the colours, floats, textures and keywords set on it (by name or by Shader.PropertyToID id).</summary>
     public class Material : Object
     {
         Dictionary<int, Color> m_Colors = new Dictionary<int, Color>();
         Dictionary<int, float> m_Floats = new Dictionary<int, float>();
-        Dictionary<int, Vector4> m_Vectors = new Dictionary<int, Vector4>();
         Dictionary<int, Texture> m_Textures = new Dictionary<int, Texture>();
-        Dictionary<int, Vector2> m_Offsets = new Dictionary<int, Vector2>(), m_Scales = new Dictionary<int, Vector2>();
         HashSet<string> m_Keywords = new HashSet<string>();
 
         public Material(Shader shader) { this.shader = shader; }
@@ -200,70 +178,36 @@ namespace UnityEngine
         {
             shader = s.shader; renderQueue = s.renderQueue;
             m_Colors = new Dictionary<int, Color>(s.m_Colors); m_Floats = new Dictionary<int, float>(s.m_Floats);
-            m_Vectors = new Dictionary<int, Vector4>(s.m_Vectors); m_Textures = new Dictionary<int, Texture>(s.m_Textures);
-            m_Offsets = new Dictionary<int, Vector2>(s.m_Offsets); m_Scales = new Dictionary<int, Vector2>(s.m_Scales);
+            m_Textures = new Dictionary<int, Texture>(s.m_Textures);
             m_Keywords = new HashSet<string>(s.m_Keywords);
         }
         internal override Object CloneObject() { var m = (Material)base.CloneObject(); m.CopyFrom(this); return m; }
 
         public Shader shader { get; set; }
         public int renderQueue { get; set; } = -1;
-        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
 
         static int Id(string n) => Shader.PropertyToID(n);
         public void SetColor(string name, Color value) => SetColor(Id(name), value);
-        public void SetColor(int id, Color value) { m_Colors[id] = value; m_Vectors[id] = value; }
+        public void SetColor(int id, Color value) => m_Colors[id] = value;
         public Color GetColor(string name) => GetColor(Id(name));
-        public Color GetColor(int id) => m_Colors.TryGetValue(id, out var c) ? c : (m_Vectors.TryGetValue(id, out var v) ? (Color)v : new Color(0, 0, 0, 0));
-        public void SetFloat(string name, float value) => SetFloat(Id(name), value);
+        public Color GetColor(int id) => m_Colors.TryGetValue(id, out var c) ? c : new Color(0, 0, 0, 0);
         public void SetFloat(int id, float value) => m_Floats[id] = value;
-        public float GetFloat(string name) => GetFloat(Id(name));
         public float GetFloat(int id) => m_Floats.TryGetValue(id, out var f) ? f : 0f;
-        public void SetInt(string name, int value) => SetFloat(name, value);
-        public void SetInt(int id, int value) => SetFloat(id, value);
-        public int GetInt(string name) => (int)GetFloat(name);
-        public int GetInt(int id) => (int)GetFloat(id);
-        public void SetInteger(string name, int value) => SetFloat(name, value);
-        public void SetInteger(int id, int value) => SetFloat(id, value);
-        public int GetInteger(string name) => (int)GetFloat(name);
-        public int GetInteger(int id) => (int)GetFloat(id);
-        public void SetTexture(string name, Texture value) => SetTexture(Id(name), value);
         public void SetTexture(int id, Texture value) => m_Textures[id] = value;
-        public Texture GetTexture(string name) => GetTexture(Id(name));
         public Texture GetTexture(int id) => m_Textures.TryGetValue(id, out var t) ? t : null;
         public void EnableKeyword(string keyword) => m_Keywords.Add(keyword);
         public void DisableKeyword(string keyword) => m_Keywords.Remove(keyword);
         public bool IsKeywordEnabled(string keyword) => m_Keywords.Contains(keyword);
-        public void Lerp(Material start, Material end, float t)
-        {
-            foreach (var id in start.m_Colors.Keys.Intersect(end.m_Colors.Keys).ToArray()) SetColor(id, Color.Lerp(start.m_Colors[id], end.m_Colors[id], t));
-            foreach (var id in start.m_Floats.Keys.Intersect(end.m_Floats.Keys).ToArray()) SetFloat(id, Mathf.Lerp(start.m_Floats[id], end.m_Floats[id], t));
-        }
     }
 
-    public enum SpriteMeshType { FullRect, Tight }
-    public class Sprite : Object
-    {
-        public Texture2D texture { get; private set; }
-        public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; } = 100f;
-        public Vector4 border { get; private set; }
-        public Bounds bounds => new Bounds(Vector3.zero, new Vector3(rect.width / pixelsPerUnit, rect.height / pixelsPerUnit, 0));
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => Create(texture, rect, pivot, 100f);
-        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude = 0, SpriteMeshType meshType = SpriteMeshType.Tight, Vector4 border = default) =>
-            new Sprite { texture = texture, rect = rect, pivot = pivot, pixelsPerUnit = pixelsPerUnit, border = border };
-    }
+    public class Sprite : Object { }
 
     public class Mesh : Object
     {
         public Vector3[] vertices { get; set; } = new Vector3[0];
         public Vector3[] normals { get; set; } = new Vector3[0];
         public Vector2[] uv { get; set; } = new Vector2[0];
-        public Color[] colors { get; set; } = new Color[0];
         public int[] triangles { get; set; } = new int[0];
-        public Bounds bounds { get; set; }
-        public void Clear() { vertices = new Vector3[0]; normals = new Vector3[0]; uv = new Vector2[0]; triangles = new int[0]; colors = new Color[0]; }
         internal override Object CloneObject()
         {
             var m = (Mesh)base.CloneObject();
@@ -275,19 +219,13 @@ namespace UnityEngine
     public class Font : Object
     {
         public Font() { }
-        public Font(string name) { this.name = name; }
-        public int fontSize { get; set; }
-        public Material material { get; set; }
     }
 
     public class AudioClip : Object
     {
         public float length => frequency > 0 ? (float)samples / frequency : 0f;
         public int samples { get; private set; }
-        public int channels { get; private set; } = 1;
         public int frequency { get; private set; } = 44100;
-        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
-            new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency };
     }
 
     public static class ColorUtility

@@ -1,5 +1,4 @@
 // Stand-in for the Unity engine's coroutine and yield instruction types (not the real engine).
-using System;
 using System.Collections;
 
 namespace UnityEngine
@@ -10,10 +9,8 @@ namespace UnityEngine
     {
         internal MonoBehaviour owner;
         internal IEnumerator routine;
-        internal string methodName;
         internal bool done;
         internal Coroutine waitingOn;
-        internal object current;      // what the routine yielded last
         internal float resumeTime;     // for WaitForSeconds
         internal Coroutine() { }
     }

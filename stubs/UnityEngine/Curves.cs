@@ -5,16 +5,14 @@ using System.Collections.Generic;
 namespace UnityEngine
 {
     public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8, Clamp = 1 }
-    public enum WeightedMode { None, In, Out, Both }
 
     [Serializable]
     public struct Keyframe
     {
         public float time, value, inTangent, outTangent;
-        [SerializeField] float m_InWeight, m_OutWeight; [SerializeField] WeightedMode m_WeightedMode;
         public Keyframe(float time, float value) : this(time, value, 0f, 0f) { }
         public Keyframe(float time, float value, float inTangent, float outTangent)
-        { this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent; m_InWeight = m_OutWeight = 1f / 3f; m_WeightedMode = WeightedMode.None; }
+        { this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent; }
     }
 
     /// <summary>Keys with Hermite interpolation between them using their tangents; outside the keys the wrap modes apply (default: clamp).</summary>
@@ -25,13 +23,8 @@ namespace UnityEngine
         [SerializeField] WrapMode m_PreWrap = WrapMode.ClampForever, m_PostWrap = WrapMode.ClampForever;
 
         public AnimationCurve() { }
-        public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
+        public AnimationCurve(params Keyframe[] keys) { m_Keys = new List<Keyframe>(keys ?? new Keyframe[0]); m_Keys.Sort((a, b) => a.time.CompareTo(b.time)); }
 
-        public Keyframe[] keys
-        {
-            get => m_Keys.ToArray();
-            set { m_Keys = new List<Keyframe>(value ?? new Keyframe[0]); m_Keys.Sort((a, b) => a.time.CompareTo(b.time)); }
-        }
         public int length => m_Keys.Count;
         public Keyframe this[int index] => m_Keys[index];
 
@@ -66,14 +59,6 @@ namespace UnityEngine
                 default: return time;
             }
         }
-
-        public static AnimationCurve Constant(float timeStart, float timeEnd, float value) => Linear(timeStart, value, timeEnd, value);
-        public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
-        {
-            if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
-            float tangent = (valueEnd - valueStart) / (timeEnd - timeStart);
-            return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
-        }
     }
 
     [Serializable]
@@ -96,10 +81,8 @@ namespace UnityEngine
         [SerializeField] GradientColorKey[] m_ColorKeys = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
         [SerializeField] GradientAlphaKey[] m_AlphaKeys = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
         public GradientMode mode;
-        public GradientColorKey[] colorKeys { get => (GradientColorKey[])m_ColorKeys.Clone(); set { m_ColorKeys = Sorted(value, k => k.time); } }
-        public GradientAlphaKey[] alphaKeys { get => (GradientAlphaKey[])m_AlphaKeys.Clone(); set { m_AlphaKeys = Sorted(value, k => k.time); } }
         static T[] Sorted<T>(T[] a, Func<T, float> time) { var c = (T[])(a ?? new T[0]).Clone(); Array.Sort(c, (p, q) => time(p).CompareTo(time(q))); return c; }
-        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys) { this.colorKeys = colorKeys; this.alphaKeys = alphaKeys; }
+        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys) { m_ColorKeys = Sorted(colorKeys, k => k.time); m_AlphaKeys = Sorted(alphaKeys, k => k.time); }
         public Color Evaluate(float time)
         {
             time = Mathf.Clamp01(time);
@@ -137,8 +120,6 @@ namespace UnityEngine
     /// <summary>Xorshift128 generator like Unity's; seed it with InitState for repeatable runs.</summary>
     public static class Random
     {
-        [Serializable]
-        public struct State { public int s0, s1, s2, s3; }
         static uint x, y, z, w;
         static Random() { InitState(Environment.TickCount); }
 
@@ -148,11 +129,6 @@ namespace UnityEngine
             {
                 x = (uint)seed; y = x * 1812433253u + 1u; z = y * 1812433253u + 1u; w = z * 1812433253u + 1u;
             }
-        }
-        public static State state
-        {
-            get => new State { s0 = (int)x, s1 = (int)y, s2 = (int)z, s3 = (int)w };
-            set { x = (uint)value.s0; y = (uint)value.s1; z = (uint)value.s2; w = (uint)value.s3; }
         }
         static uint Next()
         {
@@ -171,6 +147,5 @@ namespace UnityEngine
             if (max <= min) return min;
             return (int)(min + (long)(Next() % (uint)((long)max - min)));
         }
-        public static Quaternion rotation => Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f));
     }
 }

@@ -69,13 +69,12 @@ namespace UnityEngine
             try
             {
                 var r = m.Invoke(target, args.Length == 0 ? null : args);
-                if (r is IEnumerator e && target is MonoBehaviour mb && !mb.m_Destroyed) StartCoroutine(mb, e, m.Name);
+                if (r is IEnumerator e && target is MonoBehaviour mb && !mb.m_Destroyed) StartCoroutine(mb, e);
             }
             catch (TargetInvocationException ex) { HandleException(ex.InnerException ?? ex); }
         }
         internal static void HandleException(Exception ex)
         {
-            EngineHost.Exceptions.Add(ex);
             Debug.LogException(ex);
             if (EngineHost.ThrowExceptions) ExceptionDispatchInfo.Capture(ex).Throw();
         }
@@ -187,7 +186,7 @@ namespace UnityEngine
         enum Wait { NextFrame, Seconds, EndOfFrame, Fixed, Nested }
         static readonly Dictionary<Coroutine, (Wait kind, int frame)> waits = new Dictionary<Coroutine, (Wait, int)>();
 
-        internal static Coroutine StartCoroutine(MonoBehaviour mb, IEnumerator routine, string methodName)
+        internal static Coroutine StartCoroutine(MonoBehaviour mb, IEnumerator routine)
         {
             if (routine == null) throw new NullReferenceException("routine is null");
             if (mb.m_GameObject == null || !mb.m_GameObject.activeInHierarchy)
@@ -195,11 +194,11 @@ namespace UnityEngine
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + mb.name + "' is inactive!");
                 return null;
             }
-            return StartInternal(mb, routine, methodName);
+            return StartInternal(mb, routine);
         }
-        static Coroutine StartInternal(MonoBehaviour mb, IEnumerator routine, string methodName)
+        static Coroutine StartInternal(MonoBehaviour mb, IEnumerator routine)
         {
-            var co = new Coroutine { owner = mb, routine = routine, methodName = methodName };
+            var co = new Coroutine { owner = mb, routine = routine };
             coroutines.Add(co);
             Advance(co);
             return co;
@@ -220,7 +219,7 @@ namespace UnityEngine
                     case WaitForFixedUpdate _: waits[co] = (Wait.Fixed, Time.frameCount); return;
                     case Coroutine c: co.waitingOn = c; waits[co] = (Wait.Nested, Time.frameCount); return;
                     case IEnumerator e:
-                        var nested = StartInternal(co.owner, e, null);
+                        var nested = StartInternal(co.owner, e);
                         if (nested.done) continue;
                         co.waitingOn = nested; waits[co] = (Wait.Nested, Time.frameCount); return;
                     default: waits[co] = (Wait.NextFrame, Time.frameCount); return;

@@ -7,7 +7,7 @@
 //                                        destroys, pending scene loads, then per-frame input is cleared.
 //   EngineHost.Run(float seconds, float dt = 1/60f)   steps frames until `seconds` of unscaled time have passed.
 //   EngineHost.Reset()                   destroys every object (OnDisable/OnDestroy run), forgets prefab/asset caches, resets
-//                                        Time, Input, Rewired, Screen, QualitySettings, Analytics records, logs, the quit flag
+//                                        Time, Input, Rewired, Screen, QualitySettings, logs, the quit flag
 //                                        and the scene (active scene = SceneManager.InitialScene, "Start").
 //   EngineHost.AllGameObjects()          live scene objects (active or not), roots first in creation order, then depth-first.
 //   EngineHost.GetPath(GameObject)       "Root/Child/Leaf".
@@ -17,14 +17,12 @@
 //                                        InputField gets focus; on an enabled collider the mouse messages from OnMouseEnter
 //                                        to OnMouseExit. Returns false if nothing was clickable.
 //   EngineHost.SendMessage(GameObject, string, object arg = null)   calls the message on every MonoBehaviour of the object.
-//   EngineHost.Exceptions                exceptions thrown by game messages (they are logged and the frame goes on, like Unity);
-//   EngineHost.ThrowExceptions           set true to rethrow them instead.
+//   EngineHost.ThrowExceptions           set true to rethrow exceptions thrown by game messages (else they are logged and
+//                                        the frame goes on, like Unity).
 //   EngineHost.Logs                      everything Debug.Log* printed (type, message).
 //   EngineHost.QuitRequested             true once Application.Quit() was called (same as Application.QuitRequested).
-//   Input: Input.PressKey(KeyCode) (down + held for the next frame), Input.HoldKey/ReleaseKey, Input.TypeText(string),
-//          Input.SetAxis(name, value), Input.PressMouseButton(int).
-//   Rewired: ReInput.players.GetPlayer(0).PressButton(name) / SetButton(name, bool) / SetAxis(name, value).
-//   Analytics: UnityEngine.Analytics.Analytics.Events (name + data of each CustomEvent).
+//   Input: Input.PressKey(KeyCode) (down + held for the next frame), Input.HoldKey/ReleaseKey, Input.TypeText(string).
+//   Rewired: ReInput.controllers.AddJoystick(name), then the joystick's PressButton(index).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -34,7 +32,6 @@ namespace UnityEngine
 {
     public static class EngineHost
     {
-        public static readonly List<Exception> Exceptions = new List<Exception>();
         public static bool ThrowExceptions;
         public static readonly List<KeyValuePair<LogType, string>> Logs = new List<KeyValuePair<LogType, string>>();
         public static bool InFrame { get; private set; }
@@ -48,7 +45,6 @@ namespace UnityEngine
             {
                 if (dt < 0f) dt = 0f;
                 Time.frameCount++;
-                Time.s_UnscaledDeltaTime = dt;
                 Time.s_UnscaledTime += dt;
                 Time.s_DeltaTime = Mathf.Min(dt, Time.maximumDeltaTime) * Time.timeScale;
                 Time.s_Time += Time.s_DeltaTime;
@@ -103,12 +99,10 @@ namespace UnityEngine
             Screen.Reset();
             QualitySettings.Reset();
             RenderSettings.Reset();
-            Analytics.Analytics.Events.Clear();
             Application.ResetState();
-            AudioListener.volume = 1f; AudioListener.pause = false;
+            AudioListener.volume = 1f;
             UnityEngine.EventSystems.EventSystem.s_Current = null;
             SceneManager.ResetScenes();
-            Exceptions.Clear();
             Logs.Clear();
         }
 

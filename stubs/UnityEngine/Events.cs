@@ -10,8 +10,6 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
-    public delegate void UnityAction<T0, T1, T2>(T0 arg0, T1 arg1, T2 arg2);
-    public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
 
     public enum PersistentListenerMode { EventDefined, Void, Object, Int, Float, String, Bool }
     public enum UnityEventCallState { Off, EditorAndRuntime, RuntimeOnly }
@@ -78,12 +76,6 @@ namespace UnityEngine.Events
     {
         [SerializeField] internal List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
         [NonSerialized] internal List<Delegate> m_Runtime = new List<Delegate>();
-
-        protected void InvokeAll(object[] args)
-        {
-            foreach (var pc in m_PersistentCalls.ToArray()) pc.Invoke(args);
-            foreach (var d in m_Runtime.ToArray()) d.DynamicInvoke(args);
-        }
     }
 
     [Serializable]
@@ -104,15 +96,5 @@ namespace UnityEngine.Events
             foreach (var pc in m_PersistentCalls.ToArray()) pc.Invoke(new object[] { arg0 });
             foreach (var d in m_Runtime.ToArray()) ((UnityAction<T0>)d)(arg0);
         }
-    }
-    [Serializable]
-    public class UnityEvent<T0, T1> : UnityEventBase
-    {
-        public void Invoke(T0 arg0, T1 arg1) => InvokeAll(new object[] { arg0, arg1 });
-    }
-    [Serializable]
-    public class UnityEvent<T0, T1, T2> : UnityEventBase
-    {
-        public void Invoke(T0 arg0, T1 arg1, T2 arg2) => InvokeAll(new object[] { arg0, arg1, arg2 });
     }
 }

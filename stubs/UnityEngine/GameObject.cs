@@ -2,8 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
-using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
@@ -46,7 +44,6 @@ namespace UnityEngine
         public bool activeInHierarchy => !m_IsAsset && !m_Destroyed && m_ActiveSelf && (m_Transform.m_Parent == null || m_Transform.m_Parent.gameObject.activeInHierarchy);
         public string tag { get => m_Tag; set => m_Tag = string.IsNullOrEmpty(value) ? "Untagged" : value; }
         public int layer { get => m_Layer; set => m_Layer = value; }
-        public Scene scene => SceneManager.SceneFromHandle(m_Transform.root.gameObject.m_SceneHandle);
 
         public void SetActive(bool value)
         {
@@ -57,7 +54,6 @@ namespace UnityEngine
             if (was && !now) Engine.Deactivate(this);
             else if (!was && now) Engine.Activate(this);
         }
-        [Obsolete] public bool active { get => activeInHierarchy; set => SetActive(value); }
 
         // ----- components -----
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
@@ -67,8 +63,7 @@ namespace UnityEngine
             if (!typeof(Component).IsAssignableFrom(componentType) || componentType.IsAbstract)
                 throw new ArgumentException("AddComponent: " + componentType + " is not a concrete Component type");
             foreach (RequireComponent rc in componentType.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var req in new[] { rc.m_Type0, rc.m_Type1, rc.m_Type2 })
-                    if (req != null && GetComponent(req) == null) AddComponent(req);
+                if (GetComponent(rc.m_Type0) == null) AddComponent(rc.m_Type0);
             if (typeof(Transform).IsAssignableFrom(componentType))
             {
                 if (componentType == typeof(RectTransform) && !(m_Transform is RectTransform)) { ReplaceTransform(new RectTransform()); return m_Transform; }
@@ -105,10 +100,7 @@ namespace UnityEngine
 
         public T GetComponent<T>() { foreach (var c in m_Components) if (c is T t && !c.m_Destroyed) return t; return default; }
         public Component GetComponent(Type type) { foreach (var c in m_Components) if (Matches(c, type)) return c; return null; }
-        public Component GetComponent(string type) { foreach (var c in m_Components) if (!c.m_Destroyed && (c.GetType().Name == type || c.GetType().FullName == type)) return c; return null; }
         public T[] GetComponents<T>() => m_Components.Where(c => !c.m_Destroyed).OfType<T>().ToArray();
-        public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
-        public Component[] GetComponents(Type type) => m_Components.Where(c => Matches(c, type)).ToArray();
 
         internal IEnumerable<GameObject> Descendants(bool includeInactive)
         {
@@ -124,22 +116,14 @@ namespace UnityEngine
         }
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
         public T GetComponentInChildren<T>(bool includeInactive) { foreach (var g in Descendants(includeInactive)) { var c = g.GetComponent<T>(); if (c != null) return c; } return default; }
-        public Component GetComponentInChildren(Type type) => GetComponentInChildren(type, false);
-        public Component GetComponentInChildren(Type type, bool includeInactive) { foreach (var g in Descendants(includeInactive)) { var c = g.GetComponent(type); if (c != null) return c; } return null; }
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) => Descendants(includeInactive).SelectMany(g => g.GetComponents<T>()).ToArray();
-        public void GetComponentsInChildren<T>(List<T> results) => GetComponentsInChildren(false, results);
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); results.AddRange(GetComponentsInChildren<T>(includeInactive)); }
-        public Component[] GetComponentsInChildren(Type type, bool includeInactive = false) => Descendants(includeInactive).SelectMany(g => g.GetComponents(type)).ToArray();
         public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
         public T GetComponentInParent<T>(bool includeInactive) { foreach (var g in Ancestors(includeInactive)) { var c = g.GetComponent<T>(); if (c != null) return c; } return default; }
-        public Component GetComponentInParent(Type type) => GetComponentInParent(type, false);
-        public Component GetComponentInParent(Type type, bool includeInactive) { foreach (var g in Ancestors(includeInactive)) { var c = g.GetComponent(type); if (c != null) return c; } return null; }
 
         // ----- messages -----
         public void SendMessage(string methodName) => SendMessage(methodName, null, SendMessageOptions.RequireReceiver);
         public void SendMessage(string methodName, object value) => SendMessage(methodName, value, SendMessageOptions.RequireReceiver);
-        public void SendMessage(string methodName, SendMessageOptions options) => SendMessage(methodName, null, options);
         public void SendMessage(string methodName, object value, SendMessageOptions options)
         {
             bool any = false;

@@ -69,7 +69,6 @@ namespace UnityEngine
         }
 
         public static T[] LoadAll<T>(string path) where T : Object => LoadAll(path, typeof(T)).Cast<T>().ToArray();
-        public static Object[] LoadAll(string path) => LoadAll(path, typeof(Object));
         public static Object[] LoadAll(string path, Type t)
         {
             string dir = Path.Combine(Root, (path ?? "").Replace('\\', '/').Trim('/'));
@@ -144,7 +143,7 @@ namespace UnityEngine
             if (s_Cache.TryGetValue(key, out var cached)) return cached;
             Object o;
             if (t == typeof(Texture2D)) o = new Texture2D(1, 1);
-            else if (t == typeof(Sprite)) o = Sprite.Create(null, new Rect(0, 0, 0, 0), new Vector2(0.5f, 0.5f));
+            else if (t == typeof(Sprite)) o = new Sprite();
             else if (t == typeof(Material)) o = new Material((Shader)Placeholder("Standard", typeof(Shader)));
             else o = (Object)Cloner.Create(t);
             o.name = path;

@@ -13,15 +13,10 @@ namespace UnityEngine.SceneManagement
     {
         internal int m_Handle;
         internal Scene(int handle) { m_Handle = handle; }
-        public int handle => m_Handle;
         public string name => SceneManager.Info(m_Handle)?.name;
-        public string path => SceneManager.Info(m_Handle) is SceneManager.SceneInfo i ? "Assets/Scenes/" + i.name + ".unity" : null;
         public int buildIndex => SceneManager.Info(m_Handle)?.buildIndex ?? -1;
         public bool IsValid() => SceneManager.Info(m_Handle) != null;
         public GameObject[] GetRootGameObjects() { int h = m_Handle; return Engine.LiveObjects().Where(g => g.m_Transform.m_Parent == null && g.m_SceneHandle == h).ToArray(); }
-        public void GetRootGameObjects(List<GameObject> roots) { roots.Clear(); roots.AddRange(GetRootGameObjects()); }
-        public static bool operator ==(Scene a, Scene b) => a.m_Handle == b.m_Handle;
-        public static bool operator !=(Scene a, Scene b) => a.m_Handle != b.m_Handle;
         public bool Equals(Scene o) => m_Handle == o.m_Handle;
         public override bool Equals(object o) => o is Scene s && s.m_Handle == m_Handle;
         public override int GetHashCode() => m_Handle;
@@ -47,12 +42,9 @@ namespace UnityEngine.SceneManagement
         public static string InitialScene = "Start";
 
         public static event UnityAction<Scene, LoadSceneMode> sceneLoaded;
-        public static event UnityAction<Scene> sceneUnloaded;
-        public static event UnityAction<Scene, Scene> activeSceneChanged;
 
         static SceneManager() { ResetScenes(); }
         internal static SceneInfo Info(int handle) => s_Scenes.TryGetValue(handle, out var i) ? i : null;
-        internal static Scene SceneFromHandle(int h) => new Scene(h);
 
         internal static void ResetScenes()
         {
@@ -72,12 +64,6 @@ namespace UnityEngine.SceneManagement
         public static Scene GetActiveScene() => new Scene(s_ActiveHandle);
 
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
-        public static void LoadScene(int sceneBuildIndex) => LoadScene(sceneBuildIndex, LoadSceneMode.Single);
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode)
-        {
-            if (sceneBuildIndex < 0 || sceneBuildIndex >= BuildScenes.Count) { Debug.LogError("Scene with build index " + sceneBuildIndex + " couldn't be loaded because it is not in the build settings"); return; }
-            LoadScene(BuildScenes[sceneBuildIndex], mode);
-        }
         public static void LoadScene(string sceneName, LoadSceneMode mode)
         {
             s_Pending.Add(new KeyValuePair<string, LoadSceneMode>(sceneName, mode));
@@ -89,7 +75,6 @@ namespace UnityEngine.SceneManagement
             if (!scene.IsValid() || scene.m_Handle == DontDestroyOnLoadHandle) return;
             foreach (var g in scene.GetRootGameObjects()) Engine.DestroyNow(g);
             s_Scenes[scene.m_Handle].loaded = false;
-            sceneUnloaded?.Invoke(scene);
         }
 
         internal static void ProcessPendingLoads()
@@ -103,15 +88,9 @@ namespace UnityEngine.SceneManagement
                     foreach (var kv in s_Scenes.ToArray())
                         if (kv.Key != DontDestroyOnLoadHandle && kv.Value.loaded) Unload(new Scene(kv.Key));
                 }
-                var old = GetActiveScene();
                 int h = NewScene(name);
                 var scene = new Scene(h);
-                if (mode == LoadSceneMode.Single)
-                {
-                    s_ActiveHandle = h;
-                    Time.s_TimeAtLevelLoad = Time.s_Time;
-                    activeSceneChanged?.Invoke(old, scene);
-                }
+                if (mode == LoadSceneMode.Single) s_ActiveHandle = h;
                 if (sceneLoaded != null)
                     foreach (UnityAction<Scene, LoadSceneMode> handler in sceneLoaded.GetInvocationList())
                         try { handler(scene, mode); } catch (Exception ex) { Engine.HandleException(ex); }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's Screen, Resolution, QualitySettings, SystemInfo and Cursor (not the real engine): value holders; SystemInfo reads the real machine where .NET can.
+// Stand-in for the Unity engine's Screen, Resolution, QualitySettings and SystemInfo (not the real engine): value holders; SystemInfo reads the real machine where .NET can.
 using System;
 using System.Globalization;
 using System.IO;
@@ -14,10 +14,8 @@ namespace UnityEngine
         public int width, height, refreshRate;
         public override string ToString() => $"{width} x {height} @ {refreshRate}Hz";
     }
-    public enum FullScreenMode { ExclusiveFullScreen, FullScreenWindow, MaximizedWindow, Windowed }
-    public enum ScreenOrientation { Portrait = 1, PortraitUpsideDown, LandscapeLeft, LandscapeRight, AutoRotation, Landscape = 3 }
 
-    /// <summary>Host-facing: Screen.SetAvailableResolutions / SetResolution change what the game sees.</summary>
+    /// <summary>SetResolution changes what the game sees.</summary>
     public static class Screen
     {
         static readonly Resolution[] s_Default =
@@ -34,23 +32,18 @@ namespace UnityEngine
         {
             s_Resolutions = (Resolution[])s_Default.Clone();
             s_Current = R(1920, 1080); s_Width = 1920; s_Height = 1080; s_FullScreen = true;
-            fullScreenMode = FullScreenMode.FullScreenWindow; sleepTimeout = -2;
         }
         public static int width => s_Width;
         public static int height => s_Height;
-        public static bool fullScreen { get => s_FullScreen; set { s_FullScreen = value; fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed; } }
-        public static FullScreenMode fullScreenMode { get; set; }
+        public static bool fullScreen { get => s_FullScreen; set => s_FullScreen = value; }
         public static Resolution[] resolutions => (Resolution[])s_Resolutions.Clone();
         public static Resolution currentResolution => s_Current;
-        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Landscape;
-        public static int sleepTimeout { get; set; }
         public static void SetResolution(int width, int height, bool fullscreen) => SetResolution(width, height, fullscreen, 0);
         public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate)
         {
             s_Width = width; s_Height = height; fullScreen = fullscreen;
             s_Current = new Resolution { width = width, height = height, refreshRate = preferredRefreshRate > 0 ? preferredRefreshRate : s_Current.refreshRate };
         }
-        public static void SetResolution(int width, int height, FullScreenMode mode, int preferredRefreshRate = 0) => SetResolution(width, height, mode != FullScreenMode.Windowed, preferredRefreshRate);
     }
 
     public static class QualitySettings
@@ -60,7 +53,7 @@ namespace UnityEngine
         static readonly int[] s_VSync = { 0, 0, 1, 1, 1, 1 };
         static int s_Level;
         static QualitySettings() { Reset(); }
-        internal static void Reset() { s_Level = 5; antiAliasing = s_AA[5]; vSyncCount = s_VSync[5]; shadowDistance = 150f; lodBias = 2f; }
+        internal static void Reset() { s_Level = 5; antiAliasing = s_AA[5]; vSyncCount = s_VSync[5]; }
         public static string[] names => (string[])s_Names.Clone();
         public static int GetQualityLevel() => s_Level;
         /// <summary>Also applies that level's default antiAliasing and vSyncCount, like switching levels in Unity.</summary>
@@ -72,8 +65,6 @@ namespace UnityEngine
         }
         public static int vSyncCount { get; set; }
         public static int antiAliasing { get; set; }
-        public static float shadowDistance { get; set; }
-        public static float lodBias { get; set; }
     }
 
     public static class SystemInfo

@@ -1,12 +1,9 @@
 // Stand-in for the Unity engine's Transform and RectTransform (not the real engine): hierarchy with local/world position, rotation and scale maths.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum Space { World, Self }
-
     public class Transform : Component, IEnumerable
     {
         internal Vector3 m_LocalPosition = Vector3.zero;
@@ -32,7 +29,6 @@ namespace UnityEngine
             get => m_Parent == null ? m_LocalRotation : m_Parent.rotation * m_LocalRotation;
             set => m_LocalRotation = Quaternion.Normalize(m_Parent == null ? value : Quaternion.Inverse(m_Parent.rotation) * value);
         }
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
         /// <summary>World scale, ignoring skew from rotated non-uniform parents.</summary>
         public Vector3 lossyScale => m_Parent == null ? m_LocalScale : Vector3.Scale(m_Parent.lossyScale, m_LocalScale);
 
@@ -45,14 +41,12 @@ namespace UnityEngine
             Vector3 r = m_LocalRotation * Vector3.Scale(m_LocalScale, p) + m_LocalPosition;
             return m_Parent == null ? r : m_Parent.TransformPoint(r);
         }
-        public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
         public Vector3 InverseTransformPoint(Vector3 p)
         {
             if (m_Parent != null) p = m_Parent.InverseTransformPoint(p);
             Vector3 r = Quaternion.Inverse(m_LocalRotation) * (p - m_LocalPosition);
             return new Vector3(Div(r.x, m_LocalScale.x), Div(r.y, m_LocalScale.y), Div(r.z, m_LocalScale.z));
         }
-        public Vector3 InverseTransformPoint(float x, float y, float z) => InverseTransformPoint(new Vector3(x, y, z));
         static float Div(float a, float b) => b == 0f ? 0f : a / b;
 
         public void SetPositionAndRotation(Vector3 position, Quaternion rotation) { this.position = position; this.rotation = rotation; }
@@ -103,7 +97,6 @@ namespace UnityEngine
                 if (c.gameObject.name == p) { var r = FindPath(c, parts, i + 1); if (r != null) return r; }
             return null;
         }
-        public Transform FindChild(string n) => Find(n);
 
         public IEnumerator GetEnumerator() => m_Children.ToArray().GetEnumerator();
 
@@ -111,16 +104,12 @@ namespace UnityEngine
 
     public class RectTransform : Transform
     {
-        public enum Edge { Left, Right, Top, Bottom }
-        public enum Axis { Horizontal, Vertical }
-
         internal Vector2 m_AnchorMin = new Vector2(0.5f, 0.5f), m_AnchorMax = new Vector2(0.5f, 0.5f);
         internal Vector2 m_SizeDelta = new Vector2(100f, 100f), m_Pivot = new Vector2(0.5f, 0.5f);
 
         /// <summary>Kept as the x and y of localPosition (the anchor reference point is taken as the parent's pivot).</summary>
         public Vector2 anchoredPosition { get => new Vector2(m_LocalPosition.x, m_LocalPosition.y); set { m_LocalPosition.x = value.x; m_LocalPosition.y = value.y; } }
         public Vector2 sizeDelta { get => m_SizeDelta; set => m_SizeDelta = value; }
-        public Vector2 pivot { get => m_Pivot; set => m_Pivot = value; }
         /// <summary>The rectangle in local space; its size is the parent's rect size times the anchor spread plus sizeDelta.</summary>
         public Rect rect
         {
@@ -130,12 +119,6 @@ namespace UnityEngine
                 Vector2 size = Vector2.Scale(parentSize, m_AnchorMax - m_AnchorMin) + m_SizeDelta;
                 return new Rect(-m_Pivot.x * size.x, -m_Pivot.y * size.y, size.x, size.y);
             }
-        }
-        void GetCorners(Vector3[] c, bool world)
-        {
-            var r = rect;
-            c[0] = new Vector3(r.xMin, r.yMin); c[1] = new Vector3(r.xMin, r.yMax); c[2] = new Vector3(r.xMax, r.yMax); c[3] = new Vector3(r.xMax, r.yMin);
-            if (world) for (int i = 0; i < 4; i++) c[i] = TransformPoint(c[i]);
         }
     }
 

@@ -253,15 +253,19 @@ namespace JALVIVIK.DirtyRace
             }
         }
         /// <summary>
-        /// The select button: the player's next car, after the current one in the profile's list,
-        /// takes the current one's place in the garage and becomes the active car.
+        /// The select button: the player's next car, after the current one in the profile's list
+        /// (the first without one, as after a car was handed over), takes the current one's place
+        /// in the garage and becomes the active car.
         /// </summary>
         public void SelectNextCar()
         {
             Driver player = GM.Instance.Player;
             List<string> cars = Profile.Instance.CarList;
-            string next = cars[(cars.IndexOf(player.car.name) + 1) % cars.Count];
-            ParkingManager.Instance.MoveCarToNextFreeParkingPlace(player.car.name, true);
+            string next = cars[(player.car != null ? cars.IndexOf(player.car.name) + 1 : 0) % cars.Count];
+            if (player.car != null)
+            {
+                ParkingManager.Instance.MoveCarToNextFreeParkingPlace(player.car.name, true);
+            }
             player.SetActiveCar(next);
             GM.Instance.Event(GameEventType.CAR, "Changed");
             ParkingManager.Instance.MoveCarToGarage(next);

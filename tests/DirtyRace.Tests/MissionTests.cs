@@ -415,7 +415,7 @@ namespace DirtyRace.Tests
         /// it: accepted, filled with a car from the newspaper that suits it (which becomes the
         /// mission car), filled up at the pump with the engine off, as the order wants the tank
         /// full, and driven onto its place, where it is paid. The race order's car first earns its
-        /// race points with gold in the speed trap.
+        /// race points with gold in the speed trap. The player's own car is then taken in hand again.
         /// </summary>
         [Fact]
         public void TheFamilyWorkerAndRaceOrdersAreFilledWithANewspaperCarDeliveredAtTheirPlaceAndPaid()
@@ -431,6 +431,7 @@ namespace DirtyRace.Tests
                     {
                         Seen(done, Mission.Result.COMPLETED, 1, 9 * GM.OneDay);
                     }
+                    OwnCar("Sedan", "Sedan");
                 });
                 Run(0.1f);
                 Assert.Equal(orders[i].Item1, MC.MissionName);
@@ -478,6 +479,11 @@ namespace DirtyRace.Tests
                 Assert.Equal(Mission.Result.COMPLETED, MC.completedMissions[orders[i].Item1].lastResult);
                 Assert.Equal(1, MC.dealerMissionPoints);
                 Assert.False(GM.Instance.Player.HasCar(car.Name));
+                // with the car handed over, the player's own is taken in hand again by the car card
+                Garage(create: false);
+                GarageTests.Click("GarageMode/Main/Button_Car");
+                GarageTests.Click("CarInfo/Panel/CardCar/Select");
+                Assert.Equal("Sedan", GM.Instance.Player.car.Name);
             }
         }
 

@@ -67,12 +67,15 @@ namespace DirtyRace.Tests
         }
 
         /// <summary>
-        /// Saves the profile and starts the program again: from the boot scene into the level
+        /// Saves the profile (unless the game did) and starts the program again: from the boot scene into the level
         /// with the profile of slot 1.
         /// </summary>
-        protected static void Restart()
+        protected static void Restart(bool save = true)
         {
-            Profile.Instance.Save();
+            if (save)
+            {
+                Profile.Instance.Save();
+            }
             EngineHost.Reset();
             Boot();
             Run(1.2f);

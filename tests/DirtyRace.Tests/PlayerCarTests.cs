@@ -48,20 +48,6 @@ namespace DirtyRace.Tests
             Run(0.5f);
         }
 
-        /// <summary>
-        /// A restart: the engine anew, and the saved profile loaded from the title screen.
-        /// </summary>
-        private static void Restart()
-        {
-            EngineHost.Reset();
-            Boot();
-            Run(1.2f);
-            UI("Next");
-            UI("SelectProfile", "1");
-            UI("Profile", "AnswerB");
-            Run(0.2f);
-        }
-
         private static void Click(string path)
         {
             EngineHost.Click(EngineHost.FindByPath(path));
@@ -133,7 +119,7 @@ namespace DirtyRace.Tests
             UI("Popup", "common.quit");
             Click("Popup/Answer2");
             Assert.True(EngineHost.QuitRequested);
-            Restart();
+            Restart(save: false);
 
             car = Player.car;
             Assert.Equal("Sedan", car.Name);

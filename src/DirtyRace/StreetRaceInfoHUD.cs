@@ -11,6 +11,14 @@ namespace JALVIVIK.DirtyRace
         public Text resultText;
         public float result = -1;
 
+        /// <summary>
+        /// Shown again for the next race, the HUD shows no time until that race is driven.
+        /// </summary>
+        void OnEnable()
+        {
+            result = -1;
+        }
+
         void Update()
         {
             if (resultText != null)

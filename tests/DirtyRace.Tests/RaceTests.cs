@@ -409,6 +409,16 @@ namespace DirtyRace.Tests
             RaceResult best = Profile.Instance.bestResults["Ann.Redland.StreetSprint"];
             Assert.Equal((1, 400f, npc.Id, shown), (best.position, best.money, best.otherDriver, best.time.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture)));
             Assert.Equal(1200.0, Profile.balance);
+            // the next race from the spot shows no time before it is driven; given up, on to the
+            // track by the map, the street race's waypoints gone
+            EngineHost.SendMessage(GameObject.Find("StreetRaceSpot"), "OnTriggerEnter", Body(player));
+            EngineHost.Step(0.1f);
+            Answer("$100.00");
+            Assert.Equal("", TextAt("StreetRaceInfo/Result"));
+            EngineHost.Click(GameObject.Find("StreetRaceInfo/Cancel"));
+            EngineHost.Step(0.1f);
+            ComeBack();
+            Assert.NotNull(Object.FindObjectOfType<RaceLobby>());
         }
 
         [Fact]

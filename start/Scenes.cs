@@ -55,6 +55,8 @@ namespace DirtyRace.Start
                 case "BoodjaLake800":
                 case "BoodjaLake1600":
                     CreateLevel(false, scene);
+                    // the track's paddock, where the player drives in to its races
+                    Spot("RaceSpot", new Vector3(0f, 0f, 20f), GameEventType.UI, "Race", "");
                     break;
             }
         }

@@ -6,7 +6,7 @@ namespace JALVIVIK.DirtyRace
     /// <summary>
     /// Shows each message (UI event "Message" with its key) for a while in the message box that
     /// GM.SetMessageBox named last (UI event "MessageBox"): the child of that name, "MessageBox"
-    /// until a game mode names another.
+    /// in a game mode that names none (a mode change goes back to it before the new mode starts).
     /// </summary>
     public class MessageManager : MonoBehaviour
     {
@@ -19,11 +19,13 @@ namespace JALVIVIK.DirtyRace
         private void OnEnable()
         {
             GM.OnUIEvent += ProcessUIEvent;
+            GM.OnGameEvent += ProcessGameEvent;
         }
 
         private void OnDisable()
         {
             GM.OnUIEvent -= ProcessUIEvent;
+            GM.OnGameEvent -= ProcessGameEvent;
         }
 
         private void Update()
@@ -32,6 +34,14 @@ namespace JALVIVIK.DirtyRace
             {
                 shown.SetActive(false);
                 shown = null;
+            }
+        }
+
+        private void ProcessGameEvent(string eventName, string data)
+        {
+            if (eventName == "ChangeGameMode")
+            {
+                messageBox = "MessageBox";
             }
         }
 

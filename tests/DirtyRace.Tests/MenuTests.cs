@@ -267,6 +267,14 @@ namespace DirtyRace.Tests
                 EngineHost.Step(0.5f);
             }
             Assert.Equal("Race finished", TextAt("Game/Canvas/Messages/MessageBoxRace"));
+
+            // back on the road the messages go to its box again
+            Run(4.1f);
+            Escape();
+            Click("RaceMenu/LeaveTrack");
+            OpenMap();
+            Click("Map/NoorduMap/Imalona");
+            Assert.Equal((true, false), (Shown("Messages/MessageBox"), Shown("Messages/MessageBoxRace")));
         }
 
         [Fact]

@@ -174,6 +174,8 @@ namespace DirtyRace.Start
             light.transform.SetParent(home.transform);
             home.lights = new[] { light };
             homeMode.homes.Add(home);
+            // the motel's car park, where the player drives in to stay
+            Spot("MotelSpot", new Vector3(20f, 0f, 55f), GameEventType.GAME, "Home", home.id);
         }
 
         /// <summary>

@@ -78,13 +78,18 @@ namespace JALVIVIK.DirtyRace
         }
 
         /// <summary>
-        /// "Drive" (leaving a track in the car) puts the player on the road.
+        /// "Drive" (leaving a track in the car) puts the player on the road, "Home" (driving in at
+        /// the motel) at home.
         /// </summary>
         private void ProcessGameEvent(string eventName, string data)
         {
             if (eventName == "Drive")
             {
                 SwitchMode(Mode.DRIVE, false);
+            }
+            else if (eventName == "Home")
+            {
+                SwitchMode(Mode.HOME, false);
             }
         }
 

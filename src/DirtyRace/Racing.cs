@@ -140,6 +140,7 @@ namespace JALVIVIK.DirtyRace
                     }
                     else
                     {
+                        GM.Instance.travelToGameMode = GameController.Mode.GARAGE;
                         GM.Instance.LoadLevel("Redland");
                     }
                     break;

@@ -182,7 +182,10 @@ namespace DirtyRace.Tests
         [Fact]
         public void EscapeOpensTheMenuOfTheGameModeAtHomeOnTheRoadAndInARace()
         {
-            Level(GameController.Mode.HOME);
+            // driven in at the motel
+            CarLogic car = Level(GameController.Mode.DRIVE);
+            EngineHost.SendMessage(GameObject.Find("MotelSpot"), "OnTriggerEnter", car.body.transform.Find("body").GetComponent<Collider>());
+            Assert.Equal(GameController.Mode.HOME, GM.Instance.gameController.ActiveMode);
             Escape();
             Assert.True(Shown("MainMenu"));
             Escape();

@@ -131,6 +131,9 @@ namespace DirtyRace.Tests
             Assert.Equal(GameController.Mode.RACE, GM.Instance.gameController.ActiveMode);
             Assert.Equal("LobbyBulletRun", CameraManager.Instance.cameraSet);
             Assert.NotNull(Object.FindObjectOfType<RaceLobby>());
+            // back to the garage from the race menu
+            Type("key Escape", "wait 0.1", "click RaceMenu/Garage", "wait 0.5");
+            Assert.Equal(("Redland", GameController.Mode.GARAGE), (RaceManager.Instance.TrackID, GM.Instance.gameController.ActiveMode));
         }
 
         [Fact]

@@ -614,8 +614,8 @@ namespace DirtyRace.Tests
         }
 
         /// <summary>
-        /// Each track the map travels to offers its speed trial. The levels of these tracks are not
-        /// built yet by the start program, nor does the player's car come along, so their lobby is
+        /// Each track the map travels to offers its speed trial, with its bets and its medal
+        /// question. Without the level's loading (StartProgramTests travels there), each lobby is
         /// opened as the race mode opens it and the card's race is added as its click adds it.
         /// </summary>
         [Fact]

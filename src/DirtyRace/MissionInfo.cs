@@ -128,8 +128,9 @@ namespace JALVIVIK.DirtyRace {
         }
         #endregion
         // Once a result exists, unfinished tasks are drawn as failed and cancel and help are
-        // hidden.
-        this.ended = allDone | hasKey;
+        // hidden; only then does closing the notepad retire the mission (a mission whose tasks
+        // are all done may still have its last step to go, as the tutorial's hand-over).
+        this.ended = hasKey;
 
         #region Buttons Update
         this.resultBadge.enabled = allDone | hasKey;

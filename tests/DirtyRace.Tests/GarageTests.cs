@@ -369,6 +369,9 @@ namespace DirtyRace.Tests
             Click("GarageMode/Paint/ButtonPay");
             Assert.Equal(balance - 300, Player.Balance);
             Assert.Equal(Mission.TaskState.DONE, Tutorial.GetSemaphoreValue("painted"));
+            // the notepad read on the board with every task ticked keeps the tutorial to its end
+            Click("Garage/MissionBoard");
+            Input.PressKey(KeyCode.Escape);
             Run(1.2f);
             Click(Service + "ServiceIconBack");
             Run(0.1f);

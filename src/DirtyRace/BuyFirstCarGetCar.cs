@@ -43,6 +43,14 @@ namespace JALVIVIK.DirtyRace
 				switch ( eventName )
 				{
 					case "go_to_track":
+						// Without a car of the player's there is nothing to take to the track yet:
+						// Charlie says so and asks again.
+						if ( player.car == null )
+						{
+							mission.Dialog( "buyfirstcar_mustdone" );
+							mission.Dialog( "buyfirstcar_testcar" );
+							break;
+						}
 						isComplete = true;
 						break;
 				}

@@ -199,6 +199,19 @@ namespace DirtyRace.Tests
         }
 
         [Fact]
+        public void FaultsTheFirstCarsTestDriveWaitsForACarOfThePlayers()
+        {
+            Garage(() => Seen("Tutorial", Mission.Result.COMPLETED));
+            Run(1.2f);
+            Answer(2);
+            // to the track without a car: Charlie says a car is needed and asks again
+            string testDrive = "dialog.buyfirstcar_testcar.text".i18n();
+            Assert.Equal(testDrive, Answer(1));
+            Assert.Equal(testDrive, Question());
+            Assert.Equal(1, MC.Mission.stateId);
+        }
+
+        [Fact]
         public void AfterTheStartersTheMostFrequentValidNewMissionComesThenTheLeastRepeatedWhoseCooldownIsOver()
         {
             Garage(() =>

@@ -126,9 +126,14 @@ namespace JALVIVIK.DirtyRace
                     game.ExitGame();
                 }
             }
+            // In the garage the player is out of the car, which stands parked with its engine off.
             if (mode == Mode.GARAGE && GM.Instance.Player.car != null)
             {
                 ParkingManager.Instance.ParkCar(GM.Instance.Player.car);
+                if (player != null)
+                {
+                    player.SetState(PlayerController.State.WALK);
+                }
             }
             // Out on the road the player drives the car.
             if (mode == Mode.DRIVE && player != null)

@@ -258,6 +258,8 @@ namespace DirtyRace.Tests
             // the practice is not kept, and the car comes back as it went
             Assert.False(Profile.Instance.bestResults.ContainsKey("Ann.Redland.Mission_TimeLap_FirstCar"));
             Assert.Equal(fuel, car.fuel.Amount, 3);
+            // back in the garage it stands parked, its engine off
+            Assert.Equal((AIMode.Parking, false), (car.AiMode, car.Ignition));
             GarageTests.Answer("Not bad. Now let's fix what the laps showed.");
 
             // the list by the garage's work: the notepad read, the parts bought, fixed and fitted

@@ -181,7 +181,8 @@ namespace DirtyRace.Tests
                 }
             }
             keys.AddRange(I18n.Instance.Keys("drivers").Where(id => I18n.Instance.ContainsKey("drivers." + id + ".skill")).Select(id => "drivers." + id + ".name"));
-            foreach (string id in "common.mission.missions".i18n().Split(','))
+            // every shipped mission: the offered ones and the tow jobs a tow place starts
+            foreach (string id in Directory.GetFiles(Path.Combine(Resources.Root, "Prefabs", "Missions")).Select(Path.GetFileNameWithoutExtension))
             {
                 Mission mission = Resources.Load<GameObject>("Prefabs/Missions/" + id).GetComponent<Mission>();
                 bool offered = mission is DealerMission || mission is RaceMission;

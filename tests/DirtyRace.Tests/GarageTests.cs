@@ -380,6 +380,9 @@ namespace DirtyRace.Tests
             Answer("See you tomorrow.");
             Mission.SaveData record = MissionControl.Instance.completedMissions["Tutorial"];
             Assert.Equal((Mission.Result.COMPLETED, 1, 0, 0, 0), (record.lastResult, record.successes, record.fails, record.skips, record.timeouts));
+            // what the tutorial leaves buys the first car its next mission asks for, and the parts of its fix list
+            Newspaper paper = GM.Instance.Newspaper;
+            Assert.True(Player.Balance >= new[] { "newspaper_cars.Sedan_used", "newspaper_tires.Tire_offroad_new", "newspaper_swaybar.AntiRollBar_front_new" }.Sum(id => paper.Get(id).price));
         }
     }
 }

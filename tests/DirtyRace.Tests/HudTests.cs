@@ -57,15 +57,13 @@ namespace DirtyRace.Tests
             EngineHost.Click(EngineHost.FindByPath("CarInfo/Outside"));
             Assert.False(Shown("CarInfo"));
 
-            GM.Instance.AddHud("CarInfoHUD");
-            GM.Instance.AddHud("GearHud");
             EngineHost.Step(0.1f);
-            Assert.Equal("Ann", TextAt("CarInfoHUD/PlayerName"));
-            Assert.Equal("Blue", TextAt("CarInfoHUD/CarName"));
-            Assert.Equal("N", TextAt("GearHud/Gear"));
+            Assert.Equal("Ann", TextAt("Game/Canvas/CarInfoHUD/PlayerName"));
+            Assert.Equal("Blue", TextAt("Game/Canvas/CarInfoHUD/CarName"));
+            Assert.Equal("N", TextAt("Game/Canvas/GearHud/Gear"));
             car.Gear = 3;
             EngineHost.Step(0.1f);
-            Assert.Equal("2", TextAt("GearHud/Gear"));
+            Assert.Equal("2", TextAt("Game/Canvas/GearHud/Gear"));
         }
 
         [Fact]

@@ -217,7 +217,6 @@ namespace DirtyRace.Tests
             Garage(() =>
             {
                 Profile.time = 10 * GM.OneDay;
-                Profile.Instance.skill = Driver.Skills.AMATEUR;
                 Seen("Tutorial", Mission.Result.COMPLETED);
                 Seen("BuyFirstCar", Mission.Result.COMPLETED);
             });
@@ -442,7 +441,7 @@ namespace DirtyRace.Tests
                 {
                     Starters();
                     Profile.balance = 30000;
-                    foreach (string done in new[] { "DealerFamilyLow", "DealerWorkerMedium", "RaceQuickyRedland" }.Take(i == 2 ? 3 : i))
+                    foreach (string done in new[] { "DealerFamilyLow", "DealerWorkerMedium", "RaceQuickyRedland", "DealerOriginalNormal" }.Take(i == 2 ? 4 : i))
                     {
                         Seen(done, Mission.Result.COMPLETED, 1, 9 * GM.OneDay);
                     }
@@ -563,7 +562,6 @@ namespace DirtyRace.Tests
             Garage(() =>
             {
                 Starters();
-                Profile.Instance.skill = Driver.Skills.AMATEUR;
                 foreach (string done in new[] { "DealerFamilyLow", "DealerWorkerMedium", "DealerOriginalNormal", "DealerRaceLow", "RaceQuickyRedland" })
                 {
                     Seen(done, Mission.Result.COMPLETED, 1, 9 * GM.OneDay);

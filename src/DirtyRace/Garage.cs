@@ -53,7 +53,6 @@ namespace JALVIVIK.DirtyRace
         /// The body colours the paint shop offers, in turn.
         /// </summary>
         public Color[] colors;
-        public float liftHeight = 1.8f;
         /// <summary>
         /// A repair costs repairPrice for a part in ruins, less for one in better condition; a
         /// paint job paintPrice.
@@ -247,7 +246,6 @@ namespace JALVIVIK.DirtyRace
             ParkingManager.Instance.ParkCar(car);
             if (up)
             {
-                car.transform.position += Vector3.up * liftHeight;
                 Refresh();
             }
             carWindow.SetActive(up);

@@ -110,8 +110,7 @@ namespace JALVIVIK.Vehicle
         }
 
         /// <summary>
-        /// Replaces the properties with those in data; false when there is no data or it is not
-        /// a serialized VProp.
+        /// Replaces the properties with those in data; false when there is no data.
         /// </summary>
         public bool Deserialize(byte[] data)
         {
@@ -121,34 +120,24 @@ namespace JALVIVIK.Vehicle
             {
                 return false;
             }
-            try
+            using (var reader = new BinaryReader(new MemoryStream(data), Encoding.UTF8))
             {
-                using (var reader = new BinaryReader(new MemoryStream(data), Encoding.UTF8))
+                int count = reader.ReadInt32();
+                for (int i = 0; i < count; i++)
                 {
-                    int count = reader.ReadInt32();
-                    for (int i = 0; i < count; i++)
+                    string key = reader.ReadString();
+                    switch ((PropType)reader.ReadByte())
                     {
-                        string key = reader.ReadString();
-                        switch ((PropType)reader.ReadByte())
-                        {
-                            case PropType.Int: Set(key, reader.ReadInt32()); break;
-                            case PropType.Float: Set(key, reader.ReadSingle()); break;
-                            case PropType.Double: Set(key, reader.ReadDouble()); break;
-                            case PropType.Bool: Set(key, reader.ReadBoolean()); break;
-                            case PropType.Color: Set(key, new Color(reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle())); break;
-                            case PropType.String: Set(key, reader.ReadString()); break;
-                            default: throw new InvalidDataException("Unknown property type of " + key);
-                        }
+                        case PropType.Int: Set(key, reader.ReadInt32()); break;
+                        case PropType.Float: Set(key, reader.ReadSingle()); break;
+                        case PropType.Double: Set(key, reader.ReadDouble()); break;
+                        case PropType.Bool: Set(key, reader.ReadBoolean()); break;
+                        case PropType.Color: Set(key, new Color(reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle(), reader.ReadSingle())); break;
+                        case PropType.String: Set(key, reader.ReadString()); break;
                     }
                 }
-                return true;
             }
-            catch (Exception e) when (e is EndOfStreamException || e is InvalidDataException)
-            {
-                props.Clear();
-                order.Clear();
-                return false;
-            }
+            return true;
         }
 
         /// <summary>

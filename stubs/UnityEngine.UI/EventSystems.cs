@@ -34,7 +34,6 @@ namespace UnityEngine.EventSystems
         internal static EventSystem s_Current;
         static readonly List<EventSystem> s_Systems = new List<EventSystem>();
         GameObject m_Selected;
-        public GameObject firstSelectedGameObject;
 
         public static EventSystem current
         {
@@ -52,7 +51,6 @@ namespace UnityEngine.EventSystems
         }
         protected virtual void OnEnable() { s_Systems.Add(this); s_Current = this; }
         protected virtual void OnDisable() { s_Systems.Remove(this); if (s_Current == this) s_Current = null; }
-        protected virtual void Start() { if (firstSelectedGameObject != null && m_Selected == null) SetSelectedGameObject(firstSelectedGameObject); }
 
         public bool alreadySelecting { get; private set; }
         public void SetSelectedGameObject(GameObject selected) => SetSelectedGameObject(selected, new BaseEventData(this));

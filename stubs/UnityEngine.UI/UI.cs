@@ -20,7 +20,6 @@ namespace UnityEngine.UI
         /// <summary>The material set on it, or the default UI material.</summary>
         public virtual Material material { get => m_Material != null ? m_Material : defaultMaterial; set => m_Material = value; }
         public RectTransform rectTransform => transform as RectTransform;
-        public CanvasRenderer canvasRenderer => GetComponent<CanvasRenderer>();
     }
 
     public abstract class MaskableGraphic : Graphic
@@ -96,7 +95,7 @@ namespace UnityEngine.UI
             for (var t = transform; t != null; t = t.parent)
             {
                 var g = t.GetComponent<CanvasGroup>();
-                if (g != null && g.enabled) { if (!g.interactable) return false; if (g.ignoreParentGroups) break; }
+                if (g != null && g.enabled) { if (!g.interactable) return false; }
             }
             return true;
         }
@@ -114,38 +113,20 @@ namespace UnityEngine.UI
         public virtual void OnPointerClick(PointerEventData eventData) { if (eventData == null || eventData.button == PointerEventData.InputButton.Left) Press(); }
     }
 
-    public class ToggleGroup : UIBehaviour
-    {
-        [SerializeField] bool m_AllowSwitchOff;
-        readonly List<Toggle> m_Toggles = new List<Toggle>();
-        public bool allowSwitchOff { get => m_AllowSwitchOff; set => m_AllowSwitchOff = value; }
-        internal void Register(Toggle t) { if (!m_Toggles.Contains(t)) m_Toggles.Add(t); }
-        internal void Unregister(Toggle t) => m_Toggles.Remove(t);
-        internal void NotifyOn(Toggle t) { foreach (var o in m_Toggles.ToArray()) if (o != t && o.isOn) o.isOn = false; }
-        internal bool AnyOtherOn(Toggle t) => m_Toggles.Exists(o => o != t && o.isOn);
-    }
-
     public class Toggle : Selectable, IPointerClickHandler
     {
         [Serializable] public class ToggleEvent : UnityEvent<bool> { }
         [SerializeField] bool m_IsOn;
-        [SerializeField] ToggleGroup m_Group;
-        public Graphic graphic;
         public ToggleEvent onValueChanged = new ToggleEvent();
 
-        /// <summary>Setting a new value raises onValueChanged; in a group, turning one on turns the others off.</summary>
+        /// <summary>Setting a new value raises onValueChanged.</summary>
         public bool isOn { get => m_IsOn; set => Set(value, true); }
         void Set(bool value, bool notify)
         {
             if (m_IsOn == value) return;
-            if (!value && m_Group != null && !m_Group.allowSwitchOff && m_Group.isActiveAndEnabled && !m_Group.AnyOtherOn(this)) return;
             m_IsOn = value;
-            if (value && m_Group != null && m_Group.isActiveAndEnabled) m_Group.NotifyOn(this);
-            if (graphic != null) graphic.canvasRenderer?.SetAlpha(value ? 1f : 0f);
             if (notify) onValueChanged.Invoke(m_IsOn);
         }
-        protected virtual void OnEnable() { m_Group?.Register(this); }
-        protected virtual void OnDisable() { m_Group?.Unregister(this); }
         void InternalToggle() { if (IsActive() && IsInteractable()) isOn = !isOn; }
         public virtual void OnPointerClick(PointerEventData eventData) { if (eventData == null || eventData.button == PointerEventData.InputButton.Left) InternalToggle(); }
     }
@@ -179,20 +160,14 @@ namespace UnityEngine.UI
     /// <summary>
     /// Text entry. When focused (ActivateInputField, OnPointerClick, or selected through the EventSystem) it takes
     /// Input.inputString every frame: each character goes through onValidateInput ('\0' drops it), '\b' deletes,
-    /// Enter (single line) ends editing.
+    /// Enter ends editing.
     /// </summary>
     public class InputField : Selectable, IPointerClickHandler
     {
         public delegate char OnValidateInput(string text, int charIndex, char addedChar);
-        public enum ContentType { Standard, Autocorrected, IntegerNumber, DecimalNumber, Alphanumeric, Name, EmailAddress, Password, Pin, Custom }
-        public enum LineType { SingleLine, MultiLineSubmit, MultiLineNewline }
 
         [SerializeField] protected string m_Text = "";
         [SerializeField] protected Text m_TextComponent;
-        [SerializeField] int m_CharacterLimit;
-        [SerializeField] ContentType m_ContentType;
-        [SerializeField] LineType m_LineType;
-        [SerializeField] bool m_ReadOnly;
         [NonSerialized] bool m_Focused;
         [NonSerialized] public OnValidateInput onValidateInput;
 
@@ -200,14 +175,13 @@ namespace UnityEngine.UI
         void SetText(string value)
         {
             value ??= "";
-            if (m_LineType == LineType.SingleLine) value = value.Replace("\0", "").Replace("\n", "").Replace("\r", "");
-            if (m_CharacterLimit > 0 && value.Length > m_CharacterLimit) value = value.Substring(0, m_CharacterLimit);
+            value = value.Replace("\0", "").Replace("\n", "").Replace("\r", "");
             if (m_Text == value) return;
             m_Text = value;
-            if (m_TextComponent != null) m_TextComponent.text = m_ContentType == ContentType.Password ? new string('*', m_Text.Length) : m_Text;
+            if (m_TextComponent != null) m_TextComponent.text = m_Text;
         }
 
-        public void ActivateInputField() { if (IsActive() && IsInteractable() && !m_ReadOnly) m_Focused = true; }
+        public void ActivateInputField() { if (IsActive() && IsInteractable()) m_Focused = true; }
         public void DeactivateInputField() => DeactivateInputField(false);
         public void DeactivateInputField(bool clearSelection) => m_Focused = false;
         public override void OnSelect(BaseEventData eventData) { base.OnSelect(eventData); ActivateInputField(); }
@@ -228,12 +202,11 @@ namespace UnityEngine.UI
                 char c = raw == '\r' ? '\n' : raw;
                 if (onValidateInput != null) c = onValidateInput(m_Text, m_Text.Length, c);
                 if (c == '\0') continue;
-                if (c == '\n' && m_LineType != LineType.MultiLineNewline)
+                if (c == '\n')
                 {
                     m_Focused = false;
                     break;
                 }
-                if (m_CharacterLimit > 0 && m_Text.Length >= m_CharacterLimit) continue;
                 SetText(m_Text + c);
             }
         }

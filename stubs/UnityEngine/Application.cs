@@ -44,13 +44,8 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static ILogger unityLogger { get; } = new Logger();
-        public interface ILogger { bool logEnabled { get; set; } }
-        class Logger : ILogger { public bool logEnabled { get; set; } = true; }
-
         static void Write(LogType type, string msg)
         {
-            if (!unityLogger.logEnabled) return;
             string line = type switch { LogType.Warning => "Warning: " + msg, LogType.Error => "Error: " + msg, LogType.Exception => "Exception: " + msg, LogType.Assert => "Assert: " + msg, _ => msg };
             lock (EngineHost.Logs)
             {

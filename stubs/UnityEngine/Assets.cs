@@ -176,7 +176,7 @@ namespace UnityEngine
         }
         void CopyFrom(Material s)
         {
-            shader = s.shader; renderQueue = s.renderQueue;
+            shader = s.shader;
             m_Colors = new Dictionary<int, Color>(s.m_Colors); m_Floats = new Dictionary<int, float>(s.m_Floats);
             m_Textures = new Dictionary<int, Texture>(s.m_Textures);
             m_Keywords = new HashSet<string>(s.m_Keywords);
@@ -184,7 +184,6 @@ namespace UnityEngine
         internal override Object CloneObject() { var m = (Material)base.CloneObject(); m.CopyFrom(this); return m; }
 
         public Shader shader { get; set; }
-        public int renderQueue { get; set; } = -1;
 
         static int Id(string n) => Shader.PropertyToID(n);
         public void SetColor(string name, Color value) => SetColor(Id(name), value);
@@ -202,19 +201,7 @@ namespace UnityEngine
 
     public class Sprite : Object { }
 
-    public class Mesh : Object
-    {
-        public Vector3[] vertices { get; set; } = new Vector3[0];
-        public Vector3[] normals { get; set; } = new Vector3[0];
-        public Vector2[] uv { get; set; } = new Vector2[0];
-        public int[] triangles { get; set; } = new int[0];
-        internal override Object CloneObject()
-        {
-            var m = (Mesh)base.CloneObject();
-            m.vertices = (Vector3[])vertices.Clone(); m.normals = (Vector3[])normals.Clone(); m.uv = (Vector2[])uv.Clone(); m.triangles = (int[])triangles.Clone();
-            return m;
-        }
-    }
+    public class Mesh : Object { }
 
     public class Font : Object
     {

@@ -99,12 +99,6 @@ namespace UnityEngine
     {
         public float alpha = 1f;
         public bool interactable = true;
-        public bool ignoreParentGroups;
-    }
-    public class CanvasRenderer : Component
-    {
-        public void SetAlpha(float a) => m_Color.a = a;
-        [SerializeField] Color m_Color = Color.white;
     }
 
     public class TextMesh : Component
@@ -174,7 +168,7 @@ namespace UnityEngine
     public enum RigidbodyInterpolation { None, Interpolate, Extrapolate }
     public enum CollisionDetectionMode { Discrete, Continuous, ContinuousDynamic, ContinuousSpeculative }
 
-    /// <summary>Value holder: forces are summed in accumulatedForce/accumulatedTorque; nothing is simulated.</summary>
+    /// <summary>Value holder: forces are summed in accumulatedForce; nothing is simulated.</summary>
     public class Rigidbody : Component
     {
         public Vector3 velocity { get; set; }
@@ -185,15 +179,9 @@ namespace UnityEngine
         public Vector3 centerOfMass { get; set; }
         public RigidbodyInterpolation interpolation { get; set; }
         public CollisionDetectionMode collisionDetectionMode { get; set; }
-        public Vector3 worldCenterOfMass => transform.TransformPoint(centerOfMass);
         public Vector3 accumulatedForce { get; private set; }
-        public Vector3 accumulatedTorque { get; private set; }
-        public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode = ForceMode.Force)
-        {
-            accumulatedForce += force;
-            accumulatedTorque += Vector3.Cross(position - worldCenterOfMass, force);
-        }
-        public void ClearAccumulatedForces() { accumulatedForce = Vector3.zero; accumulatedTorque = Vector3.zero; }
+        public void AddForceAtPosition(Vector3 force, Vector3 position, ForceMode mode = ForceMode.Force) => accumulatedForce += force;
+        public void ClearAccumulatedForces() { accumulatedForce = Vector3.zero; }
     }
 
     /// <summary>A physics joint; the tow hook holds a car by one.</summary>

@@ -49,7 +49,10 @@ namespace JALVIVIK.DirtyRace
 
             states.Clear();
             // The player's first car is the start car whatever its model.
-            if (player.car != null && !player.HasCar(startCar)) startCar = player.car.Name;
+            if (player.car != null && !player.HasCar(startCar))
+            {
+                startCar = player.car.Name;
+            }
 
             // Semaphores are only seeded when empty, so progress loaded before Start is kept.
             if (semaphores.Count == 0)

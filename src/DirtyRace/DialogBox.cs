@@ -116,13 +116,13 @@ namespace JALVIVIK.DirtyRace
             {
                 if (this.actionDialogs[id] != null && this.actionDialogs[id].Length > 0)
                 {
+                    // The follow-up, queued first, shows before the dialogs the event's handlers raise.
                     GM.Instance.Event(GameEventType.UI, "Dialog", this.Speaker + "," + this.actionDialogs[id], this.delay);
                 }
                 if (this.actionEvents[id] != null && this.actionEvents[id].Length > 0)
                 {
                     // Both an event and a follow-up dialog may fire for one answer, each after the
                     // delay read for the current dialog.
-                    // The follow-up, queued first, shows before the dialogs the event's handlers raise.
                     GM.Instance.Event(GameEventType.UI, this.actionEvents[id], id.ToString(), this.delay);
                 }
             }

@@ -314,7 +314,7 @@ namespace JALVIVIK.DirtyRace
                 case "Fix":
                     Fix(part);
                     break;
-                // the stored part as it is now: a bought one is kept only in the save
+                // The stored part as it is now: a bought one is kept only in the save.
                 case "Fit":
                     Fit(VFactory.Instance.GetPart(part.serial));
                     break;

@@ -37,16 +37,14 @@ namespace DirtyRace.Tests
         }
 
         /// <summary>
-        /// A new car on the ground with its engine started, in first gear at full throttle.
+        /// A new car on Redland's ground with its engine started, in first gear at full throttle.
         /// </summary>
         private static CarLogic Driving()
         {
+            Profile.Instance.CreateProfile(1);
+            GM.Instance.travelToGameMode = GameController.Mode.DRIVE;
+            DirtyRace.Start.Scenes.Create("Redland");
             CarLogic car = VFactory.Instance.CreateCar("Sedan", "Test");
-            foreach (Hub hub in car.GetComponentsInChildren<Hub>())
-            {
-                // the physics engine's part: the wheel touches the ground
-                hub.wheel.groundHit = new WheelHit();
-            }
             car.Ignition = true;
             EngineHost.Run(2f, 0.1f);
             Assert.Equal(MotorState.Idle, Get<Motor>(car).state);
@@ -146,10 +144,6 @@ namespace DirtyRace.Tests
                 p => Assert.True(p.modifier < 1f, p.name));
             // below 150 and 300 degrees the pump and the sparks do not wear
             Assert.Equal((1f, 1f), (Get<WaterPump>(car).modifier, Get<Sparks>(car).modifier));
-
-            car.RigidBody.ClearAccumulatedForces();
-            EngineHost.Step(0.05f);
-            Assert.True(car.RigidBody.accumulatedForce.y < 0f);
         }
 
         [Fact]

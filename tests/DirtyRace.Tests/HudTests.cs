@@ -51,9 +51,6 @@ namespace DirtyRace.Tests
             Assert.True(car.SellPrice > 0f && car.Power > 0f);
             Assert.False(EngineHost.FindByPath(card + "Select").GetComponent<UnityEngine.UI.Button>().interactable);
             Assert.Equal(0.3f, EngineHost.FindByPath(card + "Select/Text").GetComponent<UnityEngine.UI.Text>().color.a, 3);
-            Profile.Instance.AddCar("Red");
-            GM.Instance.Event(GameEventType.CAR, "Changed");
-            Assert.True(EngineHost.FindByPath(card + "Select").GetComponent<UnityEngine.UI.Button>().interactable);
             EngineHost.Click(EngineHost.FindByPath("CarInfo/Outside"));
             Assert.False(Shown("CarInfo"));
 

@@ -60,12 +60,6 @@ namespace DirtyRace.Tests
             return GM.Instance.Player.SetActiveCar(name);
         }
 
-        private static void Car(string name, string data = "")
-        {
-            GM.Instance.Event(GameEventType.CAR, name, data);
-            EngineHost.Step(1f / 60f);
-        }
-
         private static T Part<T>(CarLogic car) where T : VComp
         {
             return car.GetComponentInChildren<T>(true);

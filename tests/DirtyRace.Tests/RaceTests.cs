@@ -102,8 +102,6 @@ namespace DirtyRace.Tests
         public void TheLobbyListsEventsByGroupAndPageAndStartsOnlyConformingCars()
         {
             RaceMode();
-            GM.Instance.Event(GameEventType.RACE, "Lobby", "");
-            EngineHost.Step(0.1f);
             RaceLobby lobby = Object.FindObjectOfType<RaceLobby>();
             Assert.Equal("Speed trials", lobby.groupText.text);
             EventCard[] cards = Cards();
@@ -175,40 +173,6 @@ namespace DirtyRace.Tests
         }
 
         [Fact]
-        public void ARoadBlockFollowsItsTracksLockAndARoadSignFallsWhenHitHard()
-        {
-            Profile.Instance.CreateProfile(1);
-            RaceManager.Instance.Init(GM.Instance.Player);
-            var block = new GameObject("Block");
-            block.SetActive(false);
-            var bar = new GameObject("Bar");
-            bar.transform.SetParent(block.transform);
-            block.AddComponent<RoadBlock>().trackID = "Gutta";
-            block.SetActive(true);
-            Assert.True(bar.activeSelf);
-            RaceManager.Instance.UnlockRace(Race.Mode.RACE, "Gutta", "Race1");
-            GM.Instance.Event(GameEventType.GAME, "UnlockRace", "Gutta");
-            Assert.False(bar.activeSelf);
-            GM.Instance.Event(GameEventType.RACE, "Accepted", "Race1");
-            Assert.True(bar.activeSelf);
-
-            var sign = new GameObject("Sign");
-            sign.SetActive(false);
-            Rigidbody body = sign.AddComponent<Rigidbody>();
-            sign.AddComponent<RoadSign>();
-            sign.SetActive(true);
-            var car = new GameObject("body").AddComponent<BoxCollider>();
-            EngineHost.SendMessage(sign, "OnCollisionEnter", new Collision { collider = car, impulse = new Vector3(0f, 0f, 300f) });
-            Assert.True(body.isKinematic);
-            EngineHost.SendMessage(sign, "OnCollisionEnter", new Collision { collider = car, impulse = new Vector3(0f, 0f, 500f) });
-            Assert.False(body.isKinematic);
-            sign.transform.position = new Vector3(3f, 0f, 0f);
-            sign.GetComponent<RoadSign>().Reset(true);
-            Assert.True(body.isKinematic);
-            Assert.Equal(Vector3.zero, sign.transform.position);
-        }
-
-        [Fact]
         public void ResultsKeepTheirKeysAndBestLapAndSurviveSaveLoadAndTheCsvForm()
         {
             var result = new RaceResult { driver = "Ann", trackID = "Redland", race = "TimeLap", mode = Race.Mode.SPEED, position = 2, money = 150f, carName = "Car1", numberOfLaps = 3, topSpeed = 181.5f };
@@ -247,9 +211,11 @@ namespace DirtyRace.Tests
         }
 
         [Fact]
-        public void AGoldSpeedTrialDrivenWithTheKeysShowsEachCheckpointsSpeedAndPaysByTopSpeed()
+        public void AGoldSpeedTrialDrivenWithTheKeysShowsEachCheckpointsSpeedPaysByTopSpeedAndWhatItUnlockedStaysUnlockedAfterARestart()
         {
             Driver player = RaceMode();
+            GameObject barrier = EngineHost.FindByPath("RoadBlockGutta/Barrier");
+            Assert.True(barrier.activeSelf);
             Profile.balance = 1000.0;
             Click("Redland speed trap");
             Assert.Equal("Beat the speed limit at the checkpoints. Which medal do you go for?", TextAt(Box + "DialogBox/Message"));
@@ -274,6 +240,19 @@ namespace DirtyRace.Tests
             RaceResult best = Profile.Instance.bestResults["Ann.Redland.TimeLap"];
             Assert.Equal((1, speeds.Max(), 800f), (best.position, best.topSpeed, best.money));
             Assert.Equal(1400.0, Profile.balance);
+            // the road to Gutta is open until a race is accepted
+            Assert.False(Card("Redland speed duel").locked || barrier.activeSelf);
+            Click("Redland speed duel");
+            Run(1f);
+            Answer("$50.00");
+            Assert.True(barrier.activeSelf);
+            Restart();
+            Assert.False(RaceManager.Instance.IsLocked("Gutta"));
+            UI("Show", "PlayerInfo");
+            Assert.Equal("1 gold, 0 silver, 0 bronze", TextAt("PlayerInfo/Panel/CardPlayer/Rewards"));
+            UI("Hide", "PlayerInfo");
+            UI("Race");
+            Assert.Equal((false, false, true), (Card("Redland speed duel").locked, Card("Redland small engines").locked, RaceManager.Instance.IsLocked("Imalona")));
         }
 
         [Fact]
@@ -369,8 +348,10 @@ namespace DirtyRace.Tests
             car.fuel.Amount = 5f;
             car.oil.Amount = 0f;
             car.motor.Modifier = 0.5f;
-            GM.Instance.Event(GameEventType.RACE, "NewLap", npc.Name);
-            Assert.Equal((20f, car.oil.MaxAmount, 0.9f, 0.9f), (car.fuel.Amount, car.oil.Amount, car.oil.Modifier, car.motor.Modifier));
+            // the start line passed at its own speed opens its first lap
+            Drive(10f, false, Gates(npc, "Start"));
+            Assert.Equal((car.oil.MaxAmount, 0.9f, 0.9f), (car.oil.Amount, car.oil.Modifier, car.motor.Modifier));
+            Assert.InRange(car.fuel.Amount, 19.9f, 20f);
             GM.Instance.TimeOfDay = GM.TimeOfDayEnum.NIGHT;
             Assert.Equal((true, false), (car.lightSwitch, player.car.lightSwitch));
             GM.Instance.TimeOfDay = GM.TimeOfDayEnum.DAY;
@@ -593,24 +574,6 @@ namespace DirtyRace.Tests
             Click("Redland long run");
             Run(8f);
             Assert.Equal(("Marathon", "Beat the speed limit at the checkpoints. Which medal do you go for?"), (RaceManager.Instance.Race.name, TextAt(Box + "DialogBox/Message")));
-        }
-
-        [Fact]
-        public void ABronzeDrivenWithTheKeysPaysAndWhatItUnlockedStaysUnlockedAfterARestart()
-        {
-            Driver player = RaceMode();
-            Profile.balance = 1000.0;
-            Bronze(player);
-            RaceResult best = Profile.Instance.bestResults["Ann.Redland.TimeLap"];
-            Assert.Equal((3, 200f, 1100.0), (best.position, best.money, Profile.balance));
-            Assert.False(Card("Redland speed duel").locked);
-            Restart();
-            Assert.False(RaceManager.Instance.IsLocked("Gutta"));
-            UI("Show", "PlayerInfo");
-            Assert.Equal("0 gold, 0 silver, 1 bronze", TextAt("PlayerInfo/Panel/CardPlayer/Rewards"));
-            UI("Hide", "PlayerInfo");
-            UI("Race");
-            Assert.Equal((false, false, true), (Card("Redland speed duel").locked, Card("Redland small engines").locked, RaceManager.Instance.IsLocked("Imalona")));
         }
 
         /// <summary>

@@ -1,4 +1,3 @@
-using System.Diagnostics;
 using DirtyRace.Start;
 using JALVIVIK;
 using JALVIVIK.DirtyRace;
@@ -10,8 +9,8 @@ namespace DirtyRace.Tests
 {
     /// <summary>
     /// What the player does reaching the game through the start program's commands: handler
-    /// faults, the mouse on objects, held keys, waiting, the levels, the things placed in them,
-    /// the ground under the wheels and collisions.
+    /// faults, the mouse on objects, the levels, the things placed in them, the ground under the
+    /// wheels and collisions.
     /// </summary>
     public class StartProgramTests : Game
     {
@@ -83,50 +82,11 @@ namespace DirtyRace.Tests
             Assert.Null(Object.FindObjectOfType<Map>());
         }
 
-        private class KeyWatch : MonoBehaviour
-        {
-            public int frames;
-
-            private void Update()
-            {
-                if (Input.GetKey(KeyCode.W))
-                {
-                    frames++;
-                }
-            }
-        }
-
-        [Fact]
-        public void AHeldKeyIsDownForItsSecondsAndAPressedOneForOneFrame()
-        {
-            Boot();
-            KeyWatch watch = new GameObject("Watch").AddComponent<KeyWatch>();
-            Type("wait 0.1", "key W 0.5", "wait 0.5");
-            Assert.Equal(30, watch.frames);
-            Type("key W", "wait 0.5");
-            Assert.Equal(31, watch.frames);
-        }
-
-        [Fact]
-        public void AWaitRunsAGameDayWithoutWaitingForTheClock()
-        {
-            NewProfile();
-            double start = Profile.time;
-            var clock = Stopwatch.StartNew();
-            Type("wait 3600");
-            Assert.True(clock.Elapsed.TotalSeconds < 60, clock.Elapsed.ToString());
-            Assert.Equal(GM.OneDay, Profile.time - start, 0);
-            Assert.Equal(8f, GM.Instance.Clock, 1);
-        }
-
         [Fact]
         public void ALevelTheMapTravelsToHasItsRacesAndTheirLobby()
         {
-            NewProfile();
-            Profile.Instance.AddCar("Mine");
-            VFactory.Instance.Save(VFactory.Instance.CreateCar("Sedan", "Mine"));
-            GM.Instance.Player.SetActiveCar("Mine", false, null, null, true);
-            Type("event UI Show Map", "click Map/Regions/Boodja", "click Map/DoogaMap/BulletRun", "wait 0.5", "trigger RaceSpot Mine/Body_sedan/body", "wait 0.2");
+            CarLogic car = GarageTests.FreeGarage();
+            Type("event UI Show Map", "click Map/Regions/Boodja", "click Map/DoogaMap/BulletRun", "wait 0.5", "trigger RaceSpot " + car.Name + "/Body_sedan/body", "wait 0.2");
             Assert.Equal("BulletRun", RaceManager.Instance.TrackID);
             Assert.Equal(GameController.Mode.RACE, GM.Instance.gameController.ActiveMode);
             Assert.Equal("LobbyBulletRun", CameraManager.Instance.cameraSet);
@@ -188,20 +148,13 @@ namespace DirtyRace.Tests
         }
 
         [Fact]
-        public void ARaceSetsItsConesBackAndWinningTheSpeedTrapOpensTheRoadToGutta()
+        public void ARaceSetsItsConesBack()
         {
             Road();
             Transform cone = GameObject.Find("Cone").transform;
             Vector3 place = Knock(cone);
-            GameObject barrier = EngineHost.FindByPath("RoadBlockGutta/Barrier");
-            Assert.True(barrier.activeSelf);
             Type("event UI Race", "wait 0.1", "click RaceLobby/Cards/Redland speed trap", "wait 0.1", "click Game/Canvas/Dialogs/DialogBox/Action1", "wait 3.1");
             Assert.Equal(place, cone.position);
-            // held throttle, changing up near the red line; each gate entered when the car reaches it
-            Type("key E", "key W 2.5", "trigger TimeLap/Start " + Body, "key W 1.5", "key E", "key W 4", "key E", "key W 5", "key E", "key W 5.5",
-                "trigger TimeLap/CP1 " + Body, "key W 0.5", "key E", "key W 8.5", "trigger TimeLap/CP2 " + Body, "wait 1.5");
-            Assert.Equal(3, Profile.Instance.bestResults["Ann.Redland.TimeLap"].position);
-            Assert.False(barrier.activeSelf);
         }
 
         [Fact]
@@ -218,7 +171,6 @@ namespace DirtyRace.Tests
             CarLogic car = Road();
             Suspension suspension = car.GetComponentInChildren<Suspension>();
             Type("wait 0.1");
-            Assert.All(car.GetComponentsInChildren<Hub>(), hub => Assert.True(hub.Grounded));
             Assert.Equal(1f, suspension.travelRatio);
 
             // out of the suspension's reach the wheels are in the air

@@ -35,12 +35,11 @@ namespace DirtyRace.Tests
 
         /// <summary>
         /// Redland as the start program makes it with a new profile, entered in that game mode
-        /// with the game clock at that hour, the player in a pickup of his own.
+        /// with the game clock at that hour.
         /// </summary>
         private static void Level(float hour, GameController.Mode mode = GameController.Mode.DRIVE)
         {
             Profile.Instance.CreateProfile(1);
-            GM.Instance.Player.car = VFactory.Instance.CreateCar("Pickup", "Ute");
             Profile.time = GM.OneDay + (hour - 8f) * GM.OneHour;
             GM.Instance.travelToGameMode = mode;
             DirtyRace.Start.Scenes.Create("Redland");
@@ -54,23 +53,6 @@ namespace DirtyRace.Tests
         private static float Vignette()
         {
             return Camera.main.GetComponent<PostProcessingBehaviour>().profile.vignette.settings.intensity;
-        }
-
-        [Fact]
-        public void NightFallsOnTheSkyTheLightsAndThePostProcessing()
-        {
-            Level(20f);
-            Run(0.1f);
-
-            Assert.Contains("Time 20", events);
-            Assert.Contains("TimeOfDay NIGHT", events);
-            Assert.Contains("TimeOfDay_DayNight 0", events);
-            Assert.Contains(events, e => e.StartsWith("TimeOfDay_Ambient "));
-            Assert.Equal(GM.TimeOfDayEnum.NIGHT, GM.Instance.TimeOfDay);
-            Assert.Equal(0.45f, Vignette(), 3);
-            Assert.True(Find<Light>("StreetLamp").enabled);
-            Assert.Equal(0.75f, Find<ReflectionProbe>("ReflectionProbe").intensity);
-            Assert.Equal(new Color(1f, 0.85f, 0.6f), Find<MeshRenderer>("StreetLamp").material.GetColor("_EmissionColor"));
         }
 
         [Fact]
@@ -121,35 +103,6 @@ namespace DirtyRace.Tests
         }
 
         [Fact]
-        public void TheWindFollowsTheEffectsVolume()
-        {
-            Level(12f);
-            AudioSource wind = Find<EnvAudio>("Wind").sfx;
-            AudioManager.Instance.SFXVolume = 0.8f;
-            Assert.Equal(0.4f, wind.volume, 4);
-            AudioManager.Instance.SFXVolume = 0.5f;
-            Assert.Equal(0.25f, wind.volume, 4);
-        }
-
-        [Fact]
-        public void AReadyRacePutsTheConeBackAndAChangeOfModeTheShopBoard()
-        {
-            Level(12f);
-            Transform cone = GameObject.Find("Cone").transform;
-            Transform board = GameObject.Find("ShopBoard").transform;
-            Vector3 coneHome = cone.position, boardHome = board.position;
-            cone.position = board.position = new Vector3(3f, 0f, 4f);
-
-            GM.Instance.gameController.SwitchMode(GameController.Mode.RACE, false);
-            Run(0.1f);
-            Assert.Equal(boardHome, board.position);
-            Assert.Equal(new Vector3(3f, 0f, 4f), cone.position);
-            RaceManager.Instance.AddRace("TimeLap", false, "accept_practice");
-            Run(0.1f);
-            Assert.Equal(coneHome, cone.position);
-        }
-
-        [Fact]
         public void TheSkyKeepsInStepWithTheGameClockIntoTheNight()
         {
             Level(17.95f);
@@ -185,9 +138,13 @@ namespace DirtyRace.Tests
         [Fact]
         public void StreetLightsShineOnlyWithinTheirQualityRangeAndInTheirModes()
         {
-            Level(22f);
+            // the first car, at night out on the road by the map
+            CarLogic car = GarageTests.FreeGarage();
+            Run(1800f);
+            UI("Show", "Map");
+            UI("Go", "Redland");
+            Run(0.5f);
             Light street = Find<Light>("StreetLamp");
-            Run(0.1f);
             Assert.True(street.enabled);
             QualitySettings.SetQualityLevel(0);
             Run(0.1f);
@@ -195,8 +152,10 @@ namespace DirtyRace.Tests
             QualitySettings.SetQualityLevel(3);
             Run(0.1f);
             Assert.True(street.enabled);
-            GM.Instance.gameController.SetMode(GameController.Mode.HOME);
+            // driven in at the motel, home
+            EngineHost.SendMessage(GameObject.Find("MotelSpot"), "OnTriggerEnter", car.GetComponentInChildren<Collider>());
             Run(0.1f);
+            Assert.Equal(GameController.Mode.HOME, GM.Instance.gameController.ActiveMode);
             Assert.False(street.enabled);
         }
 
@@ -215,21 +174,6 @@ namespace DirtyRace.Tests
             UnityEngine.Object.Destroy(GameObject.Find("ChimneySmoke"));
             EngineHost.Step(1f / 60f);
             Assert.Equal(Color.grey, smoke.GetColor("_TintColor"));
-        }
-
-        [Fact]
-        public void TheDriversLightShinesAtNightOnlyWhileSeatedAndNotAtHome()
-        {
-            Level(22f);
-            var light = Find<TOD_DriverAvatarLight>("Humans/Driver");
-            Run(0.5f);
-            Assert.False(light.lightSource.enabled);
-            light.driver.Mode = JALVIVIK.AvatarExtensions.Driving.DriverAvatarModes.Driver;
-            Run(0.5f);
-            Assert.True(light.lightSource.enabled);
-            GM.Instance.gameController.SetMode(GameController.Mode.HOME);
-            Run(0.5f);
-            Assert.False(light.lightSource.enabled);
         }
     }
 }

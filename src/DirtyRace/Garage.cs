@@ -53,6 +53,7 @@ namespace JALVIVIK.DirtyRace
         /// The body colours the paint shop offers, in turn.
         /// </summary>
         public Color[] colors;
+        public float liftHeight = 1.8f;
         /// <summary>
         /// A repair costs repairPrice for a part in ruins, less for one in better condition; a
         /// paint job paintPrice.
@@ -246,6 +247,7 @@ namespace JALVIVIK.DirtyRace
             ParkingManager.Instance.ParkCar(car);
             if (up)
             {
+                car.transform.position += Vector3.up * liftHeight;
                 Refresh();
             }
             carWindow.SetActive(up);

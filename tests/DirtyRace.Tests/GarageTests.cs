@@ -206,6 +206,7 @@ namespace DirtyRace.Tests
             Assert.Equal(0f, car.body.Dirt);
             Assert.Equal(Mission.TaskState.DONE, Tutorial.GetSemaphoreValue("washed"));
             Assert.Equal(CarEditMode.LIFT, car.EditMode);
+            Assert.Equal(GameObject.Find("garage_0").transform.position + Vector3.up * 1.8f, car.transform.position);
             Assert.Equal("flat six engine 100%", TextAt("GarageMode/Car/Parts/Motor_Flat6"));
             Assert.Equal(3, Tutorial.stateId);
         }

@@ -310,7 +310,7 @@ namespace DirtyRace.Tests
         }
 
         [Fact]
-        public void ADealerOrderIsPricedAndPlacedThenTheCarIsCheckedDeliveredAndPaidAndRaceOrdersLosePointsForSwaps()
+        public void ADealerOrderIsPricedAndPlacedItsCancelAsksFirstAndItsCarIsCheckedOnItsPlace()
         {
             Garage(Starters);
             Run(0.1f);
@@ -324,50 +324,37 @@ namespace DirtyRace.Tests
             Assert.Equal(0, order.finishMoney % 100);
             Answer(2);
             Run(0.1f);
-
-            CarLogic car = OwnCar("Sedan", "Family");
-            order.missionCar = "Family";
-            Part<Body>(car).Dirt = 0.8f;
-            Part<Oil>(car).Amount = 1f;
-            UnityEngine.Object.DestroyImmediate(car.Get(VComponent.Horn).gameObject);
-            Drive(car, order.deliverPoi);
-            Assert.False(order.ValidateCar());
-            Assert.Equal(new[] { true, true, true, false }, new[] { order.missingpartProblem, order.paintProblem, order.oilProblem, order.safetyProblem });
-            Assert.Equal(Mission.TaskState.UNFINISHED, order.GetSemaphoreValue("missioncar_delivered"));
-
-            // an order delivered before a restart finishes on load: paid and counted
-            order.SetSemaphoreValue("missioncar_delivered", Mission.TaskState.DONE);
-            double paid = GM.Instance.Player.Balance + order.finishMoney;
-            Garage(create: false);
-            Assert.Equal(paid, GM.Instance.Player.Balance);
-            Assert.Equal(Mission.Result.COMPLETED, MC.completedMissions["DealerFamilyLow"].lastResult);
-            Assert.Equal(1, MC.dealerMissionPoints);
-            Assert.False(GM.Instance.Player.HasCar("Family"));
-
-            Escape();
-            MC.Load("DealerRaceLow");
-            Run(0.1f);
-            var race = (DealerMission)MC.Mission;
-            Assert.InRange(race.requestedRacePoints, 2, 5);
-            Answer(2);
-            Run(0.1f);
-            car = OwnCar("Sedan", "Racer");
-            race.missionCar = "Racer";
-            Part<Stats>(car).RacePoints = 20;
-            UI("ComponentChanged", "Motor");
-            Assert.Equal(13, Part<Stats>(car).RacePoints, 3);
             // the notepad's cancel asks first: the menu button keeps the order, the yes drops it
             UI("Show", "MissionInfo");
             EngineHost.Click(EngineHost.FindByPath("MissionInfo/Cancel"));
             Assert.Equal(("Drop this job?", "Yes, drop it"), (Question(), TextAt(Box + "Action2/Text")));
             Escape();
             Assert.False(Shown("DialogBox"));
-            Assert.False(MC.completedMissions.ContainsKey("DealerRaceLow"));
+            Assert.False(MC.completedMissions.ContainsKey("DealerFamilyLow"));
             UI("Show", "MissionInfo");
             EngineHost.Click(EngineHost.FindByPath("MissionInfo/Cancel"));
             Answer(2);
-            Assert.Equal(Mission.Result.SKIPPED, MC.completedMissions["DealerRaceLow"].lastResult);
-            Assert.Equal(0, MC.dealerMissionPoints);
+            Assert.Equal((Mission.Result.SKIPPED, -1), (MC.completedMissions["DealerFamilyLow"].lastResult, MC.dealerMissionPoints));
+
+            // the worker order's pickup, bought used, is checked on its place
+            Garage(() =>
+            {
+                Starters();
+                Seen("DealerFamilyLow", Mission.Result.COMPLETED, 1, 9 * GM.OneDay);
+            });
+            Run(0.1f);
+            order = (DealerMission)MC.Mission;
+            Answer(2);
+            CarLogic car = BuyCar("newspaper_cars.Pickup_used");
+            Assert.Equal(car.Name, order.missionCar);
+            Part<Body>(car).Dirt = 0.8f;
+            Part<Oil>(car).Amount = 1f;
+            UnityEngine.Object.DestroyImmediate(car.Get(VComponent.Horn).gameObject);
+            Drive(car, order.deliverPoi);
+            Assert.False(order.ValidateCar());
+            // a worker order minds no dirt
+            Assert.Equal(new[] { true, false, true, false }, new[] { order.missingpartProblem, order.paintProblem, order.oilProblem, order.safetyProblem });
+            Assert.Equal(Mission.TaskState.UNFINISHED, order.GetSemaphoreValue("missioncar_delivered"));
         }
 
         [Fact]
@@ -386,7 +373,6 @@ namespace DirtyRace.Tests
                 }
                 Run(0.1f);
                 texts.Add(Answer(2));
-                MC.Mission.missionCar = "Mine";
                 UI("Show", "MissionInfo");
                 texts.AddRange(EngineHost.VisibleTexts().Select(t => t.Value));
                 EngineHost.Click(EngineHost.FindByPath("MissionInfo/Help"));

@@ -310,7 +310,7 @@ namespace DirtyRace.Tests
         }
 
         [Fact]
-        public void ADealerOrderIsPricedAndPlacedItsCancelAsksFirstAndItsCarIsCheckedOnItsPlace()
+        public void ADealerOrderIsPricedAndPlacedItsCancelAsksFirstItsCarIsCheckedOnItsPlaceAndARaceOrdersCarLosesPointsForItsEngineWorkedOn()
         {
             Garage(Starters);
             Run(0.1f);
@@ -355,6 +355,24 @@ namespace DirtyRace.Tests
             // a worker order minds no dirt
             Assert.Equal(new[] { true, false, true, false }, new[] { order.missingpartProblem, order.paintProblem, order.oilProblem, order.safetyProblem });
             Assert.Equal(Mission.TaskState.UNFINISHED, order.GetSemaphoreValue("missioncar_delivered"));
+
+            // the race order's car, a used sedan, loses race points for its engine worked on
+            Garage(() =>
+            {
+                Starters();
+                foreach (string done in new[] { "DealerFamilyLow", "DealerWorkerMedium", "RaceQuickyRedland", "DealerOriginalNormal" })
+                {
+                    Seen(done, Mission.Result.COMPLETED, 1, 9 * GM.OneDay);
+                }
+            });
+            Run(0.1f);
+            Answer(2);
+            car = BuyCar("newspaper_cars.Sedan_used");
+            Assert.Equal(("DealerRaceLow", car.Name), (MC.MissionName, MC.Mission.missionCar));
+            GarageTests.Click("GarageMode/Main/MainIcon_Repair");
+            GarageTests.Click("GarageMode/Service/ServiceIconLift");
+            GarageTests.Row("Parts", "Motor_Flat6", "Fix");
+            GarageTests.Said("dialog.charlie_missioncar_penalty_applied.text".i18n().Replace("[component]", "Motor"));
         }
 
         [Fact]

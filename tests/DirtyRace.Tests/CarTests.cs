@@ -42,7 +42,6 @@ namespace DirtyRace.Tests
         private static CarLogic Driving()
         {
             Profile.Instance.CreateProfile(1);
-            GM.Instance.travelToGameMode = GameController.Mode.DRIVE;
             DirtyRace.Start.Scenes.Create("Redland");
             CarLogic car = VFactory.Instance.CreateCar("Sedan", "Test");
             car.Ignition = true;

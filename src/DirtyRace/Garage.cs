@@ -556,6 +556,10 @@ namespace JALVIVIK.DirtyRace
         public void AddOil()
         {
             Oil oil = Car.oil;
+            if (oil == null)
+            {
+                return;
+            }
             oil.Amount = oil.MaxAmount;
             GM.Instance.Event(GameEventType.CAR, "add_oil_car", Amount(oil.Amount));
         }
@@ -566,6 +570,10 @@ namespace JALVIVIK.DirtyRace
         public void ChangeOil()
         {
             Oil oil = Car.oil;
+            if (oil == null)
+            {
+                return;
+            }
             oil.Amount = 0f;
             oil.Amount = oil.MaxAmount;
             GM.Instance.Event(GameEventType.CAR, "full_oil_car", Amount(oil.Amount));
@@ -604,6 +612,10 @@ namespace JALVIVIK.DirtyRace
         /// </summary>
         public void SetTiming(float value)
         {
+            if (Car.ignition == null)
+            {
+                return;
+            }
             Car.ignition.Modifier = value;
             GM.Instance.Event(GameEventType.CAR, "ignition_timing_car", Amount(Car.ignition.Modifier));
         }
@@ -628,6 +640,10 @@ namespace JALVIVIK.DirtyRace
         /// </summary>
         public void NextColor()
         {
+            if (Car.body == null)
+            {
+                return;
+            }
             Car.body.PaintColor = colors[nextColor++ % colors.Length];
         }
 
@@ -636,7 +652,7 @@ namespace JALVIVIK.DirtyRace
         /// </summary>
         public void PayPaint()
         {
-            if (Pay(paintPrice))
+            if (Car.body != null && Pay(paintPrice))
             {
                 Car.Command(InternalCommandType.Paint);
                 Profile.Instance.Save();

@@ -343,6 +343,29 @@ namespace DirtyRace.Tests
             Assert.Equal(5, Tutorial.stateId);
         }
 
+        [Fact]
+        public void AControlWhosePartIsTakenOffDoesNothingAndCostsNothing()
+        {
+            FreeGarage();
+            Click("GarageMode/Main/MainIcon_Repair");
+            Click(Service + "ServiceIconLift");
+            Row("Parts", "Ignition", "Remove");
+            Row("Parts", "Oil", "Remove");
+            Row("Parts", "Body_sedan", "Remove");
+            double balance = Player.Balance;
+            Click(Service + "ServiceIconSpark");
+            EngineHost.FindByPath("GarageMode/Timing/Value").GetComponent<Slider>().value = 1f;
+            Click(Service + "ServiceIconOil");
+            Click("GarageMode/Oil/Add");
+            Click("GarageMode/Oil/Change");
+            Click(Service + "ServiceIconPaint");
+            Click("GarageMode/Paint/ButtonBodyColor");
+            Click("GarageMode/Paint/ButtonPay");
+            Assert.Equal(balance, Player.Balance);
+            Assert.Equal("ignition 80%", TextAt("GarageMode/Car/Stored/Ignition"));
+            Assert.True(Stored("Oil") && Stored("Body_sedan") && !Has("Oil") && Player.car.body == null);
+        }
+
         /// <summary>
         /// The paint of the body's material where no stripe is.
         /// </summary>

@@ -68,12 +68,11 @@ namespace DirtyRace.Start
                         break;
                     case "trigger":
                         GameObject first = Find(words[1]);
-                        GameObject other = Find(words[2]);
-                        EngineHost.SendMessage(first, "OnTriggerEnter", other.GetComponent<Collider>());
+                        EngineHost.SendMessage(first, "OnTriggerEnter", ColliderAt(words[2]));
                         break;
                     case "collide":
                         string[] hit = words[2].Split(' ');
-                        Collider body = Find(hit[0]).GetComponent<Collider>();
+                        Collider body = ColliderAt(hit[0]);
                         Vector3 impulse = body.transform.forward * float.Parse(hit[1], CultureInfo.InvariantCulture);
                         EngineHost.SendMessage(Find(words[1]), "OnCollisionEnter", new Collision { collider = body, impulse = impulse });
                         break;
@@ -142,6 +141,19 @@ namespace DirtyRace.Start
                 throw new ArgumentException("no object " + path);
             }
             return found;
+        }
+
+        /// <summary>
+        /// The collider of the object at the path: a trigger or a collision needs one.
+        /// </summary>
+        private static Collider ColliderAt(string path)
+        {
+            Collider collider = Find(path).GetComponent<Collider>();
+            if (collider == null)
+            {
+                throw new ArgumentException("no collider at " + path);
+            }
+            return collider;
         }
 
         /// <summary>

@@ -250,9 +250,9 @@ namespace DirtyRace.Tests
         public void TextsComeFromTheCurrentLanguageAndMissingKeysStayKeys()
         {
             I18n.Instance.SetLang(Language.AUS);
-            Assert.Equal("Press any key to get going", "common.title.start".i18n());
+            Assert.Equal("Click here to get going", "common.title.start".i18n());
             I18n.Instance.SetLang(Language.ENG);
-            Assert.Equal("Press any key to start", "common.title.start".i18n());
+            Assert.Equal("Click here to start", "common.title.start".i18n());
             Assert.Equal("no.such.key", "no.such.key".i18n());
             Assert.Equal("1 gold, 2 silver, 3 bronze", string.Format("common.playerinfo.rewardsvalue".i18n(), 1, 2, 3));
             Assert.Contains("language", I18n.Instance.Keys("common"));

@@ -43,11 +43,11 @@ namespace DirtyRace.Tests
             Boot();
             Run(1.2f);
             Assert.Equal("Australian English", TextAt("GameTitle/Panel/Language/LangText"));
-            Assert.Equal("Press any key to get going", TextAt("GameTitle/Panel/Start"));
+            Assert.Equal("Click here to get going", TextAt("GameTitle/Panel/Start"));
 
             UI("NextLang");
             Assert.Equal("English", TextAt("GameTitle/Panel/Language/LangText"));
-            Assert.Equal("Press any key to start", TextAt("GameTitle/Panel/Start"));
+            Assert.Equal("Click here to start", TextAt("GameTitle/Panel/Start"));
             UI("PrevLang");
             Assert.Equal("Australian English", TextAt("GameTitle/Panel/Language/LangText"));
             UI("PrevLang");

@@ -76,6 +76,12 @@ namespace DirtyRace.Start
                         Vector3 impulse = body.transform.forward * float.Parse(hit[1], CultureInfo.InvariantCulture);
                         EngineHost.SendMessage(Find(words[1]), "OnCollisionEnter", new Collision { collider = body, impulse = impulse });
                         break;
+                    case "joystick":
+                        Rewired.ReInput.controllers.AddJoystick(words[1]).calibrationMap.axisCount = int.Parse(words[2], CultureInfo.InvariantCulture);
+                        break;
+                    case "button":
+                        Joystick(words[1]).PressButton(int.Parse(words[2], CultureInfo.InvariantCulture) - 1);
+                        break;
                     case "wait":
                         Wait(words[1]);
                         break;
@@ -141,6 +147,21 @@ namespace DirtyRace.Start
                 throw new ArgumentException("no object " + path);
             }
             return found;
+        }
+
+        /// <summary>
+        /// The plugged-in joystick of that name.
+        /// </summary>
+        private static Rewired.Joystick Joystick(string name)
+        {
+            foreach (Rewired.Joystick joystick in Rewired.ReInput.controllers.Joysticks)
+            {
+                if (joystick.name == name)
+                {
+                    return joystick;
+                }
+            }
+            throw new ArgumentException("no joystick " + name);
         }
 
         /// <summary>

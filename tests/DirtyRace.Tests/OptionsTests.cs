@@ -113,6 +113,20 @@ namespace DirtyRace.Tests
             EngineHost.Step(0.1f);
             EngineHost.Step(0.1f);
             Assert.Equal("Button 3", TextAt(C + "Bindings/Throttle/Text_Key"));
+            Set(C + "WheelRotation/Slider", 90);
+            Set(C + "InputSensitivity/Slider", 2f);
+
+            // quitting saves them: after a restart the wheel plugged in again has them
+            UI("Show", "MainMenu");
+            UI("Popup", "common.quit");
+            EngineHost.Click(EngineHost.FindByPath("Popup/Answer2"));
+            Restart(save: false);
+            ReInput.controllers.AddJoystick("Wheel");
+            UI("Show", "Options");
+            EngineHost.Click(EngineHost.FindByPath(C + "Controller/Next"));
+            EngineHost.Step(0.1f);
+            Assert.Equal(("50", "900", "50", "Button 3"), (TextAt(C + "Deadzone/Label"), TextAt(C + "WheelRotation/Label"),
+                TextAt(C + "InputSensitivity/Label"), TextAt(C + "Bindings/Throttle/Text_Key")));
 
             UI("controls_reset_steeringwheel");
             EngineHost.Click(EngineHost.FindByPath("Popup/Answer2"));

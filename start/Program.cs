@@ -68,14 +68,19 @@ namespace DirtyRace.Start
                         break;
                     case "trigger":
                         GameObject first = Find(words[1]);
-                        GameObject other = Find(words[2]);
-                        EngineHost.SendMessage(first, "OnTriggerEnter", other.GetComponent<Collider>());
+                        EngineHost.SendMessage(first, "OnTriggerEnter", ColliderAt(words[2]));
                         break;
                     case "collide":
                         string[] hit = words[2].Split(' ');
-                        Collider body = Find(hit[0]).GetComponent<Collider>();
+                        Collider body = ColliderAt(hit[0]);
                         Vector3 impulse = body.transform.forward * float.Parse(hit[1], CultureInfo.InvariantCulture);
                         EngineHost.SendMessage(Find(words[1]), "OnCollisionEnter", new Collision { collider = body, impulse = impulse });
+                        break;
+                    case "joystick":
+                        Rewired.ReInput.controllers.AddJoystick(words[1]).calibrationMap.axisCount = int.Parse(words[2], CultureInfo.InvariantCulture);
+                        break;
+                    case "button":
+                        Joystick(words[1]).PressButton(int.Parse(words[2], CultureInfo.InvariantCulture) - 1);
                         break;
                     case "wait":
                         Wait(words[1]);
@@ -142,6 +147,34 @@ namespace DirtyRace.Start
                 throw new ArgumentException("no object " + path);
             }
             return found;
+        }
+
+        /// <summary>
+        /// The plugged-in joystick of that name.
+        /// </summary>
+        private static Rewired.Joystick Joystick(string name)
+        {
+            foreach (Rewired.Joystick joystick in Rewired.ReInput.controllers.Joysticks)
+            {
+                if (joystick.name == name)
+                {
+                    return joystick;
+                }
+            }
+            throw new ArgumentException("no joystick " + name);
+        }
+
+        /// <summary>
+        /// The collider of the object at the path: a trigger or a collision needs one.
+        /// </summary>
+        private static Collider ColliderAt(string path)
+        {
+            Collider collider = Find(path).GetComponent<Collider>();
+            if (collider == null)
+            {
+                throw new ArgumentException("no collider at " + path);
+            }
+            return collider;
         }
 
         /// <summary>

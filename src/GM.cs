@@ -645,6 +645,8 @@ namespace JALVIVIK
                 loadedCars.Remove(carName);
                 if (destroy && car != null)
                 {
+                    // whoever sits in it gets out first, and stays in the level
+                    car.GetComponent<CarCockPitAnimator>().Driver = null;
                     Destroy(car.gameObject);
                 }
             }

@@ -81,6 +81,7 @@ namespace DirtyRace.Start
             Place("UI/Game", "Game");
             CreateRacing(tracks);
             CreateRoadside(tracks[0]);
+            controller.player.avatar = GameObject.Find("Humans/Driver").GetComponent<DriverAnimator>();
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
+using JALVIVIK.AvatarExtensions.Driving;
 using JALVIVIK.Vehicle;
 using Rewired;
 using UnityEngine;
@@ -44,9 +45,17 @@ namespace JALVIVIK.DirtyRace
         /// </summary>
         public const float PetrolFlow = 2f;
         public State state = State.WALK;
+        /// <summary>
+        /// The player's avatar in the level, set in the scene: seated in the car while he drives.
+        /// </summary>
+        public DriverAnimator avatar;
 
         private static readonly Dictionary<string, string> keymap = new Dictionary<string, string>();
         private static readonly List<Controller> controllers = new List<Controller>();
+        /// <summary>
+        /// The cockpit of the car the avatar was last seated in.
+        /// </summary>
+        private CarCockPitAnimator cockpit;
 
         /// <summary>
         /// The controller whose settings and bindings the options screen shows; null when the
@@ -69,14 +78,30 @@ namespace JALVIVIK.DirtyRace
         }
 
         /// <summary>
-        /// The player walks, or sits in the car and drives it.
+        /// The player walks, or sits in the car and drives it: the avatar gets out of the car he
+        /// leaves and is seated in the cockpit of the one he drives, unless someone sits there.
         /// </summary>
         public void SetState(State newState)
         {
             state = newState;
-            if (GM.Instance.Player.car != null)
+            CarLogic car = GM.Instance.Player.car;
+            CarCockPitAnimator seat = car != null ? car.GetComponent<CarCockPitAnimator>() : null;
+            if (car != null)
             {
                 GM.Instance.Player.AI = newState == State.DRIVE ? Vehicle.AIMode.Player : Vehicle.AIMode.Parking;
+            }
+            if (cockpit != null && cockpit != seat)
+            {
+                cockpit.Driver = null;
+            }
+            cockpit = seat;
+            if (seat != null && newState == State.WALK)
+            {
+                seat.Driver = null;
+            }
+            else if (seat != null && seat.Driver == null && seat.ReInitialize())
+            {
+                seat.Driver = avatar;
             }
         }
 

@@ -14,6 +14,7 @@ namespace JALVIVIK.Vehicle
         public const int CurrentVersion = 1;
         private const string partPath = "Parts/{0}";
         private const string blueprintPath = "Cars/{0}";
+        private const string carPath = "Prefabs/Car";
 
         public static bool useAutoClutch = true;
         public static float damageFactor = 1f;
@@ -159,7 +160,7 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         public CarLogic CreateCar(string blueprint, string carName)
         {
-            var car = new GameObject(carName).AddComponent<CarLogic>();
+            CarLogic car = NewCar(carName);
             car.blueprint = blueprint;
             if (Build(blueprint, car.transform) == null)
             {
@@ -168,6 +169,17 @@ namespace JALVIVIK.Vehicle
             }
             InitParts(car);
             return car;
+        }
+
+        /// <summary>
+        /// A car of that name without parts: a copy of the car prefab, which holds the car and its
+        /// cockpit.
+        /// </summary>
+        private static CarLogic NewCar(string name)
+        {
+            GameObject car = Object.Instantiate(Resources.Load<GameObject>(carPath));
+            car.name = name;
+            return car.GetComponent<CarLogic>();
         }
 
         /// <summary>
@@ -291,7 +303,7 @@ namespace JALVIVIK.Vehicle
             {
                 return null;
             }
-            var car = new GameObject(name).AddComponent<CarLogic>();
+            CarLogic car = NewCar(name);
             car.blueprint = entries[0];
             var parts = new Dictionary<int, VComp>();
             for (int i = 1; i < entries.Length; i++)

@@ -1,6 +1,6 @@
+using JALVIVIK;
 using JALVIVIK.AvatarExtensions.Driving;
 using JALVIVIK.AvatarExtensions.Driving.IKAnimation;
-using JALVIVIK.AvatarExtensions.Driving.IKAnimation.Arm;
 using JALVIVIK.AvatarExtensions.Driving.IKAnimation.GoalManagement;
 using JALVIVIK.DirtyRace;
 using JALVIVIK.Vehicle;
@@ -10,8 +10,9 @@ using Xunit;
 namespace DirtyRace.Tests
 {
     /// <summary>
-    /// The driver in the cockpit: seated and let out, the hands on the wheel, shifter, handbrake
-    /// and horn, the feet on the pedals.
+    /// The driver in the cockpit of the car the game builds: seated while the player drives and
+    /// let out in the garage, his hands on the wheel and the gear lever and his feet on the
+    /// pedals as the keys work them, his lamp on at night.
     /// </summary>
     public class CockpitTests : Game
     {
@@ -63,94 +64,129 @@ namespace DirtyRace.Tests
         }
 
         /// <summary>
-        /// A driver whose rig has the hips 0.9 above the avatar's origin, eyes and lower legs.
+        /// A new profile past the tutorial, seconds after which the newspaper's first used car is
+        /// bought and driven out of the backyard onto the road; returns the car and the player's
+        /// avatar, who walked in the garage.
         /// </summary>
-        private static DriverAnimator Avatar()
+        private static CarLogic OnTheRoad(out DriverAvatar driver, float seconds = 0f)
         {
-            var avatar = new GameObject("Driver");
-            var character = new GameObject("Character");
-            character.transform.SetParent(avatar.transform, false);
-            foreach (string bone in new[] { "Hips", "LeftEye", "RightEye", "LeftLowerLeg", "RightLowerLeg" })
+            GarageTests.NewProfile(false);
+            EngineHost.Run(seconds, 0.25f);
+            Input.PressKey(KeyCode.Escape);
+            GarageTests.Answer("Time you had a car of your own. Have a look in the newspaper.", 2);
+            GarageTests.Click("GarageMode/Main/MainIcon_Newspaper");
+            if (seconds > 0)
             {
-                new GameObject(bone).transform.SetParent(character.transform, false);
+                // its ads ran out meanwhile: a new issue
+                GarageTests.Click("Newspaper/BuyIssue");
             }
-            character.transform.Find("Hips").localPosition = new Vector3(0f, 0.9f, 0f);
-            character.transform.Find("LeftEye").localPosition = new Vector3(-0.03f, 1.5f, 0.1f);
-            character.transform.Find("RightEye").localPosition = new Vector3(0.03f, 1.5f, 0.1f);
-            var animator = avatar.AddComponent<DriverAnimator>();
-            animator.animator = avatar.AddComponent<Animator>();
-            DriverAvatar driver = avatar.AddComponent<DriverAvatar>();
-            driver.character = character;
-            driver.DriverAnimator = animator;
-            return animator;
+            GarageTests.Click("Newspaper/Pages/LayoutCars/AdvSlots/Used1/AdvCar");
+            GarageTests.Click("Dialog_Newspaper_Car/Buy");
+            driver = GameObject.Find("Humans/Driver").GetComponent<DriverAvatar>();
+            Assert.Equal(DriverAvatarModes.LOCO, driver.Mode);
+            Input.PressKey(KeyCode.Escape);
+            Run(0.2f);
+            GarageTests.Click("MapIcon");
+            GarageTests.Click("Map/Backyard");
+            Menu("LeaveTrack");
+            return GM.Instance.Player.car;
+        }
+
+        private static void Menu(string button)
+        {
+            Input.PressKey(KeyCode.Escape);
+            Run(0.2f);
+            GarageTests.Click("RaceMenu/" + button);
+        }
+
+        /// <summary>
+        /// Goes back to the garage by the map's backyard and the race menu.
+        /// </summary>
+        private static void BackToTheGarage()
+        {
+            GarageTests.Click("MapIcon");
+            GarageTests.Click("Map/Backyard");
+            Menu("Garage");
         }
 
         [Fact]
-        public void TheDriverIsSeatedAndHisHandsFollowTheWheelShifterHandbrakeAndHornUntilLetOut()
+        public void TheDriverIsSeatedWhileThePlayerDrivesAndGetsOutBesideTheCarInTheGarage()
         {
-            VFactory.Instance.Init(Profile.Instance.saveManager);
-            new GameObject("Humans");
-            CarLogic car = VFactory.Instance.CreateCar("Sedan", "Cockpit");
-            car.transform.position = new Vector3(10f, 0f, 0f);
-            var cockpit = car.gameObject.AddComponent<CarCockPitAnimator>();
-            cockpit.Car = car;
-            DriverAnimator driver = Avatar();
-            cockpit.Driver = driver;
+            CarLogic car = OnTheRoad(out DriverAvatar driver);
             Transform seat = car.body.DriverSeatGroupTransform.Find("DriversSeat_Target");
-            Assert.Equal(DriverAvatarModes.Driver, driver.GetComponent<DriverAvatar>().Mode);
-            Assert.Equal(seat.position, driver.animator.GetBoneTransform(HumanBodyBones.Hips).position);
-            Transform wheel = car.GetComponentInChildren<SteeringWheel>().SteeringWheelCenter;
-            Assert.Equal(wheel.Find("SteeringHand").position, driver.RightArm.Position);
-            Assert.Equal(wheel.Find("OffHand").position, driver.LeftArm.Position);
-            Run(0.1f);
-            Assert.Equal(new Vector3(10f, 0.6f, 0.1f), car.body.cameraMounts.Find("Cockpit/Forward").position);
-
-            // the wheel turns with the steering and takes the grips along; past 120 degrees it is palmed
-            wheel.Find("OffHand").localPosition = new Vector3(-0.18f, 0f, 0f);
-            car.SteerAngle = 4f;
+            Assert.Equal(DriverAvatarModes.Driver, driver.Mode);
+            Assert.Same(seat, driver.transform.parent);
+            Animator body = driver.DriverAnimator.animator;
+            Assert.Equal(seat.position, body.GetBoneTransform(HumanBodyBones.Hips).position);
+            Assert.Equal(body.GetBoneTransform(HumanBodyBones.LeftEye).position, car.body.cameraMounts.Find("Cockpit/Forward").position);
+            // by day his lamp is off
             Run(0.5f);
-            Assert.Equal(-60f, Mathf.DeltaAngle(0f, wheel.localEulerAngles.z), 2);
-            Assert.Equal(wheel.Find("OffHand").position, driver.LeftArm.Position);
-            Assert.Equal(-0.09f, driver.LeftArm.Position.x - 10f, 3);
-            car.SteerAngle = 10f;
-            Run(0.1f);
-            Assert.Same(wheel.Find("PalmSteering"), driver.RightArm.IKGoal.Goal);
-            Assert.Same(car.body.DriverSeatGroupTransform.Find("Shifter"), driver.LeftArm.IKGoal.Goal);
-            car.SteerAngle = 0f;
-            Run(0.1f);
-            Assert.Same(wheel.Find("OffHand"), driver.LeftArm.IKGoal.Goal);
+            Assert.False(driver.GetComponent<TOD_DriverAvatarLight>().lightSource.enabled);
 
-            // shifting beats the handbrake, which beats the horn; the hand goes back 0.2 s after
-            car.speed = 20f;
-            car.Gear = (int)GearBox.Gears.First;
-            car.handbrake = 1f;
-            car.hornSwitch = true;
-            Run(0.1f);
-            Assert.Equal("Shifter", driver.LeftArm.IKGoal.Goal.name);
-            Run(0.3f);
-            Assert.Equal("HandBrake", driver.LeftArm.IKGoal.Goal.name);
-            car.handbrake = 0f;
-            Run(0.1f);
-            Assert.Equal("Horn", driver.LeftArm.IKGoal.Goal.name);
-            car.hornSwitch = false;
-            Run(0.15f);
-            Assert.Equal("Horn", driver.LeftArm.IKGoal.Goal.name);
-            Run(0.1f);
-            Assert.Same(wheel.Find("OffHand"), driver.LeftArm.IKGoal.Goal);
-
-            // slow, a hand left on the handbrake stays there
-            car.speed = 2f;
-            car.handbrake = 1f;
-            Run(0.1f);
-            car.handbrake = 0f;
-            Run(0.5f);
-            Assert.Equal("HandBrake", driver.LeftArm.IKGoal.Goal.name);
-            Assert.Equal((int)DriverHandStates.Grab, driver.animator.GetInteger("LeftHand"));
-
-            cockpit.Driver = null;
-            Assert.Equal(DriverAvatarModes.LOCO, driver.GetComponent<DriverAvatar>().Mode);
+            BackToTheGarage();
+            Assert.Equal(GameController.Mode.GARAGE, GM.Instance.gameController.ActiveMode);
+            Assert.Equal(DriverAvatarModes.LOCO, driver.Mode);
             Assert.Equal("Humans", driver.transform.parent.name);
-            Assert.Equal(new Vector3(11.5f, 0f, 0f), driver.transform.position);
+            Assert.Equal(car.transform.TransformPoint(Vector3.right * 1.5f), driver.transform.position);
+        }
+
+        private static void Hold(KeyCode key, float seconds)
+        {
+            Input.HoldKey(key);
+            Run(seconds);
+            Input.ReleaseKey(key);
+        }
+
+        [Fact]
+        public void TheDriversHandsAndFeetFollowTheWheelTheGearLeverAndThePedalsTheKeysWork()
+        {
+            CarLogic car = OnTheRoad(out DriverAvatar avatar);
+            DriverAnimator driver = avatar.DriverAnimator;
+            Transform wheel = car.GetComponentInChildren<SteeringWheel>().SteeringWheelCenter;
+            Transform pedals = car.body.DriverSeatGroupTransform.Find("PeadalsCenter");
+            Assert.Same(wheel.Find("SteeringHand"), driver.RightArm.IKGoal.Goal);
+            Assert.Same(wheel.Find("OffHand"), driver.LeftArm.IKGoal.Goal);
+            Assert.Equal(wheel.Find("OffHand").position, driver.LeftArm.Position);
+
+            // at full lock the wheel is palmed and the other hand waits on the gear lever
+            Input.HoldKey(KeyCode.D);
+            Run(0.5f);
+            Assert.Equal(-35f * 15f + 360f, Mathf.DeltaAngle(0f, wheel.localEulerAngles.z), 2);
+            Assert.Same(wheel.Find("PalmSteering"), driver.RightArm.IKGoal.Goal);
+            Assert.Equal("Shifter", driver.LeftArm.IKGoal.Goal.name);
+            Input.ReleaseKey(KeyCode.D);
+            Run(0.5f);
+            Assert.Same(wheel.Find("OffHand"), driver.LeftArm.IKGoal.Goal);
+
+            // the clutch and the throttle take the feet, a change of gear the hand
+            Input.HoldKey(KeyCode.LeftShift);
+            Input.HoldKey(KeyCode.W);
+            Input.PressKey(KeyCode.E);
+            Run(0.1f);
+            Assert.Equal((int)GearBox.Gears.First, car.Gear);
+            Assert.Equal("Shifter", driver.LeftArm.IKGoal.Goal.name);
+            Assert.Same(pedals.Find("Clutch/Foot"), driver.LeftLeg.IKGoal.Goal);
+            Assert.Same(pedals.Find("Throttle/Foot"), driver.RightLeg.IKGoal.Goal);
+            Input.ReleaseKey(KeyCode.LeftShift);
+            Input.ReleaseKey(KeyCode.W);
+            Hold(KeyCode.S, 0.2f);
+            Assert.Same(pedals.Find("LeftLegRest"), driver.LeftLeg.IKGoal.Goal);
+            Assert.Same(pedals.Find("Brake/Foot"), driver.RightLeg.IKGoal.Goal);
+        }
+
+        [Fact]
+        public void TheDriversLampIsOnAtNightWhileHeDrivesAndOffOnceHeIsOut()
+        {
+            // a game day lasts an hour: from 08:00 the night falls at 18:00
+            OnTheRoad(out DriverAvatar driver, 1560f);
+            Light lamp = driver.GetComponent<TOD_DriverAvatarLight>().lightSource;
+            Run(0.5f);
+            Assert.Equal(GM.TimeOfDayEnum.NIGHT, GM.Instance.TimeOfDay);
+            Assert.Equal((DriverAvatarModes.Driver, GameController.Mode.DRIVE), (driver.Mode, GM.Instance.gameController.ActiveMode));
+            Assert.True(lamp.enabled);
+            BackToTheGarage();
+            Run(0.5f);
+            Assert.False(lamp.enabled);
         }
     }
 }

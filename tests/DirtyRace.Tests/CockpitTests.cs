@@ -175,14 +175,20 @@ namespace DirtyRace.Tests
         }
 
         [Fact]
-        public void TheDriversLampIsOnAtNightWhileHeDrivesAndOffOnceHeIsOut()
+        public void TheDriversLampIsOnAtNightWhileHeDrivesOffAtHomeAndOnceHeIsOut()
         {
             // a game day lasts an hour: from 08:00 the night falls at 18:00
-            OnTheRoad(out DriverAvatar driver, 1560f);
+            CarLogic car = OnTheRoad(out DriverAvatar driver, 1560f);
             Light lamp = driver.GetComponent<TOD_DriverAvatarLight>().lightSource;
             Run(0.5f);
             Assert.Equal(GM.TimeOfDayEnum.NIGHT, GM.Instance.TimeOfDay);
-            Assert.Equal((DriverAvatarModes.Driver, GameController.Mode.DRIVE), (driver.Mode, GM.Instance.gameController.ActiveMode));
+            Assert.True(lamp.enabled);
+            // driven in at the motel he stays in the car, with the lamp off
+            EngineHost.SendMessage(GameObject.Find("MotelSpot"), "OnTriggerEnter", car.body.transform.Find("body").GetComponent<Collider>());
+            Run(0.5f);
+            Assert.Equal((DriverAvatarModes.Driver, GameController.Mode.HOME, false), (driver.Mode, GM.Instance.gameController.ActiveMode, lamp.enabled));
+            GarageTests.Click("HomeUI/LeaveHome");
+            Run(0.5f);
             Assert.True(lamp.enabled);
             BackToTheGarage();
             Run(0.5f);

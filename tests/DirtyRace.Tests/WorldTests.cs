@@ -216,20 +216,5 @@ namespace DirtyRace.Tests
             EngineHost.Step(1f / 60f);
             Assert.Equal(Color.grey, smoke.GetColor("_TintColor"));
         }
-
-        [Fact]
-        public void TheDriversLightShinesAtNightOnlyWhileSeatedAndNotAtHome()
-        {
-            Level(22f);
-            var light = Find<TOD_DriverAvatarLight>("Humans/Driver");
-            Run(0.5f);
-            Assert.False(light.lightSource.enabled);
-            light.driver.Mode = JALVIVIK.AvatarExtensions.Driving.DriverAvatarModes.Driver;
-            Run(0.5f);
-            Assert.True(light.lightSource.enabled);
-            GM.Instance.gameController.SetMode(GameController.Mode.HOME);
-            Run(0.5f);
-            Assert.False(light.lightSource.enabled);
-        }
     }
 }

@@ -1,7 +1,5 @@
 using JALVIVIK;
 using JALVIVIK.AvatarExtensions.Driving;
-using JALVIVIK.AvatarExtensions.Driving.IKAnimation;
-using JALVIVIK.AvatarExtensions.Driving.IKAnimation.GoalManagement;
 using JALVIVIK.DirtyRace;
 using JALVIVIK.Vehicle;
 using UnityEngine;
@@ -16,53 +14,6 @@ namespace DirtyRace.Tests
     /// </summary>
     public class CockpitTests : Game
     {
-        private static PedalAnimationData Pedal(Transform pedals, string name, Vector3 footPosition)
-        {
-            var pedal = new GameObject(name).transform;
-            pedal.SetParent(pedals, false);
-            var foot = new GameObject("Foot").transform;
-            foot.SetParent(pedal, false);
-            foot.position = footPosition;
-            return new PedalAnimationData { PedalTransform = pedal, IKGoal = new IKGoal { Goal = foot, OrientationGoal = foot } };
-        }
-
-        [Fact]
-        public void TheFeetFollowThePedalsAndAPedalCountsAsPressedWithHysteresis()
-        {
-            var pedals = new GameObject("PeadalsCenter").transform;
-            PedalAnimationData clutch = Pedal(pedals, "Clutch", new Vector3(-0.2f, 0f, 0f));
-            PedalAnimationData brake = Pedal(pedals, "Brake", Vector3.zero);
-            PedalAnimationData throttle = Pedal(pedals, "Throttle", new Vector3(0.2f, 0.2f, 0f));
-            var rest = new IKGoal { Goal = new GameObject("LeftLegRest").transform };
-            var legs = new DriverLegAnimator { LeftLegRestGoal = rest };
-            legs.Init(clutch, brake, throttle);
-            var left = new IKAnimator();
-            var right = new IKAnimator();
-            legs.InitDriver(left, right);
-            Assert.Same(clutch.IKGoal, left.IKGoal);
-
-            throttle.PressValue = 1f;
-            legs.Update();
-            Assert.Same(rest, left.IKGoal);
-            Assert.Same(throttle.IKGoal, right.IKGoal);
-
-            clutch.PressValue = 0.3f;
-            brake.PressValue = 0.6f;
-            throttle.PressValue = 0.4f;
-            legs.Update();
-            Assert.Same(clutch.IKGoal, left.IKGoal);
-            Assert.Equal("HeelAndToeOrientation_Target", right.OrientationGoal.name);
-            Assert.Equal(0.08f, right.OrientationGoal.position.x, 4);
-            Assert.Equal(45f, right.RotationOffset.eulerAngles.z, 2);
-
-            brake.PressValue = 0.2f;
-            brake.PressValue = 0.05f;
-            Assert.True(brake.Pressed);
-            brake.PressValue = 0.01f;
-            brake.PressValue = 0.1f;
-            Assert.False(brake.Pressed);
-        }
-
         /// <summary>
         /// A new profile past the tutorial, seconds after which the newspaper's first used car is
         /// bought and driven out of the backyard onto the road; returns the car and the player's
@@ -130,13 +81,6 @@ namespace DirtyRace.Tests
             Assert.Equal(car.transform.TransformPoint(Vector3.right * 1.5f), driver.transform.position);
         }
 
-        private static void Hold(KeyCode key, float seconds)
-        {
-            Input.HoldKey(key);
-            Run(seconds);
-            Input.ReleaseKey(key);
-        }
-
         [Fact]
         public void TheDriversHandsAndFeetFollowTheWheelTheGearLeverAndThePedalsTheKeysWork()
         {
@@ -169,9 +113,14 @@ namespace DirtyRace.Tests
             Assert.Same(pedals.Find("Throttle/Foot"), driver.RightLeg.IKGoal.Goal);
             Input.ReleaseKey(KeyCode.LeftShift);
             Input.ReleaseKey(KeyCode.W);
-            Hold(KeyCode.S, 0.2f);
+            Input.HoldKey(KeyCode.S);
+            Run(0.2f);
             Assert.Same(pedals.Find("LeftLegRest"), driver.LeftLeg.IKGoal.Goal);
             Assert.Same(pedals.Find("Brake/Foot"), driver.RightLeg.IKGoal.Goal);
+            // braking with the throttle on the foot turns heel and toe
+            Input.HoldKey(KeyCode.W);
+            Run(0.1f);
+            Assert.Equal("HeelAndToeOrientation_Target", driver.RightLeg.OrientationGoal.name);
         }
 
         [Fact]

@@ -286,7 +286,7 @@ namespace DirtyRace.Start
         /// <summary>
         /// Redland's own: the garage's newspaper and mission board that open their windows when
         /// clicked, the petrol station's sandwich board and its pump, the road block on the road to Gutta while
-        /// its races are locked, the start spot of the street race on the strip and the places
+        /// its races are locked, the garage's door, the start spot of the street race on the strip and the places
         /// where dealer orders are delivered.
         /// </summary>
         private static void CreateRedlandRoadside(Transform garage)
@@ -316,6 +316,8 @@ namespace DirtyRace.Start
                 block.trackID = "Gutta";
                 new GameObject("Barrier").AddComponent<BoxCollider>().transform.SetParent(block.transform, false);
             });
+            // the garage's door, where the player drives in from the road
+            Spot("GarageSpot", new Vector3(10f, 0f, 12f), GameEventType.UI, "GoGarage", "");
             Spot("StreetRaceSpot", new Vector3(0f, 0f, 150f), GameEventType.RACE, "StreetRace", "StreetSprint");
             // Redland's places of Map.Places, where dealer orders are delivered
             for (Map.Places place = Map.Places.BABYROO; place <= Map.Places.YANAGIN_ROAD_REST; place++)

@@ -145,6 +145,13 @@ namespace JALVIVIK.DirtyRace
             {
                 player.SetState(PlayerController.State.DRIVE);
             }
+            // The mission in progress is taken up in whatever mode the level starts, before a tow
+            // job may appear; a new one is offered in the garage only.
+            if (previousMode == Mode.NONE && mode != Mode.GARAGE)
+            {
+                MissionControl.Instance.Init();
+                MissionControl.Instance.InitMission();
+            }
             // Out on the road of a level with a garage a tow job appears, comes back or runs out.
             if (mode == Mode.DRIVE && driveMode != null && garageMode != null)
             {

@@ -782,7 +782,7 @@ namespace JALVIVIK.DirtyRace
         /// The progress of the mission, written under the keys Profile's converter uses, with the
         /// semaphores and the order's details.
         /// </summary>
-        public VProp Save()
+        public virtual VProp Save()
         {
             var prop = new VProp();
             prop.SetString("name", name);
@@ -812,7 +812,7 @@ namespace JALVIVIK.DirtyRace
         /// Restores the progress Save wrote, before the mission starts. False when the data is of
         /// another mission.
         /// </summary>
-        public bool Load(VProp prop)
+        public virtual bool Load(VProp prop)
         {
             if (prop.GetString("name", "") != name)
             {

@@ -20,6 +20,111 @@ namespace JALVIVIK.DirtyRace
         [HideInInspector] public Vector3 carPosition;
         [HideInInspector] public Quaternion carRotation;
 
+        /// <summary>
+        /// The tasks, in order, from the prefab: hook the car, tow it to the garage, unhook it
+        /// there and, for a mechanic job, repair it.
+        /// </summary>
+        public string[] tasks = { };
+        /// <summary>
+        /// The player's own car, kept while the customer's car is in hand for the repairs.
+        /// </summary>
+        [HideInInspector] public string towCar = "";
+
+        private enum State
+        {
+            Main,
+            Finish
+        }
+
+        /// <summary>
+        /// The tasks start open unless the progress was restored; a restored job takes its car
+        /// again, where the job left it.
+        /// </summary>
+        protected override void Start()
+        {
+            base.Start();
+            // A job taken again has no result yet.
+            if (mc.completedMissions.ContainsKey(name))
+            {
+                mc.completedMissions[name].lastResult = Result.UNFINISHED;
+            }
+            if (semaphores.Count == 0)
+            {
+                foreach (string task in tasks)
+                {
+                    semaphores.Add(task, TaskState.UNFINISHED);
+                }
+            }
+            if (car == null)
+            {
+                car = GM.Instance.GetCar(missionCar);
+                if (car != null)
+                {
+                    GM.Instance.GetDriver(Driver.CarType.RACE, client).AddCar(car);
+                    car.Owner = client;
+                    car.AiMode = AIMode.TowWait;
+                    car.isHookable = true;
+                    GameObject place = GameObject.Find(towPoi);
+                    if (GetSemaphoreValue("tow_unhook") == TaskState.DONE)
+                    {
+                        ParkingManager.Instance.ParkCar(car);
+                    }
+                    else if (place != null)
+                    {
+                        car.SetPosition(place.transform.position, place.transform.rotation, 0f);
+                    }
+                }
+            }
+            states.Clear();
+            states.Add(new TowMissionMain(this, (int)State.Main));
+            states.Add(new DealerMissionFinish(this, (int)State.Finish));
+        }
+
+        /// <summary>
+        /// Done or not, the customer has the car back: it leaves the garage, the level and the
+        /// save, and the player takes the own car in hand again.
+        /// </summary>
+        public override bool Finish(bool cancel = false)
+        {
+            bool success = base.Finish(cancel);
+            if (!string.IsNullOrEmpty(towCar) && player.car != null && player.car.Name == missionCar)
+            {
+                player.SetActiveCar(towCar);
+                ParkingManager.Instance.ParkCar(player.car);
+            }
+            if (!string.IsNullOrEmpty(missionCar))
+            {
+                ParkingManager.Instance.RemoveCar(missionCar);
+                GM.Instance.GetDriver(Driver.CarType.RACE, client).RemoveCar(missionCar);
+                VFactory.Instance.DeleteCar(missionCar);
+            }
+            mc.Init();
+            mc.InitMission();
+            return success;
+        }
+
+        /// <summary>
+        /// The job's own details go with the progress.
+        /// </summary>
+        public override VProp Save()
+        {
+            VProp prop = base.Save();
+            prop.SetString("towPoi", towPoi);
+            prop.SetString("towCar", towCar);
+            prop.SetFloat("carValue", carValue);
+            prop.SetFloat("corruptedCarValue", corruptedCarValue);
+            return prop;
+        }
+
+        public override bool Load(VProp prop)
+        {
+            towPoi = prop.GetString("towPoi", towPoi);
+            towCar = prop.GetString("towCar", towCar);
+            carValue = prop.GetFloat("carValue", carValue);
+            corruptedCarValue = prop.GetFloat("corruptedCarValue", corruptedCarValue);
+            return base.Load(prop);
+        }
+
         public override string GetMapPlace()
         {
             return towPoi;

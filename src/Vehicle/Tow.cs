@@ -72,6 +72,17 @@ namespace JALVIVIK.Vehicle
         }
 
         /// <summary>
+        /// A click on the rig with a car on it lets the car down.
+        /// </summary>
+        private void OnMouseUpAsButton()
+        {
+            if (state == State.TOWING)
+            {
+                ReleaseCar();
+            }
+        }
+
+        /// <summary>
         /// One step of pulling in or letting down: the hooked car moves onto the rig, or back to
         /// the ground a car length behind it; when done the rig is towing, or empty.
         /// </summary>

@@ -50,6 +50,9 @@ namespace DirtyRace.Tests
             noTowJob.SetDouble("expiry", 0);
             noTowJob.SetDouble("cooldownExpiry", 0);
             TowPlaceManager.Instance.SetTowPlaceProps(noTowJob);
+            // and no mission is running
+            MissionControl.Instance.MissionName = "";
+            MissionControl.Instance.MissionData = null;
             // So do the races unlocked and the results they were unlocked by.
             Profile.Instance.bestResults.Clear();
             RaceManager.Instance.Init(null);

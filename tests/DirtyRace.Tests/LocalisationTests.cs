@@ -117,7 +117,9 @@ namespace DirtyRace.Tests
         [InlineData(Language.ENG)]
         public void TheRoadsAndRacesScreensShowNoRawKey(Language lang)
         {
+            // in the tutorial, which leaves the races open
             NewProfile(lang);
+            Click(Box + "Action2");
             Click(Box + "Action1");
             UI("Show", "Map");
             NoRawKey("map");
@@ -127,10 +129,9 @@ namespace DirtyRace.Tests
             UI("Show", "Map");
             UI("Go", "Redland");
             Run(1f);
-            Assert.NotNull(EngineHost.FindByPath("DriveMode/TowPlace/Customer", false));
-            NoRawKey("road with the tow customer");
-            Click(Box + "Action1");
-            NoRawKey("first car refused");
+            // the tutorial goes on out here, so no tow job is offered
+            Assert.Null(EngineHost.FindByPath("DriveMode/TowPlace", false));
+            NoRawKey("road");
 
             GM.Instance.Player.car = VFactory.Instance.CreateCar("Sedan", "Mine");
             UI("Race");

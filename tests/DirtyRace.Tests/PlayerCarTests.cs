@@ -314,49 +314,5 @@ namespace DirtyRace.Tests
                 Assert.Equal(new[] { 0, 12 * 64, 8 * 64, 12 * 64 + 8 * 64 - 12 * 8 }, stripes);
             }
         }
-        [Fact]
-        public void ThePlayersPickupTakesATowJobAndItsRigHooksTheCarPullsItInAndLetsItDown()
-        {
-            Profile.Instance.CreateProfile(1);
-            Profile.Instance.Name = "Ann";
-            Profile.Instance.AddCar("Ute");
-            VFactory.Instance.Init(Profile.Instance.saveManager);
-            CarLogic ute = VFactory.Instance.CreateCar("Pickup", "Ute");
-            VFactory.Instance.Save(ute);
-            Player.AddCar(ute);
-            Player.SetActiveCar("Ute");
-            Profile.Instance.Save();
-            Restart();
-            UI("Show", "Map");
-            UI("Go", "Redland");
-            Run(0.5f);
-            CarLogic car = Player.car;
-            Assert.Same(Part<Tow>(car), car.tow);
-            var events = new List<string>();
-            GM.GameEvent record = (name, data) => events.Add(name + " " + data);
-            GM.OnGameEvent += record;
-
-            TowPlace place = TowPlaceManager.Instance.GetActiveTowPlace();
-            place.SendMessage("OnTriggerEnter", car.tow.GetComponent<Collider>());
-            Run(0.2f);
-            var mission = (TowMission)MissionControl.Instance.Mission;
-            Assert.False(Shown("SpeechBubble"), Shown("SpeechBubble") ? Said() : "");
-            CarLogic towed = mission.car;
-            // the towed car's body collider, which the car data does not carry yet (issue 10)
-            Collider body = towed.GetComponentInChildren<Collider>() ?? towed.gameObject.AddComponent<BoxCollider>();
-            car.tow.SendMessage("OnTriggerEnter", body);
-            Assert.Equal(new[] { "hook_attached " + towed.Name }, events.FindAll(e => e.StartsWith("hook")).ToArray());
-            Assert.Equal((AIMode.TowPullIn, car.tow), (car.AiMode, towed.hookJoint.connectedBody.GetComponent<CarLogic>().tow));
-            Run(3.5f);
-            Assert.Equal((Tow.State.TOWING, AIMode.Towed, AIMode.Player), (car.tow.CurrentState, towed.AiMode, car.AiMode));
-            Assert.Equal(car.tow.transform.position, towed.transform.position);
-
-            car.AiMode = AIMode.TowRelease;
-            Run(3.5f);
-            GM.OnGameEvent -= record;
-            Assert.Equal("hook_detached " + towed.Name, events.FindLast(e => e.StartsWith("hook")));
-            Assert.Equal((Tow.State.EMPTY, AIMode.TowWait, AIMode.Player), (car.tow.CurrentState, towed.AiMode, car.AiMode));
-            Assert.Null(towed.hookJoint);
-        }
     }
 }

@@ -62,16 +62,22 @@ namespace JALVIVIK.DirtyRace
                 {
                     GM.Instance.GetDriver(Driver.CarType.RACE, client).AddCar(car);
                     car.Owner = client;
-                    car.AiMode = AIMode.TowWait;
-                    car.isHookable = true;
                     GameObject place = GameObject.Find(towPoi);
                     if (GetSemaphoreValue("tow_unhook") == TaskState.DONE)
                     {
                         ParkingManager.Instance.ParkCar(car);
                     }
-                    else if (place != null)
+                    else
                     {
-                        car.SetPosition(place.transform.position, place.transform.rotation, 0f);
+                        // off the hook again, it waits at its place
+                        car.AiMode = AIMode.TowWait;
+                        car.isHookable = true;
+                        SetSemaphoreValue("tow_hook", TaskState.UNFINISHED);
+                        SetSemaphoreValue("tow_garage", TaskState.UNFINISHED);
+                        if (place != null)
+                        {
+                            car.SetPosition(place.transform.position, place.transform.rotation, 0f);
+                        }
                     }
                 }
             }

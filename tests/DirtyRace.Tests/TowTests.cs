@@ -72,10 +72,11 @@ namespace DirtyRace.Tests
 
         /// <summary>
         /// From the race lobby out onto the road, where the pickup takes the tow job at its place.
-        /// A job of the other kind is dropped on the notepad, which gives the car back to its
-        /// customer; a sleep at the motel sees the cooldown out, and the next job is on the road.
+        /// A job of the other kind, or with dropFirst the first job, is dropped on the notepad,
+        /// which gives the car back to its customer; a sleep at the motel sees the cooldown out,
+        /// and the next job is on the road.
         /// </summary>
-        private static TowMission TakeJob(CarLogic pickup, bool mechanic)
+        private static TowMission TakeJob(CarLogic pickup, bool mechanic, bool dropFirst = false)
         {
             Escape();
             GarageTests.Click("RaceMenu/LeaveTrack");
@@ -84,7 +85,7 @@ namespace DirtyRace.Tests
                 Assert.True(tries < 15);
                 Trigger(GameObject.Find("DriveMode/TowPlace"), pickup);
                 var job = (TowMission)MissionControl.Instance.Mission;
-                if (job.mechanic == mechanic)
+                if (job.mechanic == mechanic && !(dropFirst && tries == 0))
                 {
                     return job;
                 }
@@ -131,10 +132,10 @@ namespace DirtyRace.Tests
         }
 
         [Fact]
-        public void ATowJobIsHookedTowedToTheGarageUnhookedThereAndPaidAndItsNotepadTicksTheTasks()
+        public void ATowJobIsDroppedOnTheNotepadOrHookedTowedToTheGarageUnhookedThereAndPaidAndItsNotepadTicksTheTasks()
         {
             CarLogic pickup = PickupWithoutAMission();
-            TowMission job = TakeJob(pickup, false);
+            TowMission job = TakeJob(pickup, false, true);
             CarLogic towed = job.car;
             Assert.Equal(new[] { "Hook the car with your tow rig", " ", "Tow it to the garage", " ", "Unhook it in the garage", " " }, Tasks());
             double paid = GM.Instance.Player.Balance + job.finishMoney;

@@ -42,6 +42,13 @@ namespace DirtyRace.Start
                         new GameObject(towPlaces[i]).transform.position = new Vector3(0f, 0f, 1000f * (i + 1));
                     }
                     Place("World/PetrolStationBoard", "PetrolStationBoard");
+                    // where the car comes out of the backyard track, and the places' entries,
+                    // by the tow places named after them
+                    new GameObject("Backyard").transform.position = new Vector3(12f, 0f, 10f);
+                    foreach (string entry in new[] { "Imalona", "Gutta", "Yanagin", "BoodjaLake" })
+                    {
+                        Entry(entry, GameObject.Find(entry.Replace("Lake", "").ToUpperInvariant() + "_ENTRY").transform.position + new Vector3(20f, 0f, 0f));
+                    }
                     CreateHome();
                     CreateRedlandRoadside(garage);
                     break;
@@ -57,6 +64,17 @@ namespace DirtyRace.Start
                     CreateLevel(false, scene);
                     // the track's paddock, where the player drives in to its races
                     Spot("RaceSpot", new Vector3(0f, 0f, 20f), GameEventType.UI, "Race", "");
+                    // where the car comes out of the tracks of the level, and the entries of its places
+                    string[] arrivals = scene == "Yanagin" ? new[] { "YanaginForest" }
+                        : scene == "DoogaMine" ? new[] { "BulletRun", "BoodjaLake400", "BoodjaLake800", "BoodjaLake1600" } : new string[0];
+                    for (int i = 0; i < arrivals.Length; i++)
+                    {
+                        new GameObject(arrivals[i]).transform.position = new Vector3(-30f, 0f, 500f * (i + 1));
+                    }
+                    if (scene == "Yanagin" || scene == "DoogaMine")
+                    {
+                        Entry(scene == "Yanagin" ? "MountYanagin" : "DoogaMine", new Vector3(30f, 0f, 3000f));
+                    }
                     break;
             }
         }
@@ -336,6 +354,15 @@ namespace DirtyRace.Start
                 spot.data = data;
                 spot.gameObject.AddComponent<BoxCollider>().isTrigger = true;
             });
+        }
+
+        /// <summary>
+        /// The entry of the map's place of that name, where the car arrives from its track, and
+        /// where driving in makes the place known on the map.
+        /// </summary>
+        private static void Entry(string place, Vector3 position)
+        {
+            Spot(place, position, GameEventType.GAME, "Discover", place);
         }
 
         /// <summary>

@@ -79,7 +79,8 @@ namespace JALVIVIK.DirtyRace
 
         /// <summary>
         /// "Drive" (leaving a track in the car) puts the player on the road, "Home" (driving in at
-        /// the motel) at home.
+        /// the motel) at home; "Discover" (driving in at a place's entry) makes the place known on
+        /// the map.
         /// </summary>
         private void ProcessGameEvent(string eventName, string data)
         {
@@ -90,6 +91,10 @@ namespace JALVIVIK.DirtyRace
             else if (eventName == "Home")
             {
                 SwitchMode(Mode.HOME, false);
+            }
+            else if (eventName == "Discover")
+            {
+                Profile.Instance.Discover(data);
             }
         }
 
@@ -140,9 +145,15 @@ namespace JALVIVIK.DirtyRace
                     player.SetState(PlayerController.State.WALK);
                 }
             }
-            // Out on the road the player drives the car.
+            // Out on the road the player drives the car, from the level's place the travel names.
             if (mode == Mode.DRIVE && player != null)
             {
+                GameObject place = string.IsNullOrEmpty(GM.Instance.travelToCarPosition) ? null : GameObject.Find(GM.Instance.travelToCarPosition);
+                if (place != null && GM.Instance.Player.car != null)
+                {
+                    GM.Instance.Player.car.SetPosition(place.transform.position, place.transform.rotation, 0f);
+                }
+                GM.Instance.travelToCarPosition = "";
                 player.SetState(PlayerController.State.DRIVE);
             }
             // Out on the road of a level with a garage a tow job appears, comes back or runs out.

@@ -95,11 +95,12 @@ namespace JALVIVIK.DirtyRace
         }
 
         /// <summary>
-        /// Travels to an open track, to drive there; false when the track is locked.
+        /// Travels to the level of a track, to drive there; false without a track. The map offers
+        /// only open tracks, and a track's level is left for a level whose own races may be locked.
         /// </summary>
         public bool LoadTrack(string trackId)
         {
-            if (string.IsNullOrEmpty(trackId) || IsLocked(trackId))
+            if (string.IsNullOrEmpty(trackId))
             {
                 return false;
             }

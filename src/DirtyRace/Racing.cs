@@ -144,7 +144,15 @@ namespace JALVIVIK.DirtyRace
                         GM.Instance.LoadLevel("Redland");
                     }
                     break;
-
+                case "LeaveTrack":
+                    // The lobby leaves the track; in a race it is gone. The race is given up,
+                    // which brings the lobby back, and the lobby is asked again.
+                    if (RaceManager.Instance.IsRacing)
+                    {
+                        GM.Instance.Event(GameEventType.RACE, "Cancel", "", 0);
+                        GM.Instance.Event(GameEventType.GAME, "LeaveTrack", "", 0);
+                    }
+                    break;
             }
         }
     }

@@ -14,11 +14,13 @@ namespace JALVIVIK.DirtyRace
         {
             checkpointSpeed.text = "";
             GM.OnUIEvent += ProcessUIEvent;
+            GM.OnRaceEvent += ProcessRaceEvent;
         }
 
         void OnDisable()
         {
             GM.OnUIEvent -= ProcessUIEvent;
+            GM.OnRaceEvent -= ProcessRaceEvent;
         }
 
         void ProcessUIEvent(string eventName, string data)
@@ -26,6 +28,17 @@ namespace JALVIVIK.DirtyRace
             if (eventName == "checkpoint_speed")
             {
                 checkpointSpeed.text = "race.hud.checkpoint_speed".i18n(data);
+            }
+        }
+
+        /// <summary>
+        /// Another go shows no speed until its first checkpoint is passed.
+        /// </summary>
+        void ProcessRaceEvent(string eventName, string data)
+        {
+            if (eventName == "Restart")
+            {
+                checkpointSpeed.text = "";
             }
         }
     }

@@ -65,15 +65,15 @@ namespace DirtyRace.Tests
             UI("ChangeMap", "Noordu");
             Assert.True(Active("Map/NoorduMap") && !Active("Map/DoogaMap"));
 
-            // busy: the map stays; a locked track: the map closes and no level loads
+            // busy: the map stays; a locked track's icon takes no click
             GM.Instance.Player.Busy = true;
             UI("Go", "Gutta");
             Assert.Single(Object.FindObjectsOfType<Map>());
             GM.Instance.Player.Busy = false;
-            UI("Go", "Imalona");
+            Assert.False(EngineHost.Click(EngineHost.FindByPath("Map/NoorduMap/Imalona/Icon")));
+            UI("Hide", "Map");
             Run(0.1f);
             Assert.Empty(Object.FindObjectsOfType<Map>());
-            Assert.NotEqual("Imalona", SceneManager.GetActiveScene().name);
 
             var events = new List<string>();
             GM.GameEvent record = (name, data) => events.Add(name);
@@ -106,6 +106,49 @@ namespace DirtyRace.Tests
             Assert.False(mapIcon.GetComponent<MeshCollider>().enabled);
             UI("NewMechanicMode", "Normal");
             Assert.True(mapIcon.GetComponent<MeshCollider>().enabled);
+        }
+        /// <summary>
+        /// The first car bought: its mission's marker is on the map the player sees first.
+        /// </summary>
+        [Fact]
+        public void TheFirstCarsMissionIsMarkedOnTheNoorduMap()
+        {
+            GarageTests.FreeGarage();
+            Input.PressKey(KeyCode.Escape);
+            Run(0.1f);
+            GarageTests.Click("MapIcon");
+            Assert.True(Active("Map/NoorduMap/Markers/Redland"));
+        }
+
+        /// <summary>
+        /// Out on the road from the backyard's track, the car drives to Gutta's and Boodja Lake's
+        /// entries: Gutta is then known but locked, and Boodja Lake's strips can be travelled to.
+        /// </summary>
+        [Fact]
+        public void APlaceIsKnownOnceTheCarReachesItsEntryAndOnlyAKnownOpenPlaceIsClicked()
+        {
+            JALVIVIK.Vehicle.CarLogic car = GarageTests.FreeGarage();
+            Input.PressKey(KeyCode.Escape);
+            Run(0.1f);
+            GarageTests.Click("MapIcon");
+            Assert.Equal((true, false), (Active("Map/NoorduMap/Gutta/Unknown"), Active("Map/NoorduMap/Gutta/Icon")));
+            GarageTests.Click("Map/Regions/Boodja");
+            Assert.False(EngineHost.Click(EngineHost.FindByPath("Map/DoogaMap/BoodjaLake/Icon/BulletRun")));
+            GarageTests.Click("Map/Backyard");
+            Input.PressKey(KeyCode.Escape);
+            Run(0.1f);
+            GarageTests.Click("RaceMenu/LeaveTrack");
+            Assert.Equal((GameController.Mode.DRIVE, GameObject.Find("Backyard").transform.position), (GM.Instance.gameController.ActiveMode, car.transform.position));
+
+            foreach (string entry in new[] { "Gutta", "BoodjaLake" })
+            {
+                EngineHost.SendMessage(GameObject.Find(entry), "OnTriggerEnter", car.GetComponentInChildren<Collider>());
+            }
+            UI("Show", "Map");
+            Assert.Equal((false, true, false), (Active("Map/NoorduMap/Gutta/Unknown"), Active("Map/NoorduMap/Gutta/Locked"), Active("Map/NoorduMap/Gutta/Icon")));
+            GarageTests.Click("Map/Regions/Boodja");
+            GarageTests.Click("Map/DoogaMap/BoodjaLake/Icon/BulletRun");
+            Assert.Equal("BulletRun", SceneManager.GetActiveScene().name);
         }
     }
 }

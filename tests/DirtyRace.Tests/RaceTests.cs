@@ -163,7 +163,7 @@ namespace DirtyRace.Tests
             Assert.NotNull(Object.FindObjectOfType<RaceLobby>());
             Menu("LeaveTrack");
             Assert.Null(Object.FindObjectOfType<RaceLobby>());
-            Assert.Equal(("Backyard", GameController.Mode.DRIVE, AIMode.Player, false), (GM.Instance.travelToCarPosition, GM.Instance.gameController.ActiveMode, player.AI, Shown("RaceMenu")));
+            Assert.Equal((GameObject.Find("Backyard").transform.position, GameController.Mode.DRIVE, AIMode.Player, false), (player.car.transform.position, GM.Instance.gameController.ActiveMode, player.AI, Shown("RaceMenu")));
             ComeBack();
             Assert.Equal(GameController.Mode.RACE, GM.Instance.gameController.ActiveMode);
             Assert.NotNull(Object.FindObjectOfType<RaceLobby>());

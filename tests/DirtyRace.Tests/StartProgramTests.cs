@@ -126,7 +126,8 @@ namespace DirtyRace.Tests
             Profile.Instance.AddCar("Mine");
             VFactory.Instance.Save(VFactory.Instance.CreateCar("Sedan", "Mine"));
             GM.Instance.Player.SetActiveCar("Mine", false, null, null, true);
-            Type("event UI Show Map", "click Map/Regions/Boodja", "click Map/DoogaMap/BulletRun", "wait 0.5", "trigger RaceSpot Mine/Body_sedan/body", "wait 0.2");
+            EngineHost.SendMessage(GameObject.Find("BoodjaLake"), "OnTriggerEnter", GM.Instance.Player.car.GetComponentInChildren<Collider>());
+            Type("event UI Show Map", "click Map/Regions/Boodja", "click Map/DoogaMap/BoodjaLake/Icon/BulletRun", "wait 0.5", "trigger RaceSpot Mine/Body_sedan/body", "wait 0.2");
             Assert.Equal("BulletRun", RaceManager.Instance.TrackID);
             Assert.Equal(GameController.Mode.RACE, GM.Instance.gameController.ActiveMode);
             Assert.Equal("LobbyBulletRun", CameraManager.Instance.cameraSet);

@@ -654,5 +654,39 @@ namespace DirtyRace.Tests
                 Assert.Equal(race.transform.Find("Waypoints").childCount, race.GetComponentsInChildren<AIWaypoint>(true).Length);
             }
         }
+        /// <summary>
+        /// The first car's test drive on the backyard's track, counted down and under way.
+        /// </summary>
+        private static Driver TestDrive()
+        {
+            GarageTests.FreeGarage();
+            Input.PressKey(KeyCode.Escape);
+            Run(0.1f);
+            GarageTests.Answer("Take it for a test drive on the track.");
+            EngineHost.Click(Cards().First(c => c.mission).gameObject);
+            Run(3.1f);
+            return GM.Instance.Player;
+        }
+
+        [Fact]
+        public void AnotherGoShowsNoSpeedOfTheAttemptBefore()
+        {
+            Driver player = TestDrive();
+            Drive(40f, true, Gates(player, "Start", "CP1"));
+            Assert.EndsWith(" km/h", TextAt("SpeedRaceInfo/CheckpointSpeed"));
+            EngineHost.Click(GameObject.Find("SpeedRaceInfo/Restart"));
+            EngineHost.Step(0.1f);
+            Assert.Equal("", TextAt("SpeedRaceInfo/CheckpointSpeed"));
+        }
+
+        [Fact]
+        public void LeavingTheTrackDuringARaceEndsItAndPutsTheCarOnTheRoad()
+        {
+            Driver player = TestDrive();
+            Drive(10f, true, Gates(player, "Start"));
+            Menu("LeaveTrack");
+            Assert.Equal((false, GameController.Mode.DRIVE, false, false), (RaceManager.Instance.IsRacing, GM.Instance.gameController.ActiveMode, Shown("SpeedRaceInfo"), Shown("RaceLobby")));
+            Assert.Equal(GameObject.Find("Backyard").transform.position, player.car.transform.position);
+        }
     }
 }

@@ -274,7 +274,25 @@ namespace DirtyRace.Tests
             Assert.Equal((AIMode.Parking, false), (car.AiMode, car.Ignition));
             GarageTests.Answer("Not bad. Now let's fix what the laps showed.");
 
-            // the list by the garage's work: the notepad read, the parts bought, fixed and fitted
+            FixToTheList();
+            Assert.Equal(4, mission.stateId);
+
+            // the time beaten on the same track, now for real
+            GarageTests.Answer("The car is ready. Go and beat the time.");
+            DriveTheMissionsRace();
+            Assert.Equal(1, Profile.Instance.bestResults["Ann.Redland.Mission_TimeLap_FirstCar"].position);
+            Mission.SaveData record = MC.completedMissions["BuyFirstCar"];
+            Assert.Equal((Mission.Result.COMPLETED, 1), (record.lastResult, record.successes));
+            Assert.All(mission.GetTasklist(), t => Assert.Equal(Mission.TaskState.DONE, t.state));
+            Assert.Equal("Done", TextAt("MissionInfo/Result"));
+        }
+
+        /// <summary>
+        /// The first car fixed to Charlie's list by the garage's work: the notepad read, the parts
+        /// bought, fixed and fitted.
+        /// </summary>
+        internal static void FixToTheList()
+        {
             GarageTests.Click("Garage/MissionBoard");
             Input.PressKey(KeyCode.Escape);
             GarageTests.Buy("GarageMode/Main/MainIcon_Newspaper", "newspaper_tires.Tire_offroad_new", "newspaper_swaybar.AntiRollBar_front_new");
@@ -295,16 +313,6 @@ namespace DirtyRace.Tests
             GarageTests.Click("GarageMode/Service/ServiceIconAir");
             EngineHost.FindByPath("GarageMode/Air/Pressure").GetComponent<UnityEngine.UI.Slider>().value = 2.5f;
             Run(0.2f);
-            Assert.Equal(4, mission.stateId);
-
-            // the time beaten on the same track, now for real
-            GarageTests.Answer("The car is ready. Go and beat the time.");
-            DriveTheMissionsRace();
-            Assert.Equal(1, Profile.Instance.bestResults["Ann.Redland.Mission_TimeLap_FirstCar"].position);
-            Mission.SaveData record = MC.completedMissions["BuyFirstCar"];
-            Assert.Equal((Mission.Result.COMPLETED, 1), (record.lastResult, record.successes));
-            Assert.All(mission.GetTasklist(), t => Assert.Equal(Mission.TaskState.DONE, t.state));
-            Assert.Equal("Done", TextAt("MissionInfo/Result"));
         }
 
         private static void Starters()

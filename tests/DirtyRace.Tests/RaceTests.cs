@@ -688,5 +688,93 @@ namespace DirtyRace.Tests
             Assert.Equal((false, GameController.Mode.DRIVE, false, false), (RaceManager.Instance.IsRacing, GM.Instance.gameController.ActiveMode, Shown("SpeedRaceInfo"), Shown("RaceLobby")));
             Assert.Equal(GameObject.Find("Backyard").transform.position, player.car.transform.position);
         }
+        /// <summary>
+        /// The car drives onto the level's spot of that name.
+        /// </summary>
+        private static void Reach(string spot)
+        {
+            EngineHost.SendMessage(GameObject.Find(spot), "OnTriggerEnter", Body(GM.Instance.Player));
+            Run(0.2f);
+        }
+
+        /// <summary>
+        /// Two laps of the first car's track from its card, driven with the keys.
+        /// </summary>
+        private static void TwoLaps(Driver player)
+        {
+            Drive(60f, true, Gates(player, "Start", "CP1", "CP2"));
+            Run(1.1f);
+            Drive(60f, true, Gates(player, "CP1", "CP2"));
+            Run(1.5f);
+        }
+
+        /// <summary>
+        /// The first car's mission done as Charlie asks: test-driven, fixed to his list and its
+        /// time beaten, which leaves the player in the backyard's lobby.
+        /// </summary>
+        private static Driver FirstCarDone()
+        {
+            Driver player = TestDrive();
+            TwoLaps(player);
+            Menu("Garage");
+            GarageTests.Answer("Not bad. Now let's fix what the laps showed.");
+            MissionTests.FixToTheList();
+            GarageTests.Answer("The car is ready. Go and beat the time.");
+            EngineHost.Click(Cards().First(c => c.mission).gameObject);
+            Run(3.1f);
+            TwoLaps(player);
+            return player;
+        }
+
+        /// <summary>
+        /// A bronze in the speed trial of that card, a stage of start, CP1 and finish.
+        /// </summary>
+        private static void StageBronze(Driver player, string card)
+        {
+            Click(card);
+            Answer("Bronze");
+            Run(3.1f);
+            Drive(40f, true, Gates(player, "Start", "CP1", "Finish"));
+            Run(1.5f);
+        }
+
+        /// <summary>
+        /// On the map's Boodja region, travels to the place of that path, and drives in to its races.
+        /// </summary>
+        private static void ToBoodja(string place)
+        {
+            UI("Show", "Map");
+            GarageTests.Click("Map/Regions/Boodja");
+            GarageTests.Click("Map/DoogaMap/" + place);
+            Reach("RaceSpot");
+        }
+
+        /// <summary>
+        /// Boodja Lake found on the road, its Bullet Run is travelled to and left: the car lands in
+        /// the Dooga Mine level at the run's place, from where the mine's entry is reached, the mine
+        /// still locked. A bronze on the Bullet Run opens it, and the map travels there for its race.
+        /// </summary>
+        [Fact]
+        public void TheBulletRunIsLeftForDoogaMineWhichItsBronzeOpensAndWhichIsThenRaced()
+        {
+            Driver player = FirstCarDone();
+            Menu("LeaveTrack");
+            Reach("BoodjaLake");
+            ToBoodja("BoodjaLake/Icon/BulletRun");
+            Menu("LeaveTrack");
+            Assert.Equal(("DoogaMine", GameController.Mode.DRIVE), (UnityEngine.SceneManagement.SceneManager.GetActiveScene().name, GM.Instance.gameController.ActiveMode));
+            Assert.Equal(GameObject.Find("BulletRun").transform.position, player.car.transform.position);
+            Reach("DoogaMine");
+            ToBoodja("BoodjaLake/Icon/BulletRun");
+            Assert.True(RaceManager.Instance.IsLocked("DoogaMine"));
+            StageBronze(player, "Bullet Run top speed");
+            Assert.Equal(3, Profile.Instance.bestResults["Ann.BulletRun.HitTheSpeed"].position);
+
+            ToBoodja("DoogaMine/Icon");
+            double balance = Profile.balance;
+            StageBronze(player, "Dooga mine run");
+            RaceResult best = Profile.Instance.bestResults["Ann.DoogaMine.MineRun"];
+            Assert.Equal((3, 300f, balance + 150.0), (best.position, best.money, Profile.balance));
+        }
     }
 }

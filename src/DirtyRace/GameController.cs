@@ -145,15 +145,16 @@ namespace JALVIVIK.DirtyRace
                     player.SetState(PlayerController.State.WALK);
                 }
             }
-            // Out on the road the player drives the car, from the level's place the travel names.
+            // Out on the road the player drives the car, from the place the travel names: in this
+            // level, or else in the level the travel loads next.
             if (mode == Mode.DRIVE && player != null)
             {
                 GameObject place = string.IsNullOrEmpty(GM.Instance.travelToCarPosition) ? null : GameObject.Find(GM.Instance.travelToCarPosition);
                 if (place != null && GM.Instance.Player.car != null)
                 {
                     GM.Instance.Player.car.SetPosition(place.transform.position, place.transform.rotation, 0f);
+                    GM.Instance.travelToCarPosition = "";
                 }
-                GM.Instance.travelToCarPosition = "";
                 player.SetState(PlayerController.State.DRIVE);
             }
             // Out on the road of a level with a garage a tow job appears, comes back or runs out.

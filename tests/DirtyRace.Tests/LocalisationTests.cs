@@ -121,10 +121,6 @@ namespace DirtyRace.Tests
             Click(Box + "Action1");
             UI("Show", "Map");
             NoRawKey("map");
-            UI("Go", "Gutta");
-            Assert.True(Shown("MessageBox"));
-            NoRawKey("message");
-            UI("Show", "Map");
             UI("Go", "Redland");
             Run(1f);
             Assert.NotNull(EngineHost.FindByPath("DriveMode/TowPlace/Customer", false));

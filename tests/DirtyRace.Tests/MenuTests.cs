@@ -241,11 +241,10 @@ namespace DirtyRace.Tests
         {
             CarLogic car = Level(GameController.Mode.DRIVE);
             OpenMap();
-            Click("Map/NoorduMap/Gutta");
-            Assert.Null(Object.FindObjectOfType<Map>());
-            Assert.Equal("That track is locked.", TextAt("Game/Canvas/Messages/MessageBox"));
-            Run(4.1f);
-            Assert.False(Shown("Messages/MessageBox"));
+            // a locked track shows no icon to click: the map stays
+            Assert.False(EngineHost.Click(EngineHost.FindByPath("Map/NoorduMap/Gutta/Icon")));
+            Assert.NotNull(Object.FindObjectOfType<Map>());
+            UI("Hide", "Map");
 
             RaceManager.Instance.Init(GM.Instance.Player);
             RaceManager.Instance.UnlockRace(Race.Mode.TIME, "Redland", "TimeLap");
@@ -271,12 +270,17 @@ namespace DirtyRace.Tests
             }
             Assert.Equal("Race finished", TextAt("Game/Canvas/Messages/MessageBoxRace"));
 
-            // back on the road the messages go to its box again
+            // back on the road the messages go to its box again: a street race there, which the
+            // opponent finishes first
             Run(4.1f);
             Escape();
             Click("RaceMenu/LeaveTrack");
-            OpenMap();
-            Click("Map/NoorduMap/Imalona");
+            EngineHost.SendMessage(GameObject.Find("StreetRaceSpot"), "OnTriggerEnter", body);
+            EngineHost.Step(0.1f);
+            RaceTests.Answer("$100.00");
+            Run(3.1f);
+            Driver npc = RaceManager.Instance.Race.drivers.Find(d => !d.isPlayer);
+            RaceTests.Drive(180f, false, RaceTests.Gates(npc, "Start", "CP1", "Finish"));
             Assert.Equal((true, false), (Shown("Messages/MessageBox"), Shown("Messages/MessageBoxRace")));
         }
 

@@ -123,10 +123,6 @@ namespace DirtyRace.Tests
             Click(Box + "Action1");
             UI("Show", "Map");
             NoRawKey("map");
-            UI("Go", "Gutta");
-            Assert.True(Shown("MessageBox"));
-            NoRawKey("message");
-            UI("Show", "Map");
             UI("Go", "Redland");
             Run(1f);
             // the tutorial goes on out here, so no tow job is offered

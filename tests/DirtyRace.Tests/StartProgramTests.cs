@@ -86,7 +86,7 @@ namespace DirtyRace.Tests
         public void ALevelTheMapTravelsToHasItsRacesAndTheirLobby()
         {
             CarLogic car = GarageTests.FreeGarage();
-            Type("event UI Show Map", "click Map/Regions/Boodja", "click Map/DoogaMap/BulletRun", "wait 0.5", "trigger RaceSpot " + car.Name + "/Body_sedan/body", "wait 0.2");
+            Type("trigger BoodjaLake " + car.Name + "/Body_sedan/body", "event UI Show Map", "click Map/Regions/Boodja", "click Map/DoogaMap/BoodjaLake/Icon/BulletRun", "wait 0.5", "trigger RaceSpot " + car.Name + "/Body_sedan/body", "wait 0.2");
             Assert.Equal("BulletRun", RaceManager.Instance.TrackID);
             Assert.Equal(GameController.Mode.RACE, GM.Instance.gameController.ActiveMode);
             Assert.Equal("LobbyBulletRun", CameraManager.Instance.cameraSet);

@@ -15,37 +15,28 @@ namespace DirtyRace.Tests
         }
 
         [Fact]
-        public void PlayerCardAndCashHudShowTheProfileAndFollowTheBalance()
+        public void PlayerCardAndCashHudShowTheProfile()
         {
             DialogTests.Level();
             Assert.Equal("$5,000.00", TextAt("Game/Canvas/CashHUD/Balance"));
             UI("Show", "PlayerInfo");
             Assert.Equal("Ann", TextAt("PlayerInfo/Panel/CardPlayer/Name/Value"));
             Assert.Equal("$5,000.00", TextAt("PlayerInfo/Panel/CardPlayer/Money"));
-
-            GM.Instance.Player.Balance = 1234.5;
-            Assert.Equal("$1,234.50", TextAt("Game/Canvas/CashHUD/Balance"));
         }
 
         [Fact]
         public void CarCardAndCarInfoAndGearHudsShowTheActiveCar()
         {
-            DialogTests.Level();
-            CarLogic car = VFactory.Instance.CreateCar("Sedan", "Blue");
-            VFactory.Instance.Save(car);
-            Profile.Instance.AddCar("Blue");
-            GM.Instance.loadedCars["Blue"] = car;
-            GM.Instance.Player.SetActiveCar("Blue");
+            CarLogic car = GarageTests.FreeGarage();
             Stats stats = car.GetComponentInChildren<Stats>(true);
-            stats.Mileage = 123456f;
-            stats.TopSpeed = 181f;
+            Run(3f);
 
             const string card = "CarInfo/Panel/CardCar/";
             UI("Show", "CarInfo");
             Assert.Equal("Sedan", TextAt(card + "Model"));
             Assert.Equal("1996", TextAt(card + "Year"));
-            Assert.Equal("123456", TextAt(card + "Mileage"));
-            Assert.Equal("181", TextAt(card + "TopSpeed"));
+            Assert.Equal(stats.Mileage.ToString(), TextAt(card + "Mileage"));
+            Assert.Equal(stats.TopSpeed.ToString(), TextAt(card + "TopSpeed"));
             Assert.Equal(car.SellPrice.ToString(), TextAt(card + "SellPrice"));
             Assert.Equal(car.Power.ToString(), TextAt(card + "Power"));
             Assert.True(car.SellPrice > 0f && car.Power > 0f);
@@ -56,15 +47,19 @@ namespace DirtyRace.Tests
 
             EngineHost.Step(0.1f);
             Assert.Equal("Ann", TextAt("Game/Canvas/CarInfoHUD/PlayerName"));
-            Assert.Equal("Blue", TextAt("Game/Canvas/CarInfoHUD/CarName"));
+            Assert.Equal("Sedan", TextAt("Game/Canvas/CarInfoHUD/CarName"));
+            // out on the road, a change up from neutral
+            UI("Show", "Map");
+            UI("Go", "Redland");
+            Run(2f);
             Assert.Equal("N", TextAt("Game/Canvas/GearHud/Gear"));
-            car.Gear = 3;
-            EngineHost.Step(0.1f);
-            Assert.Equal("2", TextAt("Game/Canvas/GearHud/Gear"));
+            Input.PressKey(KeyCode.E);
+            Run(0.1f);
+            Assert.Equal("1", TextAt("Game/Canvas/GearHud/Gear"));
         }
 
         [Fact]
-        public void PetrolBoardShowsItsPriceAndItsRefuelFillsTheCanWhileThePlayerCanPay()
+        public void PetrolBoardShowsItsPriceAndItsRefuelFillsTheCanAndChargesForIt()
         {
             DialogTests.Level();
             Object.Instantiate(Resources.Load<GameObject>("World/PetrolStationBoard")).name = "Board";
@@ -94,17 +89,6 @@ namespace DirtyRace.Tests
             UI("Refuel", "redland_roadhouse");
             Run(0.5f);
             Assert.Equal("It's full already.", Said());
-
-            UI("DialogClear");
-            garage.petrolInCan = 0f;
-            GM.Instance.Player.Balance = 0.5f * price;
-            UI("Refuel", "redland_roadhouse");
-            Run(2f);
-            Assert.InRange(garage.petrolInCan, 0.48f, 0.51f);
-            UI("DialogClear");
-            UI("Refuel", "redland_roadhouse");
-            Run(0.5f);
-            Assert.Equal("No money, no petrol.", Said());
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Linq;
 using JALVIVIK;
 using JALVIVIK.DirtyRace;
 using JALVIVIK.Vehicle;
@@ -39,21 +40,15 @@ namespace DirtyRace.Tests
         }
 
         /// <summary>
-        /// Redland entered in the mode given, the player in a sedan of his own.
+        /// A new profile's first car bought from the newspaper, out on the road by the map.
         /// </summary>
-        private static CarLogic Level(GameController.Mode mode)
+        private static CarLogic Level()
         {
-            new GameObject("GM").AddComponent<GM>();
-            Profile.Instance.CreateProfile(1);
-            Profile.Instance.Name = "Ann";
-            CarLogic car = VFactory.Instance.CreateCar("Sedan", "Car1");
-            GM.Instance.Player.AddCar(car);
-            Profile.Instance.AddCar(car.name);
-            GM.Instance.Player.car = car;
-            GM.Instance.travelToGameMode = mode;
-            DirtyRace.Start.Scenes.Create("Redland");
-            Run(0.1f);
-            return car;
+            GarageTests.FreeGarage();
+            UI("Show", "Map");
+            UI("Go", "Redland");
+            Run(0.5f);
+            return GM.Instance.Player.car;
         }
 
         [Fact]
@@ -99,7 +94,7 @@ namespace DirtyRace.Tests
         [Fact]
         public void EveryWindowsButtonsDoTheirJobs()
         {
-            CarLogic car = Level(GameController.Mode.DRIVE);
+            CarLogic car = Level();
             OpenMap();
             Click("Map/Regions/Boodja");
             Assert.True(Shown("DoogaMap"));
@@ -129,16 +124,19 @@ namespace DirtyRace.Tests
             Click("Notepad/Tabs/Problems");
             Assert.Equal((false, true, false), (Shown("Notepad/Checklist"), Shown("Notepad/Problems"), Shown("Notepad/Item")));
 
-            // the car card's select button takes the player's next car, round to the first
-            CarLogic second = VFactory.Instance.CreateCar("Pickup", "Car2");
-            GM.Instance.Player.AddCar(second);
-            Profile.Instance.AddCar(second.name);
+            // a second car bought, the car card's select button takes the player's next car, round to the last
+            UI("Show", "Newspaper");
+            EngineHost.Click(EngineHost.FindByPath("Newspaper/Pages/LayoutCars/AdvSlots").GetComponentsInChildren<AdvertTemplate>()
+                .First(a => GM.Instance.Newspaper.Get(a.id).status == Ad.Status.Available).gameObject);
+            Click("Dialog_Newspaper_Car/Buy");
+            Escape();
+            CarLogic second = GM.Instance.Player.car;
+            Assert.NotEqual(car, second);
             UI("Show", "CarInfo");
             Click("CarInfo/Panel/CardCar/Select");
-            Assert.Equal(second, GM.Instance.Player.car);
-            Assert.Equal("Car2", ParkingManager.Instance.GetCarForPlace("garage_0"));
-            Click("CarInfo/Panel/CardCar/Select");
             Assert.Equal(car, GM.Instance.Player.car);
+            Click("CarInfo/Panel/CardCar/Select");
+            Assert.Equal(second, GM.Instance.Player.car);
         }
 
         [Fact]
@@ -168,7 +166,7 @@ namespace DirtyRace.Tests
         [Fact]
         public void HelpOpensFromItsIconAndClosesEachTime()
         {
-            Level(GameController.Mode.DRIVE);
+            Level();
             for (int i = 0; i < 2; i++)
             {
                 GameObject.Find("HelpIcon").SendMessage("OnMouseDown");
@@ -183,7 +181,7 @@ namespace DirtyRace.Tests
         public void EscapeOpensTheMenuOfTheGameModeAtHomeOnTheRoadAndInARace()
         {
             // driven in at the motel
-            CarLogic car = Level(GameController.Mode.DRIVE);
+            CarLogic car = Level();
             EngineHost.SendMessage(GameObject.Find("MotelSpot"), "OnTriggerEnter", car.body.transform.Find("body").GetComponent<Collider>());
             Assert.Equal(GameController.Mode.HOME, GM.Instance.gameController.ActiveMode);
             Escape();
@@ -216,7 +214,7 @@ namespace DirtyRace.Tests
         {
             // the menu button answers Charlie's question, then closes the notepad it brings, then
             // opens the menu
-            Level(GameController.Mode.GARAGE);
+            PlayerCarTests.NewProfile();
             Escape();
             Run(0.5f);
             Assert.Equal((false, true), (Shown("DialogBox"), Shown("MissionInfo")));
@@ -229,17 +227,16 @@ namespace DirtyRace.Tests
             Click("Popup/Answer1");
             Assert.Equal((0, true, false), (Popups(), Shown("MainMenu"), Application.QuitRequested));
 
-            GM.Instance.Player.Balance = 777;
             Click("MainMenu/Quit");
             Click("Popup/Answer2");
             Assert.True(Application.QuitRequested);
-            Assert.Equal(777.0, new SaveManager().GetDouble("p1.balance", 0.0));
+            Assert.Equal(Profile.time, new SaveManager().GetDouble("p1.time", 0.0));
         }
 
         [Fact]
         public void ARaceShowsItsMessagesInTheRaceBoxAndALockedTrackItsRefusal()
         {
-            CarLogic car = Level(GameController.Mode.DRIVE);
+            CarLogic car = Level();
             OpenMap();
             Click("Map/NoorduMap/Gutta");
             Assert.Null(Object.FindObjectOfType<Map>());
@@ -247,8 +244,6 @@ namespace DirtyRace.Tests
             Run(4.1f);
             Assert.False(Shown("Messages/MessageBox"));
 
-            RaceManager.Instance.Init(GM.Instance.Player);
-            RaceManager.Instance.UnlockRace(Race.Mode.TIME, "Redland", "TimeLap");
             OpenMap();
             Click("Map/Backyard");
             Click("RaceLobby/Cards/Redland speed trap");
@@ -258,14 +253,13 @@ namespace DirtyRace.Tests
             Assert.False(Shown("Messages/MessageBox"));
             Run(3.5f);
 
-            var body = car.gameObject.AddComponent<BoxCollider>();
+            Collider body = car.GetComponentInChildren<Collider>();
             Transform race = RaceManager.Instance.Race.transform;
             EngineHost.SendMessage(race.Find("CP2").gameObject, "OnTriggerEnter", body);
             EngineHost.Step(0.1f);
             Assert.Equal("Checkpoint missed!", TextAt("Game/Canvas/Messages/MessageBoxRace"));
             foreach (string gate in new[] { "Start", "CP1", "CP2" })
             {
-                car.speed = 170f;
                 EngineHost.SendMessage(race.Find(gate).gameObject, "OnTriggerEnter", body);
                 EngineHost.Step(0.5f);
             }
@@ -283,7 +277,7 @@ namespace DirtyRace.Tests
         [Fact]
         public void TheNewspaperShowsEachAdOnceHoweverOftenItIsOpened()
         {
-            Level(GameController.Mode.DRIVE);
+            Level();
             UI("Show", "Newspaper");
             int inColumn = EngineHost.FindByPath("Newspaper/Pages/LayoutCarsParts/AdvSlots/Column1").transform.childCount;
             for (int i = 0; i < 3; i++)

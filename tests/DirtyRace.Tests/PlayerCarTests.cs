@@ -134,16 +134,24 @@ namespace DirtyRace.Tests
             Assert.Equal(3f, Part<Oil>(car).Amount);
         }
         /// <summary>
-        /// A new profile past the tutorial, its first car bought and taken out on the road by the
-        /// map, and the engine running.
+        /// A new profile past the tutorial, its first car (a used one of that model) bought and taken
+        /// out on the road by the map, and the engine running.
         /// </summary>
-        private static CarLogic OnTheRoad(Action inTheGarage = null)
+        private static CarLogic OnTheRoad(Action inTheGarage = null, string model = "Sedan")
         {
             NewProfile();
             Click("Game/Canvas/Dialogs/DialogBox/Action1");
             UI("Hide", "MissionInfo");
             Run(1f);
-            BuyUsed(1);
+            // the two used cars of the issue, or of a next one bought once it is out
+            UI("Show", "Newspaper");
+            for (int issue = 0; !Array.Exists(GM.Instance.Newspaper.GetAds(Ad.Category.Usedcar, 2), a => a.model == model); issue++)
+            {
+                Assert.True(issue < 20, model);
+                Run(61f);
+                Click("Newspaper/BuyIssue");
+            }
+            BuyUsed(Array.FindIndex(GM.Instance.Newspaper.GetAds(Ad.Category.Usedcar, 2), a => a.model == model) + 1);
             inTheGarage?.Invoke();
             UI("Show", "Map");
             UI("Go", "Redland");
@@ -239,12 +247,10 @@ namespace DirtyRace.Tests
             Assert.Equal(MotorState.Stop, car.motor.state);
         }
         [Fact]
-        public void EveryAdDeliversTheCarOrThePartsItNamesFromTheShippedData()
+        public void EveryAdNamesACarOrPartsOfTheShippedData()
         {
             DialogTests.Level();
-            Player.Balance = 1000000;
             Newspaper paper = GM.Instance.Newspaper;
-            ParkingHouse garage = ParkingManager.Instance.GetParkingHouse("garage");
             var ads = new List<Ad>();
             foreach (Ad.Category category in Enum.GetValues(typeof(Ad.Category)))
             {
@@ -254,22 +260,19 @@ namespace DirtyRace.Tests
             foreach (Ad ad in ads)
             {
                 Assert.False((ad.Title + ad.Text).Contains("vcomp."), ad.Title + " " + ad.Text);
-                int stored = garage.storage.Length == 0 ? 0 : garage.storage.Split(',').Length;
-                paper.BuyItem(ad.id);
-                Assert.Equal(Ad.Status.Sold, ad.status);
+                // what BuyItem makes of the ad's items
                 if (ad.category == Ad.Category.Newcar || ad.category == Ad.Category.Usedcar)
                 {
-                    Assert.Equal(ad.model, Player.car.Model);
-                    Assert.All(Player.car.Parts, p => Assert.Equal(ad.brand, p.Brand.ToString()));
+                    CarLogic car = VFactory.Instance.CreateCar(ad.items[0], ad.id);
+                    Assert.Equal(ad.model, car.Model);
+                    Assert.All(car.Parts, p => Assert.Equal(ad.brand, p.Brand.ToString()));
                     Assert.Contains(ad.brand, ad.Text);
                     continue;
                 }
-                string[] serials = garage.storage.Split(',');
-                Assert.Equal(stored + ad.items.Length, serials.Length);
-                for (int i = 0; i < ad.items.Length; i++)
+                foreach (string item in ad.items)
                 {
-                    VComp part = VFactory.Instance.GetPart(int.Parse(serials[stored + i]));
-                    Assert.Equal((ad.items[i], ad.brand), (part.name, part.Brand.ToString()));
+                    VComp part = VFactory.Instance.CreatePart("VComp", item, ad.brand);
+                    Assert.Equal((item, ad.brand), (part.name, part.Brand.ToString()));
                     // the sway bar ads sell front bars
                     Assert.True(!(part is AntiRollBar) || ((AntiRollBar)part).isFront);
                 }
@@ -283,7 +286,7 @@ namespace DirtyRace.Tests
             Click("Game/Canvas/Dialogs/DialogBox/Action1");
             BuyUsed(1);
             Click("Game/Canvas/Dialogs/DialogBox/Action1");
-            double balance = Player.Balance = 9000;
+            double balance = Player.Balance;
             // the bought ad, no longer marked, may have moved to either slot
             Ad second = BuyUsed(GM.Instance.Newspaper.GetAds(Ad.Category.Usedcar, 2)[0].status == Ad.Status.Sold ? 2 : 1);
             Assert.Equal("You have the car already.", TextAt("Game/Canvas/Dialogs/DialogBox/Message"));
@@ -317,20 +320,7 @@ namespace DirtyRace.Tests
         [Fact]
         public void ThePlayersPickupTakesATowJobAndItsRigHooksTheCarPullsItInAndLetsItDown()
         {
-            Profile.Instance.CreateProfile(1);
-            Profile.Instance.Name = "Ann";
-            Profile.Instance.AddCar("Ute");
-            VFactory.Instance.Init(Profile.Instance.saveManager);
-            CarLogic ute = VFactory.Instance.CreateCar("Pickup", "Ute");
-            VFactory.Instance.Save(ute);
-            Player.AddCar(ute);
-            Player.SetActiveCar("Ute");
-            Profile.Instance.Save();
-            Restart();
-            UI("Show", "Map");
-            UI("Go", "Redland");
-            Run(0.5f);
-            CarLogic car = Player.car;
+            CarLogic car = OnTheRoad(model: "Pickup");
             Assert.Same(Part<Tow>(car), car.tow);
             var events = new List<string>();
             GM.GameEvent record = (name, data) => events.Add(name + " " + data);

@@ -53,22 +53,26 @@ namespace DirtyRace.Tests
         [Fact]
         public void LoadingASlotAppliesItAndLoadsTheLevel()
         {
-            Profile.Instance.CreateProfile(3);
-            Profile.Instance.Name = "Di";
-            Profile.balance = 1234.0;
-            Profile.lastMode = "HOME";
-            Profile.Instance.Save();
+            // the first car driven in at the motel, and the game quit at home
+            GarageTests.FreeGarage();
+            UI("Show", "Map");
+            UI("Go", "Redland");
+            Run(0.5f);
+            EngineHost.SendMessage(GameObject.Find("MotelSpot"), "OnTriggerEnter", GM.Instance.Player.car.GetComponentInChildren<Collider>());
+            Run(0.1f);
+            double balance = Profile.balance;
+            Input.PressKey(KeyCode.Escape);
+            Run(0.1f);
+            GarageTests.Click("MainMenu/Quit");
+            GarageTests.Click("Popup/Answer2");
 
-            ProfileScreen();
-            UI("SelectProfile", "3");
-            UI("Profile", "AnswerB");
-            EngineHost.Step(0.1f);
+            Restart(save: false);
             Assert.Equal("Redland", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
-            Assert.Equal(GameController.Mode.HOME, GM.Instance.travelToGameMode);
-            Assert.Equal("Di", GM.Instance.Player.Name);
-            Assert.Equal(1234.0, Profile.balance);
+            Assert.Equal(GameController.Mode.HOME, GM.Instance.gameController.ActiveMode);
+            Assert.Equal("Ann", GM.Instance.Player.Name);
+            Assert.Equal(balance, Profile.balance);
             // out of the home again, as the player leaves it
-            GM.Instance.gameController.SetMode(GameController.Mode.DRIVE);
+            GarageTests.Click("HomeUI/LeaveHome");
         }
 
         [Fact]

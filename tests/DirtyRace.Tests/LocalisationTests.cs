@@ -132,7 +132,12 @@ namespace DirtyRace.Tests
             Click(Box + "Action1");
             NoRawKey("first car refused");
 
-            GM.Instance.Player.car = VFactory.Instance.CreateCar("Sedan", "Mine");
+            // a used car bought from the newspaper
+            UI("Show", "Newspaper");
+            Click("Newspaper/Pages/LayoutCars/AdvSlots/Used1/AdvCar");
+            Click("Dialog_Newspaper_Car/Buy");
+            Escape();
+            Assert.NotNull(GM.Instance.Player.car);
             UI("Race");
             Run(0.1f);
             NoRawKey("race lobby");

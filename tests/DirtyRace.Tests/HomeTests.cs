@@ -3,7 +3,6 @@ using JALVIVIK.DirtyRace;
 using JALVIVIK.Vehicle;
 using UnityEngine;
 using UnityEngine.UI;
-using DirtyRace.Start;
 using Xunit;
 
 namespace DirtyRace.Tests
@@ -15,24 +14,25 @@ namespace DirtyRace.Tests
     public class HomeTests : Game
     {
         /// <summary>
-        /// Redland as the start program makes it, entered in home mode at that hour with the
-        /// player in the car.
+        /// A new profile's first car, bought from the newspaper, driven out on the road by the map
+        /// and in at the motel in the morning of the first day.
         /// </summary>
-        private static CarLogic DriveHome(float hour)
+        private static CarLogic DriveHome()
         {
-            VFactory.Instance.Init(Profile.Instance.saveManager);
-            GM.Instance.Player.car = VFactory.Instance.CreateCar("Pickup", "Ute");
-            Profile.time = GM.OneDay + (hour - 8f) * GM.OneHour;
-            GM.Instance.travelToGameMode = GameController.Mode.HOME;
-            Scenes.Create("Redland");
+            GarageTests.FreeGarage();
+            UI("Show", "Map");
+            UI("Go", "Redland");
+            Run(0.5f);
+            CarLogic car = GM.Instance.Player.car;
+            EngineHost.SendMessage(GameObject.Find("MotelSpot"), "OnTriggerEnter", car.GetComponentInChildren<Collider>());
             EngineHost.Step(1f / 60f);
-            return GM.Instance.Player.car;
+            return car;
         }
 
         [Fact]
-        public void ThePlayerParksAtHomeSleepsTheNightThroughAndDrivesOut()
+        public void ThePlayerParksAtHomeSleepsUntilTheNextWakeTimeAndDrivesOut()
         {
-            CarLogic car = DriveHome(22f);
+            CarLogic car = DriveHome();
             Assert.Equal(GameController.Mode.HOME, GM.Instance.gameController.ActiveMode);
             Assert.Equal(car.name, ParkingManager.Instance.GetCarForPlace("motel_0"));
             Assert.Equal(AIMode.Stop, car.AiMode);
@@ -42,21 +42,31 @@ namespace DirtyRace.Tests
             Vector3 homeView = Camera.main.transform.position;
             GameObject light = GameObject.Find("HomeMode/Motel/Light");
 
-            // the sleep button: the camera eases to the bed, and the night passes in 5 s
+            // the sleep button: the camera eases to the bed, and the morning passes in 3 s
             Assert.True(EngineHost.Click(EngineHost.FindByPath("HomeUI/Sleep")));
             Run(0.9f);
             Assert.Equal(GameObject.Find("CameraSleepPosition").transform.position, Camera.main.transform.position);
             Assert.False(light.activeSelf);
             Assert.False(Shown("HomeUI"));
             Assert.True(Shown("ProgressSleep"));
-            Run(5.1f);
-            Assert.Equal(8f, GM.Instance.Clock, 1);
-            Assert.Equal(2.0, Profile.time / GM.OneDay, 2);
+            Run(3.1f);
+            Assert.Equal(14f, GM.Instance.Clock, 1);
+            Assert.Equal(0.25, Profile.time / GM.OneDay, 2);
             Assert.True(light.activeSelf);
             Run(0.9f);
             Assert.Equal(homeView, Camera.main.transform.position);
             Assert.True(Shown("HomeUI"));
             Assert.Null(GameObject.Find("ProgressSleep"));
+            // from the afternoon the sleep runs to eight in the evening, from the evening to eight the next morning
+            foreach (float to in new[] { 20f, 8f })
+            {
+                double start = Profile.time;
+                float hours = (to - GM.Instance.Clock + 24f) % 24f;
+                EngineHost.Click(EngineHost.FindByPath("HomeUI/Sleep"));
+                Run(0.8f + hours * 0.5f + 1f);
+                Assert.Equal(to, GM.Instance.Clock, 1);
+                Assert.InRange((Profile.time - start) / GM.OneHour - hours, 0.0, 0.05);
+            }
 
             Assert.True(EngineHost.Click(EngineHost.FindByPath("HomeUI/LeaveHome")));
             EngineHost.Step(1f / 60f);
@@ -65,22 +75,6 @@ namespace DirtyRace.Tests
             Assert.Equal(GameObject.Find("ExitPosition").transform.position, car.transform.position);
             Assert.Equal(AIMode.Player, car.AiMode);
             Assert.Null(GameObject.Find("HomeUI"));
-        }
-
-        [Fact]
-        public void SleepEndsAtTwoInTheAfternoonFromThreeToNineAndAtEightInTheEveningFromNineToThree()
-        {
-            DriveHome(3f);
-            foreach (var (from, to) in new[] { (3f, 14f), (8.5f, 14f), (9f, 20f), (14.5f, 20f) })
-            {
-                double start = Profile.time = GM.OneDay + (from - 8f) * GM.OneHour;
-                float hours = (to - from + 24f) % 24f;
-                UI("sleep");
-                Run(0.8f + hours * 0.5f + 1f);
-                Assert.Equal(to, GM.Instance.Clock, 1);
-                Assert.InRange((Profile.time - start) / GM.OneHour - hours, 0.0, 0.05);
-            }
-            UI("leave_home");
         }
     }
 }

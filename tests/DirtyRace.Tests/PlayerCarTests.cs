@@ -123,7 +123,7 @@ namespace DirtyRace.Tests
 
             car = Player.car;
             Assert.Equal("Sedan", car.Name);
-            Assert.Equal(GameObject.Find("garage_0").transform.position, car.transform.position);
+            Assert.Equal((GameObject.Find("garage_0").transform.position, AIMode.Parking), (car.transform.position, car.AiMode));
             Radiator radiator = Part<Radiator>(car);
             Assert.Equal(0.5f, radiator.modifier);
             Assert.Equal(new[] { 0.2f, 0f, 0.5f, 0.5f }, radiator.Damages);

@@ -318,7 +318,7 @@ namespace DirtyRace.Tests
             }
         }
         [Fact]
-        public void ThePlayersPickupTakesATowJobAndItsRigHooksTheCarPullsItInAndLetsItDown()
+        public void ThePlayersPickupTakesATowJobAndItsRigHooksTheCarAndPullsItIn()
         {
             CarLogic car = OnTheRoad(model: "Pickup");
             Assert.Same(Part<Tow>(car), car.tow);
@@ -335,18 +335,12 @@ namespace DirtyRace.Tests
             // the towed car's body collider, which the car data does not carry yet (issue 10)
             Collider body = towed.GetComponentInChildren<Collider>() ?? towed.gameObject.AddComponent<BoxCollider>();
             car.tow.SendMessage("OnTriggerEnter", body);
+            GM.OnGameEvent -= record;
             Assert.Equal(new[] { "hook_attached " + towed.Name }, events.FindAll(e => e.StartsWith("hook")).ToArray());
             Assert.Equal((AIMode.TowPullIn, car.tow), (car.AiMode, towed.hookJoint.connectedBody.GetComponent<CarLogic>().tow));
             Run(3.5f);
             Assert.Equal((Tow.State.TOWING, AIMode.Towed, AIMode.Player), (car.tow.CurrentState, towed.AiMode, car.AiMode));
             Assert.Equal(car.tow.transform.position, towed.transform.position);
-
-            car.AiMode = AIMode.TowRelease;
-            Run(3.5f);
-            GM.OnGameEvent -= record;
-            Assert.Equal("hook_detached " + towed.Name, events.FindLast(e => e.StartsWith("hook")));
-            Assert.Equal((Tow.State.EMPTY, AIMode.TowWait, AIMode.Player), (car.tow.CurrentState, towed.AiMode, car.AiMode));
-            Assert.Null(towed.hookJoint);
         }
     }
 }

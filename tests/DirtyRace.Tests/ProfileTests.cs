@@ -107,16 +107,11 @@ namespace DirtyRace.Tests
         [Fact]
         public void ANewSlotTakesNoMissionProgressFromTheSlotLoadedBefore()
         {
-            Profile.Instance.CreateProfile(1);
-            Profile.Instance.Name = "Hal";
-            MissionControl.Instance.dealerMissionPoints = 3;
-            MissionControl.Instance.LastMissionTime = 5 * GM.OneDay;
-            Profile.Instance.Save();
-
-            Profile.Instance.LoadProfile(1);
-            Assert.Equal(3, MissionControl.Instance.dealerMissionPoints);
+            // slot 1's tutorial skipped: a mission ended, and the time it ended kept
+            GarageTests.NewProfile(false);
+            Assert.True(MissionControl.Instance.LastMissionTime > 0.0);
             Profile.Instance.CreateProfile(2);
-            Assert.Equal(0, Profile.Instance.saveManager.GetInt("p2.dealerMissionPoints", -1));
+            Assert.Empty(MissionControl.Instance.completedMissions);
             Assert.Equal(0.0, Profile.Instance.saveManager.GetDouble("p2.lastMissionTime", -1));
         }
         [Fact]

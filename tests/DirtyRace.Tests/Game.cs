@@ -105,6 +105,27 @@ namespace DirtyRace.Tests
             EngineHost.Step(1f / 60f);
         }
 
+        /// <summary>
+        /// From the garage onto Redland's road as the player goes: the newspaper closed, the map's
+        /// backyard, then the race menu's Leave the track.
+        /// </summary>
+        protected static void ToTheRoad()
+        {
+            if (Shown("Newspaper"))
+            {
+                Input.PressKey(KeyCode.Escape);
+                Run(0.2f);
+            }
+            EngineHost.Click(EngineHost.FindByPath("MapIcon"));
+            Run(0.2f);
+            EngineHost.Click(EngineHost.FindByPath("Map/Backyard"));
+            Run(0.2f);
+            Input.PressKey(KeyCode.Escape);
+            Run(0.2f);
+            EngineHost.Click(EngineHost.FindByPath("RaceMenu/LeaveTrack"));
+            Run(0.2f);
+        }
+
         protected static bool Shown(string window)
         {
             GameObject found = GameObject.Find(window);

@@ -20,8 +20,7 @@ namespace DirtyRace.Tests
         private static CarLogic DriveHome()
         {
             GarageTests.FreeGarage();
-            UI("Show", "Map");
-            UI("Go", "Redland");
+            ToTheRoad();
             Run(0.5f);
             CarLogic car = GM.Instance.Player.car;
             EngineHost.SendMessage(GameObject.Find("MotelSpot"), "OnTriggerEnter", car.GetComponentInChildren<Collider>());

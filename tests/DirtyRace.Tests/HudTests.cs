@@ -49,8 +49,7 @@ namespace DirtyRace.Tests
             Assert.Equal("Ann", TextAt("Game/Canvas/CarInfoHUD/PlayerName"));
             Assert.Equal("Sedan", TextAt("Game/Canvas/CarInfoHUD/CarName"));
             // out on the road, a change up from neutral
-            UI("Show", "Map");
-            UI("Go", "Redland");
+            ToTheRoad();
             Run(2f);
             Assert.Equal("N", TextAt("Game/Canvas/GearHud/Gear"));
             Input.PressKey(KeyCode.E);

@@ -123,18 +123,19 @@ namespace DirtyRace.Tests
             Click(Box + "Action1");
             UI("Show", "Map");
             NoRawKey("map");
-            UI("Go", "Redland");
-            Run(1f);
-            // the tutorial goes on out here, so no tow job is offered
-            Assert.Null(EngineHost.FindByPath("DriveMode/TowPlace", false));
-            NoRawKey("road");
+            Escape();
 
-            // a used car bought from the newspaper
+            // a used car bought from the newspaper, and out on the road
             UI("Show", "Newspaper");
             Click("Newspaper/Pages/LayoutCars/AdvSlots/Used1/AdvCar");
             Click("Dialog_Newspaper_Car/Buy");
             Escape();
             Assert.NotNull(GM.Instance.Player.car);
+            ToTheRoad();
+            Run(1f);
+            // the tutorial goes on out here, so no tow job is offered
+            Assert.Null(EngineHost.FindByPath("DriveMode/TowPlace", false));
+            NoRawKey("road");
             UI("Race");
             Run(0.1f);
             NoRawKey("race lobby");

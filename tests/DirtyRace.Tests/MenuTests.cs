@@ -40,14 +40,19 @@ namespace DirtyRace.Tests
         }
 
         /// <summary>
-        /// A new profile's first car bought from the newspaper, out on the road by the map.
+        /// A new profile's first car bought from the newspaper and its mission done and read on
+        /// the mission board, then out on the road.
         /// </summary>
         private static CarLogic Level()
         {
-            GarageTests.FreeGarage();
-            UI("Show", "Map");
-            UI("Go", "Redland");
+            RaceTests.FirstCarDone();
+            Escape();
+            Click("RaceMenu/Garage");
             Run(0.5f);
+            GarageTests.Click("Garage/MissionBoard");
+            Escape();
+            ToTheRoad();
+            Run(5f);
             return GM.Instance.Player.car;
         }
 
@@ -102,10 +107,11 @@ namespace DirtyRace.Tests
             Assert.Null(Object.FindObjectOfType<Map>());
 
             UI("Show", "Newspaper");
+            string first = TextAt("Newspaper/PageLeft");
             Click("Newspaper/Next");
-            Assert.Equal("14", TextAt("Newspaper/PageLeft"));
+            Assert.Equal((int.Parse(first) + 2).ToString(), TextAt("Newspaper/PageLeft"));
             Click("Newspaper/Prev");
-            Assert.Equal("12", TextAt("Newspaper/PageLeft"));
+            Assert.Equal(first, TextAt("Newspaper/PageLeft"));
             Escape();
 
             Escape();
@@ -124,8 +130,10 @@ namespace DirtyRace.Tests
             Click("Notepad/Tabs/Problems");
             Assert.Equal((false, true, false), (Shown("Notepad/Checklist"), Shown("Notepad/Problems"), Shown("Notepad/Item")));
 
-            // a second car bought, the car card's select button takes the player's next car, round to the last
+            // a second car bought (the paper opens at the parts' page last read), the car card's
+            // select button takes the player's next car, round to the last
             UI("Show", "Newspaper");
+            Click("Newspaper/Prev");
             EngineHost.Click(EngineHost.FindByPath("Newspaper/Pages/LayoutCars/AdvSlots").GetComponentsInChildren<AdvertTemplate>()
                 .First(a => GM.Instance.Newspaper.Get(a.id).status == Ad.Status.Available).gameObject);
             Click("Dialog_Newspaper_Car/Buy");
@@ -252,7 +260,7 @@ namespace DirtyRace.Tests
             Assert.False(Shown("Messages/MessageBox"));
             Run(3.5f);
 
-            Collider body = car.GetComponentInChildren<Collider>();
+            Collider body = car.body.transform.Find("body").GetComponent<Collider>();
             Transform race = RaceManager.Instance.Race.transform;
             EngineHost.SendMessage(race.Find("CP2").gameObject, "OnTriggerEnter", body);
             EngineHost.Step(0.1f);

@@ -153,8 +153,7 @@ namespace DirtyRace.Tests
             }
             BuyUsed(Array.FindIndex(GM.Instance.Newspaper.GetAds(Ad.Category.Usedcar, 2), a => a.model == model) + 1);
             inTheGarage?.Invoke();
-            UI("Show", "Map");
-            UI("Go", "Redland");
+            ToTheRoad();
             Run(0.5f);
             CarLogic car = Player.car;
             Run(2f);

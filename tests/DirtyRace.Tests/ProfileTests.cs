@@ -55,8 +55,7 @@ namespace DirtyRace.Tests
         {
             // the first car driven in at the motel, and the game quit at home
             GarageTests.FreeGarage();
-            UI("Show", "Map");
-            UI("Go", "Redland");
+            ToTheRoad();
             Run(0.5f);
             EngineHost.SendMessage(GameObject.Find("MotelSpot"), "OnTriggerEnter", GM.Instance.Player.car.GetComponentInChildren<Collider>());
             Run(0.1f);

@@ -675,7 +675,7 @@ namespace DirtyRace.Tests
         /// The first car's mission done as Charlie asks: test-driven, fixed to his list and its
         /// time beaten, which leaves the player in the backyard's lobby.
         /// </summary>
-        private static Driver FirstCarDone()
+        internal static Driver FirstCarDone()
         {
             Driver player = TestDrive();
             TwoLaps(player);

@@ -8,7 +8,8 @@ namespace JALVIVIK.DirtyRace
     /// <summary>
     /// The classified ads. Each ad is a products entry, its id the entry's "group.key", e.g.
     /// products.newspaper_wanja.Wanja_75_new="Newcar,12000,Wanja,Wanja_75,Wanja_75": category,
-    /// list price, brand, model and the items sold, separated by ';'. Every issue sells the ads
+    /// list price, brand, model and the items sold, separated by ';', and for a used car the
+    /// condition it comes in (1, new, when none is given). Every issue sells the ads
     /// at up to a tenth above or below their list price, in a new random order; its title and text
     /// are common.newspaper.title.&lt;category&gt; and .text.&lt;category&gt;, Parts for every parts category.
     /// </summary>
@@ -48,7 +49,7 @@ namespace JALVIVIK.DirtyRace
                 foreach (string key in I18n.Instance.Keys("products", group))
                 {
                     string[] fields = I18nExtension.i18n("products." + group + "." + key).Split(',');
-                    if (fields.Length != 5)
+                    if (fields.Length < 5 || fields.Length > 6)
                     {
                         continue;
                     }
@@ -59,6 +60,10 @@ namespace JALVIVIK.DirtyRace
                     ad.brand = fields[2];
                     ad.model = fields[3];
                     ad.items = fields[4].Split(';');
+                    if (fields.Length > 5)
+                    {
+                        ad.modifier = float.Parse(fields[5], CultureInfo.InvariantCulture);
+                    }
                     string kind = ad.category > Ad.Category.Parts ? "Parts" : fields[0];
                     ad.Title = "common.newspaper.title." + kind;
                     ad.Text = "common.newspaper.text." + kind;
@@ -140,7 +145,7 @@ namespace JALVIVIK.DirtyRace
 
         /// <summary>
         /// Buys an ad on offer that the player can pay and the current mission allows (it says
-        /// why not): a car goes to a free place of the garage and becomes the player's car, and
+        /// why not): a car, used as its ad gives it, goes to a free place of the garage and becomes the player's car, and
         /// CAR "buy_car" is raised with its name; parts go to the garage storage, and nothing is
         /// charged unless each of them was made. The profile is saved and "newspaper_ad_bought"
         /// raised.
@@ -176,6 +181,10 @@ namespace JALVIVIK.DirtyRace
                 if (car == null)
                 {
                     return;
+                }
+                if (ad.category == Ad.Category.Usedcar)
+                {
+                    Wear(car, ad.modifier);
                 }
                 VFactory.Instance.Save(car);
                 Profile.Instance.AddCar(carName);
@@ -215,6 +224,25 @@ namespace JALVIVIK.DirtyRace
             Profile.Instance.Save();
             AudioManager.Instance.PlaySound("sfx.ui.pay");
             GM.Instance.Event(GameEventType.UI, "newspaper_ad_bought", id);
+        }
+
+        /// <summary>
+        /// A used car in the condition of its ad: every part worn about that far, the oil used and
+        /// aged, the coolant below full, and the dirt and rust of its years in its record, which
+        /// the painted parts take over.
+        /// </summary>
+        private static void Wear(CarLogic car, float condition)
+        {
+            foreach (VComp part in car.Parts)
+            {
+                part.Modifier *= condition * Random.Range(0.9f, 1.1f);
+            }
+            car.oil.Amount = car.oil.MaxAmount * (1f + condition) / 2f;
+            car.water.Amount = car.water.maxAmount * (1f + condition) / 2f;
+            var stats = (Stats)car.Get(VComponent.Stats);
+            stats.Dirt = 1f - condition;
+            stats.Rust = (1f - condition) / 2f;
+            car.Command(InternalCommandType.UpdateMaterials);
         }
     }
 }

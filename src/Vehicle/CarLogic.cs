@@ -865,6 +865,13 @@ namespace JALVIVIK.Vehicle
             }
             speed = velocity * 3.6f;
             RigidBody.velocity = transform.forward * velocity;
+            // the record: the kilometres driven and the highest speed
+            var record = (Stats)Find(all, VComponent.Stats);
+            if (record != null)
+            {
+                record.Mileage += Mathf.Abs(velocity) * dt / 1000f;
+                record.TopSpeed = Mathf.Max(record.TopSpeed, Mathf.Abs(speed));
+            }
 
             newFrame.carName = name;
             newFrame.stateMotor = motor != null ? motor.state : MotorState.Stop;

@@ -12,7 +12,7 @@ namespace JALVIVIK.Vehicle
         public float Rust;
         public int ModelYear;
         /// <summary>
-        /// Kilometres on the clock and top speed in km/h, as the car's papers give them.
+        /// Kilometres on the clock and top speed in km/h, which the car adds to as it is driven.
         /// </summary>
         public float Mileage;
         public float TopSpeed;

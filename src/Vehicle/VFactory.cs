@@ -155,7 +155,8 @@ namespace JALVIVIK.Vehicle
 
         /// <summary>
         /// A new car of that name built from the blueprint's parts, each with a fresh serial, and
-        /// set up; null when there is no such blueprint.
+        /// set up; null when there is no such blueprint. Its plate is its own, made from the
+        /// serial of its record, which no other part of the profile has.
         /// </summary>
         public CarLogic CreateCar(string blueprint, string carName)
         {
@@ -165,6 +166,10 @@ namespace JALVIVIK.Vehicle
             {
                 Object.Destroy(car.gameObject);
                 return null;
+            }
+            foreach (Stats stats in car.GetComponentsInChildren<Stats>(true))
+            {
+                stats.NumberPlate = string.Format("DR-{0:D4}", stats.serial);
             }
             InitParts(car);
             return car;

@@ -116,13 +116,20 @@ namespace DirtyRace.Tests
         }
 
         /// <summary>
-        /// Buys a used sedan on the newspaper's first page.
+        /// Buys the used sedan of the ad on the newspaper's first page, in the next issues until it is there.
         /// </summary>
-        private static void BuyUsedSedan()
+        private static void BuyUsedSedan(string id)
         {
             Click("GarageMode/Main/MainIcon_Newspaper");
-            EngineHost.Click(EngineHost.FindByPath("Newspaper/Pages/LayoutCars").GetComponentsInChildren<AdvertTemplate>()
-                .First(a => a.id.EndsWith("Sedan") || a.id.EndsWith("Sedan_used")).gameObject);
+            System.Func<AdvertTemplate> ad = () => EngineHost.FindByPath("Newspaper/Pages/LayoutCars").GetComponentsInChildren<AdvertTemplate>()
+                .FirstOrDefault(a => a.id == id);
+            for (int issue = 0; ad() == null; issue++)
+            {
+                Assert.True(issue < 100);
+                Run(61f);
+                Click("Newspaper/BuyIssue");
+            }
+            EngineHost.Click(ad().gameObject);
             Run(0.2f);
             Click("Dialog_Newspaper_Car/Buy");
         }
@@ -133,9 +140,7 @@ namespace DirtyRace.Tests
         private static CarLogic Workshop()
         {
             NewProfile(true);
-            BuyUsedSedan();
-            // a used car, dirty
-            Player.car.body.Dirt = 0.8f;
+            BuyUsedSedan("newspaper_used.Sedan");
             Answer("Good buy. Let's look at it.");
             Click("GarageMode/Main/Button_Car");
             Answer("Here is what is wrong with the car.");
@@ -177,10 +182,6 @@ namespace DirtyRace.Tests
             Row("Parts", "OilFilter", "Remove");
             Row("Stored", "AirFilter_inline", "Fit");
             Row("Stored", "OilFilter", "Fit");
-            // the used car's oil is low and dark, its coolant low
-            car.oil.Amount = 3f;
-            car.oil.Modifier = 0.5f;
-            car.water.Amount = 2f;
             Run(1.2f);
             Click(Service + "ServiceIconLift");
             return car;
@@ -195,7 +196,7 @@ namespace DirtyRace.Tests
             NewProfile(false);
             Input.PressKey(KeyCode.Escape);
             Answer("Time you had a car of your own. Have a look in the newspaper.", 2);
-            BuyUsedSedan();
+            BuyUsedSedan("newspaper_cars.Sedan_used");
             return Player.car;
         }
 
@@ -203,11 +204,16 @@ namespace DirtyRace.Tests
         public void TheTutorialsWashCleansTheCarAndItsLiftRaisesItForTheWork()
         {
             CarLogic car = Workshop();
-            Assert.Equal(0f, car.body.Dirt);
+            // the used car came with the dirt and rust of its record: the dirt is washed off, the rust stays
+            Stats record = car.GetComponentInChildren<Stats>();
+            Assert.True(record.Dirt > 0f && record.Rust > 0f);
+            Assert.Equal((0f, record.Rust), (car.body.Dirt, car.body.Rust));
             Assert.Equal(Mission.TaskState.DONE, Tutorial.GetSemaphoreValue("washed"));
             Assert.Equal(CarEditMode.LIFT, car.EditMode);
             Assert.Equal(GameObject.Find("garage_0").transform.position + Vector3.up * 1.8f, car.transform.position);
-            Assert.Equal("flat six engine 100%", TextAt("GarageMode/Car/Parts/Motor_Flat6"));
+            // on the lift its parts show their wear
+            Assert.Matches("^flat six engine [0-9]{1,2}%$", TextAt("GarageMode/Car/Parts/Motor_Flat6"));
+            Assert.Matches("^.* [0-9]{1,2}%$", TextAt("GarageMode/Car/Parts/Radiator"));
             Assert.Equal(3, Tutorial.stateId);
         }
 
@@ -253,9 +259,10 @@ namespace DirtyRace.Tests
 
             Radiator radiator = car.GetComponentInChildren<Radiator>();
             radiator.AddDamage(Vector3.zero, 0.6f);
-            Player.Balance = 300;
+            // the repair costs what the used and damaged radiator lacks
+            Player.Balance = Mathf.Round(500f * (1f - radiator.Modifier));
             Row("Parts", "Radiator", "Fix");
-            Assert.Equal((1f, 0, 300 - 300), (radiator.Modifier, radiator.Damages.Count, (int)Player.Balance));
+            Assert.Equal((1f, 0, 0), (radiator.Modifier, radiator.Damages.Count, (int)Player.Balance));
             radiator.Modifier = 0.5f;
             Row("Parts", "Radiator", "Fix");
             Assert.Equal((0.5f, 0), (radiator.Modifier, (int)Player.Balance));
@@ -278,7 +285,7 @@ namespace DirtyRace.Tests
             Assert.True(Stored("Motor_Flat6"));
             Run(1.2f);
             Click(Service + "ServiceIconStorage");
-            Assert.Equal("flat six engine 100%", TextAt("GarageMode/Storage/List/Motor_Flat6"));
+            Assert.Matches("^flat six engine [0-9]{1,2}%$", TextAt("GarageMode/Storage/List/Motor_Flat6"));
             Click("GarageMode/Storage/Close");
             Buy(Service + "ServiceIconNewspaper", "newspaper_walea.Motor_SV6_Walea_complete");
             Row("Stored", "Engine_SV6", "Fit");

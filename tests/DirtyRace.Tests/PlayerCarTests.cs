@@ -114,6 +114,8 @@ namespace DirtyRace.Tests
             car.GetComponentsInChildren<Turbo>()[1].Modifier = 0.6f;
             Part<Brake>(car).Modifier = 0.7f;
             Part<Oil>(car).Amount = 3f;
+            // the used car's own wear is kept too
+            (float radiatorState, float turboState) = (Part<Radiator>(car).modifier, car.GetComponentsInChildren<Turbo>()[0].modifier);
 
             UI("Show", "MainMenu");
             UI("Popup", "common.quit");
@@ -125,11 +127,11 @@ namespace DirtyRace.Tests
             Assert.Equal("Sedan", car.Name);
             Assert.Equal(GameObject.Find("garage_0").transform.position, car.transform.position);
             Radiator radiator = Part<Radiator>(car);
-            Assert.Equal(0.5f, radiator.modifier);
+            Assert.Equal(radiatorState, radiator.modifier);
             Assert.Equal(new[] { 0.2f, 0f, 0.5f, 0.5f }, radiator.Damages);
             Assert.Equal(VFactory.envAirTemperature, radiator.temperature);
             Turbo[] turbos = car.GetComponentsInChildren<Turbo>();
-            Assert.Equal((1f, 0.6f), (turbos[0].modifier, turbos[1].modifier));
+            Assert.Equal((turboState, 0.6f), (turbos[0].modifier, turbos[1].modifier));
             Assert.Equal(0.7f, Part<Brake>(car).modifier);
             Assert.Equal(3f, Part<Oil>(car).Amount);
         }
@@ -250,7 +252,7 @@ namespace DirtyRace.Tests
             {
                 ads.AddRange(paper.GetAds(category, 100));
             }
-            Assert.Equal(32, ads.Count);
+            Assert.Equal(42, ads.Count);
             foreach (Ad ad in ads)
             {
                 Assert.False((ad.Title + ad.Text).Contains("vcomp."), ad.Title + " " + ad.Text);

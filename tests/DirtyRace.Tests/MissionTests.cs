@@ -425,23 +425,56 @@ namespace DirtyRace.Tests
 
 
         /// <summary>
+        /// The garage's work on the order's used car, by its icons: washed, the oil topped up and
+        /// the coolant filled; for an order that wants the paint, every part fixed that the lift
+        /// shows below what the order asks (its safety parts new, the others good) and the body
+        /// painted.
+        /// </summary>
+        private static void FixUp(DealerMission order)
+        {
+            foreach (string icon in new[] { "Main/MainIcon_Repair", "Service/ServiceIconWash", "Service/ServiceIconOil", "Oil/Add", "Service/ServiceIconWater" })
+            {
+                GarageTests.Click("GarageMode/" + icon);
+            }
+            if (order.kind == DealerMission.Kind.Original || order.kind == DealerMission.Kind.Race)
+            {
+                GarageTests.Click("GarageMode/Service/ServiceIconLift");
+                var safety = new[] { "Brake", "Hub", "Steering", "Suspension", "HeadLight", "TailLight", "SwayBar", "Tire", "Rim" };
+                Func<Transform> worn = () => EngineHost.FindByPath("GarageMode/Car/Parts").transform.Cast<Transform>().Skip(1).FirstOrDefault(row =>
+                    int.Parse(System.Text.RegularExpressions.Regex.Match(row.GetComponentInChildren<UnityEngine.UI.Text>().text, "([0-9]+)%$").Groups[1].Value)
+                    <= (order.kind == DealerMission.Kind.Race ? 0 : safety.Contains(row.name) ? 95 : 70));
+                for (Transform row = worn(); row != null; row = worn())
+                {
+                    EngineHost.Click(row.Find("Fix").gameObject);
+                    Run(0.1f);
+                }
+                foreach (string icon in new[] { "Service/ServiceIconPaint", "Paint/ButtonBodyColor", "Paint/ButtonPay", "Service/ServiceIconLift" })
+                {
+                    GarageTests.Click("GarageMode/" + icon);
+                }
+            }
+            GarageTests.Click("GarageMode/Service/ServiceIconBack");
+        }
+
+        /// <summary>
         /// Each kind of dealer order the garage offers, on a profile that has done the ones before
-        /// it: accepted, filled with a car from the newspaper that suits it (which becomes the
-        /// mission car), filled up at the pump with the engine off, as the order wants the tank
-        /// full, and driven onto its place, where it is paid. The race order's car first earns its
-        /// race points with gold in the speed trap. The player's own car is then taken in hand again.
+        /// it: accepted, filled with a used car from the newspaper that suits it (the used one of
+        /// the ordered brand's new-car ad, which becomes the mission car), bought and fixed up with
+        /// the money of a new profile, filled up at the pump with the engine off, as the order wants
+        /// the tank full, and driven onto its place, where it is paid. The race order's car first
+        /// earns its race points with gold in the speed trap. The player's own car is then taken in
+        /// hand again. The family car driven there before the pump is refused, the full tank named.
         /// </summary>
         [Fact]
-        public void TheFamilyWorkerAndRaceOrdersAreFilledWithANewspaperCarDeliveredAtTheirPlaceAndPaid()
+        public void TheFamilyWorkerOriginalAndRaceOrdersAreFilledWithAUsedNewspaperCarFixedUpDeliveredAtTheirPlaceAndPaid()
         {
-            var orders = new[] { ("DealerFamilyLow", ""), ("DealerWorkerMedium", "newspaper_wanja.Wanja_pickup_new"), ("DealerRaceLow", "newspaper_cars.Sedan_new") };
+            var orders = new[] { ("DealerFamilyLow", 0, ""), ("DealerWorkerMedium", 1, "newspaper_wanja.Wanja_pickup_used"), ("DealerOriginalNormal", 3, ""), ("DealerRaceLow", 4, "newspaper_walea.Walea_75SL4_Used") };
             for (int i = 0; i < orders.Length; i++)
             {
                 Garage(() =>
                 {
                     Starters();
-                    Profile.balance = 30000;
-                    foreach (string done in new[] { "DealerFamilyLow", "DealerWorkerMedium", "RaceQuickyRedland", "DealerOriginalNormal" }.Take(i == 2 ? 4 : i))
+                    foreach (string done in new[] { "DealerFamilyLow", "DealerWorkerMedium", "RaceQuickyRedland", "DealerOriginalNormal" }.Take(orders[i].Item2))
                     {
                         Seen(done, Mission.Result.COMPLETED, 1, 9 * GM.OneDay);
                     }
@@ -451,8 +484,9 @@ namespace DirtyRace.Tests
                 Assert.Equal(orders[i].Item1, MC.MissionName);
                 var order = (DealerMission)MC.Mission;
                 Answer(2);
-                CarLogic car = BuyCar(orders[i].Item2.Length > 0 ? orders[i].Item2 : order.baseAds[order.requestedBrand]);
+                CarLogic car = BuyCar(orders[i].Item3.Length > 0 ? orders[i].Item3 : order.baseAds[order.requestedBrand].Replace("_new", "_used").Replace("New", "Used"));
                 Assert.Equal(car.Name, order.missionCar);
+                FixUp(order);
                 if (order.kind == DealerMission.Kind.Race)
                 {
                     GarageTests.Click("MapIcon");
@@ -484,6 +518,15 @@ namespace DirtyRace.Tests
                 GarageTests.Click("RaceMenu/LeaveTrack");
                 Input.PressKey(KeyCode.I);
                 Run(1f);
+                if (i == 0)
+                {
+                    Drive(car, order.deliverPoi);
+                    Assert.Equal(Mission.TaskState.UNFINISHED, order.GetSemaphoreValue("missioncar_delivered"));
+                    Assert.True(Shown("MissionInfo"));
+                    Transform task = EngineHost.FindByPath("MissionInfo/Tasks").transform.Cast<Transform>().First(t => TextAt(t, "Description") == "mission.task.prepare_car".i18n());
+                    Assert.Equal(" ", TextAt(task, "Checkmark"));
+                    Escape();
+                }
                 GarageTests.Click("PetrolPump");
                 Run(10f);
                 Assert.True(order.ValidateCar(), orders[i].Item1);
@@ -499,6 +542,11 @@ namespace DirtyRace.Tests
                 GarageTests.Click("CarInfo/Panel/CardCar/Select");
                 Assert.Equal("Sedan", GM.Instance.Player.car.Name);
             }
+        }
+
+        private static string TextAt(Transform row, string child)
+        {
+            return row.Find(child).GetComponent<UnityEngine.UI.Text>().text;
         }
 
         /// <summary>
@@ -526,14 +574,13 @@ namespace DirtyRace.Tests
             Garage(() =>
             {
                 Starters();
-                Profile.balance = 12000;
                 Seen("DealerFamilyLow", Mission.Result.COMPLETED, 1, 9 * GM.OneDay);
                 Seen("DealerWorkerMedium", Mission.Result.COMPLETED, 1, 9 * GM.OneDay);
             });
             Run(0.1f);
             Assert.Equal("RaceQuickyRedland", MC.MissionName);
             Answer(2);
-            CarLogic car = BuyCar("newspaper_cars.Sedan_new");
+            CarLogic car = BuyCar("newspaper_cars.Sedan_used");
             Assert.Equal(car.Name, MC.Mission.missionCar);
             double balance = GM.Instance.Player.Balance;
             GarageTests.Click("MapIcon");

@@ -155,8 +155,8 @@ namespace JALVIVIK.Vehicle
 
         /// <summary>
         /// A new car of that name built from the blueprint's parts, each with a fresh serial, and
-        /// set up; null when there is no such blueprint. Its plate is its own, made from the
-        /// serial of its record, which no other part of the profile has.
+        /// set up; null when there is no such blueprint. Its record gets a plate of its own, three
+        /// letters and three digits drawn at random.
         /// </summary>
         public CarLogic CreateCar(string blueprint, string carName)
         {
@@ -169,7 +169,7 @@ namespace JALVIVIK.Vehicle
             }
             foreach (Stats stats in car.GetComponentsInChildren<Stats>(true))
             {
-                stats.NumberPlate = string.Format("DR-{0:D4}", stats.serial);
+                stats.NumberPlate = string.Format("{0}{1}{2}-{3:D3}", (char)Random.Range('A', 'Z' + 1), (char)Random.Range('A', 'Z' + 1), (char)Random.Range('A', 'Z' + 1), Random.Range(0, 1000));
             }
             InitParts(car);
             return car;

@@ -305,6 +305,16 @@ namespace DirtyRace.Tests
             Assert.Equal((Mission.Result.COMPLETED, 1), (record.lastResult, record.successes));
             Assert.All(mission.GetTasklist(), t => Assert.Equal(Mission.TaskState.DONE, t.state));
             Assert.Equal("Done", TextAt("MissionInfo/Result"));
+            // the notepad shows the car's own plate; back in the garage its card shows the kilometres and the top speed of the race
+            string plate = car.GetComponentInChildren<Numberplate>().GetComponentInChildren<TextMesh>().text;
+            Assert.Matches("^[A-Z]{3}-[0-9]{3}$", plate);
+            Assert.Equal(plate, TextAt("MissionInfo/Labels/License_value"));
+            Escape();
+            Escape();
+            GarageTests.Click("RaceMenu/Garage");
+            GarageTests.Click("GarageMode/Main/Button_Car");
+            Assert.InRange(float.Parse(TextAt("CarInfo/Panel/CardCar/Mileage"), System.Globalization.CultureInfo.InvariantCulture), 1.2f, 3f);
+            Assert.InRange(float.Parse(TextAt("CarInfo/Panel/CardCar/TopSpeed"), System.Globalization.CultureInfo.InvariantCulture), 60f, 300f);
         }
 
         private static void Starters()

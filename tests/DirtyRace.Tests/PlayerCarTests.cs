@@ -248,6 +248,7 @@ namespace DirtyRace.Tests
             Newspaper paper = GM.Instance.Newspaper;
             ParkingHouse garage = ParkingManager.Instance.GetParkingHouse("garage");
             var ads = new List<Ad>();
+            var plates = new HashSet<string>();
             foreach (Ad.Category category in Enum.GetValues(typeof(Ad.Category)))
             {
                 ads.AddRange(paper.GetAds(category, 100));
@@ -262,6 +263,8 @@ namespace DirtyRace.Tests
                 if (ad.category == Ad.Category.Newcar || ad.category == Ad.Category.Usedcar)
                 {
                     Assert.Equal(ad.model, Player.car.Model);
+                    // each car its own plate
+                    Assert.True(plates.Add(Player.car.GetComponentInChildren<Stats>().NumberPlate));
                     Assert.All(Player.car.Parts, p => Assert.Equal(ad.brand, p.Brand.ToString()));
                     Assert.Contains(ad.brand, ad.Text);
                     continue;

@@ -145,10 +145,10 @@ namespace JALVIVIK.DirtyRace
 
         /// <summary>
         /// Buys an ad on offer that the player can pay and the current mission allows (it says
-        /// why not): a car, used as its ad gives it, goes to a free place of the garage and becomes the player's car, and
-        /// CAR "buy_car" is raised with its name; parts go to the garage storage, and nothing is
-        /// charged unless each of them was made. The profile is saved and "newspaper_ad_bought"
-        /// raised.
+        /// why not): a car, used as its ad gives it, goes to a free place of the garage and
+        /// becomes the player's car, and CAR "buy_car" is raised with its name; parts go to the
+        /// garage storage, and nothing is charged unless each of them was made. The profile is
+        /// saved and "newspaper_ad_bought" raised.
         /// </summary>
         public void BuyItem(string id)
         {

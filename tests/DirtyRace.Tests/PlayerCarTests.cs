@@ -136,8 +136,9 @@ namespace DirtyRace.Tests
             Assert.Equal(3f, Part<Oil>(car).Amount);
         }
         /// <summary>
-        /// A new profile past the tutorial, its first car bought and taken out on the road by the
-        /// map, and the engine running.
+        /// A new profile past the tutorial, its first car bought (a used one in good shape, from
+        /// the next issues when the first has none) and taken out on the road by the map, and the
+        /// engine running.
         /// </summary>
         private static CarLogic OnTheRoad(Action inTheGarage = null)
         {
@@ -145,7 +146,15 @@ namespace DirtyRace.Tests
             Click("Game/Canvas/Dialogs/DialogBox/Action1");
             UI("Hide", "MissionInfo");
             Run(1f);
-            BuyUsed(1);
+            UI("Show", "Newspaper");
+            Func<int> good = () => Array.FindIndex(GM.Instance.Newspaper.GetAds(Ad.Category.Usedcar, 2), ad => ad.modifier >= 0.8f) + 1;
+            for (int issue = 0; good() == 0; issue++)
+            {
+                Assert.True(issue < 100);
+                Run(61f);
+                Click("Newspaper/BuyIssue");
+            }
+            BuyUsed(good());
             inTheGarage?.Invoke();
             UI("Show", "Map");
             UI("Go", "Redland");

@@ -156,7 +156,8 @@ namespace JALVIVIK.Vehicle
 
         /// <summary>
         /// A new car of that name built from the blueprint's parts, each with a fresh serial, and
-        /// set up; null when there is no such blueprint.
+        /// set up; null when there is no such blueprint. Its record gets a plate of its own, three
+        /// letters and three digits drawn at random.
         /// </summary>
         public CarLogic CreateCar(string blueprint, string carName)
         {
@@ -166,6 +167,10 @@ namespace JALVIVIK.Vehicle
             {
                 Object.Destroy(car.gameObject);
                 return null;
+            }
+            foreach (Stats stats in car.GetComponentsInChildren<Stats>(true))
+            {
+                stats.NumberPlate = string.Format("{0}{1}{2}-{3:D3}", (char)Random.Range('A', 'Z' + 1), (char)Random.Range('A', 'Z' + 1), (char)Random.Range('A', 'Z' + 1), Random.Range(0, 1000));
             }
             InitParts(car);
             return car;

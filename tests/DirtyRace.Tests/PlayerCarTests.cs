@@ -114,6 +114,8 @@ namespace DirtyRace.Tests
             car.GetComponentsInChildren<Turbo>()[1].Modifier = 0.6f;
             Part<Brake>(car).Modifier = 0.7f;
             Part<Oil>(car).Amount = 3f;
+            // the used car's own wear is kept too
+            (float radiatorState, float turboState) = (Part<Radiator>(car).modifier, car.GetComponentsInChildren<Turbo>()[0].modifier);
 
             UI("Show", "MainMenu");
             UI("Popup", "common.quit");
@@ -125,33 +127,34 @@ namespace DirtyRace.Tests
             Assert.Equal("Sedan", car.Name);
             Assert.Equal((GameObject.Find("garage_0").transform.position, AIMode.Parking), (car.transform.position, car.AiMode));
             Radiator radiator = Part<Radiator>(car);
-            Assert.Equal(0.5f, radiator.modifier);
+            Assert.Equal(radiatorState, radiator.modifier);
             Assert.Equal(new[] { 0.2f, 0f, 0.5f, 0.5f }, radiator.Damages);
             Assert.Equal(VFactory.envAirTemperature, radiator.temperature);
             Turbo[] turbos = car.GetComponentsInChildren<Turbo>();
-            Assert.Equal((1f, 0.6f), (turbos[0].modifier, turbos[1].modifier));
+            Assert.Equal((turboState, 0.6f), (turbos[0].modifier, turbos[1].modifier));
             Assert.Equal(0.7f, Part<Brake>(car).modifier);
             Assert.Equal(3f, Part<Oil>(car).Amount);
         }
         /// <summary>
-        /// A new profile past the tutorial, its first car (a used one of that model) bought and taken
-        /// out on the road by the map, and the engine running.
+        /// A new profile past the tutorial, its first car bought (a used one in good shape, from
+        /// the next issues when the first has none) and taken out on the road by the map, and the
+        /// engine running.
         /// </summary>
-        private static CarLogic OnTheRoad(Action inTheGarage = null, string model = "Sedan")
+        private static CarLogic OnTheRoad(Action inTheGarage = null)
         {
             NewProfile();
             Click("Game/Canvas/Dialogs/DialogBox/Action1");
             UI("Hide", "MissionInfo");
             Run(1f);
-            // the two used cars of the issue, or of a next one bought once it is out
             UI("Show", "Newspaper");
-            for (int issue = 0; !Array.Exists(GM.Instance.Newspaper.GetAds(Ad.Category.Usedcar, 2), a => a.model == model); issue++)
+            Func<int> good = () => Array.FindIndex(GM.Instance.Newspaper.GetAds(Ad.Category.Usedcar, 2), ad => ad.modifier >= 0.8f) + 1;
+            for (int issue = 0; good() == 0; issue++)
             {
-                Assert.True(issue < 20, model);
+                Assert.True(issue < 100);
                 Run(61f);
                 Click("Newspaper/BuyIssue");
             }
-            BuyUsed(Array.FindIndex(GM.Instance.Newspaper.GetAds(Ad.Category.Usedcar, 2), a => a.model == model) + 1);
+            BuyUsed(good());
             inTheGarage?.Invoke();
             ToTheRoad();
             Run(0.5f);
@@ -251,11 +254,12 @@ namespace DirtyRace.Tests
             DialogTests.Level();
             Newspaper paper = GM.Instance.Newspaper;
             var ads = new List<Ad>();
+            var plates = new HashSet<string>();
             foreach (Ad.Category category in Enum.GetValues(typeof(Ad.Category)))
             {
                 ads.AddRange(paper.GetAds(category, 100));
             }
-            Assert.Equal(32, ads.Count);
+            Assert.Equal(42, ads.Count);
             foreach (Ad ad in ads)
             {
                 Assert.False((ad.Title + ad.Text).Contains("vcomp."), ad.Title + " " + ad.Text);
@@ -264,6 +268,8 @@ namespace DirtyRace.Tests
                 {
                     CarLogic car = VFactory.Instance.CreateCar(ad.items[0], ad.id);
                     Assert.Equal(ad.model, car.Model);
+                    // each car its own plate
+                    Assert.True(plates.Add(car.GetComponentInChildren<Stats>().NumberPlate));
                     Assert.All(car.Parts, p => Assert.Equal(ad.brand, p.Brand.ToString()));
                     Assert.Contains(ad.brand, ad.Text);
                     continue;

@@ -356,6 +356,7 @@ namespace DirtyRace.Tests
             FreeGarage();
             Click("GarageMode/Main/MainIcon_Repair");
             Click(Service + "ServiceIconLift");
+            string ignition = TextAt("GarageMode/Car/Parts/Ignition");
             Row("Parts", "Ignition", "Remove");
             Row("Parts", "Oil", "Remove");
             Row("Parts", "Body_sedan", "Remove");
@@ -369,7 +370,7 @@ namespace DirtyRace.Tests
             Click("GarageMode/Paint/ButtonBodyColor");
             Click("GarageMode/Paint/ButtonPay");
             Assert.Equal(balance, Player.Balance);
-            Assert.Equal("ignition 80%", TextAt("GarageMode/Car/Stored/Ignition"));
+            Assert.Equal(ignition, TextAt("GarageMode/Car/Stored/Ignition"));
             Assert.True(Stored("Oil") && Stored("Body_sedan") && !Has("Oil") && Player.car.body == null);
         }
 

@@ -14,12 +14,17 @@ namespace DirtyRace.Tests
     public class HomeTests : Game
     {
         /// <summary>
-        /// A new profile's first car, bought from the newspaper, driven out on the road by the map
+        /// A new profile's first car, the paper's first used one, driven out on the road by the map
         /// and in at the motel in the morning of the first day.
         /// </summary>
         private static CarLogic DriveHome()
         {
-            GarageTests.FreeGarage();
+            GarageTests.NewProfile(false);
+            Input.PressKey(KeyCode.Escape);
+            GarageTests.Answer("Time you had a car of your own. Have a look in the newspaper.", 2);
+            GarageTests.Click("GarageMode/Main/MainIcon_Newspaper");
+            GarageTests.Click("Newspaper/Pages/LayoutCars/AdvSlots/Used1/AdvCar");
+            GarageTests.Click("Dialog_Newspaper_Car/Buy");
             ToTheRoad();
             Run(0.5f);
             CarLogic car = GM.Instance.Player.car;

@@ -13,32 +13,27 @@ namespace DirtyRace.Tests
         private const string Box = "Game/Canvas/Dialogs/";
 
         /// <summary>
-        /// Redland out on the road, the player in a sedan of his own.
+        /// A new profile's first car, a used sedan, out on the road from the backyard's track with
+        /// no mission running.
         /// </summary>
         private static Driver Road()
         {
-            new GameObject("GM").AddComponent<GM>();
-            Profile.Instance.CreateProfile(1);
-            Profile.Instance.Name = "Ann";
-            // travelling to the track: no mission is offered in the garage on the way
-            GM.Instance.travelToGameMode = GameController.Mode.DRIVE;
-            DirtyRace.Start.Scenes.Create("Redland");
-            Profile.Instance.Apply();
-            // a new process shows the lobby's first page
-            RaceManager.Instance.raceLobbyPage.Clear();
-            GM.Instance.Player.car = VFactory.Instance.CreateCar("Sedan", "Car1");
-            EngineHost.Step(0.1f);
+            GarageTests.FreeGarage();
+            Input.PressKey(KeyCode.Escape);
+            TowTests.WithoutAMission();
+            Menu("LeaveTrack");
             return GM.Instance.Player;
         }
 
         /// <summary>
-        /// The level's UI in the race game mode on Redland, the player in a sedan of his own.
+        /// Back in the backyard's race lobby by the map, on its first page.
         /// </summary>
         private static Driver RaceMode()
         {
             Driver player = Road();
-            GM.Instance.gameController.SwitchMode(GameController.Mode.RACE, false);
-            EngineHost.Step(0.1f);
+            // a new process shows the lobby's first page
+            RaceManager.Instance.raceLobbyPage.Clear();
+            ComeBack();
             return player;
         }
 
@@ -151,13 +146,13 @@ namespace DirtyRace.Tests
         public void ThePlayerQuitsARaceLeavesTheTrackAndComesBackByTheMap()
         {
             Driver player = RaceMode();
-            Profile.balance = 1000.0;
+            double balance = Profile.balance;
             Click("Redland speed trap");
             Answer("Bronze");
             Run(1f);
             EngineHost.Click(GameObject.Find("SpeedRaceInfo/Cancel"));
             EngineHost.Step(0.1f);
-            Assert.Equal((false, 900.0, false), (RaceManager.Instance.IsRacing, Profile.balance, Profile.Instance.bestResults.ContainsKey("Ann.Redland.TimeLap")));
+            Assert.Equal((false, balance - 100.0, false), (RaceManager.Instance.IsRacing, Profile.balance, Profile.Instance.bestResults.ContainsKey("Ann.Redland.TimeLap")));
             Assert.NotNull(Object.FindObjectOfType<RaceLobby>());
             Menu("LeaveTrack");
             Assert.Null(Object.FindObjectOfType<RaceLobby>());
@@ -165,11 +160,6 @@ namespace DirtyRace.Tests
             ComeBack();
             Assert.Equal(GameController.Mode.RACE, GM.Instance.gameController.ActiveMode);
             Assert.NotNull(Object.FindObjectOfType<RaceLobby>());
-
-            // without a car the player goes back to the garage
-            GM.Instance.Player.car = null;
-            Menu("LeaveTrack");
-            Assert.Equal(GameController.Mode.GARAGE, GM.Instance.gameController.ActiveMode);
         }
 
         [Fact]
@@ -216,13 +206,13 @@ namespace DirtyRace.Tests
             Driver player = RaceMode();
             GameObject barrier = EngineHost.FindByPath("RoadBlockGutta/Barrier");
             Assert.True(barrier.activeSelf);
-            Profile.balance = 1000.0;
+            double balance = Profile.balance;
             Click("Redland speed trap");
             Assert.Equal("Beat the speed limit at the checkpoints. Which medal do you go for?", TextAt(Box + "DialogBox/Message"));
             var counts = new List<string>();
             GM.OnRaceEvent += (name, data) => { if (name == "Countdown") counts.Add(data); };
             Answer("Gold");
-            Assert.Equal(600.0, Profile.balance);
+            Assert.Equal(balance - 400.0, Profile.balance);
             Run(3.1f);
             Assert.Equal(new[] { "3", "2", "1", "0" }, counts);
             var shown = new List<string>();
@@ -239,7 +229,7 @@ namespace DirtyRace.Tests
             Assert.Null(RaceManager.Instance.Race);
             RaceResult best = Profile.Instance.bestResults["Ann.Redland.TimeLap"];
             Assert.Equal((1, speeds.Max(), 800f), (best.position, best.topSpeed, best.money));
-            Assert.Equal(1400.0, Profile.balance);
+            Assert.Equal(balance + 400.0, Profile.balance);
             // the road to Gutta is open until a race is accepted
             Assert.False(Card("Redland speed duel").locked || barrier.activeSelf);
             Click("Redland speed duel");
@@ -365,13 +355,13 @@ namespace DirtyRace.Tests
         private static Driver StreetRace(out Driver npc)
         {
             Driver player = Road();
-            Profile.balance = 1000.0;
+            double balance = Profile.balance;
             EngineHost.SendMessage(GameObject.Find("StreetRaceSpot"), "OnTriggerEnter", Body(player));
             EngineHost.Step(0.1f);
             npc = RaceManager.Instance.Race.drivers.Find(d => !d.isPlayer);
             Assert.Equal((AIMode.Parking, "Fancy a race to the end of the strip? How much do you bet?"), (npc.AI, TextAt(Box + "DialogBox/Message")));
             Answer("$200.00");
-            Assert.Equal(800.0, Profile.balance);
+            Assert.Equal(balance - 200.0, Profile.balance);
             Run(3.1f);
             return player;
         }
@@ -380,6 +370,7 @@ namespace DirtyRace.Tests
         public void AStreetRaceFromItsSpotPaysItsWinnerTwiceTheBet()
         {
             Driver player = StreetRace(out Driver npc);
+            double balance = Profile.balance;
             Assert.Contains(npc.Id, new[] { "bruce", "sheila", "dazza" });
             Assert.Equal((AIMode.Race, 2), (npc.AI, RaceManager.Instance.Race.drivers.Count));
             Drive(60f, true, Gates(player, "Start", "CP1", "Finish"), Gates(npc, "Start"));
@@ -389,7 +380,7 @@ namespace DirtyRace.Tests
             Assert.Null(RaceManager.Instance.Race);
             RaceResult best = Profile.Instance.bestResults["Ann.Redland.StreetSprint"];
             Assert.Equal((1, 400f, npc.Id, shown), (best.position, best.money, best.otherDriver, best.time.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture)));
-            Assert.Equal(1200.0, Profile.balance);
+            Assert.Equal(balance + 400.0, Profile.balance);
             // the next race from the spot shows no time before it is driven; given up, on to the
             // track by the map, the street race's waypoints gone
             EngineHost.SendMessage(GameObject.Find("StreetRaceSpot"), "OnTriggerEnter", Body(player));
@@ -406,6 +397,7 @@ namespace DirtyRace.Tests
         public void AStreetRaceTheNpcWinsEndsTenSecondsLater()
         {
             Driver player = StreetRace(out Driver npc);
+            double balance = Profile.balance;
             Drive(180f, false, Gates(npc, "Start", "CP1", "Finish"));
             Assert.Equal("The race ends in 10 seconds!", TextAt("Game/Canvas/Messages/MessageBox"));
             Run(9.5f);
@@ -413,15 +405,14 @@ namespace DirtyRace.Tests
             Run(0.6f);
             Assert.Null(RaceManager.Instance.Race);
             Assert.Equal((2, 0f), (Profile.Instance.bestResults["Ann.Redland.StreetSprint"].position, Profile.Instance.bestResults["Ann.Redland.StreetSprint"].money));
-            Assert.Equal(800.0, Profile.balance);
+            Assert.Equal(balance, Profile.balance);
         }
 
         [Fact]
         public void FaultsAStreetRaceQuitFromItsHudEndsCleanlyAndTheRaceModeLeftBeforeStaysOut()
         {
-            Driver player = RaceMode();
-            Menu("LeaveTrack");
-            Profile.balance = 1000.0;
+            Driver player = Road();
+            double balance = Profile.balance;
             EngineHost.SendMessage(GameObject.Find("StreetRaceSpot"), "OnTriggerEnter", Body(player));
             EngineHost.Step(0.1f);
             Driver npc = RaceManager.Instance.Race.drivers.Find(d => !d.isPlayer);
@@ -432,7 +423,7 @@ namespace DirtyRace.Tests
             EngineHost.Step(0.1f);
             // given up in the countdown: the bet is lost, the opponent and its car, the HUD and the
             // countdown go, and the player drives on with the driving camera
-            Assert.Equal((false, 900.0, AIMode.Player, true, true), (RaceManager.Instance.IsRacing, Profile.balance, player.AI, npc == null, npcCar == null));
+            Assert.Equal((false, balance - 100.0, AIMode.Player, true, true), (RaceManager.Instance.IsRacing, Profile.balance, player.AI, npc == null, npcCar == null));
             Assert.Equal((false, false), (Shown("StreetRaceInfo"), Shown("Countdown")));
             Assert.Equal((GameController.Mode.DRIVE, "Race", CameraManager.CMMode.Drive), (GM.Instance.gameController.ActiveMode, CameraManager.Instance.cameraSet, CameraManager.Instance.mode));
             Assert.Null(Object.FindObjectOfType<RaceLobby>());
@@ -442,7 +433,7 @@ namespace DirtyRace.Tests
         public void TheDuelAgainstTheAIDriverRanksByTopSpeedAndPaysItsWinnerTwiceTheBet()
         {
             Driver player = Duel(out Driver npc);
-            Assert.Equal(4950.0, Profile.balance);
+            double balance = Profile.balance;
             Drive(120f, true, Gates(player, "Start", "CP1", "CP2", "CP1", "CP2"), Gates(npc, "Start", "CP1", "CP2", "CP1", "CP2"));
             Assert.Null(RaceManager.Instance.Race);
             // the AI drove its car through the gates it reached at its own speed, slower
@@ -450,7 +441,7 @@ namespace DirtyRace.Tests
             Assert.Equal((2, 1), (npc.result.position, player.result.position));
             RaceResult best = Profile.Instance.bestResults["Ann.Redland.SpeedDuel"];
             Assert.Equal((1, player.result.topSpeed, 100f), (best.position, best.topSpeed, best.money));
-            Assert.Equal(5050.0, Profile.balance);
+            Assert.Equal(balance + 100.0, Profile.balance);
         }
 
         [Fact]

@@ -52,13 +52,20 @@ namespace DirtyRace.Tests
             return GM.Instance.Player.car;
         }
 
-        /// <summary>
-        /// The pickup bought and an engine too, which leaves too little money for the first car's
-        /// mission: it is dropped on the notepad once its test drive has opened the race lobby.
-        /// </summary>
         private static CarLogic PickupWithoutAMission()
         {
             CarLogic pickup = BuyPickup();
+            WithoutAMission();
+            return pickup;
+        }
+
+        /// <summary>
+        /// With the first car bought, an engine is bought too, which leaves too little money for the
+        /// first car's mission: it is dropped on the notepad once its test drive has opened the race
+        /// lobby, where the player is left.
+        /// </summary>
+        internal static void WithoutAMission()
+        {
             GarageTests.Buy("GarageMode/Main/MainIcon_Newspaper", "newspaper_parts.Motor");
             GarageTests.Click("GarageMode/Main/Button_Mission");
             GarageTests.Click("MissionInfo/Cancel");
@@ -67,7 +74,6 @@ namespace DirtyRace.Tests
             Assert.Equal(Mission.Result.SKIPPED, MissionControl.Instance.completedMissions["BuyFirstCar"].lastResult);
             Escape();
             Assert.Null(MissionControl.Instance.Mission);
-            return pickup;
         }
 
         /// <summary>

@@ -16,7 +16,7 @@ namespace DirtyRace.Tests
         /// A new profile's first car, a used sedan, out on the road from the backyard's track with
         /// no mission running.
         /// </summary>
-        private static Driver Road()
+        internal static Driver Road()
         {
             GarageTests.FreeGarage();
             Input.PressKey(KeyCode.Escape);

@@ -14,7 +14,7 @@ namespace DirtyRace.Tests
     /// </summary>
     public class StartProgramTests : Game
     {
-        private const string Body = "Mine/Body_sedan/body";
+        private const string Body = "Sedan/Body_sedan/body";
 
         private static void Type(params string[] lines)
         {
@@ -32,23 +32,6 @@ namespace DirtyRace.Tests
             Boot();
             Type("wait 2", "event UI Next", "wait 0.2", "event UI SelectProfile 2", "type Ann", "wait 0.1", "event UI Profile AnswerB",
                 "wait 0.1", "event UI Next", "wait 0.1", "key Space", "wait 0.5", "click Game/Canvas/Dialogs/DialogBox/Action1", "wait 0.1");
-        }
-
-        /// <summary>
-        /// Redland as the start program makes it, entered out on the road where no mission is
-        /// offered, with a car of the player's own.
-        /// </summary>
-        private static CarLogic Road()
-        {
-            new GameObject("GM").AddComponent<GM>();
-            Profile.Instance.CreateProfile(1);
-            Profile.Instance.Name = "Ann";
-            Profile.Instance.Apply();
-            GM.Instance.travelToGameMode = GameController.Mode.DRIVE;
-            Scenes.Create("Redland");
-            GM.Instance.Player.car = VFactory.Instance.CreateCar("Sedan", "Mine");
-            Type("wait 0.1");
-            return GM.Instance.Player.car;
         }
 
         /// <summary>
@@ -73,7 +56,7 @@ namespace DirtyRace.Tests
         [Fact]
         public void AClickOnAnObjectWithAColliderSendsItTheMouseMessages()
         {
-            Road();
+            RaceTests.Road();
             Type("click MapIcon", "wait 0.1");
             Assert.NotNull(Object.FindObjectOfType<Map>());
             // the pointer has left it again: the highlight is off
@@ -141,7 +124,7 @@ namespace DirtyRace.Tests
         [Fact]
         public void DrivingOntoTheStartSpotOffersTheStreetRaceAndTakingItClosesTheRoadsAndSetsTheCones()
         {
-            Road();
+            RaceTests.Road();
             Type("trigger StreetRaceSpot " + Body, "wait 0.1", "trigger StreetRaceSpot " + Body, "wait 0.1");
             Assert.Single(Object.FindObjectsOfType<StreetRace>());
             Assert.Equal("Fancy a race to the end of the strip? How much do you bet?", TextAt("Game/Canvas/Dialogs/DialogBox/Message"));
@@ -150,7 +133,7 @@ namespace DirtyRace.Tests
         [Fact]
         public void ARaceSetsItsConesBack()
         {
-            Road();
+            RaceTests.Road();
             Transform cone = GameObject.Find("Cone").transform;
             Vector3 place = Knock(cone);
             Type("event UI Race", "wait 0.1", "click RaceLobby/Cards/Redland speed trap", "wait 0.1", "click Game/Canvas/Dialogs/DialogBox/Action1", "wait 3.1");
@@ -168,7 +151,7 @@ namespace DirtyRace.Tests
         [Fact]
         public void WheelsOnTheGroundTouchItAndWheelsRaisedOutOfReachDoNot()
         {
-            CarLogic car = Road();
+            CarLogic car = RaceTests.Road().car;
             Suspension suspension = car.GetComponentInChildren<Suspension>();
             Type("wait 0.1");
             Assert.Equal(1f, suspension.travelRatio);
@@ -183,7 +166,7 @@ namespace DirtyRace.Tests
         [Fact]
         public void ARoadSignFallsOnlyWhenACarsBodyHitsItHard()
         {
-            Road();
+            RaceTests.Road();
             Rigidbody sign = GameObject.Find("RoadSign").GetComponent<Rigidbody>();
             Type("collide RoadSign " + Body + " 300");
             Assert.True(sign.isKinematic);

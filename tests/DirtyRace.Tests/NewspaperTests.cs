@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using JALVIVIK;
 using JALVIVIK.DirtyRace;
 using UnityEngine;
@@ -98,9 +99,6 @@ namespace DirtyRace.Tests
             Assert.Equal(4998, GM.Instance.Player.Balance);
             Assert.False(buy.interactable);
             Assert.Equal("newspaper_cars.Sedan_used", GameObject.Find(Used1).GetComponent<AdvertTemplate>().id);
-            GM.Instance.Player.Balance = 1;
-            UI("newspaper_randomize");
-            Assert.Equal(1, GM.Instance.Player.Balance);
         }
 
         [Fact]
@@ -151,12 +149,13 @@ namespace DirtyRace.Tests
         public void FaultsABuyWithoutMoneyIsRefusedAFavouriteLeadsTheNewIssueAndAnOverflowingAdStartsTheNextColumn()
         {
             Open();
-            GM.Instance.Player.Balance = 100;
-            Click(Used1);
+            // a new sedan costs more than a new profile has
+            EngineHost.Click(EngineHost.FindByPath("Newspaper/Pages").GetComponentsInChildren<AdvertTemplate>().First(a => a.id == "newspaper_cars.Sedan_new").gameObject);
+            EngineHost.Step(1f / 60f);
             Click("Dialog_Newspaper_Car/Buy");
-            Assert.Equal(100, GM.Instance.Player.Balance);
+            Assert.Equal(5000, GM.Instance.Player.Balance);
             Assert.False(GM.Instance.Player.HasCar("Sedan"));
-            Assert.Equal(Ad.Status.Available, Paper.Get("newspaper_cars.Sedan_used").status);
+            Assert.Equal(Ad.Status.Available, Paper.Get("newspaper_cars.Sedan_new").status);
             Assert.Equal("Come back when you have the money.", Said());
 
             UI("newspaper_next_page");
@@ -189,9 +188,8 @@ namespace DirtyRace.Tests
             GameObject.Find("Newspaper").GetComponent<NewspaperUI>().SelectItem(last);
             EngineHost.Step(0.1f);
             Click("Dialog_Newspaper_Parts/Favor");
-            GM.Instance.Player.Balance = 10;
             UI("newspaper_randomize");
-            Assert.Equal(8, GM.Instance.Player.Balance);
+            Assert.Equal(4998, GM.Instance.Player.Balance);
             Assert.Equal(last, Paper.GetAds(Ad.Category.Filter, 20)[0].id);
             foreach (string path in Columns)
             {

@@ -252,13 +252,17 @@ namespace DirtyRace.Tests
             Assert.True(Stored("Tire"));
 
             Radiator radiator = car.GetComponentInChildren<Radiator>();
-            radiator.AddDamage(Vector3.zero, 0.6f);
-            Player.Balance = 300;
+            // each repair is paid, until less is left than the next one costs
+            for (double balance = Player.Balance; balance >= 300; balance -= 300)
+            {
+                radiator.AddDamage(Vector3.zero, 0.6f);
+                Row("Parts", "Radiator", "Fix");
+                Assert.Equal((1f, 0, balance - 300), (radiator.Modifier, radiator.Damages.Count, Player.Balance));
+            }
+            double left = Player.Balance;
+            radiator.Modifier = 0.4f;
             Row("Parts", "Radiator", "Fix");
-            Assert.Equal((1f, 0, 300 - 300), (radiator.Modifier, radiator.Damages.Count, (int)Player.Balance));
-            radiator.Modifier = 0.5f;
-            Row("Parts", "Radiator", "Fix");
-            Assert.Equal((0.5f, 0), (radiator.Modifier, (int)Player.Balance));
+            Assert.Equal((0.4f, left), (radiator.Modifier, Player.Balance));
             Click(Service + "ServiceIconPaint");
             Click("GarageMode/Paint/ButtonBodyColor");
             Click("GarageMode/Paint/ButtonPay");

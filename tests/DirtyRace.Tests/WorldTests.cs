@@ -34,15 +34,21 @@ namespace DirtyRace.Tests
         }
 
         /// <summary>
-        /// Redland as the start program makes it with a new profile, entered in that game mode
-        /// with the game clock at that hour.
+        /// Waits for the game clock to pass that hour (of the next day once it is past) by a few
+        /// game seconds: an hour is 150 s of play.
         /// </summary>
-        private static void Level(float hour, GameController.Mode mode = GameController.Mode.DRIVE)
+        internal static void WaitUntil(float hour)
         {
-            Profile.Instance.CreateProfile(1);
-            Profile.time = GM.OneDay + (hour - 8f) * GM.OneHour;
-            GM.Instance.travelToGameMode = mode;
-            DirtyRace.Start.Scenes.Create("Redland");
+            Run(((hour - GM.Instance.Clock + 24f) % 24f) * 150f + 0.2f);
+        }
+
+        /// <summary>
+        /// A new profile in the garage, played until the game clock passes that hour.
+        /// </summary>
+        private static void Level(float hour)
+        {
+            GarageTests.NewProfile(false);
+            WaitUntil(hour);
         }
 
         private static T Find<T>(string name) where T : Component
@@ -68,33 +74,30 @@ namespace DirtyRace.Tests
             Assert.Equal("1430", string.Concat(Array.ConvertAll(clock.GetComponentsInChildren<TextMesh>(), t => t.text)));
             Assert.True(Quaternion.Angle(Quaternion.Euler(75f, 0f, 0f), hourHand.localRotation) < 0.1f);
 
-            Profile.time = 2 * GM.OneDay + 17.1 * GM.OneHour;
-            Run(0.1f);
+            WaitUntil(1.1f);
             Assert.Equal("01:06", text.text);
         }
 
         [Fact]
         public void SceneryFollowsModeTrackAndQuality()
         {
-            Level(12f);
+            GarageTests.FreeGarage();
             Terrain terrain = Find<Terrain>("Terrain");
             GameObject fence = EngineHost.FindByPath("RaceFence");
-            Run(0.2f);
-            Assert.Equal(1200f, terrain.basemapDistance);
-            Assert.Equal(300f, terrain.treeBillboardDistance);
-            Assert.True(terrain.enabled);
-            Assert.False(fence.activeSelf);
-
-            GM.Instance.gameController.SetMode(GameController.Mode.GARAGE);
-            Run(0.2f);
-            Assert.False(terrain.enabled);
-            Assert.False(fence.activeSelf);
+            Assert.False(terrain.enabled || fence.activeSelf);
 
             // Redland's race fence stands in its races, where the terrain of the road is off
-            GM.Instance.gameController.SwitchMode(GameController.Mode.RACE, false);
-            Run(0.2f);
-            Assert.True(fence.activeSelf);
-            Assert.False(terrain.enabled);
+            Input.PressKey(KeyCode.Escape);
+            Run(0.1f);
+            GarageTests.Click("MapIcon");
+            GarageTests.Click("Map/Backyard");
+            Assert.True(fence.activeSelf && !terrain.enabled);
+
+            Input.PressKey(KeyCode.Escape);
+            Run(0.1f);
+            GarageTests.Click("RaceMenu/LeaveTrack");
+            Assert.Equal((1200f, 300f), (terrain.basemapDistance, terrain.treeBillboardDistance));
+            Assert.True(terrain.enabled && !fence.activeSelf);
 
             UI("Show", "Options");
             EngineHost.Click(EngineHost.FindByPath("Options/Scroll/Content/Graphics/Quality/Minus"));
@@ -118,13 +121,20 @@ namespace DirtyRace.Tests
         [Fact]
         public void WhileThePlayerSleepsTheSkyJumpsWithTheClockIntoTheMorning()
         {
-            Level(22f, GameController.Mode.HOME);
-            Run(0.1f);
+            // the first car driven in at the motel, where the player sleeps to two and to eight in the evening
+            CarLogic car = RaceTests.Road().car;
+            EngineHost.SendMessage(GameObject.Find("MotelSpot"), "OnTriggerEnter", car.GetComponentInChildren<Collider>());
+            for (int sleep = 0; sleep < 2; sleep++)
+            {
+                GarageTests.Click("HomeUI/Sleep");
+                Run(6f);
+            }
+            Assert.Equal(20f, GM.Instance.Clock, 1);
             Assert.Equal(0.45f, Vignette(), 3);
 
-            // the night passes in 5 s after the camera reaches the bed
+            // the night passes in 6 s after the camera reaches the bed
             Assert.True(EngineHost.Click(EngineHost.FindByPath("HomeUI/Sleep")));
-            Run(0.9f + 2.5f);
+            Run(0.9f + 3.5f);
             Assert.Equal(EnviroTime.TimeProgressMode.None, EnviroSky.instance.GameTime.ProgressTime);
             Assert.Equal(Mathf.Floor(GM.Instance.Clock), EnviroSky.instance.GameTime.Hours);
             Assert.InRange(GM.Instance.Clock, 2f, 4f);

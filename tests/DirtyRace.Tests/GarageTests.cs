@@ -193,6 +193,14 @@ namespace DirtyRace.Tests
         internal static CarLogic FreeGarage()
         {
             NewProfile(false);
+            return FirstCar();
+        }
+
+        /// <summary>
+        /// With the tutorial skipped, the first car's mission taken and the used sedan bought.
+        /// </summary>
+        internal static CarLogic FirstCar()
+        {
             Input.PressKey(KeyCode.Escape);
             Answer("Time you had a car of your own. Have a look in the newspaper.", 2);
             BuyUsedSedan();

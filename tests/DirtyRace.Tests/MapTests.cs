@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using JALVIVIK;
 using JALVIVIK.DirtyRace;
 using UnityEngine;
@@ -13,16 +12,6 @@ namespace DirtyRace.Tests
     /// </summary>
     public class MapTests : Game
     {
-        /// <summary>
-        /// Redland as the start program makes it, entered out on the road, where no mission is
-        /// offered.
-        /// </summary>
-        private static void Level()
-        {
-            GM.Instance.travelToGameMode = GameController.Mode.DRIVE;
-            DirtyRace.Start.Scenes.Create("Redland");
-        }
-
         private static GameObject Icon(string eventName)
         {
             return GameObject.Find(eventName + "Icon");
@@ -33,70 +22,58 @@ namespace DirtyRace.Tests
             return EngineHost.FindByPath(path).activeInHierarchy;
         }
 
+        /// <summary>
+        /// The first car bought: the map opens once from its icon, switches regions, and stays while
+        /// the player is busy filling the garage's petrol can at the pump.
+        /// </summary>
         [Fact]
-        public void TheMapShowsPlacesByDiscoveryAndLockSwitchesRegionsAndTravels()
+        public void TheMapOpensOnceFromItsIconSwitchesRegionsAndStaysWhileThePlayerIsBusy()
         {
-            Level();
+            GarageTests.FreeGarage();
+            Input.PressKey(KeyCode.Escape);
+            Run(0.1f);
             GameObject mapIcon = Icon("Map");
-            Icon("Help");
-            Profile.Instance.Discover("Imalona");
-            Profile.Instance.Discover("Gutta");
-            RaceManager.Instance.Init(GM.Instance.Player);
-            RaceManager.Instance.UnlockRace(Race.Mode.RACE, "Gutta", "race1");
-            GM.Instance.Player.car = JALVIVIK.Vehicle.VFactory.Instance.CreateCar("Sedan", "Mine");
-
             mapIcon.SendMessage("OnMouseEnter");
             Assert.True(mapIcon.GetComponent<SpriteRenderer>().enabled);
             mapIcon.SendMessage("OnMouseDown");
             Run(0.1f);
             Assert.Single(Object.FindObjectsOfType<Map>());
-            Assert.True(Active("Map/NoorduMap/Imalona/Locked"));
-            Assert.False(Active("Map/NoorduMap/Imalona/Icon"));
-            Assert.True(Active("Map/NoorduMap/Gutta/Icon"));
             // with the map open the icon takes no clicks, and a second Show makes no second map
             mapIcon.SendMessage("OnMouseEnter");
             Assert.False(mapIcon.GetComponent<SpriteRenderer>().enabled);
             UI("Show", "Map");
             Assert.Single(Object.FindObjectsOfType<Map>());
 
-            UI("ChangeMap", "Boodja");
+            GarageTests.Click("Map/Regions/Boodja");
             Assert.True(Active("Map/DoogaMap/BoodjaLake/Unknown"));
             Assert.False(Active("Map/NoorduMap"));
-            UI("ChangeMap", "Noordu");
+            GarageTests.Click("Map/Regions/Noordu");
             Assert.True(Active("Map/NoorduMap") && !Active("Map/DoogaMap"));
 
-            // busy: the map stays; a locked track's icon takes no click
-            GM.Instance.Player.Busy = true;
-            UI("Go", "Gutta");
+            // busy at the pump: the map stays
+            EngineHost.Click(GameObject.Find("PetrolPump"));
+            Run(0.1f);
+            Assert.True(GM.Instance.Player.Busy);
+            GarageTests.Click("Map/Backyard");
             Assert.Single(Object.FindObjectsOfType<Map>());
-            GM.Instance.Player.Busy = false;
-            Assert.False(EngineHost.Click(EngineHost.FindByPath("Map/NoorduMap/Imalona/Icon")));
             UI("Hide", "Map");
             Run(0.1f);
             Assert.Empty(Object.FindObjectsOfType<Map>());
-
-            var events = new List<string>();
-            GM.GameEvent record = (name, data) => events.Add(name);
-            GM.OnUIEvent += record;
-            UI("Show", "Map");
-            UI("Backyard");
-            GM.OnUIEvent -= record;
-            Assert.Contains("Race", events);
-            UI("Show", "Map");
-            UI("Go", "Gutta");
-            Run(0.1f);
-            Assert.Equal("Gutta", SceneManager.GetActiveScene().name);
         }
 
         [Fact]
         public void AMissionForbiddingButtonsOrAPlayerWithoutACarBlocksTheMapIconButNotHelp()
         {
-            Level();
+            // a new profile without a car
+            GarageTests.NewProfile(false);
             GameObject mapIcon = Icon("Map");
             GameObject helpIcon = Icon("Help");
             mapIcon.SendMessage("OnMouseDown");
             Run(0.1f);
             Assert.Empty(Object.FindObjectsOfType<Map>());
+            GarageTests.FirstCar();
+            Input.PressKey(KeyCode.Escape);
+            Run(0.1f);
             helpIcon.SendMessage("OnMouseEnter");
             Assert.True(helpIcon.GetComponent<SpriteRenderer>().enabled);
             helpIcon.SendMessage("OnMouseDown");

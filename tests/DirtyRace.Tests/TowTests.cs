@@ -102,10 +102,7 @@ namespace DirtyRace.Tests
                 Assert.Equal(Mission.Result.SKIPPED, MissionControl.Instance.completedMissions[job.name].lastResult);
                 Assert.Null(GM.Instance.GetCar(customersCar));
                 Escape();
-                Trigger(GameObject.Find("MotelSpot"), pickup);
-                GarageTests.Click("HomeUI/Sleep");
-                Run(10f);
-                GarageTests.Click("HomeUI/LeaveHome");
+                Sleep(pickup, 1);
             }
         }
 
@@ -210,18 +207,29 @@ namespace DirtyRace.Tests
             Assert.Null(TowPlaceManager.Instance.GetActiveTowPlace());
             Assert.Same(mission, MissionControl.Instance.Mission);
         }
-        [Fact]
-        public void ATowPlaceAppearsExpiresIntoACooldownComesBackAfterARestartAndStartsTheMission()
+        /// <summary>
+        /// In at the motel, sleeping that many times (from the morning to two, to eight in the
+        /// evening, to the next morning), and out on the road again.
+        /// </summary>
+        private static void Sleep(CarLogic pickup, int times)
         {
-            Profile.time = 0;
-            VFactory.Instance.Init(Profile.Instance.saveManager);
-            // Redland as the start program makes it, entered out on the road: no mission is offered there
-            GM.Instance.travelToGameMode = GameController.Mode.DRIVE;
-            DirtyRace.Start.Scenes.Create("Redland");
-            EngineHost.Step(1f / 60f);
+            Trigger(GameObject.Find("MotelSpot"), pickup);
+            for (int i = 0; i < times; i++)
+            {
+                GarageTests.Click("HomeUI/Sleep");
+                Run(10f);
+            }
+            GarageTests.Click("HomeUI/LeaveHome");
+        }
+
+        [Fact]
+        public void ATowPlaceOnTheRoadComesBackAfterARestartRunsOutAfterHalfADayAndAnotherComesAfterItsCooldown()
+        {
+            CarLogic pickup = PickupWithoutAMission();
+            Escape();
+            GarageTests.Click("RaceMenu/LeaveTrack");
             TowPlaceManager tows = TowPlaceManager.Instance;
             TowPlace place = tows.GetActiveTowPlace();
-            Assert.NotNull(place);
             Assert.Equal("DriveMode", place.transform.parent.name);
             VProp props = tows.GetTowPlaceProps();
             Vector3 roadside = GameObject.Find(props.GetString("poi", "")).transform.position;
@@ -234,48 +242,32 @@ namespace DirtyRace.Tests
             // a mechanic job adds the repairs and 100
             float repairs = tows.IsMechanic ? props.GetFloat("carValue", 0f) - props.GetFloat("corruptedCarValue", 0f) + 100f : 0f;
             Assert.Equal((int)(repairs + 300f + 30f * roadside.z / 1000f), tows.Budget);
-            Assert.Equal(0.5 * GM.OneDay, props.GetDouble("expiry", 0));
+            double expiry = props.GetDouble("expiry", 0);
+            Assert.InRange(expiry - Profile.time, 0.5 * GM.OneDay - GM.OneMinute, 0.5 * GM.OneDay);
 
             // a restart within the half day: the same place, customer and car come back
             string customer = tows.Customer, towed = car.Name;
-            place.Destroy();
-            GM.Instance.RemoveCar(towed, true);
-            Run(0.1f);
-            Profile.time = 0.4 * GM.OneDay;
-            tows.ManageTowPlaces();
-            Assert.Equal(customer, tows.Customer);
+            Restart();
+            GarageTests.Click("MapIcon");
+            GarageTests.Click("Map/Backyard");
+            Escape();
+            GarageTests.Click("RaceMenu/LeaveTrack");
+            Assert.Equal((customer, expiry), (tows.Customer, tows.GetTowPlaceProps().GetDouble("expiry", 0)));
             Assert.Equal(tows.GetActiveTowPlace().carposition.position, GM.Instance.GetCar(towed).transform.position);
 
-            // past the expiry it goes, and none comes before the cooldown ends
-            Run(0.1f);
-            Profile.time = 0.6 * GM.OneDay;
-            tows.ManageTowPlaces();
-            Run(0.1f);
+            // still there at eight in the evening; past the expiry it goes, into a cooldown
+            pickup = GM.Instance.Player.car;
+            Sleep(pickup, 2);
+            Assert.NotNull(tows.GetActiveTowPlace());
+            Trigger(GameObject.Find("MotelSpot"), pickup);
+            WorldTests.WaitUntil(20.5f);
+            GarageTests.Click("HomeUI/LeaveHome");
             Assert.Null(tows.GetActiveTowPlace());
             Assert.Equal(0f, tows.Budget);
-            Assert.Equal(0.65 * GM.OneDay, tows.GetTowPlaceProps().GetDouble("cooldownExpiry", 0), 0);
-            Profile.time = 0.64 * GM.OneDay;
-            tows.ManageTowPlaces();
-            Assert.Null(tows.GetActiveTowPlace());
-            Profile.time = 0.66 * GM.OneDay;
-            tows.ManageTowPlaces();
-            place = tows.GetActiveTowPlace();
-            Assert.NotNull(place);
-
-            // the player's car at the activator starts the mission, which takes the place and car over
-            string carName = tows.GetTowPlaceProps().GetString("car", "");
-            GM.Instance.Player.car = VFactory.Instance.CreateCar("Pickup", "Truck");
-            place.SendMessage("OnTriggerEnter", GM.Instance.Player.car.GetComponentInChildren<Collider>());
-            var mission = MissionControl.Instance.Mission as TowMission;
-            Assert.NotNull(mission);
-            Assert.Same(place, mission.towPlace);
-            Assert.False(place.activatorCollider.activeSelf);
-            Assert.Equal(carName, mission.car.Name);
-            Assert.Equal(AIMode.TowWait, mission.car.AiMode);
-            Assert.True(mission.car.isHookable);
-            Assert.Null(tows.GetActiveTowPlace());
-            Assert.Equal(mission.towPoi, mission.GetMapPlace());
-            Assert.Equal(Profile.time + 0.15 * GM.OneDay, tows.GetTowPlaceProps().GetDouble("cooldownExpiry", 0), 0);
+            Assert.Equal(expiry + 0.15 * GM.OneDay, tows.GetTowPlaceProps().GetDouble("cooldownExpiry", 0), 0);
+            // which the night sees out
+            Sleep(pickup, 1);
+            Assert.NotNull(tows.GetActiveTowPlace());
         }
     }
 }

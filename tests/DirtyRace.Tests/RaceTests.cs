@@ -110,7 +110,6 @@ namespace DirtyRace.Tests
             Assert.Equal("Redland long run", Assert.Single(Cards()).title.text);
             Assert.Equal(1, RaceManager.Instance.raceLobbyPage["Redland_0"]);
 
-            RaceManager.Instance.UnlockRace(Race.Mode.SPEED, "Redland", "PowerTrial");
             lobby.PrevPage();
             lobby.NextGroup();
             EngineHost.Step(0.1f);
@@ -119,12 +118,6 @@ namespace DirtyRace.Tests
             Assert.Equal(2, Cards().Length);
             lobby.PrevGroup();
             EngineHost.Step(0.1f);
-            EventCard power = Cards()[3];
-            Assert.False(power.locked);
-            EngineHost.Click(power.gameObject);
-            EngineHost.Step(0.1f);
-            Assert.StartsWith("Your car does not meet the rules of this event:\n- Power: max. 60 kW", TextAt(Box + "SpeechBubble/Message"));
-
             EngineHost.Click(Cards()[1].gameObject);
             EngineHost.Step(0.1f);
             Assert.Null(Object.FindObjectOfType<RaceLobby>());
@@ -251,8 +244,7 @@ namespace DirtyRace.Tests
             RaceMode();
             Assert.Equal(("LobbyRedland", "Panorama1"), (CameraManager.Instance.cameraSet, CameraManager.Instance.activeCameraName));
             Assert.NotNull(Object.FindObjectOfType<RaceLobby>());
-            RaceManager.Instance.AddRace("TimeLap", false, "accept_practice");
-            EngineHost.Step(0.1f);
+            Click("Redland speed trap: practice");
             Assert.Equal((CameraManager.CMMode.Drive, "Race"), (CameraManager.Instance.mode, CameraManager.Instance.cameraSet));
             Assert.Equal(PlayerController.State.DRIVE, GM.Instance.gameController.player.state);
             Run(4.5f);
@@ -263,14 +255,21 @@ namespace DirtyRace.Tests
         }
 
         /// <summary>
-        /// A duel on Redland's loop under way: the player against an NPC in a sedan.
+        /// A duel on Redland's loop under way, its card opened by a bronze: the player against an
+        /// NPC in a sedan; at night, after two sleeps at the motel.
         /// </summary>
-        private static Driver Duel(out Driver npc)
+        private static Driver Duel(out Driver npc, bool night = false)
         {
-            Driver player = RaceMode();
-            RaceManager.Instance.AddRace("SpeedDuel", true, null);
-            EngineHost.Step(0.1f);
-            UI("accept_bet_low");
+            Driver player = Road();
+            if (night)
+            {
+                TowTests.Sleep(player.car, 2);
+            }
+            ComeBack();
+            Bronze(player);
+            Click("Redland speed duel");
+            Run(1f);
+            Answer("$50.00");
             Run(3.5f);
             npc = RaceManager.Instance.Race.drivers.Find(d => !d.isPlayer);
             return player;
@@ -333,8 +332,9 @@ namespace DirtyRace.Tests
         [Fact]
         public void TheNpcGetsPitWorkOnANewLapAndLightsAfterDark()
         {
-            Driver player = Duel(out Driver npc);
+            Driver player = Duel(out Driver npc, true);
             CarLogic car = npc.car;
+            Assert.Equal((true, false), (car.lightSwitch, player.car.lightSwitch));
             car.fuel.Amount = 5f;
             car.oil.Amount = 0f;
             car.motor.Modifier = 0.5f;
@@ -342,10 +342,6 @@ namespace DirtyRace.Tests
             Drive(10f, false, Gates(npc, "Start"));
             Assert.Equal((car.oil.MaxAmount, 0.9f, 0.9f), (car.oil.Amount, car.oil.Modifier, car.motor.Modifier));
             Assert.InRange(car.fuel.Amount, 19.9f, 20f);
-            GM.Instance.TimeOfDay = GM.TimeOfDayEnum.NIGHT;
-            Assert.Equal((true, false), (car.lightSwitch, player.car.lightSwitch));
-            GM.Instance.TimeOfDay = GM.TimeOfDayEnum.DAY;
-            Assert.False(car.lightSwitch);
         }
 
         /// <summary>
@@ -448,8 +444,7 @@ namespace DirtyRace.Tests
         public void ARestartFromTheRaceHudCountsDownAgainAndTheMenuKeyPausesTheRace()
         {
             Driver player = RaceMode();
-            RaceManager.Instance.AddRace("TimeLap", false, "accept_practice");
-            EngineHost.Step(0.1f);
+            Click("Redland speed trap: practice");
             Countdown countdown = Object.FindObjectOfType<Countdown>();
             Assert.Equal("3", countdown.counter.text);
             Run(1f);
@@ -555,7 +550,7 @@ namespace DirtyRace.Tests
             Run(10f);
             Click("Redland small engines");
             Assert.False(RaceManager.Instance.IsRacing);
-            Assert.StartsWith("Your car does not meet the rules of this event:", TextAt(Box + "SpeechBubble/Message"));
+            Assert.StartsWith("Your car does not meet the rules of this event:\n- Power: max. 60 kW", TextAt(Box + "SpeechBubble/Message"));
             Click("Redland speed trap: practice");
             Assert.Equal("TimeLap", RaceManager.Instance.Race.name);
             Run(3.1f);

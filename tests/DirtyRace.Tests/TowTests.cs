@@ -211,9 +211,9 @@ namespace DirtyRace.Tests
         /// In at the motel, sleeping that many times (from the morning to two, to eight in the
         /// evening, to the next morning), and out on the road again.
         /// </summary>
-        private static void Sleep(CarLogic pickup, int times)
+        internal static void Sleep(CarLogic car, int times)
         {
-            Trigger(GameObject.Find("MotelSpot"), pickup);
+            Trigger(GameObject.Find("MotelSpot"), car);
             for (int i = 0; i < times; i++)
             {
                 GarageTests.Click("HomeUI/Sleep");

@@ -79,9 +79,11 @@ namespace DirtyRace.Tests
             helpIcon.SendMessage("OnMouseDown");
             Run(0.1f);
             Assert.Equal("Help", TextAt("Help/Title"));
-            UI("NewMechanicMode", "Paint");
+            // in the workshop the map icon takes no clicks
+            Input.PressKey(KeyCode.Escape);
+            GarageTests.Click("GarageMode/Main/MainIcon_Repair");
             Assert.False(mapIcon.GetComponent<MeshCollider>().enabled);
-            UI("NewMechanicMode", "Normal");
+            GarageTests.Click("GarageMode/Service/ServiceIconBack");
             Assert.True(mapIcon.GetComponent<MeshCollider>().enabled);
         }
         /// <summary>

@@ -56,12 +56,13 @@ namespace DirtyRace.Tests
         [Fact]
         public void AClickOnAnObjectWithAColliderSendsItTheMouseMessages()
         {
-            RaceTests.Road();
-            Type("click MapIcon", "wait 0.1");
+            GarageTests.FreeGarage();
+            Type("key Escape", "wait 0.1", "click MapIcon", "wait 0.1");
             Assert.NotNull(Object.FindObjectOfType<Map>());
             // the pointer has left it again: the highlight is off
             Assert.False(GameObject.Find("MapIcon").GetComponent<SpriteRenderer>().enabled);
-            Type("event UI Hide Map", "wait 0.1", "event UI NewMechanicMode Paint", "click MapIcon", "wait 0.1");
+            // in the workshop its collider is off: the click does not reach it
+            Type("key Escape", "wait 0.1", "click GarageMode/Main/MainIcon_Repair", "wait 0.1", "click MapIcon", "wait 0.1");
             Assert.Null(Object.FindObjectOfType<Map>());
         }
 

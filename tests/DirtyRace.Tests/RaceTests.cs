@@ -110,13 +110,13 @@ namespace DirtyRace.Tests
             Assert.Equal("Redland long run", Assert.Single(Cards()).title.text);
             Assert.Equal(1, RaceManager.Instance.raceLobbyPage["Redland_0"]);
 
-            lobby.PrevPage();
-            lobby.NextGroup();
+            EngineHost.Click(lobby.prevButton.gameObject);
+            EngineHost.Click(lobby.nextGroupButton.gameObject);
             EngineHost.Step(0.1f);
             Assert.Equal("Convertibles", lobby.groupText.text);
             Assert.All(Cards(), c => Assert.Equal("Needs the Convertible pack", c.lockedText.text));
             Assert.Equal(2, Cards().Length);
-            lobby.PrevGroup();
+            EngineHost.Click(lobby.prevGroupButton.gameObject);
             EngineHost.Step(0.1f);
             EngineHost.Click(Cards()[1].gameObject);
             EngineHost.Step(0.1f);

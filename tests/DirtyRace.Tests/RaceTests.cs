@@ -564,29 +564,28 @@ namespace DirtyRace.Tests
 
         /// <summary>
         /// Each track the map travels to offers its speed trial, with its bets and its medal
-        /// question. Without the level's loading (StartProgramTests travels there), each lobby is
-        /// opened as the race mode opens it and the card's race is added as its click adds it.
+        /// question: with Redland's bronze won and Gutta and Boodja Lake found on the road, each is
+        /// travelled to by its icon and driven in at its race spot, and left for the road again.
         /// </summary>
         [Fact]
         public void TheCardsOfTheOtherTracksOfferTheirSpeedTrials()
         {
             Bronze(RaceMode());
-            string said = null;
-            GM.OnUIEvent += (name, data) => { if (name == "Dialog") said = data; };
-            foreach (var (track, title, bets) in new[] { ("Gutta", "Gutta sprint", "$100.00 - $400.00"), ("BulletRun", "Bullet Run top speed", "$100.00 - $500.00"), ("BoodjaLake400", "Boodja Lake 400 m drag", "$75.00 - $300.00"), ("BoodjaLake800", "Boodja Lake 800 m drag", "$100.00 - $400.00"), ("BoodjaLake1600", "Boodja Lake mile drag", "$125.00 - $500.00") })
+            Menu("LeaveTrack");
+            Reach("Gutta");
+            Reach("BoodjaLake");
+            foreach (var (icon, title, bets) in new[] { ("NoorduMap/Gutta/Icon", "Gutta sprint", "$100.00 - $400.00"), ("DoogaMap/BoodjaLake/Icon/BulletRun", "Bullet Run top speed", "$100.00 - $500.00"), ("DoogaMap/BoodjaLake/Icon/BoodjaLake400", "Boodja Lake 400 m drag", "$75.00 - $300.00"), ("DoogaMap/BoodjaLake/Icon/BoodjaLake800", "Boodja Lake 800 m drag", "$100.00 - $400.00"), ("DoogaMap/BoodjaLake/Icon/BoodjaLake1600", "Boodja Lake mile drag", "$125.00 - $500.00") })
             {
                 UI("Show", "Map");
-                UI("Go", track);
-                Run(0.1f);
-                GM.Instance.CreateUI("RaceLobby", 100, true);
-                EngineHost.Step(0.1f);
+                GarageTests.Click("Map/Regions/" + (icon.StartsWith("Noordu") ? "Noordu" : "Boodja"));
+                GarageTests.Click("Map/" + icon);
+                Reach("RaceSpot");
                 EventCard card = Assert.Single(Cards());
                 Assert.Equal((title, false, bets), (card.title.text, card.locked, card.bet.text));
-                RaceManager.Instance.AddRace(card.race, true, null);
-                Run(0.1f);
-                // the level's dialog box is not there yet: what it is asked to say
-                Assert.Equal("Charlie," + track + ".speedtrial_select", said);
-                Assert.Equal("Beat the speed limit at the checkpoints. Which medal do you go for?", ("dialog." + said.Split(',')[1] + ".text").i18n());
+                Click(title);
+                Run(1f);
+                Assert.Equal("Beat the speed limit at the checkpoints. Which medal do you go for?", TextAt(Box + "DialogBox/Message"));
+                Menu("LeaveTrack");
             }
         }
 

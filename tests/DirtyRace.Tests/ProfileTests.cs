@@ -53,22 +53,25 @@ namespace DirtyRace.Tests
         [Fact]
         public void LoadingASlotAppliesItAndLoadsTheLevel()
         {
-            Profile.Instance.CreateProfile(3);
-            Profile.Instance.Name = "Di";
-            Profile.balance = 1234.0;
-            Profile.lastMode = "HOME";
-            Profile.Instance.Save();
+            // the first car driven in at the motel, and the game quit at home
+            GarageTests.FreeGarage();
+            ToTheRoad();
+            Run(0.5f);
+            EngineHost.SendMessage(GameObject.Find("MotelSpot"), "OnTriggerEnter", GM.Instance.Player.car.GetComponentInChildren<Collider>());
+            Run(0.1f);
+            double balance = Profile.balance;
+            Input.PressKey(KeyCode.Escape);
+            Run(0.1f);
+            GarageTests.Click("MainMenu/Quit");
+            GarageTests.Click("Popup/Answer2");
 
-            ProfileScreen();
-            UI("SelectProfile", "3");
-            UI("Profile", "AnswerB");
-            EngineHost.Step(0.1f);
+            Restart(save: false);
             Assert.Equal("Redland", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
-            Assert.Equal(GameController.Mode.HOME, GM.Instance.travelToGameMode);
-            Assert.Equal("Di", GM.Instance.Player.Name);
-            Assert.Equal(1234.0, Profile.balance);
+            Assert.Equal(GameController.Mode.HOME, GM.Instance.gameController.ActiveMode);
+            Assert.Equal("Ann", GM.Instance.Player.Name);
+            Assert.Equal(balance, Profile.balance);
             // out of the home again, as the player leaves it
-            GM.Instance.gameController.SetMode(GameController.Mode.DRIVE);
+            GarageTests.Click("HomeUI/LeaveHome");
         }
 
         [Fact]
@@ -103,16 +106,11 @@ namespace DirtyRace.Tests
         [Fact]
         public void ANewSlotTakesNoMissionProgressFromTheSlotLoadedBefore()
         {
-            Profile.Instance.CreateProfile(1);
-            Profile.Instance.Name = "Hal";
-            MissionControl.Instance.dealerMissionPoints = 3;
-            MissionControl.Instance.LastMissionTime = 5 * GM.OneDay;
-            Profile.Instance.Save();
-
-            Profile.Instance.LoadProfile(1);
-            Assert.Equal(3, MissionControl.Instance.dealerMissionPoints);
+            // slot 1's tutorial skipped: a mission ended, and the time it ended kept
+            GarageTests.NewProfile(false);
+            Assert.True(MissionControl.Instance.LastMissionTime > 0.0);
             Profile.Instance.CreateProfile(2);
-            Assert.Equal(0, Profile.Instance.saveManager.GetInt("p2.dealerMissionPoints", -1));
+            Assert.Empty(MissionControl.Instance.completedMissions);
             Assert.Equal(0.0, Profile.Instance.saveManager.GetDouble("p2.lastMissionTime", -1));
         }
         [Fact]

@@ -186,10 +186,7 @@ namespace DirtyRace.Tests
         {
             CarLogic pickup = BuyPickup();
             // by the map to the backyard, out onto the road and in at the motel, where the game is quit
-            GarageTests.Click("MapIcon");
-            GarageTests.Click("Map/Backyard");
-            Escape();
-            GarageTests.Click("RaceMenu/LeaveTrack");
+            ToTheRoad();
             Trigger(GameObject.Find("MotelSpot"), pickup);
             Escape();
             GarageTests.Click("MainMenu/Quit");
@@ -248,10 +245,7 @@ namespace DirtyRace.Tests
             // a restart within the half day: the same place, customer and car come back
             string customer = tows.Customer, towed = car.Name;
             Restart();
-            GarageTests.Click("MapIcon");
-            GarageTests.Click("Map/Backyard");
-            Escape();
-            GarageTests.Click("RaceMenu/LeaveTrack");
+            ToTheRoad();
             Assert.Equal((customer, expiry), (tows.Customer, tows.GetTowPlaceProps().GetDouble("expiry", 0)));
             Assert.Equal(tows.GetActiveTowPlace().carposition.position, GM.Instance.GetCar(towed).transform.position);
 

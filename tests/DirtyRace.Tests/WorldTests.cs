@@ -122,7 +122,8 @@ namespace DirtyRace.Tests
         public void WhileThePlayerSleepsTheSkyJumpsWithTheClockIntoTheMorning()
         {
             // the first car driven in at the motel, where the player sleeps to two and to eight in the evening
-            CarLogic car = RaceTests.Road().car;
+            CarLogic car = GarageTests.FreeGarage();
+            ToTheRoad();
             EngineHost.SendMessage(GameObject.Find("MotelSpot"), "OnTriggerEnter", car.GetComponentInChildren<Collider>());
             for (int sleep = 0; sleep < 2; sleep++)
             {

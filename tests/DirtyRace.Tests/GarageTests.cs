@@ -194,6 +194,14 @@ namespace DirtyRace.Tests
         internal static CarLogic FreeGarage()
         {
             NewProfile(false);
+            return FirstCar();
+        }
+
+        /// <summary>
+        /// With the tutorial skipped, the first car's mission taken and the used sedan bought.
+        /// </summary>
+        internal static CarLogic FirstCar()
+        {
             Input.PressKey(KeyCode.Escape);
             Answer("Time you had a car of your own. Have a look in the newspaper.", 2);
             BuyUsedSedan("newspaper_cars.Sedan_used");
@@ -259,13 +267,17 @@ namespace DirtyRace.Tests
 
             Radiator radiator = car.GetComponentInChildren<Radiator>();
             radiator.AddDamage(Vector3.zero, 0.6f);
-            // the repair costs what the used and damaged radiator lacks
-            Player.Balance = Mathf.Round(500f * (1f - radiator.Modifier));
+            // each repair costs what the radiator lacks (at 40%, $300), paid until less is left than that
+            for (double balance = Player.Balance; balance >= 300; balance -= 300)
+            {
+                radiator.Modifier = 0.4f;
+                Row("Parts", "Radiator", "Fix");
+                Assert.Equal((1f, 0, balance - 300), (radiator.Modifier, radiator.Damages.Count, Player.Balance));
+            }
+            double left = Player.Balance;
+            radiator.Modifier = 0.4f;
             Row("Parts", "Radiator", "Fix");
-            Assert.Equal((1f, 0, 0), (radiator.Modifier, radiator.Damages.Count, (int)Player.Balance));
-            radiator.Modifier = 0.5f;
-            Row("Parts", "Radiator", "Fix");
-            Assert.Equal((0.5f, 0), (radiator.Modifier, (int)Player.Balance));
+            Assert.Equal((0.4f, left), (radiator.Modifier, Player.Balance));
             Click(Service + "ServiceIconPaint");
             Click("GarageMode/Paint/ButtonBodyColor");
             Click("GarageMode/Paint/ButtonPay");

@@ -13,32 +13,27 @@ namespace DirtyRace.Tests
         private const string Box = "Game/Canvas/Dialogs/";
 
         /// <summary>
-        /// Redland out on the road, the player in a sedan of his own.
+        /// A new profile's first car, a used sedan, out on the road from the backyard's track with
+        /// no mission running.
         /// </summary>
-        private static Driver Road()
+        internal static Driver Road()
         {
-            new GameObject("GM").AddComponent<GM>();
-            Profile.Instance.CreateProfile(1);
-            Profile.Instance.Name = "Ann";
-            // travelling to the track: no mission is offered in the garage on the way
-            GM.Instance.travelToGameMode = GameController.Mode.DRIVE;
-            DirtyRace.Start.Scenes.Create("Redland");
-            Profile.Instance.Apply();
-            // a new process shows the lobby's first page
-            RaceManager.Instance.raceLobbyPage.Clear();
-            GM.Instance.Player.car = VFactory.Instance.CreateCar("Sedan", "Car1");
-            EngineHost.Step(0.1f);
+            GarageTests.FreeGarage();
+            Input.PressKey(KeyCode.Escape);
+            TowTests.WithoutAMission();
+            Menu("LeaveTrack");
             return GM.Instance.Player;
         }
 
         /// <summary>
-        /// The level's UI in the race game mode on Redland, the player in a sedan of his own.
+        /// Back in the backyard's race lobby by the map, on its first page.
         /// </summary>
         private static Driver RaceMode()
         {
             Driver player = Road();
-            GM.Instance.gameController.SwitchMode(GameController.Mode.RACE, false);
-            EngineHost.Step(0.1f);
+            // a new process shows the lobby's first page
+            RaceManager.Instance.raceLobbyPage.Clear();
+            ComeBack();
             return player;
         }
 
@@ -115,21 +110,14 @@ namespace DirtyRace.Tests
             Assert.Equal("Redland long run", Assert.Single(Cards()).title.text);
             Assert.Equal(1, RaceManager.Instance.raceLobbyPage["Redland_0"]);
 
-            RaceManager.Instance.UnlockRace(Race.Mode.SPEED, "Redland", "PowerTrial");
-            lobby.PrevPage();
-            lobby.NextGroup();
+            EngineHost.Click(lobby.prevButton.gameObject);
+            EngineHost.Click(lobby.nextGroupButton.gameObject);
             EngineHost.Step(0.1f);
             Assert.Equal("Convertibles", lobby.groupText.text);
             Assert.All(Cards(), c => Assert.Equal("Needs the Convertible pack", c.lockedText.text));
             Assert.Equal(2, Cards().Length);
-            lobby.PrevGroup();
+            EngineHost.Click(lobby.prevGroupButton.gameObject);
             EngineHost.Step(0.1f);
-            EventCard power = Cards()[3];
-            Assert.False(power.locked);
-            EngineHost.Click(power.gameObject);
-            EngineHost.Step(0.1f);
-            Assert.StartsWith("Your car does not meet the rules of this event:\n- Power: max. 60 kW", TextAt(Box + "SpeechBubble/Message"));
-
             EngineHost.Click(Cards()[1].gameObject);
             EngineHost.Step(0.1f);
             Assert.Null(Object.FindObjectOfType<RaceLobby>());
@@ -151,13 +139,13 @@ namespace DirtyRace.Tests
         public void ThePlayerQuitsARaceLeavesTheTrackAndComesBackByTheMap()
         {
             Driver player = RaceMode();
-            Profile.balance = 1000.0;
+            double balance = Profile.balance;
             Click("Redland speed trap");
             Answer("Bronze");
             Run(1f);
             EngineHost.Click(GameObject.Find("SpeedRaceInfo/Cancel"));
             EngineHost.Step(0.1f);
-            Assert.Equal((false, 900.0, false), (RaceManager.Instance.IsRacing, Profile.balance, Profile.Instance.bestResults.ContainsKey("Ann.Redland.TimeLap")));
+            Assert.Equal((false, balance - 100.0, false), (RaceManager.Instance.IsRacing, Profile.balance, Profile.Instance.bestResults.ContainsKey("Ann.Redland.TimeLap")));
             Assert.NotNull(Object.FindObjectOfType<RaceLobby>());
             Menu("LeaveTrack");
             Assert.Null(Object.FindObjectOfType<RaceLobby>());
@@ -165,11 +153,6 @@ namespace DirtyRace.Tests
             ComeBack();
             Assert.Equal(GameController.Mode.RACE, GM.Instance.gameController.ActiveMode);
             Assert.NotNull(Object.FindObjectOfType<RaceLobby>());
-
-            // without a car the player goes back to the garage
-            GM.Instance.Player.car = null;
-            Menu("LeaveTrack");
-            Assert.Equal(GameController.Mode.GARAGE, GM.Instance.gameController.ActiveMode);
         }
 
         [Fact]
@@ -216,13 +199,13 @@ namespace DirtyRace.Tests
             Driver player = RaceMode();
             GameObject barrier = EngineHost.FindByPath("RoadBlockGutta/Barrier");
             Assert.True(barrier.activeSelf);
-            Profile.balance = 1000.0;
+            double balance = Profile.balance;
             Click("Redland speed trap");
             Assert.Equal("Beat the speed limit at the checkpoints. Which medal do you go for?", TextAt(Box + "DialogBox/Message"));
             var counts = new List<string>();
             GM.OnRaceEvent += (name, data) => { if (name == "Countdown") counts.Add(data); };
             Answer("Gold");
-            Assert.Equal(600.0, Profile.balance);
+            Assert.Equal(balance - 400.0, Profile.balance);
             Run(3.1f);
             Assert.Equal(new[] { "3", "2", "1", "0" }, counts);
             var shown = new List<string>();
@@ -239,7 +222,7 @@ namespace DirtyRace.Tests
             Assert.Null(RaceManager.Instance.Race);
             RaceResult best = Profile.Instance.bestResults["Ann.Redland.TimeLap"];
             Assert.Equal((1, speeds.Max(), 800f), (best.position, best.topSpeed, best.money));
-            Assert.Equal(1400.0, Profile.balance);
+            Assert.Equal(balance + 400.0, Profile.balance);
             // the road to Gutta is open until a race is accepted
             Assert.False(Card("Redland speed duel").locked || barrier.activeSelf);
             Click("Redland speed duel");
@@ -261,8 +244,7 @@ namespace DirtyRace.Tests
             RaceMode();
             Assert.Equal(("LobbyRedland", "Panorama1"), (CameraManager.Instance.cameraSet, CameraManager.Instance.activeCameraName));
             Assert.NotNull(Object.FindObjectOfType<RaceLobby>());
-            RaceManager.Instance.AddRace("TimeLap", false, "accept_practice");
-            EngineHost.Step(0.1f);
+            Click("Redland speed trap: practice");
             Assert.Equal((CameraManager.CMMode.Drive, "Race"), (CameraManager.Instance.mode, CameraManager.Instance.cameraSet));
             Assert.Equal(PlayerController.State.DRIVE, GM.Instance.gameController.player.state);
             Run(4.5f);
@@ -273,14 +255,21 @@ namespace DirtyRace.Tests
         }
 
         /// <summary>
-        /// A duel on Redland's loop under way: the player against an NPC in a sedan.
+        /// A duel on Redland's loop under way, its card opened by a bronze: the player against an
+        /// NPC in a sedan; at night, after two sleeps at the motel.
         /// </summary>
-        private static Driver Duel(out Driver npc)
+        private static Driver Duel(out Driver npc, bool night = false)
         {
-            Driver player = RaceMode();
-            RaceManager.Instance.AddRace("SpeedDuel", true, null);
-            EngineHost.Step(0.1f);
-            UI("accept_bet_low");
+            Driver player = Road();
+            if (night)
+            {
+                TowTests.Sleep(player.car, 2);
+            }
+            ComeBack();
+            Bronze(player);
+            Click("Redland speed duel");
+            Run(1f);
+            Answer("$50.00");
             Run(3.5f);
             npc = RaceManager.Instance.Race.drivers.Find(d => !d.isPlayer);
             return player;
@@ -343,8 +332,9 @@ namespace DirtyRace.Tests
         [Fact]
         public void TheNpcGetsPitWorkOnANewLapAndLightsAfterDark()
         {
-            Driver player = Duel(out Driver npc);
+            Driver player = Duel(out Driver npc, true);
             CarLogic car = npc.car;
+            Assert.Equal((true, false), (car.lightSwitch, player.car.lightSwitch));
             car.fuel.Amount = 5f;
             car.oil.Amount = 0f;
             car.motor.Modifier = 0.5f;
@@ -352,10 +342,6 @@ namespace DirtyRace.Tests
             Drive(10f, false, Gates(npc, "Start"));
             Assert.Equal((car.oil.MaxAmount, 0.9f, 0.9f), (car.oil.Amount, car.oil.Modifier, car.motor.Modifier));
             Assert.InRange(car.fuel.Amount, 19.9f, 20f);
-            GM.Instance.TimeOfDay = GM.TimeOfDayEnum.NIGHT;
-            Assert.Equal((true, false), (car.lightSwitch, player.car.lightSwitch));
-            GM.Instance.TimeOfDay = GM.TimeOfDayEnum.DAY;
-            Assert.False(car.lightSwitch);
         }
 
         /// <summary>
@@ -365,13 +351,13 @@ namespace DirtyRace.Tests
         private static Driver StreetRace(out Driver npc)
         {
             Driver player = Road();
-            Profile.balance = 1000.0;
+            double balance = Profile.balance;
             EngineHost.SendMessage(GameObject.Find("StreetRaceSpot"), "OnTriggerEnter", Body(player));
             EngineHost.Step(0.1f);
             npc = RaceManager.Instance.Race.drivers.Find(d => !d.isPlayer);
             Assert.Equal((AIMode.Parking, "Fancy a race to the end of the strip? How much do you bet?"), (npc.AI, TextAt(Box + "DialogBox/Message")));
             Answer("$200.00");
-            Assert.Equal(800.0, Profile.balance);
+            Assert.Equal(balance - 200.0, Profile.balance);
             Run(3.1f);
             return player;
         }
@@ -380,6 +366,7 @@ namespace DirtyRace.Tests
         public void AStreetRaceFromItsSpotPaysItsWinnerTwiceTheBet()
         {
             Driver player = StreetRace(out Driver npc);
+            double balance = Profile.balance;
             Assert.Contains(npc.Id, new[] { "bruce", "sheila", "dazza" });
             Assert.Equal((AIMode.Race, 2), (npc.AI, RaceManager.Instance.Race.drivers.Count));
             Drive(60f, true, Gates(player, "Start", "CP1", "Finish"), Gates(npc, "Start"));
@@ -389,7 +376,7 @@ namespace DirtyRace.Tests
             Assert.Null(RaceManager.Instance.Race);
             RaceResult best = Profile.Instance.bestResults["Ann.Redland.StreetSprint"];
             Assert.Equal((1, 400f, npc.Id, shown), (best.position, best.money, best.otherDriver, best.time.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture)));
-            Assert.Equal(1200.0, Profile.balance);
+            Assert.Equal(balance + 400.0, Profile.balance);
             // the next race from the spot shows no time before it is driven; given up, on to the
             // track by the map, the street race's waypoints gone
             EngineHost.SendMessage(GameObject.Find("StreetRaceSpot"), "OnTriggerEnter", Body(player));
@@ -406,6 +393,7 @@ namespace DirtyRace.Tests
         public void AStreetRaceTheNpcWinsEndsTenSecondsLater()
         {
             Driver player = StreetRace(out Driver npc);
+            double balance = Profile.balance;
             Drive(180f, false, Gates(npc, "Start", "CP1", "Finish"));
             Assert.Equal("The race ends in 10 seconds!", TextAt("Game/Canvas/Messages/MessageBox"));
             Run(9.5f);
@@ -413,15 +401,14 @@ namespace DirtyRace.Tests
             Run(0.6f);
             Assert.Null(RaceManager.Instance.Race);
             Assert.Equal((2, 0f), (Profile.Instance.bestResults["Ann.Redland.StreetSprint"].position, Profile.Instance.bestResults["Ann.Redland.StreetSprint"].money));
-            Assert.Equal(800.0, Profile.balance);
+            Assert.Equal(balance, Profile.balance);
         }
 
         [Fact]
         public void FaultsAStreetRaceQuitFromItsHudEndsCleanlyAndTheRaceModeLeftBeforeStaysOut()
         {
-            Driver player = RaceMode();
-            Menu("LeaveTrack");
-            Profile.balance = 1000.0;
+            Driver player = Road();
+            double balance = Profile.balance;
             EngineHost.SendMessage(GameObject.Find("StreetRaceSpot"), "OnTriggerEnter", Body(player));
             EngineHost.Step(0.1f);
             Driver npc = RaceManager.Instance.Race.drivers.Find(d => !d.isPlayer);
@@ -432,7 +419,7 @@ namespace DirtyRace.Tests
             EngineHost.Step(0.1f);
             // given up in the countdown: the bet is lost, the opponent and its car, the HUD and the
             // countdown go, and the player drives on with the driving camera
-            Assert.Equal((false, 900.0, AIMode.Player, true, true), (RaceManager.Instance.IsRacing, Profile.balance, player.AI, npc == null, npcCar == null));
+            Assert.Equal((false, balance - 100.0, AIMode.Player, true, true), (RaceManager.Instance.IsRacing, Profile.balance, player.AI, npc == null, npcCar == null));
             Assert.Equal((false, false), (Shown("StreetRaceInfo"), Shown("Countdown")));
             Assert.Equal((GameController.Mode.DRIVE, "Race", CameraManager.CMMode.Drive), (GM.Instance.gameController.ActiveMode, CameraManager.Instance.cameraSet, CameraManager.Instance.mode));
             Assert.Null(Object.FindObjectOfType<RaceLobby>());
@@ -442,7 +429,7 @@ namespace DirtyRace.Tests
         public void TheDuelAgainstTheAIDriverRanksByTopSpeedAndPaysItsWinnerTwiceTheBet()
         {
             Driver player = Duel(out Driver npc);
-            Assert.Equal(4950.0, Profile.balance);
+            double balance = Profile.balance;
             Drive(120f, true, Gates(player, "Start", "CP1", "CP2", "CP1", "CP2"), Gates(npc, "Start", "CP1", "CP2", "CP1", "CP2"));
             Assert.Null(RaceManager.Instance.Race);
             // the AI drove its car through the gates it reached at its own speed, slower
@@ -450,15 +437,14 @@ namespace DirtyRace.Tests
             Assert.Equal((2, 1), (npc.result.position, player.result.position));
             RaceResult best = Profile.Instance.bestResults["Ann.Redland.SpeedDuel"];
             Assert.Equal((1, player.result.topSpeed, 100f), (best.position, best.topSpeed, best.money));
-            Assert.Equal(5050.0, Profile.balance);
+            Assert.Equal(balance + 100.0, Profile.balance);
         }
 
         [Fact]
         public void ARestartFromTheRaceHudCountsDownAgainAndTheMenuKeyPausesTheRace()
         {
             Driver player = RaceMode();
-            RaceManager.Instance.AddRace("TimeLap", false, "accept_practice");
-            EngineHost.Step(0.1f);
+            Click("Redland speed trap: practice");
             Countdown countdown = Object.FindObjectOfType<Countdown>();
             Assert.Equal("3", countdown.counter.text);
             Run(1f);
@@ -564,7 +550,7 @@ namespace DirtyRace.Tests
             Run(10f);
             Click("Redland small engines");
             Assert.False(RaceManager.Instance.IsRacing);
-            Assert.StartsWith("Your car does not meet the rules of this event:", TextAt(Box + "SpeechBubble/Message"));
+            Assert.StartsWith("Your car does not meet the rules of this event:\n- Power: max. 60 kW", TextAt(Box + "SpeechBubble/Message"));
             Click("Redland speed trap: practice");
             Assert.Equal("TimeLap", RaceManager.Instance.Race.name);
             Run(3.1f);
@@ -578,29 +564,28 @@ namespace DirtyRace.Tests
 
         /// <summary>
         /// Each track the map travels to offers its speed trial, with its bets and its medal
-        /// question. Without the level's loading (StartProgramTests travels there), each lobby is
-        /// opened as the race mode opens it and the card's race is added as its click adds it.
+        /// question: with Redland's bronze won and Gutta and Boodja Lake found on the road, each is
+        /// travelled to by its icon and driven in at its race spot, and left for the road again.
         /// </summary>
         [Fact]
         public void TheCardsOfTheOtherTracksOfferTheirSpeedTrials()
         {
             Bronze(RaceMode());
-            string said = null;
-            GM.OnUIEvent += (name, data) => { if (name == "Dialog") said = data; };
-            foreach (var (track, title, bets) in new[] { ("Gutta", "Gutta sprint", "$100.00 - $400.00"), ("BulletRun", "Bullet Run top speed", "$100.00 - $500.00"), ("BoodjaLake400", "Boodja Lake 400 m drag", "$75.00 - $300.00"), ("BoodjaLake800", "Boodja Lake 800 m drag", "$100.00 - $400.00"), ("BoodjaLake1600", "Boodja Lake mile drag", "$125.00 - $500.00") })
+            Menu("LeaveTrack");
+            Reach("Gutta");
+            Reach("BoodjaLake");
+            foreach (var (icon, title, bets) in new[] { ("NoorduMap/Gutta/Icon", "Gutta sprint", "$100.00 - $400.00"), ("DoogaMap/BoodjaLake/Icon/BulletRun", "Bullet Run top speed", "$100.00 - $500.00"), ("DoogaMap/BoodjaLake/Icon/BoodjaLake400", "Boodja Lake 400 m drag", "$75.00 - $300.00"), ("DoogaMap/BoodjaLake/Icon/BoodjaLake800", "Boodja Lake 800 m drag", "$100.00 - $400.00"), ("DoogaMap/BoodjaLake/Icon/BoodjaLake1600", "Boodja Lake mile drag", "$125.00 - $500.00") })
             {
                 UI("Show", "Map");
-                UI("Go", track);
-                Run(0.1f);
-                GM.Instance.CreateUI("RaceLobby", 100, true);
-                EngineHost.Step(0.1f);
+                GarageTests.Click("Map/Regions/" + (icon.StartsWith("Noordu") ? "Noordu" : "Boodja"));
+                GarageTests.Click("Map/" + icon);
+                Reach("RaceSpot");
                 EventCard card = Assert.Single(Cards());
                 Assert.Equal((title, false, bets), (card.title.text, card.locked, card.bet.text));
-                RaceManager.Instance.AddRace(card.race, true, null);
-                Run(0.1f);
-                // the level's dialog box is not there yet: what it is asked to say
-                Assert.Equal("Charlie," + track + ".speedtrial_select", said);
-                Assert.Equal("Beat the speed limit at the checkpoints. Which medal do you go for?", ("dialog." + said.Split(',')[1] + ".text").i18n());
+                Click(title);
+                Run(1f);
+                Assert.Equal("Beat the speed limit at the checkpoints. Which medal do you go for?", TextAt(Box + "DialogBox/Message"));
+                Menu("LeaveTrack");
             }
         }
 

@@ -118,7 +118,7 @@ namespace DirtyRace.Tests
         /// <summary>
         /// Buys the used sedan of the ad on the newspaper's first page, in the next issues until it is there.
         /// </summary>
-        private static void BuyUsedSedan(string id)
+        internal static void BuyUsed(string id)
         {
             Click("GarageMode/Main/MainIcon_Newspaper");
             System.Func<AdvertTemplate> ad = () => EngineHost.FindByPath("Newspaper/Pages/LayoutCars").GetComponentsInChildren<AdvertTemplate>()
@@ -140,7 +140,7 @@ namespace DirtyRace.Tests
         private static CarLogic Workshop()
         {
             NewProfile(true);
-            BuyUsedSedan("newspaper_used.Sedan");
+            BuyUsed("newspaper_used.Sedan");
             Answer("Good buy. Let's look at it.");
             Click("GarageMode/Main/Button_Car");
             Answer("Here is what is wrong with the car.");
@@ -204,7 +204,7 @@ namespace DirtyRace.Tests
         {
             Input.PressKey(KeyCode.Escape);
             Answer("Time you had a car of your own. Have a look in the newspaper.", 2);
-            BuyUsedSedan("newspaper_cars.Sedan_used");
+            BuyUsed("newspaper_cars.Sedan_used");
             return Player.car;
         }
 

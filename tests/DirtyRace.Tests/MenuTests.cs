@@ -130,12 +130,12 @@ namespace DirtyRace.Tests
             Click("Notepad/Tabs/Problems");
             Assert.Equal((false, true, false), (Shown("Notepad/Checklist"), Shown("Notepad/Problems"), Shown("Notepad/Item")));
 
-            // a second car bought (the paper opens at the parts' page last read), the car card's
+            // a second car, the cheapest, bought (the paper opens at the parts' page last read), the car card's
             // select button takes the player's next car, round to the last
             UI("Show", "Newspaper");
             Click("Newspaper/Prev");
             EngineHost.Click(EngineHost.FindByPath("Newspaper/Pages/LayoutCars/AdvSlots").GetComponentsInChildren<AdvertTemplate>()
-                .First(a => GM.Instance.Newspaper.Get(a.id).status == Ad.Status.Available).gameObject);
+                .Where(a => GM.Instance.Newspaper.Get(a.id).status == Ad.Status.Available).OrderBy(a => GM.Instance.Newspaper.Get(a.id).price).First().gameObject);
             Click("Dialog_Newspaper_Car/Buy");
             Escape();
             CarLogic second = GM.Instance.Player.car;

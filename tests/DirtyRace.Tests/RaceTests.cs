@@ -263,7 +263,7 @@ namespace DirtyRace.Tests
             Driver player = Road();
             if (night)
             {
-                TowTests.Sleep(player.car, 2);
+                TowTests.SleepUntilEvening(player.car);
             }
             ComeBack();
             Bronze(player);
@@ -554,7 +554,7 @@ namespace DirtyRace.Tests
             Click("Redland speed trap: practice");
             Assert.Equal("TimeLap", RaceManager.Instance.Race.name);
             Run(3.1f);
-            Drive(40f, true, Gates(player, "Start", "CP1", "CP2"));
+            EngineHost.Click(GameObject.Find("SpeedRaceInfo/Cancel"));
             Run(1.5f);
             EngineHost.Click(Object.FindObjectOfType<RaceLobby>().nextButton.gameObject);
             Click("Redland long run");

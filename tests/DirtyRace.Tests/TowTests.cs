@@ -38,16 +38,7 @@ namespace DirtyRace.Tests
             GarageTests.NewProfile(false);
             Escape();
             GarageTests.Answer("Time you had a car of your own. Have a look in the newspaper.", 2);
-            GarageTests.Click("GarageMode/Main/MainIcon_Newspaper");
-            System.Func<AdvertTemplate> ad = () => EngineHost.FindByPath("Newspaper/Pages").GetComponentsInChildren<AdvertTemplate>()
-                .FirstOrDefault(a => a.id == "newspaper_cars.Pickup_used");
-            for (int page = 0; page < 4 && ad() == null; page++)
-            {
-                GarageTests.Click("Newspaper/Next");
-            }
-            EngineHost.Click(ad().gameObject);
-            Run(0.2f);
-            GarageTests.Click("Dialog_Newspaper_Car/Buy");
+            GarageTests.BuyUsed("newspaper_cars.Pickup_used");
             Escape();
             return GM.Instance.Player.car;
         }
@@ -219,6 +210,18 @@ namespace DirtyRace.Tests
             GarageTests.Click("HomeUI/LeaveHome");
         }
 
+        /// <summary>
+        /// Slept at the motel until eight in the evening: from eight to nine a sleep runs to two,
+        /// from nine to three to eight.
+        /// </summary>
+        internal static void SleepUntilEvening(CarLogic car)
+        {
+            while (GM.Instance.Clock >= 8f && GM.Instance.Clock < 15f)
+            {
+                Sleep(car, 1);
+            }
+        }
+
         [Fact]
         public void ATowPlaceOnTheRoadComesBackAfterARestartRunsOutAfterHalfADayAndAnotherComesAfterItsCooldown()
         {
@@ -251,10 +254,10 @@ namespace DirtyRace.Tests
 
             // still there at eight in the evening; past the expiry it goes, into a cooldown
             pickup = GM.Instance.Player.car;
-            Sleep(pickup, 2);
+            SleepUntilEvening(pickup);
             Assert.NotNull(tows.GetActiveTowPlace());
             Trigger(GameObject.Find("MotelSpot"), pickup);
-            WorldTests.WaitUntil(20.5f);
+            Run((float)((expiry - Profile.time) / GM.OneHour) * 150f + 30f);
             GarageTests.Click("HomeUI/LeaveHome");
             Assert.Null(tows.GetActiveTowPlace());
             Assert.Equal(0f, tows.Budget);

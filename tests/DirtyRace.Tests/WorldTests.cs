@@ -121,16 +121,13 @@ namespace DirtyRace.Tests
         [Fact]
         public void WhileThePlayerSleepsTheSkyJumpsWithTheClockIntoTheMorning()
         {
-            // the first car driven in at the motel, where the player sleeps to two and to eight in the evening
+            // the first car driven in at the motel, where the player sleeps to eight in the evening
             CarLogic car = GarageTests.FreeGarage();
             ToTheRoad();
+            TowTests.SleepUntilEvening(car);
             EngineHost.SendMessage(GameObject.Find("MotelSpot"), "OnTriggerEnter", car.GetComponentInChildren<Collider>());
-            for (int sleep = 0; sleep < 2; sleep++)
-            {
-                GarageTests.Click("HomeUI/Sleep");
-                Run(6f);
-            }
-            Assert.Equal(20f, GM.Instance.Clock, 1);
+            Run(0.1f);
+            Assert.InRange(GM.Instance.Clock, 20f, 20.2f);
             Assert.Equal(0.45f, Vignette(), 3);
 
             // the night passes in 6 s after the camera reaches the bed
@@ -152,8 +149,7 @@ namespace DirtyRace.Tests
             // the first car, at night out on the road by the map
             CarLogic car = GarageTests.FreeGarage();
             Run(1800f);
-            UI("Show", "Map");
-            UI("Go", "Redland");
+            ToTheRoad();
             Run(0.5f);
             Light street = Find<Light>("StreetLamp");
             Assert.True(street.enabled);

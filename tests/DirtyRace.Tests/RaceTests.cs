@@ -263,7 +263,7 @@ namespace DirtyRace.Tests
             Driver player = Road();
             if (night)
             {
-                TowTests.SleepUntilEvening(player.car);
+                TowTests.EveningAtTheMotel(player.car);
             }
             ComeBack();
             Bronze(player);

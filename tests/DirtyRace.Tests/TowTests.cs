@@ -211,15 +211,13 @@ namespace DirtyRace.Tests
         }
 
         /// <summary>
-        /// Slept at the motel until eight in the evening: from eight to nine a sleep runs to two,
-        /// from nine to three to eight.
+        /// In at the motel until eight in the evening, and out on the road again.
         /// </summary>
-        internal static void SleepUntilEvening(CarLogic car)
+        internal static void EveningAtTheMotel(CarLogic car)
         {
-            while (GM.Instance.Clock >= 8f && GM.Instance.Clock < 15f)
-            {
-                Sleep(car, 1);
-            }
+            Trigger(GameObject.Find("MotelSpot"), car);
+            WorldTests.WaitUntil(20f);
+            GarageTests.Click("HomeUI/LeaveHome");
         }
 
         [Fact]
@@ -254,7 +252,7 @@ namespace DirtyRace.Tests
 
             // still there at eight in the evening; past the expiry it goes, into a cooldown
             pickup = GM.Instance.Player.car;
-            SleepUntilEvening(pickup);
+            EveningAtTheMotel(pickup);
             Assert.NotNull(tows.GetActiveTowPlace());
             Trigger(GameObject.Find("MotelSpot"), pickup);
             Run((float)((expiry - Profile.time) / GM.OneHour) * 150f + 30f);

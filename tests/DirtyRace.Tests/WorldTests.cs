@@ -121,13 +121,12 @@ namespace DirtyRace.Tests
         [Fact]
         public void WhileThePlayerSleepsTheSkyJumpsWithTheClockIntoTheMorning()
         {
-            // the first car driven in at the motel, where the player sleeps to eight in the evening
+            // the first car driven in at the motel, where the player stays until eight in the evening
             CarLogic car = GarageTests.FreeGarage();
             ToTheRoad();
-            TowTests.SleepUntilEvening(car);
             EngineHost.SendMessage(GameObject.Find("MotelSpot"), "OnTriggerEnter", car.GetComponentInChildren<Collider>());
-            Run(0.1f);
-            Assert.InRange(GM.Instance.Clock, 20f, 20.2f);
+            WaitUntil(20f);
+            Assert.Equal(20f, GM.Instance.Clock, 1);
             Assert.Equal(0.45f, Vignette(), 3);
 
             // the night passes in 6 s after the camera reaches the bed
@@ -148,7 +147,7 @@ namespace DirtyRace.Tests
         {
             // the first car, at night out on the road by the map
             CarLogic car = GarageTests.FreeGarage();
-            Run(1800f);
+            WaitUntil(22f);
             ToTheRoad();
             Run(0.5f);
             Light street = Find<Light>("StreetLamp");

@@ -35,11 +35,7 @@ namespace DirtyRace.Tests
             GarageTests.Click("Dialog_Newspaper_Car/Buy");
             driver = GameObject.Find("Humans/Driver").GetComponent<DriverAvatar>();
             Assert.Equal(DriverAvatarModes.LOCO, driver.Mode);
-            Input.PressKey(KeyCode.Escape);
-            Run(0.2f);
-            GarageTests.Click("MapIcon");
-            GarageTests.Click("Map/Backyard");
-            Menu("LeaveTrack");
+            ToTheRoad();
             return GM.Instance.Player.car;
         }
 

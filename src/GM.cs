@@ -579,7 +579,7 @@ namespace JALVIVIK
             drivers.Remove(driver.Id);
             if (driver.car != null)
             {
-                RemoveCar(driver.car.Name, true);
+                RemoveCar(driver.car.Name, false);
             }
             Destroy(driver.gameObject);
         }
@@ -637,15 +637,22 @@ namespace JALVIVIK
             travelToGameMode = GameController.Mode.GARAGE;
         }
 
-        public void RemoveCar(string carName, bool destroy)
+        /// <summary>
+        /// Takes the named car out of the level; with save the factory keeps it as it is.
+        /// </summary>
+        public void RemoveCar(string carName, bool save)
         {
             CarLogic car;
             if (loadedCars.TryGetValue(carName, out car))
             {
                 loadedCars.Remove(carName);
-                if (destroy && car != null)
+                if (car != null)
                 {
-                    // whoever sits in it gets out first, and stays in the level
+                    if (save)
+                    {
+                        VFactory.Instance.Save(car);
+                    }
+                    // Whoever sits in it gets out first, and stays in the level.
                     car.GetComponent<CarCockPitAnimator>().Driver = null;
                     Destroy(car.gameObject);
                 }

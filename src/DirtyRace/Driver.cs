@@ -272,7 +272,7 @@ namespace JALVIVIK.DirtyRace
                 car = null;
             }
             loadedCars.Remove(carName);
-            GM.Instance.RemoveCar(carName, true);
+            GM.Instance.RemoveCar(carName, false);
         }
 
         /// <summary>
@@ -293,15 +293,22 @@ namespace JALVIVIK.DirtyRace
 
         /// <summary>
         /// The loose parts of that id (a VComponent name) in the garage's storage; all of them
-        /// for null.
+        /// for null. They are read from the save, switched off and gone at the end of the frame:
+        /// a stored part is not in the level.
         /// </summary>
         public IEnumerable<VComp> GetFromInventory(string compId)
         {
             var found = new List<VComp>();
             foreach (string serial in ParkingManager.Instance.GetParkingHouse("garage").storage.Split(','))
             {
-                VComp part = serial.Length > 0 ? VFactory.Instance.GetPart(int.Parse(serial)) : null;
-                if (part != null && (compId == null || part.Id.ToString() == compId))
+                VComp part = serial.Length > 0 ? VFactory.Instance.Load(int.Parse(serial)) : null;
+                if (part == null)
+                {
+                    continue;
+                }
+                part.gameObject.SetActive(false);
+                Destroy(part.gameObject);
+                if (compId == null || part.Id.ToString() == compId)
                 {
                     found.Add(part);
                 }

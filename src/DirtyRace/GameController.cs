@@ -136,6 +136,11 @@ namespace JALVIVIK.DirtyRace
                     game.ExitGame();
                 }
             }
+            // Leaving the road takes its tow place and car away; they come back out on the road.
+            if (previousMode == Mode.DRIVE && driveMode != null && garageMode != null)
+            {
+                TowPlaceManager.Instance.CleanupTowPlace();
+            }
             // In the garage the player is out of the car, which stands parked with its engine off.
             if (mode == Mode.GARAGE && GM.Instance.Player.car != null)
             {

@@ -505,7 +505,7 @@ namespace JALVIVIK.DirtyRace
 
         /// <summary>
         /// Opens the named panel, closing the others, and raises UI Check with its name; the
-        /// paint shop shows the body's paint as it will be, until it closes.
+        /// paint shop shows the paint of the car's paintable parts as it will be, until it closes.
         /// </summary>
         public void Check(string panel)
         {
@@ -520,9 +520,15 @@ namespace JALVIVIK.DirtyRace
             {
                 return;
             }
-            if (car.body != null && painting != (panel == "Paint"))
+            if (painting != (panel == "Paint"))
             {
-                car.body.PaintMode = painting ? PaintModes.Normal : PaintModes.Paintshop;
+                foreach (VComp part in car.Parts)
+                {
+                    if (part is VCompPaintable paintable)
+                    {
+                        paintable.PaintMode = painting ? PaintModes.Normal : PaintModes.Paintshop;
+                    }
+                }
             }
             if (car.tires.Count > 0)
             {

@@ -111,6 +111,23 @@ namespace JALVIVIK.DirtyRace
         }
 
         /// <summary>
+        /// The price of a car of that model new: the list price of its first new-car ad, or 0 when
+        /// none sells it.
+        /// </summary>
+        public float NewPrice(string model)
+        {
+            Load();
+            foreach (Ad ad in ads.Values)
+            {
+                if (ad.category == Ad.Category.Newcar && ad.items[0] == model)
+                {
+                    return listPrices[ad.id];
+                }
+            }
+            return 0f;
+        }
+
+        /// <summary>
         /// Up to max ads of the category in the order, the favourites first.
         /// </summary>
         public Ad[] GetAds(Ad.Category category, int max)

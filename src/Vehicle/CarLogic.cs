@@ -69,9 +69,9 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         public float shiftTime = 0.3f;
         /// <summary>
-        /// The price of the car new.
+        /// The price of the car new, as its model sells new (VFactory).
         /// </summary>
-        public float price = 3000f;
+        public float price;
         /// <summary>
         /// Whether a tow truck may hook the car.
         /// </summary>

@@ -161,8 +161,7 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         public CarLogic CreateCar(string blueprint, string carName)
         {
-            CarLogic car = NewCar(carName);
-            car.blueprint = blueprint;
+            CarLogic car = NewCar(carName, blueprint);
             if (Build(blueprint, car.transform) == null)
             {
                 Object.Destroy(car.gameObject);
@@ -177,14 +176,17 @@ namespace JALVIVIK.Vehicle
         }
 
         /// <summary>
-        /// A car of that name without parts: a copy of the car prefab, which holds the car and its
-        /// cockpit.
+        /// A car of that name and blueprint without parts: a copy of the car prefab, which holds the
+        /// car and its cockpit, priced as its model sells new.
         /// </summary>
-        private static CarLogic NewCar(string name)
+        private static CarLogic NewCar(string name, string blueprint)
         {
             GameObject car = Object.Instantiate(Resources.Load<GameObject>(carPath));
             car.name = name;
-            return car.GetComponent<CarLogic>();
+            CarLogic logic = car.GetComponent<CarLogic>();
+            logic.blueprint = blueprint;
+            logic.price = GM.Instance.Newspaper.NewPrice(blueprint);
+            return logic;
         }
 
         /// <summary>
@@ -308,8 +310,7 @@ namespace JALVIVIK.Vehicle
             {
                 return null;
             }
-            CarLogic car = NewCar(name);
-            car.blueprint = entries[0];
+            CarLogic car = NewCar(name, entries[0]);
             var parts = new Dictionary<int, VComp>();
             for (int i = 1; i < entries.Length; i++)
             {

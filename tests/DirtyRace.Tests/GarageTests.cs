@@ -386,6 +386,39 @@ namespace DirtyRace.Tests
             Assert.True(Stored("Oil") && Stored("Body_sedan") && !Has("Oil") && Player.car.body == null);
         }
 
+        [Fact]
+        public void PartsTakenOffAreKeptInTheStorageOutOfTheLevelAndTheCarComesDownOnARimWithoutItsTyre()
+        {
+            CarLogic car = FreeGarage();
+            Click("GarageMode/Main/MainIcon_Repair");
+            Click(Service + "ServiceIconLift");
+            Row("Parts", "Tire", "Remove");
+            Row("Parts", "Window", "Remove");
+            Row("Parts", "AirFilter_inline", "Remove");
+            Click(Service + "ServiceIconStorage");
+            Click(Service + "ServiceIconLift");
+            // the bare rim rolls on the ground with its sounds
+            Run(1f);
+            Assert.Equal((3, CarEditMode.NONE), (car.tires.Count, car.EditMode));
+            Assert.True(Stored("Tire") && Stored("Window") && Stored("AirFilter_inline"));
+            Run(0.1f);
+            Assert.DoesNotContain(Object.FindObjectsOfType<VComp>(), part => part.GetComponentInParent<CarLogic>() == null);
+        }
+
+        [Fact]
+        public void APaidPaintJobCleansEveryPaintedPartOfTheCar()
+        {
+            CarLogic car = FreeGarage();
+            VCompPaintable[] painted = car.GetComponentsInChildren<VCompPaintable>();
+            Assert.Contains(painted, part => part is Rim && part.Dirt > 0f);
+            Click("GarageMode/Main/MainIcon_Repair");
+            Click(Service + "ServiceIconPaint");
+            Click("GarageMode/Paint/ButtonBodyColor");
+            Click("GarageMode/Paint/ButtonPay");
+            Click(Service + "ServiceIconBack");
+            Assert.All(painted, part => Assert.Equal((0f, 0f), (part.Dirt, part.Wear)));
+        }
+
         /// <summary>
         /// The paint of the body's material where no stripe is.
         /// </summary>

@@ -39,7 +39,9 @@ namespace DirtyRace.Tests
             Assert.Equal(stats.TopSpeed.ToString(), TextAt(card + "TopSpeed"));
             Assert.Equal(car.SellPrice.ToString(), TextAt(card + "SellPrice"));
             Assert.Equal(car.Power.ToString(), TextAt(card + "Power"));
-            Assert.True(car.SellPrice > 0f && car.Power > 0f);
+            // the Walea sedan's price new is its new car's ad's, 9000, less its wear
+            Assert.InRange(car.SellPrice, 0.6f * 9000f, 9000f);
+            Assert.True(car.Power > 0f);
             Assert.False(EngineHost.FindByPath(card + "Select").GetComponent<UnityEngine.UI.Button>().interactable);
             Assert.Equal(0.3f, EngineHost.FindByPath(card + "Select/Text").GetComponent<UnityEngine.UI.Text>().color.a, 3);
             EngineHost.Click(EngineHost.FindByPath("CarInfo/Outside"));

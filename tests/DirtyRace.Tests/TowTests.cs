@@ -254,15 +254,28 @@ namespace DirtyRace.Tests
             pickup = GM.Instance.Player.car;
             EveningAtTheMotel(pickup);
             Assert.NotNull(tows.GetActiveTowPlace());
+            // one place and one car on the road, however often the player comes back to it
+            Assert.Equal((1, 1), OnTheRoad());
             Trigger(GameObject.Find("MotelSpot"), pickup);
             Run((float)((expiry - Profile.time) / GM.OneHour) * 150f + 30f);
             GarageTests.Click("HomeUI/LeaveHome");
             Assert.Null(tows.GetActiveTowPlace());
+            Assert.Equal((0, 0), OnTheRoad());
             Assert.Equal(0f, tows.Budget);
             Assert.Equal(expiry + 0.15 * GM.OneDay, tows.GetTowPlaceProps().GetDouble("cooldownExpiry", 0), 0);
             // which the night sees out
             Sleep(pickup, 1);
             Assert.NotNull(tows.GetActiveTowPlace());
+            Assert.Equal((1, 1), OnTheRoad());
+        }
+
+        /// <summary>
+        /// The tow places on the road, and the customers' cars in the level.
+        /// </summary>
+        private static (int, int) OnTheRoad()
+        {
+            return (GameObject.Find("DriveMode").GetComponentsInChildren<TowPlace>().Length,
+                Object.FindObjectsOfType<CarLogic>().Count(car => car.name.StartsWith("Tow")));
         }
     }
 }

@@ -620,6 +620,11 @@ namespace JALVIVIK
 
         public void LoadLevel(string level)
         {
+            // The player's car goes on to the next level without its driver: each level seats its own.
+            if (Player.car != null)
+            {
+                Player.car.GetComponent<CarCockPitAnimator>().Driver = null;
+            }
             windows.Clear();
             uis.Clear();
             popups.Clear();

@@ -235,6 +235,7 @@ namespace JALVIVIK.DirtyRace
 
         /// <summary>
         /// Gives the named car away: it leaves the level, and the player's is deleted from the save.
+        /// The player who hands over the car he drives on the road goes back to the shed.
         /// </summary>
         public void DeleteCar(string carName)
         {
@@ -242,10 +243,16 @@ namespace JALVIVIK.DirtyRace
             {
                 return;
             }
+            bool driven = car != null && car.Name == carName;
             RemoveCar(carName);
             if (isPlayer && HasCar(carName))
             {
                 Profile.Instance.DeleteCar(carName);
+            }
+            GameController level = GM.Instance.gameController;
+            if (isPlayer && driven && level != null && level.ActiveMode == GameController.Mode.DRIVE)
+            {
+                GM.Instance.Event(GameEventType.UI, "GoGarage");
             }
         }
 

@@ -78,6 +78,28 @@ namespace DirtyRace.Tests
         }
 
         [Fact]
+        public void AfterATripTheLevelsOwnDriverIsSeatedAndBackInTheShedHeAloneGetsOut()
+        {
+            CarLogic car = OnTheRoad(out DriverAvatar driver);
+            Collider body = car.body.transform.Find("body").GetComponent<Collider>();
+            EngineHost.SendMessage(GameObject.Find("BoodjaLake"), "OnTriggerEnter", body);
+            UI("Show", "Map");
+            GarageTests.Click("Map/Regions/Boodja");
+            GarageTests.Click("Map/DoogaMap/BoodjaLake/Icon/BulletRun");
+            Run(0.5f);
+            DriverAnimator there = GM.Instance.gameController.player.avatar;
+            Assert.Same(there, car.GetComponent<CarCockPitAnimator>().Driver);
+            Assert.Single(Object.FindObjectsOfType<DriverAvatar>());
+            EngineHost.SendMessage(GameObject.Find("RaceSpot"), "OnTriggerEnter", body);
+            Run(0.2f);
+            Menu("Garage");
+            Run(0.5f);
+            driver = Assert.Single(Object.FindObjectsOfType<DriverAvatar>());
+            Assert.Same(GM.Instance.gameController.player.avatar.gameObject, driver.gameObject);
+            Assert.Equal((DriverAvatarModes.LOCO, "Humans"), (driver.Mode, driver.transform.parent.name));
+        }
+
+        [Fact]
         public void TheDriversHandsAndFeetFollowTheWheelTheGearLeverAndThePedalsTheKeysWork()
         {
             CarLogic car = OnTheRoad(out DriverAvatar avatar);

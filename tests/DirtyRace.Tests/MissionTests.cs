@@ -552,8 +552,9 @@ namespace DirtyRace.Tests
                 Assert.Equal(Mission.Result.COMPLETED, MC.completedMissions[orders[i].Item1].lastResult);
                 Assert.Equal(1, MC.dealerMissionPoints);
                 Assert.False(GM.Instance.Player.HasCar(car.Name));
-                // with the car handed over, the player's own is taken in hand again by the car card
-                Garage(create: false);
+                // with the car handed over, the player is back in the shed, where his own is taken in hand again by the car card
+                Escape();
+                Assert.Equal(GameController.Mode.GARAGE, GM.Instance.gameController.ActiveMode);
                 GarageTests.Click("GarageMode/Main/Button_Car");
                 GarageTests.Click("CarInfo/Panel/CardCar/Select");
                 Assert.Equal("Sedan", GM.Instance.Player.car.Name);

@@ -71,9 +71,9 @@ namespace DirtyRace.Tests
 
         /// <summary>
         /// Saves the profile (unless the game did) and starts the program again: from the boot scene into the level
-        /// with the profile of slot 1.
+        /// with the profile of slot 1, in English, or in the title's Australian English when asked.
         /// </summary>
-        protected static void Restart(bool save = true)
+        protected static void Restart(bool save = true, Language language = Language.ENG)
         {
             if (save)
             {
@@ -86,7 +86,7 @@ namespace DirtyRace.Tests
             UI("SelectProfile", "1");
             UI("Profile", "AnswerB");
             Run(0.2f);
-            I18n.Instance.SetLang(Language.ENG);
+            I18n.Instance.SetLang(language);
         }
 
         private static void CreateLevel(Scene scene, LoadSceneMode mode)

@@ -137,7 +137,7 @@ namespace DirtyRace.Tests
         /// <summary>
         /// The tutorial's car bought and looked at, in the workshop, washed and up on the lift.
         /// </summary>
-        private static CarLogic Workshop()
+        internal static CarLogic Workshop()
         {
             NewProfile(true);
             BuyUsed("newspaper_used.Sedan");

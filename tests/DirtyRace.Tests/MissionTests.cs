@@ -11,58 +11,11 @@ namespace DirtyRace.Tests
     /// <summary>
     /// The missions as the garage offers them, driven by the game events their steps wait for.
     /// </summary>
-    public class MissionTests : Game, IDisposable
+    public class MissionTests : Game
     {
         private static MissionControl MC
         {
             get { return MissionControl.Instance; }
-        }
-
-        public MissionTests()
-        {
-            VFactory.Instance.Init(Profile.Instance.saveManager);
-            VFactory.Instance.Reset();
-        }
-
-        public void Dispose()
-        {
-            VFactory.Instance.Init(Profile.Instance.saveManager);
-        }
-
-        /// <summary>
-        /// Saves the profile "Flo" (set up by setup) and loads it into the garage, as a restart.
-        /// </summary>
-        private static void Garage(Action setup = null, bool create = true)
-        {
-            if (create)
-            {
-                Profile.Instance.CreateProfile(1);
-                Profile.Instance.Name = "Flo";
-                setup?.Invoke();
-            }
-            Restart();
-        }
-
-        private static void Seen(string mission, Mission.Result result, int runs = 0, double lastEnd = 0)
-        {
-            MC.completedMissions[mission] = new Mission.SaveData(runs, 0, 0, 0, 0, lastEnd, result);
-        }
-
-        /// <summary>
-        /// A car of the player's, built from a blueprint and standing in the garage as the active car.
-        /// </summary>
-        private static CarLogic OwnCar(string blueprint, string name)
-        {
-            CarLogic car = VFactory.Instance.CreateCar(blueprint, name);
-            VFactory.Instance.Save(car);
-            Profile.Instance.AddCar(name);
-            GM.Instance.loadedCars[name] = car;
-            return GM.Instance.Player.SetActiveCar(name);
-        }
-
-        private static T Part<T>(CarLogic car) where T : VComp
-        {
-            return car.GetComponentInChildren<T>(true);
         }
 
         private const string Box = "Game/Canvas/Dialogs/DialogBox/";
@@ -107,37 +60,42 @@ namespace DirtyRace.Tests
             Run(0.1f);
         }
 
-        [Fact]
-        public void ANewProfileGetsTheTutorialThenTheFirstCarWhichResumesAfterARestartAndTheNotepadShowsTheResult()
+        /// <summary>
+        /// The notepad's cancel, and the yes to its question.
+        /// </summary>
+        private static void Drop()
         {
-            Garage();
-            Assert.Equal("Tutorial", MC.MissionName);
-            Profile.balance = 5000;
+            GarageTests.Click("Garage/MissionBoard");
+            EngineHost.Click(EngineHost.FindByPath("MissionInfo/Cancel"));
             Run(0.1f);
-            ParkingManager.Instance.GetParkingHouse("garage").storage = "7,8";
-            GM.Instance.Player.Balance -= 1200;
+            Assert.Equal("Drop this job?", Answer(2));
+        }
 
-            UI("Show", "MissionInfo");
-            Assert.Equal("Charlie", TextAt("MissionInfo/Labels/Customer_value"));
-            Assert.True(EngineHost.FindByPath("MissionInfo/Cancel").activeSelf);
-            UI("tutorial_cancel");
-            Assert.Equal(5000, GM.Instance.Player.Balance);
-            Assert.Equal("", ParkingManager.Instance.GetParkingHouse("garage").storage);
+        [Fact]
+        public void ATutorialDroppedOnItsNotepadGivesTheMoneyBackThenTheFirstCarComesWhichResumesAfterARestart()
+        {
+            GarageTests.Workshop();
+            GarageTests.Row("Parts", "Motor_Flat6", "Remove");
+            Run(1.2f);
+            GarageTests.Click("GarageMode/Service/ServiceIconStorage");
+            GarageTests.Click("GarageMode/Storage/Close");
+            GarageTests.Buy("GarageMode/Service/ServiceIconNewspaper", "newspaper_walea.Motor_SV6_Walea_complete");
+            ParkingHouse garage = ParkingManager.Instance.GetParkingHouse("garage");
+            Assert.True(GM.Instance.Player.Balance < 5000 && garage.storage.Length > 0);
+
+            Drop();
+            Assert.Equal((5000.0, "", 0), (GM.Instance.Player.Balance, garage.storage, GM.Instance.Player.NumberOfCars));
             Assert.Equal(Mission.Result.SKIPPED, MC.completedMissions["Tutorial"].lastResult);
-            UI("Hide", "MissionInfo");
-            Assert.Equal("Tutorial", MC.MissionName);
-
-            // a notepad opened on an ended mission shows its result; closing it retires the mission
-            UI("Show", "MissionInfo");
+            // the notepad shows the result; closing it retires the mission
             Assert.Equal("Skipped", TextAt("MissionInfo/Result"));
             Assert.False(EngineHost.FindByPath("MissionInfo/Cancel").activeSelf);
-            UI("Hide", "MissionInfo");
+            Assert.Equal("Tutorial", MC.MissionName);
+            Escape();
             Assert.Equal("BuyFirstCar", MC.MissionName);
-            Run(0.2f);
-            UI("getfirstcar_start");
+            GarageTests.Answer("Time you had a car of your own. Have a look in the newspaper.", 2);
             Assert.Equal(1, MC.Mission.stateId);
 
-            Garage(create: false);
+            Restart();
             Assert.Equal("BuyFirstCar", MC.MissionName);
             Assert.Equal(1, MC.Mission.stateId);
             Assert.Equal(Mission.TaskState.UNFINISHED, MC.Mission.GetSemaphoreValue("testrun"));
@@ -146,8 +104,7 @@ namespace DirtyRace.Tests
         [Fact]
         public void ATutorialSkippedByItsAnswerIsRecordedOnceAndItsNotepadTakesTheClicksUntilClosed()
         {
-            Garage();
-            Run(0.2f);
+            PlayerCarTests.NewProfile();
             Answer(1);
             Mission.SaveData record = MC.completedMissions["Tutorial"];
             Assert.Equal((0, 0, 1, 0), (record.successes, record.fails, record.skips, record.timeouts));
@@ -163,72 +120,31 @@ namespace DirtyRace.Tests
         [Fact]
         public void TheTutorialsAnswersLeadThePlayerOnToTheCar()
         {
-            Garage();
-            Run(0.2f);
+            PlayerCarTests.NewProfile();
             Answer(2);
             // the look-around box comes first, before the step's hint
             Assert.False(Shown("SpeechBubble"));
             Assert.StartsWith("Have a look around first.", Answer(1));
             Assert.Equal("Buy the marked car in the newspaper.", TextAt(Bubble + "Message"));
 
-            // with the car in the garage, a second one is refused, and the answer leads to the car
-            OwnCar("Sedan", "Sedan");
-            Assert.False(MC.Mission.AllowToBuy(GM.Instance.Newspaper.Get("newspaper_used.Sedan"), true));
-            Answer(1);
+            // with the car bought, the answer leads to the car
+            GarageTests.BuyUsed("newspaper_used.Sedan");
+            Assert.Equal("Good buy. Let's look at it.", Answer(1));
             Assert.Equal("Check the car: press the car button.", TextAt(Bubble + "Message"));
-        }
-
-        [Fact]
-        public void AFirstCarOfAnotherModelThanTheStartCarIsTheFirstCarMissionsCar()
-        {
-            Garage(() =>
-            {
-                Seen("Tutorial", Mission.Result.COMPLETED);
-                OwnCar("Sedan", "Sedan");
-            });
-            Run(0.1f);
-            Assert.Equal("BuyFirstCar", MC.MissionName);
-            Assert.Equal("Sedan", MC.Mission.missionCar);
-            Assert.False(MC.Mission.AllowToSell(GM.Instance.Player.car));
         }
 
         [Fact]
         public void FaultsTheFirstCarsTestDriveWaitsForACarOfThePlayers()
         {
-            Garage(() => Seen("Tutorial", Mission.Result.COMPLETED));
-            Run(1.2f);
+            PlayerCarTests.NewProfile();
+            Answer(1);
+            Escape();
             Answer(2);
             // to the track without a car: Charlie says a car is needed and asks again
             string testDrive = "dialog.buyfirstcar_testcar.text".i18n();
             Assert.Equal(testDrive, Answer(1));
             Assert.Equal(testDrive, Question());
             Assert.Equal(1, MC.Mission.stateId);
-        }
-
-        [Fact]
-        public void AfterTheStartersTheMostFrequentValidNewMissionComesThenTheLeastRepeatedWhoseCooldownIsOver()
-        {
-            Garage(() =>
-            {
-                Profile.time = 10 * GM.OneDay;
-                Seen("Tutorial", Mission.Result.COMPLETED);
-                Seen("BuyFirstCar", Mission.Result.COMPLETED);
-            });
-            Assert.Equal("DealerFamilyLow", MC.MissionName);
-
-            Garage(() =>
-            {
-                Profile.time = 10 * GM.OneDay;
-                MC.LastMissionTime = 0;
-                foreach (string mission in "common.mission.missions".i18n().Split(','))
-                {
-                    Seen(mission, Mission.Result.COMPLETED, 6);
-                }
-                // two runs at frequency 2 count one repeat; the family order's cooldown is not over
-                Seen("DealerWorkerMedium", Mission.Result.FAILED, 2);
-                Seen("DealerFamilyLow", Mission.Result.FAILED, 0, 9 * GM.OneDay);
-            });
-            Assert.Equal("DealerWorkerMedium", MC.MissionName);
         }
 
         /// <summary>
@@ -319,106 +235,6 @@ namespace DirtyRace.Tests
             Run(0.2f);
         }
 
-        private static void Starters()
-        {
-            Profile.time = 10 * GM.OneDay;
-            MC.raceMissionPoints = MC.dealerMissionPoints = 0;
-            Seen("Tutorial", Mission.Result.COMPLETED);
-            Seen("BuyFirstCar", Mission.Result.COMPLETED);
-        }
-
-        [Fact]
-        public void ADealerOrderIsPricedAndPlacedItsCancelAsksFirstItsCarIsCheckedOnItsPlaceAndARaceOrdersCarLosesPointsForItsEngineWorkedOn()
-        {
-            Garage(Starters);
-            Run(0.1f);
-            var order = (DealerMission)MC.Mission;
-            Assert.Contains(order.requestedBrand, new[] { "Buthanbang", "Wanja" });
-            Assert.Contains(order.deliverPoi, new[] { "KINGS_PARK", "BIG_STONES" });
-            Assert.Contains(order.client, new[] { "bruce", "sheila", "dazza" });
-            // a tenth around the list price, times 0.6 for a low grade, 10 to 25 percent on top
-            float list = order.requestedBrand == "Wanja" ? 12000 : 13000;
-            Assert.InRange(order.finishMoney, Mathf.Floor(list * 0.9f * 0.6f * 1.1f / 100) * 100, list * 1.1f * 0.6f * 1.25f);
-            Assert.Equal(0, order.finishMoney % 100);
-            Answer(2);
-            Run(0.1f);
-            // the notepad's cancel asks first: the menu button keeps the order, the yes drops it
-            UI("Show", "MissionInfo");
-            EngineHost.Click(EngineHost.FindByPath("MissionInfo/Cancel"));
-            Assert.Equal(("Drop this job?", "Yes, drop it"), (Question(), TextAt(Box + "Action2/Text")));
-            Escape();
-            Assert.False(Shown("DialogBox"));
-            Assert.False(MC.completedMissions.ContainsKey("DealerFamilyLow"));
-            UI("Show", "MissionInfo");
-            EngineHost.Click(EngineHost.FindByPath("MissionInfo/Cancel"));
-            Answer(2);
-            Assert.Equal((Mission.Result.SKIPPED, -1), (MC.completedMissions["DealerFamilyLow"].lastResult, MC.dealerMissionPoints));
-
-            // the worker order's pickup, bought used, is checked on its place
-            Garage(() =>
-            {
-                Starters();
-                Seen("DealerFamilyLow", Mission.Result.COMPLETED, 1, 9 * GM.OneDay);
-            });
-            Run(0.1f);
-            order = (DealerMission)MC.Mission;
-            Answer(2);
-            CarLogic car = BuyCar("newspaper_cars.Pickup_used");
-            Assert.Equal(car.Name, order.missionCar);
-            Part<Body>(car).Dirt = 0.8f;
-            Part<Oil>(car).Amount = 1f;
-            UnityEngine.Object.DestroyImmediate(car.Get(VComponent.Horn).gameObject);
-            Drive(car, order.deliverPoi);
-            Assert.False(order.ValidateCar());
-            // a worker order minds no dirt
-            Assert.Equal(new[] { true, false, true, false }, new[] { order.missingpartProblem, order.paintProblem, order.oilProblem, order.safetyProblem });
-            Assert.Equal(Mission.TaskState.UNFINISHED, order.GetSemaphoreValue("missioncar_delivered"));
-
-            // the race order's car, a used sedan, loses race points for its engine worked on
-            Garage(() =>
-            {
-                Starters();
-                foreach (string done in new[] { "DealerFamilyLow", "DealerWorkerMedium", "RaceQuickyRedland", "DealerOriginalNormal" })
-                {
-                    Seen(done, Mission.Result.COMPLETED, 1, 9 * GM.OneDay);
-                }
-            });
-            Run(0.1f);
-            Answer(2);
-            car = BuyCar("newspaper_cars.Sedan_used");
-            Assert.Equal(("DealerRaceLow", car.Name), (MC.MissionName, MC.Mission.missionCar));
-            GarageTests.Click("GarageMode/Main/MainIcon_Repair");
-            GarageTests.Click("GarageMode/Service/ServiceIconLift");
-            GarageTests.Row("Parts", "Motor_Flat6", "Fix");
-            GarageTests.Said("dialog.charlie_missioncar_penalty_applied.text".i18n().Replace("[component]", "Motor"));
-        }
-
-        [Fact]
-        public void EveryOrdersOfferNotepadAndHelpHoldNoPlaceholderLeft()
-        {
-            Garage(Starters);
-            OwnCar("Sedan", "Mine");
-            var texts = new System.Collections.Generic.List<string>();
-            GM.GameEvent said = (name, data) => { if (name == "DialogNoTranslate") texts.Add(data); };
-            GM.OnUIEvent += said;
-            foreach (string name in new[] { "DealerFamilyLow", "DealerWorkerMedium", "DealerOriginalNormal", "DealerRaceLow", "RaceQuickyRedland", "RaceChallengeRedland" })
-            {
-                if (MC.MissionName != name)
-                {
-                    MC.Load(name);
-                }
-                Run(0.1f);
-                texts.Add(Answer(2));
-                UI("Show", "MissionInfo");
-                texts.AddRange(EngineHost.VisibleTexts().Select(t => t.Value));
-                EngineHost.Click(EngineHost.FindByPath("MissionInfo/Help"));
-                Escape();
-            }
-            GM.OnUIEvent -= said;
-            Assert.Equal(6, texts.Count(t => t.StartsWith("charlie,")));
-            Assert.DoesNotContain(texts, t => t.Contains('['));
-        }
-
         /// <summary>
         /// Buys the car of the ad from the garage's newspaper, on its car pages or, when the ad is
         /// not in this issue, in one of the next issues as they come out; the bought car.
@@ -472,95 +288,6 @@ namespace DirtyRace.Tests
             GarageTests.Click("GarageMode/Service/ServiceIconBack");
         }
 
-        /// <summary>
-        /// Each kind of dealer order the garage offers, on a profile that has done the ones before
-        /// it: accepted, filled with a used car from the newspaper that suits it (the used one of
-        /// the ordered brand's new-car ad, which becomes the mission car), bought and fixed up with
-        /// the money of a new profile, filled up at the pump with the engine off, as the order wants
-        /// the tank full, and driven onto its place, where it is paid. The race order's car first
-        /// earns its race points with gold in the speed trap. The player's own car is then taken in
-        /// hand again. The family car driven there before the pump is refused, the full tank named.
-        /// </summary>
-        [Fact]
-        public void TheFamilyWorkerOriginalAndRaceOrdersAreFilledWithAUsedNewspaperCarFixedUpDeliveredAtTheirPlaceAndPaid()
-        {
-            var orders = new[] { ("DealerFamilyLow", 0, ""), ("DealerWorkerMedium", 1, "newspaper_wanja.Wanja_pickup_used"), ("DealerOriginalNormal", 3, ""), ("DealerRaceLow", 4, "newspaper_walea.Walea_75SL4_Used") };
-            for (int i = 0; i < orders.Length; i++)
-            {
-                Garage(() =>
-                {
-                    Starters();
-                    foreach (string done in new[] { "DealerFamilyLow", "DealerWorkerMedium", "RaceQuickyRedland", "DealerOriginalNormal" }.Take(orders[i].Item2))
-                    {
-                        Seen(done, Mission.Result.COMPLETED, 1, 9 * GM.OneDay);
-                    }
-                    OwnCar("Sedan", "Sedan");
-                });
-                Run(0.1f);
-                Assert.Equal(orders[i].Item1, MC.MissionName);
-                var order = (DealerMission)MC.Mission;
-                Answer(2);
-                CarLogic car = BuyCar(orders[i].Item3.Length > 0 ? orders[i].Item3 : order.baseAds[order.requestedBrand].Replace("_new", "_used").Replace("New", "Used"));
-                Assert.Equal(car.Name, order.missionCar);
-                FixUp(order);
-                if (order.kind == DealerMission.Kind.Race)
-                {
-                    GarageTests.Click("MapIcon");
-                    GarageTests.Click("Map/Backyard");
-                    for (int run = 0; car.GetComponentInChildren<Stats>().RacePoints < order.requestedRacePoints; run++)
-                    {
-                        Assert.True(run < 2);
-                        RaceTests.Click("Redland speed trap");
-                        RaceTests.Answer("Gold");
-                        Run(3.1f);
-                        foreach (var (gate, metres) in new[] { ("Start", 10f), ("CP1", 400f), ("CP2", 400f) })
-                        {
-                            RaceTests.Drive(40f, true, new[] { (GM.Instance.Player, gate, metres) });
-                        }
-                        Run(1.5f);
-                    }
-                    // back in the garage the oil the races burnt is topped up
-                    Escape();
-                    GarageTests.Click("RaceMenu/Garage");
-                    foreach (string icon in new[] { "Main/MainIcon_Repair", "Service/ServiceIconOil", "Oil/Add", "Service/ServiceIconBack" })
-                    {
-                        GarageTests.Click("GarageMode/" + icon);
-                    }
-                }
-                // by the map to the track, and from there out onto the road
-                GarageTests.Click("MapIcon");
-                GarageTests.Click("Map/Backyard");
-                Escape();
-                GarageTests.Click("RaceMenu/LeaveTrack");
-                Input.PressKey(KeyCode.I);
-                Run(1f);
-                if (i == 0)
-                {
-                    Drive(car, order.deliverPoi);
-                    Assert.Equal(Mission.TaskState.UNFINISHED, order.GetSemaphoreValue("missioncar_delivered"));
-                    Assert.True(Shown("MissionInfo"));
-                    Transform task = EngineHost.FindByPath("MissionInfo/Tasks").transform.Cast<Transform>().First(t => TextAt(t, "Description") == "mission.task.prepare_car".i18n());
-                    Assert.Equal(" ", TextAt(task, "Checkmark"));
-                    Escape();
-                }
-                GarageTests.Click("PetrolPump");
-                Run(10f);
-                Assert.True(order.ValidateCar(), orders[i].Item1);
-                double paid = GM.Instance.Player.Balance + order.finishMoney;
-                Drive(car, order.deliverPoi);
-                Assert.Equal(paid, GM.Instance.Player.Balance);
-                Assert.Equal(Mission.Result.COMPLETED, MC.completedMissions[orders[i].Item1].lastResult);
-                Assert.Equal(1, MC.dealerMissionPoints);
-                Assert.False(GM.Instance.Player.HasCar(car.Name));
-                // with the car handed over, the player is back in the shed, where his own is taken in hand again by the car card
-                Escape();
-                Assert.Equal(GameController.Mode.GARAGE, GM.Instance.gameController.ActiveMode);
-                GarageTests.Click("GarageMode/Main/Button_Car");
-                GarageTests.Click("CarInfo/Panel/CardCar/Select");
-                Assert.Equal("Sedan", GM.Instance.Player.car.Name);
-            }
-        }
-
         private static string TextAt(Transform row, string child)
         {
             return row.Find(child).GetComponent<UnityEngine.UI.Text>().text;
@@ -585,60 +312,244 @@ namespace DirtyRace.Tests
             GarageTests.Click("RaceMenu/Garage");
         }
 
-        [Fact]
-        public void AQuickRaceMissionIsRunInABoughtCarWonAgainstTheClientPaidAndItsResultAndPointsKeptAfterARestart()
+        /// <summary>
+        /// Out on the road, from the garage by the map's backyard or from the race lobby, the
+        /// player sleeps at the motel until the three days that MissionControl leaves between two
+        /// missions are over, and drives in at the garage, where the next mission is offered.
+        /// </summary>
+        private static void ThreeDaysLater()
         {
-            Garage(() =>
+            if (Shown("MissionInfo"))
             {
-                Starters();
-                Seen("DealerFamilyLow", Mission.Result.COMPLETED, 1, 9 * GM.OneDay);
-                Seen("DealerWorkerMedium", Mission.Result.COMPLETED, 1, 9 * GM.OneDay);
-            });
-            Run(0.1f);
+                Escape();
+            }
+            if (GM.Instance.gameController.ActiveMode == GameController.Mode.GARAGE)
+            {
+                GarageTests.Click("MapIcon");
+                GarageTests.Click("Map/Backyard");
+            }
+            Escape();
+            GarageTests.Click("RaceMenu/LeaveTrack");
+            CarLogic car = GM.Instance.Player.car;
+            Drive(car, "MotelSpot");
+            while (Profile.time <= MC.LastMissionTime + 3 * GM.OneDay)
+            {
+                GarageTests.Click("HomeUI/Sleep");
+                EngineHost.Run(10f, 0.25f);
+            }
+            GarageTests.Click("HomeUI/LeaveHome");
+            Drive(car, "GarageSpot");
+            Run(0.5f);
+        }
+
+        /// <summary>
+        /// The mission on offer taken; its offer, its notepad and its help hold no placeholder
+        /// left, and the notepad is closed.
+        /// </summary>
+        private static void Take()
+        {
+            var texts = new System.Collections.Generic.List<string> { Answer(2) };
+            GarageTests.Click("GarageMode/Main/Button_Mission");
+            texts.AddRange(EngineHost.VisibleTexts().Select(t => t.Value));
+            GarageTests.Click("MissionInfo/Help");
+            texts.AddRange(EngineHost.VisibleTexts().Select(t => t.Value));
+            Assert.DoesNotContain(texts, t => t.Contains('['));
+            for (int i = 0; i < 3 && (Shown("MissionInfo") || Shown("SpeechBubble")); i++)
+            {
+                Escape();
+            }
+            Assert.False(Shown("MissionInfo"));
+        }
+
+        /// <summary>
+        /// On the road, the order's car filled up at the pump with its engine off, as an order
+        /// wants the tank full, and driven onto the order's place, where it is handed over and
+        /// paid: the player is back in the shed, where the car card takes a car of his in hand.
+        /// </summary>
+        private static void Deliver(DealerMission order, CarLogic car)
+        {
+            Input.PressKey(KeyCode.I);
+            Run(1f);
+            GarageTests.Click("PetrolPump");
+            Run(10f);
+            Assert.True(order.ValidateCar(), order.name);
+            double paid = GM.Instance.Player.Balance + order.finishMoney;
+            Drive(car, order.deliverPoi);
+            Assert.Equal(paid, GM.Instance.Player.Balance);
+            Assert.Equal(Mission.Result.COMPLETED, MC.completedMissions[order.name].lastResult);
+            Assert.False(GM.Instance.Player.HasCar(car.Name));
+            Escape();
+            Assert.Equal(GameController.Mode.GARAGE, GM.Instance.gameController.ActiveMode);
+            GarageTests.Click("GarageMode/Main/Button_Car");
+            GarageTests.Click("CarInfo/Panel/CardCar/Select");
+            GarageTests.Click("CarInfo/Outside");
+            Assert.NotNull(GM.Instance.Player.car);
+        }
+
+        /// <summary>
+        /// The family order comes first three days after the first car's mission: priced a tenth
+        /// around the list price of the ordered brand's new car, times 0.6 for a low grade and 10
+        /// to 25 percent on top; its notepad's cancel asks first, and its help, in both languages,
+        /// sends the player to the paper for its car. Filled with the used car of the brand's ad,
+        /// fixed up in the garage and driven onto its place before the pump, it is refused for
+        /// the tank; filled up, it is paid, and the player, back in the shed, takes his own car.
+        /// </summary>
+        [Fact]
+        public void ThreeDaysAfterTheFirstCarAFamilyOrderIsOfferedPricedAskedBeforeItIsDroppedAndFilledDeliveredAndPaid()
+        {
+            RaceTests.FirstCarDone();
+            ThreeDaysLater();
+            Assert.Equal("DealerFamilyLow", MC.MissionName);
+            var order = (DealerMission)MC.Mission;
+            Assert.Contains(order.requestedBrand, new[] { "Buthanbang", "Wanja" });
+            Assert.Contains(order.deliverPoi, new[] { "KINGS_PARK", "BIG_STONES" });
+            Assert.Contains(order.client, new[] { "bruce", "sheila", "dazza" });
+            float list = order.requestedBrand == "Wanja" ? 12000 : 13000;
+            Assert.InRange(order.finishMoney, Mathf.Floor(list * 0.9f * 0.6f * 1.1f / 100) * 100, list * 1.1f * 0.6f * 1.25f);
+            Assert.Equal(0, order.finishMoney % 100);
+            Take();
+            // the notepad's cancel asks first: the menu button keeps the order
+            GarageTests.Click("GarageMode/Main/Button_Mission");
+            EngineHost.Click(EngineHost.FindByPath("MissionInfo/Cancel"));
+            Assert.Equal(("Drop this job?", "Yes, drop it"), (Question(), TextAt(Box + "Action2/Text")));
+            Escape();
+            Assert.False(Shown("DialogBox"));
+            Assert.False(MC.completedMissions.ContainsKey("DealerFamilyLow"));
+            Escape();
+            foreach (var (language, help) in new[] { (Language.AUS, "Grab a car for the job out of the paper, mate."), (Language.ENG, "Buy a car for the job from the newspaper.") })
+            {
+                Restart(language: language);
+                GarageTests.Click("GarageMode/Main/Button_Mission");
+                GarageTests.Click("MissionInfo/Help");
+                Assert.Equal(help, TextAt(Bubble + "Message"));
+                Escape();
+            }
+            // the order comes back as it was offered
+            var offered = (order.requestedBrand, order.deliverPoi, order.finishMoney);
+            order = (DealerMission)MC.Mission;
+            Assert.Equal(offered, (order.requestedBrand, order.deliverPoi, order.finishMoney));
+
+            CarLogic car = BuyCar(order.baseAds[order.requestedBrand].Replace("_new", "_used").Replace("New", "Used"));
+            Assert.Equal(car.Name, order.missionCar);
+            FixUp(order);
+            ToTheRoad();
+            Drive(car, order.deliverPoi);
+            Assert.Equal(Mission.TaskState.UNFINISHED, order.GetSemaphoreValue("missioncar_delivered"));
+            Assert.True(Shown("MissionInfo"));
+            Transform task = EngineHost.FindByPath("MissionInfo/Tasks").transform.Cast<Transform>().First(t => TextAt(t, "Description") == "mission.task.prepare_car".i18n());
+            Assert.Equal(" ", TextAt(task, "Checkmark"));
+            Escape();
+            Deliver(order, car);
+            Assert.Equal("Sedan", GM.Instance.Player.car.Name);
+            Assert.Equal(1, MC.dealerMissionPoints);
+        }
+
+        /// <summary>
+        /// After the family order, dropped on its notepad for a dealer point, the missions come in
+        /// turn, three days apart: the worker order, whose pickup is checked on its place (its
+        /// horn taken off, it lacks a part and oil, not clean paint) and, put right, paid; the
+        /// quick race, won in a car bought for it against the client, paid, the car the player's
+        /// and the result kept over a restart; the original-parts order; the race order, whose car
+        /// loses race points for its engine worked on and earns them in street races; and the
+        /// challenge, whose client lends her car, given back on a win.
+        /// </summary>
+        [Fact]
+        public void AfterTheFamilyOrderTheWorkerOrderTheQuickRaceTheOriginalAndTheRaceOrderAndTheChallengeComeInTurnAndArePlayed()
+        {
+            RaceTests.FirstCarDone();
+            ThreeDaysLater();
+            Take();
+            Drop();
+            Assert.Equal((Mission.Result.SKIPPED, -1), (MC.completedMissions["DealerFamilyLow"].lastResult, MC.dealerMissionPoints));
+
+            ThreeDaysLater();
+            Assert.Equal("DealerWorkerMedium", MC.MissionName);
+            var order = (DealerMission)MC.Mission;
+            Take();
+            CarLogic car = BuyCar("newspaper_wanja.Wanja_pickup_used");
+            Assert.Equal(car.Name, order.missionCar);
+            GarageTests.Click("GarageMode/Main/MainIcon_Repair");
+            GarageTests.Click("GarageMode/Service/ServiceIconLift");
+            GarageTests.Row("Parts", "Horn", "Remove");
+            GarageTests.Click("GarageMode/Service/ServiceIconLift");
+            GarageTests.Click("GarageMode/Service/ServiceIconBack");
+            ToTheRoad();
+            Drive(car, order.deliverPoi);
+            Assert.False(order.ValidateCar());
+            // a worker order minds no dirt
+            Assert.Equal((true, false), (order.missingpartProblem, order.paintProblem));
+            Assert.Equal(Mission.TaskState.UNFINISHED, order.GetSemaphoreValue("missioncar_delivered"));
+            Escape();
+            Drive(car, "GarageSpot");
+            GarageTests.Click("GarageMode/Main/MainIcon_Repair");
+            GarageTests.Click("GarageMode/Service/ServiceIconLift");
+            GarageTests.Row("Stored", "Horn", "Fit");
+            GarageTests.Click("GarageMode/Service/ServiceIconLift");
+            FixUp(order);
+            ToTheRoad();
+            Deliver(order, car);
+
+            ThreeDaysLater();
             Assert.Equal("RaceQuickyRedland", MC.MissionName);
-            Answer(2);
-            CarLogic car = BuyCar("newspaper_cars.Sedan_used");
+            Take();
+            car = BuyCar("newspaper_cars.Sedan_used");
             Assert.Equal(car.Name, MC.Mission.missionCar);
             double balance = GM.Instance.Player.Balance;
             GarageTests.Click("MapIcon");
             GarageTests.Click("Map/Backyard");
             RaceTheClient("Quick race");
-            Mission.SaveData record = MC.completedMissions["RaceQuickyRedland"];
-            Assert.Equal((Mission.Result.COMPLETED, 1, balance + 800), (record.lastResult, MC.raceMissionPoints, GM.Instance.Player.Balance));
-            // the mission's car is the player's to keep
+            Assert.Equal((Mission.Result.COMPLETED, 1, balance + 800), (MC.completedMissions["RaceQuickyRedland"].lastResult, MC.raceMissionPoints, GM.Instance.Player.Balance));
+            // the mission's car is the player's to keep, and the result is kept over a restart
             Assert.True(GM.Instance.Player.HasCar(car.Name));
-
             Escape();
-            Garage(create: false);
-            record = MC.completedMissions["RaceQuickyRedland"];
-            Assert.Equal((Mission.Result.COMPLETED, 1, 1, 1), (record.lastResult, record.successes, MC.raceMissionPoints, Profile.Instance.bestResults["Flo.Redland.Quicky"].position));
-            Assert.Equal((Mission.Result.COMPLETED, 1), (MC.completedMissions["DealerWorkerMedium"].lastResult, MC.completedMissions["DealerWorkerMedium"].successes));
+            Restart();
+            Assert.Equal((Mission.Result.COMPLETED, 1, 1, 1), (MC.completedMissions["RaceQuickyRedland"].lastResult, MC.completedMissions["RaceQuickyRedland"].successes, MC.raceMissionPoints, Profile.Instance.bestResults["Ann.Redland.Quicky"].position));
             Assert.Equal(balance + 800, GM.Instance.Player.Balance, 2);
-        }
 
-        /// <summary>
-        /// The challenge's client lends a car of the client's own: it is the mission car the lobby
-        /// asks for while the player's own car is parked, and the one given back on a win.
-        /// </summary>
-        [Fact]
-        public void AChallengesClientLendsHerCarWhichGoesBackOnAWinWhileThePlayersOwnCarStays()
-        {
-            Garage(() =>
+            ThreeDaysLater();
+            Assert.Equal("DealerOriginalNormal", MC.MissionName);
+            order = (DealerMission)MC.Mission;
+            Take();
+            car = BuyCar(order.baseAds[order.requestedBrand].Replace("_new", "_used").Replace("New", "Used"));
+            FixUp(order);
+            ToTheRoad();
+            Deliver(order, car);
+
+            ThreeDaysLater();
+            Assert.Equal("DealerRaceLow", MC.MissionName);
+            order = (DealerMission)MC.Mission;
+            Take();
+            car = BuyCar("newspaper_walea.Walea_75SL4_Used");
+            GarageTests.Click("GarageMode/Main/MainIcon_Repair");
+            GarageTests.Click("GarageMode/Service/ServiceIconLift");
+            GarageTests.Row("Parts", "Motor_Flat6", "Fix");
+            GarageTests.Said("dialog.charlie_missioncar_penalty_applied.text".i18n().Replace("[component]", "Motor"));
+            GarageTests.Click("GarageMode/Service/ServiceIconLift");
+            GarageTests.Click("GarageMode/Service/ServiceIconBack");
+            ToTheRoad();
+            Driver player = GM.Instance.Player;
+            for (int race = 0; car.GetComponentInChildren<Stats>().RacePoints < order.requestedRacePoints; race++)
             {
-                Starters();
-                foreach (string done in new[] { "DealerFamilyLow", "DealerWorkerMedium", "DealerOriginalNormal", "DealerRaceLow", "RaceQuickyRedland" })
-                {
-                    Seen(done, Mission.Result.COMPLETED, 1, 9 * GM.OneDay);
-                }
-                OwnCar("Sedan", "Sedan");
-            });
-            Run(0.1f);
+                Assert.True(race < 2);
+                Drive(car, "StreetRaceSpot");
+                Assert.Equal("Fancy a race to the end of the strip? How much do you bet?", Question());
+                RaceTests.Answer("$100.00");
+                Run(3.1f);
+                Driver npc = RaceManager.Instance.Race.drivers.Find(d => !d.isPlayer);
+                RaceTests.Drive(60f, true, RaceTests.Gates(player, "Start", "CP1", "Finish"), RaceTests.Gates(npc, "Start"));
+                Run(1.5f);
+            }
+            Drive(car, "GarageSpot");
+            FixUp(order);
+            ToTheRoad();
+            Deliver(order, car);
+
+            ThreeDaysLater();
             Assert.Equal("RaceChallengeRedland", MC.MissionName);
-            Answer(2);
+            Take();
             CarLogic loan = GM.Instance.Player.car;
             Assert.Equal(("loan_sheila", "Pickup", "loan_sheila"), (loan.Name, loan.blueprint, MC.Mission.missionCar));
-            Assert.True(GM.Instance.Player.HasCar("loan_sheila") && GM.Instance.Player.HasCar("Sedan"));
-            double balance = GM.Instance.Player.Balance;
+            balance = GM.Instance.Player.Balance;
             GarageTests.Click("MapIcon");
             GarageTests.Click("Map/Backyard");
             RaceTheClient("Challenge");

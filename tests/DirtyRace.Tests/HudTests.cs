@@ -60,22 +60,18 @@ namespace DirtyRace.Tests
         }
 
         [Fact]
-        public void PetrolBoardShowsItsPriceAndItsRefuelFillsTheCanAndChargesForIt()
+        public void PetrolBoardShowsItsPriceAndItsPumpFillsTheGaragesCanAndChargesForIt()
         {
-            DialogTests.Level();
-            Object.Instantiate(Resources.Load<GameObject>("World/PetrolStationBoard")).name = "Board";
-            EngineHost.Step(0.1f);
-            Assert.Equal("Redland Roadhouse", EngineHost.FindByPath("Board/StationName").GetComponent<TextMesh>().text);
-            string shown = EngineHost.FindByPath("Board/PriceValue").GetComponent<TextMesh>().text;
+            // a new profile without a car: the pump fills the garage's can
+            GarageTests.NewProfile(false);
+            Assert.Equal("Redland Roadhouse", EngineHost.FindByPath("PetrolStationBoard/StationName").GetComponent<TextMesh>().text);
+            string shown = EngineHost.FindByPath("PetrolStationBoard/PriceValue").GetComponent<TextMesh>().text;
             float price = float.Parse(shown.Substring(1, 4), CultureInfo.InvariantCulture);
             Assert.InRange(price, 1.2f, 1.9f);
 
             ParkingHouse garage = ParkingManager.Instance.GetParkingHouse("garage");
-            UI("Refuel", "another_station");
-            Run(1f);
             Assert.Equal(0f, garage.petrolInCan);
-
-            UI("Refuel", "redland_roadhouse");
+            EngineHost.Click(GameObject.Find("PetrolPump"));
             Run(2f);
             Assert.True(GM.Instance.Player.Busy);
             Assert.InRange(garage.petrolInCan, 3.5f, 4.5f);
@@ -86,10 +82,8 @@ namespace DirtyRace.Tests
             Assert.Equal(I18n.Currency(GM.Instance.Player.Balance), TextAt("Game/Canvas/CashHUD/Balance"));
             Assert.StartsWith("That comes to $", Said());
 
-            UI("DialogClear");
-            UI("Refuel", "redland_roadhouse");
-            Run(0.5f);
-            Assert.Equal("It's full already.", Said());
+            EngineHost.Click(GameObject.Find("PetrolPump"));
+            GarageTests.Said("It's full already.");
         }
     }
 }

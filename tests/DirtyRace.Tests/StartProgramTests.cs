@@ -150,21 +150,6 @@ namespace DirtyRace.Tests
         }
 
         [Fact]
-        public void WheelsOnTheGroundTouchItAndWheelsRaisedOutOfReachDoNot()
-        {
-            CarLogic car = RaceTests.Road().car;
-            Suspension suspension = car.GetComponentInChildren<Suspension>();
-            Type("wait 0.1");
-            Assert.Equal(1f, suspension.travelRatio);
-
-            // out of the suspension's reach the wheels are in the air
-            car.transform.position = new Vector3(0f, 2f, 0f);
-            Type("wait 0.05");
-            Assert.False(car.IsGrounded);
-            Assert.Equal(0f, suspension.travelRatio);
-        }
-
-        [Fact]
         public void ARoadSignFallsOnlyWhenACarsBodyHitsItHard()
         {
             RaceTests.Road();

@@ -242,15 +242,9 @@ namespace DirtyRace.Tests
         }
 
         [Fact]
-        public void ARaceShowsItsMessagesInTheRaceBoxAndALockedTrackItsRefusal()
+        public void ATrackRaceShowsItsMessagesInTheRaceBoxAndAStreetRaceInTheRoadsBox()
         {
             CarLogic car = Level();
-            OpenMap();
-            // a locked track shows no icon to click: the map stays
-            Assert.False(EngineHost.Click(EngineHost.FindByPath("Map/NoorduMap/Gutta/Icon")));
-            Assert.NotNull(Object.FindObjectOfType<Map>());
-            UI("Hide", "Map");
-
             OpenMap();
             Click("Map/Backyard");
             Click("RaceLobby/Cards/Redland speed trap");

@@ -441,7 +441,7 @@ namespace DirtyRace.Tests
         }
 
         [Fact]
-        public void ARestartFromTheRaceHudCountsDownAgainAndTheMenuKeyPausesTheRace()
+        public void ARestartFromTheRaceHudCountsDownAgainWithNoSpeedOfTheGoBeforeAndTheMenuKeyPausesTheRace()
         {
             Driver player = RaceMode();
             Click("Redland speed trap: practice");
@@ -453,10 +453,12 @@ namespace DirtyRace.Tests
             Assert.Equal("GO!", countdown.counter.text);
             Run(1.1f);
             Assert.True(countdown == null);
-            Drive(10f, true, Gates(player, "Start"));
+            Drive(40f, true, Gates(player, "Start", "CP1"));
+            Assert.EndsWith(" km/h", TextAt("SpeedRaceInfo/CheckpointSpeed"));
             EngineHost.Click(GameObject.Find("SpeedRaceInfo/Restart"));
             EngineHost.Step(0.1f);
             Assert.Equal(("3", AIMode.Ready, 0, 0f), (Object.FindObjectOfType<Countdown>().counter.text, player.AI, player.checkpointCount, player.car.speed));
+            Assert.Equal("", TextAt("SpeedRaceInfo/CheckpointSpeed"));
             Assert.Equal(new Vector3(0f, 0f, -10f), player.car.transform.position);
             // restarted again while counting down: the new countdown alone starts the race
             Run(1.5f);
@@ -614,17 +616,6 @@ namespace DirtyRace.Tests
             EngineHost.Click(Cards().First(c => c.mission).gameObject);
             Run(3.1f);
             return GM.Instance.Player;
-        }
-
-        [Fact]
-        public void AnotherGoShowsNoSpeedOfTheAttemptBefore()
-        {
-            Driver player = TestDrive();
-            Drive(40f, true, Gates(player, "Start", "CP1"));
-            Assert.EndsWith(" km/h", TextAt("SpeedRaceInfo/CheckpointSpeed"));
-            EngineHost.Click(GameObject.Find("SpeedRaceInfo/Restart"));
-            EngineHost.Step(0.1f);
-            Assert.Equal("", TextAt("SpeedRaceInfo/CheckpointSpeed"));
         }
 
         [Fact]

@@ -56,6 +56,9 @@ namespace DirtyRace.Tests
             // So do the races unlocked and the results they were unlocked by.
             Profile.Instance.bestResults.Clear();
             RaceManager.Instance.Init(null);
+            // and the lobby's group and page last shown: a new process starts on the first page.
+            RaceManager.Instance.raceLobbyGroup.Clear();
+            RaceManager.Instance.raceLobbyPage.Clear();
             I18n.Instance.SetLang(Language.ENG);
         }
 

@@ -31,8 +31,6 @@ namespace DirtyRace.Tests
         private static Driver RaceMode()
         {
             Driver player = Road();
-            // a new process shows the lobby's first page
-            RaceManager.Instance.raceLobbyPage.Clear();
             ComeBack();
             return player;
         }

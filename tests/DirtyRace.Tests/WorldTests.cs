@@ -51,6 +51,24 @@ namespace DirtyRace.Tests
             WaitUntil(hour);
         }
 
+        /// <summary>
+        /// Steps the quality that many times by the options' button, the options opened by the main
+        /// menu's Settings and both closed again.
+        /// </summary>
+        private static void Quality(string button, int clicks)
+        {
+            Input.PressKey(KeyCode.Escape);
+            Run(0.1f);
+            GarageTests.Click("MainMenu/Settings");
+            for (int i = 0; i < clicks; i++)
+            {
+                Assert.True(EngineHost.Click(EngineHost.FindByPath("Options/Scroll/Content/Graphics/Quality/" + button)));
+            }
+            GarageTests.Click("Options/Close");
+            Input.PressKey(KeyCode.Escape);
+            Run(0.1f);
+        }
+
         private static T Find<T>(string name) where T : Component
         {
             return GameObject.Find(name).GetComponent<T>();
@@ -152,11 +170,10 @@ namespace DirtyRace.Tests
             Run(0.5f);
             Light street = Find<Light>("StreetLamp");
             Assert.True(street.enabled);
-            QualitySettings.SetQualityLevel(0);
-            Run(0.1f);
+            // from the top quality to the lowest, and up to the middle
+            Quality("Minus", 5);
             Assert.False(street.enabled);
-            QualitySettings.SetQualityLevel(3);
-            Run(0.1f);
+            Quality("Plus", 3);
             Assert.True(street.enabled);
             // driven in at the motel, home
             EngineHost.SendMessage(GameObject.Find("MotelSpot"), "OnTriggerEnter", car.GetComponentInChildren<Collider>());

@@ -69,7 +69,7 @@ namespace JALVIVIK.DirtyRace
                     }
                     else
                     {
-                        // off the hook again, it waits at its place
+                        // Off the hook again, it waits at its place.
                         car.AiMode = AIMode.TowWait;
                         car.isHookable = true;
                         SetSemaphoreValue("tow_hook", TaskState.UNFINISHED);
@@ -118,7 +118,6 @@ namespace JALVIVIK.DirtyRace
             prop.SetString("towPoi", towPoi);
             prop.SetString("towCar", towCar);
             prop.SetFloat("carValue", carValue);
-            prop.SetFloat("corruptedCarValue", corruptedCarValue);
             return prop;
         }
 
@@ -127,7 +126,6 @@ namespace JALVIVIK.DirtyRace
             towPoi = prop.GetString("towPoi", towPoi);
             towCar = prop.GetString("towCar", towCar);
             carValue = prop.GetFloat("carValue", carValue);
-            corruptedCarValue = prop.GetFloat("corruptedCarValue", corruptedCarValue);
             return base.Load(prop);
         }
 

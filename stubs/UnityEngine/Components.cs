@@ -259,7 +259,6 @@ namespace UnityEngine
         }
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => default;
         public void SetInteger(string name, int value) => m_Ints[StringToHash(name)] = value;
-        public int GetInteger(string name) => m_Ints.TryGetValue(StringToHash(name), out var v) ? v : 0;
         /// <summary>Stand-in: the rig's bone is the object below the animator named after it (e.g. "Hips"); null when there is none.</summary>
         public Transform GetBoneTransform(HumanBodyBones humanBoneId) => FindBone(transform, humanBoneId.ToString());
         static Transform FindBone(Transform t, string name)

@@ -865,7 +865,7 @@ namespace JALVIVIK.Vehicle
             }
             speed = velocity * 3.6f;
             RigidBody.velocity = transform.forward * velocity;
-            // the record: the kilometres driven and the highest speed
+            // The record: the kilometres driven and the highest speed.
             var record = (Stats)Find(all, VComponent.Stats);
             if (record != null)
             {

@@ -237,24 +237,32 @@ namespace DirtyRace.Tests
 
         /// <summary>
         /// Buys the car of the ad from the garage's newspaper, on its car pages or, when the ad is
-        /// not in this issue, in one of the next issues as they come out; the bought car.
+        /// not in this issue or has run out, in one of the next issues as they come out; the
+        /// bought car.
         /// </summary>
         private static CarLogic BuyCar(string id)
         {
             GarageTests.Click("GarageMode/Main/MainIcon_Newspaper");
-            for (int issue = 0; !EngineHost.FindByPath("Newspaper/Pages").GetComponentsInChildren<AdvertTemplate>().Any(a => a.id == id); issue++)
+            Ad ad = GM.Instance.Newspaper.Get(id);
+            for (int issue = 0; ad.status != Ad.Status.Sold; issue++)
             {
                 Assert.True(issue < 100, id);
-                Run(61f);
-                GarageTests.Click("Newspaper/BuyIssue");
+                AdvertTemplate shown = EngineHost.FindByPath("Newspaper/Pages").GetComponentsInChildren<AdvertTemplate>().FirstOrDefault(a => a.id == id);
+                if (shown != null)
+                {
+                    EngineHost.Click(shown.gameObject);
+                    Run(0.2f);
+                    GarageTests.Click("Dialog_Newspaper_Car/Buy");
+                }
+                if (ad.status != Ad.Status.Sold)
+                {
+                    Run(61f);
+                    GarageTests.Click("Newspaper/BuyIssue");
+                }
             }
-            EngineHost.Click(EngineHost.FindByPath("Newspaper/Pages").GetComponentsInChildren<AdvertTemplate>().First(a => a.id == id).gameObject);
-            Run(0.2f);
-            GarageTests.Click("Dialog_Newspaper_Car/Buy");
             Escape();
             return GM.Instance.Player.car;
         }
-
 
         /// <summary>
         /// The garage's work on the order's used car, by its icons: washed, the oil topped up and
@@ -354,11 +362,13 @@ namespace DirtyRace.Tests
             GarageTests.Click("MissionInfo/Help");
             texts.AddRange(EngineHost.VisibleTexts().Select(t => t.Value));
             Assert.DoesNotContain(texts, t => t.Contains('['));
-            for (int i = 0; i < 3 && (Shown("MissionInfo") || Shown("SpeechBubble")); i++)
+            for (int i = 0; i < 3 && Shown("SpeechBubble"); i++)
             {
-                Escape();
+                EngineHost.Click(EngineHost.FindByPath(Bubble.TrimEnd('/')));
+                Run(0.1f);
             }
-            Assert.False(Shown("MissionInfo"));
+            Escape();
+            Assert.False(Shown("MissionInfo") || Shown("SpeechBubble"));
         }
 
         /// <summary>
@@ -523,7 +533,14 @@ namespace DirtyRace.Tests
             GarageTests.Click("GarageMode/Main/MainIcon_Repair");
             GarageTests.Click("GarageMode/Service/ServiceIconLift");
             GarageTests.Row("Parts", "Motor_Flat6", "Fix");
-            GarageTests.Said("dialog.charlie_missioncar_penalty_applied.text".i18n().Replace("[component]", "Motor"));
+            // Charlie's remarks clicked through to the penalty's
+            string penalty = "dialog.charlie_missioncar_penalty_applied.text".i18n().Replace("[component]", "Motor");
+            for (int i = 0; i < 5 && TextAt(Bubble + "Message") != penalty; i++)
+            {
+                EngineHost.Click(EngineHost.FindByPath(Bubble.TrimEnd('/')));
+                Run(0.1f);
+            }
+            GarageTests.Said(penalty);
             GarageTests.Click("GarageMode/Service/ServiceIconLift");
             GarageTests.Click("GarageMode/Service/ServiceIconBack");
             ToTheRoad();

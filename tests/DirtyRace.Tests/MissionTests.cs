@@ -22,14 +22,22 @@ namespace DirtyRace.Tests
         private const string Bubble = "Game/Canvas/Dialogs/SpeechBubble/";
 
         /// <summary>
+        /// Clicks the speech bubble on to the next remark, or away after the last.
+        /// </summary>
+        private static void NextRemark()
+        {
+            EngineHost.Click(EngineHost.FindByPath(Bubble.TrimEnd('/')));
+            Run(0.1f);
+        }
+
+        /// <summary>
         /// Reads the remarks on screen until the dialog box comes; its question.
         /// </summary>
         private static string Question()
         {
             for (int i = 0; i < 10 && !Shown("DialogBox"); i++)
             {
-                EngineHost.Click(EngineHost.FindByPath(Bubble.TrimEnd('/')));
-                Run(0.1f);
+                NextRemark();
             }
             return TextAt(Box + "Message");
         }
@@ -333,11 +341,13 @@ namespace DirtyRace.Tests
             }
             if (GM.Instance.gameController.ActiveMode == GameController.Mode.GARAGE)
             {
-                GarageTests.Click("MapIcon");
-                GarageTests.Click("Map/Backyard");
+                ToTheRoad();
             }
-            Escape();
-            GarageTests.Click("RaceMenu/LeaveTrack");
+            else
+            {
+                Escape();
+                GarageTests.Click("RaceMenu/LeaveTrack");
+            }
             CarLogic car = GM.Instance.Player.car;
             Drive(car, "MotelSpot");
             while (Profile.time <= MC.LastMissionTime + 3 * GM.OneDay)
@@ -364,8 +374,7 @@ namespace DirtyRace.Tests
             Assert.DoesNotContain(texts, t => t.Contains('['));
             for (int i = 0; i < 3 && Shown("SpeechBubble"); i++)
             {
-                EngineHost.Click(EngineHost.FindByPath(Bubble.TrimEnd('/')));
-                Run(0.1f);
+                NextRemark();
             }
             Escape();
             Assert.False(Shown("MissionInfo") || Shown("SpeechBubble"));
@@ -537,8 +546,7 @@ namespace DirtyRace.Tests
             string penalty = "dialog.charlie_missioncar_penalty_applied.text".i18n().Replace("[component]", "Motor");
             for (int i = 0; i < 5 && TextAt(Bubble + "Message") != penalty; i++)
             {
-                EngineHost.Click(EngineHost.FindByPath(Bubble.TrimEnd('/')));
-                Run(0.1f);
+                NextRemark();
             }
             GarageTests.Said(penalty);
             GarageTests.Click("GarageMode/Service/ServiceIconLift");

@@ -179,13 +179,13 @@ namespace JALVIVIK.Vehicle
                 }
             }
 
-            if (wearTimer.Tick() && modifier > 0.1f)
+            if (wearTimer.Tick() && modifier > 0.1f && filter)
             {
                 // This equals 1 at 85 degrees (85³/7225 = 85) and grows with the cube of
                 // temperature.
                 float f1 = temperature * temperature * temperature / 7225;
-                // A fully worn filter (Modifier 0) makes the oil wear fastest. filter is
-                // dereferenced here, so it must be set.
+                // A fully worn filter (Modifier 0) makes the oil wear fastest; without a filter
+                // the oil is drained above, and nothing is left to wear.
                 modifier -= motor.RPM * (1 - filter.Modifier) * f1 * 0.0000001f;
             }
         }

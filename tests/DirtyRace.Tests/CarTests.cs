@@ -146,6 +146,22 @@ namespace DirtyRace.Tests
         }
 
         [Fact]
+        public void WithoutAnOilFilterTheOilRunsOutAndNothingIsLeftToWear()
+        {
+            CarLogic car = Driving();
+            Oil oil = Get<Oil>(car);
+            float wear = oil.Modifier;
+            // taken off as the garage does it, and the parts set up again
+            OilFilter filter = Get<OilFilter>(car);
+            filter.transform.SetParent(null);
+            UnityEngine.Object.Destroy(filter.gameObject);
+            VFactory.InitParts(car);
+            EngineHost.Run(3f, 0.1f);
+            Assert.Equal(MotorState.Idle, Get<Motor>(car).state);
+            Assert.Equal((0f, wear), (oil.Amount, oil.Modifier));
+        }
+
+        [Fact]
         public void BrakesSlowTheCarAndHeatAndWearAndTheHandbrakeHoldsOnlyTheRearWheels()
         {
             CarLogic car = Driving();

@@ -384,8 +384,11 @@ namespace JALVIVIK.Vehicle
 
                 // Play then Stop makes sure the new source starts silent. UpdateSounds starts it
                 // when the car is moving.
-                sfx.Play();
-                sfx.Stop();
+                if (sfx != null)
+                {
+                    sfx.Play();
+                    sfx.Stop();
+                }
             }
         }
 

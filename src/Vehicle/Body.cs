@@ -199,6 +199,12 @@ namespace JALVIVIK.Vehicle {
             if (chromeMG != null) {
                 Graph.DestroyInstance(chromeMG);
             }
+            if (meshRenderer != null) {
+                Destroy(meshRenderer.material);
+            }
+            if (chromeRenderer != null) {
+                Destroy(chromeRenderer.material);
+            }
         }
 
         void FixedUpdate() {
@@ -481,7 +487,7 @@ namespace JALVIVIK.Vehicle {
             }
 
             // Gives each body its own material copy so paint changes do not affect the shared
-            // asset; OnDestroy frees the graph instances made here.
+            // asset; OnDestroy frees the graph instances and material copies made here.
             meshRenderer.material = new Material(paintMaterial);
             if (materialGraph != null) {
                 // Replaces the asset graph with a per-body instance; stripe slots with no asset

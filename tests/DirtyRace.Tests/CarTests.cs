@@ -322,6 +322,16 @@ namespace DirtyRace.Tests
         }
 
         [Fact]
+        public void ACarTakenOutOfTheLevelTakesItsBodysOwnMaterialWithIt()
+        {
+            CarLogic car = VFactory.Instance.CreateCar("Sedan", "Test");
+            Material paint = Get<Body>(car).meshRenderer.sharedMaterial;
+            UnityEngine.Object.Destroy(car.gameObject);
+            EngineHost.Step(0.1f);
+            Assert.True(paint == null);
+        }
+
+        [Fact]
         public void TheBodyShowsTheFirstCargoBoxBigEnoughForTheLoad()
         {
             Body body = Get<Body>(VFactory.Instance.CreateCar("Sedan", "Test"));

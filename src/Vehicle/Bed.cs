@@ -29,19 +29,19 @@ namespace JALVIVIK.Vehicle
 		public override void Init()
 		{
 			base.Init();
+			// The initial capacities are captured once, so repeated Init calls don't subtract
+			// the tow twice.
+			if (initialCargoSpaceCapacity == 0f)
+			{
+				initialCargoSpaceCapacity = cargoSpaceCapacity;
+				initialCargoMassCapacity = cargoMassCapacity;
+			}
 			for (int i = 0; i < cargoBoxes.Length; i++)
 			{
 				CargoBox cargoBox = cargoBoxes[i];
 				if ((bool)cargoBox.model)
 				{
 					cargoBox.model.SetActive(value: false);
-				}
-				// The initial capacities are captured once, so repeated Init calls don't subtract
-				// the tow twice; an empty box array never captures them.
-				if (initialCargoSpaceCapacity == 0f)
-				{
-					initialCargoSpaceCapacity = cargoSpaceCapacity;
-					initialCargoMassCapacity = cargoMassCapacity;
 				}
 			}
 			Tow tow = (Tow)car.Get(VComponent.Tow);

@@ -119,12 +119,18 @@ namespace JALVIVIK.Vehicle
 				// shown, so they should be ordered by capacity.
 				if (!(cargoBox2.capacity <= usedSpace))
 				{
-					cargoBox2.model.SetActive(value: true);
+					if (cargoBox2.model != null)
+					{
+						cargoBox2.model.SetActive(value: true);
+					}
 					return;
 				}
 			}
 			// Load at or over every box's capacity shows the last box.
-			cargoBoxes[cargoBoxes.Length - 1].model.SetActive(value: true);
+			if (cargoBoxes[cargoBoxes.Length - 1].model != null)
+			{
+				cargoBoxes[cargoBoxes.Length - 1].model.SetActive(value: true);
+			}
 		}
 
 		public override void InitPaintMaterial()

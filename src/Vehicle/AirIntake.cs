@@ -43,6 +43,7 @@ namespace JALVIVIK.Vehicle
 				}
 				if (string.IsNullOrEmpty(text))
 				{
+					InitPaintMaterial();
 					return;
 				}
 				// Target name joins mount and size, e.g. "HoodIntakeMedium_Target".
@@ -60,8 +61,8 @@ namespace JALVIVIK.Vehicle
 					}
 				}
 			}
-			// Runs even when not inited or when the early return is skipped, but the early return
-			// above skips it for non hood or roof mounts.
+			// Runs even when not inited; the early return above for non hood or roof mounts runs
+			// it first.
 			InitPaintMaterial();
 		}
 

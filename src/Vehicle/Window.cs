@@ -56,7 +56,6 @@ namespace JALVIVIK.Vehicle
             if (materialGraph != null)
             {
                 Graph.DestroyInstance(materialGraph);
-                Graph.DestroyInstance(materialGraph);
             }
         }
         private void FixedUpdate()

@@ -133,11 +133,14 @@ namespace JALVIVIK.Vehicle
         }
 
         /// <summary>
-        /// Releases the per-part graph instance created in InitPaintMaterial.
+        /// Releases the per-part graph instance and material copy created in InitPaintMaterial.
         /// </summary>
         private void OnDestroy() {
             if (materialGraph != null) {
                 Graph.DestroyInstance(materialGraph);
+            }
+            if (meshRenderer != null) {
+                Destroy(meshRenderer.material);
             }
         }
 

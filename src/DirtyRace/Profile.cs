@@ -4749,9 +4749,8 @@ namespace JALVIVIK.DirtyRace {
 				if (text4.Length > 0) {
 					text4 += ",";
 				}
-				// Written with the current culture; the loader parses these floats with the
-				// invariant culture.
-				string value3 = string.Format("{0};{1};{2};{3};{4};{5};{6}", new object[]
+				// Written with the invariant culture, as the loader parses these floats.
+				string value3 = string.Format(CultureInfo.InvariantCulture, "{0};{1};{2};{3};{4};{5};{6}", new object[]
 				{
 					value2.successes,
 					value2.fails,

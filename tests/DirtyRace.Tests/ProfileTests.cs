@@ -1,3 +1,4 @@
+using System.Globalization;
 using JALVIVIK;
 using JALVIVIK.DirtyRace;
 using JALVIVIK.Vehicle;
@@ -112,6 +113,24 @@ namespace DirtyRace.Tests
             Profile.Instance.CreateProfile(2);
             Assert.Empty(MissionControl.Instance.completedMissions);
             Assert.Equal(0.0, Profile.Instance.saveManager.GetDouble("p2.lastMissionTime", -1));
+        }
+        [Fact]
+        public void MissionRecordsSavedWhereTheDecimalSeparatorIsACommaSurviveARestart()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                // the tutorial skipped: a mission ended, and the time it ended kept
+                GarageTests.NewProfile(false);
+                Mission.SaveData ended = MissionControl.Instance.completedMissions["Tutorial"];
+                Restart();
+                Assert.Equal(ended.lastEnd, MissionControl.Instance.completedMissions["Tutorial"].lastEnd, 3);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
         [Fact]
         public void AVersion3SaveHasItsShopProductsInTheGarageMadeIntoParts()

@@ -581,7 +581,7 @@ namespace JALVIVIK.DirtyRace {
 		/// <summary>
 		/// Loads a slot. It always resets to defaults first, then reads with the loader that
 		/// matches the stored version, then runs Updater to step the data up to version 15. Any
-		/// exception is swallowed, leaving whatever state had been reached, but the slot is still
+		/// exception is logged, leaving whatever state had been reached, but the slot is still
 		/// selected.
 		/// </summary>
 		public void LoadProfile(int index) {
@@ -666,7 +666,8 @@ namespace JALVIVIK.DirtyRace {
 				// later car saves go under the right prefix.
 				VFactory.Instance.Profile = this.GetProfileID(index);
 				this.profileIndex = index;
-			} catch (Exception) {
+			} catch (Exception ex) {
+				Debug.LogException(ex);
 			}
 		}
 		/// <summary>
@@ -1346,10 +1347,10 @@ namespace JALVIVIK.DirtyRace {
 				string[] array = this.raceList;
 				for (int i = 0; i < array.Length; i++) {
 					string text = array[i];
-					// Each race key must hold a byte array. A missing entry returns null, and
-					// .Length would then throw, which ends the whole load in LoadProfile's catch.
+					// Each race key should hold a byte array. A missing entry returns null and is
+					// skipped, so the rest of the profile still loads.
 					byte[] byteArray = this.saveManager.GetByteArray(id + "." + text, null);
-					if (byteArray.Length != 0) {
+					if (byteArray != null && byteArray.Length != 0) {
 						VProp item = new VProp();
 						item.Deserialize(byteArray);
 						RaceResult raceResult = new RaceResult();
@@ -1769,7 +1770,7 @@ namespace JALVIVIK.DirtyRace {
 				for (int i = 0; i < array.Length; i++) {
 					string text = array[i];
 					byte[] byteArray = this.saveManager.GetByteArray(id + "." + text, null);
-					if (byteArray.Length != 0) {
+					if (byteArray != null && byteArray.Length != 0) {
 						VProp vProp = new VProp();
 						vProp.Deserialize(byteArray);
 						RaceResult raceResult = new RaceResult();
@@ -3360,7 +3361,7 @@ namespace JALVIVIK.DirtyRace {
 				for (int i = 0; i < array.Length; i++) {
 					string text = array[i];
 					byte[] byteArray = this.saveManager.GetByteArray(id + "." + text, null);
-					if (byteArray.Length != 0) {
+					if (byteArray != null && byteArray.Length != 0) {
 						VProp item = new VProp();
 						item.Deserialize(byteArray);
 						RaceResult raceResult = new RaceResult();
@@ -3539,7 +3540,7 @@ namespace JALVIVIK.DirtyRace {
 				for (int i = 0; i < array.Length; i++) {
 					string text = array[i];
 					byte[] byteArray = this.saveManager.GetByteArray(id + "." + text, null);
-					if (byteArray.Length != 0) {
+					if (byteArray != null && byteArray.Length != 0) {
 						VProp item = new VProp();
 						item.Deserialize(byteArray);
 						RaceResult raceResult = new RaceResult();
@@ -4007,7 +4008,7 @@ namespace JALVIVIK.DirtyRace {
 				for (int i = 0; i < array.Length; i++) {
 					string text = array[i];
 					byte[] byteArray = this.saveManager.GetByteArray(id + "." + text, null);
-					if (byteArray.Length != 0) {
+					if (byteArray != null && byteArray.Length != 0) {
 						VProp item = new VProp();
 						item.Deserialize(byteArray);
 						RaceResult raceResult = new RaceResult();
@@ -4171,7 +4172,7 @@ namespace JALVIVIK.DirtyRace {
 				for (int i = 0; i < array.Length; i++) {
 					string text = array[i];
 					byte[] byteArray = this.saveManager.GetByteArray(id + "." + text, null);
-					if (byteArray.Length != 0) {
+					if (byteArray != null && byteArray.Length != 0) {
 						VProp item = new VProp();
 						item.Deserialize(byteArray);
 						RaceResult raceResult = new RaceResult();
@@ -4464,7 +4465,7 @@ namespace JALVIVIK.DirtyRace {
 				for (int i = 0; i < array.Length; i++) {
 					string text = array[i];
 					byte[] byteArray = this.saveManager.GetByteArray(id + "." + text, null);
-					if (byteArray.Length != 0) {
+					if (byteArray != null && byteArray.Length != 0) {
 						VProp item = new VProp();
 						item.Deserialize(byteArray);
 						RaceResult raceResult = new RaceResult();

@@ -105,9 +105,9 @@ namespace DirtyRace.Tests
         /// <summary>
         /// From the title to the garage with a new profile, in English, and the tutorial taken.
         /// </summary>
-        internal static void NewProfile(bool tutorial)
+        internal static void NewProfile(bool tutorial, string name = "Ann")
         {
-            PlayerCarTests.NewProfile();
+            PlayerCarTests.NewProfile(name);
             Click(Box + (tutorial ? "Action2" : "Action1"));
             if (tutorial)
             {
@@ -191,9 +191,9 @@ namespace DirtyRace.Tests
         /// A new profile that skipped the tutorial, in the first car's mission with the icons
         /// on, and the used sedan bought.
         /// </summary>
-        internal static CarLogic FreeGarage()
+        internal static CarLogic FreeGarage(string name = "Ann")
         {
-            NewProfile(false);
+            NewProfile(false, name);
             return FirstCar();
         }
 

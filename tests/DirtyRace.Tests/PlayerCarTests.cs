@@ -32,12 +32,12 @@ namespace DirtyRace.Tests
         /// <summary>
         /// From the title to the garage with a new profile, in English.
         /// </summary>
-        internal static void NewProfile()
+        internal static void NewProfile(string name = "Ann")
         {
             Boot();
             Run(1.2f);
             UI("Next");
-            Input.TypeText("Ann");
+            Input.TypeText(name);
             EngineHost.Step(0.1f);
             UI("Profile", "AnswerB");
             UI("Next");

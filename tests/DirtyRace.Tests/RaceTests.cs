@@ -16,9 +16,9 @@ namespace DirtyRace.Tests
         /// A new profile's first car, a used sedan, out on the road from the backyard's track with
         /// no mission running.
         /// </summary>
-        internal static Driver Road()
+        internal static Driver Road(string name = "Ann")
         {
-            GarageTests.FreeGarage();
+            GarageTests.FreeGarage(name);
             Input.PressKey(KeyCode.Escape);
             TowTests.WithoutAMission();
             Menu("LeaveTrack");
@@ -28,9 +28,9 @@ namespace DirtyRace.Tests
         /// <summary>
         /// Back in the backyard's race lobby by the map, on its first page.
         /// </summary>
-        private static Driver RaceMode()
+        private static Driver RaceMode(string name = "Ann")
         {
-            Driver player = Road();
+            Driver player = Road(name);
             ComeBack();
             return player;
         }
@@ -234,6 +234,17 @@ namespace DirtyRace.Tests
             UI("Hide", "PlayerInfo");
             UI("Race");
             Assert.Equal((false, false, true), (Card("Redland speed duel").locked, Card("Redland small engines").locked, RaceManager.Instance.IsLocked("Imalona")));
+        }
+
+        [Fact]
+        public void AResultOfAPlayerWithACommaInTheNameLetsTheRestOfTheProfileLoadAfterARestart()
+        {
+            Bronze(RaceMode("Al, Jr"));
+            string[] ended = MissionControl.Instance.completedMissions.Keys.ToArray();
+            Assert.NotEmpty(ended);
+            Restart();
+            Assert.Equal("Al, Jr", GM.Instance.Player.Name);
+            Assert.Equal(ended, MissionControl.Instance.completedMissions.Keys.ToArray());
         }
 
         [Fact]

@@ -2203,9 +2203,8 @@ namespace JALVIVIK.DirtyRace {
 			Resolution[] array = resolutions;
 			for (int i = 0; i < array.Length; i++) {
 				Resolution r = array[i];
-				// The old index counted supported modes other than 1024x768. The && skips any mode
-				// with width 1024 or height 768, so those modes are not counted.
-				if (Profile.IsResolutionSupported(r) && r.width != 1024 && r.height != 768) {
+				// The old index counted supported modes other than 1024x768.
+				if (Profile.IsResolutionSupported(r) && !(r.width == 1024 && r.height == 768)) {
 					if (num == @int) {
 						Profile.VisualQualitySettings.currentScreenWidth = r.width;
 						Profile.VisualQualitySettings.currentScreenHeight = r.height;

@@ -538,7 +538,7 @@ namespace JALVIVIK.DirtyRace {
 		public void ResetSteeringWheelControlsToDefault() {
 			Profile.joystickSensitivity = 3f;
 			Profile.joystickGamma = 0.5f;
-			Profile.joystickDeadzone = 0.02f;
+			Profile.JoystickDeadzone = 0.02f;
 			this.joyMaxSteeringWheelRotation = 270f;
 		}
 		/// <summary>

@@ -197,9 +197,9 @@ namespace JALVIVIK.DirtyRace
 
             if (nameInput != null)
             {
-                // The lambda is added on every enable and never removed, so each re-enable adds
-                // another validator to the same field.
-                nameInput.onValidateInput += ((string input, int charIndex, char addedChar) => this.ValidateName(addedChar));
+                // The validator is assigned, not added, so a re-enable does not add a second one to
+                // the same field.
+                nameInput.onValidateInput = ((string input, int charIndex, char addedChar) => this.ValidateName(addedChar));
             }
 
             // Assumes the card always has a parent; UpdateCard reads its Image and would throw if

@@ -348,9 +348,9 @@ namespace JALVIVIK.DirtyRace
         /// </summary>
         private char ValidateName(char charToValidate)
         {
-            // On an empty field every character passes through unchanged, so Enter does not submit
-            // and tab or a quote is accepted.
-            if (this.nameInput != null && this.nameInput.text.Length > 0)
+            // On an empty field Enter passes through unchanged, so it does not submit; tab and
+            // quote are rejected either way.
+            if (this.nameInput != null && (this.nameInput.text.Length > 0 || charToValidate != '\n'))
             {
                 if (charToValidate == '\n') // Enter Key has been pressed
                {

@@ -800,6 +800,7 @@ namespace JALVIVIK.DirtyRace
         {
             Resolution[] supportedResolutions = Screen.resolutions;
             resolutions = new List<Resolution>();
+            currentResolutionNumber = -1;
             for (int i = 0; i < supportedResolutions.Length; i++) 
             {
                 if (Profile.IsResolutionSupported(supportedResolutions[i]))

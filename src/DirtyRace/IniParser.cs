@@ -49,7 +49,7 @@ namespace JALVIVIK.DirtyRace {
                 }
 
                 // key=value pair
-                string[] keyValue = line.Split('=');
+                string[] keyValue = line.Split(new char[] { '=' }, 2);
 
                 // Only values quoted with at least one character inside are kept; "" is skipped.
                 if (keyValue.Length == 2 && keyValue[1].Length > 2 && keyValue[1].StartsWith("\"") && keyValue[1].EndsWith("\"")) {

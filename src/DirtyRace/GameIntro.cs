@@ -36,9 +36,8 @@ namespace JALVIVIK.DirtyRace
                 }
             }
             
-            // Input.anyKey stays true while a key is held, so the Next event fires on every frame
-            // until it is released.
-            if (Input.anyKey)
+            // Only the frame a key goes down counts, so a key held down advances once.
+            if (Input.anyKeyDown)
             {
                 GM.Instance.Event(GameEventType.UI, "Next", "");
             }

@@ -28,9 +28,15 @@ namespace DirtyRace.Tests
             UI("Profile", "AnswerB");
             Assert.True(Shown("Intro"));
 
+            // a key held down since the screen before does not turn the postcard over; a press does
+            Input.HoldKey(KeyCode.Space);
+            EngineHost.Step(0.1f);
             UI("Next");
+            Run(0.5f);
             Assert.True(Shown("GameIntro"));
             Assert.Equal("ANN", TextAt("GameIntro/Postcard/PlayerName"));
+            Input.ReleaseKey(KeyCode.Space);
+            EngineHost.Step(0.1f);
             Input.PressKey(KeyCode.Space);
             EngineHost.Step(0.1f);
             EngineHost.Step(0.1f);

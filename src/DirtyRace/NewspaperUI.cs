@@ -1020,7 +1020,7 @@ namespace JALVIVIK.DirtyRace
 
 			// The sheet holds a normal sprite at nextIssue and a pressed one six further on; too
 			// short a sheet leaves the button unchanged.
-			if (sprites == null || sprites.Length < (newspaper.nextIssue + 6))
+			if (sprites == null || sprites.Length <= (newspaper.nextIssue + 6))
 			{
 				return;
 			}

@@ -741,18 +741,18 @@ namespace JALVIVIK.DirtyRace
 	public class EventCardComparer : IComparer<EventCard>
 	{
 		/// <summary>
-		/// Events with equal order put the practice card first. If both are practice, a is still
-		/// ranked first.
+		/// Events with equal order put the practice card first. If both are practice, they rank
+		/// equal.
 		/// </summary>
 		public int Compare(EventCard a, EventCard b)
 		{
 			if(a.order == b.order)
 			{
-				if(a.practice)
+				if(a.practice && !b.practice)
 				{
 					return -1;
 				}
-				else if(b.practice)
+				else if(b.practice && !a.practice)
 				{
 					return 1;
 				}

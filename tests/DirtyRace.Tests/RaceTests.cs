@@ -103,6 +103,7 @@ namespace DirtyRace.Tests
             Assert.Equal("$100.00 - $400.00", cards[1].bet.text);
             Assert.True(cards[2].locked);
             Assert.Equal("Finish 3. or better in Redland: Redland speed trap", cards[2].lockedText.text);
+            Assert.Equal(0, new EventCardComparer().Compare(cards[0], cards[0]));
             Assert.True(lobby.nextButton.enabled);
             EngineHost.Click(lobby.nextButton.gameObject);
             Assert.Equal("Redland long run", Assert.Single(Cards()).title.text);

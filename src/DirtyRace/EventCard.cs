@@ -236,8 +236,10 @@ namespace JALVIVIK.DirtyRace
 				badge = SetBadgeIcon(prefix + ".badge");
 			}
 
-			// Practice and mission cards are always open. For a purchased DLC, a missing
-			// RaceManager entry still leaves the card unlocked and only affects the trophy.
+			// The card starts locked. Practice and mission cards are always open. For a purchased
+			// DLC, a missing RaceManager entry still leaves the card unlocked and only affects the
+			// trophy.
+			locked = true;
 			if(practice || mission)
 			{
 				locked = false;				

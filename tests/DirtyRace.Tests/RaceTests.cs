@@ -104,6 +104,9 @@ namespace DirtyRace.Tests
             Assert.True(cards[2].locked);
             Assert.Equal("Finish 3. or better in Redland: Redland speed trap", cards[2].lockedText.text);
             Assert.Equal(0, new EventCardComparer().Compare(cards[0], cards[0]));
+            // the open card given a locked event shows it locked
+            cards[1].eventID = cards[2].eventID;
+            Assert.True(cards[1].locked);
             Assert.True(lobby.nextButton.enabled);
             EngineHost.Click(lobby.nextButton.gameObject);
             Assert.Equal("Redland long run", Assert.Single(Cards()).title.text);

@@ -220,6 +220,9 @@ namespace JALVIVIK.DirtyRace
                                         if (gfx != null)
                                         {
                                             GameObject go3 = Instantiate(gfx.gameObject);
+                                            // The pose goes to the clone before its photo
+                                            // offset, so the part itself is left as it is.
+                                            vc.SetPhotoPose(go3.transform);
                                             go3.transform.SetParent(previews3dMount, false);
                                             SetLayerRecursively(go3.gameObject, LayerMask.NameToLayer("Newspaper"));
 
@@ -232,9 +235,6 @@ namespace JALVIVIK.DirtyRace
                                             }
 
                                             go3.SetActive(true);
-                                            // The pose is applied to the part's own "3D"
-                                            // transform, after the clone was already made.
-                                            vc.SetPhotoPose(gfx);
 
                                             rawImage.texture = previewCamera.targetTexture;
                                             card.preview3d = go3;

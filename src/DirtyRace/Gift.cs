@@ -419,6 +419,7 @@ namespace JALVIVIK.DirtyRace
                                     if (gfx != null)
                                     {
                                         GameObject go3 = Instantiate(gfx.gameObject);
+                                        vcomp.SetPhotoPose(go3.transform);
                                         go3.transform.SetParent(previews3dMount, false);
                                         SetLayerRecursively(go3.gameObject, LayerMask.NameToLayer("Newspaper"));
 
@@ -431,7 +432,6 @@ namespace JALVIVIK.DirtyRace
                                         }
 
                                         go3.SetActive(true);
-                                        vcomp.SetPhotoPose(gfx);
 
                                         rawImage.texture = previewCamera.targetTexture;
                                         card.preview3d = go3;

@@ -577,8 +577,12 @@ namespace JALVIVIK.DirtyRace
                     if (card.preview3d != null)
                     {
                         // Cards with no 3D preview keep the texture they had, which for gauges and
-                        // dashboards is a hidden Image.
+                        // dashboards is a hidden Image; the copy is then not kept.
                         card.rawImage.texture = tcm;
+                    }
+                    else
+                    {
+                        Destroy(tcm);
                     }
 
                     card.startTime = Time.time;

@@ -22,6 +22,9 @@ namespace JALVIVIK.DirtyRace {
             // being shown.
             terrains = Resources.FindObjectsOfTypeAll<Terrain>();
             UpdateTerrainSettings();
+        }
+
+        void OnEnable() {
             GM.OnGameEvent += ProcessGameEvent;
         }
 

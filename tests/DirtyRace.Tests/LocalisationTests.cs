@@ -246,7 +246,7 @@ namespace DirtyRace.Tests
 
             Assert.Equal("Top", dict["t.top"]);
             Assert.Equal("x\ny    z", dict["t.g.a"]);
-            Assert.Equal(2, dict.Count);
+            Assert.Equal(3, dict.Count);
         }
 
         [Fact]

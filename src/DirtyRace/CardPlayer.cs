@@ -197,9 +197,9 @@ namespace JALVIVIK.DirtyRace
 
             if (nameInput != null)
             {
-                // The lambda is added on every enable and never removed, so each re-enable adds
-                // another validator to the same field.
-                nameInput.onValidateInput += ((string input, int charIndex, char addedChar) => this.ValidateName(addedChar));
+                // The validator is assigned, not added, so a re-enable does not add a second one to
+                // the same field.
+                nameInput.onValidateInput = ((string input, int charIndex, char addedChar) => this.ValidateName(addedChar));
             }
 
             // Assumes the card always has a parent; UpdateCard reads its Image and would throw if
@@ -348,9 +348,9 @@ namespace JALVIVIK.DirtyRace
         /// </summary>
         private char ValidateName(char charToValidate)
         {
-            // On an empty field every character passes through unchanged, so Enter does not submit
-            // and tab or a quote is accepted.
-            if (this.nameInput != null && this.nameInput.text.Length > 0)
+            // On an empty field Enter passes through unchanged, so it does not submit; tab and
+            // quote are rejected either way.
+            if (this.nameInput != null && (this.nameInput.text.Length > 0 || charToValidate != '\n'))
             {
                 if (charToValidate == '\n') // Enter Key has been pressed
                {

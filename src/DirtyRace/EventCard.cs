@@ -236,8 +236,10 @@ namespace JALVIVIK.DirtyRace
 				badge = SetBadgeIcon(prefix + ".badge");
 			}
 
-			// Practice and mission cards are always open. For a purchased DLC, a missing
-			// RaceManager entry still leaves the card unlocked and only affects the trophy.
+			// The card starts locked. Practice and mission cards are always open. For a purchased
+			// DLC, a missing RaceManager entry still leaves the card unlocked and only affects the
+			// trophy.
+			locked = true;
 			if(practice || mission)
 			{
 				locked = false;				
@@ -741,18 +743,18 @@ namespace JALVIVIK.DirtyRace
 	public class EventCardComparer : IComparer<EventCard>
 	{
 		/// <summary>
-		/// Events with equal order put the practice card first. If both are practice, a is still
-		/// ranked first.
+		/// Events with equal order put the practice card first. If both are practice, they rank
+		/// equal.
 		/// </summary>
 		public int Compare(EventCard a, EventCard b)
 		{
 			if(a.order == b.order)
 			{
-				if(a.practice)
+				if(a.practice && !b.practice)
 				{
 					return -1;
 				}
-				else if(b.practice)
+				else if(b.practice && !a.practice)
 				{
 					return 1;
 				}

@@ -220,6 +220,9 @@ namespace JALVIVIK.DirtyRace
                                         if (gfx != null)
                                         {
                                             GameObject go3 = Instantiate(gfx.gameObject);
+                                            // The pose goes to the clone before its photo
+                                            // offset, so the part itself is left as it is.
+                                            vc.SetPhotoPose(go3.transform);
                                             go3.transform.SetParent(previews3dMount, false);
                                             SetLayerRecursively(go3.gameObject, LayerMask.NameToLayer("Newspaper"));
 
@@ -232,9 +235,6 @@ namespace JALVIVIK.DirtyRace
                                             }
 
                                             go3.SetActive(true);
-                                            // The pose is applied to the part's own "3D"
-                                            // transform, after the clone was already made.
-                                            vc.SetPhotoPose(gfx);
 
                                             rawImage.texture = previewCamera.targetTexture;
                                             card.preview3d = go3;
@@ -419,6 +419,7 @@ namespace JALVIVIK.DirtyRace
                                     if (gfx != null)
                                     {
                                         GameObject go3 = Instantiate(gfx.gameObject);
+                                        vcomp.SetPhotoPose(go3.transform);
                                         go3.transform.SetParent(previews3dMount, false);
                                         SetLayerRecursively(go3.gameObject, LayerMask.NameToLayer("Newspaper"));
 
@@ -431,7 +432,6 @@ namespace JALVIVIK.DirtyRace
                                         }
 
                                         go3.SetActive(true);
-                                        vcomp.SetPhotoPose(gfx);
 
                                         rawImage.texture = previewCamera.targetTexture;
                                         card.preview3d = go3;
@@ -577,8 +577,12 @@ namespace JALVIVIK.DirtyRace
                     if (card.preview3d != null)
                     {
                         // Cards with no 3D preview keep the texture they had, which for gauges and
-                        // dashboards is a hidden Image.
+                        // dashboards is a hidden Image; the copy is then not kept.
                         card.rawImage.texture = tcm;
+                    }
+                    else
+                    {
+                        Destroy(tcm);
                     }
 
                     card.startTime = Time.time;

@@ -538,7 +538,7 @@ namespace JALVIVIK.DirtyRace {
 		public void ResetSteeringWheelControlsToDefault() {
 			Profile.joystickSensitivity = 3f;
 			Profile.joystickGamma = 0.5f;
-			Profile.joystickDeadzone = 0.02f;
+			Profile.JoystickDeadzone = 0.02f;
 			this.joyMaxSteeringWheelRotation = 270f;
 		}
 		/// <summary>
@@ -581,7 +581,7 @@ namespace JALVIVIK.DirtyRace {
 		/// <summary>
 		/// Loads a slot. It always resets to defaults first, then reads with the loader that
 		/// matches the stored version, then runs Updater to step the data up to version 15. Any
-		/// exception is swallowed, leaving whatever state had been reached, but the slot is still
+		/// exception is logged, leaving whatever state had been reached, but the slot is still
 		/// selected.
 		/// </summary>
 		public void LoadProfile(int index) {
@@ -666,7 +666,8 @@ namespace JALVIVIK.DirtyRace {
 				// later car saves go under the right prefix.
 				VFactory.Instance.Profile = this.GetProfileID(index);
 				this.profileIndex = index;
-			} catch (Exception) {
+			} catch (Exception ex) {
+				Debug.LogException(ex);
 			}
 		}
 		/// <summary>
@@ -1346,10 +1347,10 @@ namespace JALVIVIK.DirtyRace {
 				string[] array = this.raceList;
 				for (int i = 0; i < array.Length; i++) {
 					string text = array[i];
-					// Each race key must hold a byte array. A missing entry returns null, and
-					// .Length would then throw, which ends the whole load in LoadProfile's catch.
+					// Each race key should hold a byte array. A missing entry returns null and is
+					// skipped, so the rest of the profile still loads.
 					byte[] byteArray = this.saveManager.GetByteArray(id + "." + text, null);
-					if (byteArray.Length != 0) {
+					if (byteArray != null && byteArray.Length != 0) {
 						VProp item = new VProp();
 						item.Deserialize(byteArray);
 						RaceResult raceResult = new RaceResult();
@@ -1769,7 +1770,7 @@ namespace JALVIVIK.DirtyRace {
 				for (int i = 0; i < array.Length; i++) {
 					string text = array[i];
 					byte[] byteArray = this.saveManager.GetByteArray(id + "." + text, null);
-					if (byteArray.Length != 0) {
+					if (byteArray != null && byteArray.Length != 0) {
 						VProp vProp = new VProp();
 						vProp.Deserialize(byteArray);
 						RaceResult raceResult = new RaceResult();
@@ -2202,9 +2203,8 @@ namespace JALVIVIK.DirtyRace {
 			Resolution[] array = resolutions;
 			for (int i = 0; i < array.Length; i++) {
 				Resolution r = array[i];
-				// The old index counted supported modes other than 1024x768. The && skips any mode
-				// with width 1024 or height 768, so those modes are not counted.
-				if (Profile.IsResolutionSupported(r) && r.width != 1024 && r.height != 768) {
+				// The old index counted supported modes other than 1024x768.
+				if (Profile.IsResolutionSupported(r) && !(r.width == 1024 && r.height == 768)) {
 					if (num == @int) {
 						Profile.VisualQualitySettings.currentScreenWidth = r.width;
 						Profile.VisualQualitySettings.currentScreenHeight = r.height;
@@ -3360,7 +3360,7 @@ namespace JALVIVIK.DirtyRace {
 				for (int i = 0; i < array.Length; i++) {
 					string text = array[i];
 					byte[] byteArray = this.saveManager.GetByteArray(id + "." + text, null);
-					if (byteArray.Length != 0) {
+					if (byteArray != null && byteArray.Length != 0) {
 						VProp item = new VProp();
 						item.Deserialize(byteArray);
 						RaceResult raceResult = new RaceResult();
@@ -3539,7 +3539,7 @@ namespace JALVIVIK.DirtyRace {
 				for (int i = 0; i < array.Length; i++) {
 					string text = array[i];
 					byte[] byteArray = this.saveManager.GetByteArray(id + "." + text, null);
-					if (byteArray.Length != 0) {
+					if (byteArray != null && byteArray.Length != 0) {
 						VProp item = new VProp();
 						item.Deserialize(byteArray);
 						RaceResult raceResult = new RaceResult();
@@ -4007,7 +4007,7 @@ namespace JALVIVIK.DirtyRace {
 				for (int i = 0; i < array.Length; i++) {
 					string text = array[i];
 					byte[] byteArray = this.saveManager.GetByteArray(id + "." + text, null);
-					if (byteArray.Length != 0) {
+					if (byteArray != null && byteArray.Length != 0) {
 						VProp item = new VProp();
 						item.Deserialize(byteArray);
 						RaceResult raceResult = new RaceResult();
@@ -4171,7 +4171,7 @@ namespace JALVIVIK.DirtyRace {
 				for (int i = 0; i < array.Length; i++) {
 					string text = array[i];
 					byte[] byteArray = this.saveManager.GetByteArray(id + "." + text, null);
-					if (byteArray.Length != 0) {
+					if (byteArray != null && byteArray.Length != 0) {
 						VProp item = new VProp();
 						item.Deserialize(byteArray);
 						RaceResult raceResult = new RaceResult();
@@ -4464,7 +4464,7 @@ namespace JALVIVIK.DirtyRace {
 				for (int i = 0; i < array.Length; i++) {
 					string text = array[i];
 					byte[] byteArray = this.saveManager.GetByteArray(id + "." + text, null);
-					if (byteArray.Length != 0) {
+					if (byteArray != null && byteArray.Length != 0) {
 						VProp item = new VProp();
 						item.Deserialize(byteArray);
 						RaceResult raceResult = new RaceResult();
@@ -4749,9 +4749,8 @@ namespace JALVIVIK.DirtyRace {
 				if (text4.Length > 0) {
 					text4 += ",";
 				}
-				// Written with the current culture; the loader parses these floats with the
-				// invariant culture.
-				string value3 = string.Format("{0};{1};{2};{3};{4};{5};{6}", new object[]
+				// Written with the invariant culture, as the loader parses these floats.
+				string value3 = string.Format(CultureInfo.InvariantCulture, "{0};{1};{2};{3};{4};{5};{6}", new object[]
 				{
 					value2.successes,
 					value2.fails,

@@ -16,9 +16,9 @@ namespace DirtyRace.Tests
         /// A new profile's first car, a used sedan, out on the road from the backyard's track with
         /// no mission running.
         /// </summary>
-        internal static Driver Road()
+        internal static Driver Road(string name = "Ann")
         {
-            GarageTests.FreeGarage();
+            GarageTests.FreeGarage(name);
             Input.PressKey(KeyCode.Escape);
             TowTests.WithoutAMission();
             Menu("LeaveTrack");
@@ -28,9 +28,9 @@ namespace DirtyRace.Tests
         /// <summary>
         /// Back in the backyard's race lobby by the map, on its first page.
         /// </summary>
-        private static Driver RaceMode()
+        private static Driver RaceMode(string name = "Ann")
         {
-            Driver player = Road();
+            Driver player = Road(name);
             ComeBack();
             return player;
         }
@@ -103,6 +103,10 @@ namespace DirtyRace.Tests
             Assert.Equal("$100.00 - $400.00", cards[1].bet.text);
             Assert.True(cards[2].locked);
             Assert.Equal("Finish 3. or better in Redland: Redland speed trap", cards[2].lockedText.text);
+            Assert.Equal(0, new EventCardComparer().Compare(cards[0], cards[0]));
+            // the open card given a locked event shows it locked
+            cards[1].eventID = cards[2].eventID;
+            Assert.True(cards[1].locked);
             Assert.True(lobby.nextButton.enabled);
             EngineHost.Click(lobby.nextButton.gameObject);
             Assert.Equal("Redland long run", Assert.Single(Cards()).title.text);
@@ -234,6 +238,17 @@ namespace DirtyRace.Tests
             UI("Hide", "PlayerInfo");
             UI("Race");
             Assert.Equal((false, false, true), (Card("Redland speed duel").locked, Card("Redland small engines").locked, RaceManager.Instance.IsLocked("Imalona")));
+        }
+
+        [Fact]
+        public void AResultOfAPlayerWithACommaInTheNameLetsTheRestOfTheProfileLoadAfterARestart()
+        {
+            Bronze(RaceMode("Al, Jr"));
+            string[] ended = MissionControl.Instance.completedMissions.Keys.ToArray();
+            Assert.NotEmpty(ended);
+            Restart();
+            Assert.Equal("Al, Jr", GM.Instance.Player.Name);
+            Assert.Equal(ended, MissionControl.Instance.completedMissions.Keys.ToArray());
         }
 
         [Fact]

@@ -104,18 +104,17 @@ namespace JALVIVIK.DirtyRace
                 }
             }
             driver = null;
-            // Retries until a valid opponent turns up, and does not exit if the driver pool can
-            // never satisfy the checks.
-            while (driver == null)
+            // Tries each driver of the skill once, in random order; when none passes the checks
+            // there is no opponent.
+            foreach (string id in GM.Instance.GetDriverNames(-1, driverSkill))
             {
-                string[] names = GM.Instance.GetDriverNames(1, driverSkill);
-                if (TowPlaceManager.Instance.GetActiveTowPlace() && TowPlaceManager.Instance.Customer == names[0]) continue;
-                if (!String.IsNullOrEmpty(currClient) && names[0] == currClient) continue;
-                driver = GM.Instance.GetDriver(carTypes[0], names[0], false);
+                if (TowPlaceManager.Instance.GetActiveTowPlace() && TowPlaceManager.Instance.Customer == id) continue;
+                if (!String.IsNullOrEmpty(currClient) && id == currClient) continue;
+                driver = GM.Instance.GetDriver(carTypes[0], id, false);
 
                 if (ValidateCar(driver))
                 {
-                    if (driver.Skill != Driver.Skills.REVHEAD || Profile.Instance.beatenUpRacers.Contains(String.Format("drivers.{0}.name", names)))
+                    if (driver.Skill != Driver.Skills.REVHEAD || Profile.Instance.beatenUpRacers.Contains(String.Format("drivers.{0}.name", id)))
                         return driver;
                 }
                 driver = null;

@@ -137,9 +137,12 @@ namespace JALVIVIK.DirtyRace
 					}
 
 					this.CloseMap(true);
-					// CloseMap(true) has already removed the car when one exists. This call runs
-					// without that null check and expects a car to be present.
-					ParkingManager.Instance.RemoveCar(GM.Instance.Player.car.name);
+					// CloseMap(true) has already removed the car when one exists; without a car
+					// there is none to remove, and the race lobby opens all the same.
+					if (GM.Instance.Player.car != null)
+					{
+						ParkingManager.Instance.RemoveCar(GM.Instance.Player.car.name);
+					}
 
 					GM.Instance.Event(GameEventType.UI, "Race", "", 0);
 					break;

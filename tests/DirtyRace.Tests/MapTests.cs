@@ -87,6 +87,20 @@ namespace DirtyRace.Tests
             Assert.True(mapIcon.GetComponent<MeshCollider>().enabled);
         }
         /// <summary>
+        /// A new profile without a car: the map shown by its Show still takes the player by the
+        /// backyard to the race lobby.
+        /// </summary>
+        [Fact]
+        public void WithoutACarTheMapsBackyardStillOpensTheRaceLobby()
+        {
+            GarageTests.NewProfile(false);
+            UI("Show", "Map");
+            GarageTests.Click("Map/Backyard");
+            Assert.Empty(Object.FindObjectsOfType<Map>());
+            Assert.NotNull(Object.FindObjectOfType<RaceLobby>());
+        }
+
+        /// <summary>
         /// The first car bought: its mission's marker is on the map the player sees first.
         /// </summary>
         [Fact]

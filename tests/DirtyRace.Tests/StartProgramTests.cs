@@ -48,8 +48,8 @@ namespace DirtyRace.Tests
         public void AHandlerThatThrowsIsPrintedAndTheNextCommandStillRuns()
         {
             NewProfile();
-            Type("event UI Show Map", "event UI Backyard", "event UI Race", "wait 0.1");
-            Assert.Contains(EngineHost.Logs, l => l.Key == LogType.Exception && l.Value.StartsWith("System.NullReferenceException"));
+            Type("event UI Show Newspaper", "event UI refresh_newspapercategory Bogus", "event UI Hide Newspaper", "event UI Race", "wait 0.1");
+            Assert.Contains(EngineHost.Logs, l => l.Key == LogType.Exception && l.Value.StartsWith("System.ArgumentException"));
             Assert.NotNull(Object.FindObjectOfType<RaceLobby>());
         }
 

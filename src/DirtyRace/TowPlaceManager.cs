@@ -239,7 +239,8 @@ namespace JALVIVIK.DirtyRace
         */
         private void RestoreTowPlace()
         {
-            // Rebuilds the saved job from its data; the saved car and driver must still exist.
+            // Rebuilds the saved job from its data; the saved driver must still exist, and a job
+            // whose car is gone is dropped.
             GameObject obj = Object.Instantiate(Resources.Load("Prefabs/TowPlace")) as GameObject;//létrehozzuk a towplace-t
             if (obj != null)
             {
@@ -250,6 +251,11 @@ namespace JALVIVIK.DirtyRace
                 {
                     Driver driver = GM.Instance.GetDriver(Driver.CarType.RACE, owner);
                     Vehicle.CarLogic car = GM.Instance.GetCar(carName);
+                    if (car == null)
+                    {
+                        DestroyTowPlace(false);
+                        return;
+                    }
                     driver.AddCar(car);//hozzáadjuk az autót a Driverhez
                     activeTowPlace.Init(poiName, driver, carName);
                     car.SetPosition(activeTowPlace.carposition.position, activeTowPlace.carposition.rotation, 0f);//beállítjuk a kocsi pozícióját

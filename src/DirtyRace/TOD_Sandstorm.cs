@@ -30,8 +30,11 @@ namespace JALVIVIK.DirtyRace
             foreach (Transform child in transform)
             {
                 ParticleSystem ps = child.GetComponent<ParticleSystem>();
-                // Children without a ParticleSystem add null entries to the list.
-                particles.Add(ps);
+                // Children without a ParticleSystem are left out.
+                if (ps != null)
+                {
+                    particles.Add(ps);
+                }
             }
         }
 

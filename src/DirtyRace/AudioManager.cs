@@ -309,13 +309,14 @@ namespace JALVIVIK.DirtyRace {
             audioMusic.clip = newclip;
 
             // Race scenes use race music volume, others menu music volume, both scaled by the
-            // song's own volume.
+            // song's own volume; the song starts no louder than that, and a quieter start is kept
+            // for AudioController's fade to raise.
             if (raceScene) {
-                audioMusic.volume = RaceMusicVolume * musicOwnVolume;
+                audioMusic.volume = Mathf.Min(audioMusic.volume, RaceMusicVolume * musicOwnVolume);
             }
 
             if (!raceScene) {
-                audioMusic.volume = MenuMusicVolume * musicOwnVolume;
+                audioMusic.volume = Mathf.Min(audioMusic.volume, MenuMusicVolume * musicOwnVolume);
             }
 
             audioMusic.Play();

@@ -78,5 +78,19 @@ namespace DirtyRace.Tests
             EngineHost.Step(0.1f);
             Assert.Equal(0.4f, AudioListener.volume);
         }
+
+        [Fact]
+        public void ANewSongStartsAtTheVolumeTheFadeLeftAndNoLouderThanTheMusicVolume()
+        {
+            GarageTests.NewProfile(false);
+            AudioManager audio = AudioManager.Instance;
+            // the last song faded out, as the audio controller leaves it: the next starts silent for its fade in
+            audio.audioMusic.volume = 0f;
+            audio.StartMusic("Redland", true);
+            Assert.Equal(0f, audio.audioMusic.volume);
+            audio.audioMusic.volume = 1f;
+            audio.StartMusic("Redland", false);
+            Assert.Equal(0.3f * audio.MusicOwnVolume, audio.audioMusic.volume);
+        }
     }
 }

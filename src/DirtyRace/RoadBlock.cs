@@ -79,10 +79,10 @@ namespace JALVIVIK.DirtyRace
             }
             else if (eventName == "GameModeChanged")
             {
-                // Walk mode wins over the race lock, so a track block still closes on foot even
-                // when its race is unlocked.
+                // Walk mode wins over the race lock, so a track block that blocks walk mode still
+                // closes on foot even when its race is unlocked.
                 GameController gc = GM.Instance.gameController;
-                if (gc != null && gc.player != null && gc.player.state == PlayerController.State.WALK)
+                if (gc != null && gc.player != null && gc.player.state == PlayerController.State.WALK && blockingWalkMode)
                 {
                     EnableRoadBlock(true);
                     return;

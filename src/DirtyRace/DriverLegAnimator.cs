@@ -74,11 +74,13 @@ namespace JALVIVIK.DirtyRace
 						case RightLegPedalStates.Brake:
 							rightLeg.IKGoal = brake.IKGoal;
 							rightLeg.RotationOffset = Quaternion.identity;
+							rightLeg.OrientationGoal = null;
 							break;
 
 						case RightLegPedalStates.Throttle:
 							rightLeg.IKGoal = throttle.IKGoal;
 							rightLeg.RotationOffset = Quaternion.identity;
+							rightLeg.OrientationGoal = null;
 							break;
 
 						// Keeps the brake or throttle IK goal it already had and only adds an

@@ -139,6 +139,11 @@ namespace DirtyRace.Tests
             Input.HoldKey(KeyCode.W);
             Run(0.1f);
             Assert.Equal("HeelAndToeOrientation_Target", driver.RightLeg.OrientationGoal.name);
+            // the brake let go, the foot is on the throttle alone, its heel and toe over
+            Input.ReleaseKey(KeyCode.S);
+            Run(0.1f);
+            Assert.Same(pedals.Find("Throttle/Foot"), driver.RightLeg.IKGoal.Goal);
+            Assert.Null(driver.RightLeg.OrientationGoal);
         }
 
         [Fact]

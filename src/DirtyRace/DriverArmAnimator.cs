@@ -261,6 +261,11 @@ namespace JALVIVIK.DirtyRace
 				SteeringMode = SteeringModes.MissingWheel;
 				SwitchToMissingWheel();
 			}
+			else if (steeringWheel.SteeringMode == SteeringModes.PalmSteering)
+			{
+				SteeringMode = SteeringModes.PalmSteering;
+				SwitchToPalmSteering();
+			}
 			else
 			{
 				SteeringMode = SteeringModes.TwoHanded;

@@ -161,6 +161,11 @@ namespace JALVIVIK.DirtyRace
 
 		public void Init(SteeringWheelAnimator steeringWheel)
 		{
+			// The wheel of an earlier Init lets go of this instance, so it reacts to one wheel once.
+			if (this.steeringWheel != null)
+			{
+				this.steeringWheel.OnSteeringModeChanged -= HandleSteeringModeChange;
+			}
 			this.steeringWheel = steeringWheel;
 			// The off hand waits 0.2 seconds after the last shift, handbrake or horn input before
 			// going back.

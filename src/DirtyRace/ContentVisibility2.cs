@@ -65,16 +65,14 @@ namespace JALVIVIK.DirtyRace {
                 }
             }
 
+            // Computed before Set, so its first distance test compares against the limit.
+            minimumDistanceSqr = minimumDistance * minimumDistance;
+
             if (GM.Instance.gameController != null) {
                 GameController.Mode mode = GM.Instance.gameController.ActiveMode;
                 QualityType quality = (QualityType)QualitySettings.GetQualityLevel();
-                // Set runs before minimumDistanceSqr is computed, so this first distance test
-                // compares against zero and hides any distance-limited object until Update
-                // re-checks it.
                 Set(mode, quality);
             }
-
-            minimumDistanceSqr = minimumDistance * minimumDistance;
         }
 
         void OnDestroy() {

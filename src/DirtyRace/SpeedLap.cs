@@ -378,9 +378,10 @@ namespace JALVIVIK.DirtyRace
                         return true;
                     case "practice":
                         speedTrialMode = SpeedMode.PRACTICE;
-                        // Practice is forced to a single lap with no stake.
+                        // Practice is forced to a single lap with no stake, and keeps no result.
                         numberOfLaps = 1;
                         bet = 0;
+                        updateResults = false;
                         return true;
                 }
             }

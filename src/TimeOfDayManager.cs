@@ -111,9 +111,7 @@ namespace JALVIVIK
                     timeStamp = Profile.time + (151.0 * GM.OneDay + GM.OneHour * 8);
                 }
 
-                // The year count is taken from the time property, not from timeStamp, so a small
-                // time value leaves timeStamp unreduced and the day count can go past 365.
-                int years = (int)System.Math.Floor(time / (GM.OneDay * 365.0));
+                int years = (int)System.Math.Floor(timeStamp / (GM.OneDay * 365.0));
                 timeStamp = timeStamp - years * (GM.OneDay * 365.0);
                 // Whole years are counted from 1996.
                 years += 1996;

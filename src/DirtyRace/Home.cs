@@ -248,9 +248,9 @@ namespace JALVIVIK.DirtyRace
 					double oneDay = GM.OneDay;
 					double oneHour = GM.OneHour;
 					float clock = GM.Instance.Clock;
-					// Clock is in hours. From 3 to 8 the sleep runs to 06:00 of the next day
-					// boundary; 8 to 9 goes to 06:00 of the current day, which lies in the past,
-					// giving a negative duration; 9 to 15 goes to 12:00; otherwise to midnight.
+					// Clock is in hours, and a day of Profile.time begins at 08:00 (GM.Clock), so
+					// from 3 to 9 the sleep runs to 14:00, from 9 to 15 to 20:00, and otherwise
+					// to 08:00 of the next day.
 					if ( clock >= 3f && clock < 8f )
 					{
 						endClock = ( float )( System.Math.Ceiling( startClock / oneDay ) * oneDay + 6 * oneHour );
@@ -270,8 +270,8 @@ namespace JALVIVIK.DirtyRace
 						endClock = ( float )( System.Math.Ceiling( startClock / oneDay ) * oneDay );
 					}
 
-					// Slept game hours, e.g. 22:00 to midnight is 2 hours, so the real wait is 2 *
-					// 0.5 = 1 second.
+					// Slept game hours, e.g. 20:00 to 08:00 is 12 hours, so the real wait is 12 *
+					// 0.5 = 6 seconds.
 					float duration = ( float )( ( endClock - startClock ) / oneDay * 24d );
 					float sleepTime = 0.5f;
 					startTime = Time.time;

@@ -962,7 +962,7 @@ namespace JALVIVIK.Vehicle
                     bool flag9 = false;
                     Vector3 vector4 = (vector3 - vector2).normalized * this.car.length;
                     vector2 -= vector4 / 2f;
-                    while (flag9)
+                    while (!flag9)
                     {
                         flag9 = true;
                         foreach (Driver driver2 in this.race.drivers)

@@ -325,6 +325,13 @@ namespace DirtyRace.Tests
             Assert.Equal((false, AIMode.Race), (car.IsUpside, npc.AI));
             Assert.Equal(-1.45f, car.transform.position.x, 2);
             Assert.Equal(98f, car.transform.position.z, 2);
+            // upside down again with the player's car parked on that spot: put back a car length
+            // at a time until clear of it
+            player.car.SetPosition(new Vector3(-1.45f, 0f, 96f), Quaternion.identity, 0f);
+            car.transform.rotation = Quaternion.Euler(0f, 0f, 180f);
+            Run(7f);
+            Assert.Equal((false, AIMode.Race), (car.IsUpside, npc.AI));
+            Assert.Equal(88f, car.transform.position.z, 2);
         }
 
         [Fact]

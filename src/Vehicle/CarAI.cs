@@ -2033,12 +2033,12 @@ namespace JALVIVIK.Vehicle
                         bool flag17 = this.car.rearSideSlide > num3;
                         if (flag17)
                         {
-                            this.slide = Mathf.Clamp01(num3 / this.car.rearSideSlide);
+                            this.slide = Mathf.Clamp01(1f - num3 / this.car.rearSideSlide);
                         }
                         bool flag18 = this.car.frontSideSlide > num2;
                         if (flag18)
                         {
-                            this.slide = Mathf.Clamp01((this.slide + num2 / this.car.frontSideSlide) / 2f);
+                            this.slide = Mathf.Clamp01((this.slide + 1f - num2 / this.car.frontSideSlide) / 2f);
                         }
                         
                         this.targetSpeed = Mathf.Max(this.minRequiredSpeed, this.desiredSpeed);

@@ -288,6 +288,27 @@ namespace DirtyRace.Tests
         }
 
         [Fact]
+        public void TheAIClosesTheThrottleTheMoreTheRearWheelsSlide()
+        {
+            Duel(out Driver npc);
+            CarLogic car = npc.car;
+            Run(1.5f);
+            // the physics engine's part: the rear wheels slide sideways, just past the sedan's
+            // limit on tarmac (0.13), then far past it
+            var throttle = new List<float>();
+            foreach (float slip in new[] { 0.14f, 1.5f })
+            {
+                foreach (Hub hub in car.GetComponentsInChildren<Hub>().Where(h => !h.IsFront))
+                {
+                    hub.wheel.groundHit = new WheelHit { sidewaysSlip = slip };
+                }
+                Run(0.1f);
+                throttle.Add(car.acceleration);
+            }
+            Assert.True(throttle[0] > 0.8f && throttle[1] < 0.2f, string.Join(" ", throttle));
+        }
+
+        [Fact]
         public void EachAIModeSetsTheCarsControls()
         {
             Duel(out Driver npc);

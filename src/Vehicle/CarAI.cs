@@ -857,8 +857,8 @@ namespace JALVIVIK.Vehicle
                 }
                 this.SetSpeed();
                 // Stuck means being slow while pushing the throttle, upside down, or airborne and
-                // slow. Reset triggers once the count passes 300. The counter only goes back to 0
-                // when a reset triggers, so stuck steps keep adding up over time.
+                // slow. Reset triggers once the count passes 300. The counter goes back to 0 when
+                // a reset triggers or the car is no longer stuck.
                 bool flag15 = (double)this.speed < 5.0 && (double)this.car.acceleration > 0.0 || (this.car.IsUpside || (!this.car.IsGrounded && (double)this.speed < 5.0));
                 if (flag15)
                 {
@@ -874,6 +874,10 @@ namespace JALVIVIK.Vehicle
                             this.Mode = AIMode.Reset;
                         }
                     }
+                }
+                else
+                {
+                    this.stuckCount = 0;
                 }
             }
         }
@@ -1703,7 +1707,7 @@ namespace JALVIVIK.Vehicle
             {
                 // Each of these bias terms adds 0.05 of steering. The nudges are not exclusive, so
                 // both can apply at once and cancel out.
-                bool flag2 = this.opponentSideDistSign < this.car.width || this.driver.blockedLeft;
+                bool flag2 = this.opponentSideDistSign < 0f || this.driver.blockedLeft;
                 if (flag2)
                 {
                     num2 += 0.05f;
@@ -2049,7 +2053,7 @@ namespace JALVIVIK.Vehicle
                             // Traction limiting applies above 40: when steering exceeds the
                             // allowance, or when sliding near a lane edge, in a curve, or well off
                             // the waypoint line.
-                            bool flag20 = this.car.speed > this.minRequiredSpeed && (num7 > num6 || (double)this.slide > 0.0 && (this.freeLaneWidth < 0.5f || (this.freeLaneWidth < 2.5f && (this.driver.leftCurve || this.driver.rightCurve) || this.sideDistFromWP > 4f)));
+                            bool flag20 = this.car.speed > this.minRequiredSpeed && (num7 > num6 || (double)this.slide > 0.0 && (this.freeLaneWidth < 0.5f || (this.freeLaneWidth < 2.5f && (this.driver.leftCurve || this.driver.rightCurve) || Mathf.Abs(this.sideDistFromWP) > 4f)));
                             if (flag20)
                             {
                                 float num8 = 1f;
@@ -2077,7 +2081,7 @@ namespace JALVIVIK.Vehicle
                                 bool flag23 = this.enableWPCorrection && !this.overtakeInProgress && this.race.trackType != TrackType.STAGE;
                                 if (flag23)
                                 {
-                                    num8 *= Mathf.Lerp(1f, 0.5f, this.sideDistFromWP / 3f);
+                                    num8 *= Mathf.Lerp(1f, 0.5f, Mathf.Abs(this.sideDistFromWP) / 3f);
                                 }
                                 // It multiplies the previous step's throttle, so repeated limiting
                                 // keeps reducing it.

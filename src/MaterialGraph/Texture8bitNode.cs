@@ -23,8 +23,9 @@ namespace JALVIVIK.MaterialGraph {
 			if (newTexture == null) { return; }
 			input = newTexture;
 			if (input == null) { return; }
+			textureData = null;
 			// Only a source of exactly textureSize squared and in Alpha8 or R8 is accepted.
-			// Anything else leaves the raw data unset.
+			// Anything else leaves no raw data.
 			if (input.width != graph.textureSize || input.height != graph.textureSize) {
 				return;
 			}
@@ -37,8 +38,10 @@ namespace JALVIVIK.MaterialGraph {
 
 		/// <summary>
 		/// Copies one byte per pixel, so the raw data must hold at least textureSize squared bytes.
+		/// Without raw data the mask is cleared.
 		/// </summary>
 		public override void Process() {
+			if (textureData == null) { Array.Clear(texture.bytes, 0, texture.bytes.Length); return; }
 			Buffer.BlockCopy(textureData, 0, texture.bytes, 0, graph.textureSize * graph.textureSize);
 		}
 

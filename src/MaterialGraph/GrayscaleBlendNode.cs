@@ -35,6 +35,7 @@ namespace JALVIVIK.MaterialGraph {
 
 		public override void Process() {
 			ReadInputs();
+			if (a == null || b == null) { return; }
 			int pixelCount = graph.textureSize * graph.textureSize;
 			// Lighten and Subtract run dedicated loops and return. The other modes go through the
 			// delegate in the shared loop below.

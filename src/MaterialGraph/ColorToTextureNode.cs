@@ -38,5 +38,11 @@ namespace JALVIVIK.MaterialGraph {
 			texture.LoadRawTextureData(bytes);
 			texture.Apply();
 		}
+
+		public override void Destroy() {
+			if (texture) {
+				DestroyImmediate(texture);
+			}
+		}
 	}
 }

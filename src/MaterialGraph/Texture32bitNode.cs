@@ -21,7 +21,7 @@ namespace JALVIVIK.MaterialGraph {
 
 		/// <summary>
 		/// A null argument returns early and keeps the previous input. Otherwise this resets status
-		/// so the next Process unpacks again.
+		/// so the next Process unpacks again; a source not of the graph's size leaves the texture blank.
 		/// </summary>
 		public void Set(Texture2D newTexture) {
 			if (newTexture == null) { return; }
@@ -33,6 +33,7 @@ namespace JALVIVIK.MaterialGraph {
 			format = input.format;
 			status = Status.INVALID;
 			textureData = null;
+			if (input.width != graph.textureSize || input.height != graph.textureSize) { return; }
 			if (textureData == null || textureData.Length == 0) {
 				textureData = input.GetRawTextureData();
 			}
@@ -42,7 +43,7 @@ namespace JALVIVIK.MaterialGraph {
 		/// Once COMPLETED, later calls do nothing until Set resets the status.
 		/// </summary>
 		public override void Process() {
-			if (input == null) { return; }
+			if (input == null || textureData == null) { return; }
 			if (status == Status.COMPLETED) { return; }
 			// RGB24 holds three bytes per pixel. Each iteration unpacks two pixels, so the byte
 			// offset is i*3 and the next pixel starts three bytes later. The first byte goes in

@@ -303,6 +303,27 @@ namespace DirtyRace.Tests
         }
 
         [Fact]
+        public void TheAIClosesTheThrottleTheMoreTheRearWheelsSlide()
+        {
+            Duel(out Driver npc);
+            CarLogic car = npc.car;
+            Run(1.5f);
+            // the physics engine's part: the rear wheels slide sideways, just past the sedan's
+            // limit on tarmac (0.13), then far past it
+            var throttle = new List<float>();
+            foreach (float slip in new[] { 0.14f, 1.5f })
+            {
+                foreach (Hub hub in car.GetComponentsInChildren<Hub>().Where(h => !h.IsFront))
+                {
+                    hub.wheel.groundHit = new WheelHit { sidewaysSlip = slip };
+                }
+                Run(0.1f);
+                throttle.Add(car.acceleration);
+            }
+            Assert.True(throttle[0] > 0.8f && throttle[1] < 0.2f, string.Join(" ", throttle));
+        }
+
+        [Fact]
         public void EachAIModeSetsTheCarsControls()
         {
             Duel(out Driver npc);
@@ -340,6 +361,13 @@ namespace DirtyRace.Tests
             Assert.Equal((false, AIMode.Race), (car.IsUpside, npc.AI));
             Assert.Equal(-1.45f, car.transform.position.x, 2);
             Assert.Equal(98f, car.transform.position.z, 2);
+            // upside down again with the player's car parked on that spot: put back a car length
+            // at a time until clear of it
+            player.car.SetPosition(new Vector3(-1.45f, 0f, 96f), Quaternion.identity, 0f);
+            car.transform.rotation = Quaternion.Euler(0f, 0f, 180f);
+            Run(7f);
+            Assert.Equal((false, AIMode.Race), (car.IsUpside, npc.AI));
+            Assert.Equal(88f, car.transform.position.z, 2);
         }
 
         [Fact]

@@ -50,8 +50,8 @@ namespace JALVIVIK.DirtyRace
             firstExhaustRemove = true;
             firstStoreClose = true;
             isComplete = false;
-            // Starts true; only a carlift_position_down event or a fresh entry changes it.
-            liftUp = true;
+            // Starts as the car stands; then the carlift_position_down and _up events change it.
+            liftUp = player.car != null && player.car.EditMode == CarEditMode.LIFT;
 
             if (mode == GameController.Mode.GARAGE)
             {
@@ -310,8 +310,8 @@ namespace JALVIVIK.DirtyRace
                                 }
 
                                 // Checked after every install; IsFiltersDone also sets the
-                                // filtersdone semaphore itself.
-                                if (IsFiltersDone())
+                                // filtersdone semaphore itself. The lift comes down once the exhaust is done too.
+                                if (IsFiltersDone() && mission.GetSemaphoreValue("exhaustdone") == Mission.TaskState.DONE)
                                 {
                                     mission.DisableGarageButtons();
                                     mission.SetSemaphoreValue("filtersdone", Mission.TaskState.DONE);
@@ -363,11 +363,15 @@ namespace JALVIVIK.DirtyRace
                         }
                         break;
 
+                    case "carlift_position_up":
+                        liftUp = true;
+                        break;
+
                     case "carlift_position_down":
                         mission.DisableGarageButtons();
                         liftUp = false;
-                        // Lowering the lift completes the state without checking the other tasks.
-                        isComplete = true;
+                        // Lowering the lift completes the state once CheckStatus finds all the work done.
+                        CheckStatus();
                         break;
                 }
             }
@@ -424,7 +428,7 @@ namespace JALVIVIK.DirtyRace
         }
 
         /// <summary>
-        /// Rebuilds the flags from the car's Root parts and the inventory and ticks semaphores; it
+        /// Rebuilds the flags from the car's parts and the inventory and ticks semaphores; it
         /// never clears a semaphore. Does nothing without a car.
         /// </summary>
         void CheckStatus()
@@ -471,6 +475,7 @@ namespace JALVIVIK.DirtyRace
             // exhaust manifold install
             ExhaustManifold em = (ExhaustManifold)player.car.Get("ExhaustManifold", "Root");
             installedManifold = (em != null && em.distribution == Motor.Distributions.V6);
+            hasManifold |= installedManifold;
             if (!installedManifold)
             {
                 var inventoryExMan = player.GetFromInventory("ExhaustManifold");
@@ -493,6 +498,9 @@ namespace JALVIVIK.DirtyRace
             ExhaustMidpipe emp = (ExhaustMidpipe)player.car.Get("ExhaustMidpipe", "Root");
             // Midpipe check here ignores twin and side-tip, unlike the install event.
             installedExhaust = (emp != null && emp.Brand == Brand.Walea && emp.forV);
+            // A fitted V midpipe is owned, and the old one is off.
+            hasExhaust |= installedExhaust;
+            exhaustRemoved |= installedExhaust;
             if (!installedExhaust)
             {
                 var inventoryExMid = player.GetFromInventory("ExhaustMidpipe");
@@ -510,7 +518,7 @@ namespace JALVIVIK.DirtyRace
             mission.MarkNewspaperAd(mission.requiredParts[3], !hasExhaust);
 
             // air filter install
-            AirFilter af = (AirFilter)player.car.Get("AirFilter", "Root");
+            AirFilter af = (AirFilter)player.car.Get("AirFilter");
             installedAirFilter = (af != null && af.Modifier > good);
             hasAir = installedAirFilter;
             if (!hasAir)
@@ -619,7 +627,7 @@ namespace JALVIVIK.DirtyRace
         {
             CheckStatus();
 
-            if (IsFiltersDone() && mission.GetSemaphoreValue("enginedone") == Mission.TaskState.DONE)
+            if (IsFiltersDone() && mission.GetSemaphoreValue("enginedone") == Mission.TaskState.DONE && mission.GetSemaphoreValue("exhaustdone") == Mission.TaskState.DONE)
             {
                 if (liftUp)
                     mission.FlashButton("ServiceIconLift", 1, true);
@@ -628,8 +636,8 @@ namespace JALVIVIK.DirtyRace
                 return;
             }
 
-            // The work needs the lift up; a lowered lift before the filters and engine are done is
-            // corrected first.
+            // The work needs the lift up; a lowered lift before the work is done is corrected
+            // first.
             if (!liftUp)
             {
                 mission.FlashButton("ServiceIconLift", 1, true);

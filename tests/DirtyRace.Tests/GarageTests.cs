@@ -160,12 +160,12 @@ namespace DirtyRace.Tests
         }
 
         /// <summary>
-        /// The tutorial's engine step done: the V6, its manifold and midpipe and new filters
-        /// fitted, and the car let down for the service.
+        /// The tutorial's engine step up to the old midpipe taken off, with the V6 fitted and fixed,
+        /// and the parts bought.
         /// </summary>
-        private static CarLogic EngineDone()
+        private static void EngineIn(params string[] ads)
         {
-            CarLogic car = Workshop();
+            Workshop();
             Row("Parts", "Motor_Flat6", "Remove");
             Run(1.2f);
             Click(Service + "ServiceIconStorage");
@@ -174,7 +174,16 @@ namespace DirtyRace.Tests
             Row("Stored", "Engine_SV6", "Fit");
             Row("Parts", "Engine_SV6", "Fix");
             Row("Parts", "Midpipe_rear", "Remove");
-            Buy(Service + "ServiceIconNewspaper", "newspaper_walea.ExhaustManifold_V6_Walea_new", "newspaper_walea.Exhaust_Walea_V_single");
+            Buy(Service + "ServiceIconNewspaper", ads);
+        }
+
+        /// <summary>
+        /// The tutorial's engine step done: the V6, its manifold and midpipe and new filters
+        /// fitted, and the car let down for the service.
+        /// </summary>
+        private static CarLogic EngineDone()
+        {
+            EngineIn("newspaper_walea.ExhaustManifold_V6_Walea_new", "newspaper_walea.Exhaust_Walea_V_single");
             Row("Stored", "Manifold_V6", "Fit");
             Row("Stored", "Midpipe_V_single", "Fit");
             Buy(Service + "ServiceIconNewspaper", "newspaper_walea.Airfilter_Walea_new", "newspaper_walea.OilFilter_Walea_new");
@@ -184,7 +193,7 @@ namespace DirtyRace.Tests
             Row("Stored", "OilFilter", "Fit");
             Run(1.2f);
             Click(Service + "ServiceIconLift");
-            return car;
+            return Player.car;
         }
 
         /// <summary>
@@ -330,6 +339,69 @@ namespace DirtyRace.Tests
             Click(Service + "ServiceIconLift");
             Assert.Equal(4, Tutorial.stateId);
             Assert.Equal((CarEditMode.NONE, GameObject.Find("garage_0").transform.position), (Player.car.EditMode, Player.car.transform.position));
+        }
+
+        /// <summary>
+        /// The notepad's help, said and the notepad closed.
+        /// </summary>
+        private static void Hint(string text)
+        {
+            Click("Garage/MissionBoard");
+            Click("MissionInfo/Help");
+            Said(text);
+            Input.PressKey(KeyCode.Escape);
+            Run(1.2f);
+        }
+
+        [Fact]
+        public void InTheTutorialTheFiltersFittedBeforeTheExhaustLeaveTheLiftUpUntilTheExhaustIsOn()
+        {
+            EngineIn("newspaper_walea.ExhaustManifold_V6_Walea_new", "newspaper_walea.Exhaust_Walea_V_single",
+                "newspaper_walea.Airfilter_Walea_new", "newspaper_walea.OilFilter_Walea_new");
+            Row("Stored", "AirFilter_inline", "Fit");
+            Row("Stored", "OilFilter", "Fit");
+            Run(1.2f);
+            Click(Service + "ServiceIconLift");
+            Assert.Equal((3, CarEditMode.LIFT), (Tutorial.stateId, Player.car.EditMode));
+            Hint("Fit the manifold.");
+            Row("Stored", "Manifold_V6", "Fit");
+            Row("Stored", "Midpipe_V_single", "Fit");
+            Run(1.2f);
+            Click(Service + "ServiceIconLift");
+            Assert.Equal((4, CarEditMode.NONE), (Tutorial.stateId, Player.car.EditMode));
+        }
+
+        /// <summary>
+        /// After a restart the engine step reads the work back from the car: the fitted exhaust
+        /// counts as bought and the old one as off, and the car, down, is to be lifted for the
+        /// bought filters; let down before they are on, it is to be lifted again.
+        /// </summary>
+        [Fact]
+        public void TheTutorialsEngineWorkGoesOnAfterARestartWithTheExhaustFitted()
+        {
+            EngineIn("newspaper_walea.ExhaustManifold_V6_Walea_new", "newspaper_walea.Exhaust_Walea_V_single",
+                "newspaper_walea.Airfilter_Walea_new", "newspaper_walea.OilFilter_Walea_new");
+            Row("Stored", "Manifold_V6", "Fit");
+            Row("Stored", "Midpipe_V_single", "Fit");
+            Restart(language: Language.AUS);
+            Said("Put the car up on the hoist first.");
+            Newspaper paper = GM.Instance.Newspaper;
+            Assert.False(paper.Get("newspaper_walea.ExhaustManifold_V6_Walea_new").favorite || paper.Get("newspaper_walea.Exhaust_Walea_V_single").favorite);
+            Run(1.2f);
+            Click("GarageMode/Main/MainIcon_Repair");
+            // let down again before the filters are on, the car is to go up again for them
+            Click(Service + "ServiceIconLift");
+            Click(Service + "ServiceIconLift");
+            Assert.Equal(3, Tutorial.stateId);
+            Hint("Put the car up on the hoist first.");
+            Click(Service + "ServiceIconLift");
+            // up again, with the old midpipe off and the filters bought, the help has nothing to add
+            Hint("You're doing fine, mate. Nothing to add.");
+            Row("Stored", "AirFilter_inline", "Fit");
+            Row("Stored", "OilFilter", "Fit");
+            Run(1.2f);
+            Click(Service + "ServiceIconLift");
+            Assert.Equal(4, Tutorial.stateId);
         }
 
         [Fact]

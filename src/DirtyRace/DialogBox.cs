@@ -185,6 +185,9 @@ namespace JALVIVIK.DirtyRace
             {
                 this.Init();
             }
+            // A mission's answers raise their events at once and bring no follow-up dialog.
+            Array.Clear(this.actionDialogs, 0, this.actionDialogs.Length);
+            this.delay = 0f;
             if (data.Length >= 2)
             {
                 this.Speaker = data[0];

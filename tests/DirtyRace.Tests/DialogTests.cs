@@ -53,6 +53,26 @@ namespace DirtyRace.Tests
         }
 
         [Fact]
+        public void AMissionsAnswerAfterAnAnswerWithAFollowUpBringsNoFollowUp()
+        {
+            PlayerCarTests.NewProfile();
+            // the tutorial's offer, answered with its look-around to follow
+            EngineHost.Click(GameObject.Find(Box + "Action2"));
+            EngineHost.Step(0.1f);
+            EngineHost.Click(GameObject.Find(Box + "Action1"));
+            Run(8f);
+            string answered = null;
+            GM.OnUIEvent += (name, data) => { if (name == "mission_start") answered = data; };
+            MissionControl.Instance.Mission.Dialog("Take the job?", "mission.intro.accept", "mission_start", "mission.intro.skip", "mission_cancel", 0, "charlie");
+            EngineHost.Step(0.1f);
+            Assert.Equal("Take the job?", TextAt(Box + "Message"));
+            EngineHost.Click(GameObject.Find(Box + "Action2"));
+            Run(8f);
+            Assert.Equal("2", answered);
+            Assert.False(Shown("DialogBox"));
+        }
+
+        [Fact]
         public void BubblesQueueAndKeepEscapedCommasAndClearEmptiesTheQueue()
         {
             Level();

@@ -37,7 +37,7 @@ namespace JALVIVIK.DirtyRace
         /// leaves one Tire entry behind.
         /// </summary>
         VComponent[] partsForValidate = {VComponent.Motor, VComponent.Carburetor, VComponent.Generator, VComponent.DriveBelt, VComponent.Ignition, VComponent.Sparks,
-                                         VComponent.ExhaustManifold, VComponent.OilFilter, VComponent.Oil, VComponent.WaterPump, VComponent.Thermostat, VComponent.Steering,
+                                         VComponent.ExhaustManifold, VComponent.OilFilter, VComponent.AirFilter, VComponent.Oil, VComponent.WaterPump, VComponent.Thermostat, VComponent.Steering,
                                          VComponent.SteeringWheel, VComponent.AntiRollBar, VComponent.AntiRollBar, VComponent.Suspension, VComponent.Suspension, VComponent.Suspension,
                                          VComponent.Suspension, VComponent.Hub, VComponent.Hub, VComponent.Hub, VComponent.Hub,
                                          VComponent.Rim, VComponent.Rim, VComponent.Rim, VComponent.Rim, VComponent.Brake, VComponent.Brake, VComponent.Brake, VComponent.Brake,

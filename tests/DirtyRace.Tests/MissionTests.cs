@@ -503,6 +503,11 @@ namespace DirtyRace.Tests
             GarageTests.Click("GarageMode/Main/MainIcon_Repair");
             GarageTests.Click("GarageMode/Service/ServiceIconLift");
             GarageTests.Row("Stored", "Horn", "Fit");
+            // nor without its air filter
+            GarageTests.Row("Parts", "AirFilter_inline", "Remove");
+            Assert.False(order.ValidateCar());
+            Assert.True(order.missingpartProblem);
+            GarageTests.Row("Stored", "AirFilter_inline", "Fit");
             GarageTests.Click("GarageMode/Service/ServiceIconLift");
             FixUp(order);
             ToTheRoad();

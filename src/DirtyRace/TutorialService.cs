@@ -91,7 +91,7 @@ namespace JALVIVIK.DirtyRace
 
             // The tutorial counts as started if any part is already fixed; with nothing fixed, it
             // waits for "tutorial_service_start".
-            isStarted = (!fixedOil && !fixedWater && !fixedTire && !fixedTiming);
+            isStarted = isStarted || fixedOil || fixedWater || fixedTire || fixedTiming;
 
             CheckIfDone();
         }

@@ -408,6 +408,9 @@ namespace DirtyRace.Tests
         public void TheTutorialsServiceIsTheOilWaterTyresAndTimingOfTheCar()
         {
             CarLogic car = EngineDone();
+            // with nothing done yet, the service's icons wait for the answer
+            Run(0.5f);
+            Assert.False(EngineHost.FindByPath(Service + "ServiceIconOil").GetComponent<Button>().interactable);
             Answer("A small service: oil, water, tyres, timing.");
             Run(0.2f);
             Click(Service + "ServiceIconOil");
@@ -415,6 +418,8 @@ namespace DirtyRace.Tests
             Click("GarageMode/Oil/Change");
             Assert.Equal((5f, 1f), (car.oil.Amount, car.oil.Modifier));
             Run(0.2f);
+            // help asked on the way leaves the service's icons on
+            Hint("Fill what the flashing icon shows.");
             Click(Service + "ServiceIconWater");
             Assert.Equal(5f, car.water.Amount);
             Run(0.2f);

@@ -31,6 +31,8 @@ namespace JALVIVIK.DirtyRace {
     }
 
     void OnEnable() {
+      // Shown again, it is open again.
+      MissionControl.Instance.missionInfo = this;
       GM.Instance.RegisterMenuButtonHandler(this.OnMenuButtonDown);
       GM.OnUIEvent += this.ProcessUIEvent;
       Redraw();

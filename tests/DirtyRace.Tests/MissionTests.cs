@@ -123,6 +123,10 @@ namespace DirtyRace.Tests
             Escape();
             Assert.Equal("BuyFirstCar", MC.MissionName);
             Assert.True(GM.Instance.IsValidClick);
+            // shown again, the notepad is known to be open
+            GarageTests.Answer("Time you had a car of your own. Have a look in the newspaper.", 2);
+            GarageTests.Click("GarageMode/Main/Button_Mission");
+            Assert.Same(EngineHost.FindByPath("MissionInfo").GetComponent<MissionInfo>(), MC.missionInfo);
         }
 
         [Fact]

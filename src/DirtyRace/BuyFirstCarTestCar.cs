@@ -43,6 +43,8 @@ namespace JALVIVIK.DirtyRace
                         this.isComplete = true;
                         break;
                     case "go_to_track":
+                        // A new try counts its own laps.
+                        lapCounter = 0;
                         ParkingManager.Instance.RemoveCar(player.car.name);
                         GM.Instance.Event(GameEventType.UI, "Race");
                         break;

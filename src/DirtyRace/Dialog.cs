@@ -31,12 +31,16 @@ namespace JALVIVIK.DirtyRace
             catch
             {
             }
-            // A null d leaves data null, and the loop below then throws.
+            // A null d reads as an empty one.
             if (d != null)
             {
                 // Plain split, so an escaped comma in a field survives only through unescape
                 // afterwards, e.g. "Bob,intro" gives ["Bob","intro"].
                 this.data = d.Split(',');
+            }
+            else
+            {
+                this.data = new string[] { "" };
             }
             for (int i = 0; i < this.data.Length; i++)
             {

@@ -123,6 +123,10 @@ namespace DirtyRace.Tests
             Escape();
             Assert.Equal("BuyFirstCar", MC.MissionName);
             Assert.True(GM.Instance.IsValidClick);
+            // shown again, the notepad is known to be open
+            GarageTests.Answer("Time you had a car of your own. Have a look in the newspaper.", 2);
+            GarageTests.Click("GarageMode/Main/Button_Mission");
+            Assert.Same(EngineHost.FindByPath("MissionInfo").GetComponent<MissionInfo>(), MC.missionInfo);
         }
 
         [Fact]
@@ -503,6 +507,11 @@ namespace DirtyRace.Tests
             GarageTests.Click("GarageMode/Main/MainIcon_Repair");
             GarageTests.Click("GarageMode/Service/ServiceIconLift");
             GarageTests.Row("Stored", "Horn", "Fit");
+            // nor without its air filter
+            GarageTests.Row("Parts", "AirFilter_inline", "Remove");
+            Assert.False(order.ValidateCar());
+            Assert.True(order.missingpartProblem);
+            GarageTests.Row("Stored", "AirFilter_inline", "Fit");
             GarageTests.Click("GarageMode/Service/ServiceIconLift");
             FixUp(order);
             ToTheRoad();

@@ -56,6 +56,12 @@ namespace JALVIVIK.DirtyRace
             if (mode == GameController.Mode.GARAGE)
             {
                 RefreshUI();
+                // Entered again with the old engine out, the newspaper is open, as the first
+                // storage close left it.
+                if (motorRemoved)
+                {
+                    mission.newspaperEnabled = true;
+                }
                 return true;
             }
 

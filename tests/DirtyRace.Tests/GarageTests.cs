@@ -373,14 +373,13 @@ namespace DirtyRace.Tests
 
         /// <summary>
         /// After a restart the engine step reads the work back from the car: the fitted exhaust
-        /// counts as bought and the old one as off, and the car, down, is to be lifted for the
-        /// bought filters; let down before they are on, it is to be lifted again.
+        /// counts as bought and the old one as off, the newspaper is open for the filters, and the
+        /// car, down, is to be lifted for them; let down before they are on, it is to be lifted again.
         /// </summary>
         [Fact]
         public void TheTutorialsEngineWorkGoesOnAfterARestartWithTheExhaustFitted()
         {
-            EngineIn("newspaper_walea.ExhaustManifold_V6_Walea_new", "newspaper_walea.Exhaust_Walea_V_single",
-                "newspaper_walea.Airfilter_Walea_new", "newspaper_walea.OilFilter_Walea_new");
+            EngineIn("newspaper_walea.ExhaustManifold_V6_Walea_new", "newspaper_walea.Exhaust_Walea_V_single");
             Row("Stored", "Manifold_V6", "Fit");
             Row("Stored", "Midpipe_V_single", "Fit");
             Restart(language: Language.AUS);
@@ -395,7 +394,9 @@ namespace DirtyRace.Tests
             Assert.Equal(3, Tutorial.stateId);
             Hint("Put the car up on the hoist first.");
             Click(Service + "ServiceIconLift");
-            // up again, with the old midpipe off and the filters bought, the help has nothing to add
+            // up again, with the old midpipe off, the filters are bought, and the help has nothing to add
+            Hint("New air and oil filters now.");
+            Buy(Service + "ServiceIconNewspaper", "newspaper_walea.Airfilter_Walea_new", "newspaper_walea.OilFilter_Walea_new");
             Hint("You're doing fine, mate. Nothing to add.");
             Row("Stored", "AirFilter_inline", "Fit");
             Row("Stored", "OilFilter", "Fit");

@@ -20,20 +20,20 @@ namespace JALVIVIK.MaterialGraph {
 
 		public override void Process() {
 			this.ReadValue<Texture8>("texture", out texture);
-			int textureSize2 = graph.textureSize;
+			int textureSize = graph.textureSize;
 			// Each sample equals byte * strength / 255. At strength 0.5 the biggest difference is
 			// 0.5, so a and b stay within 0.25..0.75.
 			float scale = (255 / strength);
 
 			// generate the normal from the slope at this pixel
-			for (var y = 1; y < textureSize2 - 1; y++) {
-				for (var x = 1; x < textureSize2 - 1; x++) {
+			for (var y = 1; y < textureSize - 1; y++) {
+				for (var x = 1; x < textureSize - 1; x++) {
 					// read neightbooring pixels
-					int i = textureSize2 * y + x;
+					int i = textureSize * y + x;
 					float sample0 = texture.bytes[i - 1]/scale;
 					float sample1 = texture.bytes[i + 1]/scale;
-					float sample2 = texture.bytes[i - textureSize2]/scale;
-					float sample3 = texture.bytes[i + textureSize2]/scale;
+					float sample2 = texture.bytes[i - textureSize]/scale;
+					float sample3 = texture.bytes[i + textureSize]/scale;
 
 					//compute the normal
 					float a = (sample0 - sample1 + 1) * 0.5f;

@@ -82,9 +82,9 @@ namespace JALVIVIK
                     {
                         // Tens and units of the hour index the digits table, so the clock value
                         // must stay within 0 to 99 or the lookup throws; 14.5 gives "1" and "4".
-                        int time2 = (int)time;
-                        hourSegment2.text = digits[time2 % 10];
-                        hourSegment1.text = digits[time2 / 10];
+                        int hours = (int)time;
+                        hourSegment2.text = digits[hours % 10];
+                        hourSegment1.text = digits[hours / 10];
                     }
 
                     // The hour hand runs on a 12-hour dial: 14.5 becomes 2.5, then 2.5 / 12 turns
@@ -116,9 +116,9 @@ namespace JALVIVIK
                     {
                         // The fraction converted to whole minutes, 0 to 59; 0.5 gives 30, shown as
                         // "3" and "0".
-                        int time2 = (int)(minuteTime * 60.0f);
-                        minuteSegment2.text = digits[time2 % 10];
-                        minuteSegment1.text = digits[time2 / 10];
+                        int minutes = (int)(minuteTime * 60.0f);
+                        minuteSegment2.text = digits[minutes % 10];
+                        minuteSegment1.text = digits[minutes / 10];
                     }
                 }
             }

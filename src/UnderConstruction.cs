@@ -13,14 +13,6 @@ namespace JALVIVIK
         {
             public string levelToLoad = null;
 
-            void Awake()
-            {
-                if (levelToLoad != null)
-                {
-                    int n = levelToLoad.Length;
-                }
-            }
-
             public void OnClick()
             {
                 GM.Instance.LoadLevel(levelToLoad);

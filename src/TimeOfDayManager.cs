@@ -306,12 +306,12 @@ namespace JALVIVIK
                 postProfileColorGrading.tonemapping.neutralWhiteLevel = Mathf.Lerp(aT.neutralWhiteLevel, bT.neutralWhiteLevel, t);
                 postProfileColorGrading.tonemapping.neutralWhiteClip = Mathf.Lerp(aT.neutralWhiteClip, bT.neutralWhiteClip, t);
 
-                ColorGradingModel.BasicSettings aB2 = a.colorGrading.settings.basic;
-                ColorGradingModel.BasicSettings bB2 = b.colorGrading.settings.basic;
+                ColorGradingModel.BasicSettings aBasic = a.colorGrading.settings.basic;
+                ColorGradingModel.BasicSettings bBasic = b.colorGrading.settings.basic;
 
-                postProfileColorGrading.basic.temperature = Mathf.Lerp(aB2.temperature, bB2.temperature, t);
-                postProfileColorGrading.basic.saturation = Mathf.Lerp(aB2.saturation, bB2.saturation, t);
-                postProfileColorGrading.basic.contrast = Mathf.Lerp(aB2.contrast, bB2.contrast, t);
+                postProfileColorGrading.basic.temperature = Mathf.Lerp(aBasic.temperature, bBasic.temperature, t);
+                postProfileColorGrading.basic.saturation = Mathf.Lerp(aBasic.saturation, bBasic.saturation, t);
+                postProfileColorGrading.basic.contrast = Mathf.Lerp(aBasic.contrast, bBasic.contrast, t);
 
                 ppbc.profile.colorGrading.settings = postProfileColorGrading;
 

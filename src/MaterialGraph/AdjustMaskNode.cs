@@ -30,8 +30,8 @@ namespace JALVIVIK.MaterialGraph {
 
 			// Example: with level 1, input 128 gives 0.502^3 ≈ 0.126, which stores as 32.
 			for (var i = 0; i < 256; i++) {
-				float temp= (float) i / 255.0f;
-				lookup[i] = (byte) (Mathf.Clamp01(Mathf.Pow(temp * level, 3))*255.0f);
+				float normalized= (float) i / 255.0f;
+				lookup[i] = (byte) (Mathf.Clamp01(Mathf.Pow(normalized * level, 3))*255.0f);
 			}
 			
 			// Apply greyscale brightness

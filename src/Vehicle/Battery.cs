@@ -33,7 +33,7 @@ namespace JALVIVIK.Vehicle
 
 		private VTimer timer;
 
-		private List<VComp> list = new List<VComp>();
+		private List<VComp> electricComponents = new List<VComp>();
 
 		public float ChargeLevel
 		{
@@ -103,7 +103,7 @@ namespace JALVIVIK.Vehicle
 			if (inited)
 			{
 				generator = (Generator)car.Get(VComponent.Generator);
-				list = car.GetComponentsByType("Electric");
+				electricComponents = car.GetComponentsByType("Electric");
 				timer = new VTimer(100);
 				UpdateFrame(car.newFrame);
 			}
@@ -132,18 +132,18 @@ namespace JALVIVIK.Vehicle
 				UpdateFrame(car.newFrame);
 				return;
 			}
-			float num = 2.0f / 60f;
+			float timeStep = 2.0f / 60f;
 			// Generator output adds up to 5 V when its charge rate equals its max.
 			volt += generator.ChargeRate / generator.MaxAmper * 5f;
 			if (generator.ChargeRate > 0f && chargeLevel < 1f)
 			{
 				// Charging slows as the battery fills, since the gain scales with 1 - chargeLevel.
-				chargeLevel += modifier * (generator.ChargeRate * (1f - chargeLevel) / generator.MaxAmper) * (num / fullchargetime);
+				chargeLevel += modifier * (generator.ChargeRate * (1f - chargeLevel) / generator.MaxAmper) * (timeStep / fullchargetime);
 			}
 			else if (generator.ChargeRate < 0f && chargeLevel > 0f)
 			{
 				// A negative charge rate drains charge in proportion to the deficit over capacity.
-				chargeLevel -= -1f * generator.ChargeRate / ah * (num / 2000f);
+				chargeLevel -= -1f * generator.ChargeRate / ah * (timeStep / 2000f);
 			}
 
 			UpdateFrame(car.newFrame);
@@ -158,8 +158,8 @@ namespace JALVIVIK.Vehicle
 
 		private void CalculateConsumptionRatio()
 		{
-			float num = 0f;
-			foreach (VComp item in list)
+			float demand = 0f;
+			foreach (VComp item in electricComponents)
 			{
 				// Components drawing nothing are skipped.
 				if (item.consumption <= 0f)
@@ -168,17 +168,16 @@ namespace JALVIVIK.Vehicle
 				}
 				if (item.Id != VComponent.Starter)
 				{
-					num += item.requiredAmper;
+					demand += item.requiredAmper;
 					continue;
 				}
 				// The starter contributes its consumption rather than requiredAmper.
-				Starter component = item.GetComponent<Starter>();
-				float num4 = component.consumption;
-				num += num4;
+				Starter starter = item.GetComponent<Starter>();
+				demand += starter.consumption;
 			}
 			// Fraction of demand the battery can meet, capped at 1; zero demand is fully met.
-			actualConsumptionRatio = num > 0f ? Mathf.Clamp01(currentAmper / num) : 1f;
-			chargeLevel -= (num * actualConsumptionRatio / ah) * 1.6666667E-05f;
+			actualConsumptionRatio = demand > 0f ? Mathf.Clamp01(currentAmper / demand) : 1f;
+			chargeLevel -= (demand * actualConsumptionRatio / ah) * 1.6666667E-05f;
 		}
 
 		public override void SetProp(VProp newProp)

@@ -142,13 +142,13 @@ namespace JALVIVIK.Vehicle
                 return;
             }
 
-            float mass1 = amount * massFactor;
+            float targetMass = amount * massFactor;
 
             // Car weight is only refreshed when the mass drifts by more than 1, which avoids
             // recomputing every step.
-            if (mass > mass1 + 1 || mass < mass1 - 1)
+            if (mass > targetMass + 1 || mass < targetMass - 1)
             {
-                mass = mass1;
+                mass = targetMass;
                 car.SetWeight(true);
             }
 
@@ -181,12 +181,12 @@ namespace JALVIVIK.Vehicle
 
             if (wearTimer.Tick() && modifier > 0.1f && filter)
             {
-                // This equals 1 at 85 degrees (85³/7225 = 85) and grows with the cube of
+                // This equals 85 at 85 degrees (85³/7225 = 85) and grows with the cube of
                 // temperature.
-                float f1 = temperature * temperature * temperature / 7225;
+                float heatFactor = temperature * temperature * temperature / 7225;
                 // A fully worn filter (Modifier 0) makes the oil wear fastest; without a filter
                 // the oil is drained above, and nothing is left to wear.
-                modifier -= motor.RPM * (1 - filter.Modifier) * f1 * 0.0000001f;
+                modifier -= motor.RPM * (1 - filter.Modifier) * heatFactor * 0.0000001f;
             }
         }
 

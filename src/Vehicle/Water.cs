@@ -102,9 +102,9 @@ namespace JALVIVIK.Vehicle
             {
                 // More coolant means more thermal mass: the motor temperature counts like one unit
                 // of coolant. For example, 9 units at 80 with the motor at 120 gives 84.
-                float temper = (motor.temperature + temperature * amount) / (amount + 1f);
+                float motorBlend = (motor.temperature + temperature * amount) / (amount + 1f);
                 float factor = 1f;
-                temperature = Mathf.Lerp(temperature, temper, deltaTime * factor);
+                temperature = Mathf.Lerp(temperature, motorBlend, deltaTime * factor);
             }
             if (temperature >= MAX_TEMP && amount > 0f)
             {
@@ -120,8 +120,8 @@ namespace JALVIVIK.Vehicle
             {
                 // Radiator cooling grows with fill ratio and motor rpm ratio; it is skipped while
                 // a thermostat is fitted and switched off.
-                float t2 = Mathf.Lerp(temperature, radiator.temperature, amount / maxAmount * (motor.RPM / motor.MaxRPM));
-                temperature = Mathf.Lerp(temperature, t2, deltaTime);
+                float radiatorBlend = Mathf.Lerp(temperature, radiator.temperature, amount / maxAmount * (motor.RPM / motor.MaxRPM));
+                temperature = Mathf.Lerp(temperature, radiatorBlend, deltaTime);
             }
             temperature = Mathf.Clamp(temperature, MIN_TEMP, MAX_TEMP);
         }

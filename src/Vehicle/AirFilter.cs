@@ -90,10 +90,10 @@ namespace JALVIVIK.Vehicle
 		{
 			if (comp.Id == VComponent.Carburetor)
 			{
-				Carburetor obj = (Carburetor)comp;
+				Carburetor carb = (Carburetor)comp;
 				// A V filter only fits V6 or V8 carburetors; an inline filter accepts any
 				// distribution.
-				if (forV && obj.distribution != Motor.Distributions.V6 && obj.distribution != Motor.Distributions.V8)
+				if (forV && carb.distribution != Motor.Distributions.V6 && carb.distribution != Motor.Distributions.V8)
 				{
 					return Compatibility.Distribution;
 				}

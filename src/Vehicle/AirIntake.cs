@@ -29,35 +29,35 @@ namespace JALVIVIK.Vehicle
 			base.Init();
 			if (inited)
 			{
-				string text = "";
+				string targetName = "";
 				// Only hood and roof mounts have a target; other positions keep their own
 				// transform.
 				switch (mountPosition)
 				{
 				case MountPosition.Hood:
-					text = "HoodIntake";
+					targetName = "HoodIntake";
 					break;
 				case MountPosition.Roof:
-					text = "RoofIntake";
+					targetName = "RoofIntake";
 					break;
 				}
-				if (string.IsNullOrEmpty(text))
+				if (string.IsNullOrEmpty(targetName))
 				{
 					InitPaintMaterial();
 					return;
 				}
 				// Target name joins mount and size, e.g. "HoodIntakeMedium_Target".
-				text += $"{size}_Target";
+				targetName += $"{size}_Target";
 				Body body = car.body;
 				if (body != null)
 				{
-					Transform transform = body.transform.Find(text);
+					Transform target = body.transform.Find(targetName);
 					// When the body has no such child the intake keeps its current placement.
-					if ((bool)transform)
+					if (target)
 					{
-						base.transform.position = transform.position;
-						base.transform.rotation = transform.rotation;
-						base.transform.localScale = transform.localScale;
+						base.transform.position = target.position;
+						base.transform.rotation = target.rotation;
+						base.transform.localScale = target.localScale;
 					}
 				}
 			}
@@ -77,7 +77,7 @@ namespace JALVIVIK.Vehicle
 
 		public override string GetDetailedInfo(string str)
 		{
-			return str = str.Replace("[cfm]", $"{cfm:F1}");
+			return str.Replace("[cfm]", $"{cfm:F1}");
 		}
 	}
 }

@@ -39,7 +39,7 @@ namespace JALVIVIK.Vehicle
 			for (int i = 0; i < cargoBoxes.Length; i++)
 			{
 				CargoBox cargoBox = cargoBoxes[i];
-				if ((bool)cargoBox.model)
+				if (cargoBox.model)
 				{
 					cargoBox.model.SetActive(value: false);
 				}
@@ -80,7 +80,7 @@ namespace JALVIVIK.Vehicle
 
 		public override string GetDetailedInfo(string str)
 		{
-			return str = str.Replace("[mass]", $"{mass:F1}");
+			return str.Replace("[mass]", $"{mass:F1}");
 		}
 
 		public float GetCargoMassCapacity()
@@ -108,20 +108,20 @@ namespace JALVIVIK.Vehicle
 				}
 			}
 			// Nothing is shown when the bed is empty or a frame-mounted cover hides it.
-			if (usedSpace == 0f || ((Cover)car.Get(VComponent.Cover, VMountPoint.FrameMount) != (Cover)null))
+			if (usedSpace == 0f || ((Cover)car.Get(VComponent.Cover, VMountPoint.FrameMount) != null))
 			{
 				return;
 			}
 			for (int j = 0; j < cargoBoxes.Length; j++)
 			{
-				CargoBox cargoBox2 = cargoBoxes[j];
+				CargoBox cargoBox = cargoBoxes[j];
 				// Boxes are checked in array order; the first whose capacity exceeds used space is
 				// shown, so they should be ordered by capacity.
-				if (!(cargoBox2.capacity <= usedSpace))
+				if (!(cargoBox.capacity <= usedSpace))
 				{
-					if (cargoBox2.model != null)
+					if (cargoBox.model != null)
 					{
-						cargoBox2.model.SetActive(value: true);
+						cargoBox.model.SetActive(value: true);
 					}
 					return;
 				}
@@ -141,7 +141,7 @@ namespace JALVIVIK.Vehicle
 			}
 			// Each bed gets its own material copy so painting doesn't change other beds.
 			meshRenderer.material = new Material(paintMaterial);
-			if ((bool)materialGraph)
+			if (materialGraph)
 			{
 				// The graph is replaced by its own instance so settings stay per bed.
 				materialGraph = JALVIVIK.MaterialGraph.Graph.CreateInstance(materialGraph);

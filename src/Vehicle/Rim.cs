@@ -53,7 +53,7 @@ namespace JALVIVIK.Vehicle
 
         public float SavedRust
         {
-            get { return initialRust; }
+            get { return savedRust; }
         }
 
         public float SavedDirt
@@ -105,7 +105,7 @@ namespace JALVIVIK.Vehicle
             magnesium
         }
 
-        float initialRust;
+        float savedRust;
         float savedMetallic;
         float savedRoughness;
 
@@ -118,7 +118,7 @@ namespace JALVIVIK.Vehicle
         SurfaceType previousAudioSet;
         SurfaceType surfaceType;
 
-        VTimer timer2;
+        VTimer surfaceTimer;
         //------------------------------------------------------------------------
         public override void Init()
         {
@@ -146,7 +146,7 @@ namespace JALVIVIK.Vehicle
             if (!inited)
                 return;
 
-            timer2 = new VTimer(10);
+            surfaceTimer = new VTimer(10);
 
             surfaceMap = (SurfaceMapLegacy.SurfaceMapLegacy)FindObjectOfType(typeof(SurfaceMapLegacy.SurfaceMapLegacy));
         }
@@ -210,7 +210,7 @@ namespace JALVIVIK.Vehicle
             }
 
             // Surface sampling is throttled and skipped when slow, parking or stopped.
-            if (timer2.Tick() && car.speed > 5 && car.AiMode != AIMode.Parking && car.AiMode != AIMode.Stop && surfaceMap != null)
+            if (surfaceTimer.Tick() && car.speed > 5 && car.AiMode != AIMode.Parking && car.AiMode != AIMode.Stop && surfaceMap != null)
             {
                 surfaceType = surfaceMap.GetSurfaceType(transform.position);
             }
@@ -239,7 +239,7 @@ namespace JALVIVIK.Vehicle
                     savedMetallic = Metallic;
                     savedRoughness = Roughness;
                     savedDirt = 0;
-                    initialRust = 0;
+                    savedRust = 0;
                     savedWear = 0;
                     SetColor(PaintColor, Metallic, Roughness);
                     break;
@@ -287,9 +287,9 @@ namespace JALVIVIK.Vehicle
             }
             else
             {
-                meshRenderer.sharedMaterial.SetTexture(MaterialGraph.ShaderTexture.main, materialGraph.GetTexture("Albedo") as Texture2D);
+                meshRenderer.sharedMaterial.SetTexture(MaterialGraph.ShaderTexture.main, materialGraph.GetTexture("Albedo"));
                 meshRenderer.sharedMaterial.SetColor(MaterialGraph.ShaderParam.color, Color.white);
-                meshRenderer.sharedMaterial.SetTexture(MaterialGraph.ShaderTexture.metallicSmoothness, materialGraph.GetTexture("MetallicSmoothness") as Texture2D);
+                meshRenderer.sharedMaterial.SetTexture(MaterialGraph.ShaderTexture.metallicSmoothness, materialGraph.GetTexture("MetallicSmoothness"));
                 meshRenderer.sharedMaterial.EnableKeyword(MaterialGraph.ShaderKeyword.metallicSmoothness);
             }
         }
@@ -310,7 +310,7 @@ namespace JALVIVIK.Vehicle
             savedMetallic = Metallic;
             savedRoughness = Roughness;
             savedDirt = Dirt;
-            initialRust = Rust;
+            savedRust = Rust;
         }
 
         //------------------------------------------------------------------------
@@ -320,7 +320,7 @@ namespace JALVIVIK.Vehicle
             Metallic = savedMetallic;
             Roughness = savedRoughness;
             Dirt = savedDirt;
-            Rust = initialRust;
+            Rust = savedRust;
         }
 
         // ----------------------------------------------------------------------

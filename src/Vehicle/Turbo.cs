@@ -57,7 +57,7 @@ namespace JALVIVIK.Vehicle
         /// <summary>
         /// 涡轮旋转方向。是否为左边的涡轮。
         /// </summary>
-        private bool IsLeft;
+        private bool isLeft;
 
         /// <summary>
         /// 涡轮叶轮半径。
@@ -135,7 +135,7 @@ namespace JALVIVIK.Vehicle
         /// Flow share captured when pressure is blown off; the next Update plays the blow sound
         /// from it once and then clears it.
         /// </summary>
-        private float bowCfmVolume;
+        private float blowCfmVolume;
 
         /// <summary>
         /// 涡轮叶轮转动惯量。
@@ -225,14 +225,14 @@ namespace JALVIVIK.Vehicle
 
                 // Parent names ending in "L" mark the left-hand turbo, and only V6 and V8 layouts
                 // mirror its model.
-                IsLeft = transform.parent.name.EndsWith("L");
+                isLeft = transform.parent.name.EndsWith("L");
                 Transform child = VFactory.FindChild(transform, "3D");
 
                 if (child != null && motor != null)
                 {
                     if (motor.distribution == Motor.Distributions.V6 || motor.distribution == Motor.Distributions.V8)
                     {
-                        child.localScale = IsLeft ? mirroringScale : Vector3.one;
+                        child.localScale = isLeft ? mirroringScale : Vector3.one;
                     }
                 }
 
@@ -264,10 +264,10 @@ namespace JALVIVIK.Vehicle
 
                 for (float i = 0; i <= maxSpinCfm; i += 10)
                 {
-                    float cfm = spinTorqueAtCfm.Evaluate(i);
-                    if (cfm > maxSpinTorque)
+                    float torque = spinTorqueAtCfm.Evaluate(i);
+                    if (torque > maxSpinTorque)
                     {
-                        maxSpinTorque = cfm;
+                        maxSpinTorque = torque;
                     }
                 }
             }
@@ -312,7 +312,7 @@ namespace JALVIVIK.Vehicle
             rpmRatio = 0;
             cfm = 0;
             cfmVolume = 0;
-            bowCfmVolume = 0;
+            blowCfmVolume = 0;
             overboost = 0;
             airChamber = 0;
             prevOutFlow = 0;
@@ -333,17 +333,17 @@ namespace JALVIVIK.Vehicle
                     PlaySound(blowSFX, false);
                 }
             }
-            else if (bowCfmVolume != 0)
+            else if (blowCfmVolume != 0)
             {
                 PlaySound(turboSFX, false);
                 if (!blowSFX.isPlaying)
                 {
-                    blowSFX.volume = VComp.sfxVolume * blowSFXOwnVolume * bowCfmVolume * soundRatio;
-                    blowSFX.pitch = 0.5f + bowCfmVolume * 0.5f;
+                    blowSFX.volume = VComp.sfxVolume * blowSFXOwnVolume * blowCfmVolume * soundRatio;
+                    blowSFX.pitch = 0.5f + blowCfmVolume * 0.5f;
 
                     // Cleared before playing so the blow sound fires once per release instead of
                     // restarting every frame.
-                    bowCfmVolume = 0;
+                    blowCfmVolume = 0;
                     PlaySound(blowSFX, true);
                 }
             }
@@ -460,7 +460,7 @@ namespace JALVIVIK.Vehicle
             {
                 if (cfm > 0)
                 {
-                    bowCfmVolume = cfmVolume;
+                    blowCfmVolume = cfmVolume;
                 }
                 cfm = 0;
                 airChamber = 0;
@@ -540,7 +540,7 @@ namespace JALVIVIK.Vehicle
             }
 
 
-            float cfmKg = spinTorqueAtCfm.Evaluate(Mathf.Clamp(intakeToSpin * actualPerformance, 0, maxSpinCfm));
+            float spinTorque = spinTorqueAtCfm.Evaluate(Mathf.Clamp(intakeToSpin * actualPerformance, 0, maxSpinCfm));
 
             // Damage raises friction: performance 0.5 multiplies it by 1.5.
             float friction = frictionCurve.Evaluate(rpmRatio) * (1 + (1f - actualPerformance));
@@ -548,7 +548,7 @@ namespace JALVIVIK.Vehicle
             friction *= maxSpinTorque * brakeForce;
             // Torque over inertia gives rad/s²; multiplying by dt and 30/π converts to an rpm
             // change per step. The result is clamped to the range 0 to maxRpm.
-            float angularAcceleration = (cfmKg - friction) / inertia * Time.fixedDeltaTime * 30f / Mathf.PI;
+            float angularAcceleration = (spinTorque - friction) / inertia * Time.fixedDeltaTime * 30f / Mathf.PI;
 
             rpm += angularAcceleration;
 

@@ -169,8 +169,8 @@ namespace JALVIVIK.Vehicle
                 meshRenderer.sharedMaterial.SetColor(ShaderParam.color, paintColor);
                 meshRenderer.sharedMaterial.SetTexture(ShaderTexture.metallicSmoothness, null);
                 meshRenderer.sharedMaterial.DisableKeyword(ShaderKeyword.metallicSmoothness);
-                meshRenderer.sharedMaterial.SetFloat(ShaderParam.metallic, 0.16470589f);
-                meshRenderer.sharedMaterial.SetFloat(ShaderParam.smoothness, 0.87058824f);
+                meshRenderer.sharedMaterial.SetFloat(ShaderParam.metallic, Body.metallic);
+                meshRenderer.sharedMaterial.SetFloat(ShaderParam.smoothness, Body.smoothness);
             }
             else {
                 meshRenderer.sharedMaterial.SetTexture(ShaderTexture.main, materialGraph.GetTexture("Albedo"));

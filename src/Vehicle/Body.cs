@@ -319,10 +319,10 @@ namespace JALVIVIK.Vehicle {
             }
         }
 
-        private void ActivateDamageColliders(bool flag) {
+        private void ActivateDamageColliders(bool active) {
             if (damageColliders != null && damageColliders.Length > 0) {
                 foreach (TriggerCollider dc in damageColliders) {
-                    if (dc != null) dc.gameObject.SetActive(flag);
+                    if (dc != null) dc.gameObject.SetActive(active);
                 }
             }
         }
@@ -408,9 +408,9 @@ namespace JALVIVIK.Vehicle {
             return Dataprop;
         }
 
-        void PlaySound(AudioSource source, bool flag) {
+        void PlaySound(AudioSource source, bool play) {
             if (source != null) {
-                if (flag) {
+                if (play) {
                     if (!source.isPlaying) source.Play();
                     if (source == bodySFX) {
                         // The volume factor rises with speed and with damage and is clamped to

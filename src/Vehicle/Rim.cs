@@ -393,11 +393,11 @@ namespace JALVIVIK.Vehicle
         }
 
         //------------------------------------------------------------------------
-        void PlaySound(AudioSource source, bool flag, float volume = 1.0f)
+        void PlaySound(AudioSource source, bool play, float volume = 1.0f)
         {
             if (source != null)
             {
-                if (flag)
+                if (play)
                 {
                     if (!source.isPlaying)
                     {

@@ -587,11 +587,11 @@ namespace JALVIVIK.Vehicle
                 airTemp = VFactory.envAirTemperature;
             }
         }
-        private void PlaySound(AudioSource source, bool flag)
+        private void PlaySound(AudioSource source, bool play)
         {
             if (source != null)
             {
-                if (flag)
+                if (play)
                 {
                     source.Play();
                 }

@@ -391,21 +391,21 @@ namespace JALVIVIK.Vehicle {
         }
 
         public override VProp GetProp() {
-            VProp Dataprop = base.GetProp();
-            Dataprop.SetColor("Paintcolor", PaintColor);
-            Dataprop.SetColor("Stripecolor", stripecolor);
-            Dataprop.SetColor("Dirtcolor", Dirtcolor);
-            Dataprop.SetInt("Stripetype", stripetype);
-            Dataprop.SetFloat("ChromeMetallic", ChromeMetallic);
-            Dataprop.SetFloat("ChromeRoughness", ChromeRoughness);
-            Dataprop.SetFloat("Wear", Wear);
-            Dataprop.SetFloat("Dirt", Dirt);
-            Dataprop.SetFloat("Rust", Rust);
+            VProp prop = base.GetProp();
+            prop.SetColor("Paintcolor", PaintColor);
+            prop.SetColor("Stripecolor", stripecolor);
+            prop.SetColor("Dirtcolor", Dirtcolor);
+            prop.SetInt("Stripetype", stripetype);
+            prop.SetFloat("ChromeMetallic", ChromeMetallic);
+            prop.SetFloat("ChromeRoughness", ChromeRoughness);
+            prop.SetFloat("Wear", Wear);
+            prop.SetFloat("Dirt", Dirt);
+            prop.SetFloat("Rust", Rust);
             string cargoContentStr = string.Join(",", cargoContent.ToArray());
-            Dataprop.SetString("cargoContent", cargoContentStr);
-            Dataprop.SetFloat("cargoMass", cargoMass);
-            Dataprop.SetFloat("cargoSpaceUsed", cargoSpaceUsed);
-            return Dataprop;
+            prop.SetString("cargoContent", cargoContentStr);
+            prop.SetFloat("cargoMass", cargoMass);
+            prop.SetFloat("cargoSpaceUsed", cargoSpaceUsed);
+            return prop;
         }
 
         void PlaySound(AudioSource source, bool play) {

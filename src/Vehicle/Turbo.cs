@@ -377,8 +377,8 @@ namespace JALVIVIK.Vehicle
             {
                 if (rpm > 0 && modifier > maxDamage)
                 {
-                    float amount = (oil != null) ? 40f - 39f * oil.Quality : 100f;
-                    float wear = rpm * amount * 0.0000000001f;
+                    float oilFactor = (oil != null) ? 40f - 39f * oil.Quality : 100f;
+                    float wear = rpm * oilFactor * 0.0000000001f;
                     modifier -= wear;
                 }
             }

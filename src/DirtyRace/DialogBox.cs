@@ -37,10 +37,10 @@ namespace JALVIVIK.DirtyRace
             {
                 this.speaker = value;
                 // A known driver id shows its translated name; anything else is shown as given.
-                string text = string.Format("drivers.{0}.name", this.speaker.ToLower(CultureInfo.InvariantCulture));
-                if (I18n.Instance.ContainsKey(text))
+                string nameKey = string.Format("drivers.{0}.name", this.speaker.ToLower(CultureInfo.InvariantCulture));
+                if (I18n.Instance.ContainsKey(nameKey))
                 {
-                    this.speakerText.text = I18nExtension.i18n(text);
+                    this.speakerText.text = I18nExtension.i18n(nameKey);
                     return;
                 }
                 this.speakerText.text = this.speaker;
@@ -199,26 +199,26 @@ namespace JALVIVIK.DirtyRace
             }
             // After speaker and message, data holds pairs of text key and event, e.g. 6 entries
             // make 2 buttons.
-            int num = (data.Length - 2) / 2;
+            int pairCount = (data.Length - 2) / 2;
             // Buttons fill from the highest slot down, so the first pair lands on the last active
             // button.
-            int num2 = num - 1;
-            for (int j = 0; j < num; j++)
+            int slot = pairCount - 1;
+            for (int j = 0; j < pairCount; j++)
             {
-                int num3 = 2 + j * 2;
-                if (data.Length > num3)
+                int keyIndex = 2 + j * 2;
+                if (data.Length > keyIndex)
                 {
-                    this.actions[num2].GetComponentInChildren<Text>(true).text = I18nExtension.i18n(data[num3]);
-                    // Event stored at num2 + 1 to match the 1-based id that button reports.
-                    this.actionEvents[num2 + 1] = data[num3 + 1];
-                    this.actions[num2].gameObject.SetActive(true);
-                    num2--;
+                    this.actions[slot].GetComponentInChildren<Text>(true).text = I18nExtension.i18n(data[keyIndex]);
+                    // Event stored at slot + 1 to match the 1-based id that button reports.
+                    this.actionEvents[slot + 1] = data[keyIndex + 1];
+                    this.actions[slot].gameObject.SetActive(true);
+                    slot--;
                 }
             }
-            if (num > 0)
+            if (pairCount > 0)
             {
                 // The menu button fires the last pair's event; with no pairs it just closes.
-                this.actionMenu = data[2 + (num - 1) * 2 + 1];
+                this.actionMenu = data[2 + (pairCount - 1) * 2 + 1];
             }
             else
             {
@@ -238,25 +238,25 @@ namespace JALVIVIK.DirtyRace
             {
                 this.Init();
             }
-            string text = "dialog." + data[1];
+            string dialogKey = "dialog." + data[1];
             this.Speaker = data[0];
             if (data.Length > 2)
             {
                 // A third field is passed as a parameter into the translated text.
-                this.Message = I18nExtension.i18n(text + ".text", data[2]);
+                this.Message = I18nExtension.i18n(dialogKey + ".text", data[2]);
             }
             else
             {
-                this.Message = I18nExtension.i18n(text + ".text");
+                this.Message = I18nExtension.i18n(dialogKey + ".text");
             }
             this.delay = 0f;
-            string text2 = text + ".delay";
-            if (I18n.Instance.ContainsKey(text2))
+            string delayKey = dialogKey + ".delay";
+            if (I18n.Instance.ContainsKey(delayKey))
             {
                 try
                 {
                     // A malformed delay is ignored and stays 0.
-                    this.delay = float.Parse(I18nExtension.i18n(text2), CultureInfo.InvariantCulture);
+                    this.delay = float.Parse(I18nExtension.i18n(delayKey), CultureInfo.InvariantCulture);
                 }
                 catch
                 {
@@ -266,43 +266,43 @@ namespace JALVIVIK.DirtyRace
             {
                 this.actions[i].gameObject.SetActive(false);
             }
-            int num = 0;
+            int slot = 0;
             // Keys are scanned from the highest number down and packed into button slots from 0,
             // so translated action_text order is reversed on screen.
             for (int j = this.actions.Length - 1; j >= 0; j--)
             {
-                string text3 = text + ".action_text" + (j + 1).ToString();
-                if (I18n.Instance.ContainsKey(text3))
+                string actionKey = dialogKey + ".action_text" + (j + 1).ToString();
+                if (I18n.Instance.ContainsKey(actionKey))
                 {
-                    this.actions[num].GetComponentInChildren<Text>(true).text = I18nExtension.i18n(text3);
-                    this.actions[num].gameObject.SetActive(true);
-                    num++;
+                    this.actions[slot].GetComponentInChildren<Text>(true).text = I18nExtension.i18n(actionKey);
+                    this.actions[slot].gameObject.SetActive(true);
+                    slot++;
                 }
-                text3 = text + ".action_event" + (j + 1).ToString();
-                if (I18n.Instance.ContainsKey(text3))
+                actionKey = dialogKey + ".action_event" + (j + 1).ToString();
+                if (I18n.Instance.ContainsKey(actionKey))
                 {
-                    // Events are written at num after it may have been bumped, so event and button
+                    // Events are written at slot after it may have been bumped, so event and button
                     // index line up with the 1-based id OnAction uses.
-                    this.actionEvents[num] = I18nExtension.i18n(text3);
+                    this.actionEvents[slot] = I18nExtension.i18n(actionKey);
                 }
                 else
                 {
-                    this.actionEvents[num] = "";
+                    this.actionEvents[slot] = "";
                 }
-                text3 = text + ".action_dialog" + (j + 1).ToString();
-                if (I18n.Instance.ContainsKey(text3))
+                actionKey = dialogKey + ".action_dialog" + (j + 1).ToString();
+                if (I18n.Instance.ContainsKey(actionKey))
                 {
-                    this.actionDialogs[num] = I18nExtension.i18n(text3);
+                    this.actionDialogs[slot] = I18nExtension.i18n(actionKey);
                 }
                 else
                 {
-                    this.actionDialogs[num] = "";
+                    this.actionDialogs[slot] = "";
                 }
             }
-            string text4 = text + ".action_menu";
-            if (I18n.Instance.ContainsKey(text4))
+            string menuKey = dialogKey + ".action_menu";
+            if (I18n.Instance.ContainsKey(menuKey))
             {
-                this.actionMenu = I18nExtension.i18n(text4);
+                this.actionMenu = I18nExtension.i18n(menuKey);
                 GM.Instance.RegisterMenuButtonHandler(OnMenuButtonDown);
             }
         }

@@ -225,7 +225,7 @@ namespace JALVIVIK.DirtyRace {
         {
             if (Time.timeScale > 0) {
                 // Formatted with the invariant culture so the decimal mark is always ".".
-                GM.Instance.Event(GameEventType.GAME, "SFXVolume", ((float)(volume)).ToString("F4", CultureInfo.InvariantCulture)); // "." vaan, ei "," desimaali merkkinä
+                GM.Instance.Event(GameEventType.GAME, "SFXVolume", volume.ToString("F4", CultureInfo.InvariantCulture)); // "." vaan, ei "," desimaali merkkinä
 
                 foreach (KeyValuePair<string, CarLogic> item in GM.Instance.loadedCars) {
                     item.Value.SetSFXVolume(volume);

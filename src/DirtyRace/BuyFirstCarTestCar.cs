@@ -57,20 +57,20 @@ namespace JALVIVIK.DirtyRace
 
                 if (eventName == "Ready")
                 {
-                    if (((UnityEngine.Object)RaceManager.Instance.Race).name == "Mission_TimeLap_FirstCar")
+                    if (RaceManager.Instance.Race.name == "Mission_TimeLap_FirstCar")
                         mission.Dialog("buyfirstcar_run_practice", true, 0, "charlie");
                 }
 
                 if (eventName == "Start")
                 {
-                    if (((UnityEngine.Object)RaceManager.Instance.Race).name == "Mission_TimeLap_FirstCar")
+                    if (RaceManager.Instance.Race.name == "Mission_TimeLap_FirstCar")
                         mission.Dialog("buyfirstcar_exit_practice", true, 0, "charlie");
                 }
 
                 // Count laps
                 if (eventName == "NewLap")
                 {
-                    if (((UnityEngine.Object)RaceManager.Instance.Race).name == "Mission_TimeLap_FirstCar")
+                    if (RaceManager.Instance.Race.name == "Mission_TimeLap_FirstCar")
                         lapCounter++;
                 }
             }

@@ -339,7 +339,7 @@ namespace JALVIVIK.DirtyRace
 
 				if (page != null)
 				{
-					GameObject newPage = Instantiate(page, Vector3.zero, Quaternion.identity) as GameObject;
+					GameObject newPage = Instantiate(page, Vector3.zero, Quaternion.identity);
 
 					newPage.transform.SetParent(pageParent.transform, false);
 
@@ -518,7 +518,7 @@ namespace JALVIVIK.DirtyRace
 				// description strikethrough.
 				partAds = newspaper.GetAds(category, itemsCount[category]);
 
-				GameObject newCategory = Instantiate(advCategory, Vector3.zero, Quaternion.identity) as GameObject;
+				GameObject newCategory = Instantiate(advCategory, Vector3.zero, Quaternion.identity);
 				AdvPartsCategory categoryName = newCategory.GetComponent<AdvPartsCategory>();
 				if (categoryName.categoryName != null)
 				{
@@ -558,7 +558,7 @@ namespace JALVIVIK.DirtyRace
 			// is full.
 			foreach (int i in placeholderOrder)
 			{
-				GameObject newPlaceholder = Instantiate(placeholders[i], Vector3.zero, Quaternion.identity) as GameObject;
+				GameObject newPlaceholder = Instantiate(placeholders[i], Vector3.zero, Quaternion.identity);
 				Image pictureRect = newPlaceholder.GetComponent<Image>();
 				pictureRect.rectTransform.localScale = Vector3.one;
 
@@ -606,11 +606,11 @@ namespace JALVIVIK.DirtyRace
 					GameObject newAd = null;
 					if (!part)
 					{
-						newAd = Instantiate(advCar, Vector3.zero, Quaternion.identity) as GameObject;
+						newAd = Instantiate(advCar, Vector3.zero, Quaternion.identity);
 					}
 					else
 					{
-						newAd = Instantiate(advParts, Vector3.zero, Quaternion.identity) as GameObject;
+						newAd = Instantiate(advParts, Vector3.zero, Quaternion.identity);
 					}
 
 					if(newAd == null) {
@@ -717,7 +717,7 @@ namespace JALVIVIK.DirtyRace
 
 							// A copy of the template line goes under the text it strikes out,
 							// leaving the template intact.
-							GameObject newLine = Instantiate(oldLine.gameObject) as GameObject;
+							GameObject newLine = Instantiate(oldLine.gameObject);
 							if (list == partAds)
 							{
 								newLine.transform.SetParent(ui.description.transform, false);

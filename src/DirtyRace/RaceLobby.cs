@@ -117,7 +117,7 @@ namespace JALVIVIK.DirtyRace
                 // ID. It goes into the list before the sort like any other card.
                 if (!string.IsNullOrEmpty(raceEvent) && raceEvent.StartsWith(trackID))
                 {
-                    GameObject instance = (GameObject)Instantiate(cardTemplate);
+                    GameObject instance = Instantiate(cardTemplate);
                     instance.transform.SetParent(cardsGroup, false);
                     EventCard card = instance.GetComponent<EventCard>();
 
@@ -194,7 +194,7 @@ namespace JALVIVIK.DirtyRace
 				// An event flagged has_practice gets an extra practice card next to its race card.
 				if(I18n.Instance.ContainsKey(hasPracticeKey) && hasPracticeKey.i18n() == "1")
 				{
-					GameObject instancePractice = (GameObject)Instantiate(cardTemplate);
+					GameObject instancePractice = Instantiate(cardTemplate);
 					instancePractice.transform.SetParent(cardsGroup, false);
 					EventCard cardPractice = instancePractice.GetComponent<EventCard>();
 					cardPractice.practice = true;
@@ -204,7 +204,7 @@ namespace JALVIVIK.DirtyRace
 				}
 
 				// create racing event
-				GameObject instanceRace = (GameObject)Instantiate(cardTemplate);
+				GameObject instanceRace = Instantiate(cardTemplate);
 				instanceRace.transform.SetParent(cardsGroup, false);
 				EventCard cardRace = instanceRace.GetComponent<EventCard>();
 				if (currentGroup == "convertible")
@@ -238,7 +238,7 @@ namespace JALVIVIK.DirtyRace
 				{
 					for(int i = 0; i < eventCount; ++i)
 					{
-						GameObject instanceRace = (GameObject)Instantiate(cardTemplate);
+						GameObject instanceRace = Instantiate(cardTemplate);
 						instanceRace.transform.SetParent(cardsGroup, false);
 						EventCard cardRace = instanceRace.GetComponent<EventCard>();
 						cardRace.dlc = "convertible";
@@ -272,7 +272,7 @@ namespace JALVIVIK.DirtyRace
             // = 3 buttons, and 0 cards give none.
             for (int i = 0; i < (cards.Count + 3) / 4; i++) // Add ceil of division by four
             {
-                GameObject instance = (GameObject)Instantiate(navbarButtonTemplate);
+                GameObject instance = Instantiate(navbarButtonTemplate);
                 instance.name = "navbarButton";
                 instance.transform.SetParent(navbarGroup, false);
                 Button navbarButton = instance.GetComponent<Button>();
@@ -287,7 +287,7 @@ namespace JALVIVIK.DirtyRace
             x = (cards.Count - 1) * -50 / 2;
             foreach (EventCard card in cards)
             {
-                GameObject instance = (GameObject)Instantiate(navbarIconTemplate);
+                GameObject instance = Instantiate(navbarIconTemplate);
                 instance.name = "navbarIcon";
                 instance.transform.SetParent(navbarGroup, false);
                 Image navbarIconImage = instance.GetComponent<Image>();

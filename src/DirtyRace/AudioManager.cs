@@ -326,21 +326,19 @@ namespace JALVIVIK.DirtyRace {
         {
             float v = 0f;
 
-            string filenameTemp = id;
-
             // Unknown ids are loaded on first use; one not in sfxFilenames gets volume 0 and so
             // plays silent.
-            if (!clipList.ContainsKey(filenameTemp)) {
+            if (!clipList.ContainsKey(id)) {
                 for (int i = 0; i < sfxFilenames.Length; i++) {
-                    if (sfxFilenames[i].filename == filenameTemp) {
+                    if (sfxFilenames[i].filename == id) {
                         v = sfxFilenames[i].volume;
                         break;
                     }
                 }
 
-                LoadSound(sfxPath + filenameTemp.i18n());
+                LoadSound(sfxPath + id.i18n());
                 clip c = new clip(newclip, v);
-                clipList.Add(filenameTemp, c);
+                clipList.Add(id, c);
             }
 
             if (audioSfx && clipList != null && clipList[id] != null) {

@@ -95,7 +95,7 @@ namespace JALVIVIK.DirtyRace
 		public override bool IsPractice()
 		{
 			// be fair until we are not after our first car
-			if ( stateId < 4 )
+			if ( stateId < (int)State.Event )
 			{
 				return true;
 			}

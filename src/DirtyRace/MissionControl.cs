@@ -275,16 +275,16 @@ namespace JALVIVIK.DirtyRace {
               }
               break;
             case "skill":
-              int ruleSkill = 1;
+              int ruleSkill = (int)Driver.Skills.NOVICE;
               switch(value) {
               case "amateur":
-                ruleSkill = 2;
+                ruleSkill = (int)Driver.Skills.AMATEUR;
                 break;
               case "pro":
-                ruleSkill = 3;
+                ruleSkill = (int)Driver.Skills.PRO;
                 break;
               case "revhead":
-                ruleSkill = 4;
+                ruleSkill = (int)Driver.Skills.REVHEAD;
                 break;
               }
               // Skill levels: unrecognized values require 1, amateur 2, pro 3, revhead 4.

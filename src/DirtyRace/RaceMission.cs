@@ -162,7 +162,7 @@ namespace JALVIVIK.DirtyRace {
       TaskState neutralState = TaskState.UNFINISHED;
       if(isComplete) {
         neutralState = TaskState.DONE;
-      } else if(this.stateId == 2) { // failed because the player didnt win the race and he still on Finish state
+      } else if(this.stateId == (int)State.Finish) { // failed because the player didnt win the race and he still on Finish state
         neutralState = TaskState.FAILED;
       }
       Task racetask = new Task(I18nExtension.i18n("mission.task.winrace"), neutralState);

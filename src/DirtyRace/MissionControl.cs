@@ -179,21 +179,21 @@ namespace JALVIVIK.DirtyRace {
             }
           }
 
-          // Despite the names, the mission with the highest frequency value is chosen; ties keep
+          // The mission with the highest frequency value is chosen; ties keep
           // the earlier one in the list.
           if(yieldingMissions.Count > 0) {
             // sort by frequency and pop
-            string lessFrequent = "";
-            int lessFrequency = 0;
+            string mostFrequent = "";
+            int highestFrequency = 0;
             foreach(string mission in yieldingMissions) {
               int frequency = int.Parse(I18nExtension.i18n("mission."+mission+".frequency"));
-              if(frequency > lessFrequency) {
-                lessFrequency = frequency;
-                lessFrequent = mission;
+              if(frequency > highestFrequency) {
+                highestFrequency = frequency;
+                mostFrequent = mission;
               }
             }
-            if(!string.IsNullOrEmpty(lessFrequent)) {
-              Load(lessFrequent);
+            if(!string.IsNullOrEmpty(mostFrequent)) {
+              Load(mostFrequent);
               triggeredMissions++;
               return;
             }

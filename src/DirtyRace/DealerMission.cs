@@ -238,9 +238,9 @@ namespace JALVIVIK.DirtyRace
             if (car == null)
                 return;
 
-            // dirtiness holds the cleanest-fraction minimum over rims and body (1 - rust, dirt or
+            // cleanliness holds the cleanest-fraction minimum over rims and body (1 - rust, dirt or
             // wear); 1 means no wear.
-            float dirtiness = 1; // worst
+            float cleanliness = 1; // worst
             VComp.Condition minBodyStatus = VComp.Condition.NEW;
             VComp.Condition minBodypartStatus = VComp.Condition.NEW;
 
@@ -342,10 +342,10 @@ namespace JALVIVIK.DirtyRace
                                 minBodypartStatus = partStatus;
                             }
 
-                            if (1 - rim.Rust < dirtiness)
-                                dirtiness = 1 - rim.Rust;
-                            if (1 - rim.Dirt < dirtiness)
-                                dirtiness = 1 - rim.Dirt;
+                            if (1 - rim.Rust < cleanliness)
+                                cleanliness = 1 - rim.Rust;
+                            if (1 - rim.Dirt < cleanliness)
+                                cleanliness = 1 - rim.Dirt;
                         }
 
                         break;
@@ -362,12 +362,12 @@ namespace JALVIVIK.DirtyRace
                                 paintProblem = true;
                             }
 
-                            if (1 - body.Rust < dirtiness)
-                                dirtiness = 1 - body.Rust;
-                            if (1 - body.Dirt < dirtiness)
-                                dirtiness = 1 - body.Dirt;
-                            if (1 - body.Wear < dirtiness)
-                                dirtiness = 1 - body.Wear;
+                            if (1 - body.Rust < cleanliness)
+                                cleanliness = 1 - body.Rust;
+                            if (1 - body.Dirt < cleanliness)
+                                cleanliness = 1 - body.Dirt;
+                            if (1 - body.Wear < cleanliness)
+                                cleanliness = 1 - body.Wear;
 
                         }
                         break;
@@ -431,7 +431,7 @@ namespace JALVIVIK.DirtyRace
                 genericProblem = true;
 
             // Worker orders ignore paint and dirt entirely.
-            if (kind != Kind.Worker && dirtiness < minPaint)
+            if (kind != Kind.Worker && cleanliness < minPaint)
                 paintProblem = true;
         }
 

@@ -415,7 +415,7 @@ namespace JALVIVIK.DirtyRace
 			// Setting ActivePage after filling, because FillPartsSection sets hiddenPages, which
 			// fixes the page count. The ads of an earlier opening go first.
 			DeleteAllAds();
-			ExtreamInit();
+			FillSections();
 			GM.Instance.RegisterMenuButtonHandler(OnMenuButtonDown);
 			if (newspaper != null)
 				ActivePage = newspaper.activePage;
@@ -450,7 +450,7 @@ namespace JALVIVIK.DirtyRace
 		/// Fills every section from the player's newspaper; callers must clear existing ads first
 		/// or they pile up.
 		/// </summary>
-		void ExtreamInit()
+		void FillSections()
 		{
 			if (newspaper == null)
 				return;
@@ -519,10 +519,10 @@ namespace JALVIVIK.DirtyRace
 				partAds = newspaper.GetAds(category, itemsCount[category]);
 
 				GameObject newCategory = Instantiate(advCategory, Vector3.zero, Quaternion.identity);
-				AdvPartsCategory categoryName = newCategory.GetComponent<AdvPartsCategory>();
-				if (categoryName.categoryName != null)
+				AdvPartsCategory categoryHeader = newCategory.GetComponent<AdvPartsCategory>();
+				if (categoryHeader.categoryName != null)
 				{
-					categoryName.categoryName.text = I18nExtension.i18n("common.newspaper.category." + category.ToString());
+					categoryHeader.categoryName.text = I18nExtension.i18n("common.newspaper.category." + category.ToString());
 				}
 				newCategory.transform.localScale = Vector3.one;
 
@@ -559,10 +559,10 @@ namespace JALVIVIK.DirtyRace
 			foreach (int i in placeholderOrder)
 			{
 				GameObject newPlaceholder = Instantiate(placeholders[i], Vector3.zero, Quaternion.identity);
-				Image pictureRect = newPlaceholder.GetComponent<Image>();
-				pictureRect.rectTransform.localScale = Vector3.one;
+				Image placeholderImage = newPlaceholder.GetComponent<Image>();
+				placeholderImage.rectTransform.localScale = Vector3.one;
 
-				if (pictureRect.rectTransform.rect.height + positionInColumn > columns[currentColumn].rect.height)
+				if (placeholderImage.rectTransform.rect.height + positionInColumn > columns[currentColumn].rect.height)
 				{
 					if (currentColumn < (columns.Count - 1))
 					{
@@ -579,7 +579,7 @@ namespace JALVIVIK.DirtyRace
 				newPlaceholder.transform.localScale = Vector3.one;
 				newPlaceholder.SetActive(true);
 
-				positionInColumn += pictureRect.rectTransform.rect.height;
+				positionInColumn += placeholderImage.rectTransform.rect.height;
 			}
 		}
 
@@ -888,7 +888,7 @@ namespace JALVIVIK.DirtyRace
 							GM.Instance.Player.Balance -= newspaperPrice;
 							GM.Instance.Newspaper.Randomize();
 							DeleteAllAds();
-							ExtreamInit();
+							FillSections();
 					}
 					else
 						AudioManager.Instance.PlaySound("sfx.ui.fail");

@@ -18,7 +18,7 @@ namespace JALVIVIK.DirtyRace {
     public Color greenColor;
     public Color redColor;
 
-    private Vector2 nextRawPosition = Vector2.zero;
+    private Vector2 nextRowPosition = Vector2.zero;
     private bool ended = false;
 
 
@@ -69,7 +69,7 @@ namespace JALVIVIK.DirtyRace {
         Destroy(oldTask.gameObject);
       }
       // reset last row position
-      nextRawPosition = Vector2.zero;
+      nextRowPosition = Vector2.zero;
 
       // Marks the notepad as seen for the current mission.
       mission.InfoShown = true;
@@ -182,8 +182,8 @@ namespace JALVIVIK.DirtyRace {
 
         // Rows stack downward from the template's position, each shifted by the height of the rows
         // above it.
-        row.GetComponent<RectTransform>().anchoredPosition = this.template.GetComponent<RectTransform>().anchoredPosition + this.nextRawPosition;
-        this.nextRawPosition.y -= row.GetComponent<RectTransform>().sizeDelta.y;
+        row.GetComponent<RectTransform>().anchoredPosition = this.template.GetComponent<RectTransform>().anchoredPosition + this.nextRowPosition;
+        this.nextRowPosition.y -= row.GetComponent<RectTransform>().sizeDelta.y;
         Text[] texcomps = row.GetComponentsInChildren<Text>();
         foreach(Text comp in texcomps) {
           if(comp.name == "Description") {

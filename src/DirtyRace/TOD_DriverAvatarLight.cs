@@ -21,7 +21,7 @@ namespace JALVIVIK.DirtyRace
         public bool shopMode = true;
         public bool homeMode = false;
 
-        private bool isLigthOn = false;
+        private bool isLightOn = false;
 
         private float lastTime;
         private float delay;
@@ -33,7 +33,7 @@ namespace JALVIVIK.DirtyRace
 
         void OnEnable()
         {
-            isLigthOn = false;
+            isLightOn = false;
 
             GM.OnGameEvent += this.ProcessGameEvent;
             // Applies the current time of day straight away so the light is right before the next
@@ -57,7 +57,7 @@ namespace JALVIVIK.DirtyRace
 
             lastTime = Time.time;
 
-            lightSource.enabled = isLigthOn && CheckMode();
+            lightSource.enabled = isLightOn && CheckMode();
         }
 
         private bool CheckMode()
@@ -111,12 +111,12 @@ namespace JALVIVIK.DirtyRace
                 if (data == "SUNSET" || data == "NIGHT")
                 {
                     lightSource.enabled = true;
-                    isLigthOn = lightSource.enabled;
+                    isLightOn = lightSource.enabled;
                 }
                 else if (data == "DAWN" || data == "DAY")
                 {
                     lightSource.enabled = false;
-                    isLigthOn = lightSource.enabled;
+                    isLightOn = lightSource.enabled;
                 }
             }
         }

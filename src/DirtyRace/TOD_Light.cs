@@ -21,7 +21,7 @@ namespace JALVIVIK.DirtyRace
 
         public bool qualityIndependent = false;
 
-        private bool isLigthOn = false;
+        private bool isLightOn = false;
 
         private VTimer timer = new VTimer(5);
 
@@ -32,7 +32,7 @@ namespace JALVIVIK.DirtyRace
 
         void OnEnable()
         {
-            isLigthOn = false;
+            isLightOn = false;
 
             GM.OnGameEvent += this.ProcessGameEvent;
             ProcessGameEvent("TimeOfDay", GM.Instance.TimeOfDay.ToString());
@@ -60,10 +60,10 @@ namespace JALVIVIK.DirtyRace
                     lightSource.enabled = false;
                 }
 
-                isLigthOn = lightSource.enabled;
+                isLightOn = lightSource.enabled;
 
                 // Check if too far
-                if (isLigthOn && CameraManager.Instance.ActiveCamera != null)
+                if (isLightOn && CameraManager.Instance.ActiveCamera != null)
                 {
                     // Squared distances are compared, so the range is squared as well; a range of
                     // 300 compares against 90000.
@@ -175,7 +175,7 @@ namespace JALVIVIK.DirtyRace
                     lightSource.enabled = false;
                 }
 
-                isLigthOn = lightSource.enabled;
+                isLightOn = lightSource.enabled;
             }
         }
     }

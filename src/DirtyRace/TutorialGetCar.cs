@@ -12,7 +12,7 @@ namespace JALVIVIK.DirtyRace
     {
         private bool tirePressuresWasSet;
         private bool carinfoShown;
-        private bool missiInfoShown;
+        private bool missionInfoShown;
 
         private GameController.Mode mode;
         private GameController.Mode prevMode;
@@ -130,7 +130,7 @@ namespace JALVIVIK.DirtyRace
                         // Closing mission info completes the step only after the mission info hint
                         // has been shown, so an early close does nothing.
                         case "missioninfo_close":
-                            if (missiInfoShown)
+                            if (missionInfoShown)
                                 isComplete = true;
                             break;
 
@@ -145,7 +145,7 @@ namespace JALVIVIK.DirtyRace
                         // The mission info dialog plays only once RefreshUI has pointed the player
                         // to the mission button.
                         case "Show":
-                            if (data == "MissionInfo" && missiInfoShown)
+                            if (data == "MissionInfo" && missionInfoShown)
                             {
                                 mission.DisableGarageButtons();
                                 mission.Dialog("tutorial_missioninfo", true, 0f, "charlie");
@@ -185,7 +185,7 @@ namespace JALVIVIK.DirtyRace
                         mission.Dialog("tutorial_checkmissioninfo", true, 0f, "charlie");
                         mission.FlashButton("Button_Mission", 0f, true);
                         // Setting this flag is what lets "missioninfo_close" complete the step.
-                        missiInfoShown = true;
+                        missionInfoShown = true;
                     }
                 }
                 else

@@ -643,11 +643,11 @@ namespace JALVIVIK.DirtyRace
 		/// </summary>
 		public static string IsValidRace(Driver driver, string limitations, bool mission)
 		{
-			string passed = "";
+			string failures = "";
 			
 			if(limitations.Length == 0)
 			{
-				return passed;
+				return failures;
 			}
 			
 			foreach(string limitation in limitations.Split(','))
@@ -657,7 +657,7 @@ namespace JALVIVIK.DirtyRace
 				switch(set[0])
 				{
 				case "nolimit":
-					return passed;
+					return failures;
 				case "maxpower":
 					// Power and mass are rounded before the comparison, so 250.4 still passes a
 					// limit of 250.
@@ -666,7 +666,7 @@ namespace JALVIVIK.DirtyRace
 						string raceProperty = I18nExtension.i18n("race.limits.power");
 						string raceInfo = I18nExtension.i18n(string.Format("race.limits.{0}", set[0]), set[1]);
 
-						passed += string.Format("\n- {0}: {1}", raceProperty, raceInfo);
+						failures += string.Format("\n- {0}: {1}", raceProperty, raceInfo);
 					}
 					break;
 				case "minweight":
@@ -674,7 +674,7 @@ namespace JALVIVIK.DirtyRace
 					{
 						string raceInfo = I18nExtension.i18n(string.Format("race.limits.{0}", set[0]), set[1]);
 						
-						passed += string.Format("\n- {0}: {1}", I18nExtension.i18n("race.limits.weight"), raceInfo);
+						failures += string.Format("\n- {0}: {1}", I18nExtension.i18n("race.limits.weight"), raceInfo);
 					}
 					break;
 				case "tire":
@@ -694,13 +694,13 @@ namespace JALVIVIK.DirtyRace
 					}
 					if(!onlyOneType)
 					{
-						passed += string.Format("\n- {0}: {1}", I18nExtension.i18n("race.limits.tire"), I18nExtension.i18n(string.Format("race.limits.{0}", set[1])));		
+						failures += string.Format("\n- {0}: {1}", I18nExtension.i18n("race.limits.tire"), I18nExtension.i18n(string.Format("race.limits.{0}", set[1])));		
 					}
 					break;
 				case "car":
 					if((driver.car.carBrand).ToString() != set[1] && !mission)
 					{
-						passed += string.Format("\n- {0}: {1}", I18nExtension.i18n("race.limits.car"), set[1]);
+						failures += string.Format("\n- {0}: {1}", I18nExtension.i18n("race.limits.car"), set[1]);
 					}
 					break;
 				case "skill":
@@ -720,7 +720,7 @@ namespace JALVIVIK.DirtyRace
 					}
 					if(driver.Skill < skill)
 					{
-						passed += string.Format("\n- {0} {1}", 
+						failures += string.Format("\n- {0} {1}", 
 							I18nExtension.i18n("common.playerinfo.skill"),
 							I18nExtension.i18n(string.Format("common.playerinfo.{0}", skillString.ToLower(CultureInfo.InvariantCulture)))
 							);
@@ -729,13 +729,13 @@ namespace JALVIVIK.DirtyRace
 				case "chassis":
 					if(driver.car.body.bodyVariant != (BodyVariant)Enum.Parse(typeof(BodyVariant), set[1]))
 					{
-						passed += string.Format("\n- {0}: {1}", I18nExtension.i18n("race.limits.chassis"), set[1]);
+						failures += string.Format("\n- {0}: {1}", I18nExtension.i18n("race.limits.chassis"), set[1]);
 					}
 					break;
 				}
 			}
 			
-			return passed;
+			return failures;
 		}
 		
 	}

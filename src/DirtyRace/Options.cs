@@ -680,11 +680,11 @@ namespace JALVIVIK.DirtyRace
 
             if (step != 0)
             {
-                bool cachedSharding = VFactory.Instance.headLightShadows;
+                bool cachedShadows = VFactory.Instance.headLightShadows;
                 // Headlight shadows are on only for the two top quality levels. Cars are updated
                 // only when the flag actually flips.
                 VFactory.Instance.headLightShadows = currentQualityLevel >= (qualityLevels - 1);
-                if (cachedSharding != VFactory.Instance.headLightShadows)
+                if (cachedShadows != VFactory.Instance.headLightShadows)
                 {
                     foreach (KeyValuePair<string, JALVIVIK.Vehicle.CarLogic> car in GM.Instance.loadedCars)
                     {

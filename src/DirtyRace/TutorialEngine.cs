@@ -227,10 +227,10 @@ namespace JALVIVIK.DirtyRace
                                         break;
                                     case VComponent.ExhaustMidpipe:
                                         {
-                                            var em = (ExhaustMidpipe)c;
+                                            var emp = (ExhaustMidpipe)c;
                                             // Only the single, non-side-tip Walea midpipe for V
                                             // engines counts.
-                                            if (em.Brand == Brand.Walea && em.forV && !em.twin && !em.sideSkirtTip)
+                                            if (emp.Brand == Brand.Walea && emp.forV && !emp.twin && !emp.sideSkirtTip)
                                             {
                                                 installedExhaust = true;
 

@@ -135,18 +135,18 @@ namespace JALVIVIK.DirtyRace
                                         {
                                             if (r.name == "DashMount")
                                             {
-                                                GameObject go2 = Instantiate(dashboard.gfx2d.gameObject);
-                                                go2.transform.SetParent(r.transform, false);
-                                                RectTransform r2 = go2.GetComponent<RectTransform>();
-                                                if (r2 != null)
+                                                GameObject preview2d = Instantiate(dashboard.gfx2d.gameObject);
+                                                preview2d.transform.SetParent(r.transform, false);
+                                                RectTransform preview2dRect = preview2d.GetComponent<RectTransform>();
+                                                if (preview2dRect != null)
                                                 {
                                                     // 2D gauges and dashboards are scaled down to fit
                                                     // 400 units on their longer side and never scaled
                                                     // up. For example, 800x200 gives 0.5 and 300x100
                                                     // stays 1.
-                                                    float scale = 400.0f / Mathf.Max(r2.sizeDelta.x, r2.sizeDelta.y);
+                                                    float scale = 400.0f / Mathf.Max(preview2dRect.sizeDelta.x, preview2dRect.sizeDelta.y);
                                                     if (scale > 1.0f) scale = 1.0f;
-                                                    r2.localScale = new Vector2(scale, scale);
+                                                    preview2dRect.localScale = new Vector2(scale, scale);
                                                 }
                                             }
                                         }
@@ -170,14 +170,14 @@ namespace JALVIVIK.DirtyRace
                                         {
                                             if (r.name == "GaugeMount")
                                             {
-                                                GameObject go2 = Instantiate(instr.gfx2d.gameObject);
-                                                go2.transform.SetParent(r.transform, false);
-                                                RectTransform r2 = go2.GetComponent<RectTransform>();
-                                                if (r2 != null)
+                                                GameObject preview2d = Instantiate(instr.gfx2d.gameObject);
+                                                preview2d.transform.SetParent(r.transform, false);
+                                                RectTransform preview2dRect = preview2d.GetComponent<RectTransform>();
+                                                if (preview2dRect != null)
                                                 {
-                                                    float scale = 400.0f / Mathf.Max(r2.sizeDelta.x, r2.sizeDelta.y);
+                                                    float scale = 400.0f / Mathf.Max(preview2dRect.sizeDelta.x, preview2dRect.sizeDelta.y);
                                                     if (scale > 1.0f) scale = 1.0f;
-                                                    r2.localScale = new Vector2(scale, scale);
+                                                    preview2dRect.localScale = new Vector2(scale, scale);
                                                 }
                                             }
                                         }
@@ -219,25 +219,25 @@ namespace JALVIVIK.DirtyRace
                                         Transform gfx = VFactory.FindChild(vc.transform, "3D");
                                         if (gfx != null)
                                         {
-                                            GameObject go3 = Instantiate(gfx.gameObject);
+                                            GameObject preview3d = Instantiate(gfx.gameObject);
                                             // The pose goes to the clone before its photo
                                             // offset, so the part itself is left as it is.
-                                            vc.SetPhotoPose(go3.transform);
-                                            go3.transform.SetParent(previews3dMount, false);
-                                            SetLayerRecursively(go3.gameObject, LayerMask.NameToLayer("Newspaper"));
+                                            vc.SetPhotoPose(preview3d.transform);
+                                            preview3d.transform.SetParent(previews3dMount, false);
+                                            SetLayerRecursively(preview3d.gameObject, LayerMask.NameToLayer("Newspaper"));
 
                                             Transform offset = VFactory.FindChild(vc.transform, "PhotoTransform");
                                             if (offset != null)
                                             {
-                                                go3.transform.localPosition = offset.localPosition;
-                                                go3.transform.localRotation = offset.localRotation;
-                                                go3.transform.localScale = offset.localScale;
+                                                preview3d.transform.localPosition = offset.localPosition;
+                                                preview3d.transform.localRotation = offset.localRotation;
+                                                preview3d.transform.localScale = offset.localScale;
                                             }
 
-                                            go3.SetActive(true);
+                                            preview3d.SetActive(true);
 
                                             rawImage.texture = previewCamera.targetTexture;
-                                            card.preview3d = go3;
+                                            card.preview3d = preview3d;
                                         }
 
                                         card.rawImage = rawImage;
@@ -341,14 +341,14 @@ namespace JALVIVIK.DirtyRace
                                     {
                                         if (r.name == "DashMount")
                                         {
-                                            GameObject go2 = Instantiate(dashboard.gfx2d.gameObject);
-                                            go2.transform.SetParent(r.transform, false);
-                                            RectTransform r2 = go2.GetComponent<RectTransform>();
-                                            if (r2 != null)
+                                            GameObject preview2d = Instantiate(dashboard.gfx2d.gameObject);
+                                            preview2d.transform.SetParent(r.transform, false);
+                                            RectTransform preview2dRect = preview2d.GetComponent<RectTransform>();
+                                            if (preview2dRect != null)
                                             {
-                                                float scale = 400.0f / Mathf.Max(r2.sizeDelta.x, r2.sizeDelta.y);
+                                                float scale = 400.0f / Mathf.Max(preview2dRect.sizeDelta.x, preview2dRect.sizeDelta.y);
                                                 if (scale > 1.0f) scale = 1.0f;
-                                                r2.localScale = new Vector2(scale, scale);
+                                                preview2dRect.localScale = new Vector2(scale, scale);
                                             }
                                         }
                                     }
@@ -372,14 +372,14 @@ namespace JALVIVIK.DirtyRace
                                     {
                                         if (r.name == "GaugeMount")
                                         {
-                                            GameObject go2 = Instantiate(instr.gfx2d.gameObject);
-                                            go2.transform.SetParent(r.transform, false);
-                                            RectTransform r2 = go2.GetComponent<RectTransform>();
-                                            if (r2 != null)
+                                            GameObject preview2d = Instantiate(instr.gfx2d.gameObject);
+                                            preview2d.transform.SetParent(r.transform, false);
+                                            RectTransform preview2dRect = preview2d.GetComponent<RectTransform>();
+                                            if (preview2dRect != null)
                                             {
-                                                float scale = 400.0f / Mathf.Max(r2.sizeDelta.x, r2.sizeDelta.y);
+                                                float scale = 400.0f / Mathf.Max(preview2dRect.sizeDelta.x, preview2dRect.sizeDelta.y);
                                                 if (scale > 1.0f) scale = 1.0f;
-                                                r2.localScale = new Vector2(scale, scale);
+                                                preview2dRect.localScale = new Vector2(scale, scale);
                                             }
                                         }
                                     }
@@ -418,23 +418,23 @@ namespace JALVIVIK.DirtyRace
                                     Transform gfx = VFactory.FindChild(vcomp.transform, "3D");
                                     if (gfx != null)
                                     {
-                                        GameObject go3 = Instantiate(gfx.gameObject);
-                                        vcomp.SetPhotoPose(go3.transform);
-                                        go3.transform.SetParent(previews3dMount, false);
-                                        SetLayerRecursively(go3.gameObject, LayerMask.NameToLayer("Newspaper"));
+                                        GameObject preview3d = Instantiate(gfx.gameObject);
+                                        vcomp.SetPhotoPose(preview3d.transform);
+                                        preview3d.transform.SetParent(previews3dMount, false);
+                                        SetLayerRecursively(preview3d.gameObject, LayerMask.NameToLayer("Newspaper"));
 
                                         Transform offset = VFactory.FindChild(vcomp.transform, "PhotoTransform");
                                         if (offset != null)
                                         {
-                                            go3.transform.localPosition = offset.localPosition;
-                                            go3.transform.localRotation = offset.localRotation;
-                                            go3.transform.localScale = offset.localScale;
+                                            preview3d.transform.localPosition = offset.localPosition;
+                                            preview3d.transform.localRotation = offset.localRotation;
+                                            preview3d.transform.localScale = offset.localScale;
                                         }
 
-                                        go3.SetActive(true);
+                                        preview3d.SetActive(true);
 
                                         rawImage.texture = previewCamera.targetTexture;
-                                        card.preview3d = go3;
+                                        card.preview3d = preview3d;
                                     }
 
                                     card.rawImage = rawImage;

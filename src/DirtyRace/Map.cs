@@ -201,14 +201,14 @@ namespace JALVIVIK.DirtyRace
 				return;
 			}
 
-			string map = mission.GetMapPlace();
+			string place = mission.GetMapPlace();
 
 			// The place id from the mission is matched against both the map-place names and the
 			// Places enum names. An id not listed here keeps missionMap as "id" and is treated as
 			// belonging to the visible map.
-			if (map != null && !string.IsNullOrEmpty(map)) {
+			if (place != null && !string.IsNullOrEmpty(place)) {
 				string missionMap = "id";
-				switch (map)
+				switch (place)
 				{
 					case "Imalona":
 					case "Gutta":
@@ -255,7 +255,7 @@ namespace JALVIVIK.DirtyRace
 							break;
 
 							default:
-							this.EnablePoi("Redland", map);
+							this.EnablePoi("Redland", place);
 							break;
 						}
 						break;
@@ -271,7 +271,7 @@ namespace JALVIVIK.DirtyRace
 								break;
 
 								default:
-								this.EnablePoi("Yanagin", map);
+								this.EnablePoi("Yanagin", place);
 								break;
 						}
 						break;
@@ -287,7 +287,7 @@ namespace JALVIVIK.DirtyRace
 								break;
 
 								default:
-								this.EnablePoi("Dooga", map);
+								this.EnablePoi("Dooga", place);
 								break;
 						}
 						break;
@@ -297,13 +297,13 @@ namespace JALVIVIK.DirtyRace
 					// Delivery and tow markers match on a name suffix against the lowercased id,
 					// so "KINGS_PARK" lights any marker ending in "kings_park". They are lit
 					// whichever map is visible.
-					if (poi.name.EndsWith(map.ToLower(CultureInfo.InvariantCulture))) {
+					if (poi.name.EndsWith(place.ToLower(CultureInfo.InvariantCulture))) {
 						poi.SetActive(true);
 					}
 				}
 
 				foreach (GameObject poi in this.towPlaces) {
-					if (poi.name.EndsWith(map.ToLower(CultureInfo.InvariantCulture))) {
+					if (poi.name.EndsWith(place.ToLower(CultureInfo.InvariantCulture))) {
 						poi.SetActive(true);
 					}
 				}

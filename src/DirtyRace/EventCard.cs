@@ -502,9 +502,9 @@ namespace JALVIVIK.DirtyRace
 		{
 			if(I18n.Instance.ContainsKey(id))
 			{
-				string[] locked = I18nExtension.i18n(id).Split(',');
+				string[] unlockedEvents = I18nExtension.i18n(id).Split(',');
 
-				foreach(string item in locked)
+				foreach(string item in unlockedEvents)
 				{
 					string raceName = GetTrackName(item);
 

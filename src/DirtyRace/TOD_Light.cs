@@ -68,12 +68,12 @@ namespace JALVIVIK.DirtyRace
                     // Squared distances are compared, so the range is squared as well; a range of
                     // 300 compares against 90000.
                     float d = (CameraManager.Instance.ActiveCamera.transform.position - lightSource.transform.position).sqrMagnitude;
-                    float src = GetDistance();
+                    float range = GetDistance();
 
-                    float b = src * src;
+                    float rangeSqr = range * range;
 
                     // Light is on only if it is in range and the current mode allows it.
-                    if (d <= b && CheckMode())
+                    if (d <= rangeSqr && CheckMode())
                     {
                         if (!lightSource.enabled)
                             lightSource.enabled = true;
@@ -89,10 +89,10 @@ namespace JALVIVIK.DirtyRace
 
         private float GetDistance()
         {
-            float src = distance * VFactory.lightDistanceFactor;
+            float range = distance * VFactory.lightDistanceFactor;
 
             if (qualityIndependent)
-                return src;
+                return range;
 
             int quality = UnityEngine.QualitySettings.GetQualityLevel();
             QualityType qt = (QualityType)quality;
@@ -102,25 +102,25 @@ namespace JALVIVIK.DirtyRace
                 case QualityType.FASTEST:
                     // Fastest quality gives a range of 0, which keeps the light off unless the
                     // camera sits exactly on it.
-                    src *= 0;
+                    range *= 0;
                     break;
                 case QualityType.FAST:
-                    src *= 0.5f;
+                    range *= 0.5f;
                     break;
                 case QualityType.SIMPLE:
-                    src *= 0.8f;
+                    range *= 0.8f;
                     break;
                 case QualityType.GOOD:
                 case QualityType.BEAUTIFUL:
                 case QualityType.FANTASTIC:
-                    src *= 1f;
+                    range *= 1f;
                     break;
                 // Unknown quality levels keep the full range.
                 default:
                     break;
             }
 
-            return src;
+            return range;
         }
 
         private bool CheckMode()

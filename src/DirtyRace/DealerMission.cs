@@ -241,8 +241,8 @@ namespace JALVIVIK.DirtyRace
             // cleanliness holds the cleanest-fraction minimum over rims and body (1 - rust, dirt or
             // wear); 1 means no wear.
             float cleanliness = 1; // worst
-            VComp.Condition minBodyStatus = VComp.Condition.NEW;
-            VComp.Condition minBodypartStatus = VComp.Condition.NEW;
+            VComp.Condition minGenericStatus = VComp.Condition.NEW;
+            VComp.Condition minSafetyStatus = VComp.Condition.NEW;
 
             List<VComponent> compsForCheck = new List<VComponent>(partsForValidate);
 
@@ -294,8 +294,8 @@ namespace JALVIVIK.DirtyRace
                         compsForCheck.Remove(VComponent.AirFilter);
 
                         partStatus = part.GetCondition();
-                        if (partStatus < minBodyStatus)
-                            minBodyStatus = partStatus;
+                        if (partStatus < minGenericStatus)
+                            minGenericStatus = partStatus;
 
                         break;
 
@@ -307,9 +307,9 @@ namespace JALVIVIK.DirtyRace
                     case VComponent.TailLight:
                     case VComponent.SwayBar:
                         partStatus = part.GetCondition();
-                        if (partStatus < minBodypartStatus)
+                        if (partStatus < minSafetyStatus)
                         {
-                            minBodypartStatus = partStatus;
+                            minSafetyStatus = partStatus;
                         }
                         break;
 
@@ -324,9 +324,9 @@ namespace JALVIVIK.DirtyRace
                             }
 
                             partStatus = tire.GetCondition();
-                            if (partStatus < minBodypartStatus)
+                            if (partStatus < minSafetyStatus)
                             {
-                                minBodypartStatus = partStatus;
+                                minSafetyStatus = partStatus;
                             }
                         }
 
@@ -337,9 +337,9 @@ namespace JALVIVIK.DirtyRace
                         if (rim != null)
                         {
                             partStatus = rim.GetCondition();
-                            if (partStatus < minBodypartStatus)
+                            if (partStatus < minSafetyStatus)
                             {
-                                minBodypartStatus = partStatus;
+                                minSafetyStatus = partStatus;
                             }
 
                             if (1 - rim.Rust < cleanliness)
@@ -412,8 +412,8 @@ namespace JALVIVIK.DirtyRace
                         break;
                     default:
                         partStatus = part.GetCondition();
-                        if (partStatus < minBodyStatus)
-                            minBodyStatus = partStatus;
+                        if (partStatus < minGenericStatus)
+                            minGenericStatus = partStatus;
                         break;
                 }
             }
@@ -424,10 +424,10 @@ namespace JALVIVIK.DirtyRace
 
             // Safety covers brakes, hubs, steering, suspension, lights, sway bars, tires and rims;
             // generic covers every part that falls to the default case.
-            if (minBodypartStatus < minSafety)
+            if (minSafetyStatus < minSafety)
                 safetyProblem = true;
 
-            if (minBodyStatus < minGeneric)
+            if (minGenericStatus < minGeneric)
                 genericProblem = true;
 
             // Worker orders ignore paint and dirt entirely.

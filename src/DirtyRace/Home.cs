@@ -90,11 +90,11 @@ namespace JALVIVIK.DirtyRace
 			else
 			{
 				// get assigned car
-				string name = ParkingManager.Instance.GetCarForPlace( id + "_0" );
-				if ( !string.IsNullOrEmpty( name ) )
+				string carName = ParkingManager.Instance.GetCarForPlace( id + "_0" );
+				if ( !string.IsNullOrEmpty( carName ) )
 				{
 					// activate car
-					player.SetActiveCar( name, false );
+					player.SetActiveCar( carName, false );
 				}
 			}
 

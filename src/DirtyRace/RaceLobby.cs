@@ -560,7 +560,7 @@ namespace JALVIVIK.DirtyRace
 
 			// The "multiplayer" card skips every race check and opens the multiplayer lobby
 			// instead.
-			if (card.eventID == "multiplayer")
+			if (card.eventID == EventCard.multiplayerEventID)
 			{
 				Destroy(gameObject);
 				GM.Instance.CreateUI("MultiplayerLobby", 200, true);

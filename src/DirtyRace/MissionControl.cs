@@ -179,21 +179,21 @@ namespace JALVIVIK.DirtyRace {
             }
           }
 
-          // Despite the names, the mission with the highest frequency value is chosen; ties keep
+          // The mission with the highest frequency value is chosen; ties keep
           // the earlier one in the list.
           if(yieldingMissions.Count > 0) {
             // sort by frequency and pop
-            string lessFrequent = "";
-            int lessFrequency = 0;
+            string mostFrequent = "";
+            int highestFrequency = 0;
             foreach(string mission in yieldingMissions) {
               int frequency = int.Parse(I18nExtension.i18n("mission."+mission+".frequency"));
-              if(frequency > lessFrequency) {
-                lessFrequency = frequency;
-                lessFrequent = mission;
+              if(frequency > highestFrequency) {
+                highestFrequency = frequency;
+                mostFrequent = mission;
               }
             }
-            if(!string.IsNullOrEmpty(lessFrequent)) {
-              Load(lessFrequent);
+            if(!string.IsNullOrEmpty(mostFrequent)) {
+              Load(mostFrequent);
               triggeredMissions++;
               return;
             }
@@ -275,16 +275,16 @@ namespace JALVIVIK.DirtyRace {
               }
               break;
             case "skill":
-              int ruleSkill = 1;
+              int ruleSkill = (int)Driver.Skills.NOVICE;
               switch(value) {
               case "amateur":
-                ruleSkill = 2;
+                ruleSkill = (int)Driver.Skills.AMATEUR;
                 break;
               case "pro":
-                ruleSkill = 3;
+                ruleSkill = (int)Driver.Skills.PRO;
                 break;
               case "revhead":
-                ruleSkill = 4;
+                ruleSkill = (int)Driver.Skills.REVHEAD;
                 break;
               }
               // Skill levels: unrecognized values require 1, amateur 2, pro 3, revhead 4.

@@ -339,7 +339,7 @@ namespace JALVIVIK.DirtyRace
 
 				if (page != null)
 				{
-					GameObject newPage = Instantiate(page, Vector3.zero, Quaternion.identity) as GameObject;
+					GameObject newPage = Instantiate(page, Vector3.zero, Quaternion.identity);
 
 					newPage.transform.SetParent(pageParent.transform, false);
 
@@ -415,7 +415,7 @@ namespace JALVIVIK.DirtyRace
 			// Setting ActivePage after filling, because FillPartsSection sets hiddenPages, which
 			// fixes the page count. The ads of an earlier opening go first.
 			DeleteAllAds();
-			ExtreamInit();
+			FillSections();
 			GM.Instance.RegisterMenuButtonHandler(OnMenuButtonDown);
 			if (newspaper != null)
 				ActivePage = newspaper.activePage;
@@ -450,7 +450,7 @@ namespace JALVIVIK.DirtyRace
 		/// Fills every section from the player's newspaper; callers must clear existing ads first
 		/// or they pile up.
 		/// </summary>
-		void ExtreamInit()
+		void FillSections()
 		{
 			if (newspaper == null)
 				return;
@@ -518,11 +518,11 @@ namespace JALVIVIK.DirtyRace
 				// description strikethrough.
 				partAds = newspaper.GetAds(category, itemsCount[category]);
 
-				GameObject newCategory = Instantiate(advCategory, Vector3.zero, Quaternion.identity) as GameObject;
-				AdvPartsCategory categoryName = newCategory.GetComponent<AdvPartsCategory>();
-				if (categoryName.categoryName != null)
+				GameObject newCategory = Instantiate(advCategory, Vector3.zero, Quaternion.identity);
+				AdvPartsCategory categoryHeader = newCategory.GetComponent<AdvPartsCategory>();
+				if (categoryHeader.categoryName != null)
 				{
-					categoryName.categoryName.text = I18nExtension.i18n("common.newspaper.category." + category.ToString());
+					categoryHeader.categoryName.text = I18nExtension.i18n("common.newspaper.category." + category.ToString());
 				}
 				newCategory.transform.localScale = Vector3.one;
 
@@ -558,11 +558,11 @@ namespace JALVIVIK.DirtyRace
 			// is full.
 			foreach (int i in placeholderOrder)
 			{
-				GameObject newPlaceholder = Instantiate(placeholders[i], Vector3.zero, Quaternion.identity) as GameObject;
-				Image pictureRect = newPlaceholder.GetComponent<Image>();
-				pictureRect.rectTransform.localScale = Vector3.one;
+				GameObject newPlaceholder = Instantiate(placeholders[i], Vector3.zero, Quaternion.identity);
+				Image placeholderImage = newPlaceholder.GetComponent<Image>();
+				placeholderImage.rectTransform.localScale = Vector3.one;
 
-				if (pictureRect.rectTransform.rect.height + positionInColumn > columns[currentColumn].rect.height)
+				if (placeholderImage.rectTransform.rect.height + positionInColumn > columns[currentColumn].rect.height)
 				{
 					if (currentColumn < (columns.Count - 1))
 					{
@@ -579,7 +579,7 @@ namespace JALVIVIK.DirtyRace
 				newPlaceholder.transform.localScale = Vector3.one;
 				newPlaceholder.SetActive(true);
 
-				positionInColumn += pictureRect.rectTransform.rect.height;
+				positionInColumn += placeholderImage.rectTransform.rect.height;
 			}
 		}
 
@@ -606,11 +606,11 @@ namespace JALVIVIK.DirtyRace
 					GameObject newAd = null;
 					if (!part)
 					{
-						newAd = Instantiate(advCar, Vector3.zero, Quaternion.identity) as GameObject;
+						newAd = Instantiate(advCar, Vector3.zero, Quaternion.identity);
 					}
 					else
 					{
-						newAd = Instantiate(advParts, Vector3.zero, Quaternion.identity) as GameObject;
+						newAd = Instantiate(advParts, Vector3.zero, Quaternion.identity);
 					}
 
 					if(newAd == null) {
@@ -717,7 +717,7 @@ namespace JALVIVIK.DirtyRace
 
 							// A copy of the template line goes under the text it strikes out,
 							// leaving the template intact.
-							GameObject newLine = Instantiate(oldLine.gameObject) as GameObject;
+							GameObject newLine = Instantiate(oldLine.gameObject);
 							if (list == partAds)
 							{
 								newLine.transform.SetParent(ui.description.transform, false);
@@ -888,7 +888,7 @@ namespace JALVIVIK.DirtyRace
 							GM.Instance.Player.Balance -= newspaperPrice;
 							GM.Instance.Newspaper.Randomize();
 							DeleteAllAds();
-							ExtreamInit();
+							FillSections();
 					}
 					else
 						AudioManager.Instance.PlaySound("sfx.ui.fail");

@@ -1896,13 +1896,13 @@ namespace JALVIVIK.Vehicle
         private void SetSpeed()
         {
             float fixedDeltaTime = Time.fixedDeltaTime;
-            bool flag = this.emergency || this.opponentToClose;
-            if (flag)
+            bool brakeHard = this.emergency || this.opponentToClose;
+            if (brakeHard)
             {
                 this.car.acceleration = 0f;
                 this.car.brake = 1f;
-                bool flag2 = this.overtakeInProgress && this.opponentToOvertake != null;
-                if (flag2)
+                bool brakeForOpponent = this.overtakeInProgress && this.opponentToOvertake != null;
+                if (brakeForOpponent)
                 {
                     // While overtaking, the brake scales with the closing speed and is full at 5
                     // or more faster than the opponent.
@@ -1911,42 +1911,42 @@ namespace JALVIVIK.Vehicle
             }
             else
             {
-                bool flag3 = this.race != null && this.mode == AIMode.Finish;
-                if (flag3)
+                bool isFinished = this.race != null && this.mode == AIMode.Finish;
+                if (isFinished)
                 {
-                    bool flag4 = this.race.trackType == TrackType.STAGE;
-                    if (flag4)
+                    bool isStage = this.race.trackType == TrackType.STAGE;
+                    if (isStage)
                     {
                         this.car.brake = 1f;
                         this.car.acceleration = 0f;
                     }
                     else
                     {
-                        float d = 0.1f;
-                        float d2 = 0.8f;
+                        float minFinishThrottle = 0.1f;
+                        float maxFinishThrottle = 0.8f;
                         // The finish throttle moves by the speed error times the step, and 50
                         // times slower when speeding up. It is kept between 0.1 and 0.8.
-                        float num = Mathf.Abs(this.desiredSpeed - this.speed) * Time.fixedDeltaTime;
-                        bool flag5 = this.desiredSpeed > this.speed;
-                        if (flag5)
+                        float throttleChange = Mathf.Abs(this.desiredSpeed - this.speed) * Time.fixedDeltaTime;
+                        bool belowDesiredSpeed = this.desiredSpeed > this.speed;
+                        if (belowDesiredSpeed)
                         {
-                            this.car.acceleration += num * 0.02f;
-                            bool flag6 = this.car.acceleration > d2;
-                            if (flag6)
+                            this.car.acceleration += throttleChange * 0.02f;
+                            bool aboveMaxThrottle = this.car.acceleration > maxFinishThrottle;
+                            if (aboveMaxThrottle)
                             {
-                                this.car.acceleration = d2;
+                                this.car.acceleration = maxFinishThrottle;
                             }
                         }
                         else
                         {
-                            bool flag7 = this.desiredSpeed < this.speed;
-                            if (flag7)
+                            bool aboveDesiredSpeed = this.desiredSpeed < this.speed;
+                            if (aboveDesiredSpeed)
                             {
-                                this.car.acceleration -= num;
-                                bool flag8 = this.car.acceleration < d;
-                                if (flag8)
+                                this.car.acceleration -= throttleChange;
+                                bool belowMinThrottle = this.car.acceleration < minFinishThrottle;
+                                if (belowMinThrottle)
                                 {
-                                    this.car.acceleration = d;
+                                    this.car.acceleration = minFinishThrottle;
                                 }
                             }
                         }
@@ -1959,8 +1959,8 @@ namespace JALVIVIK.Vehicle
                 {
                     // This branch also covers the case where no race is loaded. In that case the
                     // car brakes between 0.5 and 1, rising with speed up to 100.
-                    bool flag9 = this.race == null || (this.race.trackType == TrackType.STAGE && this.mode == AIMode.Finish && this.driver.result.position > 1);
-                    if (flag9)
+                    bool brakeToStop = this.race == null || (this.race.trackType == TrackType.STAGE && this.mode == AIMode.Finish && this.driver.result.position > 1);
+                    if (brakeToStop)
                     {
                         this.acceleration = 0f;
                         this.brake = Mathf.Lerp(0.5f, 1f, this.speed / 100f);
@@ -1970,124 +1970,121 @@ namespace JALVIVIK.Vehicle
                     else
                     {
                         float surfaceFriction = this.car.SurfaceFriction;
-                        // num2 and num3 are the front and rear slip limits. They depend on
-                        // drivetrain and surface and are later scaled by grip times friction.
-                        float num2 = this.isFrontWheelDrive ? 0.1f : 0.05f;
-                        float num3 = this.isFrontWheelDrive ? 0.2f : 0.13f;
-                        float num4 = this.isFrontWheelDrive ? (this.car.frontGrip * surfaceFriction) : (this.car.rearGrip * surfaceFriction);
-                        bool flag10 = this.car.Surface == SurfaceMapLegacy.SurfaceType.TARMAC || this.car.Surface == SurfaceMapLegacy.SurfaceType.RACETARMAC;
-                        float num5 = (this.speed > 1f) ? this.speed : 1f;
+                        // The front and rear slip limits depend on drivetrain and surface and are
+                        // later scaled by grip times friction.
+                        float frontSlipLimit = this.isFrontWheelDrive ? 0.1f : 0.05f;
+                        float rearSlipLimit = this.isFrontWheelDrive ? 0.2f : 0.13f;
+                        float drivenGrip = this.isFrontWheelDrive ? (this.car.frontGrip * surfaceFriction) : (this.car.rearGrip * surfaceFriction);
+                        bool isTarmac = this.car.Surface == SurfaceMapLegacy.SurfaceType.TARMAC || this.car.Surface == SurfaceMapLegacy.SurfaceType.RACETARMAC;
+                        float flooredSpeed = (this.speed > 1f) ? this.speed : 1f;
                         // Allowed steering before throttle is cut shrinks with speed. At 60 on
                         // tarmac it is 0.3*120/60 = 0.6, and on other surfaces 0.3*200/60 = 1.0.
                         // Speed is floored at 1 so the division stays finite.
-                        float num6 = flag10 ? (0.3f * (120f / num5)) : (0.3f * (200f / num5));
+                        float steerAllowance = isTarmac ? (0.3f * (120f / flooredSpeed)) : (0.3f * (200f / flooredSpeed));
                         // Drag tires or salt lake on stage tracks get slip limits of 1, which
                         // effectively turns off traction control.
-                        bool flag11 = this.race.trackType == TrackType.STAGE && (this.car.TireType == Tire.TireType.drag || this.car.Surface == SurfaceMapLegacy.SurfaceType.SALTLAKE);
-                        bool isFrontWheelDrive = this.isFrontWheelDrive;
-                        if (flag11)
+                        bool noTractionControl = this.race.trackType == TrackType.STAGE && (this.car.TireType == Tire.TireType.drag || this.car.Surface == SurfaceMapLegacy.SurfaceType.SALTLAKE);
+                        if (noTractionControl)
                         {
-                            num2 = 1f;
-                            num3 = 1f;
+                            frontSlipLimit = 1f;
+                            rearSlipLimit = 1f;
                             this.targetSpeed = Mathf.Max(this.minRequiredSpeed, this.desiredSpeed);
                         }
-                        else if (isFrontWheelDrive)
+                        else if (this.isFrontWheelDrive)
                         {
-                            bool flag13 = !flag10;
-                            if (flag13)
+                            if (!isTarmac)
                             {
-                                num2 = 0.65f;
-                                num3 = 0.55f;
+                                frontSlipLimit = 0.65f;
+                                rearSlipLimit = 0.55f;
                             }
                             else
                             {
-                                bool flag14 = this.car.Surface == SurfaceMapLegacy.SurfaceType.RACETARMAC;
-                                if (flag14)
+                                bool isRaceTarmac = this.car.Surface == SurfaceMapLegacy.SurfaceType.RACETARMAC;
+                                if (isRaceTarmac)
                                 {
-                                    num2 = 0.1f;
-                                    num3 = 0.18f;
+                                    frontSlipLimit = 0.1f;
+                                    rearSlipLimit = 0.18f;
                                 }
                             }
                         }
                         else
                         {
-                            bool flag15 = this.car.Surface == SurfaceMapLegacy.SurfaceType.RACETARMAC;
-                            if (flag15)
+                            bool isRaceTarmac = this.car.Surface == SurfaceMapLegacy.SurfaceType.RACETARMAC;
+                            if (isRaceTarmac)
                             {
-                                num2 = 0.1f;
-                                num3 = 0.11f;
+                                frontSlipLimit = 0.1f;
+                                rearSlipLimit = 0.11f;
                             }
                             else
                             {
-                                bool flag16 = this.car.Surface != SurfaceMapLegacy.SurfaceType.TARMAC;
-                                if (flag16)
+                                bool offTarmac = this.car.Surface != SurfaceMapLegacy.SurfaceType.TARMAC;
+                                if (offTarmac)
                                 {
-                                    num2 = 0.28f;
-                                    num3 = 0.2f;
+                                    frontSlipLimit = 0.28f;
+                                    rearSlipLimit = 0.2f;
                                 }
                             }
                         }
-                        num2 *= this.car.frontGrip * surfaceFriction;
-                        num3 *= this.car.rearGrip * surfaceFriction;
-                        float num7 = Mathf.Abs(this.car.SteerAngle);
+                        frontSlipLimit *= this.car.frontGrip * surfaceFriction;
+                        rearSlipLimit *= this.car.rearGrip * surfaceFriction;
+                        float steerAmount = Mathf.Abs(this.car.SteerAngle);
                         this.slide = 0f;
                         // slide grows from 0 as measured slip passes the limit. A rear slip of
                         // twice the limit gives 0.5. Front slip is averaged with whatever rear
                         // value has been set.
-                        bool flag17 = this.car.rearSideSlide > num3;
-                        if (flag17)
+                        bool rearSliding = this.car.rearSideSlide > rearSlipLimit;
+                        if (rearSliding)
                         {
-                            this.slide = Mathf.Clamp01(1f - num3 / this.car.rearSideSlide);
+                            this.slide = Mathf.Clamp01(1f - rearSlipLimit / this.car.rearSideSlide);
                         }
-                        bool flag18 = this.car.frontSideSlide > num2;
-                        if (flag18)
+                        bool frontSliding = this.car.frontSideSlide > frontSlipLimit;
+                        if (frontSliding)
                         {
-                            this.slide = Mathf.Clamp01((this.slide + 1f - num2 / this.car.frontSideSlide) / 2f);
+                            this.slide = Mathf.Clamp01((this.slide + 1f - frontSlipLimit / this.car.frontSideSlide) / 2f);
                         }
                         
                         this.targetSpeed = Mathf.Max(this.minRequiredSpeed, this.desiredSpeed);
-                        bool flag19 = this.speed < this.targetSpeed && this.gBox != null && !this.gBox.Shifting;
-                        if (flag19)
+                        bool canAccelerate = this.speed < this.targetSpeed && this.gBox != null && !this.gBox.Shifting;
+                        if (canAccelerate)
                         {
                             this.car.brake = 0f;
                             // Traction limiting applies above 40: when steering exceeds the
                             // allowance, or when sliding near a lane edge, in a curve, or well off
                             // the waypoint line.
-                            bool flag20 = this.car.speed > this.minRequiredSpeed && (num7 > num6 || (double)this.slide > 0.0 && (this.freeLaneWidth < 0.5f || (this.freeLaneWidth < 2.5f && (this.driver.leftCurve || this.driver.rightCurve) || Mathf.Abs(this.sideDistFromWP) > 4f)));
-                            if (flag20)
+                            bool limitTraction = this.car.speed > this.minRequiredSpeed && (steerAmount > steerAllowance || this.slide > 0.0 && (this.freeLaneWidth < 0.5f || (this.freeLaneWidth < 2.5f && (this.driver.leftCurve || this.driver.rightCurve) || Mathf.Abs(this.sideDistFromWP) > 4f)));
+                            if (limitTraction)
                             {
-                                float num8 = 1f;
+                                float throttleFactor = 1f;
                                 // On rear drive the throttle drops to 80% at full lock.
-                                num8 = (isFrontWheelDrive ? num8 : Mathf.Lerp(1f, 0.8f, num7));
-                                num8 *= (num4);
-                                num8 *= this.npcSkill;
+                                throttleFactor = (this.isFrontWheelDrive ? throttleFactor : Mathf.Lerp(1f, 0.8f, steerAmount));
+                                throttleFactor *= (drivenGrip);
+                                throttleFactor *= this.npcSkill;
 
                                 // This holds when the car is on the outside of the curve. Sliding
                                 // there cuts rear-drive throttle up to 55%, and front-drive
                                 // throttle up to 15%.
-                                bool flag22 = (this.activeWaypoint.rightCurve && this.driver.distanceFromMidline > 0f) || (this.activeWaypoint.leftCurve && this.driver.distanceFromMidline < 0f);
-                                if (flag22)
+                                bool onCurveOutside = (this.activeWaypoint.rightCurve && this.driver.distanceFromMidline > 0f) || (this.activeWaypoint.leftCurve && this.driver.distanceFromMidline < 0f);
+                                if (onCurveOutside)
                                 {
-                                    bool isFrontWheelDrive2 = this.isFrontWheelDrive;
-                                    if (isFrontWheelDrive2)
+                                    if (this.isFrontWheelDrive)
                                     {
-                                        num8 *= Mathf.Lerp(1f, 0.85f, this.slide);
+                                        throttleFactor *= Mathf.Lerp(1f, 0.85f, this.slide);
                                     }
                                     else
                                     {
-                                        num8 *= Mathf.Lerp(1f, 0.45f, this.slide);
+                                        throttleFactor *= Mathf.Lerp(1f, 0.45f, this.slide);
                                     }
                                 }
-                                bool flag23 = this.enableWPCorrection && !this.overtakeInProgress && this.race.trackType != TrackType.STAGE;
-                                if (flag23)
+                                bool correctToWPLine = this.enableWPCorrection && !this.overtakeInProgress && this.race.trackType != TrackType.STAGE;
+                                if (correctToWPLine)
                                 {
-                                    num8 *= Mathf.Lerp(1f, 0.5f, Mathf.Abs(this.sideDistFromWP) / 3f);
+                                    throttleFactor *= Mathf.Lerp(1f, 0.5f, Mathf.Abs(this.sideDistFromWP) / 3f);
                                 }
                                 // It multiplies the previous step's throttle, so repeated limiting
                                 // keeps reducing it.
-                                this.car.acceleration = this.acceleration * num8;
-                                bool flag24 = this.car.acceleration < 0.1f;
-                                if (flag24)
+                                this.car.acceleration = this.acceleration * throttleFactor;
+                                bool lowThrottle = this.car.acceleration < 0.1f;
+                                if (lowThrottle)
                                 {
                                     // Very low throttle also opens the clutch.
                                     this.car.clutch = 1f;
@@ -2095,12 +2092,12 @@ namespace JALVIVIK.Vehicle
                             }
                             else
                             {
-                                float num9 = 1f;
-                                bool flag25 = num7 < 0.2f || (this.race.trackType == TrackType.STAGE && (this.car.TireType == Tire.TireType.drag || this.car.Surface == SurfaceMapLegacy.SurfaceType.SALTLAKE));
-                                if (flag25)
+                                float liftRate = 1f;
+                                bool nearlyStraight = steerAmount < 0.2f || (this.race.trackType == TrackType.STAGE && (this.car.TireType == Tire.TireType.drag || this.car.Surface == SurfaceMapLegacy.SurfaceType.SALTLAKE));
+                                if (nearlyStraight)
                                 {
-                                    bool flag26 = this.activeWaypoint.leftCurve || this.activeWaypoint.rightCurve || (double)this.slide > 0.15;
-                                    if (flag26)
+                                    bool inCurveOrSliding = this.activeWaypoint.leftCurve || this.activeWaypoint.rightCurve || this.slide > 0.15;
+                                    if (inCurveOrSliding)
                                     {
                                         // In curves or while sliding, throttle eases toward the
                                         // waypoint's recorded throttle at twice the physics rate.
@@ -2115,25 +2112,24 @@ namespace JALVIVIK.Vehicle
                                 {
                                     // Sliding raises this factor from 1 up to 100, so the Lerp
                                     // below closes the throttle much faster.
-                                    num9 = Mathf.Lerp(1f, 100f, this.slide);
-                                    bool flag27 = this.overtakeInProgress && this.overtakeWait;
-                                    if (flag27)
+                                    liftRate = Mathf.Lerp(1f, 100f, this.slide);
+                                    bool waitingToOvertake = this.overtakeInProgress && this.overtakeWait;
+                                    if (waitingToOvertake)
                                     {
-                                        num9 *= 1.2f;
+                                        liftRate *= 1.2f;
                                     }
-                                    bool flag28 = !flag10;
-                                    if (flag28)
+                                    if (!isTarmac)
                                     {
-                                        num9 *= ((this.activeWaypoint.leftCurve || this.activeWaypoint.rightCurve) ? 1.45f : 1.15f);
+                                        liftRate *= ((this.activeWaypoint.leftCurve || this.activeWaypoint.rightCurve) ? 1.45f : 1.15f);
                                     }
-                                    bool flag29 = (double)this.slide > 0.1 || this.driver.leftCurve || this.driver.rightCurve;
-                                    if (flag29)
+                                    bool slidingOrInCurve = this.slide > 0.1 || this.driver.leftCurve || this.driver.rightCurve;
+                                    if (slidingOrInCurve)
                                     {
                                         // The factor depends on speed relative to the target.
                                         // Example: at 0.02 per step, with no slide and speed equal
                                         // to the target, it is 0.04, which leaves a throttle of
                                         // about 0.96.
-                                        this.car.acceleration = Mathf.Lerp(1f, 0.1f, this.speed / this.targetSpeed * num9 * fixedDeltaTime * 2f);
+                                        this.car.acceleration = Mathf.Lerp(1f, 0.1f, this.speed / this.targetSpeed * liftRate * fixedDeltaTime * 2f);
                                     }
                                     else
                                     {
@@ -2141,8 +2137,8 @@ namespace JALVIVIK.Vehicle
                                     }
                                     // Above 40 the throttle never exceeds the waypoint's recorded
                                     // throttle.
-                                    bool flag30 = this.speed > this.minRequiredSpeed && this.car.acceleration > this.activeWaypoint.recordedAccelerator;
-                                    if (flag30)
+                                    bool aboveRecordedThrottle = this.speed > this.minRequiredSpeed && this.car.acceleration > this.activeWaypoint.recordedAccelerator;
+                                    if (aboveRecordedThrottle)
                                     {
                                         this.car.acceleration = this.activeWaypoint.recordedAccelerator;
                                     }
@@ -2151,15 +2147,15 @@ namespace JALVIVIK.Vehicle
                         }
                         else
                         {
-                            bool flag31 = this.speed > this.targetSpeed && this.speed > 0f;
-                            if (flag31)
+                            bool aboveTargetSpeed = this.speed > this.targetSpeed && this.speed > 0f;
+                            if (aboveTargetSpeed)
                             {
-                                float d3 = (this.targetSpeed < 1f) ? 1f : this.targetSpeed;
+                                float flooredTargetSpeed = (this.targetSpeed < 1f) ? 1f : this.targetSpeed;
                                 // Within 5 of the target the car only lifts off. Beyond that it
                                 // brakes, harder when turning or sliding, and lighter on low
                                 // friction.
-                                bool flag32 = d3 + 5f > this.speed;
-                                if (flag32)
+                                bool nearTargetSpeed = flooredTargetSpeed + 5f > this.speed;
+                                if (nearTargetSpeed)
                                 {
                                     this.car.acceleration = Mathf.Lerp(this.car.acceleration, 0f, fixedDeltaTime * 3f);
                                     this.car.brake = 0f;
@@ -2168,8 +2164,8 @@ namespace JALVIVIK.Vehicle
                                 {
                                     this.car.acceleration = 0f;
                                     this.car.brake = this.brake;
-                                    bool flag34 = (double)num7 > 0.15 || this.driver.leftCurve || this.driver.rightCurve || (double)this.slide > 0.2;
-                                    if (flag34)
+                                    bool turningOrSliding = steerAmount > 0.15 || this.driver.leftCurve || this.driver.rightCurve || this.slide > 0.2;
+                                    if (turningOrSliding)
                                     {
                                         this.car.brake = Mathf.Lerp(0.3f, 1f, surfaceFriction * (1f - this.slide));
                                     }
@@ -2179,8 +2175,8 @@ namespace JALVIVIK.Vehicle
                                     }
                                 }
                                 // The waypoint's recorded brake is a lower limit for braking.
-                                bool flag35 = this.car.brake < this.activeWaypoint.recordedBrake;
-                                if (flag35)
+                                bool belowRecordedBrake = this.car.brake < this.activeWaypoint.recordedBrake;
+                                if (belowRecordedBrake)
                                 {
                                     this.car.brake = this.activeWaypoint.recordedBrake;
                                 }
@@ -2188,19 +2184,19 @@ namespace JALVIVIK.Vehicle
                         }
                         this.car.handbrake = 0f;
                         // Brake inputs below 0.12 are dropped.
-                        bool flag36 = (double)this.car.brake < 0.12;
-                        if (flag36)
+                        bool brakeTooLight = this.car.brake < 0.12;
+                        if (brakeTooLight)
                         {
                             this.car.brake = 0f;
                         }
                         else
                         {
-                            bool flag37 = (double)num7 > 0.1;
-                            if (flag37)
+                            bool isSteering = steerAmount > 0.1;
+                            if (isSteering)
                             {
                                 // While steering, the brake eases slightly each step to keep front
                                 // grip for turning.
-                                this.car.brake *= Mathf.Lerp(1f, 1f - num7, fixedDeltaTime);
+                                this.car.brake *= Mathf.Lerp(1f, 1f - steerAmount, fixedDeltaTime);
                             }
                         }
                         this.acceleration = this.car.acceleration;

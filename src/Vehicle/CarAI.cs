@@ -1490,56 +1490,56 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         private void Overtaking()
         {
-            float speed = this.opponentCar.speed;
-            float aiwpSpeed = this.opponentAI.wpSpeed;
-            float width = this.opponentCar.width;
-            float length = this.opponentCar.length;
+            float opponentSpeed = this.opponentCar.speed;
+            float opponentWPSpeed = this.opponentAI.wpSpeed;
+            float opponentWidth = this.opponentCar.width;
+            float opponentLength = this.opponentCar.length;
             bool isInCurve = this.activeWaypoint.leftCurve || this.activeWaypoint.rightCurve || this.opponentToOvertake.leftCurve || this.opponentToOvertake.rightCurve;
-            float num = (length + this.carLength) / 2f;
-            float num2 = (width + this.carWidth) / 2f;
-            float num3 = num + 2f;
-            float num5 = this.laneWidth - this.opponentToOvertake.distanceFromMidline;
-            float num6 = this.laneWidth + this.opponentToOvertake.distanceFromMidline;
-            bool value = (this.activeWaypoint.leftCurve && this.driver.overtakeRight) || (this.activeWaypoint.rightCurve && this.driver.overtakeLeft);
+            float halfLengths = (opponentLength + this.carLength) / 2f;
+            float halfWidths = (opponentWidth + this.carWidth) / 2f;
+            float minFollowDistance = halfLengths + 2f;
+            float roomLeft = this.laneWidth - this.opponentToOvertake.distanceFromMidline;
+            float roomRight = this.laneWidth + this.opponentToOvertake.distanceFromMidline;
+            bool passingOnCurveOutside = (this.activeWaypoint.leftCurve && this.driver.overtakeRight) || (this.activeWaypoint.rightCurve && this.driver.overtakeLeft);
 
-            bool flag = (this.activeWaypoint.leftCurve && this.driver.distanceFromMidline < 0f) || (this.activeWaypoint.rightCurve && this.driver.distanceFromMidline < 0f);
+            bool leftOfMidlineInCurve = (this.activeWaypoint.leftCurve && this.driver.distanceFromMidline < 0f) || (this.activeWaypoint.rightCurve && this.driver.distanceFromMidline < 0f);
 
-            bool flag2 = (this.opponentSideDistSign > 0f && this.driver.overtakeLeft) || (this.opponentSideDistSign < 0f && this.driver.overtakeRight);
+            bool onChosenSide = (this.opponentSideDistSign > 0f && this.driver.overtakeLeft) || (this.opponentSideDistSign < 0f && this.driver.overtakeRight);
 
-            // Pass-start distance. Example: two 6.5 m cars give num3 = 8.5. At 50 faster that adds
+            // Pass-start distance. Example: two 6.5 m cars give minFollowDistance = 8.5. At 50 faster that adds
             // Lerp(25, 50, 0.5) = 37.5, for 46 in total.
-            float num7 = num3 + Mathf.Lerp(25f, 50f, (this.speed - speed) / 100f);
+            float passStartDistance = minFollowDistance + Mathf.Lerp(25f, 50f, (this.speed - opponentSpeed) / 100f);
 
 
             // Lateral target offset: the combined half widths plus one car width. It is larger
             // when not yet on the chosen side.
-            float num9 = num2 + this.carWidth;
+            float sideOffset = halfWidths + this.carWidth;
             // -1 means left, 1 right, 0 no side chosen.
-            int num10 = (!this.driver.overtakeLeft && !this.driver.overtakeRight) ? 0 : (this.driver.overtakeLeft ? -1 : 1);
+            int overtakeSide = (!this.driver.overtakeLeft && !this.driver.overtakeRight) ? 0 : (this.driver.overtakeLeft ? -1 : 1);
 
-            // Opponent's side.
-            float num11 = this.laneWidth - this.opponentToOvertake.distanceFromMidline * -num10;
-            if (!flag2)
+            // Room beside the opponent on the chosen side.
+            float roomOnSide = this.laneWidth - this.opponentToOvertake.distanceFromMidline * -overtakeSide;
+            if (!onChosenSide)
             {
-                num9 += this.opponentSideDist + 1f;
+                sideOffset += this.opponentSideDist + 1f;
             }
-            if (this.emergency || speed < this.minRequiredSpeed || speed < this.speed - minSpeedDifference)
+            if (this.emergency || opponentSpeed < this.minRequiredSpeed || opponentSpeed < this.speed - minSpeedDifference)
             {
                 // For slow or much slower opponents, the car starts passing three times earlier
                 // and pulls out 2 further.
-                num7 *= 3f;
-                num9 += 2f;
+                passStartDistance *= 3f;
+                sideOffset += 2f;
             }
             // On loop tracks, finished cars do not pass racing cars above 40.
-            bool flag3 = this.mode == AIMode.Finish && this.race.trackType == 0 && speed > this.minRequiredSpeed;
-            if (flag3)
+            bool finishedBehindRacer = this.mode == AIMode.Finish && this.race.trackType == 0 && opponentSpeed > this.minRequiredSpeed;
+            if (finishedBehindRacer)
             {
                 this.overtakeWait = true;
             }
             else
             {
-                bool flag4 = num10 == 0;
-                if (flag4)
+                bool noSideChosen = overtakeSide == 0;
+                if (noSideChosen)
                 {
                     this.overtakeWait = true;
                 }
@@ -1547,36 +1547,36 @@ namespace JALVIVIK.Vehicle
                 {
                     // Passing a car that is nearly stopped or more than 30 slower always goes
                     // ahead when it is near and in the way.
-                    bool flag5 = this.opponentFrontDist < num7 && this.opponentSideDist < num2 && (speed < this.minRequiredSpeed || this.speed - speed > 30f);
+                    bool passSlowCar = this.opponentFrontDist < passStartDistance && this.opponentSideDist < halfWidths && (opponentSpeed < this.minRequiredSpeed || this.speed - opponentSpeed > 30f);
                     // Waits when this car is already beyond the lane on the side it wants to pass.
-                    bool flag7 = this.opponentSideDist < num2 && ((this.driver.overtakeRight && this.driver.distanceFromMidline < -this.laneWidth) || (this.driver.overtakeLeft && this.driver.distanceFromMidline > this.laneWidth));
-                    if (flag5)
+                    bool beyondLaneOnSide = this.opponentSideDist < halfWidths && ((this.driver.overtakeRight && this.driver.distanceFromMidline < -this.laneWidth) || (this.driver.overtakeLeft && this.driver.distanceFromMidline > this.laneWidth));
+                    if (passSlowCar)
                     {
                         this.overtakeWait = false;
                     }
-                    else if (flag7)
+                    else if (beyondLaneOnSide)
                     {
                         this.overtakeWait = true;
                     }
                     else
                     {
-                        bool flag9 = this.opponentFrontDist > num7 || num11 < num9;
-                        if (flag9)
+                        bool tooFarOrTooNarrow = this.opponentFrontDist > passStartDistance || roomOnSide < sideOffset;
+                        if (tooFarOrTooNarrow)
                         {
                             this.overtakeWait = true;
                         }
                         else
                         {
-                            bool flag11 = this.opponentToOvertake.noOvertake && ((speed > this.targetSpeed - this.minSpeedDifference && this.speed > speed + 15f) || isInCurve);
+                            bool inNoOvertakeZone = this.opponentToOvertake.noOvertake && ((opponentSpeed > this.targetSpeed - this.minSpeedDifference && this.speed > opponentSpeed + 15f) || isInCurve);
                             // Waits in curves when the inside-line pass is blocked or too narrow
                             // (less than 6) and the opponent is near target speed.
-                            bool flag13 = this.opponentFrontDist < num7 && this.opponentCar.speed > this.targetSpeed - 10f && ((this.activeWaypoint.leftCurve && this.driver.overtakeRight && (this.driver.blockedRight || this.opponentToOvertake.blockedRight || this.driver.distanceFromMidline > this.opponentToOvertake.distanceFromMidline || num6 < 6f)) || (this.activeWaypoint.rightCurve && this.driver.overtakeLeft && (this.driver.blockedLeft || this.opponentToOvertake.blockedLeft || this.driver.distanceFromMidline < this.opponentToOvertake.distanceFromMidline || num5 < 6f)));
-                            bool flag14 = isInCurve && this.opponentToOvertake.IsOvertaking;
-                            if (flag11 || flag13 || flag14)
+                            bool curvePassBlocked = this.opponentFrontDist < passStartDistance && this.opponentCar.speed > this.targetSpeed - 10f && ((this.activeWaypoint.leftCurve && this.driver.overtakeRight && (this.driver.blockedRight || this.opponentToOvertake.blockedRight || this.driver.distanceFromMidline > this.opponentToOvertake.distanceFromMidline || roomRight < 6f)) || (this.activeWaypoint.rightCurve && this.driver.overtakeLeft && (this.driver.blockedLeft || this.opponentToOvertake.blockedLeft || this.driver.distanceFromMidline < this.opponentToOvertake.distanceFromMidline || roomLeft < 6f)));
+                            bool opponentOvertakingInCurve = isInCurve && this.opponentToOvertake.IsOvertaking;
+                            if (inNoOvertakeZone || curvePassBlocked || opponentOvertakingInCurve)
                             {
                                 this.overtakeWait = true;
                             }
-                            else if (flag && this.opponentFrontDist > num3 && this.opponentSideDist < num2 && this.speed - speed < this.minSpeedDifference)
+                            else if (leftOfMidlineInCurve && this.opponentFrontDist > minFollowDistance && this.opponentSideDist < halfWidths && this.speed - opponentSpeed < this.minSpeedDifference)
                             {
                                 this.overtakeWait = true;
                             }
@@ -1584,31 +1584,28 @@ namespace JALVIVIK.Vehicle
                     }
                 }
             }
-            bool flag15 = !this.overtakeWait;
-            if (flag15)
+            if (!this.overtakeWait)
             {
-                Vector3 vector = Vector3.zero;
+                Vector3 targetPos = Vector3.zero;
                 // Once already on the chosen side, the aim point moves a full opponent length
                 // further forward.
-                float num12 = flag2 ? (this.opponentFrontDist + length) : this.opponentFrontDist;
-                float num13 = num9 * (float)num10;
-                bool flag16 = this.emergency;
-                if (flag16)
+                float forwardOffset = onChosenSide ? (this.opponentFrontDist + opponentLength) : this.opponentFrontDist;
+                float lateralOffset = sideOffset * overtakeSide;
+                if (this.emergency)
                 {
-                    num13 *= 2f;
+                    lateralOffset *= 2f;
                 }
                 Vector3 opponentPos = this.opponentCar.transform.position;
                 opponentPos.y = 0f;
-                Vector3 vector2 = base.transform.position;
-                vector2.y = 0f;
-                Vector3 direction = (opponentPos - vector2).normalized;
+                Vector3 ownPos = base.transform.position;
+                ownPos.y = 0f;
+                Vector3 direction = (opponentPos - ownPos).normalized;
                 // side is the forward direction turned 90° clockwise in XZ. Multiplied by the side
                 // code it points left or right of the opponent.
                 Vector3 side = new Vector3(direction.z, 0f, -direction.x);
-                vector = vector2 + direction * num12 + side * num13;
-                this.SetTargetPos(vector, 10f);
-                bool flag17 = this.opponentToClose;
-                if (flag17)
+                targetPos = ownPos + direction * forwardOffset + side * lateralOffset;
+                this.SetTargetPos(targetPos, 10f);
+                if (this.opponentToClose)
                 {
                     this.MatchingSpeed(this.opponentToOvertake, 0f);
                 }
@@ -1617,9 +1614,9 @@ namespace JALVIVIK.Vehicle
             {
                 // While waiting, the side is cleared so the next decision can pick freely.
                 this.lastForcedSide = 0;
-                float num15 = Mathf.Max(this.GetRequiredBrakingDistance(this.speed, speed), num3);
-                bool flag18 = this.opponentFrontDist > num15 || this.opponentToClose;
-                if (flag18)
+                float waitDistance = Mathf.Max(this.GetRequiredBrakingDistance(this.speed, opponentSpeed), minFollowDistance);
+                bool shouldMatchSpeed = this.opponentFrontDist > waitDistance || this.opponentToClose;
+                if (shouldMatchSpeed)
                 {
                     this.MatchingSpeed(this.opponentToOvertake, -5f);
                 }

@@ -1359,8 +1359,8 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         private void OvertakeDecision()
         {
-            bool flag = this.driver == null || this.closestOpponent == null || this.opponentFrontDist > this.lookForwardDistance || this.opponentFrontDist < -(this.carLength + this.closestOpponent.car.length);
-            if (flag)
+            bool dropOvertake = this.driver == null || this.closestOpponent == null || this.opponentFrontDist > this.lookForwardDistance || this.opponentFrontDist < -(this.carLength + this.closestOpponent.car.length);
+            if (dropOvertake)
             {
                 this.overtakeInProgress = false;
                 this.overtakeWait = false;
@@ -1370,13 +1370,12 @@ namespace JALVIVIK.Vehicle
                 this.opponentToOvertake = this.closestOpponent;
                 this.opponentCar = this.opponentToOvertake.car;
                 this.opponentAI = this.opponentCar.GetAI(false);
-                bool flag2 = this.overtakeInProgress;
-                if (flag2)
+                if (this.overtakeInProgress)
                 {
                     // Once alongside or past, or when closing fast right behind, the earlier side
                     // is kept and the decision is not repeated.
-                    bool flag3 = this.opponentFrontDist < 0f || (this.opponentFrontDist < 5f && this.opponentCar.speed < this.speed - 25f);
-                    if (flag3)
+                    bool alongsideOrClosingFast = this.opponentFrontDist < 0f || (this.opponentFrontDist < 5f && this.opponentCar.speed < this.speed - 25f);
+                    if (alongsideOrClosingFast)
                     {
                         this.driver.canOvertakeLeft = (this.lastForcedSide < 0);
                         this.driver.canOvertakeRight = (this.lastForcedSide > 0);
@@ -1385,70 +1384,70 @@ namespace JALVIVIK.Vehicle
                 }
                 this.overtakeInProgress = true;
                 this.overtakeWait = false;
-                // num and num2 are the room on each side of the opponent, minus a 1 m margin. A
-                // curve costs one car width on the corresponding side.
-                float num = this.laneWidth - this.opponentToOvertake.distanceFromMidline - 1f;
-                float num2 = this.laneWidth + this.opponentToOvertake.distanceFromMidline - 1f;
-                bool flag4 = this.driver.rightCurve || this.opponentToOvertake.rightCurve;
-                if (flag4)
+                // The room on each side of the opponent, minus a 1 m margin. A curve costs one car
+                // width on the corresponding side.
+                float roomLeft = this.laneWidth - this.opponentToOvertake.distanceFromMidline - 1f;
+                float roomRight = this.laneWidth + this.opponentToOvertake.distanceFromMidline - 1f;
+                bool inRightCurve = this.driver.rightCurve || this.opponentToOvertake.rightCurve;
+                if (inRightCurve)
                 {
-                    num -= this.carWidth;
+                    roomLeft -= this.carWidth;
                 }
                 else
                 {
-                    bool flag5 = this.driver.leftCurve || this.opponentToOvertake.leftCurve;
-                    if (flag5)
+                    bool inLeftCurve = this.driver.leftCurve || this.opponentToOvertake.leftCurve;
+                    if (inLeftCurve)
                     {
-                        num2 -= this.carWidth;
+                        roomRight -= this.carWidth;
                     }
                 }
-                bool flag6 = this.lastForcedSide < 0;
-                bool flag7 = this.lastForcedSide > 0;
+                bool canPassLeft = this.lastForcedSide < 0;
+                bool canPassRight = this.lastForcedSide > 0;
 
 
-                float num3 = 1f;
+                float minSpeedAdvantage = 1f;
                 // A waypoint's no-overtake flag is overridden when this car is clearly faster or
                 // the opponent is not itself attacking this car.
-                bool flag8 = !this.opponentToOvertake.noOvertake || this.opponentCar.speed < this.speed - this.minSpeedDifference || this.opponentAI.opponentToOvertake != this.driver;
-                if (flag8)
+                bool overtakeAllowed = !this.opponentToOvertake.noOvertake || this.opponentCar.speed < this.speed - this.minSpeedDifference || this.opponentAI.opponentToOvertake != this.driver;
+                if (overtakeAllowed)
                 {
-                    bool flag9 = false;
+                    bool leftOpen = false;
                     // A side counts as open when there is room for the opponent's width. In a
                     // curve toward that side there must also be room for this car and a speed
                     // advantage of more than 1.
-                    bool flag10 = num > this.opponentCar.width && (!this.driver.rightCurve || (num > this.carWidth && this.opponentCar.speed < this.car.speed - num3));
-                    if (flag10)
+                    bool leftHasRoom = roomLeft > this.opponentCar.width && (!this.driver.rightCurve || (roomLeft > this.carWidth && this.opponentCar.speed < this.car.speed - minSpeedAdvantage));
+                    if (leftHasRoom)
                     {
-                        bool flag11 = !this.driver.blockedLeft && (!this.opponentToOvertake.rightCurve || (num > this.opponentCar.width && this.opponentCar.speed < this.car.speed - num3 && this.driver.rightCurve)) && !this.opponentToOvertake.blockedLeft;
-                        if (flag11)
+                        bool leftClear = !this.driver.blockedLeft && (!this.opponentToOvertake.rightCurve || (roomLeft > this.opponentCar.width && this.opponentCar.speed < this.car.speed - minSpeedAdvantage && this.driver.rightCurve)) && !this.opponentToOvertake.blockedLeft;
+                        if (leftClear)
                         {
-                            flag9 = this.opponentFrontDist > 0f || this.opponentSideDistSign > 0f;
+                            leftOpen = this.opponentFrontDist > 0f || this.opponentSideDistSign > 0f;
                         }
                     }
-                    flag6 = flag9;
-                    bool flag12 = false;
-                    bool flag13 = num2 > this.opponentCar.width && (!this.driver.leftCurve || (this.driver.leftCurve && num2 > this.carWidth && this.opponentCar.speed < this.car.speed - num3));
-                    if (flag13)
+                    canPassLeft = leftOpen;
+                    bool rightOpen = false;
+                    bool rightHasRoom = roomRight > this.opponentCar.width && (!this.driver.leftCurve || (this.driver.leftCurve && roomRight > this.carWidth && this.opponentCar.speed < this.car.speed - minSpeedAdvantage));
+                    if (rightHasRoom)
                     {
-                        bool flag14 = !this.driver.blockedRight && (!this.opponentToOvertake.leftCurve || (num2 > this.opponentCar.width && this.opponentCar.speed < this.car.speed - num3 && this.driver.leftCurve)) && !this.opponentToOvertake.blockedRight;
-                        if (flag14)
+                        bool rightClear = !this.driver.blockedRight && (!this.opponentToOvertake.leftCurve || (roomRight > this.opponentCar.width && this.opponentCar.speed < this.car.speed - minSpeedAdvantage && this.driver.leftCurve)) && !this.opponentToOvertake.blockedRight;
+                        if (rightClear)
                         {
-                            flag12 = this.opponentFrontDist > 0f || this.opponentSideDistSign < 0f;
+                            rightOpen = this.opponentFrontDist > 0f || this.opponentSideDistSign < 0f;
                         }
                     }
-                    flag7 = flag12;
-                    this.driver.canOvertakeLeft = flag6;
-                    this.driver.canOvertakeRight = flag7;
+                    canPassRight = rightOpen;
+                    this.driver.canOvertakeLeft = canPassLeft;
+                    this.driver.canOvertakeRight = canPassRight;
                 }
                 // When both sides are open, the previous side is kept unless the opponent's offset
                 // moves past 0.5 the other way. This hysteresis stops the choice from flipping
                 // every step.
-                bool flag15 = flag6 && flag7;
-                if (flag15)
+                bool bothSidesOpen = canPassLeft && canPassRight;
+                if (bothSidesOpen)
                 {
-                    float num4 = 0.5f;
-                    bool flag16 = this.lastForcedSide == 1 && this.opponentSideDistSign > num4 || (this.opponentSideDistSign > 0f && this.lastForcedSide == 0) || (this.opponentSideDistSign > -num4 && this.lastForcedSide == -1);
-                    if (flag16)
+                    float sideHysteresis = 0.5f;
+                    bool chooseLeft = this.lastForcedSide == 1 && this.opponentSideDistSign > sideHysteresis || (this.opponentSideDistSign > 0f && this.lastForcedSide == 0) || (this.opponentSideDistSign > -sideHysteresis && this.lastForcedSide == -1);
+                    if (chooseLeft)
                     {
                         this.driver.overtakeLeft = true;
                         this.driver.overtakeRight = false;
@@ -1463,18 +1462,16 @@ namespace JALVIVIK.Vehicle
                 }
                 else
                 {
-                    this.driver.overtakeLeft = flag6;
-                    this.driver.overtakeRight = flag7;
+                    this.driver.overtakeLeft = canPassLeft;
+                    this.driver.overtakeRight = canPassRight;
                     this.lastForcedSide = 0;
-                    bool flag17 = flag6;
-                    if (flag17)
+                    if (canPassLeft)
                     {
                         this.lastForcedSide = -1;
                     }
                     else
                     {
-                        bool flag18 = flag7;
-                        if (flag18)
+                        if (canPassRight)
                         {
                             this.lastForcedSide = 1;
                         }

@@ -1160,16 +1160,16 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         private void CheckOpponents()
         {
-            bool flag = this.driver == null;
-            if (!flag)
+            bool noDriver = this.driver == null;
+            if (!noDriver)
             {
-                bool flag2 = this.race == null;
-                if (flag2)
+                bool noRace = this.race == null;
+                if (noRace)
                 {
                     this.race = RaceManager.Instance.Race;
                 }
-                bool flag3 = this.race == null || this.race.drivers == null || this.race.drivers.Count < 2 || this.car == null;
-                if (!flag3)
+                bool cannotCheck = this.race == null || this.race.drivers == null || this.race.drivers.Count < 2 || this.car == null;
+                if (!cannotCheck)
                 {
                     this.opponentToClose = false;
                     this.opponentToCloseOnSide = false;
@@ -1182,67 +1182,67 @@ namespace JALVIVIK.Vehicle
                     this.opponentSideDistSign = 0f;
                     for (int i = 0; i < this.race.drivers.Count; i++)
                     {
-                        bool flag4 = this.race.drivers[i] != this.driver && this.race.drivers[i] != null;
-                        if (flag4)
+                        bool isOtherDriver = this.race.drivers[i] != this.driver && this.race.drivers[i] != null;
+                        if (isOtherDriver)
                         {
                             Driver opp = this.race.drivers[i];
-                            bool flag5 = opp.car == null || opp == this.driver;
-                            if (!flag5)
+                            bool noOpponentCar = opp.car == null || opp == this.driver;
+                            if (!noOpponentCar)
                             {
-                                CarLogic car = opp.car;
-                                float num = (this.carLength + car.length) / 2f;
-                                float num2 = (this.carWidth + car.width) / 2f;
+                                CarLogic oppCar = opp.car;
+                                float halfLengths = (this.carLength + oppCar.length) / 2f;
+                                float halfWidths = (this.carWidth + oppCar.width) / 2f;
                                 // The sign of the side distance is taken from this car's frame.
                                 // driver.car is this car.
-                                float sideDistance = this.GetSideDistance(car, driver.car, false);
-                                float midDistanceFrom = this.GetMidDistanceFrom(opp.positionOnTrack);
+                                float sideDistance = this.GetSideDistance(oppCar, driver.car, false);
+                                float distanceAhead = this.GetMidDistanceFrom(opp.positionOnTrack);
                                 // Subtracting half of both car lengths gives the gap between the
                                 // cars' ends.
-                                midDistanceFrom -= num;
-                                float num3 = Mathf.Abs(sideDistance);
-                                float length = car.length;
-                                float num4 = this.carWidth * 1.5f;
-                                float num5 = num + 1f;
-                                float num6 = num2 + 0.5f;
+                                distanceAhead -= halfLengths;
+                                float absSideDistance = Mathf.Abs(sideDistance);
+                                float length = oppCar.length;
+                                float sideScanWidth = this.carWidth * 1.5f;
+                                float tooCloseDistance = halfLengths + 1f;
+                                float pathWidth = halfWidths + 0.5f;
                                 // A slow car within 100 but beyond the normal scan range extends
                                 // the scan so it is seen in time.
-                                bool flag6 = midDistanceFrom < 100f && this.lookForwardDistance < midDistanceFrom && car.speed < this.minRequiredSpeed && car.speed < this.speed - 25f;
-                                if (flag6)
+                                bool slowCarBeyondScan = distanceAhead < 100f && this.lookForwardDistance < distanceAhead && oppCar.speed < this.minRequiredSpeed && oppCar.speed < this.speed - 25f;
+                                if (slowCarBeyondScan)
                                 {
-                                    this.lookForwardDistance = midDistanceFrom + 10f;
+                                    this.lookForwardDistance = distanceAhead + 10f;
                                 }
                                 // Only cars between one car length behind and the scan distance
                                 // are considered.
-                                bool flag7 = midDistanceFrom + this.carLength > 0f && midDistanceFrom < this.lookForwardDistance && num3 >= 0f;
-                                if (flag7)
+                                bool inScanRange = distanceAhead + this.carLength > 0f && distanceAhead < this.lookForwardDistance && absSideDistance >= 0f;
+                                if (inScanRange)
                                 {
                                     // Cars within 1.5 car widths count, and so does the car
                                     // currently being overtaken, at any sideways distance.
-                                    bool flag8 = num3 < num4 || opp == this.opponentToOvertake;
-                                    if (flag8)
+                                    bool nearPath = absSideDistance < sideScanWidth || opp == this.opponentToOvertake;
+                                    if (nearPath)
                                     {
                                         // Overlapping widths (plus 0.5) put a car in the path
                                         // ahead. Otherwise it counts as a side opponent.
-                                        bool flag9 = num3 < num6;
-                                        if (flag9)
+                                        bool inPath = absSideDistance < pathWidth;
+                                        if (inPath)
                                         {
-                                            bool flag10 = midDistanceFrom > -this.carLength && midDistanceFrom < this.closestDist;
-                                            if (flag10)
+                                            bool closestAhead = distanceAhead > -this.carLength && distanceAhead < this.closestDist;
+                                            if (closestAhead)
                                             {
                                                 this.closestOpponent = opp;
-                                                this.closestDist = midDistanceFrom;
-                                                this.opponentFrontDist = midDistanceFrom;
-                                                this.opponentSideDist = num3;
+                                                this.closestDist = distanceAhead;
+                                                this.opponentFrontDist = distanceAhead;
+                                                this.opponentSideDist = absSideDistance;
                                                 this.opponentSideDistSign = sideDistance;
                                                 // Emergency when the car ahead is below 40, this car
                                                 // is above 40, and the closing speed exceeds 25.
-                                                bool flag11 = car.speed < this.minRequiredSpeed && car.speed < this.speed - 25f && this.speed > this.minRequiredSpeed;
-                                                if (flag11)
+                                                bool closingOnSlowCar = oppCar.speed < this.minRequiredSpeed && oppCar.speed < this.speed - 25f && this.speed > this.minRequiredSpeed;
+                                                if (closingOnSlowCar)
                                                 {
                                                     this.emergency = true;
                                                 }
-                                                bool flag12 = midDistanceFrom < num5 && num3 < num6;
-                                                if (flag12)
+                                                bool tooClose = distanceAhead < tooCloseDistance && absSideDistance < pathWidth;
+                                                if (tooClose)
                                                 {
                                                     this.opponentToClose = true;
                                                 }
@@ -1250,29 +1250,29 @@ namespace JALVIVIK.Vehicle
                                         }
                                         else
                                         {
-                                            bool flag13 = midDistanceFrom < this.closestSideDist;
-                                            if (flag13)
+                                            bool closestBeside = distanceAhead < this.closestSideDist;
+                                            if (closestBeside)
                                             {
-                                                bool flag14 = sideDistance < 0f;
+                                                bool isOnLeft = sideDistance < 0f;
                                                 // A negative side distance blocks the left side, so
                                                 // the sign follows GetSideDistance.
-                                                this.driver.blockedLeft = flag14;
-                                                this.driver.blockedRight = !flag14;
+                                                this.driver.blockedLeft = isOnLeft;
+                                                this.driver.blockedRight = !isOnLeft;
                                                 this.closestSideOpponent = opp;
-                                                this.closestSideDist = midDistanceFrom;
-                                                bool flag15 = midDistanceFrom < num5;
-                                                if (flag15)
+                                                this.closestSideDist = distanceAhead;
+                                                bool tooCloseOnSide = distanceAhead < tooCloseDistance;
+                                                if (tooCloseOnSide)
                                                 {
                                                     this.opponentToCloseOnSide = true;
                                                 }
                                                 // When nothing is directly ahead, the side car
                                                 // becomes the reference for overtaking.
-                                                bool flag16 = this.closestOpponent == null;
-                                                if (flag16)
+                                                bool nothingAhead = this.closestOpponent == null;
+                                                if (nothingAhead)
                                                 {
                                                     this.closestOpponent = this.closestSideOpponent;
-                                                    this.opponentFrontDist = midDistanceFrom;
-                                                    this.opponentSideDist = num3;
+                                                    this.opponentFrontDist = distanceAhead;
+                                                    this.opponentSideDist = absSideDistance;
                                                     this.opponentSideDistSign = sideDistance;
                                                 }
                                             }

@@ -909,47 +909,46 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         private void ResetCar()
         {
-            bool flag = this.race == null;
-            if (flag)
+            bool noRace = this.race == null;
+            if (noRace)
             {
                 this.race = RaceManager.Instance.Race;
             }
-            bool flag2 = this.car.tow != null && this.car.towing;
-            if (flag2)
+            bool isTowing = this.car.tow != null && this.car.towing;
+            if (isTowing)
             {
                 this.car.tow.ReleaseCar();
             }
-            bool flag3 = this.race != null && this.driver != null && this.driver.Midline != null && this.driver.Midline.Length != 0;
-            if (flag3)
+            bool hasMidline = this.race != null && this.driver != null && this.driver.Midline != null && this.driver.Midline.Length != 0;
+            if (hasMidline)
             {
-                bool flag4 = true;
-                float num = float.MaxValue;
+                bool clearBehind = true;
+                float closestBehind = float.MaxValue;
                 for (int i = 0; i < this.race.drivers.Count; i++)
                 {
-                    Driver driver = this.race.drivers[i];
-                    bool flag5 = driver != null && driver.car != null && driver != this.driver;
-                    if (flag5)
+                    Driver other = this.race.drivers[i];
+                    bool isOtherDriver = other != null && other.car != null && other != this.driver;
+                    if (isOtherDriver)
                     {
-                        float num2 = -this.GetMidDistanceFrom(driver.positionOnTrack);
+                        float distanceBehind = -this.GetMidDistanceFrom(other.positionOnTrack);
                         // Range behind the car: 250 for a player car, 150 otherwise, times
                         // resetDistanceFactor. It is cut to 30% when this car is the player.
-                        float num3 = (driver.car.Driver.isPlayer ? 250f : 150f) * CarAI.resetDistanceFactor;
-                        num3 *= (this.driver.isPlayer ? 0.3f : 1f);
-                        bool flag6 = num2 > -this.carLength && num2 < num3 && driver.car.speed > 20f;
-                        if (flag6)
+                        float watchRange = (other.car.Driver.isPlayer ? 250f : 150f) * CarAI.resetDistanceFactor;
+                        watchRange *= (this.driver.isPlayer ? 0.3f : 1f);
+                        bool approachingFast = distanceBehind > -this.carLength && distanceBehind < watchRange && other.car.speed > 20f;
+                        if (approachingFast)
                         {
-                            num = ((num2 < num) ? num2 : num);
-                            flag4 = false;
+                            closestBehind = ((distanceBehind < closestBehind) ? distanceBehind : closestBehind);
+                            clearBehind = false;
                         }
                     }
 
 
                 }
-                bool flag7 = !flag4;
-                if (flag7)
+                if (!clearBehind)
                 {
-                    bool flag8 = !this.driver.isPlayer;
-                    if (flag8)
+                    bool isNpc = !this.driver.isPlayer;
+                    if (isNpc)
                     {
                         this.Mode = this.oldmode;
                     }
@@ -959,26 +958,26 @@ namespace JALVIVIK.Vehicle
                 {
                     // The placement is offset sideways by the lane width minus the car width and
                     // backed up half a car length.
-                    Vector3 vector = this.driver.overtakeNormal * (this.laneWidth - this.carWidth * 1f);
+                    Vector3 sideOffset = this.driver.overtakeNormal * (this.laneWidth - this.carWidth * 1f);
 
-                    Vector3 vector2 = this.driver.positionOnMidline + vector;
-                    Vector3 vector3 = this.driver.nextMidPoint + vector;
-                    bool flag9 = false;
-                    Vector3 vector4 = (vector3 - vector2).normalized * this.car.length;
-                    vector2 -= vector4 / 2f;
-                    while (!flag9)
+                    Vector3 resetPos = this.driver.positionOnMidline + sideOffset;
+                    Vector3 nextPos = this.driver.nextMidPoint + sideOffset;
+                    bool placeFree = false;
+                    Vector3 backStep = (nextPos - resetPos).normalized * this.car.length;
+                    resetPos -= backStep / 2f;
+                    while (!placeFree)
                     {
-                        flag9 = true;
-                        foreach (Driver driver2 in this.race.drivers)
+                        placeFree = true;
+                        foreach (Driver other in this.race.drivers)
                         {
-                            bool flag10 = driver2 != this.driver;
-                            if (flag10)
+                            bool isOtherDriver = other != this.driver;
+                            if (isOtherDriver)
                             {
-                                bool flag11 = (driver2.car.transform.position - vector2).magnitude < this.carLength * 1.5f;
-                                if (flag11)
+                                bool tooNear = (other.car.transform.position - resetPos).magnitude < this.carLength * 1.5f;
+                                if (tooNear)
                                 {
-                                    vector2 -= vector4;
-                                    flag9 = false;
+                                    resetPos -= backStep;
+                                    placeFree = false;
                                     break;
                                 }
                             }
@@ -986,8 +985,8 @@ namespace JALVIVIK.Vehicle
                     }
                     // The heading is the overtake normal turned 90°, so the car faces along the
                     // track.
-                    Quaternion quaternion = Quaternion.LookRotation(new Vector3(this.driver.overtakeNormal.z, 0f, -this.driver.overtakeNormal.x));
-                    this.car.SetPosition(vector2, quaternion, 0f);
+                    Quaternion heading = Quaternion.LookRotation(new Vector3(this.driver.overtakeNormal.z, 0f, -this.driver.overtakeNormal.x));
+                    this.car.SetPosition(resetPos, heading, 0f);
                 }
             }
             else

@@ -565,58 +565,58 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         public float GetPositionOnTrack(Vector3 position, ref float distanceFromMidline)
         {
-            bool flag = this.car != null && this.car.Driver.Midline != null && this.car.Driver.Midline.Length != 0;
+            bool hasMidline = this.car != null && this.car.Driver.Midline != null && this.car.Driver.Midline.Length != 0;
             float result;
-            if (flag)
+            if (hasMidline)
             {
                 Midpoint[] midline = this.car.Driver.Midline;
-                float num = float.MaxValue;
-                int num2 = -1;
-                int num3 = midline.Length;
-                Vector3 position2 = midline[0].position;
+                float nearestSqrDistance = float.MaxValue;
+                int nearestIndex = -1;
+                int pointCount = midline.Length;
+                Vector3 segmentStart = midline[0].position;
                 // Walks every consecutive midline pair and keeps the segment with the smallest
                 // squared distance.
-                for (int i = 0; i < num3 - 1; i++)
+                for (int i = 0; i < pointCount - 1; i++)
                 {
-                    Vector3 position3 = midline[i + 1].position;
-                    float num4 = this.dist3(position2.x, position2.z, position3.x, position3.z, position.x, position.z);
-                    bool flag2 = num4 < num;
-                    if (flag2)
+                    Vector3 segmentEnd = midline[i + 1].position;
+                    float sqrDistance = this.dist3(segmentStart.x, segmentStart.z, segmentEnd.x, segmentEnd.z, position.x, position.z);
+                    bool isNearer = sqrDistance < nearestSqrDistance;
+                    if (isNearer)
                     {
-                        num = num4;
-                        num2 = i;
+                        nearestSqrDistance = sqrDistance;
+                        nearestIndex = i;
                     }
-                    position2 = position3;
+                    segmentStart = segmentEnd;
                 }
-                bool flag3 = this.driver.trackType == 0;
-                if (flag3)
+                bool isLoop = this.driver.trackType == 0;
+                if (isLoop)
                 {
-                    position2 = midline[num3 - 1].position;
-                    Vector3 position4 = midline[0].position;
-                    float num5 = this.dist3(position2.x, position2.z, position4.x, position4.z, position.x, position.z);
-                    bool flag4 = num5 < num;
-                    if (flag4)
+                    segmentStart = midline[pointCount - 1].position;
+                    Vector3 segmentEnd = midline[0].position;
+                    float sqrDistance = this.dist3(segmentStart.x, segmentStart.z, segmentEnd.x, segmentEnd.z, position.x, position.z);
+                    bool isNearer = sqrDistance < nearestSqrDistance;
+                    if (isNearer)
                     {
-                        num = num5;
-                        num2 = num3 - 1;
+                        nearestSqrDistance = sqrDistance;
+                        nearestIndex = pointCount - 1;
                     }
                 }
-                Vector3 vector = Vector3.zero;
-                Vector3 position5 = midline[num2].position;
+                Vector3 midlinePos = Vector3.zero;
+                Vector3 nearestStart = midline[nearestIndex].position;
                 // The segment that starts at the last point wraps to point 0. That can only happen
                 // after the closing segment of a loop was chosen.
-                int index = (num2 == num3 - 1) ? 0 : (num2 + 1);
-                Vector3 position6 = midline[index].position;
-                position5.y = 0f;
-                position6.y = 0f;
+                int index = (nearestIndex == pointCount - 1) ? 0 : (nearestIndex + 1);
+                Vector3 nearestEnd = midline[index].position;
+                nearestStart.y = 0f;
+                nearestEnd.y = 0f;
                 position.y = 0f;
-                CarLogic.getMidlinePosition(position5, position6, position, ref vector);
+                CarLogic.getMidlinePosition(nearestStart, nearestEnd, position, ref midlinePos);
                 // The sign is the sign of the 2D cross product of segment direction and point
                 // offset, so each side of the midline always gets the same sign.
-                distanceFromMidline = Vector2.Distance(new Vector2(vector.x, vector.z), new Vector2(position.x, position.z)) * Mathf.Sign((position6.x - position5.x) * (position.z - position5.z) - (position6.z - position5.z) * (position.x - position5.x));
+                distanceFromMidline = Vector2.Distance(new Vector2(midlinePos.x, midlinePos.z), new Vector2(position.x, position.z)) * Mathf.Sign((nearestEnd.x - nearestStart.x) * (position.z - nearestStart.z) - (nearestEnd.z - nearestStart.z) * (position.x - nearestStart.x));
                 // Track position is the cumulative distance of the segment's start point plus how
                 // far along that segment the projection lies.
-                result = midline[num2].distance + Vector3.Distance(position5, vector);
+                result = midline[nearestIndex].distance + Vector3.Distance(nearestStart, midlinePos);
             }
             else
             {
@@ -2206,43 +2206,43 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         private float ActiveWaypointMidlineDistance()
         {
-            float num = float.MaxValue;
-            int num2 = -1;
-            Vector3 position = this.activeWaypoint.transform.position;
+            float nearestSqrDistance = float.MaxValue;
+            int nearestIndex = -1;
+            Vector3 waypointPos = this.activeWaypoint.transform.position;
             for (int i = 0; i < this.driver.Midline.Length - 1; i++)
             {
-                Vector3 position2 = this.driver.Midline[i].position;
-                Vector3 position3 = this.driver.Midline[i + 1].position;
-                float num3 = this.dist3(position2.x, position2.z, position3.x, position3.z, position.x, position.z);
-                bool flag = num3 < num;
-                if (flag)
+                Vector3 segmentStart = this.driver.Midline[i].position;
+                Vector3 segmentEnd = this.driver.Midline[i + 1].position;
+                float sqrDistance = this.dist3(segmentStart.x, segmentStart.z, segmentEnd.x, segmentEnd.z, waypointPos.x, waypointPos.z);
+                bool isNearer = sqrDistance < nearestSqrDistance;
+                if (isNearer)
                 {
-                    num = num3;
-                    num2 = i;
+                    nearestSqrDistance = sqrDistance;
+                    nearestIndex = i;
                 }
             }
-            bool flag2 = this.driver.trackType == 0;
-            if (flag2)
+            bool isLoop = this.driver.trackType == 0;
+            if (isLoop)
             {
-                Vector3 position4 = this.driver.Midline[this.driver.Midline.Length - 1].position;
-                Vector3 position5 = this.driver.Midline[0].position;
-                float num4 = this.dist3(position4.x, position4.z, position5.x, position5.z, position.x, position.z);
-                bool flag3 = num4 < num;
-                if (flag3)
+                Vector3 segmentStart = this.driver.Midline[this.driver.Midline.Length - 1].position;
+                Vector3 segmentEnd = this.driver.Midline[0].position;
+                float sqrDistance = this.dist3(segmentStart.x, segmentStart.z, segmentEnd.x, segmentEnd.z, waypointPos.x, waypointPos.z);
+                bool isNearer = sqrDistance < nearestSqrDistance;
+                if (isNearer)
                 {
-                    num = num4;
-                    num2 = this.driver.Midline.Length - 1;
+                    nearestSqrDistance = sqrDistance;
+                    nearestIndex = this.driver.Midline.Length - 1;
                 }
             }
-            Vector3 result = Vector3.zero;
-            Vector3 position6 = this.driver.Midline[num2].position;
-            int index = (num2 == this.driver.Midline.Length - 1) ? 0 : (num2 + 1);
-            Vector3 position7 = this.driver.Midline[index].position;
-            position6.y = 0f;
-            position7.y = 0f;
-            position.y = 0f;
-            CarLogic.getMidlinePosition(position6, position7, position, ref result);
-            return Vector2.Distance(new Vector2(result.x, result.z), new Vector2(position.x, position.z)) * Mathf.Sign((position7.x - position6.x) * (position.z - position6.z) - (position7.z - position6.z) * (position.x - position6.x));
+            Vector3 midlinePos = Vector3.zero;
+            Vector3 nearestStart = this.driver.Midline[nearestIndex].position;
+            int index = (nearestIndex == this.driver.Midline.Length - 1) ? 0 : (nearestIndex + 1);
+            Vector3 nearestEnd = this.driver.Midline[index].position;
+            nearestStart.y = 0f;
+            nearestEnd.y = 0f;
+            waypointPos.y = 0f;
+            CarLogic.getMidlinePosition(nearestStart, nearestEnd, waypointPos, ref midlinePos);
+            return Vector2.Distance(new Vector2(midlinePos.x, midlinePos.z), new Vector2(waypointPos.x, waypointPos.z)) * Mathf.Sign((nearestEnd.x - nearestStart.x) * (waypointPos.z - nearestStart.z) - (nearestEnd.z - nearestStart.z) * (waypointPos.x - nearestStart.x));
         }
 
         /// <summary>

@@ -1316,30 +1316,30 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         private bool VectorIntersection(Vector2 v0, Vector2 v1, Vector2 v2, Vector2 v3)
         {
-            bool flag = v0 == v2 || v0 == v3 || v1 == v2 || v1 == v3;
+            bool sharesEndpoint = v0 == v2 || v0 == v3 || v1 == v2 || v1 == v3;
             bool result;
-            if (flag)
+            if (sharesEndpoint)
             {
                 result = false;
             }
             else
             {
-                float num = v1.x - v0.x;
-                float num2 = v1.y - v0.y;
-                float num3 = v3.x - v2.x;
-                float num4 = v3.y - v2.y;
-                float num5 = num4 * num - num3 * num2;
-                bool flag2 = num5 == 0f;
-                if (flag2)
+                float d1x = v1.x - v0.x;
+                float d1y = v1.y - v0.y;
+                float d2x = v3.x - v2.x;
+                float d2y = v3.y - v2.y;
+                float denominator = d2y * d1x - d2x * d1y;
+                bool isParallel = denominator == 0f;
+                if (isParallel)
                 {
                     result = false;
                 }
                 else
                 {
-                    float num6 = (num3 * (v0.y - v2.y) - num4 * (v0.x - v2.x)) / num5;
-                    float num7 = (num * (v0.y - v2.y) - num2 * (v0.x - v2.x)) / num5;
-                    bool flag3 = 0f <= num6 && 0f <= num7;
-                    if (flag3)
+                    float s = (d2x * (v0.y - v2.y) - d2y * (v0.x - v2.x)) / denominator;
+                    float t = (d1x * (v0.y - v2.y) - d1y * (v0.x - v2.x)) / denominator;
+                    bool crossesAhead = 0f <= s && 0f <= t;
+                    if (crossesAhead)
                     {
                         result = true;
                     }
@@ -2266,42 +2266,42 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         private void FindCarPositionOnTargetLine(Vector3 pos, ref CarAI.CarPosition carPosition)
         {
-            int num = targetPointList.Count - 1;
-            float num2 = float.MaxValue;
+            int lastIndex = targetPointList.Count - 1;
+            float nearestSqrDistance = float.MaxValue;
             int nearestTargetLineIndex = -1;
-            Vector3 vector = this.targetPointList[0];
-            for (int i = 0; i < num; i++)
+            Vector3 segmentStart = this.targetPointList[0];
+            for (int i = 0; i < lastIndex; i++)
             {
-                Vector3 vector2 = this.targetPointList[i + 1];
-                float num3 = this.dist3(vector.x, vector.z, vector2.x, vector2.z, pos.x, pos.z);
-                vector = vector2;
-                bool flag = num3 < num2;
-                if (flag)
+                Vector3 segmentEnd = this.targetPointList[i + 1];
+                float sqrDistance = this.dist3(segmentStart.x, segmentStart.z, segmentEnd.x, segmentEnd.z, pos.x, pos.z);
+                segmentStart = segmentEnd;
+                bool isNearer = sqrDistance < nearestSqrDistance;
+                if (isNearer)
                 {
-                    num2 = num3;
+                    nearestSqrDistance = sqrDistance;
                     nearestTargetLineIndex = i;
                 }
             }
             // Here a loop is checked through the race's TrackType.LOOP. GetPositionOnTrack and
             // ActiveWaypointMidlineDistance test driver.trackType == 0 instead.
-            bool flag2 = this.race == null || this.race.trackType == TrackType.LOOP;
-            if (flag2)
+            bool checkClosingSegment = this.race == null || this.race.trackType == TrackType.LOOP;
+            if (checkClosingSegment)
             {
-                vector = this.targetPointList[num];
-                Vector3 vector3 = this.targetPointList[0];
-                float num4 = this.dist3(vector.x, vector.z, vector3.x, vector3.z, pos.x, pos.z);
-                bool flag3 = num4 < num2;
-                if (flag3)
+                segmentStart = this.targetPointList[lastIndex];
+                Vector3 segmentEnd = this.targetPointList[0];
+                float sqrDistance = this.dist3(segmentStart.x, segmentStart.z, segmentEnd.x, segmentEnd.z, pos.x, pos.z);
+                bool isNearer = sqrDistance < nearestSqrDistance;
+                if (isNearer)
                 {
-                    num2 = num4;
-                    nearestTargetLineIndex = num;
+                    nearestSqrDistance = sqrDistance;
+                    nearestTargetLineIndex = lastIndex;
                 }
             }
-            Vector3 pos2 = Vector3.zero;
-            Vector3 vector4 = this.targetPointList[nearestTargetLineIndex];
-            Vector3 vector5 = (nearestTargetLineIndex == num) ? this.targetPointList[0] : this.targetPointList[nearestTargetLineIndex + 1];
-            this.getTargetLinePosition(vector4, vector5, pos, ref pos2);
-            carPosition.pos = pos2;
+            Vector3 projectedPos = Vector3.zero;
+            Vector3 nearestStart = this.targetPointList[nearestTargetLineIndex];
+            Vector3 nearestEnd = (nearestTargetLineIndex == lastIndex) ? this.targetPointList[0] : this.targetPointList[nearestTargetLineIndex + 1];
+            this.getTargetLinePosition(nearestStart, nearestEnd, pos, ref projectedPos);
+            carPosition.pos = projectedPos;
             carPosition.nearestTargetLineIndex = nearestTargetLineIndex;
         }
 
@@ -2314,40 +2314,40 @@ namespace JALVIVIK.Vehicle
         private bool getTargetLinePosition(Vector3 l1, Vector3 l2, Vector3 p0, ref Vector3 p)
         {
             bool result = false;
-            // (num, num2) is p0 moved along the segment's perpendicular. The two points form the
+            // (perpX, perpZ) is p0 moved along the segment's perpendicular. The two points form the
             // line that is intersected with the segment.
-            float num = p0.x + (l1.z - l2.z);
-            float num2 = p0.z - (l1.x - l2.x);
-            float num3 = l2.x - l1.x;
-            float num4 = l2.z - l1.z;
-            float num5 = num - p0.x;
-            float num6 = (num2 - p0.z) * num3 - num5 * num4;
+            float perpX = p0.x + (l1.z - l2.z);
+            float perpZ = p0.z - (l1.x - l2.x);
+            float dx = l2.x - l1.x;
+            float dz = l2.z - l1.z;
+            float perpDx = perpX - p0.x;
+            float denominator = (perpZ - p0.z) * dx - perpDx * dz;
             // A zero denominator means a degenerate segment, and p falls back to l1.
-            bool flag = num6 == 0f;
-            if (flag)
+            bool isDegenerate = denominator == 0f;
+            if (isDegenerate)
             {
                 p = l1;
             }
             else
             {
-                float num7 = ((num - p0.x) * (l1.z - p0.z) - (num2 - p0.z) * (l1.x - p0.x)) / num6;
-                bool flag2 = num7 < 0f;
-                if (flag2)
+                float t = ((perpX - p0.x) * (l1.z - p0.z) - (perpZ - p0.z) * (l1.x - p0.x)) / denominator;
+                bool beforeStart = t < 0f;
+                if (beforeStart)
                 {
                     p = l1;
                 }
                 else
                 {
-                    bool flag3 = num7 > 1f;
-                    if (flag3)
+                    bool afterEnd = t > 1f;
+                    if (afterEnd)
                     {
                         p = l2;
                     }
                     else
                     {
                         result = true;
-                        p.x = l1.x + (l2.x - l1.x) * num7;
-                        p.z = l1.z + (l2.z - l1.z) * num7;
+                        p.x = l1.x + (l2.x - l1.x) * t;
+                        p.z = l1.z + (l2.z - l1.z) * t;
                     }
                 }
             }
@@ -2361,45 +2361,45 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         private float dist3(float x1, float y1, float x2, float y2, float x, float y)
         {
-            float num = x - x1;
-            float num2 = y - y1;
-            float num3 = x2 - x1;
-            float num4 = y2 - y1;
-            float num5 = num * num3 + num2 * num4;
-            float num6 = num3 * num3 + num4 * num4;
+            float px = x - x1;
+            float py = y - y1;
+            float dx = x2 - x1;
+            float dy = y2 - y1;
+            float dot = px * dx + py * dy;
+            float lengthSq = dx * dx + dy * dy;
             // A zero-length segment leaves the parameter at -1, so the distance is measured to
             // (x1, y1).
-            float num7 = -1f;
-            bool flag = num6 != 0f;
-            if (flag)
+            float t = -1f;
+            bool hasLength = lengthSq != 0f;
+            if (hasLength)
             {
-                num7 = num5 / num6;
+                t = dot / lengthSq;
             }
-            float num8;
-            float num9;
-            bool flag2 = num7 < 0f;
-            if (flag2)
+            float nearestX;
+            float nearestY;
+            bool beforeStart = t < 0f;
+            if (beforeStart)
             {
-                num8 = x1;
-                num9 = y1;
+                nearestX = x1;
+                nearestY = y1;
             }
             else
             {
-                bool flag3 = num7 > 1f;
-                if (flag3)
+                bool afterEnd = t > 1f;
+                if (afterEnd)
                 {
-                    num8 = x2;
-                    num9 = y2;
+                    nearestX = x2;
+                    nearestY = y2;
                 }
                 else
                 {
-                    num8 = x1 + num7 * num3;
-                    num9 = y1 + num7 * num4;
+                    nearestX = x1 + t * dx;
+                    nearestY = y1 + t * dy;
                 }
             }
-            float num10 = x - num8;
-            float num11 = y - num9;
-            return num10 * num10 + num11 * num11;
+            float offsetX = x - nearestX;
+            float offsetY = y - nearestY;
+            return offsetX * offsetX + offsetY * offsetY;
         }
 
         /// <summary>

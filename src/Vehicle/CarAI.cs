@@ -1688,56 +1688,56 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         private void SteerCar()
         {
-            Vector3 vector = base.transform.InverseTransformPoint(this.targetPointPos);
+            Vector3 localTarget = base.transform.InverseTransformPoint(this.targetPointPos);
             // 57.29578 converts radians to degrees. Asin of x over the distance is the bearing to
             // the target, accurate for targets ahead of the car.
-            float num = Mathf.Asin(vector.x / vector.magnitude) * 57.29578f;
+            float steerInput = Mathf.Asin(localTarget.x / localTarget.magnitude) * 57.29578f;
             float steerAngle = this.steering.SteerAngle;
-            num /= this.steering.maxAngle;
-            float num2 = 0f;
-            bool flag = this.opponentToCloseOnSide || this.driver.blockedLeft || this.driver.blockedRight;
-            if (flag)
+            steerInput /= this.steering.maxAngle;
+            float steerCorrection = 0f;
+            bool sideCrowded = this.opponentToCloseOnSide || this.driver.blockedLeft || this.driver.blockedRight;
+            if (sideCrowded)
             {
                 // Each of these bias terms adds 0.05 of steering. The nudges are not exclusive, so
                 // both can apply at once and cancel out.
-                bool flag2 = this.opponentSideDistSign < 0f || this.driver.blockedLeft;
-                if (flag2)
+                bool nudgeRight = this.opponentSideDistSign < 0f || this.driver.blockedLeft;
+                if (nudgeRight)
                 {
-                    num2 += 0.05f;
+                    steerCorrection += 0.05f;
                 }
-                bool flag3 = this.opponentSideDistSign > 0f || this.driver.blockedRight;
-                if (flag3)
+                bool nudgeLeft = this.opponentSideDistSign > 0f || this.driver.blockedRight;
+                if (nudgeLeft)
                 {
-                    num2 -= 0.05f;
+                    steerCorrection -= 0.05f;
                 }
             }
             // The edge margin is 2.5 in curves and 1.2 on straights. Example: with a 1.2 margin
             // and 0.6 of free lane left, the push back toward the midline is Lerp(0.1, 0, 0.5) =
             // 0.05.
-            float num3 = (this.driver.rightCurve || this.driver.leftCurve) ? 2.5f : 1.2f;
-            bool flag4 = this.freeLaneWidth < num3;
-            if (flag4)
+            float edgeMargin = (this.driver.rightCurve || this.driver.leftCurve) ? 2.5f : 1.2f;
+            bool nearLaneEdge = this.freeLaneWidth < edgeMargin;
+            if (nearLaneEdge)
             {
-                float num4 = Mathf.Sign(this.driver.distanceFromMidline);
-                num2 += Mathf.Lerp(0.1f, 0f, this.freeLaneWidth / num3) * num4;
+                float midlineSide = Mathf.Sign(this.driver.distanceFromMidline);
+                steerCorrection += Mathf.Lerp(0.1f, 0f, this.freeLaneWidth / edgeMargin) * midlineSide;
             }
             this.sideDistFromWP = 0f;
             // Lateral correction toward the line between the previous and active waypoints applies
             // only outside overtakes and off stage tracks. It also needs the car to project onto
             // that segment.
-            bool flag5 = this.enableWPCorrection && !this.overtakeInProgress && this.race.trackType != TrackType.STAGE && this.getTargetLinePosition(this.prevWPPos, this.activeWPPos, base.transform.position, ref this.wpLinePos);
-            if (flag5)
+            bool correctToWPLine = this.enableWPCorrection && !this.overtakeInProgress && this.race.trackType != TrackType.STAGE && this.getTargetLinePosition(this.prevWPPos, this.activeWPPos, base.transform.position, ref this.wpLinePos);
+            if (correctToWPLine)
             {
                 this.sideDistFromWP = Vector3.Distance(base.transform.position, this.wpLinePos) * Mathf.Sign((this.prevWPPos.x - this.activeWPPos.x) * (base.transform.position.z - this.activeWPPos.z) - (this.prevWPPos.z - this.activeWPPos.z) * (base.transform.position.x - this.activeWPPos.x));
-                bool flag6 = Mathf.Abs(this.sideDistFromWP) > 0.2f;
-                if (flag6)
+                bool offWPLine = Mathf.Abs(this.sideDistFromWP) > 0.2f;
+                if (offWPLine)
                 {
                     // Offsets within 0.2 are ignored. Beyond that the correction is 0.02 per unit,
                     // capped at ±0.1: an offset of 3 gives -0.06.
-                    num2 += Mathf.Clamp(this.sideDistFromWP * -0.02f, -0.1f, 0.1f);
+                    steerCorrection += Mathf.Clamp(this.sideDistFromWP * -0.02f, -0.1f, 0.1f);
                 }
             }
-            this.steering.SteerAngle = num + num2;
+            this.steering.SteerAngle = steerInput + steerCorrection;
         }
 
         /// <summary>
@@ -1747,41 +1747,40 @@ namespace JALVIVIK.Vehicle
         private void CalculateDesiredSpeed()
         {
             this.freeDistance = 0f;
-            bool flag = this.activeWaypoint == null;
-            if (!flag)
+            bool noWaypoint = this.activeWaypoint == null;
+            if (!noWaypoint)
             {
-                float num = 0f;
-                bool flag2 = this.emergency && this.opponentToOvertake != null;
-                if (flag2)
+                float speedCap = 0f;
+                bool cappedByOpponent = this.emergency && this.opponentToOvertake != null;
+                if (cappedByOpponent)
                 {
                     // In an emergency the cap is the opponent's speed minus 10, but at least half
                     // the minimum required speed (20 with the default of 40).
-                    num = Mathf.Max(this.opponentToOvertake.car.speed - 10f, this.minRequiredSpeed / 2f);
+                    speedCap = Mathf.Max(this.opponentToOvertake.car.speed - 10f, this.minRequiredSpeed / 2f);
                 }
                 else
                 {
-                    bool flag3 = this.mode == AIMode.Finish;
-                    if (flag3)
+                    bool isFinished = this.mode == AIMode.Finish;
+                    if (isFinished)
                     {
-                        bool flag4 = this.race.trackType == TrackType.STAGE;
-                        if (flag4)
+                        bool isStage = this.race.trackType == TrackType.STAGE;
+                        if (isStage)
                         {
                             this.desiredSpeed = 0f;
                             return;
                         }
                         // After a non-stage finish the car cruises at half the waypoint speed,
                         // capped at 80.
-                        num = Mathf.Clamp(this.wpSpeed * 0.5f, 0f, 80f);
+                        speedCap = Mathf.Clamp(this.wpSpeed * 0.5f, 0f, 80f);
                     }
                 }
-                AIWaypoint aiwaypoint = this.activeWaypoint;
                 this.brakingDistance = 0f;
                 this.freeDistance = 0f;
-                bool flag5 = aiwaypoint != null;
-                if (flag5)
+                bool hasWaypoint = this.activeWaypoint != null;
+                if (hasWaypoint)
                 {
-                    bool flag6 = this.race.trackType == TrackType.STAGE && ((float)aiwaypoint.brake == 1f || (this.nextBrakepoint != null && (float)this.nextBrakepoint.brake == 1f));
-                    if (flag6)
+                    bool stageBrakeFlag = this.race.trackType == TrackType.STAGE && (this.activeWaypoint.brake == 1f || (this.nextBrakepoint != null && this.nextBrakepoint.brake == 1f));
+                    if (stageBrakeFlag)
                     {
                         // 600 works as "no limit" throughout this class. Stage tracks ignore
                         // brake-flagged waypoints here.
@@ -1789,28 +1788,28 @@ namespace JALVIVIK.Vehicle
                     }
                     else
                     {
-                        this.wpSpeed = ((aiwaypoint.speed < 0f) ? 600f : aiwaypoint.speed);
-                        AIWaypoint aiwaypoint2 = this.waypointList[this.lastTargetIndex];
-                        bool flag7 = aiwaypoint.leftCurve || aiwaypoint.rightCurve || this.previousActiveWaypoint.leftCurve || this.previousActiveWaypoint.rightCurve || aiwaypoint2.leftCurve || aiwaypoint2.rightCurve;
-                        if (flag7)
+                        this.wpSpeed = ((this.activeWaypoint.speed < 0f) ? 600f : this.activeWaypoint.speed);
+                        AIWaypoint targetWaypoint = this.waypointList[this.lastTargetIndex];
+                        bool nearCurve = this.activeWaypoint.leftCurve || this.activeWaypoint.rightCurve || this.previousActiveWaypoint.leftCurve || this.previousActiveWaypoint.rightCurve || targetWaypoint.leftCurve || targetWaypoint.rightCurve;
+                        if (nearCurve)
                         {
                             // In or near curves, the recorded speed replaces the configured
                             // waypoint speed.
-                            this.wpSpeed = aiwaypoint.recordedSpeed;
+                            this.wpSpeed = this.activeWaypoint.recordedSpeed;
                         }
-                        float num2 = (this.nextBrakepoint != null) ? Mathf.Min(this.nextBrakepoint.recordedSpeed, this.nextBrakepoint.speed) : 0f;
-                        bool flag8 = this.nextBrakepoint != null && num2 <= this.speed;
-                        if (flag8)
+                        float brakePointSpeed = (this.nextBrakepoint != null) ? Mathf.Min(this.nextBrakepoint.recordedSpeed, this.nextBrakepoint.speed) : 0f;
+                        bool brakePointSlower = this.nextBrakepoint != null && brakePointSpeed <= this.speed;
+                        if (brakePointSlower)
                         {
                             // Braking starts only once the distance to the brake point is no more
                             // than the required braking distance. Example: at 100 toward a 60
                             // brake point with good grip, that is within 16 units.
                             this.brakingDistance = this.GetRequiredBrakingDistance(this.speed, this.nextBrakepoint.speed);
                             this.freeDistance = this.GetMidDistanceFrom(this.nextBrakepoint.positionOnTrack);
-                            bool flag9 = this.freeDistance <= this.brakingDistance;
-                            if (flag9)
+                            bool withinBrakingDistance = this.freeDistance <= this.brakingDistance;
+                            if (withinBrakingDistance)
                             {
-                                this.wpSpeed = num2;
+                                this.wpSpeed = brakePointSpeed;
                             }
                         }
                     }
@@ -1819,10 +1818,10 @@ namespace JALVIVIK.Vehicle
                 // The result always lies between the minimum required speed (40) and 600. A cap of
                 // 0 means no cap.
                 this.desiredSpeed = Mathf.Clamp(this.wpSpeed, this.minRequiredSpeed, 600f);
-                bool flag10 = num > 0f && this.desiredSpeed > num;
-                if (flag10)
+                bool aboveCap = speedCap > 0f && this.desiredSpeed > speedCap;
+                if (aboveCap)
                 {
-                    this.desiredSpeed = num;
+                    this.desiredSpeed = speedCap;
                 }
             }
         }

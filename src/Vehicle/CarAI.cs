@@ -1057,37 +1057,36 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         private void SetMovingWaypoint()
         {
-            bool flag = this.carPosition != null && this.driver != null && this.activeWaypoint != null;
-            if (flag)
+            bool hasWaypoint = this.carPosition != null && this.driver != null && this.activeWaypoint != null;
+            if (hasWaypoint)
             {
                 int index = this.activeWaypoint.index;
                 Vector3 pos = this.carPosition.pos;
                 this.targetWPPos = this.targetPointPos;
-                bool flag2 = this.emergency;
-                if (flag2)
+                if (this.emergency)
                 {
                     this.targetWPPos = new Vector3(pos.x + 4f, pos.y, pos.z + 5f);
                 }
                 this.driver.leftCurve = this.activeWaypoint.leftCurve;
                 this.driver.rightCurve = this.activeWaypoint.rightCurve;
                 this.driver.noOvertake = this.activeWaypoint.noOvertake;
-                bool flag3 = this.lastTargetIndex < 0;
-                if (flag3)
+                bool noLastTarget = this.lastTargetIndex < 0;
+                if (noLastTarget)
                 {
                     this.lastTargetIndex = index;
                 }
-                AIWaypoint aiwaypoint = this.waypointList[this.lastTargetIndex];
+                AIWaypoint lastTargetWaypoint = this.waypointList[this.lastTargetIndex];
                 // A waypoint's lookAhead of -1 means "use the speed-based default". Any other
                 // value is floored at 5.
-                bool flag4 = this.activeWaypoint.lookAhead != -1f;
-                if (flag4)
+                bool hasLookAhead = this.activeWaypoint.lookAhead != -1f;
+                if (hasLookAhead)
                 {
                     this.distanceToMovingWP = Mathf.Max(this.activeWaypoint.lookAhead, 5f);
                 }
                 else
                 {
-                    bool flag5 = this.activeWaypoint.leftCurve || this.activeWaypoint.rightCurve || aiwaypoint.leftCurve || aiwaypoint.rightCurve;
-                    if (flag5)
+                    bool nearCurve = this.activeWaypoint.leftCurve || this.activeWaypoint.rightCurve || lastTargetWaypoint.leftCurve || lastTargetWaypoint.rightCurve;
+                    if (nearCurve)
                     {
                         // Curves use a shorter look-ahead so the car does not cut the corner. At
                         // speed 100 this gives Lerp(10, 25, 0.5) = 17.5; on straights it gives
@@ -1105,21 +1104,21 @@ namespace JALVIVIK.Vehicle
                 // Example: a look-ahead of 17.5 scans 50, and a look-ahead of 10 scans 30.
                 this.lookForwardDistance = Mathf.Min(distanceToMovingWP * 3, 50f);
 
-                bool flag6 = this.overtakeInProgress && this.race.trackType != TrackType.STAGE;
-                if (flag6)
+                bool overtakingOffStage = this.overtakeInProgress && this.race.trackType != TrackType.STAGE;
+                if (overtakingOffStage)
                 {
-                    bool flag7 = this.driver.leftCurve || this.driver.rightCurve;
-                    if (flag7)
+                    bool inCurve = this.driver.leftCurve || this.driver.rightCurve;
+                    if (inCurve)
                     {
                         // While overtaking in a curve, the usable lane shrinks to 55% unless the
                         // car passes on the outside of the bend.
                         this.freeLaneWidth = ((this.driver.rightCurve && this.driver.overtakeRight) || (this.driver.leftCurve && this.driver.overtakeLeft)) ? this.laneWidth : (this.laneWidth * 0.55f);
                     }
                 }
-                float num = Vector2.Distance(new Vector2(this.prevTargetPoint.x, this.prevTargetPoint.z),                new Vector2(pos.x, pos.z));
+                float prevTargetDistance = Vector2.Distance(new Vector2(this.prevTargetPoint.x, this.prevTargetPoint.z),                new Vector2(pos.x, pos.z));
                 // The search runs only when forced or when the previous target is now closer than
                 // the look-ahead. Otherwise the last target is kept.
-                if (forceCalcMovingWP || this.distanceToMovingWP > num)
+                if (forceCalcMovingWP || this.distanceToMovingWP > prevTargetDistance)
                 {
                     // Walks forward from the active waypoint, wrapping at the end, until a point
                     // lies at least the look-ahead away. The target is then set at exactly that
@@ -1128,22 +1127,22 @@ namespace JALVIVIK.Vehicle
                     while (true)
                     {
                         this.targetWPPos = this.targetPointList[index];
-                        bool flag8 = Vector2.Distance(new Vector2(this.targetWPPos.x, this.targetWPPos.z), new Vector2(pos.x, pos.z)) >= this.distanceToMovingWP;
-                        if (flag8)
+                        bool farEnough = Vector2.Distance(new Vector2(this.targetWPPos.x, this.targetWPPos.z), new Vector2(pos.x, pos.z)) >= this.distanceToMovingWP;
+                        if (farEnough)
                         {
                             this.lastTargetIndex = index;
                             forceCalcMovingWP = false;
-                            Vector3 a = this.targetWPPos - pos;
+                            Vector3 toTarget = this.targetWPPos - pos;
                             // The height difference is dropped so the target distance is measured
                             // flat. SetTargetPos puts the point back on the ground.
-                            a.y = 0f;
-                            this.targetWPPos = pos + a.normalized * this.distanceToMovingWP;
+                            toTarget.y = 0f;
+                            this.targetWPPos = pos + toTarget.normalized * this.distanceToMovingWP;
                             this.SetTargetPos(this.targetWPPos, 5f);
                             return;
                         }
                         index++;
-                        bool flag9 = index == this.targetPointList.Count;
-                        if (flag9)
+                        bool pastEnd = index == this.targetPointList.Count;
+                        if (pastEnd)
                         {
                             index = 0;
                         }

@@ -682,12 +682,12 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         private void Ai()
         {
-            bool flag = this.driver == null || this.Mode == AIMode.None || this.Mode == AIMode.Player || this.Mode == AIMode.TowWait || this.Mode == AIMode.Towed;
-            if (!flag)
+            bool notDriving = this.driver == null || this.Mode == AIMode.None || this.Mode == AIMode.Player || this.Mode == AIMode.TowWait || this.Mode == AIMode.Towed;
+            if (!notDriving)
             {
                 this.SetActiveWaypoint();
-                bool flag2 = this.activeWaypoint != null;
-                if (flag2)
+                bool hasWaypoint = this.activeWaypoint != null;
+                if (hasWaypoint)
                 {
                     bool leftCurve = this.activeWaypoint.leftCurve;
                     if (leftCurve)
@@ -707,8 +707,8 @@ namespace JALVIVIK.Vehicle
                         }
                         else
                         {
-                            bool flag3 = this.driver.distanceFromMidline < 0f;
-                            if (flag3)
+                            bool leftOfMidline = this.driver.distanceFromMidline < 0f;
+                            if (leftOfMidline)
                             {
                                 this.freeLaneWidth = this.laneWidth + this.driver.distanceFromMidline;
                             }
@@ -741,11 +741,11 @@ namespace JALVIVIK.Vehicle
                         this.Revving();
                         return;
                     case AIMode.Race:
-                        bool flag4 = !this.car.Ignition || !this.car.IsMotorRunning;
-                        if (flag4)
+                        bool engineOff = !this.car.Ignition || !this.car.IsMotorRunning;
+                        if (engineOff)
                         {
-                            bool flag5 = VFactory.useAutoClutch || this.car.AiMode != AIMode.Player || (this.car.AiMode == AIMode.Player && this.car.Driver.AutoShifter);
-                            if (flag5)
+                            bool autoShift = VFactory.useAutoClutch || this.car.AiMode != AIMode.Player || (this.car.AiMode == AIMode.Player && this.car.Driver.AutoShifter);
+                            if (autoShift)
                             {
                                 this.car.Gear = 1;
                                 this.brake = 1f;
@@ -754,8 +754,8 @@ namespace JALVIVIK.Vehicle
                         }
                         break;
                     case AIMode.Finish:
-                        bool flag6 = !this.car.Ignition;
-                        if (flag6)
+                        bool ignitionOff = !this.car.Ignition;
+                        if (ignitionOff)
                         {
                             this.car.DelayedIgnition(0.3f);
                         }
@@ -768,23 +768,23 @@ namespace JALVIVIK.Vehicle
                         return;
                     case AIMode.TowPullIn:
                     case AIMode.TowRelease:
-                        bool flag7 = this.car.tow == null;
-                        if (flag7)
+                        bool noTow = this.car.tow == null;
+                        if (noTow)
                         {
                             this.Mode = AIMode.Player;
                         }
                         else
                         {
                             this.car.tow.Animate();
-                            bool flag8 = this.car.tow.CurrentState == Tow.State.TOWING;
-                            if (flag8)
+                            bool isTowing = this.car.tow.CurrentState == Tow.State.TOWING;
+                            if (isTowing)
                             {
                                 this.Mode = AIMode.Player;
                             }
                             else
                             {
-                                bool flag9 = this.car.tow.CurrentState == Tow.State.EMPTY;
-                                if (flag9)
+                                bool towEmpty = this.car.tow.CurrentState == Tow.State.EMPTY;
+                                if (towEmpty)
                                 {
                                     this.Mode = AIMode.Player;
                                 }
@@ -792,8 +792,8 @@ namespace JALVIVIK.Vehicle
                         }
                         return;
                 }
-                bool flag10 = this.tires != null;
-                if (flag10)
+                bool hasTires = this.tires != null;
+                if (hasTires)
                 {
                     this.actualTireStiffness = 0f;
                     // Average sideways stiffness of the tyres found by GetTires. An empty list
@@ -806,12 +806,12 @@ namespace JALVIVIK.Vehicle
                             this.actualTireStiffness += tire.WheelC.sidewaysFriction.stiffness;
                         }
                     }
-                    this.actualTireStiffness /= (float)this.tires.Count;
+                    this.actualTireStiffness /= this.tires.Count;
                 }
                 this.SetMovingWaypoint();
                 this.CheckOpponents();
-                bool flag11 = this.activeWaypoint != null;
-                if (flag11)
+                bool hasActiveWaypoint = this.activeWaypoint != null;
+                if (hasActiveWaypoint)
                 {
                     this.driver.leftCurve = this.activeWaypoint.leftCurve;
                     this.driver.rightCurve = this.activeWaypoint.rightCurve;
@@ -819,9 +819,9 @@ namespace JALVIVIK.Vehicle
                     this.activeWPPos = this.activeWaypoint.transform.position;
                     // The previous waypoint index is the active index minus one, floored at 0, so
                     // the first waypoint pairs with itself.
-                    int num = (this.activeWaypoint.index >= this.waypointList.Count) ? 0 : (this.activeWaypoint.index - 1);
-                    num = ((num < 0) ? 0 : num);
-                    this.prevWPPos = this.waypointList[num].transform.position;
+                    int prevIndex = (this.activeWaypoint.index >= this.waypointList.Count) ? 0 : (this.activeWaypoint.index - 1);
+                    prevIndex = ((prevIndex < 0) ? 0 : prevIndex);
+                    this.prevWPPos = this.waypointList[prevIndex].transform.position;
                 }
                 this.driver.overtakeLeft = false;
                 this.driver.overtakeRight = false;
@@ -829,21 +829,19 @@ namespace JALVIVIK.Vehicle
                 this.driver.canOvertakeRight = false;
                 this.overtakeWait = false;
                 this.OvertakeDecision();
-                bool flag12 = this.overtakeInProgress;
-                if (flag12)
+                if (this.overtakeInProgress)
                 {
                     this.Overtaking();
                     this.forceCalcMovingWP = true;
                 }
-                bool flag13 = this.steer;
-                if (flag13)
+                if (this.steer)
                 {
                     this.SteerCar();
                 }
                 this.CalculateDesiredSpeed();
                 // No throttle while shifting or braking over 0.5.
-                bool flag14 = (this.gBox && this.gBox.Shifting) || (double)this.brake > 0.5;
-                if (flag14)
+                bool noThrottle = (this.gBox && this.gBox.Shifting) || this.brake > 0.5;
+                if (noThrottle)
                 {
                     this.car.acceleration = 0f;
                 }
@@ -859,16 +857,16 @@ namespace JALVIVIK.Vehicle
                 // Stuck means being slow while pushing the throttle, upside down, or airborne and
                 // slow. Reset triggers once the count passes 300. The counter goes back to 0 when
                 // a reset triggers or the car is no longer stuck.
-                bool flag15 = (double)this.speed < 5.0 && (double)this.car.acceleration > 0.0 || (this.car.IsUpside || (!this.car.IsGrounded && (double)this.speed < 5.0));
-                if (flag15)
+                bool seemsStuck = this.speed < 5.0 && this.car.acceleration > 0.0 || (this.car.IsUpside || (!this.car.IsGrounded && this.speed < 5.0));
+                if (seemsStuck)
                 {
-                    bool flag16 = this.Mode != AIMode.Stop && this.Mode != AIMode.Reset && this.Mode != AIMode.Finish;
-                    if (flag16)
+                    bool canReset = this.Mode != AIMode.Stop && this.Mode != AIMode.Reset && this.Mode != AIMode.Finish;
+                    if (canReset)
                     {
-                        int num2 = this.stuckCount;
-                        this.stuckCount = num2 + 1;
-                        bool flag17 = num2 > this.resetStuckCount;
-                        if (flag17)
+                        int prevStuckCount = this.stuckCount;
+                        this.stuckCount = prevStuckCount + 1;
+                        bool stuckTooLong = prevStuckCount > this.resetStuckCount;
+                        if (stuckTooLong)
                         {
                             this.stuckCount = 0;
                             this.Mode = AIMode.Reset;

@@ -888,16 +888,15 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         public float GetMidDistanceFrom(float objectPositionOnTrack)
         {
-            float num = this.driver.positionOnTrack;
-            float num2 = objectPositionOnTrack - num;
+            float distance = objectPositionOnTrack - this.driver.positionOnTrack;
             // The car-length margin keeps cars that are just behind or alongside negative, instead
             // of wrapping them to almost a full lap ahead.
-            bool flag = num2 < -this.carLength;
-            if (flag)
+            bool farBehind = distance < -this.carLength;
+            if (farBehind)
             {
-                num2 = this.maxPositionOnTrack + num2;
+                distance = this.maxPositionOnTrack + distance;
             }
-            return num2;
+            return distance;
         }
 
         /// <summary>
@@ -1290,18 +1289,16 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         private float GetSideDistance(CarLogic front, CarLogic rear, bool useAbs = true)
         {
-            Transform transform = front.transform;
-            Vector3 vector = rear.transform.InverseTransformPoint(transform.position);
-            float num = Mathf.Cos(Mathf.Atan2(vector.z, vector.x)) * vector.magnitude;
-            bool flag = !useAbs;
+            Vector3 frontPos = rear.transform.InverseTransformPoint(front.transform.position);
+            float sideOffset = Mathf.Cos(Mathf.Atan2(frontPos.z, frontPos.x)) * frontPos.magnitude;
             float result;
-            if (flag)
+            if (!useAbs)
             {
-                result = num;
+                result = sideOffset;
             }
             else
             {
-                result = Mathf.Abs(num);
+                result = Mathf.Abs(sideOffset);
             }
             return result;
         }
@@ -1646,25 +1643,25 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         private float MatchingSpeed(Driver op, float speedDiff = 0f)
         {
-            bool flag = op.car.speed + speedDiff < this.speed;
-            if (flag)
+            bool closingIn = op.car.speed + speedDiff < this.speed;
+            if (closingIn)
             {
                 float requiredBrakingDistance = this.GetRequiredBrakingDistance(this.speed, op.car.speed);
-                float num = (op.car.speed < this.minRequiredSpeed) ? (this.speed / 2f) : 12f;
+                float safetyMargin = (op.car.speed < this.minRequiredSpeed) ? (this.speed / 2f) : 12f;
                 this.freeDistance = (op.car.transform.position - base.transform.position).magnitude;
-                bool flag2 = requiredBrakingDistance >= this.freeDistance - num;
-                if (flag2)
+                bool cannotStopInTime = requiredBrakingDistance >= this.freeDistance - safetyMargin;
+                if (cannotStopInTime)
                 {
                     // The speed is only matched while the opponent stays above its waypoint speed
                     // minus 10, and at least 40. The result is floored at 20.
-                    float num2 = Mathf.Max(op.car.GetAI(false).wpSpeed - this.minSpeedDifference, this.minRequiredSpeed);
+                    float minMatchSpeed = Mathf.Max(op.car.GetAI(false).wpSpeed - this.minSpeedDifference, this.minRequiredSpeed);
                     this.emergency = true;
-                    bool flag3 = op.car.speed > num2;
-                    if (flag3)
+                    bool opponentFastEnough = op.car.speed > minMatchSpeed;
+                    if (opponentFastEnough)
                     {
                         this.desiredSpeed = op.car.speed + speedDiff;
-                        bool flag4 = this.desiredSpeed < this.minRequiredSpeed / 2f;
-                        if (flag4)
+                        bool belowFloor = this.desiredSpeed < this.minRequiredSpeed / 2f;
+                        if (belowFloor)
                         {
                             this.desiredSpeed = this.minRequiredSpeed / 2f;
                         }
@@ -1840,16 +1837,16 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         private float GetRequiredBrakingDistance(float currentSpeed, float newSpeed)
         {
-            bool flag = currentSpeed <= 0f || currentSpeed < newSpeed || newSpeed < 0f;
+            bool noSlowing = currentSpeed <= 0f || currentSpeed < newSpeed || newSpeed < 0f;
             float result;
-            if (flag)
+            if (noSlowing)
             {
                 result = 0f;
             }
             else
             {
-                bool flag2 = this.car.MaxBrakePower <= 0f;
-                if (flag2)
+                bool noBrakes = this.car.MaxBrakePower <= 0f;
+                if (noBrakes)
                 {
                     result = 100f;
                 }
@@ -1858,21 +1855,21 @@ namespace JALVIVIK.Vehicle
                     // The grip factor multiplies surface friction, NPC skill, a mass ratio against
                     // 1200 and front grip. A car heavier than 1200 therefore gets a smaller factor
                     // and a longer distance, up to twice the base value.
-                    float num = this.car.SurfaceFriction;
-                    num *= this.npcSkill;
-                    num *= 1200f / this.car.Mass;
-                    num *= this.car.frontGrip;
-                    bool flag3 = this.overtakeInProgress && !this.overtakeWait;
-                    if (flag3)
+                    float grip = this.car.SurfaceFriction;
+                    grip *= this.npcSkill;
+                    grip *= 1200f / this.car.Mass;
+                    grip *= this.car.frontGrip;
+                    bool committedOvertake = this.overtakeInProgress && !this.overtakeWait;
+                    if (committedOvertake)
                     {
                         // Committed overtakes assume 20% more grip, so they brake later than
                         // normal driving does.
-                        num *= 1.2f;
+                        grip *= 1.2f;
                     }
-                    float num2 = (currentSpeed - newSpeed) * 0.1f;
-                    float num3 = num2 * num2;
-                    num3 = Mathf.Lerp(num3 * 2f, num3, num);
-                    result = num3;
+                    float speedDrop = (currentSpeed - newSpeed) * 0.1f;
+                    float distance = speedDrop * speedDrop;
+                    distance = Mathf.Lerp(distance * 2f, distance, grip);
+                    result = distance;
                 }
             }
             return result;
@@ -2246,11 +2243,11 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         private float GetSignedAngle(Quaternion q1, Quaternion q2)
         {
-            Vector3 vector = q1 * Vector3.forward;
-            Vector3 vector2 = q2 * Vector3.forward;
-            float y = Mathf.Atan2(vector.x, vector.z) * 57.29578f;
-            float y2 = Mathf.Atan2(vector2.x, vector2.z) * 57.29578f;
-            return Mathf.DeltaAngle(y, y2);
+            Vector3 forward1 = q1 * Vector3.forward;
+            Vector3 forward2 = q2 * Vector3.forward;
+            float yaw1 = Mathf.Atan2(forward1.x, forward1.z) * 57.29578f;
+            float yaw2 = Mathf.Atan2(forward2.x, forward2.z) * 57.29578f;
+            return Mathf.DeltaAngle(yaw1, yaw2);
         }
 
         /// <summary>

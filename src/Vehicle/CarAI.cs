@@ -470,7 +470,7 @@ namespace JALVIVIK.Vehicle
 
         private void GetTires()
         {
-            string[] array = new string[]
+            string[] mountNames = new string[]
             {
                 "SuspensionMountFL",
                 "SuspensionMountFR",
@@ -478,16 +478,16 @@ namespace JALVIVIK.Vehicle
                 "SuspensionMountRR"
             };
             this.tires = new List<Tire>();
-            foreach (string res in array)
+            foreach (string res in mountNames)
             {
-                bool flag = this.car == null;
-                if (flag)
+                bool noCar = this.car == null;
+                if (noCar)
                 {
                     break;
                 }
                 Tire tire = (Tire)this.car.Get("Tire", res);
-                bool flag2 = tire != null;
-                if (flag2)
+                bool hasTire = tire != null;
+                if (hasTire)
                 {
                     this.tires.Add(tire);
                 }
@@ -495,8 +495,8 @@ namespace JALVIVIK.Vehicle
         }
         private void LogWaypoints()
         {
-            bool flag = this.waypointList != null && this.waypointList.Count > 0;
-            if (flag)
+            bool hasWaypoints = this.waypointList != null && this.waypointList.Count > 0;
+            if (hasWaypoints)
             {
                 foreach (AIWaypoint w in this.waypointList)
                 {
@@ -511,23 +511,23 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         public void SetWaypoints(GameObject wpList)
         {
-            bool flag = this.race == null;
-            if (flag)
+            bool noRace = this.race == null;
+            if (noRace)
             {
                 this.race = RaceManager.Instance.Race;
             }
-            bool flag2 = this.race == null;
-            if (!flag2)
+            bool stillNoRace = this.race == null;
+            if (!stillNoRace)
             {
                 this.waypointList.Clear();
-                bool flag3 = wpList != null;
-                if (flag3)
+                bool hasList = wpList != null;
+                if (hasList)
                 {
                     foreach (object obj in wpList.transform)
                     {
                         AIWaypoint component = ((Transform)obj).gameObject.GetComponent<AIWaypoint>();
-                        bool flag4 = component != null && this.waypointList != null;
-                        if (flag4)
+                        bool isWaypoint = component != null && this.waypointList != null;
+                        if (isWaypoint)
                         {
                             // index must match the position in waypointList, because other code
                             // uses it to index waypointList and targetPointList.
@@ -537,18 +537,18 @@ namespace JALVIVIK.Vehicle
                     }
                     for (int i = 0; i < this.waypointList.Count; i++)
                     {
-                        AIWaypoint aiwaypoint = this.waypointList[i];
-                        int num = (this.race.trackType == 0) ? this.waypointList.Count : (this.waypointList.Count - i);
+                        AIWaypoint waypoint = this.waypointList[i];
+                        int searchCount = (this.race.trackType == 0) ? this.waypointList.Count : (this.waypointList.Count - i);
                         float distanceFromMidline = 0f;
-                        aiwaypoint.positionOnTrack = this.GetPositionOnTrack(aiwaypoint.transform.position, ref distanceFromMidline);
-                        aiwaypoint.distanceFromMidline = distanceFromMidline;
-                        for (int j = 0; j < num; j++)
+                        waypoint.positionOnTrack = this.GetPositionOnTrack(waypoint.transform.position, ref distanceFromMidline);
+                        waypoint.distanceFromMidline = distanceFromMidline;
+                        for (int j = 0; j < searchCount; j++)
                         {
-                            AIWaypoint aiwaypoint2 = this.waypointList[(j + i) % this.waypointList.Count];
-                            bool flag5 = aiwaypoint2 != null && aiwaypoint2.speed > -1f && aiwaypoint2 != aiwaypoint;
-                            if (flag5)
+                            AIWaypoint candidate = this.waypointList[(j + i) % this.waypointList.Count];
+                            bool isBrakepoint = candidate != null && candidate.speed > -1f && candidate != waypoint;
+                            if (isBrakepoint)
                             {
-                                aiwaypoint.nextBrakepoint = aiwaypoint2;
+                                waypoint.nextBrakepoint = candidate;
                                 break;
                             }
                         }
@@ -632,16 +632,15 @@ namespace JALVIVIK.Vehicle
         public void SetTargetpoints()
         {
             this.targetPointList.Clear();
-            bool flag = this.targetPointList != null && this.waypointList.Count > 0;
-            if (flag)
+            bool hasWaypoints = this.targetPointList != null && this.waypointList.Count > 0;
+            if (hasWaypoints)
             {
                 for (int i = 0; i < this.waypointList.Count; i++)
                 {
-                    AIWaypoint aiwaypoint = this.waypointList[i];
-                    this.targetPointList.Add(TerrainTools.GetGroundPosition(aiwaypoint.transform.position));
+                    AIWaypoint waypoint = this.waypointList[i];
+                    this.targetPointList.Add(TerrainTools.GetGroundPosition(waypoint.transform.position));
                 }
-                List<AIWaypoint> list = this.waypointList;
-                this.activeWaypoint = ((list != null && list.Count > 0) ? this.waypointList[0] : null);
+                this.activeWaypoint = ((this.waypointList != null && this.waypointList.Count > 0) ? this.waypointList[0] : null);
             }
         }
 
@@ -651,11 +650,11 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         private void FixedUpdate()
         {
-            bool flag = this.car == null || this.steering == null;
-            if (!flag)
+            bool notReady = this.car == null || this.steering == null;
+            if (!notReady)
             {
-                bool flag2 = !this.car.Inited || this.car.AiMode == AIMode.Parking;
-                if (flag2)
+                bool parkedOrNotInited = !this.car.Inited || this.car.AiMode == AIMode.Parking;
+                if (parkedOrNotInited)
                 {
                     this.car.brakeLock = true;
                     this.car.acceleration = 0f;
@@ -1001,16 +1000,16 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         private void Revving()
         {
-            bool flag = !this.driver.isPlayer;
-            if (flag)
+            bool isNpc = !this.driver.isPlayer;
+            if (isNpc)
             {
                 this.car.clutch = 1f;
-                bool flag2 = this.car.Gear != 2;
-                if (flag2)
+                bool notInSecond = this.car.Gear != 2;
+                if (notInSecond)
                 {
                     this.car.Gear = 2;
                 }
-                this.car.acceleration = ((this.car.motor != null && (double)this.car.motor.RPM < (double)this.car.motor.BestRPM) ? 1 : 0);
+                this.car.acceleration = ((this.car.motor != null && this.car.motor.RPM < this.car.motor.BestRPM) ? 1 : 0);
             }
         }
 
@@ -1022,8 +1021,8 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         private void SetActiveWaypoint()
         {
-            bool flag = this.carPosition != null && this.driver != null && this.car != null && this.targetPointList != null && this.targetPointList.Count != 0;
-            if (flag)
+            bool canLocate = this.carPosition != null && this.driver != null && this.car != null && this.targetPointList != null && this.targetPointList.Count != 0;
+            if (canLocate)
             {
                 this.FindCarPositionOnTargetLine(this.car.front.position, ref this.carPosition);
                 int index = this.carPosition.nearestTargetLineIndex;
@@ -1032,15 +1031,15 @@ namespace JALVIVIK.Vehicle
                 // A brake point is chosen once: the active waypoint itself if it has a brake
                 // value, otherwise its precomputed next brake point. After that it only advances
                 // to the following brake point once the car has passed it on the track.
-                bool flag2 = this.nextBrakepoint == null && this.activeWaypoint != null;
-                if (flag2)
+                bool chooseBrakepoint = this.nextBrakepoint == null && this.activeWaypoint != null;
+                if (chooseBrakepoint)
                 {
                     this.nextBrakepoint = ((this.activeWaypoint.brake > 0f) ? this.activeWaypoint : this.activeWaypoint.nextBrakepoint);
                 }
                 else
                 {
-                    bool flag3 = this.GetMidDistanceFrom(this.nextBrakepoint.positionOnTrack) < 0f;
-                    if (flag3)
+                    bool brakepointPassed = this.GetMidDistanceFrom(this.nextBrakepoint.positionOnTrack) < 0f;
+                    if (brakepointPassed)
                     {
                         this.nextBrakepoint = this.nextBrakepoint.nextBrakepoint;
                     }

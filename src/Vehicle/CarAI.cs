@@ -178,11 +178,11 @@ namespace JALVIVIK.Vehicle
                 if (this.car != null)
                 {
                     this.driver = this.car.Driver;
-                    bool flag = this.driver != null && !this.driver.isPlayer;
-                    if (flag)
+                    bool isNpc = this.driver != null && !this.driver.isPlayer;
+                    if (isNpc)
                     {
-                        bool flag2 = GM.Instance.TimeOfDay != 0;
-                        if (flag2)
+                        bool lightsNeeded = GM.Instance.TimeOfDay != 0;
+                        if (lightsNeeded)
                         {
                             this.car.lightSwitch = true;
                         }
@@ -209,8 +209,8 @@ namespace JALVIVIK.Vehicle
                             this.car.RemoveForces();
                             // Auto shifting, or any AI-driven car, starts in gear 2 on the grid.
                             // The player is set to gear 1 below.
-                            bool flag3 = VFactory.useAutoClutch || this.car.AiMode != AIMode.Player || (this.car.AiMode == AIMode.Player && this.car.Driver.AutoShifter);
-                            if (flag3)
+                            bool autoShift = VFactory.useAutoClutch || this.car.AiMode != AIMode.Player || (this.car.AiMode == AIMode.Player && this.car.Driver.AutoShifter);
+                            if (autoShift)
                             {
                                 this.car.Gear = 2;
                             }
@@ -221,8 +221,8 @@ namespace JALVIVIK.Vehicle
                             this.isFrontWheelDrive = this.car.IsFrontWheelDrive;
                             this.carWidth = this.car.width + 0.5f;
                             this.carLength = this.car.length + 0.5f;
-                            bool flag4 = this.car == GM.Instance.Player.car;
-                            if (flag4)
+                            bool isPlayerCar = this.car == GM.Instance.Player.car;
+                            if (isPlayerCar)
                             {
                                 this.car.acceleration = 0f;
                                 this.car.Gear = 1;
@@ -234,8 +234,8 @@ namespace JALVIVIK.Vehicle
                             this.targetPointPos = Vector3.zero;
                             this.targetWPPos = Vector3.zero;
                             this.SetActiveWaypoint();
-                            bool flag5 = !this.car.Ignition;
-                            if (flag5)
+                            bool engineOff = !this.car.Ignition;
+                            if (engineOff)
                             {
                                 bool isPlayer = this.driver.isPlayer;
                                 if (isPlayer)
@@ -249,17 +249,17 @@ namespace JALVIVIK.Vehicle
                                     this.car.DelayedIgnition(Random.Range(0f, 1f));
                                 }
                             }
-                            bool flag6 = this.race == null;
-                            if (flag6)
+                            bool noRace = this.race == null;
+                            if (noRace)
                             {
                                 this.race = RaceManager.Instance.Race;
                             }
-                            bool flag7 = this.race != null;
-                            if (flag7)
+                            bool hasRace = this.race != null;
+                            if (hasRace)
                             {
                                 this.maxPositionOnTrack = this.race.MaxPositionOnTrack;
-                                bool flag8 = this.race.trackWidth > 0f;
-                                if (flag8)
+                                bool hasTrackWidth = this.race.trackWidth > 0f;
+                                if (hasTrackWidth)
                                 {
                                     // Each lane is half of 75% of the track. Example: a track
                                     // width of 12 gives 4.5.
@@ -293,18 +293,18 @@ namespace JALVIVIK.Vehicle
                             this.targetWPPos = Vector3.zero;
                             // A running engine is switched off and on again, which restarts the
                             // ignition sequence when the race starts.
-                            bool flag9 = this.car.motor != null && this.car.motor.state != MotorState.Idle && this.car.Ignition;
-                            if (flag9)
+                            bool engineRunning = this.car.motor != null && this.car.motor.state != MotorState.Idle && this.car.Ignition;
+                            if (engineRunning)
                             {
                                 this.car.Ignition = false;
                             }
-                            bool flag10 = !this.car.Ignition;
-                            if (flag10)
+                            bool ignitionOff = !this.car.Ignition;
+                            if (ignitionOff)
                             {
                                 this.car.Ignition = true;
                             }
-                            bool flag11 = !this.driver.isPlayer;
-                            if (flag11)
+                            bool notPlayer = !this.driver.isPlayer;
+                            if (notPlayer)
                             {
                                 this.PitWork(false);
                             }
@@ -341,20 +341,20 @@ namespace JALVIVIK.Vehicle
                             this.closestOpponent = null;
                             this.closestSideOpponent = null;
                             this.overtakeInProgress = false;
-                            bool flag12 = RaceManager.Instance.IsRacing && this.driver == GM.Instance.Player;
-                            if (flag12)
+                            bool playerResetInRace = RaceManager.Instance.IsRacing && this.driver == GM.Instance.Player;
+                            if (playerResetInRace)
                             {
                                 this.race = RaceManager.Instance.Race;
-                                bool flag13 = !this.race.playerResetAllowed;
-                                if (flag13)
+                                bool resetForbidden = !this.race.playerResetAllowed;
+                                if (resetForbidden)
                                 {
                                     return;
                                 }
                             }
                             // The mode before a reset is saved only once, so ResetCar always
                             // restores the pre-reset mode.
-                            bool flag14 = this.mode != AIMode.Reset;
-                            if (flag14)
+                            bool notResetting = this.mode != AIMode.Reset;
+                            if (notResetting)
                             {
                                 this.oldmode = this.mode;
                             }
@@ -394,12 +394,12 @@ namespace JALVIVIK.Vehicle
                         case AIMode.TowPullIn:
                             // Tow modes need a hooked tow target. Without one the car returns to
                             // Player and the tow is set to empty.
-                            bool flag15 = this.car.tow == null || this.car.tow.othercar == null || this.car.tow.othercar.hookJoint == null;
-                            if (flag15)
+                            bool cannotPullIn = this.car.tow == null || this.car.tow.othercar == null || this.car.tow.othercar.hookJoint == null;
+                            if (cannotPullIn)
                             {
                                 this.Mode = AIMode.Player;
-                                bool flag16 = this.car.tow != null;
-                                if (flag16)
+                                bool hasTow = this.car.tow != null;
+                                if (hasTow)
                                 {
                                     this.car.tow.CurrentState = Tow.State.EMPTY;
                                 }
@@ -412,12 +412,12 @@ namespace JALVIVIK.Vehicle
                             this.car.tow.CurrentState = Tow.State.PULL_IN;
                             break;
                         case AIMode.TowRelease:
-                            bool flag17 = this.car.tow == null || this.car.tow.othercar == null || this.car.tow.othercar.hookJoint == null;
-                            if (flag17)
+                            bool cannotRelease = this.car.tow == null || this.car.tow.othercar == null || this.car.tow.othercar.hookJoint == null;
+                            if (cannotRelease)
                             {
                                 this.Mode = AIMode.Player;
-                                bool flag18 = this.car.tow != null;
-                                if (flag18)
+                                bool hasTow = this.car.tow != null;
+                                if (hasTow)
                                 {
                                     this.car.tow.CurrentState = Tow.State.EMPTY;
                                 }

@@ -2439,84 +2439,83 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         public void PitWork(bool fullupdate = true)
         {
-            bool flag = this.car.fuel != null && (float)this.car.fuel.Amount < 10f;
-            if (flag)
+            bool lowFuel = this.car.fuel != null && this.car.fuel.Amount < 10f;
+            if (lowFuel)
             {
                 this.car.fuel.Amount += 15f;
             }
-            bool flag2 = this.car.oil != null;
-            if (flag2)
+            bool hasOil = this.car.oil != null;
+            if (hasOil)
             {
-                bool flag3 = (double)this.car.oil.Amount < (double)this.car.oil.MaxAmount * 0.9 || (double)this.car.oil.Modifier < 0.9;
-                if (flag3)
+                bool oilLowOrWorn = this.car.oil.Amount < this.car.oil.MaxAmount * 0.9 || this.car.oil.Modifier < 0.9;
+                if (oilLowOrWorn)
                 {
                     this.car.oil.Amount = this.car.oil.MaxAmount;
                     this.car.oil.Modifier = 0.9f;
                 }
             }
-            bool flag4 = this.car.water != null && (double)this.car.water.Amount < (double)this.car.water.maxAmount * 0.9;
-            if (flag4)
+            bool lowWater = this.car.water != null && this.car.water.Amount < this.car.water.maxAmount * 0.9;
+            if (lowWater)
             {
                 this.car.water.Amount = this.car.water.maxAmount * 0.9f;
             }
-            bool flag5 = this.car.tires != null && this.car.tires.Count != 0;
-            if (flag5)
+            bool hasTires = this.car.tires != null && this.car.tires.Count != 0;
+            if (hasTires)
             {
                 foreach (Tire tire in this.car.tires)
                 {
-                    bool flag6 = tire.Modifier < 0.7f;
-                    if (flag6)
+                    bool tireWorn = tire.Modifier < 0.7f;
+                    if (tireWorn)
                     {
                         tire.Modifier = 0.7f;
                     }
                     tire.Refill(-1f);
                 }
             }
-            bool flag7 = fullupdate;
-            if (flag7)
+            if (fullupdate)
             {
-                bool flag8 = this.car.body != null && this.car.body.Modifier < 0.9f;
-                if (flag8)
+                bool bodyWorn = this.car.body != null && this.car.body.Modifier < 0.9f;
+                if (bodyWorn)
                 {
                     this.car.body.Modifier = 0.95f;
                 }
-                bool flag9 = this.car.airfilter != null && this.car.airfilter.Modifier < 0.8f;
-                if (flag9)
+                bool airfilterWorn = this.car.airfilter != null && this.car.airfilter.Modifier < 0.8f;
+                if (airfilterWorn)
                 {
                     this.car.airfilter.Modifier = 0.9f;
                 }
-                bool flag10 = this.car.motor != null && this.car.motor.Modifier < 0.9f;
-                if (flag10)
+                bool motorWorn = this.car.motor != null && this.car.motor.Modifier < 0.9f;
+                if (motorWorn)
                 {
                     this.car.motor.Modifier = 0.9f;
                 }
-                bool flag11 = this.car.ignition != null && this.car.ignition.Modifier < 0.9f;
-                if (flag11)
+                bool ignitionWorn = this.car.ignition != null && this.car.ignition.Modifier < 0.9f;
+                if (ignitionWorn)
                 {
                     this.car.ignition.Modifier = 0.9f;
                 }
-                bool flag12 = this.car.gearBox != null && this.car.gearBox.Modifier < 0.9f;
-                if (flag12)
+                bool gearBoxWorn = this.car.gearBox != null && this.car.gearBox.Modifier < 0.9f;
+                if (gearBoxWorn)
                 {
                     this.car.gearBox.Modifier = 0.9f;
                 }
-                bool flag13 = this.car.steering != null && this.car.steering.Modifier < 0.9f;
-                if (flag13)
+                bool steeringWorn = this.car.steering != null && this.car.steering.Modifier < 0.9f;
+                if (steeringWorn)
                 {
                     this.car.steering.Modifier = 0.9f;
                 }
-                bool flag14 = this.car.clutchPlate != null && this.car.clutchPlate.Modifier < 0.8f;
-                if (flag14)
+                bool clutchWorn = this.car.clutchPlate != null && this.car.clutchPlate.Modifier < 0.8f;
+                if (clutchWorn)
                 {
                     this.car.clutchPlate.Modifier = 0.8f;
                 }
-                bool flag15 = this.car.brakes != null && this.car.brakes.Count != 0;
-                if (flag15)
+                bool hasBrakes = this.car.brakes != null && this.car.brakes.Count != 0;
+                if (hasBrakes)
                 {
                     foreach (Brake brake in this.car.brakes)
                     {
-                        bool flag16 = brake.Modifier < 0.8f;
-                        if (flag16)
+                        bool brakeWorn = brake.Modifier < 0.8f;
+                        if (brakeWorn)
                         {
                             brake.Modifier = 0.9f;
                         }

@@ -451,8 +451,8 @@ namespace JALVIVIK.Vehicle
         {
             GM.OnGameEvent += new GM.GameEvent(this.ProcessGameEvent);
             GM.OnRaceEvent += new GM.GameEvent(this.ProcessRaceEvent);
-            bool flag = this.car != null;
-            if (flag)
+            bool hasCar = this.car != null;
+            if (hasCar)
             {
                 this.car.brake = 1f;
                 this.steering = (Steering)this.car.Get("Steering", "Root");
@@ -2400,21 +2400,21 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         public void ProcessGameEvent(string eventName, string data)
         {
-            bool flag = eventName == "TimeOfDay" && this.car.Driver != null;
-            if (flag)
+            bool isTimeOfDay = eventName == "TimeOfDay" && this.car.Driver != null;
+            if (isTimeOfDay)
             {
                 bool isNpc = !this.car.Driver.isPlayer;
                 if (isNpc)
                 {
-                    bool flag2 = data == "DAWN" || data == "SUNSET" || data == "NIGHT";
-                    if (flag2)
+                    bool isDark = data == "DAWN" || data == "SUNSET" || data == "NIGHT";
+                    if (isDark)
                     {
                         this.car.lightSwitch = true;
                         return;
                     }
                 }
-                bool flag3 = !this.car.Driver.isPlayer && data == "DAY";
-                if (flag3)
+                bool npcAtDay = !this.car.Driver.isPlayer && data == "DAY";
+                if (npcAtDay)
                 {
                     this.car.lightSwitch = false;
                 }
@@ -2426,8 +2426,8 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         public void ProcessRaceEvent(string eventName, string data)
         {
-            bool flag = eventName == "NewLap" && this.driver != null && data == this.driver.Name && !this.driver.isPlayer;
-            if (flag)
+            bool npcNewLap = eventName == "NewLap" && this.driver != null && data == this.driver.Name && !this.driver.isPlayer;
+            if (npcNewLap)
             {
                 this.PitWork(true);
             }
@@ -2530,8 +2530,8 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         private void FixCar()
         {
-            bool flag = this.car != null;
-            if (flag)
+            bool hasCar = this.car != null;
+            if (hasCar)
             {
                 this.car.RemoveForces();
                 this.car.acceleration = 0f;
@@ -2543,20 +2543,20 @@ namespace JALVIVIK.Vehicle
                 {
                     foreach (VComp vcomp in this.car.parts)
                     {
-                        bool flag2 = vcomp.Modifier < 0.7f;
-                        if (flag2)
+                        bool isWorn = vcomp.Modifier < 0.7f;
+                        if (isWorn)
                         {
                             vcomp.Modifier = ((vcomp.subsystem == SubSystem.Electric || vcomp.subsystem == SubSystem.Hull || vcomp.subsystem == SubSystem.Cooling) ? 0.88f : 0.8f);
                         }
-                        bool flag3 = vcomp.Id == VComponent.Motor;
-                        if (flag3)
+                        bool isMotor = vcomp.Id == VComponent.Motor;
+                        if (isMotor)
                         {
                             ((Motor)vcomp).temperature = 85f;
                         }
                         else
                         {
-                            bool flag4 = vcomp.Id == VComponent.Water;
-                            if (flag4)
+                            bool isWater = vcomp.Id == VComponent.Water;
+                            if (isWater)
                             {
                                 Water water = (Water)vcomp;
                                 water.Amount = water.maxAmount;
@@ -2564,8 +2564,8 @@ namespace JALVIVIK.Vehicle
                             }
                             else
                             {
-                                bool flag5 = vcomp.Id == VComponent.Oil;
-                                if (flag5)
+                                bool isOil = vcomp.Id == VComponent.Oil;
+                                if (isOil)
                                 {
                                     Oil oil = (Oil)vcomp;
                                     oil.Amount = oil.MaxAmount;
@@ -2573,8 +2573,8 @@ namespace JALVIVIK.Vehicle
                                 }
                                 else
                                 {
-                                    bool flag6 = vcomp.Id == VComponent.Radiator;
-                                    if (flag6)
+                                    bool isRadiator = vcomp.Id == VComponent.Radiator;
+                                    if (isRadiator)
                                     {
                                         ((Radiator)vcomp).temperature = 85f;
                                     }
@@ -2588,17 +2588,16 @@ namespace JALVIVIK.Vehicle
 
         public void OnDrawGizmos()
         {
-            bool flag = this.car != null && this.mode != AIMode.Player && this.mode != AIMode.Reset && this.driver != null;
-            if (flag)
+            bool showsTarget = this.car != null && this.mode != AIMode.Player && this.mode != AIMode.Reset && this.driver != null;
+            if (showsTarget)
             {
                 Gizmos.color = Color.blue;
-                bool flag2 = this.driver.overtakeLeft || this.driver.overtakeRight;
-                if (flag2)
+                bool hasOvertakeSide = this.driver.overtakeLeft || this.driver.overtakeRight;
+                if (hasOvertakeSide)
                 {
                     Gizmos.color = Color.red;
                 }
-                bool flag3 = this.overtakeWait;
-                if (flag3)
+                if (this.overtakeWait)
                 {
                     Gizmos.color = Color.yellow;
                 }

@@ -181,7 +181,7 @@ namespace JALVIVIK.Vehicle
                     bool isNpc = this.driver != null && !this.driver.isPlayer;
                     if (isNpc)
                     {
-                        bool lightsNeeded = GM.Instance.TimeOfDay != 0;
+                        bool lightsNeeded = GM.Instance.TimeOfDay != GM.TimeOfDayEnum.DAY;
                         if (lightsNeeded)
                         {
                             this.car.lightSwitch = true;
@@ -538,7 +538,7 @@ namespace JALVIVIK.Vehicle
                     for (int i = 0; i < this.waypointList.Count; i++)
                     {
                         AIWaypoint waypoint = this.waypointList[i];
-                        int searchCount = (this.race.trackType == 0) ? this.waypointList.Count : (this.waypointList.Count - i);
+                        int searchCount = (this.race.trackType == TrackType.LOOP) ? this.waypointList.Count : (this.waypointList.Count - i);
                         float distanceFromMidline = 0f;
                         waypoint.positionOnTrack = this.GetPositionOnTrack(waypoint.transform.position, ref distanceFromMidline);
                         waypoint.distanceFromMidline = distanceFromMidline;
@@ -588,7 +588,7 @@ namespace JALVIVIK.Vehicle
                     }
                     segmentStart = segmentEnd;
                 }
-                bool isLoop = this.driver.trackType == 0;
+                bool isLoop = this.driver.trackType == TrackType.LOOP;
                 if (isLoop)
                 {
                     segmentStart = midline[pointCount - 1].position;
@@ -1520,7 +1520,7 @@ namespace JALVIVIK.Vehicle
                 sideOffset += 2f;
             }
             // On loop tracks, finished cars do not pass racing cars above 40.
-            bool finishedBehindRacer = this.mode == AIMode.Finish && this.race.trackType == 0 && opponentSpeed > this.minRequiredSpeed;
+            bool finishedBehindRacer = this.mode == AIMode.Finish && this.race.trackType == TrackType.LOOP && opponentSpeed > this.minRequiredSpeed;
             if (finishedBehindRacer)
             {
                 this.overtakeWait = true;
@@ -2213,7 +2213,7 @@ namespace JALVIVIK.Vehicle
                     nearestIndex = i;
                 }
             }
-            bool isLoop = this.driver.trackType == 0;
+            bool isLoop = this.driver.trackType == TrackType.LOOP;
             if (isLoop)
             {
                 Vector3 segmentStart = this.driver.Midline[this.driver.Midline.Length - 1].position;
@@ -2275,7 +2275,7 @@ namespace JALVIVIK.Vehicle
                 }
             }
             // Here a loop is checked through the race's TrackType.LOOP. GetPositionOnTrack and
-            // ActiveWaypointMidlineDistance test driver.trackType == 0 instead.
+            // ActiveWaypointMidlineDistance test the driver's trackType instead.
             bool checkClosingSegment = this.race == null || this.race.trackType == TrackType.LOOP;
             if (checkClosingSegment)
             {

@@ -237,8 +237,7 @@ namespace JALVIVIK.Vehicle
                             bool engineOff = !this.car.Ignition;
                             if (engineOff)
                             {
-                                bool isPlayer = this.driver.isPlayer;
-                                if (isPlayer)
+                                if (this.driver.isPlayer)
                                 {
                                     this.car.Ignition = true;
                                 }
@@ -658,8 +657,7 @@ namespace JALVIVIK.Vehicle
                 {
                     this.car.brakeLock = true;
                     this.car.acceleration = 0f;
-                    bool ignition = this.car.Ignition;
-                    if (ignition)
+                    if (this.car.Ignition)
                     {
                         this.car.Ignition = false;
                     }
@@ -688,8 +686,7 @@ namespace JALVIVIK.Vehicle
                 bool hasWaypoint = this.activeWaypoint != null;
                 if (hasWaypoint)
                 {
-                    bool leftCurve = this.activeWaypoint.leftCurve;
-                    if (leftCurve)
+                    if (this.activeWaypoint.leftCurve)
                     {
                         // freeLaneWidth is the room left between the car and the lane edge,
                         // measured from its midline offset toward the curve's inside, or toward
@@ -699,8 +696,7 @@ namespace JALVIVIK.Vehicle
                     }
                     else
                     {
-                        bool rightCurve = this.activeWaypoint.rightCurve;
-                        if (rightCurve)
+                        if (this.activeWaypoint.rightCurve)
                         {
                             this.freeLaneWidth = this.laneWidth - this.driver.distanceFromMidline;
                         }
@@ -846,8 +842,7 @@ namespace JALVIVIK.Vehicle
                 }
                 else
                 {
-                    bool isLaunchControl = this.car.isLaunchControl;
-                    if (!isLaunchControl)
+                    if (!this.car.isLaunchControl)
                     {
                         this.car.clutch = 0f;
                     }
@@ -1620,8 +1615,8 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         private void SetTargetPos(Vector3 pos, float speed)
         {
-            bool flag = this.prevTargetPoint != Vector3.zero;
-            if (flag)
+            bool hasPrevTarget = this.prevTargetPoint != Vector3.zero;
+            if (hasPrevTarget)
             {
                 this.targetPointPos = Vector3.Lerp(this.prevTargetPoint, pos, Time.fixedDeltaTime * speed);
             }
@@ -2538,8 +2533,7 @@ namespace JALVIVIK.Vehicle
                 this.car.handbrake = 0f;
                 this.car.SteerAngle = 0f;
                 this.car.Gear = 1;
-                bool isPlayer = this.car.Driver.isPlayer;
-                if (!isPlayer)
+                if (!this.car.Driver.isPlayer)
                 {
                     foreach (VComp vcomp in this.car.parts)
                     {

@@ -139,9 +139,9 @@ namespace JALVIVIK.Vehicle
 
         private AIWaypoint nextBrakepoint;
 
-        private float closestDist = 3.4028235E+38f;
+        private float closestDist = float.MaxValue;
 
-        private float closestSideDist = 3.4028235E+38f;
+        private float closestSideDist = float.MaxValue;
 
         public float targetSpeed;
 
@@ -1677,9 +1677,9 @@ namespace JALVIVIK.Vehicle
         private void SteerCar()
         {
             Vector3 localTarget = base.transform.InverseTransformPoint(this.targetPointPos);
-            // 57.29578 converts radians to degrees. Asin of x over the distance is the bearing to
-            // the target, accurate for targets ahead of the car.
-            float steerInput = Mathf.Asin(localTarget.x / localTarget.magnitude) * 57.29578f;
+            // Asin of x over the distance is the bearing to the target, accurate for targets ahead
+            // of the car.
+            float steerInput = Mathf.Asin(localTarget.x / localTarget.magnitude) * Mathf.Rad2Deg;
             float steerAngle = this.steering.SteerAngle;
             steerInput /= this.steering.maxAngle;
             float steerCorrection = 0f;
@@ -2239,8 +2239,8 @@ namespace JALVIVIK.Vehicle
         {
             Vector3 forward1 = q1 * Vector3.forward;
             Vector3 forward2 = q2 * Vector3.forward;
-            float yaw1 = Mathf.Atan2(forward1.x, forward1.z) * 57.29578f;
-            float yaw2 = Mathf.Atan2(forward2.x, forward2.z) * 57.29578f;
+            float yaw1 = Mathf.Atan2(forward1.x, forward1.z) * Mathf.Rad2Deg;
+            float yaw2 = Mathf.Atan2(forward2.x, forward2.z) * Mathf.Rad2Deg;
             return Mathf.DeltaAngle(yaw1, yaw2);
         }
 

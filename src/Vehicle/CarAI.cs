@@ -131,9 +131,9 @@ namespace JALVIVIK.Vehicle
 
         private Driver driver;
 
-        private bool opponentToClose;
+        private bool opponentTooClose;
 
-        private bool opponentToCloseOnSide;
+        private bool opponentTooCloseOnSide;
 
         private bool isFrontWheelDrive;
 
@@ -1160,8 +1160,8 @@ namespace JALVIVIK.Vehicle
                 bool cannotCheck = this.race == null || this.race.drivers == null || this.race.drivers.Count < 2 || this.car == null;
                 if (!cannotCheck)
                 {
-                    this.opponentToClose = false;
-                    this.opponentToCloseOnSide = false;
+                    this.opponentTooClose = false;
+                    this.opponentTooCloseOnSide = false;
                     this.closestDist = float.MaxValue;
                     this.closestSideDist = float.MaxValue;
                     this.closestOpponent = null;
@@ -1233,7 +1233,7 @@ namespace JALVIVIK.Vehicle
                                                 bool tooClose = distanceAhead < tooCloseDistance && absSideDistance < pathWidth;
                                                 if (tooClose)
                                                 {
-                                                    this.opponentToClose = true;
+                                                    this.opponentTooClose = true;
                                                 }
                                             }
                                         }
@@ -1252,7 +1252,7 @@ namespace JALVIVIK.Vehicle
                                                 bool tooCloseOnSide = distanceAhead < tooCloseDistance;
                                                 if (tooCloseOnSide)
                                                 {
-                                                    this.opponentToCloseOnSide = true;
+                                                    this.opponentTooCloseOnSide = true;
                                                 }
                                                 // When nothing is directly ahead, the side car
                                                 // becomes the reference for overtaking.
@@ -1589,7 +1589,7 @@ namespace JALVIVIK.Vehicle
                 Vector3 side = new Vector3(direction.z, 0f, -direction.x);
                 targetPos = ownPos + direction * forwardOffset + side * lateralOffset;
                 this.SetTargetPos(targetPos, 10f);
-                if (this.opponentToClose)
+                if (this.opponentTooClose)
                 {
                     this.MatchingSpeed(this.opponentToOvertake, 0f);
                 }
@@ -1599,7 +1599,7 @@ namespace JALVIVIK.Vehicle
                 // While waiting, the side is cleared so the next decision can pick freely.
                 this.lastForcedSide = 0;
                 float waitDistance = Mathf.Max(this.GetRequiredBrakingDistance(this.speed, opponentSpeed), minFollowDistance);
-                bool shouldMatchSpeed = this.opponentFrontDist > waitDistance || this.opponentToClose;
+                bool shouldMatchSpeed = this.opponentFrontDist > waitDistance || this.opponentTooClose;
                 if (shouldMatchSpeed)
                 {
                     this.MatchingSpeed(this.opponentToOvertake, -5f);
@@ -1683,7 +1683,7 @@ namespace JALVIVIK.Vehicle
             float steerAngle = this.steering.SteerAngle;
             steerInput /= this.steering.maxAngle;
             float steerCorrection = 0f;
-            bool sideCrowded = this.opponentToCloseOnSide || this.driver.blockedLeft || this.driver.blockedRight;
+            bool sideCrowded = this.opponentTooCloseOnSide || this.driver.blockedLeft || this.driver.blockedRight;
             if (sideCrowded)
             {
                 // Each of these bias terms adds 0.05 of steering. The nudges are not exclusive, so
@@ -1876,7 +1876,7 @@ namespace JALVIVIK.Vehicle
         private void SetSpeed()
         {
             float fixedDeltaTime = Time.fixedDeltaTime;
-            bool brakeHard = this.emergency || this.opponentToClose;
+            bool brakeHard = this.emergency || this.opponentTooClose;
             if (brakeHard)
             {
                 this.car.acceleration = 0f;

@@ -131,17 +131,17 @@ namespace JALVIVIK.Vehicle
 
         private Driver driver;
 
-        private bool opponentToClose;
+        private bool opponentTooClose;
 
-        private bool opponentToCloseOnSide;
+        private bool opponentTooCloseOnSide;
 
         private bool isFrontWheelDrive;
 
         private AIWaypoint nextBrakepoint;
 
-        private float closestDist = 3.4028235E+38f;
+        private float closestDist = float.MaxValue;
 
-        private float closestSideDist = 3.4028235E+38f;
+        private float closestSideDist = float.MaxValue;
 
         public float targetSpeed;
 
@@ -178,11 +178,11 @@ namespace JALVIVIK.Vehicle
                 if (this.car != null)
                 {
                     this.driver = this.car.Driver;
-                    bool flag = this.driver != null && !this.driver.isPlayer;
-                    if (flag)
+                    bool isNpc = this.driver != null && !this.driver.isPlayer;
+                    if (isNpc)
                     {
-                        bool flag2 = GM.Instance.TimeOfDay != 0;
-                        if (flag2)
+                        bool lightsNeeded = GM.Instance.TimeOfDay != GM.TimeOfDayEnum.DAY;
+                        if (lightsNeeded)
                         {
                             this.car.lightSwitch = true;
                         }
@@ -209,8 +209,8 @@ namespace JALVIVIK.Vehicle
                             this.car.RemoveForces();
                             // Auto shifting, or any AI-driven car, starts in gear 2 on the grid.
                             // The player is set to gear 1 below.
-                            bool flag3 = VFactory.useAutoClutch || this.car.AiMode != AIMode.Player || (this.car.AiMode == AIMode.Player && this.car.Driver.AutoShifter);
-                            if (flag3)
+                            bool autoShift = VFactory.useAutoClutch || this.car.AiMode != AIMode.Player || (this.car.AiMode == AIMode.Player && this.car.Driver.AutoShifter);
+                            if (autoShift)
                             {
                                 this.car.Gear = 2;
                             }
@@ -221,8 +221,8 @@ namespace JALVIVIK.Vehicle
                             this.isFrontWheelDrive = this.car.IsFrontWheelDrive;
                             this.carWidth = this.car.width + 0.5f;
                             this.carLength = this.car.length + 0.5f;
-                            bool flag4 = this.car == GM.Instance.Player.car;
-                            if (flag4)
+                            bool isPlayerCar = this.car == GM.Instance.Player.car;
+                            if (isPlayerCar)
                             {
                                 this.car.acceleration = 0f;
                                 this.car.Gear = 1;
@@ -234,11 +234,10 @@ namespace JALVIVIK.Vehicle
                             this.targetPointPos = Vector3.zero;
                             this.targetWPPos = Vector3.zero;
                             this.SetActiveWaypoint();
-                            bool flag5 = !this.car.Ignition;
-                            if (flag5)
+                            bool engineOff = !this.car.Ignition;
+                            if (engineOff)
                             {
-                                bool isPlayer = this.driver.isPlayer;
-                                if (isPlayer)
+                                if (this.driver.isPlayer)
                                 {
                                     this.car.Ignition = true;
                                 }
@@ -249,17 +248,17 @@ namespace JALVIVIK.Vehicle
                                     this.car.DelayedIgnition(Random.Range(0f, 1f));
                                 }
                             }
-                            bool flag6 = this.race == null;
-                            if (flag6)
+                            bool noRace = this.race == null;
+                            if (noRace)
                             {
                                 this.race = RaceManager.Instance.Race;
                             }
-                            bool flag7 = this.race != null;
-                            if (flag7)
+                            bool hasRace = this.race != null;
+                            if (hasRace)
                             {
                                 this.maxPositionOnTrack = this.race.MaxPositionOnTrack;
-                                bool flag8 = this.race.trackWidth > 0f;
-                                if (flag8)
+                                bool hasTrackWidth = this.race.trackWidth > 0f;
+                                if (hasTrackWidth)
                                 {
                                     // Each lane is half of 75% of the track. Example: a track
                                     // width of 12 gives 4.5.
@@ -293,18 +292,18 @@ namespace JALVIVIK.Vehicle
                             this.targetWPPos = Vector3.zero;
                             // A running engine is switched off and on again, which restarts the
                             // ignition sequence when the race starts.
-                            bool flag9 = this.car.motor != null && this.car.motor.state != MotorState.Idle && this.car.Ignition;
-                            if (flag9)
+                            bool engineRunning = this.car.motor != null && this.car.motor.state != MotorState.Idle && this.car.Ignition;
+                            if (engineRunning)
                             {
                                 this.car.Ignition = false;
                             }
-                            bool flag10 = !this.car.Ignition;
-                            if (flag10)
+                            bool ignitionOff = !this.car.Ignition;
+                            if (ignitionOff)
                             {
                                 this.car.Ignition = true;
                             }
-                            bool flag11 = !this.driver.isPlayer;
-                            if (flag11)
+                            bool notPlayer = !this.driver.isPlayer;
+                            if (notPlayer)
                             {
                                 this.PitWork(false);
                             }
@@ -341,20 +340,20 @@ namespace JALVIVIK.Vehicle
                             this.closestOpponent = null;
                             this.closestSideOpponent = null;
                             this.overtakeInProgress = false;
-                            bool flag12 = RaceManager.Instance.IsRacing && this.driver == GM.Instance.Player;
-                            if (flag12)
+                            bool playerResetInRace = RaceManager.Instance.IsRacing && this.driver == GM.Instance.Player;
+                            if (playerResetInRace)
                             {
                                 this.race = RaceManager.Instance.Race;
-                                bool flag13 = !this.race.playerResetAllowed;
-                                if (flag13)
+                                bool resetForbidden = !this.race.playerResetAllowed;
+                                if (resetForbidden)
                                 {
                                     return;
                                 }
                             }
                             // The mode before a reset is saved only once, so ResetCar always
                             // restores the pre-reset mode.
-                            bool flag14 = this.mode != AIMode.Reset;
-                            if (flag14)
+                            bool notResetting = this.mode != AIMode.Reset;
+                            if (notResetting)
                             {
                                 this.oldmode = this.mode;
                             }
@@ -394,12 +393,12 @@ namespace JALVIVIK.Vehicle
                         case AIMode.TowPullIn:
                             // Tow modes need a hooked tow target. Without one the car returns to
                             // Player and the tow is set to empty.
-                            bool flag15 = this.car.tow == null || this.car.tow.othercar == null || this.car.tow.othercar.hookJoint == null;
-                            if (flag15)
+                            bool cannotPullIn = this.car.tow == null || this.car.tow.othercar == null || this.car.tow.othercar.hookJoint == null;
+                            if (cannotPullIn)
                             {
                                 this.Mode = AIMode.Player;
-                                bool flag16 = this.car.tow != null;
-                                if (flag16)
+                                bool hasTow = this.car.tow != null;
+                                if (hasTow)
                                 {
                                     this.car.tow.CurrentState = Tow.State.EMPTY;
                                 }
@@ -412,12 +411,12 @@ namespace JALVIVIK.Vehicle
                             this.car.tow.CurrentState = Tow.State.PULL_IN;
                             break;
                         case AIMode.TowRelease:
-                            bool flag17 = this.car.tow == null || this.car.tow.othercar == null || this.car.tow.othercar.hookJoint == null;
-                            if (flag17)
+                            bool cannotRelease = this.car.tow == null || this.car.tow.othercar == null || this.car.tow.othercar.hookJoint == null;
+                            if (cannotRelease)
                             {
                                 this.Mode = AIMode.Player;
-                                bool flag18 = this.car.tow != null;
-                                if (flag18)
+                                bool hasTow = this.car.tow != null;
+                                if (hasTow)
                                 {
                                     this.car.tow.CurrentState = Tow.State.EMPTY;
                                 }
@@ -451,8 +450,8 @@ namespace JALVIVIK.Vehicle
         {
             GM.OnGameEvent += new GM.GameEvent(this.ProcessGameEvent);
             GM.OnRaceEvent += new GM.GameEvent(this.ProcessRaceEvent);
-            bool flag = this.car != null;
-            if (flag)
+            bool hasCar = this.car != null;
+            if (hasCar)
             {
                 this.car.brake = 1f;
                 this.steering = (Steering)this.car.Get("Steering", "Root");
@@ -470,7 +469,7 @@ namespace JALVIVIK.Vehicle
 
         private void GetTires()
         {
-            string[] array = new string[]
+            string[] mountNames = new string[]
             {
                 "SuspensionMountFL",
                 "SuspensionMountFR",
@@ -478,16 +477,16 @@ namespace JALVIVIK.Vehicle
                 "SuspensionMountRR"
             };
             this.tires = new List<Tire>();
-            foreach (string res in array)
+            foreach (string res in mountNames)
             {
-                bool flag = this.car == null;
-                if (flag)
+                bool noCar = this.car == null;
+                if (noCar)
                 {
                     break;
                 }
                 Tire tire = (Tire)this.car.Get("Tire", res);
-                bool flag2 = tire != null;
-                if (flag2)
+                bool hasTire = tire != null;
+                if (hasTire)
                 {
                     this.tires.Add(tire);
                 }
@@ -495,8 +494,8 @@ namespace JALVIVIK.Vehicle
         }
         private void LogWaypoints()
         {
-            bool flag = this.waypointList != null && this.waypointList.Count > 0;
-            if (flag)
+            bool hasWaypoints = this.waypointList != null && this.waypointList.Count > 0;
+            if (hasWaypoints)
             {
                 foreach (AIWaypoint w in this.waypointList)
                 {
@@ -511,23 +510,23 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         public void SetWaypoints(GameObject wpList)
         {
-            bool flag = this.race == null;
-            if (flag)
+            bool noRace = this.race == null;
+            if (noRace)
             {
                 this.race = RaceManager.Instance.Race;
             }
-            bool flag2 = this.race == null;
-            if (!flag2)
+            bool stillNoRace = this.race == null;
+            if (!stillNoRace)
             {
                 this.waypointList.Clear();
-                bool flag3 = wpList != null;
-                if (flag3)
+                bool hasList = wpList != null;
+                if (hasList)
                 {
                     foreach (object obj in wpList.transform)
                     {
                         AIWaypoint component = ((Transform)obj).gameObject.GetComponent<AIWaypoint>();
-                        bool flag4 = component != null && this.waypointList != null;
-                        if (flag4)
+                        bool isWaypoint = component != null && this.waypointList != null;
+                        if (isWaypoint)
                         {
                             // index must match the position in waypointList, because other code
                             // uses it to index waypointList and targetPointList.
@@ -537,18 +536,18 @@ namespace JALVIVIK.Vehicle
                     }
                     for (int i = 0; i < this.waypointList.Count; i++)
                     {
-                        AIWaypoint aiwaypoint = this.waypointList[i];
-                        int num = (this.race.trackType == 0) ? this.waypointList.Count : (this.waypointList.Count - i);
+                        AIWaypoint waypoint = this.waypointList[i];
+                        int searchCount = (this.race.trackType == TrackType.LOOP) ? this.waypointList.Count : (this.waypointList.Count - i);
                         float distanceFromMidline = 0f;
-                        aiwaypoint.positionOnTrack = this.GetPositionOnTrack(aiwaypoint.transform.position, ref distanceFromMidline);
-                        aiwaypoint.distanceFromMidline = distanceFromMidline;
-                        for (int j = 0; j < num; j++)
+                        waypoint.positionOnTrack = this.GetPositionOnTrack(waypoint.transform.position, ref distanceFromMidline);
+                        waypoint.distanceFromMidline = distanceFromMidline;
+                        for (int j = 0; j < searchCount; j++)
                         {
-                            AIWaypoint aiwaypoint2 = this.waypointList[(j + i) % this.waypointList.Count];
-                            bool flag5 = aiwaypoint2 != null && aiwaypoint2.speed > -1f && aiwaypoint2 != aiwaypoint;
-                            if (flag5)
+                            AIWaypoint candidate = this.waypointList[(j + i) % this.waypointList.Count];
+                            bool isBrakepoint = candidate != null && candidate.speed > -1f && candidate != waypoint;
+                            if (isBrakepoint)
                             {
-                                aiwaypoint.nextBrakepoint = aiwaypoint2;
+                                waypoint.nextBrakepoint = candidate;
                                 break;
                             }
                         }
@@ -565,58 +564,58 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         public float GetPositionOnTrack(Vector3 position, ref float distanceFromMidline)
         {
-            bool flag = this.car != null && this.car.Driver.Midline != null && this.car.Driver.Midline.Length != 0;
+            bool hasMidline = this.car != null && this.car.Driver.Midline != null && this.car.Driver.Midline.Length != 0;
             float result;
-            if (flag)
+            if (hasMidline)
             {
                 Midpoint[] midline = this.car.Driver.Midline;
-                float num = float.MaxValue;
-                int num2 = -1;
-                int num3 = midline.Length;
-                Vector3 position2 = midline[0].position;
+                float nearestSqrDistance = float.MaxValue;
+                int nearestIndex = -1;
+                int pointCount = midline.Length;
+                Vector3 segmentStart = midline[0].position;
                 // Walks every consecutive midline pair and keeps the segment with the smallest
                 // squared distance.
-                for (int i = 0; i < num3 - 1; i++)
+                for (int i = 0; i < pointCount - 1; i++)
                 {
-                    Vector3 position3 = midline[i + 1].position;
-                    float num4 = this.dist3(position2.x, position2.z, position3.x, position3.z, position.x, position.z);
-                    bool flag2 = num4 < num;
-                    if (flag2)
+                    Vector3 segmentEnd = midline[i + 1].position;
+                    float sqrDistance = this.dist3(segmentStart.x, segmentStart.z, segmentEnd.x, segmentEnd.z, position.x, position.z);
+                    bool isNearer = sqrDistance < nearestSqrDistance;
+                    if (isNearer)
                     {
-                        num = num4;
-                        num2 = i;
+                        nearestSqrDistance = sqrDistance;
+                        nearestIndex = i;
                     }
-                    position2 = position3;
+                    segmentStart = segmentEnd;
                 }
-                bool flag3 = this.driver.trackType == 0;
-                if (flag3)
+                bool isLoop = this.driver.trackType == TrackType.LOOP;
+                if (isLoop)
                 {
-                    position2 = midline[num3 - 1].position;
-                    Vector3 position4 = midline[0].position;
-                    float num5 = this.dist3(position2.x, position2.z, position4.x, position4.z, position.x, position.z);
-                    bool flag4 = num5 < num;
-                    if (flag4)
+                    segmentStart = midline[pointCount - 1].position;
+                    Vector3 segmentEnd = midline[0].position;
+                    float sqrDistance = this.dist3(segmentStart.x, segmentStart.z, segmentEnd.x, segmentEnd.z, position.x, position.z);
+                    bool isNearer = sqrDistance < nearestSqrDistance;
+                    if (isNearer)
                     {
-                        num = num5;
-                        num2 = num3 - 1;
+                        nearestSqrDistance = sqrDistance;
+                        nearestIndex = pointCount - 1;
                     }
                 }
-                Vector3 vector = Vector3.zero;
-                Vector3 position5 = midline[num2].position;
+                Vector3 midlinePos = Vector3.zero;
+                Vector3 nearestStart = midline[nearestIndex].position;
                 // The segment that starts at the last point wraps to point 0. That can only happen
                 // after the closing segment of a loop was chosen.
-                int index = (num2 == num3 - 1) ? 0 : (num2 + 1);
-                Vector3 position6 = midline[index].position;
-                position5.y = 0f;
-                position6.y = 0f;
+                int index = (nearestIndex == pointCount - 1) ? 0 : (nearestIndex + 1);
+                Vector3 nearestEnd = midline[index].position;
+                nearestStart.y = 0f;
+                nearestEnd.y = 0f;
                 position.y = 0f;
-                CarLogic.getMidlinePosition(position5, position6, position, ref vector);
+                CarLogic.getMidlinePosition(nearestStart, nearestEnd, position, ref midlinePos);
                 // The sign is the sign of the 2D cross product of segment direction and point
                 // offset, so each side of the midline always gets the same sign.
-                distanceFromMidline = Vector2.Distance(new Vector2(vector.x, vector.z), new Vector2(position.x, position.z)) * Mathf.Sign((position6.x - position5.x) * (position.z - position5.z) - (position6.z - position5.z) * (position.x - position5.x));
+                distanceFromMidline = Vector2.Distance(new Vector2(midlinePos.x, midlinePos.z), new Vector2(position.x, position.z)) * Mathf.Sign((nearestEnd.x - nearestStart.x) * (position.z - nearestStart.z) - (nearestEnd.z - nearestStart.z) * (position.x - nearestStart.x));
                 // Track position is the cumulative distance of the segment's start point plus how
                 // far along that segment the projection lies.
-                result = midline[num2].distance + Vector3.Distance(position5, vector);
+                result = midline[nearestIndex].distance + Vector3.Distance(nearestStart, midlinePos);
             }
             else
             {
@@ -632,16 +631,15 @@ namespace JALVIVIK.Vehicle
         public void SetTargetpoints()
         {
             this.targetPointList.Clear();
-            bool flag = this.targetPointList != null && this.waypointList.Count > 0;
-            if (flag)
+            bool hasWaypoints = this.targetPointList != null && this.waypointList.Count > 0;
+            if (hasWaypoints)
             {
                 for (int i = 0; i < this.waypointList.Count; i++)
                 {
-                    AIWaypoint aiwaypoint = this.waypointList[i];
-                    this.targetPointList.Add(TerrainTools.GetGroundPosition(aiwaypoint.transform.position));
+                    AIWaypoint waypoint = this.waypointList[i];
+                    this.targetPointList.Add(TerrainTools.GetGroundPosition(waypoint.transform.position));
                 }
-                List<AIWaypoint> list = this.waypointList;
-                this.activeWaypoint = ((list != null && list.Count > 0) ? this.waypointList[0] : null);
+                this.activeWaypoint = ((this.waypointList != null && this.waypointList.Count > 0) ? this.waypointList[0] : null);
             }
         }
 
@@ -651,16 +649,15 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         private void FixedUpdate()
         {
-            bool flag = this.car == null || this.steering == null;
-            if (!flag)
+            bool notReady = this.car == null || this.steering == null;
+            if (!notReady)
             {
-                bool flag2 = !this.car.Inited || this.car.AiMode == AIMode.Parking;
-                if (flag2)
+                bool parkedOrNotInited = !this.car.Inited || this.car.AiMode == AIMode.Parking;
+                if (parkedOrNotInited)
                 {
                     this.car.brakeLock = true;
                     this.car.acceleration = 0f;
-                    bool ignition = this.car.Ignition;
-                    if (ignition)
+                    if (this.car.Ignition)
                     {
                         this.car.Ignition = false;
                     }
@@ -682,15 +679,14 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         private void Ai()
         {
-            bool flag = this.driver == null || this.Mode == AIMode.None || this.Mode == AIMode.Player || this.Mode == AIMode.TowWait || this.Mode == AIMode.Towed;
-            if (!flag)
+            bool notDriving = this.driver == null || this.Mode == AIMode.None || this.Mode == AIMode.Player || this.Mode == AIMode.TowWait || this.Mode == AIMode.Towed;
+            if (!notDriving)
             {
                 this.SetActiveWaypoint();
-                bool flag2 = this.activeWaypoint != null;
-                if (flag2)
+                bool hasWaypoint = this.activeWaypoint != null;
+                if (hasWaypoint)
                 {
-                    bool leftCurve = this.activeWaypoint.leftCurve;
-                    if (leftCurve)
+                    if (this.activeWaypoint.leftCurve)
                     {
                         // freeLaneWidth is the room left between the car and the lane edge,
                         // measured from its midline offset toward the curve's inside, or toward
@@ -700,15 +696,14 @@ namespace JALVIVIK.Vehicle
                     }
                     else
                     {
-                        bool rightCurve = this.activeWaypoint.rightCurve;
-                        if (rightCurve)
+                        if (this.activeWaypoint.rightCurve)
                         {
                             this.freeLaneWidth = this.laneWidth - this.driver.distanceFromMidline;
                         }
                         else
                         {
-                            bool flag3 = this.driver.distanceFromMidline < 0f;
-                            if (flag3)
+                            bool leftOfMidline = this.driver.distanceFromMidline < 0f;
+                            if (leftOfMidline)
                             {
                                 this.freeLaneWidth = this.laneWidth + this.driver.distanceFromMidline;
                             }
@@ -741,11 +736,11 @@ namespace JALVIVIK.Vehicle
                         this.Revving();
                         return;
                     case AIMode.Race:
-                        bool flag4 = !this.car.Ignition || !this.car.IsMotorRunning;
-                        if (flag4)
+                        bool engineOff = !this.car.Ignition || !this.car.IsMotorRunning;
+                        if (engineOff)
                         {
-                            bool flag5 = VFactory.useAutoClutch || this.car.AiMode != AIMode.Player || (this.car.AiMode == AIMode.Player && this.car.Driver.AutoShifter);
-                            if (flag5)
+                            bool autoShift = VFactory.useAutoClutch || this.car.AiMode != AIMode.Player || (this.car.AiMode == AIMode.Player && this.car.Driver.AutoShifter);
+                            if (autoShift)
                             {
                                 this.car.Gear = 1;
                                 this.brake = 1f;
@@ -754,8 +749,8 @@ namespace JALVIVIK.Vehicle
                         }
                         break;
                     case AIMode.Finish:
-                        bool flag6 = !this.car.Ignition;
-                        if (flag6)
+                        bool ignitionOff = !this.car.Ignition;
+                        if (ignitionOff)
                         {
                             this.car.DelayedIgnition(0.3f);
                         }
@@ -768,23 +763,23 @@ namespace JALVIVIK.Vehicle
                         return;
                     case AIMode.TowPullIn:
                     case AIMode.TowRelease:
-                        bool flag7 = this.car.tow == null;
-                        if (flag7)
+                        bool noTow = this.car.tow == null;
+                        if (noTow)
                         {
                             this.Mode = AIMode.Player;
                         }
                         else
                         {
                             this.car.tow.Animate();
-                            bool flag8 = this.car.tow.CurrentState == Tow.State.TOWING;
-                            if (flag8)
+                            bool isTowing = this.car.tow.CurrentState == Tow.State.TOWING;
+                            if (isTowing)
                             {
                                 this.Mode = AIMode.Player;
                             }
                             else
                             {
-                                bool flag9 = this.car.tow.CurrentState == Tow.State.EMPTY;
-                                if (flag9)
+                                bool towEmpty = this.car.tow.CurrentState == Tow.State.EMPTY;
+                                if (towEmpty)
                                 {
                                     this.Mode = AIMode.Player;
                                 }
@@ -792,8 +787,8 @@ namespace JALVIVIK.Vehicle
                         }
                         return;
                 }
-                bool flag10 = this.tires != null;
-                if (flag10)
+                bool hasTires = this.tires != null;
+                if (hasTires)
                 {
                     this.actualTireStiffness = 0f;
                     // Average sideways stiffness of the tyres found by GetTires. An empty list
@@ -806,12 +801,12 @@ namespace JALVIVIK.Vehicle
                             this.actualTireStiffness += tire.WheelC.sidewaysFriction.stiffness;
                         }
                     }
-                    this.actualTireStiffness /= (float)this.tires.Count;
+                    this.actualTireStiffness /= this.tires.Count;
                 }
                 this.SetMovingWaypoint();
                 this.CheckOpponents();
-                bool flag11 = this.activeWaypoint != null;
-                if (flag11)
+                bool hasActiveWaypoint = this.activeWaypoint != null;
+                if (hasActiveWaypoint)
                 {
                     this.driver.leftCurve = this.activeWaypoint.leftCurve;
                     this.driver.rightCurve = this.activeWaypoint.rightCurve;
@@ -819,9 +814,9 @@ namespace JALVIVIK.Vehicle
                     this.activeWPPos = this.activeWaypoint.transform.position;
                     // The previous waypoint index is the active index minus one, floored at 0, so
                     // the first waypoint pairs with itself.
-                    int num = (this.activeWaypoint.index >= this.waypointList.Count) ? 0 : (this.activeWaypoint.index - 1);
-                    num = ((num < 0) ? 0 : num);
-                    this.prevWPPos = this.waypointList[num].transform.position;
+                    int prevIndex = (this.activeWaypoint.index >= this.waypointList.Count) ? 0 : (this.activeWaypoint.index - 1);
+                    prevIndex = ((prevIndex < 0) ? 0 : prevIndex);
+                    this.prevWPPos = this.waypointList[prevIndex].transform.position;
                 }
                 this.driver.overtakeLeft = false;
                 this.driver.overtakeRight = false;
@@ -829,28 +824,25 @@ namespace JALVIVIK.Vehicle
                 this.driver.canOvertakeRight = false;
                 this.overtakeWait = false;
                 this.OvertakeDecision();
-                bool flag12 = this.overtakeInProgress;
-                if (flag12)
+                if (this.overtakeInProgress)
                 {
                     this.Overtaking();
                     this.forceCalcMovingWP = true;
                 }
-                bool flag13 = this.steer;
-                if (flag13)
+                if (this.steer)
                 {
                     this.SteerCar();
                 }
                 this.CalculateDesiredSpeed();
                 // No throttle while shifting or braking over 0.5.
-                bool flag14 = (this.gBox && this.gBox.Shifting) || (double)this.brake > 0.5;
-                if (flag14)
+                bool noThrottle = (this.gBox && this.gBox.Shifting) || this.brake > 0.5;
+                if (noThrottle)
                 {
                     this.car.acceleration = 0f;
                 }
                 else
                 {
-                    bool isLaunchControl = this.car.isLaunchControl;
-                    if (!isLaunchControl)
+                    if (!this.car.isLaunchControl)
                     {
                         this.car.clutch = 0f;
                     }
@@ -859,16 +851,16 @@ namespace JALVIVIK.Vehicle
                 // Stuck means being slow while pushing the throttle, upside down, or airborne and
                 // slow. Reset triggers once the count passes 300. The counter goes back to 0 when
                 // a reset triggers or the car is no longer stuck.
-                bool flag15 = (double)this.speed < 5.0 && (double)this.car.acceleration > 0.0 || (this.car.IsUpside || (!this.car.IsGrounded && (double)this.speed < 5.0));
-                if (flag15)
+                bool seemsStuck = this.speed < 5.0 && this.car.acceleration > 0.0 || (this.car.IsUpside || (!this.car.IsGrounded && this.speed < 5.0));
+                if (seemsStuck)
                 {
-                    bool flag16 = this.Mode != AIMode.Stop && this.Mode != AIMode.Reset && this.Mode != AIMode.Finish;
-                    if (flag16)
+                    bool canReset = this.Mode != AIMode.Stop && this.Mode != AIMode.Reset && this.Mode != AIMode.Finish;
+                    if (canReset)
                     {
-                        int num2 = this.stuckCount;
-                        this.stuckCount = num2 + 1;
-                        bool flag17 = num2 > this.resetStuckCount;
-                        if (flag17)
+                        int prevStuckCount = this.stuckCount;
+                        this.stuckCount = prevStuckCount + 1;
+                        bool stuckTooLong = prevStuckCount > this.resetStuckCount;
+                        if (stuckTooLong)
                         {
                             this.stuckCount = 0;
                             this.Mode = AIMode.Reset;
@@ -890,16 +882,15 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         public float GetMidDistanceFrom(float objectPositionOnTrack)
         {
-            float num = this.driver.positionOnTrack;
-            float num2 = objectPositionOnTrack - num;
+            float distance = objectPositionOnTrack - this.driver.positionOnTrack;
             // The car-length margin keeps cars that are just behind or alongside negative, instead
             // of wrapping them to almost a full lap ahead.
-            bool flag = num2 < -this.carLength;
-            if (flag)
+            bool farBehind = distance < -this.carLength;
+            if (farBehind)
             {
-                num2 = this.maxPositionOnTrack + num2;
+                distance = this.maxPositionOnTrack + distance;
             }
-            return num2;
+            return distance;
         }
 
         /// <summary>
@@ -909,47 +900,46 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         private void ResetCar()
         {
-            bool flag = this.race == null;
-            if (flag)
+            bool noRace = this.race == null;
+            if (noRace)
             {
                 this.race = RaceManager.Instance.Race;
             }
-            bool flag2 = this.car.tow != null && this.car.towing;
-            if (flag2)
+            bool isTowing = this.car.tow != null && this.car.towing;
+            if (isTowing)
             {
                 this.car.tow.ReleaseCar();
             }
-            bool flag3 = this.race != null && this.driver != null && this.driver.Midline != null && this.driver.Midline.Length != 0;
-            if (flag3)
+            bool hasMidline = this.race != null && this.driver != null && this.driver.Midline != null && this.driver.Midline.Length != 0;
+            if (hasMidline)
             {
-                bool flag4 = true;
-                float num = float.MaxValue;
+                bool clearBehind = true;
+                float closestBehind = float.MaxValue;
                 for (int i = 0; i < this.race.drivers.Count; i++)
                 {
-                    Driver driver = this.race.drivers[i];
-                    bool flag5 = driver != null && driver.car != null && driver != this.driver;
-                    if (flag5)
+                    Driver other = this.race.drivers[i];
+                    bool isOtherDriver = other != null && other.car != null && other != this.driver;
+                    if (isOtherDriver)
                     {
-                        float num2 = -this.GetMidDistanceFrom(driver.positionOnTrack);
+                        float distanceBehind = -this.GetMidDistanceFrom(other.positionOnTrack);
                         // Range behind the car: 250 for a player car, 150 otherwise, times
                         // resetDistanceFactor. It is cut to 30% when this car is the player.
-                        float num3 = (driver.car.Driver.isPlayer ? 250f : 150f) * CarAI.resetDistanceFactor;
-                        num3 *= (this.driver.isPlayer ? 0.3f : 1f);
-                        bool flag6 = num2 > -this.carLength && num2 < num3 && driver.car.speed > 20f;
-                        if (flag6)
+                        float watchRange = (other.car.Driver.isPlayer ? 250f : 150f) * CarAI.resetDistanceFactor;
+                        watchRange *= (this.driver.isPlayer ? 0.3f : 1f);
+                        bool approachingFast = distanceBehind > -this.carLength && distanceBehind < watchRange && other.car.speed > 20f;
+                        if (approachingFast)
                         {
-                            num = ((num2 < num) ? num2 : num);
-                            flag4 = false;
+                            closestBehind = ((distanceBehind < closestBehind) ? distanceBehind : closestBehind);
+                            clearBehind = false;
                         }
                     }
 
 
                 }
-                bool flag7 = !flag4;
-                if (flag7)
+                if (!clearBehind)
                 {
-                    bool flag8 = !this.driver.isPlayer;
-                    if (flag8)
+                    bool isNpc = !this.driver.isPlayer;
+                    if (isNpc)
                     {
                         this.Mode = this.oldmode;
                     }
@@ -959,26 +949,26 @@ namespace JALVIVIK.Vehicle
                 {
                     // The placement is offset sideways by the lane width minus the car width and
                     // backed up half a car length.
-                    Vector3 vector = this.driver.overtakeNormal * (this.laneWidth - this.carWidth * 1f);
+                    Vector3 sideOffset = this.driver.overtakeNormal * (this.laneWidth - this.carWidth * 1f);
 
-                    Vector3 vector2 = this.driver.positionOnMidline + vector;
-                    Vector3 vector3 = this.driver.nextMidPoint + vector;
-                    bool flag9 = false;
-                    Vector3 vector4 = (vector3 - vector2).normalized * this.car.length;
-                    vector2 -= vector4 / 2f;
-                    while (!flag9)
+                    Vector3 resetPos = this.driver.positionOnMidline + sideOffset;
+                    Vector3 nextPos = this.driver.nextMidPoint + sideOffset;
+                    bool placeFree = false;
+                    Vector3 backStep = (nextPos - resetPos).normalized * this.car.length;
+                    resetPos -= backStep / 2f;
+                    while (!placeFree)
                     {
-                        flag9 = true;
-                        foreach (Driver driver2 in this.race.drivers)
+                        placeFree = true;
+                        foreach (Driver other in this.race.drivers)
                         {
-                            bool flag10 = driver2 != this.driver;
-                            if (flag10)
+                            bool isOtherDriver = other != this.driver;
+                            if (isOtherDriver)
                             {
-                                bool flag11 = (driver2.car.transform.position - vector2).magnitude < this.carLength * 1.5f;
-                                if (flag11)
+                                bool tooNear = (other.car.transform.position - resetPos).magnitude < this.carLength * 1.5f;
+                                if (tooNear)
                                 {
-                                    vector2 -= vector4;
-                                    flag9 = false;
+                                    resetPos -= backStep;
+                                    placeFree = false;
                                     break;
                                 }
                             }
@@ -986,8 +976,8 @@ namespace JALVIVIK.Vehicle
                     }
                     // The heading is the overtake normal turned 90°, so the car faces along the
                     // track.
-                    Quaternion quaternion = Quaternion.LookRotation(new Vector3(this.driver.overtakeNormal.z, 0f, -this.driver.overtakeNormal.x));
-                    this.car.SetPosition(vector2, quaternion, 0f);
+                    Quaternion heading = Quaternion.LookRotation(new Vector3(this.driver.overtakeNormal.z, 0f, -this.driver.overtakeNormal.x));
+                    this.car.SetPosition(resetPos, heading, 0f);
                 }
             }
             else
@@ -1005,16 +995,16 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         private void Revving()
         {
-            bool flag = !this.driver.isPlayer;
-            if (flag)
+            bool isNpc = !this.driver.isPlayer;
+            if (isNpc)
             {
                 this.car.clutch = 1f;
-                bool flag2 = this.car.Gear != 2;
-                if (flag2)
+                bool notInSecond = this.car.Gear != 2;
+                if (notInSecond)
                 {
                     this.car.Gear = 2;
                 }
-                this.car.acceleration = ((this.car.motor != null && (double)this.car.motor.RPM < (double)this.car.motor.BestRPM) ? 1 : 0);
+                this.car.acceleration = ((this.car.motor != null && this.car.motor.RPM < this.car.motor.BestRPM) ? 1 : 0);
             }
         }
 
@@ -1026,8 +1016,8 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         private void SetActiveWaypoint()
         {
-            bool flag = this.carPosition != null && this.driver != null && this.car != null && this.targetPointList != null && this.targetPointList.Count != 0;
-            if (flag)
+            bool canLocate = this.carPosition != null && this.driver != null && this.car != null && this.targetPointList != null && this.targetPointList.Count != 0;
+            if (canLocate)
             {
                 this.FindCarPositionOnTargetLine(this.car.front.position, ref this.carPosition);
                 int index = this.carPosition.nearestTargetLineIndex;
@@ -1036,15 +1026,15 @@ namespace JALVIVIK.Vehicle
                 // A brake point is chosen once: the active waypoint itself if it has a brake
                 // value, otherwise its precomputed next brake point. After that it only advances
                 // to the following brake point once the car has passed it on the track.
-                bool flag2 = this.nextBrakepoint == null && this.activeWaypoint != null;
-                if (flag2)
+                bool chooseBrakepoint = this.nextBrakepoint == null && this.activeWaypoint != null;
+                if (chooseBrakepoint)
                 {
                     this.nextBrakepoint = ((this.activeWaypoint.brake > 0f) ? this.activeWaypoint : this.activeWaypoint.nextBrakepoint);
                 }
                 else
                 {
-                    bool flag3 = this.GetMidDistanceFrom(this.nextBrakepoint.positionOnTrack) < 0f;
-                    if (flag3)
+                    bool brakepointPassed = this.GetMidDistanceFrom(this.nextBrakepoint.positionOnTrack) < 0f;
+                    if (brakepointPassed)
                     {
                         this.nextBrakepoint = this.nextBrakepoint.nextBrakepoint;
                     }
@@ -1058,37 +1048,36 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         private void SetMovingWaypoint()
         {
-            bool flag = this.carPosition != null && this.driver != null && this.activeWaypoint != null;
-            if (flag)
+            bool hasWaypoint = this.carPosition != null && this.driver != null && this.activeWaypoint != null;
+            if (hasWaypoint)
             {
                 int index = this.activeWaypoint.index;
                 Vector3 pos = this.carPosition.pos;
                 this.targetWPPos = this.targetPointPos;
-                bool flag2 = this.emergency;
-                if (flag2)
+                if (this.emergency)
                 {
                     this.targetWPPos = new Vector3(pos.x + 4f, pos.y, pos.z + 5f);
                 }
                 this.driver.leftCurve = this.activeWaypoint.leftCurve;
                 this.driver.rightCurve = this.activeWaypoint.rightCurve;
                 this.driver.noOvertake = this.activeWaypoint.noOvertake;
-                bool flag3 = this.lastTargetIndex < 0;
-                if (flag3)
+                bool noLastTarget = this.lastTargetIndex < 0;
+                if (noLastTarget)
                 {
                     this.lastTargetIndex = index;
                 }
-                AIWaypoint aiwaypoint = this.waypointList[this.lastTargetIndex];
+                AIWaypoint lastTargetWaypoint = this.waypointList[this.lastTargetIndex];
                 // A waypoint's lookAhead of -1 means "use the speed-based default". Any other
                 // value is floored at 5.
-                bool flag4 = this.activeWaypoint.lookAhead != -1f;
-                if (flag4)
+                bool hasLookAhead = this.activeWaypoint.lookAhead != -1f;
+                if (hasLookAhead)
                 {
                     this.distanceToMovingWP = Mathf.Max(this.activeWaypoint.lookAhead, 5f);
                 }
                 else
                 {
-                    bool flag5 = this.activeWaypoint.leftCurve || this.activeWaypoint.rightCurve || aiwaypoint.leftCurve || aiwaypoint.rightCurve;
-                    if (flag5)
+                    bool nearCurve = this.activeWaypoint.leftCurve || this.activeWaypoint.rightCurve || lastTargetWaypoint.leftCurve || lastTargetWaypoint.rightCurve;
+                    if (nearCurve)
                     {
                         // Curves use a shorter look-ahead so the car does not cut the corner. At
                         // speed 100 this gives Lerp(10, 25, 0.5) = 17.5; on straights it gives
@@ -1106,21 +1095,21 @@ namespace JALVIVIK.Vehicle
                 // Example: a look-ahead of 17.5 scans 50, and a look-ahead of 10 scans 30.
                 this.lookForwardDistance = Mathf.Min(distanceToMovingWP * 3, 50f);
 
-                bool flag6 = this.overtakeInProgress && this.race.trackType != TrackType.STAGE;
-                if (flag6)
+                bool overtakingOffStage = this.overtakeInProgress && this.race.trackType != TrackType.STAGE;
+                if (overtakingOffStage)
                 {
-                    bool flag7 = this.driver.leftCurve || this.driver.rightCurve;
-                    if (flag7)
+                    bool inCurve = this.driver.leftCurve || this.driver.rightCurve;
+                    if (inCurve)
                     {
                         // While overtaking in a curve, the usable lane shrinks to 55% unless the
                         // car passes on the outside of the bend.
                         this.freeLaneWidth = ((this.driver.rightCurve && this.driver.overtakeRight) || (this.driver.leftCurve && this.driver.overtakeLeft)) ? this.laneWidth : (this.laneWidth * 0.55f);
                     }
                 }
-                float num = Vector2.Distance(new Vector2(this.prevTargetPoint.x, this.prevTargetPoint.z),                new Vector2(pos.x, pos.z));
+                float prevTargetDistance = Vector2.Distance(new Vector2(this.prevTargetPoint.x, this.prevTargetPoint.z),                new Vector2(pos.x, pos.z));
                 // The search runs only when forced or when the previous target is now closer than
                 // the look-ahead. Otherwise the last target is kept.
-                if (forceCalcMovingWP || this.distanceToMovingWP > num)
+                if (forceCalcMovingWP || this.distanceToMovingWP > prevTargetDistance)
                 {
                     // Walks forward from the active waypoint, wrapping at the end, until a point
                     // lies at least the look-ahead away. The target is then set at exactly that
@@ -1129,22 +1118,22 @@ namespace JALVIVIK.Vehicle
                     while (true)
                     {
                         this.targetWPPos = this.targetPointList[index];
-                        bool flag8 = Vector2.Distance(new Vector2(this.targetWPPos.x, this.targetWPPos.z), new Vector2(pos.x, pos.z)) >= this.distanceToMovingWP;
-                        if (flag8)
+                        bool farEnough = Vector2.Distance(new Vector2(this.targetWPPos.x, this.targetWPPos.z), new Vector2(pos.x, pos.z)) >= this.distanceToMovingWP;
+                        if (farEnough)
                         {
                             this.lastTargetIndex = index;
                             forceCalcMovingWP = false;
-                            Vector3 a = this.targetWPPos - pos;
+                            Vector3 toTarget = this.targetWPPos - pos;
                             // The height difference is dropped so the target distance is measured
                             // flat. SetTargetPos puts the point back on the ground.
-                            a.y = 0f;
-                            this.targetWPPos = pos + a.normalized * this.distanceToMovingWP;
+                            toTarget.y = 0f;
+                            this.targetWPPos = pos + toTarget.normalized * this.distanceToMovingWP;
                             this.SetTargetPos(this.targetWPPos, 5f);
                             return;
                         }
                         index++;
-                        bool flag9 = index == this.targetPointList.Count;
-                        if (flag9)
+                        bool pastEnd = index == this.targetPointList.Count;
+                        if (pastEnd)
                         {
                             index = 0;
                         }
@@ -1160,19 +1149,19 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         private void CheckOpponents()
         {
-            bool flag = this.driver == null;
-            if (!flag)
+            bool noDriver = this.driver == null;
+            if (!noDriver)
             {
-                bool flag2 = this.race == null;
-                if (flag2)
+                bool noRace = this.race == null;
+                if (noRace)
                 {
                     this.race = RaceManager.Instance.Race;
                 }
-                bool flag3 = this.race == null || this.race.drivers == null || this.race.drivers.Count < 2 || this.car == null;
-                if (!flag3)
+                bool cannotCheck = this.race == null || this.race.drivers == null || this.race.drivers.Count < 2 || this.car == null;
+                if (!cannotCheck)
                 {
-                    this.opponentToClose = false;
-                    this.opponentToCloseOnSide = false;
+                    this.opponentTooClose = false;
+                    this.opponentTooCloseOnSide = false;
                     this.closestDist = float.MaxValue;
                     this.closestSideDist = float.MaxValue;
                     this.closestOpponent = null;
@@ -1182,97 +1171,97 @@ namespace JALVIVIK.Vehicle
                     this.opponentSideDistSign = 0f;
                     for (int i = 0; i < this.race.drivers.Count; i++)
                     {
-                        bool flag4 = this.race.drivers[i] != this.driver && this.race.drivers[i] != null;
-                        if (flag4)
+                        bool isOtherDriver = this.race.drivers[i] != this.driver && this.race.drivers[i] != null;
+                        if (isOtherDriver)
                         {
                             Driver opp = this.race.drivers[i];
-                            bool flag5 = opp.car == null || opp == this.driver;
-                            if (!flag5)
+                            bool noOpponentCar = opp.car == null || opp == this.driver;
+                            if (!noOpponentCar)
                             {
-                                CarLogic car = opp.car;
-                                float num = (this.carLength + car.length) / 2f;
-                                float num2 = (this.carWidth + car.width) / 2f;
+                                CarLogic oppCar = opp.car;
+                                float halfLengths = (this.carLength + oppCar.length) / 2f;
+                                float halfWidths = (this.carWidth + oppCar.width) / 2f;
                                 // The sign of the side distance is taken from this car's frame.
                                 // driver.car is this car.
-                                float sideDistance = this.GetSideDistance(car, driver.car, false);
-                                float midDistanceFrom = this.GetMidDistanceFrom(opp.positionOnTrack);
+                                float sideDistance = this.GetSideDistance(oppCar, driver.car, false);
+                                float distanceAhead = this.GetMidDistanceFrom(opp.positionOnTrack);
                                 // Subtracting half of both car lengths gives the gap between the
                                 // cars' ends.
-                                midDistanceFrom -= num;
-                                float num3 = Mathf.Abs(sideDistance);
-                                float length = car.length;
-                                float num4 = this.carWidth * 1.5f;
-                                float num5 = num + 1f;
-                                float num6 = num2 + 0.5f;
+                                distanceAhead -= halfLengths;
+                                float absSideDistance = Mathf.Abs(sideDistance);
+                                float length = oppCar.length;
+                                float sideScanWidth = this.carWidth * 1.5f;
+                                float tooCloseDistance = halfLengths + 1f;
+                                float pathWidth = halfWidths + 0.5f;
                                 // A slow car within 100 but beyond the normal scan range extends
                                 // the scan so it is seen in time.
-                                bool flag6 = midDistanceFrom < 100f && this.lookForwardDistance < midDistanceFrom && car.speed < this.minRequiredSpeed && car.speed < this.speed - 25f;
-                                if (flag6)
+                                bool slowCarBeyondScan = distanceAhead < 100f && this.lookForwardDistance < distanceAhead && oppCar.speed < this.minRequiredSpeed && oppCar.speed < this.speed - 25f;
+                                if (slowCarBeyondScan)
                                 {
-                                    this.lookForwardDistance = midDistanceFrom + 10f;
+                                    this.lookForwardDistance = distanceAhead + 10f;
                                 }
                                 // Only cars between one car length behind and the scan distance
                                 // are considered.
-                                bool flag7 = midDistanceFrom + this.carLength > 0f && midDistanceFrom < this.lookForwardDistance && num3 >= 0f;
-                                if (flag7)
+                                bool inScanRange = distanceAhead + this.carLength > 0f && distanceAhead < this.lookForwardDistance && absSideDistance >= 0f;
+                                if (inScanRange)
                                 {
                                     // Cars within 1.5 car widths count, and so does the car
                                     // currently being overtaken, at any sideways distance.
-                                    bool flag8 = num3 < num4 || opp == this.opponentToOvertake;
-                                    if (flag8)
+                                    bool nearPath = absSideDistance < sideScanWidth || opp == this.opponentToOvertake;
+                                    if (nearPath)
                                     {
                                         // Overlapping widths (plus 0.5) put a car in the path
                                         // ahead. Otherwise it counts as a side opponent.
-                                        bool flag9 = num3 < num6;
-                                        if (flag9)
+                                        bool inPath = absSideDistance < pathWidth;
+                                        if (inPath)
                                         {
-                                            bool flag10 = midDistanceFrom > -this.carLength && midDistanceFrom < this.closestDist;
-                                            if (flag10)
+                                            bool closestAhead = distanceAhead > -this.carLength && distanceAhead < this.closestDist;
+                                            if (closestAhead)
                                             {
                                                 this.closestOpponent = opp;
-                                                this.closestDist = midDistanceFrom;
-                                                this.opponentFrontDist = midDistanceFrom;
-                                                this.opponentSideDist = num3;
+                                                this.closestDist = distanceAhead;
+                                                this.opponentFrontDist = distanceAhead;
+                                                this.opponentSideDist = absSideDistance;
                                                 this.opponentSideDistSign = sideDistance;
                                                 // Emergency when the car ahead is below 40, this car
                                                 // is above 40, and the closing speed exceeds 25.
-                                                bool flag11 = car.speed < this.minRequiredSpeed && car.speed < this.speed - 25f && this.speed > this.minRequiredSpeed;
-                                                if (flag11)
+                                                bool closingOnSlowCar = oppCar.speed < this.minRequiredSpeed && oppCar.speed < this.speed - 25f && this.speed > this.minRequiredSpeed;
+                                                if (closingOnSlowCar)
                                                 {
                                                     this.emergency = true;
                                                 }
-                                                bool flag12 = midDistanceFrom < num5 && num3 < num6;
-                                                if (flag12)
+                                                bool tooClose = distanceAhead < tooCloseDistance && absSideDistance < pathWidth;
+                                                if (tooClose)
                                                 {
-                                                    this.opponentToClose = true;
+                                                    this.opponentTooClose = true;
                                                 }
                                             }
                                         }
                                         else
                                         {
-                                            bool flag13 = midDistanceFrom < this.closestSideDist;
-                                            if (flag13)
+                                            bool closestBeside = distanceAhead < this.closestSideDist;
+                                            if (closestBeside)
                                             {
-                                                bool flag14 = sideDistance < 0f;
+                                                bool isOnLeft = sideDistance < 0f;
                                                 // A negative side distance blocks the left side, so
                                                 // the sign follows GetSideDistance.
-                                                this.driver.blockedLeft = flag14;
-                                                this.driver.blockedRight = !flag14;
+                                                this.driver.blockedLeft = isOnLeft;
+                                                this.driver.blockedRight = !isOnLeft;
                                                 this.closestSideOpponent = opp;
-                                                this.closestSideDist = midDistanceFrom;
-                                                bool flag15 = midDistanceFrom < num5;
-                                                if (flag15)
+                                                this.closestSideDist = distanceAhead;
+                                                bool tooCloseOnSide = distanceAhead < tooCloseDistance;
+                                                if (tooCloseOnSide)
                                                 {
-                                                    this.opponentToCloseOnSide = true;
+                                                    this.opponentTooCloseOnSide = true;
                                                 }
                                                 // When nothing is directly ahead, the side car
                                                 // becomes the reference for overtaking.
-                                                bool flag16 = this.closestOpponent == null;
-                                                if (flag16)
+                                                bool nothingAhead = this.closestOpponent == null;
+                                                if (nothingAhead)
                                                 {
                                                     this.closestOpponent = this.closestSideOpponent;
-                                                    this.opponentFrontDist = midDistanceFrom;
-                                                    this.opponentSideDist = num3;
+                                                    this.opponentFrontDist = distanceAhead;
+                                                    this.opponentSideDist = absSideDistance;
                                                     this.opponentSideDistSign = sideDistance;
                                                 }
                                             }
@@ -1294,18 +1283,16 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         private float GetSideDistance(CarLogic front, CarLogic rear, bool useAbs = true)
         {
-            Transform transform = front.transform;
-            Vector3 vector = rear.transform.InverseTransformPoint(transform.position);
-            float num = Mathf.Cos(Mathf.Atan2(vector.z, vector.x)) * vector.magnitude;
-            bool flag = !useAbs;
+            Vector3 frontPos = rear.transform.InverseTransformPoint(front.transform.position);
+            float sideOffset = Mathf.Cos(Mathf.Atan2(frontPos.z, frontPos.x)) * frontPos.magnitude;
             float result;
-            if (flag)
+            if (!useAbs)
             {
-                result = num;
+                result = sideOffset;
             }
             else
             {
-                result = Mathf.Abs(num);
+                result = Mathf.Abs(sideOffset);
             }
             return result;
         }
@@ -1317,30 +1304,30 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         private bool VectorIntersection(Vector2 v0, Vector2 v1, Vector2 v2, Vector2 v3)
         {
-            bool flag = v0 == v2 || v0 == v3 || v1 == v2 || v1 == v3;
+            bool sharesEndpoint = v0 == v2 || v0 == v3 || v1 == v2 || v1 == v3;
             bool result;
-            if (flag)
+            if (sharesEndpoint)
             {
                 result = false;
             }
             else
             {
-                float num = v1.x - v0.x;
-                float num2 = v1.y - v0.y;
-                float num3 = v3.x - v2.x;
-                float num4 = v3.y - v2.y;
-                float num5 = num4 * num - num3 * num2;
-                bool flag2 = num5 == 0f;
-                if (flag2)
+                float d1x = v1.x - v0.x;
+                float d1y = v1.y - v0.y;
+                float d2x = v3.x - v2.x;
+                float d2y = v3.y - v2.y;
+                float denominator = d2y * d1x - d2x * d1y;
+                bool isParallel = denominator == 0f;
+                if (isParallel)
                 {
                     result = false;
                 }
                 else
                 {
-                    float num6 = (num3 * (v0.y - v2.y) - num4 * (v0.x - v2.x)) / num5;
-                    float num7 = (num * (v0.y - v2.y) - num2 * (v0.x - v2.x)) / num5;
-                    bool flag3 = 0f <= num6 && 0f <= num7;
-                    if (flag3)
+                    float s = (d2x * (v0.y - v2.y) - d2y * (v0.x - v2.x)) / denominator;
+                    float t = (d1x * (v0.y - v2.y) - d1y * (v0.x - v2.x)) / denominator;
+                    bool crossesAhead = 0f <= s && 0f <= t;
+                    if (crossesAhead)
                     {
                         result = true;
                     }
@@ -1359,8 +1346,8 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         private void OvertakeDecision()
         {
-            bool flag = this.driver == null || this.closestOpponent == null || this.opponentFrontDist > this.lookForwardDistance || this.opponentFrontDist < -(this.carLength + this.closestOpponent.car.length);
-            if (flag)
+            bool dropOvertake = this.driver == null || this.closestOpponent == null || this.opponentFrontDist > this.lookForwardDistance || this.opponentFrontDist < -(this.carLength + this.closestOpponent.car.length);
+            if (dropOvertake)
             {
                 this.overtakeInProgress = false;
                 this.overtakeWait = false;
@@ -1370,13 +1357,12 @@ namespace JALVIVIK.Vehicle
                 this.opponentToOvertake = this.closestOpponent;
                 this.opponentCar = this.opponentToOvertake.car;
                 this.opponentAI = this.opponentCar.GetAI(false);
-                bool flag2 = this.overtakeInProgress;
-                if (flag2)
+                if (this.overtakeInProgress)
                 {
                     // Once alongside or past, or when closing fast right behind, the earlier side
                     // is kept and the decision is not repeated.
-                    bool flag3 = this.opponentFrontDist < 0f || (this.opponentFrontDist < 5f && this.opponentCar.speed < this.speed - 25f);
-                    if (flag3)
+                    bool alongsideOrClosingFast = this.opponentFrontDist < 0f || (this.opponentFrontDist < 5f && this.opponentCar.speed < this.speed - 25f);
+                    if (alongsideOrClosingFast)
                     {
                         this.driver.canOvertakeLeft = (this.lastForcedSide < 0);
                         this.driver.canOvertakeRight = (this.lastForcedSide > 0);
@@ -1385,70 +1371,70 @@ namespace JALVIVIK.Vehicle
                 }
                 this.overtakeInProgress = true;
                 this.overtakeWait = false;
-                // num and num2 are the room on each side of the opponent, minus a 1 m margin. A
-                // curve costs one car width on the corresponding side.
-                float num = this.laneWidth - this.opponentToOvertake.distanceFromMidline - 1f;
-                float num2 = this.laneWidth + this.opponentToOvertake.distanceFromMidline - 1f;
-                bool flag4 = this.driver.rightCurve || this.opponentToOvertake.rightCurve;
-                if (flag4)
+                // The room on each side of the opponent, minus a 1 m margin. A curve costs one car
+                // width on the corresponding side.
+                float roomLeft = this.laneWidth - this.opponentToOvertake.distanceFromMidline - 1f;
+                float roomRight = this.laneWidth + this.opponentToOvertake.distanceFromMidline - 1f;
+                bool inRightCurve = this.driver.rightCurve || this.opponentToOvertake.rightCurve;
+                if (inRightCurve)
                 {
-                    num -= this.carWidth;
+                    roomLeft -= this.carWidth;
                 }
                 else
                 {
-                    bool flag5 = this.driver.leftCurve || this.opponentToOvertake.leftCurve;
-                    if (flag5)
+                    bool inLeftCurve = this.driver.leftCurve || this.opponentToOvertake.leftCurve;
+                    if (inLeftCurve)
                     {
-                        num2 -= this.carWidth;
+                        roomRight -= this.carWidth;
                     }
                 }
-                bool flag6 = this.lastForcedSide < 0;
-                bool flag7 = this.lastForcedSide > 0;
+                bool canPassLeft = this.lastForcedSide < 0;
+                bool canPassRight = this.lastForcedSide > 0;
 
 
-                float num3 = 1f;
+                float minSpeedAdvantage = 1f;
                 // A waypoint's no-overtake flag is overridden when this car is clearly faster or
                 // the opponent is not itself attacking this car.
-                bool flag8 = !this.opponentToOvertake.noOvertake || this.opponentCar.speed < this.speed - this.minSpeedDifference || this.opponentAI.opponentToOvertake != this.driver;
-                if (flag8)
+                bool overtakeAllowed = !this.opponentToOvertake.noOvertake || this.opponentCar.speed < this.speed - this.minSpeedDifference || this.opponentAI.opponentToOvertake != this.driver;
+                if (overtakeAllowed)
                 {
-                    bool flag9 = false;
+                    bool leftOpen = false;
                     // A side counts as open when there is room for the opponent's width. In a
                     // curve toward that side there must also be room for this car and a speed
                     // advantage of more than 1.
-                    bool flag10 = num > this.opponentCar.width && (!this.driver.rightCurve || (num > this.carWidth && this.opponentCar.speed < this.car.speed - num3));
-                    if (flag10)
+                    bool leftHasRoom = roomLeft > this.opponentCar.width && (!this.driver.rightCurve || (roomLeft > this.carWidth && this.opponentCar.speed < this.car.speed - minSpeedAdvantage));
+                    if (leftHasRoom)
                     {
-                        bool flag11 = !this.driver.blockedLeft && (!this.opponentToOvertake.rightCurve || (num > this.opponentCar.width && this.opponentCar.speed < this.car.speed - num3 && this.driver.rightCurve)) && !this.opponentToOvertake.blockedLeft;
-                        if (flag11)
+                        bool leftClear = !this.driver.blockedLeft && (!this.opponentToOvertake.rightCurve || (roomLeft > this.opponentCar.width && this.opponentCar.speed < this.car.speed - minSpeedAdvantage && this.driver.rightCurve)) && !this.opponentToOvertake.blockedLeft;
+                        if (leftClear)
                         {
-                            flag9 = this.opponentFrontDist > 0f || this.opponentSideDistSign > 0f;
+                            leftOpen = this.opponentFrontDist > 0f || this.opponentSideDistSign > 0f;
                         }
                     }
-                    flag6 = flag9;
-                    bool flag12 = false;
-                    bool flag13 = num2 > this.opponentCar.width && (!this.driver.leftCurve || (this.driver.leftCurve && num2 > this.carWidth && this.opponentCar.speed < this.car.speed - num3));
-                    if (flag13)
+                    canPassLeft = leftOpen;
+                    bool rightOpen = false;
+                    bool rightHasRoom = roomRight > this.opponentCar.width && (!this.driver.leftCurve || (this.driver.leftCurve && roomRight > this.carWidth && this.opponentCar.speed < this.car.speed - minSpeedAdvantage));
+                    if (rightHasRoom)
                     {
-                        bool flag14 = !this.driver.blockedRight && (!this.opponentToOvertake.leftCurve || (num2 > this.opponentCar.width && this.opponentCar.speed < this.car.speed - num3 && this.driver.leftCurve)) && !this.opponentToOvertake.blockedRight;
-                        if (flag14)
+                        bool rightClear = !this.driver.blockedRight && (!this.opponentToOvertake.leftCurve || (roomRight > this.opponentCar.width && this.opponentCar.speed < this.car.speed - minSpeedAdvantage && this.driver.leftCurve)) && !this.opponentToOvertake.blockedRight;
+                        if (rightClear)
                         {
-                            flag12 = this.opponentFrontDist > 0f || this.opponentSideDistSign < 0f;
+                            rightOpen = this.opponentFrontDist > 0f || this.opponentSideDistSign < 0f;
                         }
                     }
-                    flag7 = flag12;
-                    this.driver.canOvertakeLeft = flag6;
-                    this.driver.canOvertakeRight = flag7;
+                    canPassRight = rightOpen;
+                    this.driver.canOvertakeLeft = canPassLeft;
+                    this.driver.canOvertakeRight = canPassRight;
                 }
                 // When both sides are open, the previous side is kept unless the opponent's offset
                 // moves past 0.5 the other way. This hysteresis stops the choice from flipping
                 // every step.
-                bool flag15 = flag6 && flag7;
-                if (flag15)
+                bool bothSidesOpen = canPassLeft && canPassRight;
+                if (bothSidesOpen)
                 {
-                    float num4 = 0.5f;
-                    bool flag16 = this.lastForcedSide == 1 && this.opponentSideDistSign > num4 || (this.opponentSideDistSign > 0f && this.lastForcedSide == 0) || (this.opponentSideDistSign > -num4 && this.lastForcedSide == -1);
-                    if (flag16)
+                    float sideHysteresis = 0.5f;
+                    bool chooseLeft = this.lastForcedSide == 1 && this.opponentSideDistSign > sideHysteresis || (this.opponentSideDistSign > 0f && this.lastForcedSide == 0) || (this.opponentSideDistSign > -sideHysteresis && this.lastForcedSide == -1);
+                    if (chooseLeft)
                     {
                         this.driver.overtakeLeft = true;
                         this.driver.overtakeRight = false;
@@ -1463,18 +1449,16 @@ namespace JALVIVIK.Vehicle
                 }
                 else
                 {
-                    this.driver.overtakeLeft = flag6;
-                    this.driver.overtakeRight = flag7;
+                    this.driver.overtakeLeft = canPassLeft;
+                    this.driver.overtakeRight = canPassRight;
                     this.lastForcedSide = 0;
-                    bool flag17 = flag6;
-                    if (flag17)
+                    if (canPassLeft)
                     {
                         this.lastForcedSide = -1;
                     }
                     else
                     {
-                        bool flag18 = flag7;
-                        if (flag18)
+                        if (canPassRight)
                         {
                             this.lastForcedSide = 1;
                         }
@@ -1490,56 +1474,56 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         private void Overtaking()
         {
-            float speed = this.opponentCar.speed;
-            float aiwpSpeed = this.opponentAI.wpSpeed;
-            float width = this.opponentCar.width;
-            float length = this.opponentCar.length;
+            float opponentSpeed = this.opponentCar.speed;
+            float opponentWPSpeed = this.opponentAI.wpSpeed;
+            float opponentWidth = this.opponentCar.width;
+            float opponentLength = this.opponentCar.length;
             bool isInCurve = this.activeWaypoint.leftCurve || this.activeWaypoint.rightCurve || this.opponentToOvertake.leftCurve || this.opponentToOvertake.rightCurve;
-            float num = (length + this.carLength) / 2f;
-            float num2 = (width + this.carWidth) / 2f;
-            float num3 = num + 2f;
-            float num5 = this.laneWidth - this.opponentToOvertake.distanceFromMidline;
-            float num6 = this.laneWidth + this.opponentToOvertake.distanceFromMidline;
-            bool value = (this.activeWaypoint.leftCurve && this.driver.overtakeRight) || (this.activeWaypoint.rightCurve && this.driver.overtakeLeft);
+            float halfLengths = (opponentLength + this.carLength) / 2f;
+            float halfWidths = (opponentWidth + this.carWidth) / 2f;
+            float minFollowDistance = halfLengths + 2f;
+            float roomLeft = this.laneWidth - this.opponentToOvertake.distanceFromMidline;
+            float roomRight = this.laneWidth + this.opponentToOvertake.distanceFromMidline;
+            bool passingOnCurveOutside = (this.activeWaypoint.leftCurve && this.driver.overtakeRight) || (this.activeWaypoint.rightCurve && this.driver.overtakeLeft);
 
-            bool flag = (this.activeWaypoint.leftCurve && this.driver.distanceFromMidline < 0f) || (this.activeWaypoint.rightCurve && this.driver.distanceFromMidline < 0f);
+            bool leftOfMidlineInCurve = (this.activeWaypoint.leftCurve && this.driver.distanceFromMidline < 0f) || (this.activeWaypoint.rightCurve && this.driver.distanceFromMidline < 0f);
 
-            bool flag2 = (this.opponentSideDistSign > 0f && this.driver.overtakeLeft) || (this.opponentSideDistSign < 0f && this.driver.overtakeRight);
+            bool onChosenSide = (this.opponentSideDistSign > 0f && this.driver.overtakeLeft) || (this.opponentSideDistSign < 0f && this.driver.overtakeRight);
 
-            // Pass-start distance. Example: two 6.5 m cars give num3 = 8.5. At 50 faster that adds
+            // Pass-start distance. Example: two 6.5 m cars give minFollowDistance = 8.5. At 50 faster that adds
             // Lerp(25, 50, 0.5) = 37.5, for 46 in total.
-            float num7 = num3 + Mathf.Lerp(25f, 50f, (this.speed - speed) / 100f);
+            float passStartDistance = minFollowDistance + Mathf.Lerp(25f, 50f, (this.speed - opponentSpeed) / 100f);
 
 
             // Lateral target offset: the combined half widths plus one car width. It is larger
             // when not yet on the chosen side.
-            float num9 = num2 + this.carWidth;
+            float sideOffset = halfWidths + this.carWidth;
             // -1 means left, 1 right, 0 no side chosen.
-            int num10 = (!this.driver.overtakeLeft && !this.driver.overtakeRight) ? 0 : (this.driver.overtakeLeft ? -1 : 1);
+            int overtakeSide = (!this.driver.overtakeLeft && !this.driver.overtakeRight) ? 0 : (this.driver.overtakeLeft ? -1 : 1);
 
-            // Opponent's side.
-            float num11 = this.laneWidth - this.opponentToOvertake.distanceFromMidline * -num10;
-            if (!flag2)
+            // Room beside the opponent on the chosen side.
+            float roomOnSide = this.laneWidth - this.opponentToOvertake.distanceFromMidline * -overtakeSide;
+            if (!onChosenSide)
             {
-                num9 += this.opponentSideDist + 1f;
+                sideOffset += this.opponentSideDist + 1f;
             }
-            if (this.emergency || speed < this.minRequiredSpeed || speed < this.speed - minSpeedDifference)
+            if (this.emergency || opponentSpeed < this.minRequiredSpeed || opponentSpeed < this.speed - minSpeedDifference)
             {
                 // For slow or much slower opponents, the car starts passing three times earlier
                 // and pulls out 2 further.
-                num7 *= 3f;
-                num9 += 2f;
+                passStartDistance *= 3f;
+                sideOffset += 2f;
             }
             // On loop tracks, finished cars do not pass racing cars above 40.
-            bool flag3 = this.mode == AIMode.Finish && this.race.trackType == 0 && speed > this.minRequiredSpeed;
-            if (flag3)
+            bool finishedBehindRacer = this.mode == AIMode.Finish && this.race.trackType == TrackType.LOOP && opponentSpeed > this.minRequiredSpeed;
+            if (finishedBehindRacer)
             {
                 this.overtakeWait = true;
             }
             else
             {
-                bool flag4 = num10 == 0;
-                if (flag4)
+                bool noSideChosen = overtakeSide == 0;
+                if (noSideChosen)
                 {
                     this.overtakeWait = true;
                 }
@@ -1547,36 +1531,36 @@ namespace JALVIVIK.Vehicle
                 {
                     // Passing a car that is nearly stopped or more than 30 slower always goes
                     // ahead when it is near and in the way.
-                    bool flag5 = this.opponentFrontDist < num7 && this.opponentSideDist < num2 && (speed < this.minRequiredSpeed || this.speed - speed > 30f);
+                    bool passSlowCar = this.opponentFrontDist < passStartDistance && this.opponentSideDist < halfWidths && (opponentSpeed < this.minRequiredSpeed || this.speed - opponentSpeed > 30f);
                     // Waits when this car is already beyond the lane on the side it wants to pass.
-                    bool flag7 = this.opponentSideDist < num2 && ((this.driver.overtakeRight && this.driver.distanceFromMidline < -this.laneWidth) || (this.driver.overtakeLeft && this.driver.distanceFromMidline > this.laneWidth));
-                    if (flag5)
+                    bool beyondLaneOnSide = this.opponentSideDist < halfWidths && ((this.driver.overtakeRight && this.driver.distanceFromMidline < -this.laneWidth) || (this.driver.overtakeLeft && this.driver.distanceFromMidline > this.laneWidth));
+                    if (passSlowCar)
                     {
                         this.overtakeWait = false;
                     }
-                    else if (flag7)
+                    else if (beyondLaneOnSide)
                     {
                         this.overtakeWait = true;
                     }
                     else
                     {
-                        bool flag9 = this.opponentFrontDist > num7 || num11 < num9;
-                        if (flag9)
+                        bool tooFarOrTooNarrow = this.opponentFrontDist > passStartDistance || roomOnSide < sideOffset;
+                        if (tooFarOrTooNarrow)
                         {
                             this.overtakeWait = true;
                         }
                         else
                         {
-                            bool flag11 = this.opponentToOvertake.noOvertake && ((speed > this.targetSpeed - this.minSpeedDifference && this.speed > speed + 15f) || isInCurve);
+                            bool inNoOvertakeZone = this.opponentToOvertake.noOvertake && ((opponentSpeed > this.targetSpeed - this.minSpeedDifference && this.speed > opponentSpeed + 15f) || isInCurve);
                             // Waits in curves when the inside-line pass is blocked or too narrow
                             // (less than 6) and the opponent is near target speed.
-                            bool flag13 = this.opponentFrontDist < num7 && this.opponentCar.speed > this.targetSpeed - 10f && ((this.activeWaypoint.leftCurve && this.driver.overtakeRight && (this.driver.blockedRight || this.opponentToOvertake.blockedRight || this.driver.distanceFromMidline > this.opponentToOvertake.distanceFromMidline || num6 < 6f)) || (this.activeWaypoint.rightCurve && this.driver.overtakeLeft && (this.driver.blockedLeft || this.opponentToOvertake.blockedLeft || this.driver.distanceFromMidline < this.opponentToOvertake.distanceFromMidline || num5 < 6f)));
-                            bool flag14 = isInCurve && this.opponentToOvertake.IsOvertaking;
-                            if (flag11 || flag13 || flag14)
+                            bool curvePassBlocked = this.opponentFrontDist < passStartDistance && this.opponentCar.speed > this.targetSpeed - 10f && ((this.activeWaypoint.leftCurve && this.driver.overtakeRight && (this.driver.blockedRight || this.opponentToOvertake.blockedRight || this.driver.distanceFromMidline > this.opponentToOvertake.distanceFromMidline || roomRight < 6f)) || (this.activeWaypoint.rightCurve && this.driver.overtakeLeft && (this.driver.blockedLeft || this.opponentToOvertake.blockedLeft || this.driver.distanceFromMidline < this.opponentToOvertake.distanceFromMidline || roomLeft < 6f)));
+                            bool opponentOvertakingInCurve = isInCurve && this.opponentToOvertake.IsOvertaking;
+                            if (inNoOvertakeZone || curvePassBlocked || opponentOvertakingInCurve)
                             {
                                 this.overtakeWait = true;
                             }
-                            else if (flag && this.opponentFrontDist > num3 && this.opponentSideDist < num2 && this.speed - speed < this.minSpeedDifference)
+                            else if (leftOfMidlineInCurve && this.opponentFrontDist > minFollowDistance && this.opponentSideDist < halfWidths && this.speed - opponentSpeed < this.minSpeedDifference)
                             {
                                 this.overtakeWait = true;
                             }
@@ -1584,31 +1568,28 @@ namespace JALVIVIK.Vehicle
                     }
                 }
             }
-            bool flag15 = !this.overtakeWait;
-            if (flag15)
+            if (!this.overtakeWait)
             {
-                Vector3 vector = Vector3.zero;
+                Vector3 targetPos = Vector3.zero;
                 // Once already on the chosen side, the aim point moves a full opponent length
                 // further forward.
-                float num12 = flag2 ? (this.opponentFrontDist + length) : this.opponentFrontDist;
-                float num13 = num9 * (float)num10;
-                bool flag16 = this.emergency;
-                if (flag16)
+                float forwardOffset = onChosenSide ? (this.opponentFrontDist + opponentLength) : this.opponentFrontDist;
+                float lateralOffset = sideOffset * overtakeSide;
+                if (this.emergency)
                 {
-                    num13 *= 2f;
+                    lateralOffset *= 2f;
                 }
                 Vector3 opponentPos = this.opponentCar.transform.position;
                 opponentPos.y = 0f;
-                Vector3 vector2 = base.transform.position;
-                vector2.y = 0f;
-                Vector3 direction = (opponentPos - vector2).normalized;
+                Vector3 ownPos = base.transform.position;
+                ownPos.y = 0f;
+                Vector3 direction = (opponentPos - ownPos).normalized;
                 // side is the forward direction turned 90° clockwise in XZ. Multiplied by the side
                 // code it points left or right of the opponent.
                 Vector3 side = new Vector3(direction.z, 0f, -direction.x);
-                vector = vector2 + direction * num12 + side * num13;
-                this.SetTargetPos(vector, 10f);
-                bool flag17 = this.opponentToClose;
-                if (flag17)
+                targetPos = ownPos + direction * forwardOffset + side * lateralOffset;
+                this.SetTargetPos(targetPos, 10f);
+                if (this.opponentTooClose)
                 {
                     this.MatchingSpeed(this.opponentToOvertake, 0f);
                 }
@@ -1617,9 +1598,9 @@ namespace JALVIVIK.Vehicle
             {
                 // While waiting, the side is cleared so the next decision can pick freely.
                 this.lastForcedSide = 0;
-                float num15 = Mathf.Max(this.GetRequiredBrakingDistance(this.speed, speed), num3);
-                bool flag18 = this.opponentFrontDist > num15 || this.opponentToClose;
-                if (flag18)
+                float waitDistance = Mathf.Max(this.GetRequiredBrakingDistance(this.speed, opponentSpeed), minFollowDistance);
+                bool shouldMatchSpeed = this.opponentFrontDist > waitDistance || this.opponentTooClose;
+                if (shouldMatchSpeed)
                 {
                     this.MatchingSpeed(this.opponentToOvertake, -5f);
                 }
@@ -1634,8 +1615,8 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         private void SetTargetPos(Vector3 pos, float speed)
         {
-            bool flag = this.prevTargetPoint != Vector3.zero;
-            if (flag)
+            bool hasPrevTarget = this.prevTargetPoint != Vector3.zero;
+            if (hasPrevTarget)
             {
                 this.targetPointPos = Vector3.Lerp(this.prevTargetPoint, pos, Time.fixedDeltaTime * speed);
             }
@@ -1656,25 +1637,25 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         private float MatchingSpeed(Driver op, float speedDiff = 0f)
         {
-            bool flag = op.car.speed + speedDiff < this.speed;
-            if (flag)
+            bool closingIn = op.car.speed + speedDiff < this.speed;
+            if (closingIn)
             {
                 float requiredBrakingDistance = this.GetRequiredBrakingDistance(this.speed, op.car.speed);
-                float num = (op.car.speed < this.minRequiredSpeed) ? (this.speed / 2f) : 12f;
+                float safetyMargin = (op.car.speed < this.minRequiredSpeed) ? (this.speed / 2f) : 12f;
                 this.freeDistance = (op.car.transform.position - base.transform.position).magnitude;
-                bool flag2 = requiredBrakingDistance >= this.freeDistance - num;
-                if (flag2)
+                bool cannotStopInTime = requiredBrakingDistance >= this.freeDistance - safetyMargin;
+                if (cannotStopInTime)
                 {
                     // The speed is only matched while the opponent stays above its waypoint speed
                     // minus 10, and at least 40. The result is floored at 20.
-                    float num2 = Mathf.Max(op.car.GetAI(false).wpSpeed - this.minSpeedDifference, this.minRequiredSpeed);
+                    float minMatchSpeed = Mathf.Max(op.car.GetAI(false).wpSpeed - this.minSpeedDifference, this.minRequiredSpeed);
                     this.emergency = true;
-                    bool flag3 = op.car.speed > num2;
-                    if (flag3)
+                    bool opponentFastEnough = op.car.speed > minMatchSpeed;
+                    if (opponentFastEnough)
                     {
                         this.desiredSpeed = op.car.speed + speedDiff;
-                        bool flag4 = this.desiredSpeed < this.minRequiredSpeed / 2f;
-                        if (flag4)
+                        bool belowFloor = this.desiredSpeed < this.minRequiredSpeed / 2f;
+                        if (belowFloor)
                         {
                             this.desiredSpeed = this.minRequiredSpeed / 2f;
                         }
@@ -1695,56 +1676,56 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         private void SteerCar()
         {
-            Vector3 vector = base.transform.InverseTransformPoint(this.targetPointPos);
-            // 57.29578 converts radians to degrees. Asin of x over the distance is the bearing to
-            // the target, accurate for targets ahead of the car.
-            float num = Mathf.Asin(vector.x / vector.magnitude) * 57.29578f;
+            Vector3 localTarget = base.transform.InverseTransformPoint(this.targetPointPos);
+            // Asin of x over the distance is the bearing to the target, accurate for targets ahead
+            // of the car.
+            float steerInput = Mathf.Asin(localTarget.x / localTarget.magnitude) * Mathf.Rad2Deg;
             float steerAngle = this.steering.SteerAngle;
-            num /= this.steering.maxAngle;
-            float num2 = 0f;
-            bool flag = this.opponentToCloseOnSide || this.driver.blockedLeft || this.driver.blockedRight;
-            if (flag)
+            steerInput /= this.steering.maxAngle;
+            float steerCorrection = 0f;
+            bool sideCrowded = this.opponentTooCloseOnSide || this.driver.blockedLeft || this.driver.blockedRight;
+            if (sideCrowded)
             {
                 // Each of these bias terms adds 0.05 of steering. The nudges are not exclusive, so
                 // both can apply at once and cancel out.
-                bool flag2 = this.opponentSideDistSign < 0f || this.driver.blockedLeft;
-                if (flag2)
+                bool nudgeRight = this.opponentSideDistSign < 0f || this.driver.blockedLeft;
+                if (nudgeRight)
                 {
-                    num2 += 0.05f;
+                    steerCorrection += 0.05f;
                 }
-                bool flag3 = this.opponentSideDistSign > 0f || this.driver.blockedRight;
-                if (flag3)
+                bool nudgeLeft = this.opponentSideDistSign > 0f || this.driver.blockedRight;
+                if (nudgeLeft)
                 {
-                    num2 -= 0.05f;
+                    steerCorrection -= 0.05f;
                 }
             }
             // The edge margin is 2.5 in curves and 1.2 on straights. Example: with a 1.2 margin
             // and 0.6 of free lane left, the push back toward the midline is Lerp(0.1, 0, 0.5) =
             // 0.05.
-            float num3 = (this.driver.rightCurve || this.driver.leftCurve) ? 2.5f : 1.2f;
-            bool flag4 = this.freeLaneWidth < num3;
-            if (flag4)
+            float edgeMargin = (this.driver.rightCurve || this.driver.leftCurve) ? 2.5f : 1.2f;
+            bool nearLaneEdge = this.freeLaneWidth < edgeMargin;
+            if (nearLaneEdge)
             {
-                float num4 = Mathf.Sign(this.driver.distanceFromMidline);
-                num2 += Mathf.Lerp(0.1f, 0f, this.freeLaneWidth / num3) * num4;
+                float midlineSide = Mathf.Sign(this.driver.distanceFromMidline);
+                steerCorrection += Mathf.Lerp(0.1f, 0f, this.freeLaneWidth / edgeMargin) * midlineSide;
             }
             this.sideDistFromWP = 0f;
             // Lateral correction toward the line between the previous and active waypoints applies
             // only outside overtakes and off stage tracks. It also needs the car to project onto
             // that segment.
-            bool flag5 = this.enableWPCorrection && !this.overtakeInProgress && this.race.trackType != TrackType.STAGE && this.getTargetLinePosition(this.prevWPPos, this.activeWPPos, base.transform.position, ref this.wpLinePos);
-            if (flag5)
+            bool correctToWPLine = this.enableWPCorrection && !this.overtakeInProgress && this.race.trackType != TrackType.STAGE && this.getTargetLinePosition(this.prevWPPos, this.activeWPPos, base.transform.position, ref this.wpLinePos);
+            if (correctToWPLine)
             {
                 this.sideDistFromWP = Vector3.Distance(base.transform.position, this.wpLinePos) * Mathf.Sign((this.prevWPPos.x - this.activeWPPos.x) * (base.transform.position.z - this.activeWPPos.z) - (this.prevWPPos.z - this.activeWPPos.z) * (base.transform.position.x - this.activeWPPos.x));
-                bool flag6 = Mathf.Abs(this.sideDistFromWP) > 0.2f;
-                if (flag6)
+                bool offWPLine = Mathf.Abs(this.sideDistFromWP) > 0.2f;
+                if (offWPLine)
                 {
                     // Offsets within 0.2 are ignored. Beyond that the correction is 0.02 per unit,
                     // capped at ±0.1: an offset of 3 gives -0.06.
-                    num2 += Mathf.Clamp(this.sideDistFromWP * -0.02f, -0.1f, 0.1f);
+                    steerCorrection += Mathf.Clamp(this.sideDistFromWP * -0.02f, -0.1f, 0.1f);
                 }
             }
-            this.steering.SteerAngle = num + num2;
+            this.steering.SteerAngle = steerInput + steerCorrection;
         }
 
         /// <summary>
@@ -1754,41 +1735,40 @@ namespace JALVIVIK.Vehicle
         private void CalculateDesiredSpeed()
         {
             this.freeDistance = 0f;
-            bool flag = this.activeWaypoint == null;
-            if (!flag)
+            bool noWaypoint = this.activeWaypoint == null;
+            if (!noWaypoint)
             {
-                float num = 0f;
-                bool flag2 = this.emergency && this.opponentToOvertake != null;
-                if (flag2)
+                float speedCap = 0f;
+                bool cappedByOpponent = this.emergency && this.opponentToOvertake != null;
+                if (cappedByOpponent)
                 {
                     // In an emergency the cap is the opponent's speed minus 10, but at least half
                     // the minimum required speed (20 with the default of 40).
-                    num = Mathf.Max(this.opponentToOvertake.car.speed - 10f, this.minRequiredSpeed / 2f);
+                    speedCap = Mathf.Max(this.opponentToOvertake.car.speed - 10f, this.minRequiredSpeed / 2f);
                 }
                 else
                 {
-                    bool flag3 = this.mode == AIMode.Finish;
-                    if (flag3)
+                    bool isFinished = this.mode == AIMode.Finish;
+                    if (isFinished)
                     {
-                        bool flag4 = this.race.trackType == TrackType.STAGE;
-                        if (flag4)
+                        bool isStage = this.race.trackType == TrackType.STAGE;
+                        if (isStage)
                         {
                             this.desiredSpeed = 0f;
                             return;
                         }
                         // After a non-stage finish the car cruises at half the waypoint speed,
                         // capped at 80.
-                        num = Mathf.Clamp(this.wpSpeed * 0.5f, 0f, 80f);
+                        speedCap = Mathf.Clamp(this.wpSpeed * 0.5f, 0f, 80f);
                     }
                 }
-                AIWaypoint aiwaypoint = this.activeWaypoint;
                 this.brakingDistance = 0f;
                 this.freeDistance = 0f;
-                bool flag5 = aiwaypoint != null;
-                if (flag5)
+                bool hasWaypoint = this.activeWaypoint != null;
+                if (hasWaypoint)
                 {
-                    bool flag6 = this.race.trackType == TrackType.STAGE && ((float)aiwaypoint.brake == 1f || (this.nextBrakepoint != null && (float)this.nextBrakepoint.brake == 1f));
-                    if (flag6)
+                    bool stageBrakeFlag = this.race.trackType == TrackType.STAGE && (this.activeWaypoint.brake == 1f || (this.nextBrakepoint != null && this.nextBrakepoint.brake == 1f));
+                    if (stageBrakeFlag)
                     {
                         // 600 works as "no limit" throughout this class. Stage tracks ignore
                         // brake-flagged waypoints here.
@@ -1796,28 +1776,28 @@ namespace JALVIVIK.Vehicle
                     }
                     else
                     {
-                        this.wpSpeed = ((aiwaypoint.speed < 0f) ? 600f : aiwaypoint.speed);
-                        AIWaypoint aiwaypoint2 = this.waypointList[this.lastTargetIndex];
-                        bool flag7 = aiwaypoint.leftCurve || aiwaypoint.rightCurve || this.previousActiveWaypoint.leftCurve || this.previousActiveWaypoint.rightCurve || aiwaypoint2.leftCurve || aiwaypoint2.rightCurve;
-                        if (flag7)
+                        this.wpSpeed = ((this.activeWaypoint.speed < 0f) ? 600f : this.activeWaypoint.speed);
+                        AIWaypoint targetWaypoint = this.waypointList[this.lastTargetIndex];
+                        bool nearCurve = this.activeWaypoint.leftCurve || this.activeWaypoint.rightCurve || this.previousActiveWaypoint.leftCurve || this.previousActiveWaypoint.rightCurve || targetWaypoint.leftCurve || targetWaypoint.rightCurve;
+                        if (nearCurve)
                         {
                             // In or near curves, the recorded speed replaces the configured
                             // waypoint speed.
-                            this.wpSpeed = aiwaypoint.recordedSpeed;
+                            this.wpSpeed = this.activeWaypoint.recordedSpeed;
                         }
-                        float num2 = (this.nextBrakepoint != null) ? Mathf.Min(this.nextBrakepoint.recordedSpeed, this.nextBrakepoint.speed) : 0f;
-                        bool flag8 = this.nextBrakepoint != null && num2 <= this.speed;
-                        if (flag8)
+                        float brakePointSpeed = (this.nextBrakepoint != null) ? Mathf.Min(this.nextBrakepoint.recordedSpeed, this.nextBrakepoint.speed) : 0f;
+                        bool brakePointSlower = this.nextBrakepoint != null && brakePointSpeed <= this.speed;
+                        if (brakePointSlower)
                         {
                             // Braking starts only once the distance to the brake point is no more
                             // than the required braking distance. Example: at 100 toward a 60
                             // brake point with good grip, that is within 16 units.
                             this.brakingDistance = this.GetRequiredBrakingDistance(this.speed, this.nextBrakepoint.speed);
                             this.freeDistance = this.GetMidDistanceFrom(this.nextBrakepoint.positionOnTrack);
-                            bool flag9 = this.freeDistance <= this.brakingDistance;
-                            if (flag9)
+                            bool withinBrakingDistance = this.freeDistance <= this.brakingDistance;
+                            if (withinBrakingDistance)
                             {
-                                this.wpSpeed = num2;
+                                this.wpSpeed = brakePointSpeed;
                             }
                         }
                     }
@@ -1826,10 +1806,10 @@ namespace JALVIVIK.Vehicle
                 // The result always lies between the minimum required speed (40) and 600. A cap of
                 // 0 means no cap.
                 this.desiredSpeed = Mathf.Clamp(this.wpSpeed, this.minRequiredSpeed, 600f);
-                bool flag10 = num > 0f && this.desiredSpeed > num;
-                if (flag10)
+                bool aboveCap = speedCap > 0f && this.desiredSpeed > speedCap;
+                if (aboveCap)
                 {
-                    this.desiredSpeed = num;
+                    this.desiredSpeed = speedCap;
                 }
             }
         }
@@ -1851,16 +1831,16 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         private float GetRequiredBrakingDistance(float currentSpeed, float newSpeed)
         {
-            bool flag = currentSpeed <= 0f || currentSpeed < newSpeed || newSpeed < 0f;
+            bool noSlowing = currentSpeed <= 0f || currentSpeed < newSpeed || newSpeed < 0f;
             float result;
-            if (flag)
+            if (noSlowing)
             {
                 result = 0f;
             }
             else
             {
-                bool flag2 = this.car.MaxBrakePower <= 0f;
-                if (flag2)
+                bool noBrakes = this.car.MaxBrakePower <= 0f;
+                if (noBrakes)
                 {
                     result = 100f;
                 }
@@ -1869,21 +1849,21 @@ namespace JALVIVIK.Vehicle
                     // The grip factor multiplies surface friction, NPC skill, a mass ratio against
                     // 1200 and front grip. A car heavier than 1200 therefore gets a smaller factor
                     // and a longer distance, up to twice the base value.
-                    float num = this.car.SurfaceFriction;
-                    num *= this.npcSkill;
-                    num *= 1200f / this.car.Mass;
-                    num *= this.car.frontGrip;
-                    bool flag3 = this.overtakeInProgress && !this.overtakeWait;
-                    if (flag3)
+                    float grip = this.car.SurfaceFriction;
+                    grip *= this.npcSkill;
+                    grip *= 1200f / this.car.Mass;
+                    grip *= this.car.frontGrip;
+                    bool committedOvertake = this.overtakeInProgress && !this.overtakeWait;
+                    if (committedOvertake)
                     {
                         // Committed overtakes assume 20% more grip, so they brake later than
                         // normal driving does.
-                        num *= 1.2f;
+                        grip *= 1.2f;
                     }
-                    float num2 = (currentSpeed - newSpeed) * 0.1f;
-                    float num3 = num2 * num2;
-                    num3 = Mathf.Lerp(num3 * 2f, num3, num);
-                    result = num3;
+                    float speedDrop = (currentSpeed - newSpeed) * 0.1f;
+                    float distance = speedDrop * speedDrop;
+                    distance = Mathf.Lerp(distance * 2f, distance, grip);
+                    result = distance;
                 }
             }
             return result;
@@ -1896,13 +1876,13 @@ namespace JALVIVIK.Vehicle
         private void SetSpeed()
         {
             float fixedDeltaTime = Time.fixedDeltaTime;
-            bool flag = this.emergency || this.opponentToClose;
-            if (flag)
+            bool brakeHard = this.emergency || this.opponentTooClose;
+            if (brakeHard)
             {
                 this.car.acceleration = 0f;
                 this.car.brake = 1f;
-                bool flag2 = this.overtakeInProgress && this.opponentToOvertake != null;
-                if (flag2)
+                bool brakeForOpponent = this.overtakeInProgress && this.opponentToOvertake != null;
+                if (brakeForOpponent)
                 {
                     // While overtaking, the brake scales with the closing speed and is full at 5
                     // or more faster than the opponent.
@@ -1911,42 +1891,42 @@ namespace JALVIVIK.Vehicle
             }
             else
             {
-                bool flag3 = this.race != null && this.mode == AIMode.Finish;
-                if (flag3)
+                bool isFinished = this.race != null && this.mode == AIMode.Finish;
+                if (isFinished)
                 {
-                    bool flag4 = this.race.trackType == TrackType.STAGE;
-                    if (flag4)
+                    bool isStage = this.race.trackType == TrackType.STAGE;
+                    if (isStage)
                     {
                         this.car.brake = 1f;
                         this.car.acceleration = 0f;
                     }
                     else
                     {
-                        float d = 0.1f;
-                        float d2 = 0.8f;
+                        float minFinishThrottle = 0.1f;
+                        float maxFinishThrottle = 0.8f;
                         // The finish throttle moves by the speed error times the step, and 50
                         // times slower when speeding up. It is kept between 0.1 and 0.8.
-                        float num = Mathf.Abs(this.desiredSpeed - this.speed) * Time.fixedDeltaTime;
-                        bool flag5 = this.desiredSpeed > this.speed;
-                        if (flag5)
+                        float throttleChange = Mathf.Abs(this.desiredSpeed - this.speed) * Time.fixedDeltaTime;
+                        bool belowDesiredSpeed = this.desiredSpeed > this.speed;
+                        if (belowDesiredSpeed)
                         {
-                            this.car.acceleration += num * 0.02f;
-                            bool flag6 = this.car.acceleration > d2;
-                            if (flag6)
+                            this.car.acceleration += throttleChange * 0.02f;
+                            bool aboveMaxThrottle = this.car.acceleration > maxFinishThrottle;
+                            if (aboveMaxThrottle)
                             {
-                                this.car.acceleration = d2;
+                                this.car.acceleration = maxFinishThrottle;
                             }
                         }
                         else
                         {
-                            bool flag7 = this.desiredSpeed < this.speed;
-                            if (flag7)
+                            bool aboveDesiredSpeed = this.desiredSpeed < this.speed;
+                            if (aboveDesiredSpeed)
                             {
-                                this.car.acceleration -= num;
-                                bool flag8 = this.car.acceleration < d;
-                                if (flag8)
+                                this.car.acceleration -= throttleChange;
+                                bool belowMinThrottle = this.car.acceleration < minFinishThrottle;
+                                if (belowMinThrottle)
                                 {
-                                    this.car.acceleration = d;
+                                    this.car.acceleration = minFinishThrottle;
                                 }
                             }
                         }
@@ -1959,8 +1939,8 @@ namespace JALVIVIK.Vehicle
                 {
                     // This branch also covers the case where no race is loaded. In that case the
                     // car brakes between 0.5 and 1, rising with speed up to 100.
-                    bool flag9 = this.race == null || (this.race.trackType == TrackType.STAGE && this.mode == AIMode.Finish && this.driver.result.position > 1);
-                    if (flag9)
+                    bool brakeToStop = this.race == null || (this.race.trackType == TrackType.STAGE && this.mode == AIMode.Finish && this.driver.result.position > 1);
+                    if (brakeToStop)
                     {
                         this.acceleration = 0f;
                         this.brake = Mathf.Lerp(0.5f, 1f, this.speed / 100f);
@@ -1970,124 +1950,121 @@ namespace JALVIVIK.Vehicle
                     else
                     {
                         float surfaceFriction = this.car.SurfaceFriction;
-                        // num2 and num3 are the front and rear slip limits. They depend on
-                        // drivetrain and surface and are later scaled by grip times friction.
-                        float num2 = this.isFrontWheelDrive ? 0.1f : 0.05f;
-                        float num3 = this.isFrontWheelDrive ? 0.2f : 0.13f;
-                        float num4 = this.isFrontWheelDrive ? (this.car.frontGrip * surfaceFriction) : (this.car.rearGrip * surfaceFriction);
-                        bool flag10 = this.car.Surface == SurfaceMapLegacy.SurfaceType.TARMAC || this.car.Surface == SurfaceMapLegacy.SurfaceType.RACETARMAC;
-                        float num5 = (this.speed > 1f) ? this.speed : 1f;
+                        // The front and rear slip limits depend on drivetrain and surface and are
+                        // later scaled by grip times friction.
+                        float frontSlipLimit = this.isFrontWheelDrive ? 0.1f : 0.05f;
+                        float rearSlipLimit = this.isFrontWheelDrive ? 0.2f : 0.13f;
+                        float drivenGrip = this.isFrontWheelDrive ? (this.car.frontGrip * surfaceFriction) : (this.car.rearGrip * surfaceFriction);
+                        bool isTarmac = this.car.Surface == SurfaceMapLegacy.SurfaceType.TARMAC || this.car.Surface == SurfaceMapLegacy.SurfaceType.RACETARMAC;
+                        float flooredSpeed = (this.speed > 1f) ? this.speed : 1f;
                         // Allowed steering before throttle is cut shrinks with speed. At 60 on
                         // tarmac it is 0.3*120/60 = 0.6, and on other surfaces 0.3*200/60 = 1.0.
                         // Speed is floored at 1 so the division stays finite.
-                        float num6 = flag10 ? (0.3f * (120f / num5)) : (0.3f * (200f / num5));
+                        float steerAllowance = isTarmac ? (0.3f * (120f / flooredSpeed)) : (0.3f * (200f / flooredSpeed));
                         // Drag tires or salt lake on stage tracks get slip limits of 1, which
                         // effectively turns off traction control.
-                        bool flag11 = this.race.trackType == TrackType.STAGE && (this.car.TireType == Tire.TireType.drag || this.car.Surface == SurfaceMapLegacy.SurfaceType.SALTLAKE);
-                        bool isFrontWheelDrive = this.isFrontWheelDrive;
-                        if (flag11)
+                        bool noTractionControl = this.race.trackType == TrackType.STAGE && (this.car.TireType == Tire.TireType.drag || this.car.Surface == SurfaceMapLegacy.SurfaceType.SALTLAKE);
+                        if (noTractionControl)
                         {
-                            num2 = 1f;
-                            num3 = 1f;
+                            frontSlipLimit = 1f;
+                            rearSlipLimit = 1f;
                             this.targetSpeed = Mathf.Max(this.minRequiredSpeed, this.desiredSpeed);
                         }
-                        else if (isFrontWheelDrive)
+                        else if (this.isFrontWheelDrive)
                         {
-                            bool flag13 = !flag10;
-                            if (flag13)
+                            if (!isTarmac)
                             {
-                                num2 = 0.65f;
-                                num3 = 0.55f;
+                                frontSlipLimit = 0.65f;
+                                rearSlipLimit = 0.55f;
                             }
                             else
                             {
-                                bool flag14 = this.car.Surface == SurfaceMapLegacy.SurfaceType.RACETARMAC;
-                                if (flag14)
+                                bool isRaceTarmac = this.car.Surface == SurfaceMapLegacy.SurfaceType.RACETARMAC;
+                                if (isRaceTarmac)
                                 {
-                                    num2 = 0.1f;
-                                    num3 = 0.18f;
+                                    frontSlipLimit = 0.1f;
+                                    rearSlipLimit = 0.18f;
                                 }
                             }
                         }
                         else
                         {
-                            bool flag15 = this.car.Surface == SurfaceMapLegacy.SurfaceType.RACETARMAC;
-                            if (flag15)
+                            bool isRaceTarmac = this.car.Surface == SurfaceMapLegacy.SurfaceType.RACETARMAC;
+                            if (isRaceTarmac)
                             {
-                                num2 = 0.1f;
-                                num3 = 0.11f;
+                                frontSlipLimit = 0.1f;
+                                rearSlipLimit = 0.11f;
                             }
                             else
                             {
-                                bool flag16 = this.car.Surface != SurfaceMapLegacy.SurfaceType.TARMAC;
-                                if (flag16)
+                                bool offTarmac = this.car.Surface != SurfaceMapLegacy.SurfaceType.TARMAC;
+                                if (offTarmac)
                                 {
-                                    num2 = 0.28f;
-                                    num3 = 0.2f;
+                                    frontSlipLimit = 0.28f;
+                                    rearSlipLimit = 0.2f;
                                 }
                             }
                         }
-                        num2 *= this.car.frontGrip * surfaceFriction;
-                        num3 *= this.car.rearGrip * surfaceFriction;
-                        float num7 = Mathf.Abs(this.car.SteerAngle);
+                        frontSlipLimit *= this.car.frontGrip * surfaceFriction;
+                        rearSlipLimit *= this.car.rearGrip * surfaceFriction;
+                        float steerAmount = Mathf.Abs(this.car.SteerAngle);
                         this.slide = 0f;
                         // slide grows from 0 as measured slip passes the limit. A rear slip of
                         // twice the limit gives 0.5. Front slip is averaged with whatever rear
                         // value has been set.
-                        bool flag17 = this.car.rearSideSlide > num3;
-                        if (flag17)
+                        bool rearSliding = this.car.rearSideSlide > rearSlipLimit;
+                        if (rearSliding)
                         {
-                            this.slide = Mathf.Clamp01(1f - num3 / this.car.rearSideSlide);
+                            this.slide = Mathf.Clamp01(1f - rearSlipLimit / this.car.rearSideSlide);
                         }
-                        bool flag18 = this.car.frontSideSlide > num2;
-                        if (flag18)
+                        bool frontSliding = this.car.frontSideSlide > frontSlipLimit;
+                        if (frontSliding)
                         {
-                            this.slide = Mathf.Clamp01((this.slide + 1f - num2 / this.car.frontSideSlide) / 2f);
+                            this.slide = Mathf.Clamp01((this.slide + 1f - frontSlipLimit / this.car.frontSideSlide) / 2f);
                         }
                         
                         this.targetSpeed = Mathf.Max(this.minRequiredSpeed, this.desiredSpeed);
-                        bool flag19 = this.speed < this.targetSpeed && this.gBox != null && !this.gBox.Shifting;
-                        if (flag19)
+                        bool canAccelerate = this.speed < this.targetSpeed && this.gBox != null && !this.gBox.Shifting;
+                        if (canAccelerate)
                         {
                             this.car.brake = 0f;
                             // Traction limiting applies above 40: when steering exceeds the
                             // allowance, or when sliding near a lane edge, in a curve, or well off
                             // the waypoint line.
-                            bool flag20 = this.car.speed > this.minRequiredSpeed && (num7 > num6 || (double)this.slide > 0.0 && (this.freeLaneWidth < 0.5f || (this.freeLaneWidth < 2.5f && (this.driver.leftCurve || this.driver.rightCurve) || Mathf.Abs(this.sideDistFromWP) > 4f)));
-                            if (flag20)
+                            bool limitTraction = this.car.speed > this.minRequiredSpeed && (steerAmount > steerAllowance || this.slide > 0.0 && (this.freeLaneWidth < 0.5f || (this.freeLaneWidth < 2.5f && (this.driver.leftCurve || this.driver.rightCurve) || Mathf.Abs(this.sideDistFromWP) > 4f)));
+                            if (limitTraction)
                             {
-                                float num8 = 1f;
+                                float throttleFactor = 1f;
                                 // On rear drive the throttle drops to 80% at full lock.
-                                num8 = (isFrontWheelDrive ? num8 : Mathf.Lerp(1f, 0.8f, num7));
-                                num8 *= (num4);
-                                num8 *= this.npcSkill;
+                                throttleFactor = (this.isFrontWheelDrive ? throttleFactor : Mathf.Lerp(1f, 0.8f, steerAmount));
+                                throttleFactor *= (drivenGrip);
+                                throttleFactor *= this.npcSkill;
 
                                 // This holds when the car is on the outside of the curve. Sliding
                                 // there cuts rear-drive throttle up to 55%, and front-drive
                                 // throttle up to 15%.
-                                bool flag22 = (this.activeWaypoint.rightCurve && this.driver.distanceFromMidline > 0f) || (this.activeWaypoint.leftCurve && this.driver.distanceFromMidline < 0f);
-                                if (flag22)
+                                bool onCurveOutside = (this.activeWaypoint.rightCurve && this.driver.distanceFromMidline > 0f) || (this.activeWaypoint.leftCurve && this.driver.distanceFromMidline < 0f);
+                                if (onCurveOutside)
                                 {
-                                    bool isFrontWheelDrive2 = this.isFrontWheelDrive;
-                                    if (isFrontWheelDrive2)
+                                    if (this.isFrontWheelDrive)
                                     {
-                                        num8 *= Mathf.Lerp(1f, 0.85f, this.slide);
+                                        throttleFactor *= Mathf.Lerp(1f, 0.85f, this.slide);
                                     }
                                     else
                                     {
-                                        num8 *= Mathf.Lerp(1f, 0.45f, this.slide);
+                                        throttleFactor *= Mathf.Lerp(1f, 0.45f, this.slide);
                                     }
                                 }
-                                bool flag23 = this.enableWPCorrection && !this.overtakeInProgress && this.race.trackType != TrackType.STAGE;
-                                if (flag23)
+                                bool correctToWPLine = this.enableWPCorrection && !this.overtakeInProgress && this.race.trackType != TrackType.STAGE;
+                                if (correctToWPLine)
                                 {
-                                    num8 *= Mathf.Lerp(1f, 0.5f, Mathf.Abs(this.sideDistFromWP) / 3f);
+                                    throttleFactor *= Mathf.Lerp(1f, 0.5f, Mathf.Abs(this.sideDistFromWP) / 3f);
                                 }
                                 // It multiplies the previous step's throttle, so repeated limiting
                                 // keeps reducing it.
-                                this.car.acceleration = this.acceleration * num8;
-                                bool flag24 = this.car.acceleration < 0.1f;
-                                if (flag24)
+                                this.car.acceleration = this.acceleration * throttleFactor;
+                                bool lowThrottle = this.car.acceleration < 0.1f;
+                                if (lowThrottle)
                                 {
                                     // Very low throttle also opens the clutch.
                                     this.car.clutch = 1f;
@@ -2095,12 +2072,12 @@ namespace JALVIVIK.Vehicle
                             }
                             else
                             {
-                                float num9 = 1f;
-                                bool flag25 = num7 < 0.2f || (this.race.trackType == TrackType.STAGE && (this.car.TireType == Tire.TireType.drag || this.car.Surface == SurfaceMapLegacy.SurfaceType.SALTLAKE));
-                                if (flag25)
+                                float liftRate = 1f;
+                                bool nearlyStraight = steerAmount < 0.2f || (this.race.trackType == TrackType.STAGE && (this.car.TireType == Tire.TireType.drag || this.car.Surface == SurfaceMapLegacy.SurfaceType.SALTLAKE));
+                                if (nearlyStraight)
                                 {
-                                    bool flag26 = this.activeWaypoint.leftCurve || this.activeWaypoint.rightCurve || (double)this.slide > 0.15;
-                                    if (flag26)
+                                    bool inCurveOrSliding = this.activeWaypoint.leftCurve || this.activeWaypoint.rightCurve || this.slide > 0.15;
+                                    if (inCurveOrSliding)
                                     {
                                         // In curves or while sliding, throttle eases toward the
                                         // waypoint's recorded throttle at twice the physics rate.
@@ -2115,25 +2092,24 @@ namespace JALVIVIK.Vehicle
                                 {
                                     // Sliding raises this factor from 1 up to 100, so the Lerp
                                     // below closes the throttle much faster.
-                                    num9 = Mathf.Lerp(1f, 100f, this.slide);
-                                    bool flag27 = this.overtakeInProgress && this.overtakeWait;
-                                    if (flag27)
+                                    liftRate = Mathf.Lerp(1f, 100f, this.slide);
+                                    bool waitingToOvertake = this.overtakeInProgress && this.overtakeWait;
+                                    if (waitingToOvertake)
                                     {
-                                        num9 *= 1.2f;
+                                        liftRate *= 1.2f;
                                     }
-                                    bool flag28 = !flag10;
-                                    if (flag28)
+                                    if (!isTarmac)
                                     {
-                                        num9 *= ((this.activeWaypoint.leftCurve || this.activeWaypoint.rightCurve) ? 1.45f : 1.15f);
+                                        liftRate *= ((this.activeWaypoint.leftCurve || this.activeWaypoint.rightCurve) ? 1.45f : 1.15f);
                                     }
-                                    bool flag29 = (double)this.slide > 0.1 || this.driver.leftCurve || this.driver.rightCurve;
-                                    if (flag29)
+                                    bool slidingOrInCurve = this.slide > 0.1 || this.driver.leftCurve || this.driver.rightCurve;
+                                    if (slidingOrInCurve)
                                     {
                                         // The factor depends on speed relative to the target.
                                         // Example: at 0.02 per step, with no slide and speed equal
                                         // to the target, it is 0.04, which leaves a throttle of
                                         // about 0.96.
-                                        this.car.acceleration = Mathf.Lerp(1f, 0.1f, this.speed / this.targetSpeed * num9 * fixedDeltaTime * 2f);
+                                        this.car.acceleration = Mathf.Lerp(1f, 0.1f, this.speed / this.targetSpeed * liftRate * fixedDeltaTime * 2f);
                                     }
                                     else
                                     {
@@ -2141,8 +2117,8 @@ namespace JALVIVIK.Vehicle
                                     }
                                     // Above 40 the throttle never exceeds the waypoint's recorded
                                     // throttle.
-                                    bool flag30 = this.speed > this.minRequiredSpeed && this.car.acceleration > this.activeWaypoint.recordedAccelerator;
-                                    if (flag30)
+                                    bool aboveRecordedThrottle = this.speed > this.minRequiredSpeed && this.car.acceleration > this.activeWaypoint.recordedAccelerator;
+                                    if (aboveRecordedThrottle)
                                     {
                                         this.car.acceleration = this.activeWaypoint.recordedAccelerator;
                                     }
@@ -2151,15 +2127,15 @@ namespace JALVIVIK.Vehicle
                         }
                         else
                         {
-                            bool flag31 = this.speed > this.targetSpeed && this.speed > 0f;
-                            if (flag31)
+                            bool aboveTargetSpeed = this.speed > this.targetSpeed && this.speed > 0f;
+                            if (aboveTargetSpeed)
                             {
-                                float d3 = (this.targetSpeed < 1f) ? 1f : this.targetSpeed;
+                                float flooredTargetSpeed = (this.targetSpeed < 1f) ? 1f : this.targetSpeed;
                                 // Within 5 of the target the car only lifts off. Beyond that it
                                 // brakes, harder when turning or sliding, and lighter on low
                                 // friction.
-                                bool flag32 = d3 + 5f > this.speed;
-                                if (flag32)
+                                bool nearTargetSpeed = flooredTargetSpeed + 5f > this.speed;
+                                if (nearTargetSpeed)
                                 {
                                     this.car.acceleration = Mathf.Lerp(this.car.acceleration, 0f, fixedDeltaTime * 3f);
                                     this.car.brake = 0f;
@@ -2168,8 +2144,8 @@ namespace JALVIVIK.Vehicle
                                 {
                                     this.car.acceleration = 0f;
                                     this.car.brake = this.brake;
-                                    bool flag34 = (double)num7 > 0.15 || this.driver.leftCurve || this.driver.rightCurve || (double)this.slide > 0.2;
-                                    if (flag34)
+                                    bool turningOrSliding = steerAmount > 0.15 || this.driver.leftCurve || this.driver.rightCurve || this.slide > 0.2;
+                                    if (turningOrSliding)
                                     {
                                         this.car.brake = Mathf.Lerp(0.3f, 1f, surfaceFriction * (1f - this.slide));
                                     }
@@ -2179,8 +2155,8 @@ namespace JALVIVIK.Vehicle
                                     }
                                 }
                                 // The waypoint's recorded brake is a lower limit for braking.
-                                bool flag35 = this.car.brake < this.activeWaypoint.recordedBrake;
-                                if (flag35)
+                                bool belowRecordedBrake = this.car.brake < this.activeWaypoint.recordedBrake;
+                                if (belowRecordedBrake)
                                 {
                                     this.car.brake = this.activeWaypoint.recordedBrake;
                                 }
@@ -2188,19 +2164,19 @@ namespace JALVIVIK.Vehicle
                         }
                         this.car.handbrake = 0f;
                         // Brake inputs below 0.12 are dropped.
-                        bool flag36 = (double)this.car.brake < 0.12;
-                        if (flag36)
+                        bool brakeTooLight = this.car.brake < 0.12;
+                        if (brakeTooLight)
                         {
                             this.car.brake = 0f;
                         }
                         else
                         {
-                            bool flag37 = (double)num7 > 0.1;
-                            if (flag37)
+                            bool isSteering = steerAmount > 0.1;
+                            if (isSteering)
                             {
                                 // While steering, the brake eases slightly each step to keep front
                                 // grip for turning.
-                                this.car.brake *= Mathf.Lerp(1f, 1f - num7, fixedDeltaTime);
+                                this.car.brake *= Mathf.Lerp(1f, 1f - steerAmount, fixedDeltaTime);
                             }
                         }
                         this.acceleration = this.car.acceleration;
@@ -2217,43 +2193,43 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         private float ActiveWaypointMidlineDistance()
         {
-            float num = float.MaxValue;
-            int num2 = -1;
-            Vector3 position = this.activeWaypoint.transform.position;
+            float nearestSqrDistance = float.MaxValue;
+            int nearestIndex = -1;
+            Vector3 waypointPos = this.activeWaypoint.transform.position;
             for (int i = 0; i < this.driver.Midline.Length - 1; i++)
             {
-                Vector3 position2 = this.driver.Midline[i].position;
-                Vector3 position3 = this.driver.Midline[i + 1].position;
-                float num3 = this.dist3(position2.x, position2.z, position3.x, position3.z, position.x, position.z);
-                bool flag = num3 < num;
-                if (flag)
+                Vector3 segmentStart = this.driver.Midline[i].position;
+                Vector3 segmentEnd = this.driver.Midline[i + 1].position;
+                float sqrDistance = this.dist3(segmentStart.x, segmentStart.z, segmentEnd.x, segmentEnd.z, waypointPos.x, waypointPos.z);
+                bool isNearer = sqrDistance < nearestSqrDistance;
+                if (isNearer)
                 {
-                    num = num3;
-                    num2 = i;
+                    nearestSqrDistance = sqrDistance;
+                    nearestIndex = i;
                 }
             }
-            bool flag2 = this.driver.trackType == 0;
-            if (flag2)
+            bool isLoop = this.driver.trackType == TrackType.LOOP;
+            if (isLoop)
             {
-                Vector3 position4 = this.driver.Midline[this.driver.Midline.Length - 1].position;
-                Vector3 position5 = this.driver.Midline[0].position;
-                float num4 = this.dist3(position4.x, position4.z, position5.x, position5.z, position.x, position.z);
-                bool flag3 = num4 < num;
-                if (flag3)
+                Vector3 segmentStart = this.driver.Midline[this.driver.Midline.Length - 1].position;
+                Vector3 segmentEnd = this.driver.Midline[0].position;
+                float sqrDistance = this.dist3(segmentStart.x, segmentStart.z, segmentEnd.x, segmentEnd.z, waypointPos.x, waypointPos.z);
+                bool isNearer = sqrDistance < nearestSqrDistance;
+                if (isNearer)
                 {
-                    num = num4;
-                    num2 = this.driver.Midline.Length - 1;
+                    nearestSqrDistance = sqrDistance;
+                    nearestIndex = this.driver.Midline.Length - 1;
                 }
             }
-            Vector3 result = Vector3.zero;
-            Vector3 position6 = this.driver.Midline[num2].position;
-            int index = (num2 == this.driver.Midline.Length - 1) ? 0 : (num2 + 1);
-            Vector3 position7 = this.driver.Midline[index].position;
-            position6.y = 0f;
-            position7.y = 0f;
-            position.y = 0f;
-            CarLogic.getMidlinePosition(position6, position7, position, ref result);
-            return Vector2.Distance(new Vector2(result.x, result.z), new Vector2(position.x, position.z)) * Mathf.Sign((position7.x - position6.x) * (position.z - position6.z) - (position7.z - position6.z) * (position.x - position6.x));
+            Vector3 midlinePos = Vector3.zero;
+            Vector3 nearestStart = this.driver.Midline[nearestIndex].position;
+            int index = (nearestIndex == this.driver.Midline.Length - 1) ? 0 : (nearestIndex + 1);
+            Vector3 nearestEnd = this.driver.Midline[index].position;
+            nearestStart.y = 0f;
+            nearestEnd.y = 0f;
+            waypointPos.y = 0f;
+            CarLogic.getMidlinePosition(nearestStart, nearestEnd, waypointPos, ref midlinePos);
+            return Vector2.Distance(new Vector2(midlinePos.x, midlinePos.z), new Vector2(waypointPos.x, waypointPos.z)) * Mathf.Sign((nearestEnd.x - nearestStart.x) * (waypointPos.z - nearestStart.z) - (nearestEnd.z - nearestStart.z) * (waypointPos.x - nearestStart.x));
         }
 
         /// <summary>
@@ -2261,11 +2237,11 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         private float GetSignedAngle(Quaternion q1, Quaternion q2)
         {
-            Vector3 vector = q1 * Vector3.forward;
-            Vector3 vector2 = q2 * Vector3.forward;
-            float y = Mathf.Atan2(vector.x, vector.z) * 57.29578f;
-            float y2 = Mathf.Atan2(vector2.x, vector2.z) * 57.29578f;
-            return Mathf.DeltaAngle(y, y2);
+            Vector3 forward1 = q1 * Vector3.forward;
+            Vector3 forward2 = q2 * Vector3.forward;
+            float yaw1 = Mathf.Atan2(forward1.x, forward1.z) * Mathf.Rad2Deg;
+            float yaw2 = Mathf.Atan2(forward2.x, forward2.z) * Mathf.Rad2Deg;
+            return Mathf.DeltaAngle(yaw1, yaw2);
         }
 
         /// <summary>
@@ -2277,42 +2253,42 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         private void FindCarPositionOnTargetLine(Vector3 pos, ref CarAI.CarPosition carPosition)
         {
-            int num = targetPointList.Count - 1;
-            float num2 = float.MaxValue;
+            int lastIndex = targetPointList.Count - 1;
+            float nearestSqrDistance = float.MaxValue;
             int nearestTargetLineIndex = -1;
-            Vector3 vector = this.targetPointList[0];
-            for (int i = 0; i < num; i++)
+            Vector3 segmentStart = this.targetPointList[0];
+            for (int i = 0; i < lastIndex; i++)
             {
-                Vector3 vector2 = this.targetPointList[i + 1];
-                float num3 = this.dist3(vector.x, vector.z, vector2.x, vector2.z, pos.x, pos.z);
-                vector = vector2;
-                bool flag = num3 < num2;
-                if (flag)
+                Vector3 segmentEnd = this.targetPointList[i + 1];
+                float sqrDistance = this.dist3(segmentStart.x, segmentStart.z, segmentEnd.x, segmentEnd.z, pos.x, pos.z);
+                segmentStart = segmentEnd;
+                bool isNearer = sqrDistance < nearestSqrDistance;
+                if (isNearer)
                 {
-                    num2 = num3;
+                    nearestSqrDistance = sqrDistance;
                     nearestTargetLineIndex = i;
                 }
             }
             // Here a loop is checked through the race's TrackType.LOOP. GetPositionOnTrack and
-            // ActiveWaypointMidlineDistance test driver.trackType == 0 instead.
-            bool flag2 = this.race == null || this.race.trackType == TrackType.LOOP;
-            if (flag2)
+            // ActiveWaypointMidlineDistance test the driver's trackType instead.
+            bool checkClosingSegment = this.race == null || this.race.trackType == TrackType.LOOP;
+            if (checkClosingSegment)
             {
-                vector = this.targetPointList[num];
-                Vector3 vector3 = this.targetPointList[0];
-                float num4 = this.dist3(vector.x, vector.z, vector3.x, vector3.z, pos.x, pos.z);
-                bool flag3 = num4 < num2;
-                if (flag3)
+                segmentStart = this.targetPointList[lastIndex];
+                Vector3 segmentEnd = this.targetPointList[0];
+                float sqrDistance = this.dist3(segmentStart.x, segmentStart.z, segmentEnd.x, segmentEnd.z, pos.x, pos.z);
+                bool isNearer = sqrDistance < nearestSqrDistance;
+                if (isNearer)
                 {
-                    num2 = num4;
-                    nearestTargetLineIndex = num;
+                    nearestSqrDistance = sqrDistance;
+                    nearestTargetLineIndex = lastIndex;
                 }
             }
-            Vector3 pos2 = Vector3.zero;
-            Vector3 vector4 = this.targetPointList[nearestTargetLineIndex];
-            Vector3 vector5 = (nearestTargetLineIndex == num) ? this.targetPointList[0] : this.targetPointList[nearestTargetLineIndex + 1];
-            this.getTargetLinePosition(vector4, vector5, pos, ref pos2);
-            carPosition.pos = pos2;
+            Vector3 projectedPos = Vector3.zero;
+            Vector3 nearestStart = this.targetPointList[nearestTargetLineIndex];
+            Vector3 nearestEnd = (nearestTargetLineIndex == lastIndex) ? this.targetPointList[0] : this.targetPointList[nearestTargetLineIndex + 1];
+            this.getTargetLinePosition(nearestStart, nearestEnd, pos, ref projectedPos);
+            carPosition.pos = projectedPos;
             carPosition.nearestTargetLineIndex = nearestTargetLineIndex;
         }
 
@@ -2325,40 +2301,40 @@ namespace JALVIVIK.Vehicle
         private bool getTargetLinePosition(Vector3 l1, Vector3 l2, Vector3 p0, ref Vector3 p)
         {
             bool result = false;
-            // (num, num2) is p0 moved along the segment's perpendicular. The two points form the
+            // (perpX, perpZ) is p0 moved along the segment's perpendicular. The two points form the
             // line that is intersected with the segment.
-            float num = p0.x + (l1.z - l2.z);
-            float num2 = p0.z - (l1.x - l2.x);
-            float num3 = l2.x - l1.x;
-            float num4 = l2.z - l1.z;
-            float num5 = num - p0.x;
-            float num6 = (num2 - p0.z) * num3 - num5 * num4;
+            float perpX = p0.x + (l1.z - l2.z);
+            float perpZ = p0.z - (l1.x - l2.x);
+            float dx = l2.x - l1.x;
+            float dz = l2.z - l1.z;
+            float perpDx = perpX - p0.x;
+            float denominator = (perpZ - p0.z) * dx - perpDx * dz;
             // A zero denominator means a degenerate segment, and p falls back to l1.
-            bool flag = num6 == 0f;
-            if (flag)
+            bool isDegenerate = denominator == 0f;
+            if (isDegenerate)
             {
                 p = l1;
             }
             else
             {
-                float num7 = ((num - p0.x) * (l1.z - p0.z) - (num2 - p0.z) * (l1.x - p0.x)) / num6;
-                bool flag2 = num7 < 0f;
-                if (flag2)
+                float t = ((perpX - p0.x) * (l1.z - p0.z) - (perpZ - p0.z) * (l1.x - p0.x)) / denominator;
+                bool beforeStart = t < 0f;
+                if (beforeStart)
                 {
                     p = l1;
                 }
                 else
                 {
-                    bool flag3 = num7 > 1f;
-                    if (flag3)
+                    bool afterEnd = t > 1f;
+                    if (afterEnd)
                     {
                         p = l2;
                     }
                     else
                     {
                         result = true;
-                        p.x = l1.x + (l2.x - l1.x) * num7;
-                        p.z = l1.z + (l2.z - l1.z) * num7;
+                        p.x = l1.x + (l2.x - l1.x) * t;
+                        p.z = l1.z + (l2.z - l1.z) * t;
                     }
                 }
             }
@@ -2372,45 +2348,45 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         private float dist3(float x1, float y1, float x2, float y2, float x, float y)
         {
-            float num = x - x1;
-            float num2 = y - y1;
-            float num3 = x2 - x1;
-            float num4 = y2 - y1;
-            float num5 = num * num3 + num2 * num4;
-            float num6 = num3 * num3 + num4 * num4;
+            float px = x - x1;
+            float py = y - y1;
+            float dx = x2 - x1;
+            float dy = y2 - y1;
+            float dot = px * dx + py * dy;
+            float lengthSq = dx * dx + dy * dy;
             // A zero-length segment leaves the parameter at -1, so the distance is measured to
             // (x1, y1).
-            float num7 = -1f;
-            bool flag = num6 != 0f;
-            if (flag)
+            float t = -1f;
+            bool hasLength = lengthSq != 0f;
+            if (hasLength)
             {
-                num7 = num5 / num6;
+                t = dot / lengthSq;
             }
-            float num8;
-            float num9;
-            bool flag2 = num7 < 0f;
-            if (flag2)
+            float nearestX;
+            float nearestY;
+            bool beforeStart = t < 0f;
+            if (beforeStart)
             {
-                num8 = x1;
-                num9 = y1;
+                nearestX = x1;
+                nearestY = y1;
             }
             else
             {
-                bool flag3 = num7 > 1f;
-                if (flag3)
+                bool afterEnd = t > 1f;
+                if (afterEnd)
                 {
-                    num8 = x2;
-                    num9 = y2;
+                    nearestX = x2;
+                    nearestY = y2;
                 }
                 else
                 {
-                    num8 = x1 + num7 * num3;
-                    num9 = y1 + num7 * num4;
+                    nearestX = x1 + t * dx;
+                    nearestY = y1 + t * dy;
                 }
             }
-            float num10 = x - num8;
-            float num11 = y - num9;
-            return num10 * num10 + num11 * num11;
+            float offsetX = x - nearestX;
+            float offsetY = y - nearestY;
+            return offsetX * offsetX + offsetY * offsetY;
         }
 
         /// <summary>
@@ -2419,21 +2395,21 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         public void ProcessGameEvent(string eventName, string data)
         {
-            bool flag = eventName == "TimeOfDay" && this.car.Driver != null;
-            if (flag)
+            bool isTimeOfDay = eventName == "TimeOfDay" && this.car.Driver != null;
+            if (isTimeOfDay)
             {
                 bool isNpc = !this.car.Driver.isPlayer;
                 if (isNpc)
                 {
-                    bool flag2 = data == "DAWN" || data == "SUNSET" || data == "NIGHT";
-                    if (flag2)
+                    bool isDark = data == "DAWN" || data == "SUNSET" || data == "NIGHT";
+                    if (isDark)
                     {
                         this.car.lightSwitch = true;
                         return;
                     }
                 }
-                bool flag3 = !this.car.Driver.isPlayer && data == "DAY";
-                if (flag3)
+                bool npcAtDay = !this.car.Driver.isPlayer && data == "DAY";
+                if (npcAtDay)
                 {
                     this.car.lightSwitch = false;
                 }
@@ -2445,8 +2421,8 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         public void ProcessRaceEvent(string eventName, string data)
         {
-            bool flag = eventName == "NewLap" && this.driver != null && data == this.driver.Name && !this.driver.isPlayer;
-            if (flag)
+            bool npcNewLap = eventName == "NewLap" && this.driver != null && data == this.driver.Name && !this.driver.isPlayer;
+            if (npcNewLap)
             {
                 this.PitWork(true);
             }
@@ -2458,84 +2434,83 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         public void PitWork(bool fullupdate = true)
         {
-            bool flag = this.car.fuel != null && (float)this.car.fuel.Amount < 10f;
-            if (flag)
+            bool lowFuel = this.car.fuel != null && this.car.fuel.Amount < 10f;
+            if (lowFuel)
             {
                 this.car.fuel.Amount += 15f;
             }
-            bool flag2 = this.car.oil != null;
-            if (flag2)
+            bool hasOil = this.car.oil != null;
+            if (hasOil)
             {
-                bool flag3 = (double)this.car.oil.Amount < (double)this.car.oil.MaxAmount * 0.9 || (double)this.car.oil.Modifier < 0.9;
-                if (flag3)
+                bool oilLowOrWorn = this.car.oil.Amount < this.car.oil.MaxAmount * 0.9 || this.car.oil.Modifier < 0.9;
+                if (oilLowOrWorn)
                 {
                     this.car.oil.Amount = this.car.oil.MaxAmount;
                     this.car.oil.Modifier = 0.9f;
                 }
             }
-            bool flag4 = this.car.water != null && (double)this.car.water.Amount < (double)this.car.water.maxAmount * 0.9;
-            if (flag4)
+            bool lowWater = this.car.water != null && this.car.water.Amount < this.car.water.maxAmount * 0.9;
+            if (lowWater)
             {
                 this.car.water.Amount = this.car.water.maxAmount * 0.9f;
             }
-            bool flag5 = this.car.tires != null && this.car.tires.Count != 0;
-            if (flag5)
+            bool hasTires = this.car.tires != null && this.car.tires.Count != 0;
+            if (hasTires)
             {
                 foreach (Tire tire in this.car.tires)
                 {
-                    bool flag6 = tire.Modifier < 0.7f;
-                    if (flag6)
+                    bool tireWorn = tire.Modifier < 0.7f;
+                    if (tireWorn)
                     {
                         tire.Modifier = 0.7f;
                     }
                     tire.Refill(-1f);
                 }
             }
-            bool flag7 = fullupdate;
-            if (flag7)
+            if (fullupdate)
             {
-                bool flag8 = this.car.body != null && this.car.body.Modifier < 0.9f;
-                if (flag8)
+                bool bodyWorn = this.car.body != null && this.car.body.Modifier < 0.9f;
+                if (bodyWorn)
                 {
                     this.car.body.Modifier = 0.95f;
                 }
-                bool flag9 = this.car.airfilter != null && this.car.airfilter.Modifier < 0.8f;
-                if (flag9)
+                bool airfilterWorn = this.car.airfilter != null && this.car.airfilter.Modifier < 0.8f;
+                if (airfilterWorn)
                 {
                     this.car.airfilter.Modifier = 0.9f;
                 }
-                bool flag10 = this.car.motor != null && this.car.motor.Modifier < 0.9f;
-                if (flag10)
+                bool motorWorn = this.car.motor != null && this.car.motor.Modifier < 0.9f;
+                if (motorWorn)
                 {
                     this.car.motor.Modifier = 0.9f;
                 }
-                bool flag11 = this.car.ignition != null && this.car.ignition.Modifier < 0.9f;
-                if (flag11)
+                bool ignitionWorn = this.car.ignition != null && this.car.ignition.Modifier < 0.9f;
+                if (ignitionWorn)
                 {
                     this.car.ignition.Modifier = 0.9f;
                 }
-                bool flag12 = this.car.gearBox != null && this.car.gearBox.Modifier < 0.9f;
-                if (flag12)
+                bool gearBoxWorn = this.car.gearBox != null && this.car.gearBox.Modifier < 0.9f;
+                if (gearBoxWorn)
                 {
                     this.car.gearBox.Modifier = 0.9f;
                 }
-                bool flag13 = this.car.steering != null && this.car.steering.Modifier < 0.9f;
-                if (flag13)
+                bool steeringWorn = this.car.steering != null && this.car.steering.Modifier < 0.9f;
+                if (steeringWorn)
                 {
                     this.car.steering.Modifier = 0.9f;
                 }
-                bool flag14 = this.car.clutchPlate != null && this.car.clutchPlate.Modifier < 0.8f;
-                if (flag14)
+                bool clutchWorn = this.car.clutchPlate != null && this.car.clutchPlate.Modifier < 0.8f;
+                if (clutchWorn)
                 {
                     this.car.clutchPlate.Modifier = 0.8f;
                 }
-                bool flag15 = this.car.brakes != null && this.car.brakes.Count != 0;
-                if (flag15)
+                bool hasBrakes = this.car.brakes != null && this.car.brakes.Count != 0;
+                if (hasBrakes)
                 {
                     foreach (Brake brake in this.car.brakes)
                     {
-                        bool flag16 = brake.Modifier < 0.8f;
-                        if (flag16)
+                        bool brakeWorn = brake.Modifier < 0.8f;
+                        if (brakeWorn)
                         {
                             brake.Modifier = 0.9f;
                         }
@@ -2550,33 +2525,32 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         private void FixCar()
         {
-            bool flag = this.car != null;
-            if (flag)
+            bool hasCar = this.car != null;
+            if (hasCar)
             {
                 this.car.RemoveForces();
                 this.car.acceleration = 0f;
                 this.car.handbrake = 0f;
                 this.car.SteerAngle = 0f;
                 this.car.Gear = 1;
-                bool isPlayer = this.car.Driver.isPlayer;
-                if (!isPlayer)
+                if (!this.car.Driver.isPlayer)
                 {
                     foreach (VComp vcomp in this.car.parts)
                     {
-                        bool flag2 = vcomp.Modifier < 0.7f;
-                        if (flag2)
+                        bool isWorn = vcomp.Modifier < 0.7f;
+                        if (isWorn)
                         {
                             vcomp.Modifier = ((vcomp.subsystem == SubSystem.Electric || vcomp.subsystem == SubSystem.Hull || vcomp.subsystem == SubSystem.Cooling) ? 0.88f : 0.8f);
                         }
-                        bool flag3 = vcomp.Id == VComponent.Motor;
-                        if (flag3)
+                        bool isMotor = vcomp.Id == VComponent.Motor;
+                        if (isMotor)
                         {
                             ((Motor)vcomp).temperature = 85f;
                         }
                         else
                         {
-                            bool flag4 = vcomp.Id == VComponent.Water;
-                            if (flag4)
+                            bool isWater = vcomp.Id == VComponent.Water;
+                            if (isWater)
                             {
                                 Water water = (Water)vcomp;
                                 water.Amount = water.maxAmount;
@@ -2584,8 +2558,8 @@ namespace JALVIVIK.Vehicle
                             }
                             else
                             {
-                                bool flag5 = vcomp.Id == VComponent.Oil;
-                                if (flag5)
+                                bool isOil = vcomp.Id == VComponent.Oil;
+                                if (isOil)
                                 {
                                     Oil oil = (Oil)vcomp;
                                     oil.Amount = oil.MaxAmount;
@@ -2593,8 +2567,8 @@ namespace JALVIVIK.Vehicle
                                 }
                                 else
                                 {
-                                    bool flag6 = vcomp.Id == VComponent.Radiator;
-                                    if (flag6)
+                                    bool isRadiator = vcomp.Id == VComponent.Radiator;
+                                    if (isRadiator)
                                     {
                                         ((Radiator)vcomp).temperature = 85f;
                                     }
@@ -2608,17 +2582,16 @@ namespace JALVIVIK.Vehicle
 
         public void OnDrawGizmos()
         {
-            bool flag = this.car != null && this.mode != AIMode.Player && this.mode != AIMode.Reset && this.driver != null;
-            if (flag)
+            bool showsTarget = this.car != null && this.mode != AIMode.Player && this.mode != AIMode.Reset && this.driver != null;
+            if (showsTarget)
             {
                 Gizmos.color = Color.blue;
-                bool flag2 = this.driver.overtakeLeft || this.driver.overtakeRight;
-                if (flag2)
+                bool hasOvertakeSide = this.driver.overtakeLeft || this.driver.overtakeRight;
+                if (hasOvertakeSide)
                 {
                     Gizmos.color = Color.red;
                 }
-                bool flag3 = this.overtakeWait;
-                if (flag3)
+                if (this.overtakeWait)
                 {
                     Gizmos.color = Color.yellow;
                 }

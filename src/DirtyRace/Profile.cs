@@ -1472,159 +1472,158 @@ namespace JALVIVIK.DirtyRace {
 		/// wear, dirt, rust and damage. The cover and tail lights are re-parented to it.
 		/// </summary>
 		private void UpdateVersion12(string id) {
-			string text = this.saveManager.GetString(id + ".carlist", "");
-			if (string.IsNullOrEmpty(text)) {
+			string carListText = this.saveManager.GetString(id + ".carlist", "");
+			if (string.IsNullOrEmpty(carListText)) {
 				return;
 			}
-			string[] array = text.Split(new char[]
+			string[] carNames = carListText.Split(new char[]
 			{
 				','
 			});
-			for (int i = 0; i < array.Length; i++) {
-				string text2 = array[i];
-				string text3 = string.Format("{0}.{1}", id, text2);
+			for (int i = 0; i < carNames.Length; i++) {
+				string carName = carNames[i];
+				string carKey = string.Format("{0}.{1}", id, carName);
 				// A car's stored value is a comma list: the first entry is the car itself, and the
 				// rest are its part serials.
-				string text4 = this.saveManager.GetString(text3, "");
-				if (!string.IsNullOrEmpty(text4)) {
-					string[] array2 = text4.Split(new char[]
+				string carPartsText = this.saveManager.GetString(carKey, "");
+				if (!string.IsNullOrEmpty(carPartsText)) {
+					string[] carParts = carPartsText.Split(new char[]
 					{
 						','
 					});
-					if (array2.Length != 0) {
-						int num = 0;
-						Color black = Color.white;
+					if (carParts.Length != 0) {
+						int frameSerial = 0;
+						Color paintColor = Color.white;
 						float wear = 0f;
 						float dirt = 0f;
 						float rust = 0f;
-						string text5 = "";
-						List<float> list = new List<float>();
-						List<int> list2 = new List<int>();
-						int num2 = 0;
-						bool flag = false;
-						string[] array3 = array2;
-						for (int j = 0; j < array3.Length; j++) {
-							string text6 = array3[j];
+						string frameBrand = "";
+						List<float> damages = new List<float>();
+						List<int> tailLightSerials = new List<int>();
+						int coverSerial = 0;
+						bool isNarnooPickup = false;
+						for (int j = 0; j < carParts.Length; j++) {
+							string partSerial = carParts[j];
 							// Skips the first entry, and any part whose serial equals it.
-							if (!(text6 == array2[0])) {
-								string key = string.Format("{0}.{1}", id, text6);
-								byte[] byteArray = this.saveManager.GetByteArray(key, null);
+							if (!(partSerial == carParts[0])) {
+								string partKey = string.Format("{0}.{1}", id, partSerial);
+								byte[] partData = this.saveManager.GetByteArray(partKey, null);
 								// Stops at the first missing part. Parts after a gap are not
 								// inspected.
-								if (byteArray == null || byteArray.Length == 0) {
+								if (partData == null || partData.Length == 0) {
 									break;
 								}
-								VProp vProp = new VProp();
-								vProp.Deserialize(byteArray);
-								if (vProp.GetString("id", "") == "Frame") {
+								VProp partProp = new VProp();
+								partProp.Deserialize(partData);
+								if (partProp.GetString("id", "") == "Frame") {
 									// The frame's brand is the one used for the rest of the car,
 									// so the frame has to come before the body in the list for the
 									// body test to match.
-									num = int.Parse(text6);
-									text5 = vProp.GetString("brand", "");
+									frameSerial = int.Parse(partSerial);
+									frameBrand = partProp.GetString("brand", "");
 								}
-								if (vProp.GetString("id", "") == "Cover") {
-									num2 = int.Parse(text6);
+								if (partProp.GetString("id", "") == "Cover") {
+									coverSerial = int.Parse(partSerial);
 								} else {
-									if (vProp.GetString("id", "") == "Body") {
-										if (text5 == "Jingu" || text5 == "Narnoo") {
-											int serial = int.Parse(text6);
+									if (partProp.GetString("id", "") == "Body") {
+										if (frameBrand == "Jingu" || frameBrand == "Narnoo") {
+											int serial = int.Parse(partSerial);
 											// Loading the body builds a scene object just to read
 											// its paint and damage. It is destroyed at once after
 											// that.
-											Body body = (Body)((object)VFactory.Instance.Load(serial, null));
+											Body body = (Body)VFactory.Instance.Load(serial, null);
 											if (!(body != null)) {
 												continue;
 											}
-											flag = (text5 == "Narnoo" && body.bodyVariant == BodyVariant.Pickup);
-											black = body.PaintColor;
+											isNarnooPickup = (frameBrand == "Narnoo" && body.bodyVariant == BodyVariant.Pickup);
+											paintColor = body.PaintColor;
 											wear = body.Wear;
 											dirt = body.Dirt;
 											rust = body.Rust;
-											list = body.Damages;
+											damages = body.Damages;
 											body.materialGraph = null;
 											body.chromeMG = null;
 											UnityEngine.Object.Destroy(body.gameObject);
 											continue;
 										}
 									}
-									if (text5 == "Narnoo" && vProp.GetString("id", "") == "TailLight") {
-										int item = int.Parse(text6);
-										list2.Add(item);
+									if (frameBrand == "Narnoo" && partProp.GetString("id", "") == "TailLight") {
+										int tailLightSerial = int.Parse(partSerial);
+										tailLightSerials.Add(tailLightSerial);
 									}
 								}
 							}
 						}
-						if (text5 == "Jingu" && num != 0) {
-							Bed bed = (Bed)((object)VFactory.Instance.CreatePart("Bed", "Bed_normal", "Jingu"));
+						if (frameBrand == "Jingu" && frameSerial != 0) {
+							Bed bed = (Bed)VFactory.Instance.CreatePart("Bed", "Bed_normal", "Jingu");
 							if (bed != null) {
-								bed.parentSerial = num;
-								bed.PaintColor = black;
+								bed.parentSerial = frameSerial;
+								bed.PaintColor = paintColor;
 								bed.Dirt = dirt;
 								bed.Wear = wear;
 								bed.Rust = rust;
 								// Damage is stored as groups of four floats (x, y, z, amount). A
 								// list whose length is not a multiple of 4 is skipped as a whole.
-								if (list.Count > 0 && list.Count % 4 == 0) {
-									for (int k = 0; k < list.Count; k += 4) {
-										Vector3 pos = new Vector3(list[k], list[k + 1], list[k + 2]);
-										bed.AddDamage(pos, list[k + 3]);
+								if (damages.Count > 0 && damages.Count % 4 == 0) {
+									for (int k = 0; k < damages.Count; k += 4) {
+										Vector3 pos = new Vector3(damages[k], damages[k + 1], damages[k + 2]);
+										bed.AddDamage(pos, damages[k + 3]);
 									}
 								}
-								VProp prop = bed.GetProp();
-								this.saveManager.SetByteArray(string.Format("{0}.{1}", id, bed.serial.ToString()), prop.Serialize());
+								VProp bedProp = bed.GetProp();
+								this.saveManager.SetByteArray(string.Format("{0}.{1}", id, bed.serial.ToString()), bedProp.Serialize());
 								// The new bed's serial is added to the car's part list so it loads
 								// with the car.
-								text4 = string.Format("{0},{1}", text4, bed.serial.ToString());
-								this.saveManager.SetString(text3, text4);
+								carPartsText = string.Format("{0},{1}", carPartsText, bed.serial.ToString());
+								this.saveManager.SetString(carKey, carPartsText);
 								bed.materialGraph = null;
 								UnityEngine.Object.Destroy(bed.gameObject);
 							}
-						} else if (flag && num != 0) {
-							Bed bed = (Bed)((object)VFactory.Instance.CreatePart("Bed", "Bed_normal", "Narnoo"));
+						} else if (isNarnooPickup && frameSerial != 0) {
+							Bed bed = (Bed)VFactory.Instance.CreatePart("Bed", "Bed_normal", "Narnoo");
 							if (bed != null) {
-								bed.parentSerial = num;
-								if (num2 != 0) {
-									string key2 = string.Format("{0}.{1}", id, num2);
-									byte[] byteArray2 = this.saveManager.GetByteArray(key2, null);
-									if (byteArray2 == null || byteArray2.Length == 0) {
+								bed.parentSerial = frameSerial;
+								if (coverSerial != 0) {
+									string coverKey = string.Format("{0}.{1}", id, coverSerial);
+									byte[] coverData = this.saveManager.GetByteArray(coverKey, null);
+									if (coverData == null || coverData.Length == 0) {
 										// A missing cover ends the whole car loop, so later cars
 										// are not upgraded.
 										break;
 									}
-									VProp vProp2 = new VProp();
-									vProp2.Deserialize(byteArray2);
-									vProp2.SetInt("parentSerial", bed.serial);
-									this.saveManager.SetByteArray(key2, vProp2.Serialize());
+									VProp coverProp = new VProp();
+									coverProp.Deserialize(coverData);
+									coverProp.SetInt("parentSerial", bed.serial);
+									this.saveManager.SetByteArray(coverKey, coverProp.Serialize());
 								}
-								foreach (int num3 in list2) {
-									string key3 = string.Format("{0}.{1}", id, num3);
-									byte[] byteArray3 = this.saveManager.GetByteArray(key3, null);
-									if (byteArray3 == null) {
+								foreach (int tailLightSerial in tailLightSerials) {
+									string tailLightKey = string.Format("{0}.{1}", id, tailLightSerial);
+									byte[] tailLightData = this.saveManager.GetByteArray(tailLightKey, null);
+									if (tailLightData == null) {
 										break;
 									}
-									if (byteArray3.Length == 0) {
+									if (tailLightData.Length == 0) {
 										break;
 									}
-									VProp vProp3 = new VProp();
-									vProp3.Deserialize(byteArray3);
-									vProp3.SetInt("parentSerial", bed.serial);
-									this.saveManager.SetByteArray(key3, vProp3.Serialize());
+									VProp tailLightProp = new VProp();
+									tailLightProp.Deserialize(tailLightData);
+									tailLightProp.SetInt("parentSerial", bed.serial);
+									this.saveManager.SetByteArray(tailLightKey, tailLightProp.Serialize());
 								}
-								bed.PaintColor = black;
+								bed.PaintColor = paintColor;
 								bed.Dirt = dirt;
 								bed.Wear = wear;
 								bed.Rust = rust;
-								if (list.Count > 0 && list.Count % 4 == 0) {
-									for (int l = 0; l < list.Count; l += 4) {
-										Vector3 pos2 = new Vector3(list[l], list[l + 1], list[l + 2]);
-										bed.AddDamage(pos2, list[l + 3]);
+								if (damages.Count > 0 && damages.Count % 4 == 0) {
+									for (int l = 0; l < damages.Count; l += 4) {
+										Vector3 pos = new Vector3(damages[l], damages[l + 1], damages[l + 2]);
+										bed.AddDamage(pos, damages[l + 3]);
 									}
 								}
-								VProp prop2 = bed.GetProp();
-								this.saveManager.SetByteArray(string.Format("{0}.{1}", id, bed.serial.ToString()), prop2.Serialize());
-								text4 = string.Format("{0},{1}", text4, bed.serial.ToString());
-								this.saveManager.SetString(text3, text4);
+								VProp bedProp = bed.GetProp();
+								this.saveManager.SetByteArray(string.Format("{0}.{1}", id, bed.serial.ToString()), bedProp.Serialize());
+								carPartsText = string.Format("{0},{1}", carPartsText, bed.serial.ToString());
+								this.saveManager.SetString(carKey, carPartsText);
 								bed.materialGraph = null;
 								UnityEngine.Object.Destroy(bed.gameObject);
 							}
@@ -1880,116 +1879,115 @@ namespace JALVIVIK.DirtyRace {
 		/// Same bed split as version 12, applied to Wanja pickups only.
 		/// </summary>
 		private void UpdateVersion13(string id) {
-			string text = this.saveManager.GetString(id + ".carlist", "");
-			if (string.IsNullOrEmpty(text)) {
+			string carListText = this.saveManager.GetString(id + ".carlist", "");
+			if (string.IsNullOrEmpty(carListText)) {
 				return;
 			}
-			string[] array = text.Split(new char[]
+			string[] carNames = carListText.Split(new char[]
 			{
 				','
 			});
-			for (int i = 0; i < array.Length; i++) {
-				string text2 = array[i];
-				string text3 = string.Format("{0}.{1}", id, text2);
-				string text4 = this.saveManager.GetString(text3, "");
-				if (!string.IsNullOrEmpty(text4)) {
-					string[] array2 = text4.Split(new char[]
+			for (int i = 0; i < carNames.Length; i++) {
+				string carName = carNames[i];
+				string carKey = string.Format("{0}.{1}", id, carName);
+				string carPartsText = this.saveManager.GetString(carKey, "");
+				if (!string.IsNullOrEmpty(carPartsText)) {
+					string[] carParts = carPartsText.Split(new char[]
 					{
 						','
 					});
-					if (array2.Length != 0) {
-						int num = 0;
-						Color black = Color.white;
+					if (carParts.Length != 0) {
+						int frameSerial = 0;
+						Color paintColor = Color.white;
 						float wear = 0f;
 						float dirt = 0f;
 						float rust = 0f;
-						string text5 = "";
-						List<float> list = new List<float>();
-						List<int> list2 = new List<int>();
-						int num2 = 0;
-						bool flag = false;
-						string[] array3 = array2;
-						for (int j = 0; j < array3.Length; j++) {
-							string text6 = array3[j];
-							if (!(text6 == array2[0])) {
-								string key = string.Format("{0}.{1}", id, text6);
-								byte[] byteArray = this.saveManager.GetByteArray(key, null);
-								if (byteArray == null || byteArray.Length == 0) {
+						string frameBrand = "";
+						List<float> damages = new List<float>();
+						List<int> tailLightSerials = new List<int>();
+						int coverSerial = 0;
+						bool isWanjaPickup = false;
+						for (int j = 0; j < carParts.Length; j++) {
+							string partSerial = carParts[j];
+							if (!(partSerial == carParts[0])) {
+								string partKey = string.Format("{0}.{1}", id, partSerial);
+								byte[] partData = this.saveManager.GetByteArray(partKey, null);
+								if (partData == null || partData.Length == 0) {
 									break;
 								}
-								VProp vProp = new VProp();
-								vProp.Deserialize(byteArray);
-								if (vProp.GetString("id", "") == "Frame") {
-									num = int.Parse(text6);
-									text5 = vProp.GetString("brand", "");
+								VProp partProp = new VProp();
+								partProp.Deserialize(partData);
+								if (partProp.GetString("id", "") == "Frame") {
+									frameSerial = int.Parse(partSerial);
+									frameBrand = partProp.GetString("brand", "");
 								}
-								if (vProp.GetString("id", "") == "Cover") {
-									num2 = int.Parse(text6);
+								if (partProp.GetString("id", "") == "Cover") {
+									coverSerial = int.Parse(partSerial);
 								} else {
-									if (vProp.GetString("id", "") == "Body" && text5 == "Wanja") {
-										int serial = int.Parse(text6);
-										Body body = (Body)((object)VFactory.Instance.Load(serial, null));
+									if (partProp.GetString("id", "") == "Body" && frameBrand == "Wanja") {
+										int serial = int.Parse(partSerial);
+										Body body = (Body)VFactory.Instance.Load(serial, null);
 										if (body != null) {
-											flag = (text5 == "Wanja" && body.bodyVariant == BodyVariant.Pickup);
-											black = body.PaintColor;
+											isWanjaPickup = (frameBrand == "Wanja" && body.bodyVariant == BodyVariant.Pickup);
+											paintColor = body.PaintColor;
 											wear = body.Wear;
 											dirt = body.Dirt;
 											rust = body.Rust;
-											list = body.Damages;
+											damages = body.Damages;
 											body.materialGraph = null;
 											body.chromeMG = null;
 											UnityEngine.Object.Destroy(body.gameObject);
 										}
-									} else if (text5 == "Wanja" && vProp.GetString("id", "") == "TailLight") {
-										int item = int.Parse(text6);
-										list2.Add(item);
+									} else if (frameBrand == "Wanja" && partProp.GetString("id", "") == "TailLight") {
+										int tailLightSerial = int.Parse(partSerial);
+										tailLightSerials.Add(tailLightSerial);
 									}
 								}
 							}
 						}
-						if (flag && num != 0) {
-							Bed bed = (Bed)((object)VFactory.Instance.CreatePart("Bed", "Bed_normal", "Wanja"));
+						if (isWanjaPickup && frameSerial != 0) {
+							Bed bed = (Bed)VFactory.Instance.CreatePart("Bed", "Bed_normal", "Wanja");
 							if (bed != null) {
-								bed.parentSerial = num;
-								if (num2 != 0) {
-									string key2 = string.Format("{0}.{1}", id, num2);
-									byte[] byteArray2 = this.saveManager.GetByteArray(key2, null);
-									if (byteArray2 == null || byteArray2.Length == 0) {
+								bed.parentSerial = frameSerial;
+								if (coverSerial != 0) {
+									string coverKey = string.Format("{0}.{1}", id, coverSerial);
+									byte[] coverData = this.saveManager.GetByteArray(coverKey, null);
+									if (coverData == null || coverData.Length == 0) {
 										break;
 									}
-									VProp vProp2 = new VProp();
-									vProp2.Deserialize(byteArray2);
-									vProp2.SetInt("parentSerial", bed.serial);
-									this.saveManager.SetByteArray(key2, vProp2.Serialize());
+									VProp coverProp = new VProp();
+									coverProp.Deserialize(coverData);
+									coverProp.SetInt("parentSerial", bed.serial);
+									this.saveManager.SetByteArray(coverKey, coverProp.Serialize());
 								}
-								foreach (int num3 in list2) {
-									string key3 = string.Format("{0}.{1}", id, num3);
-									byte[] byteArray3 = this.saveManager.GetByteArray(key3, null);
-									if (byteArray3 == null) {
+								foreach (int tailLightSerial in tailLightSerials) {
+									string tailLightKey = string.Format("{0}.{1}", id, tailLightSerial);
+									byte[] tailLightData = this.saveManager.GetByteArray(tailLightKey, null);
+									if (tailLightData == null) {
 										break;
 									}
-									if (byteArray3.Length == 0) {
+									if (tailLightData.Length == 0) {
 										break;
 									}
-									VProp vProp3 = new VProp();
-									vProp3.Deserialize(byteArray3);
-									vProp3.SetInt("parentSerial", bed.serial);
-									this.saveManager.SetByteArray(key3, vProp3.Serialize());
+									VProp tailLightProp = new VProp();
+									tailLightProp.Deserialize(tailLightData);
+									tailLightProp.SetInt("parentSerial", bed.serial);
+									this.saveManager.SetByteArray(tailLightKey, tailLightProp.Serialize());
 								}
-								bed.PaintColor = black;
+								bed.PaintColor = paintColor;
 								bed.Dirt = dirt;
 								bed.Wear = wear;
 								bed.Rust = rust;
-								if (list.Count > 0 && list.Count % 4 == 0) {
-									for (int k = 0; k < list.Count; k += 4) {
-										Vector3 pos = new Vector3(list[k], list[k + 1], list[k + 2]);
-										bed.AddDamage(pos, list[k + 3]);
+								if (damages.Count > 0 && damages.Count % 4 == 0) {
+									for (int k = 0; k < damages.Count; k += 4) {
+										Vector3 pos = new Vector3(damages[k], damages[k + 1], damages[k + 2]);
+										bed.AddDamage(pos, damages[k + 3]);
 									}
 								}
-								VProp prop = bed.GetProp();
-								this.saveManager.SetByteArray(string.Format("{0}.{1}", id, bed.serial.ToString()), prop.Serialize());
-								text4 = string.Format("{0},{1}", text4, bed.serial.ToString());
-								this.saveManager.SetString(text3, text4);
+								VProp bedProp = bed.GetProp();
+								this.saveManager.SetByteArray(string.Format("{0}.{1}", id, bed.serial.ToString()), bedProp.Serialize());
+								carPartsText = string.Format("{0},{1}", carPartsText, bed.serial.ToString());
+								this.saveManager.SetString(carKey, carPartsText);
 								bed.materialGraph = null;
 								UnityEngine.Object.Destroy(bed.gameObject);
 							}
@@ -2008,84 +2006,83 @@ namespace JALVIVIK.DirtyRace {
 		/// storage with no parent.
 		/// </summary>
 		private void UpdateVersion15(string id) {
-			string text = this.saveManager.GetString(id + ".carlist", "");
-			if (string.IsNullOrEmpty(text)) {
+			string carListText = this.saveManager.GetString(id + ".carlist", "");
+			if (string.IsNullOrEmpty(carListText)) {
 				return;
 			}
-			string[] array = text.Split(new char[]
+			string[] carNames = carListText.Split(new char[]
 			{
 				','
 			});
-			for (int i = 0; i < array.Length; i++) {
-				string text2 = array[i];
+			for (int i = 0; i < carNames.Length; i++) {
+				string carName = carNames[i];
 				List<string> airIntakes = new List<string> {
 					"RoofIntake_small",
 					"RoofIntake_medium",
 					"RoofIntake_large"
 				};
-				string text3 = string.Format("{0}.{1}", id, text2);
-				string text4 = this.saveManager.GetString(text3, "");
-				if (!string.IsNullOrEmpty(text4)) {
-					string[] array2 = text4.Split(new char[]
+				string carKey = string.Format("{0}.{1}", id, carName);
+				string carPartsText = this.saveManager.GetString(carKey, "");
+				if (!string.IsNullOrEmpty(carPartsText)) {
+					string[] carParts = carPartsText.Split(new char[]
 					{
 						','
 					});
-					if (array2.Length != 0) {
-						int num = 0;
-						bool flag = false;
-						string[] array3 = array2;
-						for (int j = 0; j < array3.Length; j++) {
-							string text5 = array3[j];
-							if (!(text5 == array2[0])) {
-								string key = string.Format("{0}.{1}", id, text5);
-								byte[] byteArray = this.saveManager.GetByteArray(key, null);
-								if (byteArray == null || byteArray.Length == 0) {
+					if (carParts.Length != 0) {
+						int roofIntakeSerial = 0;
+						bool isKanjiConvertible = false;
+						for (int j = 0; j < carParts.Length; j++) {
+							string partSerial = carParts[j];
+							if (!(partSerial == carParts[0])) {
+								string partKey = string.Format("{0}.{1}", id, partSerial);
+								byte[] partData = this.saveManager.GetByteArray(partKey, null);
+								if (partData == null || partData.Length == 0) {
 									break;
 								}
-								VProp vProp = new VProp();
-								vProp.Deserialize(byteArray);
+								VProp partProp = new VProp();
+								partProp.Deserialize(partData);
 								// Only the last roof intake found on the car is moved.
-								if (vProp.GetString("id", "") == "AirIntake" && airIntakes.Contains(vProp.GetString("name", ""))) {
-									num = int.Parse(text5);
-								} else if (vProp.GetString("id", "") == "Body") {
-									string @string = vProp.GetString("brand", "");
-									string string2 = vProp.GetString("name", "");
-									if (@string == "Kanji" && string2 == "Chassis_SE_convertible") {
-										flag = true;
+								if (partProp.GetString("id", "") == "AirIntake" && airIntakes.Contains(partProp.GetString("name", ""))) {
+									roofIntakeSerial = int.Parse(partSerial);
+								} else if (partProp.GetString("id", "") == "Body") {
+									string bodyBrand = partProp.GetString("brand", "");
+									string bodyName = partProp.GetString("name", "");
+									if (bodyBrand == "Kanji" && bodyName == "Chassis_SE_convertible") {
+										isKanjiConvertible = true;
 									}
 								}
 							}
 						}
-						if (flag && num != 0) {
-							string key2 = string.Format("{0}.{1}", id, num);
-							byte[] byteArray2 = this.saveManager.GetByteArray(key2, null);
-							if (byteArray2 == null || byteArray2.Length == 0) {
+						if (isKanjiConvertible && roofIntakeSerial != 0) {
+							string roofIntakeKey = string.Format("{0}.{1}", id, roofIntakeSerial);
+							byte[] roofIntakeData = this.saveManager.GetByteArray(roofIntakeKey, null);
+							if (roofIntakeData == null || roofIntakeData.Length == 0) {
 								break;
 							}
-							VProp vProp2 = new VProp();
-							vProp2.Deserialize(byteArray2);
-							vProp2.SetInt("parentSerial", 0);
-							this.saveManager.SetByteArray(string.Format("{0}.{1}", id, num.ToString()), vProp2.Serialize());
-							string key3 = string.Format("{0}.{1}", id, "parking.garage");
-							byte[] byteArray3 = this.saveManager.GetByteArray(key3, null);
-							if (byteArray3 == null || byteArray3.Length == 0) {
+							VProp roofIntakeProp = new VProp();
+							roofIntakeProp.Deserialize(roofIntakeData);
+							roofIntakeProp.SetInt("parentSerial", 0);
+							this.saveManager.SetByteArray(string.Format("{0}.{1}", id, roofIntakeSerial.ToString()), roofIntakeProp.Serialize());
+							string garageKey = string.Format("{0}.{1}", id, "parking.garage");
+							byte[] garageData = this.saveManager.GetByteArray(garageKey, null);
+							if (garageData == null || garageData.Length == 0) {
 								// Without saved garage data, the loop ends and later cars are not
 								// checked.
 								break;
 							}
-							VProp vProp3 = new VProp();
-							vProp3.Deserialize(byteArray3);
-							string string3 = vProp3.GetString("storage", "");
+							VProp garageProp = new VProp();
+							garageProp.Deserialize(garageData);
+							string storage = garageProp.GetString("storage", "");
 							// Adds a leading comma even when storage was empty, which produces an
 							// empty first entry.
-							string3 += string.Format(",{0}", num);
-							vProp3.SetString("storage", string3);
-							this.saveManager.SetByteArray(key3, vProp3.Serialize());
-							List<string> list = new List<string>(text4.Split(",".ToCharArray()));
-							if (list.Contains(num.ToString())) {
-								list.Remove(num.ToString());
-								string value = string.Join(",", list.ToArray());
-								this.saveManager.SetString(text3, value);
+							storage += string.Format(",{0}", roofIntakeSerial);
+							garageProp.SetString("storage", storage);
+							this.saveManager.SetByteArray(garageKey, garageProp.Serialize());
+							List<string> partList = new List<string>(carPartsText.Split(",".ToCharArray()));
+							if (partList.Contains(roofIntakeSerial.ToString())) {
+								partList.Remove(roofIntakeSerial.ToString());
+								string partListText = string.Join(",", partList.ToArray());
+								this.saveManager.SetString(carKey, partListText);
 							}
 						}
 					}
@@ -3375,55 +3372,54 @@ namespace JALVIVIK.DirtyRace {
 		/// no wheel.
 		/// </summary>
 		private void UpdateVersion5(string id) {
-			string text = this.saveManager.GetString(id + ".carlist", "");
-			if (string.IsNullOrEmpty(text)) {
+			string carListText = this.saveManager.GetString(id + ".carlist", "");
+			if (string.IsNullOrEmpty(carListText)) {
 				return;
 			}
-			string[] array = text.Split(new char[]
+			string[] carNames = carListText.Split(new char[]
 			{
 				','
 			});
-			for (int i = 0; i < array.Length; i++) {
-				string text2 = array[i];
-				string text3 = string.Format("{0}.{1}", id, text2);
-				string text4 = this.saveManager.GetString(text3, "");
-				if (!string.IsNullOrEmpty(text4)) {
-					string[] array2 = text4.Split(new char[]
+			for (int i = 0; i < carNames.Length; i++) {
+				string carName = carNames[i];
+				string carKey = string.Format("{0}.{1}", id, carName);
+				string carPartsText = this.saveManager.GetString(carKey, "");
+				if (!string.IsNullOrEmpty(carPartsText)) {
+					string[] carParts = carPartsText.Split(new char[]
 					{
 						','
 					});
-					if (array2.Length != 0) {
-						int num = 0;
-						string text5 = "";
-						bool flag = false;
-						string[] array3 = array2;
-						for (int j = 0; j < array3.Length; j++) {
-							string text6 = array3[j];
-							if (!(text6 == array2[0])) {
-								string key = string.Format("{0}.{1}", id, text6);
-								byte[] byteArray = this.saveManager.GetByteArray(key, null);
-								if (byteArray == null || byteArray.Length == 0) {
+					if (carParts.Length != 0) {
+						int bodySerial = 0;
+						string steeringBrand = "";
+						bool hasSteeringWheel = false;
+						for (int j = 0; j < carParts.Length; j++) {
+							string partSerial = carParts[j];
+							if (!(partSerial == carParts[0])) {
+								string partKey = string.Format("{0}.{1}", id, partSerial);
+								byte[] partData = this.saveManager.GetByteArray(partKey, null);
+								if (partData == null || partData.Length == 0) {
 									break;
 								}
-								VProp vProp = new VProp();
-								vProp.Deserialize(byteArray);
-								if (vProp.GetString("id", "") == "Steering") {
-									text5 = vProp.GetString("brand", "");
-								} else if (vProp.GetString("id", "") == "Body") {
-									num = int.Parse(text6);
-								} else if (vProp.GetString("id", "") == "SteeringWheel") {
-									flag = true;
+								VProp partProp = new VProp();
+								partProp.Deserialize(partData);
+								if (partProp.GetString("id", "") == "Steering") {
+									steeringBrand = partProp.GetString("brand", "");
+								} else if (partProp.GetString("id", "") == "Body") {
+									bodySerial = int.Parse(partSerial);
+								} else if (partProp.GetString("id", "") == "SteeringWheel") {
+									hasSteeringWheel = true;
 								}
 							}
 						}
-						if (!flag && text5.Length != 0 && num != 0) {
-							SteeringWheel steeringWheel = (SteeringWheel)((object)VFactory.Instance.CreatePart("SteeringWheel", "SteeringWheel", text5));
+						if (!hasSteeringWheel && steeringBrand.Length != 0 && bodySerial != 0) {
+							SteeringWheel steeringWheel = (SteeringWheel)VFactory.Instance.CreatePart("SteeringWheel", "SteeringWheel", steeringBrand);
 							if (steeringWheel != null) {
-								steeringWheel.parentSerial = num;
-								VProp prop = steeringWheel.GetProp();
-								this.saveManager.SetByteArray(string.Format("{0}.{1}", id, steeringWheel.serial.ToString()), prop.Serialize());
-								text4 = string.Format("{0},{1}", text4, steeringWheel.serial.ToString());
-								this.saveManager.SetString(text3, text4);
+								steeringWheel.parentSerial = bodySerial;
+								VProp steeringWheelProp = steeringWheel.GetProp();
+								this.saveManager.SetByteArray(string.Format("{0}.{1}", id, steeringWheel.serial.ToString()), steeringWheelProp.Serialize());
+								carPartsText = string.Format("{0},{1}", carPartsText, steeringWheel.serial.ToString());
+								this.saveManager.SetString(carKey, carPartsText);
 								UnityEngine.Object.Destroy(steeringWheel.gameObject);
 							}
 						}
@@ -4276,27 +4272,26 @@ namespace JALVIVIK.DirtyRace {
 		/// Renames two drag parts to their new names, both on cars and in garage storage.
 		/// </summary>
 		private void UpdateVersion8(string id) {
-			string text = this.saveManager.GetString(id + ".carlist", "");
-			if (!string.IsNullOrEmpty(text)) {
-				string[] array = text.Split(new char[]
+			string carListText = this.saveManager.GetString(id + ".carlist", "");
+			if (!string.IsNullOrEmpty(carListText)) {
+				string[] carNames = carListText.Split(new char[]
 				{
 					','
 				});
-				for (int i = 0; i < array.Length; i++) {
-					string text2 = array[i];
-					string text3 = string.Format("{0}.{1}", id, text2);
-					string text4 = this.saveManager.GetString(text3, "");
-					if (!string.IsNullOrEmpty(text4)) {
-						string[] array2 = text4.Split(new char[]
+				for (int i = 0; i < carNames.Length; i++) {
+					string carName = carNames[i];
+					string carKey = string.Format("{0}.{1}", id, carName);
+					string carPartsText = this.saveManager.GetString(carKey, "");
+					if (!string.IsNullOrEmpty(carPartsText)) {
+						string[] carParts = carPartsText.Split(new char[]
 						{
 							','
 						});
-						if (array2.Length != 0) {
-							string[] array3 = array2;
-							for (int j = 0; j < array3.Length; j++) {
-								string text5 = array3[j];
-								if (!(text5 == array2[0])) {
-									string compid = string.Format("{0}.{1}", id, text5);
+						if (carParts.Length != 0) {
+							for (int j = 0; j < carParts.Length; j++) {
+								string partSerial = carParts[j];
+								if (!(partSerial == carParts[0])) {
+									string compid = string.Format("{0}.{1}", id, partSerial);
 									this.UpdateVersion8_VCompUpdater(compid);
 								}
 							}
@@ -4304,19 +4299,19 @@ namespace JALVIVIK.DirtyRace {
 					}
 				}
 			}
-			string key = string.Format("{0}.parking.garage", id);
-			byte[] byteArray = this.saveManager.GetByteArray(key, null);
-			VProp vProp = new VProp();
-			vProp.Deserialize(byteArray);
-			string @string = vProp.GetString("storage", "");
-			if (!string.IsNullOrEmpty(@string)) {
-				List<string> list = new List<string>(@string.Split(new char[]
+			string garageKey = string.Format("{0}.parking.garage", id);
+			byte[] garageData = this.saveManager.GetByteArray(garageKey, null);
+			VProp garageProp = new VProp();
+			garageProp.Deserialize(garageData);
+			string storage = garageProp.GetString("storage", "");
+			if (!string.IsNullOrEmpty(storage)) {
+				List<string> storedParts = new List<string>(storage.Split(new char[]
 				{
 					','
 				}));
-				foreach (string current in list) {
-					string compid2 = string.Format("{0}.{1}", id, current);
-					this.UpdateVersion8_VCompUpdater(compid2);
+				foreach (string partSerial in storedParts) {
+					string compid = string.Format("{0}.{1}", id, partSerial);
+					this.UpdateVersion8_VCompUpdater(compid);
 				}
 			}
 		}
@@ -4324,23 +4319,23 @@ namespace JALVIVIK.DirtyRace {
 		/// Writes back only when a name was changed.
 		/// </summary>
 		private void UpdateVersion8_VCompUpdater(string compid) {
-			byte[] byteArray = this.saveManager.GetByteArray(compid, null);
-			if (byteArray == null || byteArray.Length == 0) {
+			byte[] partData = this.saveManager.GetByteArray(compid, null);
+			if (partData == null || partData.Length == 0) {
 				return;
 			}
-			VProp vProp = new VProp();
-			vProp.Deserialize(byteArray);
-			bool flag = false;
-			string @string = vProp.GetString("name", "");
-			if (@string == "DragTire405x24R20") {
-				vProp.SetString("name", "DragTire405x47R15");
-				flag = true;
-			} else if (@string == "Rim405R20") {
-				vProp.SetString("name", "RimSlotsMag405R15");
-				flag = true;
+			VProp partProp = new VProp();
+			partProp.Deserialize(partData);
+			bool renamed = false;
+			string partName = partProp.GetString("name", "");
+			if (partName == "DragTire405x24R20") {
+				partProp.SetString("name", "DragTire405x47R15");
+				renamed = true;
+			} else if (partName == "Rim405R20") {
+				partProp.SetString("name", "RimSlotsMag405R15");
+				renamed = true;
 			}
-			if (flag) {
-				this.saveManager.SetByteArray(compid, vProp.Serialize());
+			if (renamed) {
+				this.saveManager.SetByteArray(compid, partProp.Serialize());
 				return;
 			}
 		}
@@ -4556,27 +4551,26 @@ namespace JALVIVIK.DirtyRace {
 		/// Renames a drag tire to a slick, on cars and in garage storage.
 		/// </summary>
 		private void UpdateVersion9(string id) {
-			string text = this.saveManager.GetString(id + ".carlist", "");
-			if (!string.IsNullOrEmpty(text)) {
-				string[] array = text.Split(new char[]
+			string carListText = this.saveManager.GetString(id + ".carlist", "");
+			if (!string.IsNullOrEmpty(carListText)) {
+				string[] carNames = carListText.Split(new char[]
 				{
 					','
 				});
-				for (int i = 0; i < array.Length; i++) {
-					string text2 = array[i];
-					string text3 = string.Format("{0}.{1}", id, text2);
-					string text4 = this.saveManager.GetString(text3, "");
-					if (!string.IsNullOrEmpty(text4)) {
-						string[] array2 = text4.Split(new char[]
+				for (int i = 0; i < carNames.Length; i++) {
+					string carName = carNames[i];
+					string carKey = string.Format("{0}.{1}", id, carName);
+					string carPartsText = this.saveManager.GetString(carKey, "");
+					if (!string.IsNullOrEmpty(carPartsText)) {
+						string[] carParts = carPartsText.Split(new char[]
 						{
 							','
 						});
-						if (array2.Length != 0) {
-							string[] array3 = array2;
-							for (int j = 0; j < array3.Length; j++) {
-								string text5 = array3[j];
-								if (!(text5 == array2[0])) {
-									string compid = string.Format("{0}.{1}", id, text5);
+						if (carParts.Length != 0) {
+							for (int j = 0; j < carParts.Length; j++) {
+								string partSerial = carParts[j];
+								if (!(partSerial == carParts[0])) {
+									string compid = string.Format("{0}.{1}", id, partSerial);
 									this.UpdateVersion9_VCompUpdater(compid);
 								}
 							}
@@ -4584,36 +4578,36 @@ namespace JALVIVIK.DirtyRace {
 					}
 				}
 			}
-			string key = string.Format("{0}.parking.garage", id);
-			byte[] byteArray = this.saveManager.GetByteArray(key, null);
-			VProp vProp = new VProp();
-			vProp.Deserialize(byteArray);
-			string @string = vProp.GetString("storage", "");
-			if (!string.IsNullOrEmpty(@string)) {
-				List<string> list = new List<string>(@string.Split(new char[]
+			string garageKey = string.Format("{0}.parking.garage", id);
+			byte[] garageData = this.saveManager.GetByteArray(garageKey, null);
+			VProp garageProp = new VProp();
+			garageProp.Deserialize(garageData);
+			string storage = garageProp.GetString("storage", "");
+			if (!string.IsNullOrEmpty(storage)) {
+				List<string> storedParts = new List<string>(storage.Split(new char[]
 				{
 					','
 				}));
-				foreach (string current in list) {
-					string compid2 = string.Format("{0}.{1}", id, current);
-					this.UpdateVersion9_VCompUpdater(compid2);
+				foreach (string partSerial in storedParts) {
+					string compid = string.Format("{0}.{1}", id, partSerial);
+					this.UpdateVersion9_VCompUpdater(compid);
 				}
 			}
 		}
 		private void UpdateVersion9_VCompUpdater(string compid) {
-			byte[] byteArray = this.saveManager.GetByteArray(compid, null);
-			if (byteArray == null || byteArray.Length == 0) {
+			byte[] partData = this.saveManager.GetByteArray(compid, null);
+			if (partData == null || partData.Length == 0) {
 				return;
 			}
-			VProp vProp = new VProp();
-			vProp.Deserialize(byteArray);
-			bool flag = false;
-			if (vProp.GetString("name", "") == "DragTire340x29R20") {
-				vProp.SetString("name", "SlickTire340x29R20");
-				flag = true;
+			VProp partProp = new VProp();
+			partProp.Deserialize(partData);
+			bool renamed = false;
+			if (partProp.GetString("name", "") == "DragTire340x29R20") {
+				partProp.SetString("name", "SlickTire340x29R20");
+				renamed = true;
 			}
-			if (flag) {
-				this.saveManager.SetByteArray(compid, vProp.Serialize());
+			if (renamed) {
+				this.saveManager.SetByteArray(compid, partProp.Serialize());
 				return;
 			}
 		}

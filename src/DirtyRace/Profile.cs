@@ -3551,345 +3551,344 @@ namespace JALVIVIK.DirtyRace {
 		/// plain mufflers.
 		/// </summary>
 		private void UpdateVersion6(string id) {
-			string text = this.saveManager.GetString(id + ".carlist", "");
-			if (string.IsNullOrEmpty(text)) {
+			string carListText = this.saveManager.GetString(id + ".carlist", "");
+			if (string.IsNullOrEmpty(carListText)) {
 				return;
 			}
-			List<string> list = new List<string>();
-			List<string> list2 = new List<string>();
-			string[] array = text.Split(new char[]
+			List<string> removedSerials = new List<string>();
+			List<string> mufflerSerials = new List<string>();
+			string[] carNames = carListText.Split(new char[]
 			{
 				','
 			});
-			for (int i = 0; i < array.Length; i++) {
-				string text2 = array[i];
-				List<string> list3 = new List<string>();
-				List<string> list4 = new List<string>();
-				string text3 = string.Format("{0}.{1}", id, text2);
-				string text4 = this.saveManager.GetString(text3, "");
-				if (!string.IsNullOrEmpty(text4)) {
-					string[] array2 = text4.Split(new char[]
+			for (int i = 0; i < carNames.Length; i++) {
+				string carName = carNames[i];
+				List<string> exhaustSerials = new List<string>();
+				List<string> newPartSerials = new List<string>();
+				string carKey = string.Format("{0}.{1}", id, carName);
+				string carPartsText = this.saveManager.GetString(carKey, "");
+				if (!string.IsNullOrEmpty(carPartsText)) {
+					string[] carParts = carPartsText.Split(new char[]
 					{
 						','
 					});
-					if (array2.Length != 0) {
-						bool flag = false;
-						int num = 0;
-						string text5 = "";
-						string text6 = "";
+					if (carParts.Length != 0) {
+						bool isSEExhaust = false;
+						int bodySerial = 0;
+						string motorBrand = "";
+						string bodyBrand = "";
 						Motor.Distributions distribution = Motor.Distributions.L4;
-						int num2 = 0;
-						bool flag2 = false;
-						bool flag3 = false;
-						string text7 = "";
-						string text8 = "";
-						string text9 = "";
-						string text10 = "";
-						string text11 = "";
-						string text12 = "";
-						List<string> list5;
-						string[] array3 = array2;
-						for (int j = 0; j < array3.Length; j++) {
-							string text13 = array3[j];
-							if (!(text13 == array2[0])) {
-								string key = string.Format("{0}.{1}", id, text13);
-								byte[] byteArray = this.saveManager.GetByteArray(key, null);
-								if (byteArray == null || byteArray.Length == 0) {
+						int motorSerial = 0;
+						bool hasMotor = false;
+						bool hasExhaust = false;
+						string manifoldName = "";
+						string manifoldBrand = "";
+						string midpipeName = "";
+						string mufflerName = "";
+						string pipeBrand = "";
+						string exhaustSerial = "";
+						List<string> cargoSerials;
+						for (int j = 0; j < carParts.Length; j++) {
+							string partSerial = carParts[j];
+							if (!(partSerial == carParts[0])) {
+								string partKey = string.Format("{0}.{1}", id, partSerial);
+								byte[] partData = this.saveManager.GetByteArray(partKey, null);
+								if (partData == null || partData.Length == 0) {
 									break;
 								}
-								VProp vProp = new VProp();
-								vProp.Deserialize(byteArray);
-								if (vProp.GetString("id", "") == "Exhaust") {
-									flag3 = true;
-									flag = vProp.GetString("name", "").Contains("_SE");
-									text12 = text13;
-									list3.Add(text13);
-									this.saveManager.DeleteKey(key);
-								} else if (vProp.GetString("id", "") == "Motor") {
-									flag2 = true;
-									text5 = vProp.GetString("brand", "");
-									string @string = vProp.GetString("name", "");
-									num2 = int.Parse(text13);
+								VProp partProp = new VProp();
+								partProp.Deserialize(partData);
+								if (partProp.GetString("id", "") == "Exhaust") {
+									hasExhaust = true;
+									isSEExhaust = partProp.GetString("name", "").Contains("_SE");
+									exhaustSerial = partSerial;
+									exhaustSerials.Add(partSerial);
+									this.saveManager.DeleteKey(partKey);
+								} else if (partProp.GetString("id", "") == "Motor") {
+									hasMotor = true;
+									motorBrand = partProp.GetString("brand", "");
+									string motorName = partProp.GetString("name", "");
+									motorSerial = int.Parse(partSerial);
 									// The manifold brand and layout are fixed per engine model. An
 									// unlisted engine keeps the L4 default with empty names, and
 									// creation then depends on the factory.
-									switch (@string) {
+									switch (motorName) {
 									case "Engine_LX4":
-										text8 = "Kanji";
-										text7 = "ExhaustManifold_L4";
+										manifoldBrand = "Kanji";
+										manifoldName = "ExhaustManifold_L4";
 										distribution = Motor.Distributions.L4;
 										break;
 									case "Engine_SLX4":
-										text8 = "Panania";
-										text7 = "ExhaustManifold_L4";
+										manifoldBrand = "Panania";
+										manifoldName = "ExhaustManifold_L4";
 										distribution = Motor.Distributions.L4;
 										break;
 									case "Engine_SL4":
-										text8 = "Walea";
-										text7 = "ExhaustManifold_L4";
+										manifoldBrand = "Walea";
+										manifoldName = "ExhaustManifold_L4";
 										distribution = Motor.Distributions.L4;
 										break;
 									case "Engine_XL6":
-										text8 = "Wanja";
-										text7 = "ExhaustManifold_L6";
+										manifoldBrand = "Wanja";
+										manifoldName = "ExhaustManifold_L6";
 										distribution = Motor.Distributions.L6;
 										break;
 									case "Engine_SL6":
-										text8 = "Camira";
-										text7 = "ExhaustManifold_L6";
+										manifoldBrand = "Camira";
+										manifoldName = "ExhaustManifold_L6";
 										distribution = Motor.Distributions.L6;
 										break;
 									case "Engine_LX6":
-										text8 = "Kanji";
-										text7 = "ExhaustManifold_L6";
+										manifoldBrand = "Kanji";
+										manifoldName = "ExhaustManifold_L6";
 										distribution = Motor.Distributions.L6;
 										break;
 									case "Engine_SV6":
-										text8 = "Walea";
-										text7 = "ExhaustManifold_V6";
+										manifoldBrand = "Walea";
+										manifoldName = "ExhaustManifold_V6";
 										distribution = Motor.Distributions.V6;
 										break;
 									case "Engine_SVX6":
-										text8 = "Panania";
-										text7 = "ExhaustManifold_V6";
+										manifoldBrand = "Panania";
+										manifoldName = "ExhaustManifold_V6";
 										distribution = Motor.Distributions.V6;
 										break;
 									case "Engine_XV6":
-										text8 = "Euroa1";
-										text7 = "ExhaustManifold_V6";
+										manifoldBrand = "Euroa1";
+										manifoldName = "ExhaustManifold_V6";
 										distribution = Motor.Distributions.V6;
 										break;
 									case "Engine_GTV6":
-										text8 = "Camira";
-										text7 = "ExhaustManifold_V6";
+										manifoldBrand = "Camira";
+										manifoldName = "ExhaustManifold_V6";
 										distribution = Motor.Distributions.V6;
 										break;
 									case "Engine_CV8":
-										text8 = "Jingu";
-										text7 = "ExhaustManifold_V8";
+										manifoldBrand = "Jingu";
+										manifoldName = "ExhaustManifold_V8";
 										distribution = Motor.Distributions.V8;
 										break;
 									case "Engine_GTOV8":
-										text8 = "Buthanbang";
-										text7 = "ExhaustManifold_V8";
+										manifoldBrand = "Buthanbang";
+										manifoldName = "ExhaustManifold_V8";
 										distribution = Motor.Distributions.V8;
 										break;
 									case "Engine_GV8":
-										text8 = "Buthanbang";
-										text7 = "ExhaustManifold_V8";
+										manifoldBrand = "Buthanbang";
+										manifoldName = "ExhaustManifold_V8";
 										distribution = Motor.Distributions.V8;
 										break;
 									case "Engine_NXV8":
-										text8 = "Narnoo";
-										text7 = "ExhaustManifold_V8";
+										manifoldBrand = "Narnoo";
+										manifoldName = "ExhaustManifold_V8";
 										distribution = Motor.Distributions.V8;
 										break;
 									case "Engine_NRXV8":
-										text8 = "Narnoo";
-										text7 = "ExhaustManifold_V8";
+										manifoldBrand = "Narnoo";
+										manifoldName = "ExhaustManifold_V8";
 										distribution = Motor.Distributions.V8;
 										break;
 									case "Engine_RXV8":
-										text8 = "Euroa1";
-										text7 = "ExhaustManifold_V8";
+										manifoldBrand = "Euroa1";
+										manifoldName = "ExhaustManifold_V8";
 										distribution = Motor.Distributions.V8;
 										break;
 									case "Engine_WGT8":
-										text8 = "Wanja";
-										text7 = "ExhaustManifold_V8";
+										manifoldBrand = "Wanja";
+										manifoldName = "ExhaustManifold_V8";
 										distribution = Motor.Distributions.V8;
 										break;
 									case "Engine_XGTV8":
-										if (text5 == "Magura") {
-											text8 = "Magura";
+										if (motorBrand == "Magura") {
+											manifoldBrand = "Magura";
 										} else {
-											text8 = "Euroa1";
+											manifoldBrand = "Euroa1";
 										}
-										text7 = "ExhaustManifold_V8";
+										manifoldName = "ExhaustManifold_V8";
 										distribution = Motor.Distributions.V8;
 										break;
 									}
-									flag2 = true;
-								} else if (vProp.GetString("id", "") == "Body") {
-									num = int.Parse(text13);
-									text6 = vProp.GetString("brand", "");
-									string string2 = vProp.GetString("cargoContent", "");
-									if (string2.Length > 0) {
-										list.Clear();
-										list2.Clear();
-										list5 = new List<string>(string2.Split(new char[]
+									hasMotor = true;
+								} else if (partProp.GetString("id", "") == "Body") {
+									bodySerial = int.Parse(partSerial);
+									bodyBrand = partProp.GetString("brand", "");
+									string cargoContent = partProp.GetString("cargoContent", "");
+									if (cargoContent.Length > 0) {
+										removedSerials.Clear();
+										mufflerSerials.Clear();
+										cargoSerials = new List<string>(cargoContent.Split(new char[]
 										{
 											','
 										}));
-										foreach (string current in list5) {
-											string key2 = string.Format("{0}.{1}", id, current);
-											byte[] byteArray2 = this.saveManager.GetByteArray(key2, null);
-											if (byteArray2 == null) {
+										foreach (string cargoSerial in cargoSerials) {
+											string cargoKey = string.Format("{0}.{1}", id, cargoSerial);
+											byte[] cargoData = this.saveManager.GetByteArray(cargoKey, null);
+											if (cargoData == null) {
 												break;
 											}
-											if (byteArray2.Length == 0) {
+											if (cargoData.Length == 0) {
 												break;
 											}
-											VProp vProp2 = new VProp();
-											vProp2.Deserialize(byteArray2);
-											if (vProp2.GetString("id", "") == "Exhaust") {
-												list.Add(current);
-												this.saveManager.DeleteKey(key2);
-												string string3 = vProp2.GetString("brand", "");
-												bool flag4 = string3 == "Camira" || string3 == "Buthanbang" || string3 == "Narnoo";
+											VProp cargoProp = new VProp();
+											cargoProp.Deserialize(cargoData);
+											if (cargoProp.GetString("id", "") == "Exhaust") {
+												removedSerials.Add(cargoSerial);
+												this.saveManager.DeleteKey(cargoKey);
+												string exhaustBrand = cargoProp.GetString("brand", "");
+												bool skirtExit = exhaustBrand == "Camira" || exhaustBrand == "Buthanbang" || exhaustBrand == "Narnoo";
 												string name = "";
-												if (flag4) {
-													name = (vProp.GetString("name", "").Contains("_SE") ? "Muffler_SE_skirt" : "Muffler_skirt");
+												if (skirtExit) {
+													name = (partProp.GetString("name", "").Contains("_SE") ? "Muffler_SE_skirt" : "Muffler_skirt");
 												} else {
-													name = (vProp.GetString("name", "").Contains("_SE") ? "Muffler_SE_rear" : "Muffler_rear");
+													name = (partProp.GetString("name", "").Contains("_SE") ? "Muffler_SE_rear" : "Muffler_rear");
 												}
-												Muffler muffler = (Muffler)((object)VFactory.Instance.CreatePart("Muffler", name, string3));
+												Muffler muffler = (Muffler)VFactory.Instance.CreatePart("Muffler", name, exhaustBrand);
 												muffler.parentSerial = 0;
-												VProp prop = muffler.GetProp();
-												this.saveManager.SetByteArray(string.Format("{0}.{1}", id, muffler.serial.ToString()), prop.Serialize());
-												list2.Add(muffler.serial.ToString());
+												VProp mufflerProp = muffler.GetProp();
+												this.saveManager.SetByteArray(string.Format("{0}.{1}", id, muffler.serial.ToString()), mufflerProp.Serialize());
+												mufflerSerials.Add(muffler.serial.ToString());
 												UnityEngine.Object.Destroy(muffler.gameObject);
 											}
 										}
 										// Removed exhaust serials are added to freeSerials, with a
 										// leading comma when the list was empty, and their
 										// replacement mufflers go into the cargo list.
-										if (list.Count > 0) {
-											string text14 = this.saveManager.GetString(string.Format("{0}.{1}", id, "freeSerials"), "");
-											foreach (string current2 in list) {
-												list5.Remove(current2);
-												text14 = string.Format("{0},{1}", text14, current2);
+										if (removedSerials.Count > 0) {
+											string freeSerials = this.saveManager.GetString(string.Format("{0}.{1}", id, "freeSerials"), "");
+											foreach (string removedSerial in removedSerials) {
+												cargoSerials.Remove(removedSerial);
+												freeSerials = string.Format("{0},{1}", freeSerials, removedSerial);
 											}
-											this.saveManager.SetString(string.Format("{0}.{1}", id, "freeSerials"), text14);
-											foreach (string current3 in list2) {
-												list5.Add(current3);
+											this.saveManager.SetString(string.Format("{0}.{1}", id, "freeSerials"), freeSerials);
+											foreach (string mufflerSerial in mufflerSerials) {
+												cargoSerials.Add(mufflerSerial);
 											}
-											string value = string.Join(",", list5.ToArray());
-											vProp.SetString("cargoContent", value);
-											this.saveManager.SetByteArray(key, vProp.Serialize());
+											string newCargoContent = string.Join(",", cargoSerials.ToArray());
+											partProp.SetString("cargoContent", newCargoContent);
+											this.saveManager.SetByteArray(partKey, partProp.Serialize());
 										}
 									}
 								}
 							}
 						}
-						List<string> list6 = new List<string>(text4.Split(",".ToCharArray()));
-						if (flag3 && num != 0) {
-							list6.Remove(text12);
-							if (flag2 && num2 != 0) {
+						List<string> carPartList = new List<string>(carPartsText.Split(",".ToCharArray()));
+						if (hasExhaust && bodySerial != 0) {
+							carPartList.Remove(exhaustSerial);
+							if (hasMotor && motorSerial != 0) {
 								// Body brands in this list get rear-exit pipe and muffler
 								// variants; all others get skirt-exit ones.
-								bool flag5 = text6 == Brand.Walea.ToString() || text6 == Brand.Wanja.ToString() || text6 == Brand.Jingu.ToString() || text6 == Brand.Panania.ToString() || text6 == Brand.Kanji.ToString() || text6 == Brand.Magura.ToString();
+								bool rearExit = bodyBrand == Brand.Walea.ToString() || bodyBrand == Brand.Wanja.ToString() || bodyBrand == Brand.Jingu.ToString() || bodyBrand == Brand.Panania.ToString() || bodyBrand == Brand.Kanji.ToString() || bodyBrand == Brand.Magura.ToString();
 								switch (distribution) {
 								case Motor.Distributions.L4:
 								case Motor.Distributions.L6:
-									text9 = (flag5 ? "ExhaustMidpipe_L_rear" : "ExhaustMidpipe_L_skirt");
-									text11 = text6;
+									midpipeName = (rearExit ? "ExhaustMidpipe_L_rear" : "ExhaustMidpipe_L_skirt");
+									pipeBrand = bodyBrand;
 									break;
 								case Motor.Distributions.V6:
 								case Motor.Distributions.V8:
-									text9 = (flag5 ? "ExhaustMidpipe_V_single_rear" : "ExhaustMidpipe_V_single_skirt");
-									text11 = text6;
+									midpipeName = (rearExit ? "ExhaustMidpipe_V_single_rear" : "ExhaustMidpipe_V_single_skirt");
+									pipeBrand = bodyBrand;
 									break;
 								}
-								if (flag) {
-									text10 = (flag5 ? "Muffler_SE_rear" : "Muffler_SE_skirt");
+								if (isSEExhaust) {
+									mufflerName = (rearExit ? "Muffler_SE_rear" : "Muffler_SE_skirt");
 								} else {
-									text10 = (flag5 ? "Muffler_rear" : "Muffler_skirt");
+									mufflerName = (rearExit ? "Muffler_rear" : "Muffler_skirt");
 								}
-								ExhaustManifold exhaustManifold = (ExhaustManifold)((object)VFactory.Instance.CreatePart("ExhaustManifold", text7, text8));
+								ExhaustManifold exhaustManifold = (ExhaustManifold)VFactory.Instance.CreatePart("ExhaustManifold", manifoldName, manifoldBrand);
 								ExhaustMidpipe exhaustMidpipe;
-								Muffler muffler2;
+								Muffler muffler;
 								if (exhaustManifold != null) {
-									exhaustManifold.parentSerial = num2;
-									VProp prop2 = exhaustManifold.GetProp();
-									this.saveManager.SetByteArray(string.Format("{0}.{1}", id, exhaustManifold.serial.ToString()), prop2.Serialize());
-									list4.Add(exhaustManifold.serial.ToString());
+									exhaustManifold.parentSerial = motorSerial;
+									VProp manifoldProp = exhaustManifold.GetProp();
+									this.saveManager.SetByteArray(string.Format("{0}.{1}", id, exhaustManifold.serial.ToString()), manifoldProp.Serialize());
+									newPartSerials.Add(exhaustManifold.serial.ToString());
 									UnityEngine.Object.Destroy(exhaustManifold.gameObject);
 								}
-								exhaustMidpipe = (ExhaustMidpipe)((object)VFactory.Instance.CreatePart("ExhaustMidpipe", text9, text11));
-								muffler2 = (Muffler)((object)VFactory.Instance.CreatePart("Muffler", text10, text11));
+								exhaustMidpipe = (ExhaustMidpipe)VFactory.Instance.CreatePart("ExhaustMidpipe", midpipeName, pipeBrand);
+								muffler = (Muffler)VFactory.Instance.CreatePart("Muffler", mufflerName, pipeBrand);
 								if (exhaustMidpipe != null) {
-									exhaustMidpipe.parentSerial = num;
-									VProp prop3 = exhaustMidpipe.GetProp();
-									this.saveManager.SetByteArray(string.Format("{0}.{1}", id, exhaustMidpipe.serial.ToString()), prop3.Serialize());
-									list4.Add(exhaustMidpipe.serial.ToString());
-									if (muffler2 != null) {
+									exhaustMidpipe.parentSerial = bodySerial;
+									VProp midpipeProp = exhaustMidpipe.GetProp();
+									this.saveManager.SetByteArray(string.Format("{0}.{1}", id, exhaustMidpipe.serial.ToString()), midpipeProp.Serialize());
+									newPartSerials.Add(exhaustMidpipe.serial.ToString());
+									if (muffler != null) {
 										// The muffler hangs from the midpipe just created, at the
 										// right mount.
-										muffler2.parentSerial = prop3.GetInt("serial", 0);
-										muffler2.MountPoint = "MufflerMountR";
-										VProp prop4 = muffler2.GetProp();
-										this.saveManager.SetByteArray(string.Format("{0}.{1}", id, muffler2.serial.ToString()), prop4.Serialize());
-										list4.Add(muffler2.serial.ToString());
+										muffler.parentSerial = midpipeProp.GetInt("serial", 0);
+										muffler.MountPoint = "MufflerMountR";
+										VProp mufflerProp = muffler.GetProp();
+										this.saveManager.SetByteArray(string.Format("{0}.{1}", id, muffler.serial.ToString()), mufflerProp.Serialize());
+										newPartSerials.Add(muffler.serial.ToString());
 									}
 									UnityEngine.Object.Destroy(exhaustMidpipe.gameObject);
 									// The muffler is destroyed here without a null check.
-									UnityEngine.Object.Destroy(muffler2.gameObject);
+									UnityEngine.Object.Destroy(muffler.gameObject);
 								}
-								foreach (string current4 in list4) {
-									list6.Add(current4);
+								foreach (string newSerial in newPartSerials) {
+									carPartList.Add(newSerial);
 								}
 							}
 						}
-						text4 = string.Join(",", list6.ToArray());
-						this.saveManager.SetString(text3, text4);
+						carPartsText = string.Join(",", carPartList.ToArray());
+						this.saveManager.SetString(carKey, carPartsText);
 					}
 				}
 			}
-			string key3 = string.Format("{0}.parking.garage", id);
-			byte[] byteArray3 = this.saveManager.GetByteArray(key3, null);
-			VProp vProp3 = new VProp();
+			string garageKey = string.Format("{0}.parking.garage", id);
+			byte[] garageData = this.saveManager.GetByteArray(garageKey, null);
+			VProp garageProp = new VProp();
 			// Assumes garage parking data exists in byte form, as written by UpdateVersion4.
-			vProp3.Deserialize(byteArray3);
-			string storage = vProp3.GetString("storage", "");
-			list.Clear();
-			list2.Clear();
-			List<string> list7 = new List<string>(storage.Split(new char[]
+			garageProp.Deserialize(garageData);
+			string storage = garageProp.GetString("storage", "");
+			removedSerials.Clear();
+			mufflerSerials.Clear();
+			List<string> storedParts = new List<string>(storage.Split(new char[]
 			{
 				','
 			}));
-			foreach (string current5 in list7) {
-				string key4 = string.Format("{0}.{1}", id, current5);
-				byte[] byteArray4 = this.saveManager.GetByteArray(key4, null);
-				if (byteArray4 == null) {
+			foreach (string partSerial in storedParts) {
+				string partKey = string.Format("{0}.{1}", id, partSerial);
+				byte[] partData = this.saveManager.GetByteArray(partKey, null);
+				if (partData == null) {
 					break;
 				}
-				if (byteArray4.Length == 0) {
+				if (partData.Length == 0) {
 					break;
 				}
-				VProp vProp4 = new VProp();
-				vProp4.Deserialize(byteArray4);
-				if (vProp4.GetString("id", "") == "Exhaust") {
-					list.Add(current5);
-					this.saveManager.DeleteKey(key4);
-					string string2 = vProp4.GetString("brand", "");
-					bool flag8 = string2 == "Camira" || string2 == "Buthanbang" || string2 == "Narnoo";
-					string name2 = "";
-					if (flag8) {
-						name2 = (vProp4.GetString("name", "").Contains("_SE") ? "Muffler_SE_skirt" : "Muffler_skirt");
+				VProp partProp = new VProp();
+				partProp.Deserialize(partData);
+				if (partProp.GetString("id", "") == "Exhaust") {
+					removedSerials.Add(partSerial);
+					this.saveManager.DeleteKey(partKey);
+					string exhaustBrand = partProp.GetString("brand", "");
+					bool skirtExit = exhaustBrand == "Camira" || exhaustBrand == "Buthanbang" || exhaustBrand == "Narnoo";
+					string name = "";
+					if (skirtExit) {
+						name = (partProp.GetString("name", "").Contains("_SE") ? "Muffler_SE_skirt" : "Muffler_skirt");
 					} else {
-						name2 = (vProp4.GetString("name", "").Contains("_SE") ? "Muffler_SE_rear" : "Muffler_rear");
+						name = (partProp.GetString("name", "").Contains("_SE") ? "Muffler_SE_rear" : "Muffler_rear");
 					}
-					Muffler muffler3 = (Muffler)((object)VFactory.Instance.CreatePart("Muffler", name2, string2));
-					muffler3.parentSerial = 0;
-					VProp prop5 = muffler3.GetProp();
-					this.saveManager.SetByteArray(string.Format("{0}.{1}", id, muffler3.serial.ToString()), prop5.Serialize());
-					list2.Add(muffler3.serial.ToString());
-					UnityEngine.Object.Destroy(muffler3.gameObject);
+					Muffler muffler = (Muffler)VFactory.Instance.CreatePart("Muffler", name, exhaustBrand);
+					muffler.parentSerial = 0;
+					VProp mufflerProp = muffler.GetProp();
+					this.saveManager.SetByteArray(string.Format("{0}.{1}", id, muffler.serial.ToString()), mufflerProp.Serialize());
+					mufflerSerials.Add(muffler.serial.ToString());
+					UnityEngine.Object.Destroy(muffler.gameObject);
 				}
 			}
-			string text15 = this.saveManager.GetString(string.Format("{0}.{1}", id, "freeSerials"), "");
-			foreach (string current6 in list) {
-				list7.Remove(current6);
-				text15 = string.Format("{0},{1}", text15, current6);
+			string freeSerialsText = this.saveManager.GetString(string.Format("{0}.{1}", id, "freeSerials"), "");
+			foreach (string removedSerial in removedSerials) {
+				storedParts.Remove(removedSerial);
+				freeSerialsText = string.Format("{0},{1}", freeSerialsText, removedSerial);
 			}
-			this.saveManager.SetString(string.Format("{0}.{1}", id, "freeSerials"), text15);
-			foreach (string current7 in list2) {
-				list7.Add(current7);
+			this.saveManager.SetString(string.Format("{0}.{1}", id, "freeSerials"), freeSerialsText);
+			foreach (string mufflerSerial in mufflerSerials) {
+				storedParts.Add(mufflerSerial);
 			}
-			string value2 = string.Join(",", list7.ToArray());
-			vProp3.SetString("storage", value2);
-			this.saveManager.SetByteArray(key3, vProp3.Serialize());
+			string newStorage = string.Join(",", storedParts.ToArray());
+			garageProp.SetString("storage", newStorage);
+			this.saveManager.SetByteArray(garageKey, garageProp.Serialize());
 			ParkingManager.Instance.Load(id);
 		}
 		/// <summary>

@@ -1133,72 +1133,72 @@ namespace JALVIVIK.DirtyRace {
 		/// </summary>
 		private void UpdateVersion1(string id) {
 			if (this.saveManager.HasKey(id + ".serialCounter")) {
-				int @int = this.saveManager.GetInt(id + ".serialCounter", 0);
+				int serialCounter = this.saveManager.GetInt(id + ".serialCounter", 0);
 				// Serials run from 1 to serialCounter inclusive, so for example a counter of 5
 				// checks keys "<id>.1" to "<id>.5".
-				for (int i = 1; i < @int + 1; i++) {
-					string text = string.Format("{0}.{1}", id, i.ToString());
-					if (this.saveManager.HasKey(text)) {
-						string @string = this.saveManager.GetString(text, "");
+				for (int i = 1; i < serialCounter + 1; i++) {
+					string partKey = string.Format("{0}.{1}", id, i.ToString());
+					if (this.saveManager.HasKey(partKey)) {
+						string partText = this.saveManager.GetString(partKey, "");
 						// Every call gets the original string, not the result of the previous
 						// call. Each write therefore replaces the earlier one, and at most the
 						// last matching rule survives.
-						this.UpdateVComp(text, @string, new string[]
+						this.UpdateVComp(partKey, partText, new string[]
 						{
 							"brand=None",
 							"name=Supercharger_low"
 						}, "brand=None", "brand=Euroa1");
-						this.UpdateVComp(text, @string, new string[]
+						this.UpdateVComp(partKey, partText, new string[]
 						{
 							"brand=None",
 							"name=Supercharger_normal"
 						}, "brand=None", "brand=Euroa1");
-						this.UpdateVComp(text, @string, new string[]
+						this.UpdateVComp(partKey, partText, new string[]
 						{
 							"brand=None",
 							"name=Supercharger_tower"
 						}, "brand=None", "brand=Euroa2");
-						this.UpdateVComp(text, @string, new string[]
+						this.UpdateVComp(partKey, partText, new string[]
 						{
 							"brand=None",
 							"name=Dashboard_Racing"
 						}, "brand=None", "brand=Euroa1");
-						this.UpdateVComp(text, @string, new string[]
+						this.UpdateVComp(partKey, partText, new string[]
 						{
 							"brand=None",
 							"name=AirFilter_Racing"
 						}, "brand=None", "brand=Euroa2");
-						this.UpdateVComp(text, @string, new string[]
+						this.UpdateVComp(partKey, partText, new string[]
 						{
 							"brand=None",
 							"name=BatteryCharge_Gauge_Racing"
 						}, "brand=None", "brand=Euroa1");
-						this.UpdateVComp(text, @string, new string[]
+						this.UpdateVComp(partKey, partText, new string[]
 						{
 							"brand=None",
 							"name=BatteryLevel_Gauge_Racing"
 						}, "brand=None", "brand=Euroa1");
-						this.UpdateVComp(text, @string, new string[]
+						this.UpdateVComp(partKey, partText, new string[]
 						{
 							"brand=None",
 							"name=FuelLevel_Gauge_Racing"
 						}, "brand=None", "brand=Euroa1");
-						this.UpdateVComp(text, @string, new string[]
+						this.UpdateVComp(partKey, partText, new string[]
 						{
 							"brand=None",
 							"name=OilTemp_Gauge_Racing"
 						}, "brand=None", "brand=Euroa1");
-						this.UpdateVComp(text, @string, new string[]
+						this.UpdateVComp(partKey, partText, new string[]
 						{
 							"brand=None",
 							"name=RPM_Gauge_Racing"
 						}, "brand=None", "brand=Euroa1");
-						this.UpdateVComp(text, @string, new string[]
+						this.UpdateVComp(partKey, partText, new string[]
 						{
 							"brand=None",
 							"name=Speedometer_Gauge_Racing"
 						}, "brand=None", "brand=Euroa1");
-						this.UpdateVComp(text, @string, new string[]
+						this.UpdateVComp(partKey, partText, new string[]
 						{
 							"brand=None",
 							"name=WaterTemp_Gauge_Racing"
@@ -1213,10 +1213,9 @@ namespace JALVIVIK.DirtyRace {
 		/// longer names that begin with it.
 		/// </summary>
 		private void UpdateVComp(string idx, string vcomp, string[] matching, string replaceFrom, string replaceTo) {
-			string[] array = matching;
-			for (int i = 0; i < array.Length; i++) {
-				string value = array[i];
-				if (!vcomp.Contains(value)) {
+			for (int i = 0; i < matching.Length; i++) {
+				string token = matching[i];
+				if (!vcomp.Contains(token)) {
 					return;
 				}
 			}
@@ -2194,15 +2193,14 @@ namespace JALVIVIK.DirtyRace {
 			// A revision of 0 makes the latest revision count as not yet shown.
 			this.showedRevision = 0;
 			this.ResetControlsValues();
-			int @int = this.saveManager.GetInt(id + ".currentResolutionNumber", 0);
+			int oldResolutionIndex = this.saveManager.GetInt(id + ".currentResolutionNumber", 0);
 			Resolution[] resolutions = Screen.resolutions;
 			int num = 0;
-			Resolution[] array = resolutions;
-			for (int i = 0; i < array.Length; i++) {
-				Resolution r = array[i];
+			for (int i = 0; i < resolutions.Length; i++) {
+				Resolution r = resolutions[i];
 				// The old index counted supported modes other than 1024x768.
 				if (Profile.IsResolutionSupported(r) && !(r.width == 1024 && r.height == 768)) {
-					if (num == @int) {
+					if (num == oldResolutionIndex) {
 						Profile.VisualQualitySettings.currentScreenWidth = r.width;
 						Profile.VisualQualitySettings.currentScreenHeight = r.height;
 						break;
@@ -2212,10 +2210,9 @@ namespace JALVIVIK.DirtyRace {
 			}
 			this.saveManager.DeleteKey(id + ".currentResolutionNumber");
 			for (num = 0; num < this.beatenUpRacers.Count; num++) {
-				string text = this.beatenUpRacers[num];
+				string racerName = this.beatenUpRacers[num];
 				string text2 = "";
-				string text3 = text;
-				switch (text3) {
+				switch (racerName) {
 				case "Keith H.":
 					text2 = "keith";
 					break;
@@ -2491,136 +2488,136 @@ namespace JALVIVIK.DirtyRace {
 		/// </summary>
 		private void UpdateVersion3(string id) {
 			ParkingHouse parkingHouse = ParkingManager.Instance.GetParkingHouse("garage");
-			bool flag = false;
-			string text = "";
+			bool garageChanged = false;
+			string storagePending = "";
 			if (this.saveManager.HasKey(id + ".parking.garage")) {
-				string @string = this.saveManager.GetString(id + ".parking.garage", "");
-				if (@string.Length > 0) {
-					Dictionary<string, string> dictionary = this.PropsFromString(@string);
-					if (dictionary.ContainsKey("storagePending")) {
-						text = dictionary["storagePending"];
+				string garageText = this.saveManager.GetString(id + ".parking.garage", "");
+				if (garageText.Length > 0) {
+					Dictionary<string, string> garageProps = this.PropsFromString(garageText);
+					if (garageProps.ContainsKey("storagePending")) {
+						storagePending = garageProps["storagePending"];
 					}
 				}
 			}
 			if (this.saveManager.HasKey(id + ".petrolInCan")) {
 				parkingHouse.petrolInCan = this.saveManager.GetFloat(id + ".petrolInCan", 0f);
-				flag = true;
+				garageChanged = true;
 				this.saveManager.DeleteKey(id + ".petrolInCan");
 			}
 			if (this.saveManager.HasKey(id + ".items")) {
-				string string2 = this.saveManager.GetString(id + ".items", "");
+				string items = this.saveManager.GetString(id + ".items", "");
 				if (string.IsNullOrEmpty(parkingHouse.storage)) {
-					parkingHouse.storage = string2;
+					parkingHouse.storage = items;
 				} else {
-					parkingHouse.storage = parkingHouse.storage + "," + string2;
+					parkingHouse.storage = parkingHouse.storage + "," + items;
 				}
-				flag = true;
+				garageChanged = true;
 				this.saveManager.DeleteKey(id + ".items");
 			}
-			if (!string.IsNullOrEmpty(text)) {
-				string[] array = text.Split(new char[]
+			if (!string.IsNullOrEmpty(storagePending)) {
+				string[] pendingIds = storagePending.Split(new char[]
 				{
 					','
 				});
-				for (int i = 0; i < array.Length; i++) {
-					string id2 = array[i];
+				for (int i = 0; i < pendingIds.Length; i++) {
+					string productId = pendingIds[i];
 					// Product ids found in pending storage are turned into real parts. Other
 					// entries pass through unchanged.
-					string text2 = this.LoadFromShop(id2);
+					string serials = this.LoadFromShop(productId);
 					if (string.IsNullOrEmpty(parkingHouse.storage)) {
-						parkingHouse.storage = text2;
+						parkingHouse.storage = serials;
 					} else {
-						parkingHouse.storage = parkingHouse.storage + "," + text2;
+						parkingHouse.storage = parkingHouse.storage + "," + serials;
 					}
 				}
-				flag = true;
+				garageChanged = true;
 			}
-			if (flag) {
-				VProp prop = parkingHouse.GetProp();
+			if (garageChanged) {
+				VProp garageProp = parkingHouse.GetProp();
 				// The garage is saved as text here. UpdateVersion4 later converts it to a byte
 				// array.
-				this.saveManager.SetString(id + ".parking.garage", prop.ToString());
+				this.saveManager.SetString(id + ".parking.garage", garageProp.ToString());
 			}
 			if (this.playerCargoSerial != 0) {
-				string key = id + "." + this.playerCargoSerial.ToString();
-				if (this.saveManager.HasKey(key)) {
-					string @string = this.saveManager.GetString(key, "");
-					Dictionary<string, string> dictionary2 = this.PropsFromString(@string);
-					string text3 = "";
-					if (dictionary2.ContainsKey("cargoContent")) {
-						text3 = dictionary2["cargoContent"];
+				string cargoKey = id + "." + this.playerCargoSerial.ToString();
+				if (this.saveManager.HasKey(cargoKey)) {
+					string cargoText = this.saveManager.GetString(cargoKey, "");
+					Dictionary<string, string> cargoProps = this.PropsFromString(cargoText);
+					string cargoContent = "";
+					if (cargoProps.ContainsKey("cargoContent")) {
+						cargoContent = cargoProps["cargoContent"];
 					}
-					if (!string.IsNullOrEmpty(text3)) {
-						string[] array2 = text3.Split(new char[]
+					if (!string.IsNullOrEmpty(cargoContent)) {
+						string[] cargoIds = cargoContent.Split(new char[]
 						{
 							','
 						});
-						text3 = "";
-						for (int j = 0; j < array2.Length; j++) {
-							string id3 = array2[j];
-							string text4 = this.LoadFromShop(id3);
-							if (string.IsNullOrEmpty(text3)) {
-								text3 = text4;
+						cargoContent = "";
+						for (int j = 0; j < cargoIds.Length; j++) {
+							string productId = cargoIds[j];
+							string serials = this.LoadFromShop(productId);
+							if (string.IsNullOrEmpty(cargoContent)) {
+								cargoContent = serials;
 							} else {
-								text3 = text3 + "," + text4;
+								cargoContent = cargoContent + "," + serials;
 							}
 						}
-						dictionary2["cargoContent"] = text3;
-						string value = this.ConvertDictionaryToVPropString(ref dictionary2);
-						this.saveManager.SetString(key, value);
+						cargoProps["cargoContent"] = cargoContent;
+						string newCargoText = this.ConvertDictionaryToVPropString(ref cargoProps);
+						this.saveManager.SetString(cargoKey, newCargoText);
 					}
 				}
 			}
-			string text9 = this.saveManager.GetString(id + ".carlist", "");
-			if (!string.IsNullOrEmpty(text9)) {
-				string[] array3 = text9.Split(new char[]
+			string carListText = this.saveManager.GetString(id + ".carlist", "");
+			if (!string.IsNullOrEmpty(carListText)) {
+				string[] carNames = carListText.Split(new char[]
 				{
 					','
 				});
-				for (int k = 0; k < array3.Length; k++) {
-					string text5 = array3[k];
-					string key2 = string.Format("{0}.{1}", id, text5);
-					string string3 = this.saveManager.GetString(key2, "");
-					if (!string.IsNullOrEmpty(string3)) {
-						bool flag2 = false;
-						string[] array4 = string3.Split(new char[]
+				for (int k = 0; k < carNames.Length; k++) {
+					string carName = carNames[k];
+					string carKey = string.Format("{0}.{1}", id, carName);
+					string carPartsText = this.saveManager.GetString(carKey, "");
+					if (!string.IsNullOrEmpty(carPartsText)) {
+						bool foundBody = false;
+						string[] carParts = carPartsText.Split(new char[]
 						{
 							','
 						});
 						// Index 0 is the car itself. The first Body found ends the scan.
-						for (int l = 1; l < array4.Length && !flag2; l++) {
-							string text6 = array4[l];
-							if (!(text6 == "0")) {
-								string key3 = string.Format("{0}.{1}", id, text6);
-								string string4 = this.saveManager.GetString(key3, "");
-								if (string4.Length == 0) {
+						for (int l = 1; l < carParts.Length && !foundBody; l++) {
+							string partSerial = carParts[l];
+							if (!(partSerial == "0")) {
+								string partKey = string.Format("{0}.{1}", id, partSerial);
+								string partText = this.saveManager.GetString(partKey, "");
+								if (partText.Length == 0) {
 									break;
 								}
-								Dictionary<string, string> dictionary3 = this.PropsFromString(string4);
-								if (dictionary3.ContainsKey("id") && dictionary3["id"] == "Body") {
-									flag2 = true;
-									string text7 = "";
-									if (dictionary3.ContainsKey("cargoContent")) {
-										text7 = dictionary3["cargoContent"];
+								Dictionary<string, string> partProps = this.PropsFromString(partText);
+								if (partProps.ContainsKey("id") && partProps["id"] == "Body") {
+									foundBody = true;
+									string cargoContent = "";
+									if (partProps.ContainsKey("cargoContent")) {
+										cargoContent = partProps["cargoContent"];
 									}
-									if (!string.IsNullOrEmpty(text7)) {
-										string[] array5 = text7.Split(new char[]
+									if (!string.IsNullOrEmpty(cargoContent)) {
+										string[] cargoIds = cargoContent.Split(new char[]
 										{
 											','
 										});
-										text7 = "";
-										for (int m = 0; m < array5.Length; m++) {
-											string id4 = array5[m];
-											string text8 = this.LoadFromShop(id4);
-											if (string.IsNullOrEmpty(text7)) {
-												text7 = text8;
+										cargoContent = "";
+										for (int m = 0; m < cargoIds.Length; m++) {
+											string productId = cargoIds[m];
+											string serials = this.LoadFromShop(productId);
+											if (string.IsNullOrEmpty(cargoContent)) {
+												cargoContent = serials;
 											} else {
-												text7 = text7 + "," + text8;
+												cargoContent = cargoContent + "," + serials;
 											}
 										}
-										dictionary3["cargoContent"] = text7;
-										string value2 = this.ConvertDictionaryToVPropString(ref dictionary3);
-										this.saveManager.SetString(key3, value2);
+										partProps["cargoContent"] = cargoContent;
+										string newPartText = this.ConvertDictionaryToVPropString(ref partProps);
+										this.saveManager.SetString(partKey, newPartText);
 									}
 								}
 							}
@@ -2634,7 +2631,7 @@ namespace JALVIVIK.DirtyRace {
 		/// other id, or one starting with a digit, is returned unchanged.
 		/// </summary>
 		private string LoadFromShop(string productId) {
-			string text = "";
+			string serials = "";
 			if (productId.Length != 8 || char.IsDigit(productId[0])) {
 				return productId;
 			}
@@ -2652,12 +2649,12 @@ namespace JALVIVIK.DirtyRace {
 			if (vComp != null) {
 				VComp[] parts = vComp.Parts;
 				for (int i = 0; i < parts.Length; i++) {
-					VComp vComp2 = parts[i];
-					if (vComp2 != null) {
-						if (text.Length == 0) {
-							text = vComp2.serial.ToString();
+					VComp part = parts[i];
+					if (part != null) {
+						if (serials.Length == 0) {
+							serials = part.serial.ToString();
 						} else {
-							text = text + "," + vComp2.serial.ToString();
+							serials = serials + "," + part.serial.ToString();
 						}
 					}
 				}
@@ -2666,18 +2663,18 @@ namespace JALVIVIK.DirtyRace {
 				VFactory.Instance.Save(vComp, true);
 				UnityEngine.Object.Destroy(vComp.gameObject);
 			}
-			return text;
+			return serials;
 		}
 		/// <summary>
 		/// Rebuilds the old text format, one key=value per line. The line order follows the
 		/// dictionary's enumeration.
 		/// </summary>
 		private string ConvertDictionaryToVPropString(ref Dictionary<string, string> props) {
-			string text = "";
+			string propText = "";
 			foreach (KeyValuePair<string, string> current in props) {
-				text = text + current.Key + "=" + current.Value + "\n";
+				propText = propText + current.Key + "=" + current.Value + "\n";
 			}
-			return text;
+			return propText;
 		}
 		/// <summary>
 		/// Version 4 layout. It adds lastMode.
@@ -2789,16 +2786,16 @@ namespace JALVIVIK.DirtyRace {
 		/// parking places, mission data and race results.
 		/// </summary>
 		private void UpdateVersion4(string profileId) {
-			string text;
+			string key;
 			if (this.saveManager.HasKey(profileId + ".serialCounter")) {
-				int @int = this.saveManager.GetInt(profileId + ".serialCounter", 0);
-				for (int i = 1; i <= @int; i++) {
-					text = string.Format("{0}.{1}", profileId, i.ToString());
+				int serialCounter = this.saveManager.GetInt(profileId + ".serialCounter", 0);
+				for (int i = 1; i <= serialCounter; i++) {
+					key = string.Format("{0}.{1}", profileId, i.ToString());
 					// Keys already holding byte arrays are skipped, so running this again does not
 					// convert twice.
-					if (this.saveManager.HasKey(text) && this.saveManager.GetTypeOfKey(text) != BinaryTypes.ByteArray) {
-						string @string = this.saveManager.GetString(text, "");
-						Dictionary<string, string> dictionary = this.PropsFromString(@string);
+					if (this.saveManager.HasKey(key) && this.saveManager.GetTypeOfKey(key) != BinaryTypes.ByteArray) {
+						string partText = this.saveManager.GetString(key, "");
+						Dictionary<string, string> dictionary = this.PropsFromString(partText);
 						if (dictionary.ContainsKey("id")) {
 							string compType = dictionary["id"];
 							byte[] array = null;
@@ -2890,13 +2887,13 @@ namespace JALVIVIK.DirtyRace {
 								break;
 							}
 							if (array != null) {
-								this.saveManager.SetByteArray(text, array);
+								this.saveManager.SetByteArray(key, array);
 							}
 						}
 					}
 				}
 			}
-			string[] array2 = new string[]
+			string[] houseNames = new string[]
 			{
 				"garage",
 				"medium_a",
@@ -2909,7 +2906,7 @@ namespace JALVIVIK.DirtyRace {
 			};
 			// Number of parking places for each house, matched by position in the array above. For
 			// example, "garage" has places garage_0 to garage_10.
-			int[] array3 = new int[]
+			int[] placeCounts = new int[]
 			{
 				11,
 				4,
@@ -2920,75 +2917,74 @@ namespace JALVIVIK.DirtyRace {
 				6,
 				1
 			};
-			for (int j = 0; j < array2.Length; j++) {
-				string text2 = array2[j];
-				text = string.Format("{0}.parking.{1}", profileId, text2);
-				if (this.saveManager.HasKey(text)) {
-					string string2 = this.saveManager.GetString(text, "");
-					Dictionary<string, string> dictionary2 = this.PropsFromString(string2);
-					VProp vProp = new VProp();
-					this.ConvertString(ref vProp, ref dictionary2, "id");
-					this.ConvertFloat(ref vProp, ref dictionary2, "price");
-					this.ConvertBool(ref vProp, ref dictionary2, "available");
-					this.ConvertFloat(ref vProp, ref dictionary2, "petrolInCan");
-					this.ConvertFloat(ref vProp, ref dictionary2, "canVolume");
-					this.ConvertString(ref vProp, ref dictionary2, "storage");
-					byte[] array4 = vProp.Serialize();
-					if (array4 != null) {
-						this.saveManager.SetByteArray(text, array4);
+			for (int j = 0; j < houseNames.Length; j++) {
+				string houseName = houseNames[j];
+				key = string.Format("{0}.parking.{1}", profileId, houseName);
+				if (this.saveManager.HasKey(key)) {
+					string houseText = this.saveManager.GetString(key, "");
+					Dictionary<string, string> houseProps = this.PropsFromString(houseText);
+					VProp houseProp = new VProp();
+					this.ConvertString(ref houseProp, ref houseProps, "id");
+					this.ConvertFloat(ref houseProp, ref houseProps, "price");
+					this.ConvertBool(ref houseProp, ref houseProps, "available");
+					this.ConvertFloat(ref houseProp, ref houseProps, "petrolInCan");
+					this.ConvertFloat(ref houseProp, ref houseProps, "canVolume");
+					this.ConvertString(ref houseProp, ref houseProps, "storage");
+					byte[] houseData = houseProp.Serialize();
+					if (houseData != null) {
+						this.saveManager.SetByteArray(key, houseData);
 					}
 				}
-				for (int k = 0; k < array3[j]; k++) {
-					text = string.Format("{0}.place.{1}_{2}", profileId, text2, k);
-					if (this.saveManager.HasKey(text)) {
-						string string3 = this.saveManager.GetString(text, "");
-						Dictionary<string, string> dictionary3 = this.PropsFromString(string3);
-						VProp vProp2 = new VProp();
-						this.ConvertString(ref vProp2, ref dictionary3, "id");
-						if (dictionary3.ContainsKey("placeType")) {
+				for (int k = 0; k < placeCounts[j]; k++) {
+					key = string.Format("{0}.place.{1}_{2}", profileId, houseName, k);
+					if (this.saveManager.HasKey(key)) {
+						string placeText = this.saveManager.GetString(key, "");
+						Dictionary<string, string> placeProps = this.PropsFromString(placeText);
+						VProp placeProp = new VProp();
+						this.ConvertString(ref placeProp, ref placeProps, "id");
+						if (placeProps.ContainsKey("placeType")) {
 							// Place type was stored as a number, possibly with decimals, and is
 							// rewritten as the enum name.
-							PlaceType placeType = (PlaceType)((int)Convert.ToSingle(dictionary3["placeType"]));
-							vProp2.SetString("placeType", placeType.ToString());
+							PlaceType placeType = (PlaceType)((int)Convert.ToSingle(placeProps["placeType"]));
+							placeProp.SetString("placeType", placeType.ToString());
 						}
-						this.ConvertBool(ref vProp2, ref dictionary3, "available");
-						this.ConvertString(ref vProp2, ref dictionary3, "car");
-						this.ConvertString(ref vProp2, ref dictionary3, "lastCar");
-						byte[] array5 = vProp2.Serialize();
-						if (array5 != null) {
-							this.saveManager.SetByteArray(text, array5);
+						this.ConvertBool(ref placeProp, ref placeProps, "available");
+						this.ConvertString(ref placeProp, ref placeProps, "car");
+						this.ConvertString(ref placeProp, ref placeProps, "lastCar");
+						byte[] placeData = placeProp.Serialize();
+						if (placeData != null) {
+							this.saveManager.SetByteArray(key, placeData);
 						}
 					}
 				}
 			}
 			// Parking must be reloaded from the converted byte arrays before later steps read it.
 			ParkingManager.Instance.Load(profileId);
-			text = profileId + ".missionData";
-			if (this.saveManager.HasKey(text)) {
-				string string4 = this.saveManager.GetString(text, "");
-				Dictionary<string, string> dictionary4 = this.PropsFromString(string4);
-				VProp vProp3 = new VProp();
-				this.ConvertString(ref vProp3, ref dictionary4, "name");
-				this.ConvertFloat(ref vProp3, ref dictionary4, "startTime");
-				this.ConvertFloat(ref vProp3, ref dictionary4, "endTime");
-				this.ConvertString(ref vProp3, ref dictionary4, "lastDialogId");
-				this.ConvertString(ref vProp3, ref dictionary4, "lastUIButton");
-				this.ConvertString(ref vProp3, ref dictionary4, "lastUIButtonAction");
-				this.ConvertInt(ref vProp3, ref dictionary4, "stateId");
-				byte[] array6 = vProp3.Serialize();
-				if (array6 != null) {
-					this.saveManager.SetByteArray(text, array6);
+			key = profileId + ".missionData";
+			if (this.saveManager.HasKey(key)) {
+				string missionText = this.saveManager.GetString(key, "");
+				Dictionary<string, string> missionProps = this.PropsFromString(missionText);
+				VProp missionProp = new VProp();
+				this.ConvertString(ref missionProp, ref missionProps, "name");
+				this.ConvertFloat(ref missionProp, ref missionProps, "startTime");
+				this.ConvertFloat(ref missionProp, ref missionProps, "endTime");
+				this.ConvertString(ref missionProp, ref missionProps, "lastDialogId");
+				this.ConvertString(ref missionProp, ref missionProps, "lastUIButton");
+				this.ConvertString(ref missionProp, ref missionProps, "lastUIButtonAction");
+				this.ConvertInt(ref missionProp, ref missionProps, "stateId");
+				byte[] missionData = missionProp.Serialize();
+				if (missionData != null) {
+					this.saveManager.SetByteArray(key, missionData);
 				}
 			}
 			// raceList comes from the loader that ran before this step.
 			if (this.raceList != null) {
-				string[] array7 = this.raceList;
-				for (int i = 0; i < array7.Length; i++) {
-					string text3 = array7[i];
-					text = profileId + "." + text3;
-					string string5 = this.saveManager.GetString(text, "");
-					if (string5.Length > 0) {
-						this.ConvertRaceResults(string5, text);
+				for (int i = 0; i < this.raceList.Length; i++) {
+					string resultKey = this.raceList[i];
+					key = profileId + "." + resultKey;
+					string resultText = this.saveManager.GetString(key, "");
+					if (resultText.Length > 0) {
+						this.ConvertRaceResults(resultText, key);
 					}
 				}
 			}
@@ -4024,22 +4020,22 @@ namespace JALVIVIK.DirtyRace {
 				return;
 			}
 			if (instance.MissionName != "Tutorial") {
-				Mission.SaveData value = new Mission.SaveData(0, 0, 0, 0, 0f, 0f, Mission.Result.FAILED);
-				value.lastResult = Mission.Result.COMPLETED;
-				instance.completedMissions["Tutorial"] = value;
+				Mission.SaveData tutorialData = new Mission.SaveData(0, 0, 0, 0, 0f, 0f, Mission.Result.FAILED);
+				tutorialData.lastResult = Mission.Result.COMPLETED;
+				instance.completedMissions["Tutorial"] = tutorialData;
 			}
 			if (instance.MissionName != "BuyFirstCar") {
-				Mission.SaveData value2 = new Mission.SaveData(0, 0, 0, 0, 0f, 0f, Mission.Result.FAILED);
-				value2.lastResult = Mission.Result.UNFINISHED;
-				instance.completedMissions["BuyFirstCar"] = value2;
+				Mission.SaveData buyFirstCarData = new Mission.SaveData(0, 0, 0, 0, 0f, 0f, Mission.Result.FAILED);
+				buyFirstCarData.lastResult = Mission.Result.UNFINISHED;
+				instance.completedMissions["BuyFirstCar"] = buyFirstCarData;
 				// Result keys here start with the profile name, so the lookup assumes results are
 				// keyed that way.
 				string key = this.Name + ".Redland.TimeLap";
 				if (Profile.Instance.bestResults.ContainsKey(key)) {
 					RaceResult raceResult = Profile.Instance.bestResults[key];
 					if (raceResult.position > 0 && raceResult.position <= 3) {
-						value2.lastResult = Mission.Result.COMPLETED;
-						instance.completedMissions["BuyFirstCar"] = value2;
+						buyFirstCarData.lastResult = Mission.Result.COMPLETED;
+						instance.completedMissions["BuyFirstCar"] = buyFirstCarData;
 					}
 				}
 			}
@@ -4615,10 +4611,10 @@ namespace JALVIVIK.DirtyRace {
 		/// type changes.
 		/// </summary>
 		private void UpdateVersion10(string id) {
-			string text = id + ".balance";
-			Profile.balance = (double)this.saveManager.GetFloat(text, 0f);
-			this.saveManager.DeleteKey(text);
-			this.saveManager.SetDouble(text, Profile.balance);
+			string balanceKey = id + ".balance";
+			Profile.balance = (double)this.saveManager.GetFloat(balanceKey, 0f);
+			this.saveManager.DeleteKey(balanceKey);
+			this.saveManager.SetDouble(balanceKey, Profile.balance);
 		}
 		/// <summary>
 		/// Writes the whole live profile as version 15. Nothing is saved while the player is busy.

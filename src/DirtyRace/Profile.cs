@@ -1343,17 +1343,16 @@ namespace JALVIVIK.DirtyRace {
 			}
 			this.bestResults.Clear();
 			if (this.raceList != null) {
-				string[] array = this.raceList;
-				for (int i = 0; i < array.Length; i++) {
-					string text = array[i];
+				for (int i = 0; i < this.raceList.Length; i++) {
+					string resultKey = this.raceList[i];
 					// Each race key should hold a byte array. A missing entry returns null and is
 					// skipped, so the rest of the profile still loads.
-					byte[] byteArray = this.saveManager.GetByteArray(id + "." + text, null);
-					if (byteArray != null && byteArray.Length != 0) {
-						VProp item = new VProp();
-						item.Deserialize(byteArray);
+					byte[] resultData = this.saveManager.GetByteArray(id + "." + resultKey, null);
+					if (resultData != null && resultData.Length != 0) {
+						VProp resultProp = new VProp();
+						resultProp.Deserialize(resultData);
 						RaceResult raceResult = new RaceResult();
-						raceResult.SetProp(item);
+						raceResult.SetProp(resultProp);
 						// Add throws if two stored results produce the same Key.
 						this.bestResults.Add(raceResult.Key, raceResult);
 					}
@@ -1363,29 +1362,29 @@ namespace JALVIVIK.DirtyRace {
 			MissionControl.Instance.dealerMissionPoints = this.saveManager.GetInt(id + ".dealerMissionPoints", MissionControl.Instance.dealerMissionPoints);
 			MissionControl.Instance.triggeredMissions = this.saveManager.GetInt(id + ".triggeredMissions", MissionControl.Instance.triggeredMissions);
 			MissionControl.Instance.LastMissionTime = this.saveManager.GetDouble(id + ".lastMissionTime", Profile.time);
-			string string8 = this.saveManager.GetString(id + ".completedMissions", "");
-			string[] array2 = null;
-			if (!string.IsNullOrEmpty(string8)) {
-				array2 = string8.Split(new char[]
+			string completedMissionsText = this.saveManager.GetString(id + ".completedMissions", "");
+			string[] completedMissionEntries = null;
+			if (!string.IsNullOrEmpty(completedMissionsText)) {
+				completedMissionEntries = completedMissionsText.Split(new char[]
 				{
 					','
 				});
 			}
 			MissionControl.Instance.completedMissions.Clear();
-			if (array2 != null) {
-				for (int i = 0; i < array2.Length; i++) {
-					string text2 = array2[i];
-					string[] array3 = text2.Split(new char[]
+			if (completedMissionEntries != null) {
+				for (int i = 0; i < completedMissionEntries.Length; i++) {
+					string missionEntry = completedMissionEntries[i];
+					string[] entryParts = missionEntry.Split(new char[]
 					{
 						':'
 					});
-					int num = 0;
-					int num2 = 0;
+					int parsedFields = 0;
+					int expectedFields = 0;
 					// A mission entry is "key:s;f;sk;t;begin;end;result". Entries without a colon,
 					// or with more than one, are ignored.
-					if (array3.Length == 2) {
-						string key = array3[0];
-						string[] array4 = array3[1].Split(new char[]
+					if (entryParts.Length == 2) {
+						string key = entryParts[0];
+						string[] fields = entryParts[1].Split(new char[]
 						{
 							';'
 						});
@@ -1393,48 +1392,48 @@ namespace JALVIVIK.DirtyRace {
 						// All seven fields have to parse and the result has to be in 0..4,
 						// otherwise the mission is dropped. An entry with a different field count
 						// is kept as skipped once.
-						if (array4.Length == 7) {
-							num2++;
-							int lastResult;
-							if (int.TryParse(array4[0], out lastResult)) {
-								value.successes = lastResult;
-								num++;
+						if (fields.Length == 7) {
+							expectedFields++;
+							int intField;
+							if (int.TryParse(fields[0], out intField)) {
+								value.successes = intField;
+								parsedFields++;
 							}
-							num2++;
-							if (int.TryParse(array4[1], out lastResult)) {
-								value.fails = lastResult;
-								num++;
+							expectedFields++;
+							if (int.TryParse(fields[1], out intField)) {
+								value.fails = intField;
+								parsedFields++;
 							}
-							num2++;
-							if (int.TryParse(array4[2], out lastResult)) {
-								value.skips = lastResult;
-								num++;
+							expectedFields++;
+							if (int.TryParse(fields[2], out intField)) {
+								value.skips = intField;
+								parsedFields++;
 							}
-							num2++;
-							if (int.TryParse(array4[3], out lastResult)) {
-								value.timeouts = lastResult;
-								num++;
+							expectedFields++;
+							if (int.TryParse(fields[3], out intField)) {
+								value.timeouts = intField;
+								parsedFields++;
 							}
-							num2++;
-							float lastBegin;
+							expectedFields++;
+							float floatField;
 							// Floats are parsed with the invariant culture. Save formats them with
 							// the current culture, so a comma decimal separator fails here and the
 							// mission is dropped.
-							if (float.TryParse(array4[4], NumberStyles.Float, CultureInfo.InvariantCulture, out lastBegin)) {
-								value.lastBegin = lastBegin;
-								num++;
+							if (float.TryParse(fields[4], NumberStyles.Float, CultureInfo.InvariantCulture, out floatField)) {
+								value.lastBegin = floatField;
+								parsedFields++;
 							}
-							num2++;
-							if (float.TryParse(array4[5], NumberStyles.Float, CultureInfo.InvariantCulture, out lastBegin)) {
-								value.lastEnd = lastBegin;
-								num++;
+							expectedFields++;
+							if (float.TryParse(fields[5], NumberStyles.Float, CultureInfo.InvariantCulture, out floatField)) {
+								value.lastEnd = floatField;
+								parsedFields++;
 							}
-							num2++;
-							if (int.TryParse(array4[6], out lastResult) && lastResult >= 0 && lastResult <= 4) {
-								num++;
-								value.lastResult = (Mission.Result)lastResult;
+							expectedFields++;
+							if (int.TryParse(fields[6], out intField) && intField >= 0 && intField <= 4) {
+								parsedFields++;
+								value.lastResult = (Mission.Result)intField;
 							}
-							if (num == num2) {
+							if (parsedFields == expectedFields) {
 								MissionControl.Instance.completedMissions[key] = value;
 							}
 						} else {
@@ -1445,22 +1444,22 @@ namespace JALVIVIK.DirtyRace {
 					}
 				}
 			}
-			string string9 = this.saveManager.GetString(id + ".customBoxes", "");
-			if (!string.IsNullOrEmpty(string9)) {
-				string[] array6 = string9.Split(new char[]
+			string customBoxesText = this.saveManager.GetString(id + ".customBoxes", "");
+			if (!string.IsNullOrEmpty(customBoxesText)) {
+				string[] boxEntries = customBoxesText.Split(new char[]
 				{
 					';'
 				});
-				for (int i = 0; i < array6.Length; i++) {
-					string text4 = array6[i];
-					string[] array7 = text4.Split(new char[]
+				for (int i = 0; i < boxEntries.Length; i++) {
+					string boxEntry = boxEntries[i];
+					string[] boxFields = boxEntry.Split(new char[]
 					{
 						','
 					});
 					// Box entries are separated by ";" and a key is split from its title by ",". A
 					// title containing a comma splits into more than 2 fields and is dropped.
-					if (array7.Length == 2 && array7[0].StartsWith("customBox.") && array7[1].Length > 0) {
-						this.customBoxes[array7[0]] = array7[1];
+					if (boxFields.Length == 2 && boxFields[0].StartsWith("customBox.") && boxFields[1].Length > 0) {
+						this.customBoxes[boxFields[0]] = boxFields[1];
 					}
 				}
 			}
@@ -1764,15 +1763,14 @@ namespace JALVIVIK.DirtyRace {
 			}
 			this.bestResults.Clear();
 			if (this.raceList != null) {
-				string[] array = this.raceList;
-				for (int i = 0; i < array.Length; i++) {
-					string text = array[i];
-					byte[] byteArray = this.saveManager.GetByteArray(id + "." + text, null);
-					if (byteArray != null && byteArray.Length != 0) {
-						VProp vProp = new VProp();
-						vProp.Deserialize(byteArray);
+				for (int i = 0; i < this.raceList.Length; i++) {
+					string resultKey = this.raceList[i];
+					byte[] resultData = this.saveManager.GetByteArray(id + "." + resultKey, null);
+					if (resultData != null && resultData.Length != 0) {
+						VProp resultProp = new VProp();
+						resultProp.Deserialize(resultData);
 						RaceResult raceResult = new RaceResult();
-						raceResult.SetProp(vProp);
+						raceResult.SetProp(resultProp);
 						this.bestResults.Add(raceResult.Key, raceResult);
 					}
 				}
@@ -1781,70 +1779,70 @@ namespace JALVIVIK.DirtyRace {
 			MissionControl.Instance.dealerMissionPoints = this.saveManager.GetInt(id + ".dealerMissionPoints", MissionControl.Instance.dealerMissionPoints);
 			MissionControl.Instance.triggeredMissions = this.saveManager.GetInt(id + ".triggeredMissions", MissionControl.Instance.triggeredMissions);
 			MissionControl.Instance.LastMissionTime = this.saveManager.GetDouble(id + ".lastMissionTime", Profile.time);
-			string string8 = this.saveManager.GetString(id + ".completedMissions", "");
-			string[] array2 = null;
-			if (!string.IsNullOrEmpty(string8)) {
-				array2 = string8.Split(new char[]
+			string completedMissionsText = this.saveManager.GetString(id + ".completedMissions", "");
+			string[] completedMissionEntries = null;
+			if (!string.IsNullOrEmpty(completedMissionsText)) {
+				completedMissionEntries = completedMissionsText.Split(new char[]
 				{
 					','
 				});
 			}
 			MissionControl.Instance.completedMissions.Clear();
-			if (array2 != null) {
-				for (int i = 0; i < array2.Length; i++) {
-					string text2 = array2[i];
-					string[] array3 = text2.Split(new char[]
+			if (completedMissionEntries != null) {
+				for (int i = 0; i < completedMissionEntries.Length; i++) {
+					string missionEntry = completedMissionEntries[i];
+					string[] entryParts = missionEntry.Split(new char[]
 					{
 						':'
 					});
-					int num = 0;
-					int num2 = 0;
-					if (array3.Length == 2) {
-						string key = array3[0];
-						string[] array4 = array3[1].Split(new char[]
+					int parsedFields = 0;
+					int expectedFields = 0;
+					if (entryParts.Length == 2) {
+						string key = entryParts[0];
+						string[] fields = entryParts[1].Split(new char[]
 						{
 							';'
 						});
 						Mission.SaveData value = new Mission.SaveData(0, 0, 0, 0, 0f, 0f, Mission.Result.FAILED);
-						if (array4.Length == 7) {
-							num2++;
-							int lastResult;
-							if (int.TryParse(array4[0], out lastResult)) {
-								value.successes = lastResult;
-								num++;
+						if (fields.Length == 7) {
+							expectedFields++;
+							int intField;
+							if (int.TryParse(fields[0], out intField)) {
+								value.successes = intField;
+								parsedFields++;
 							}
-							num2++;
-							if (int.TryParse(array4[1], out lastResult)) {
-								value.fails = lastResult;
-								num++;
+							expectedFields++;
+							if (int.TryParse(fields[1], out intField)) {
+								value.fails = intField;
+								parsedFields++;
 							}
-							num2++;
-							if (int.TryParse(array4[2], out lastResult)) {
-								value.skips = lastResult;
-								num++;
+							expectedFields++;
+							if (int.TryParse(fields[2], out intField)) {
+								value.skips = intField;
+								parsedFields++;
 							}
-							num2++;
-							if (int.TryParse(array4[3], out lastResult)) {
-								value.timeouts = lastResult;
-								num++;
+							expectedFields++;
+							if (int.TryParse(fields[3], out intField)) {
+								value.timeouts = intField;
+								parsedFields++;
 							}
-							num2++;
-							float lastBegin;
-							if (float.TryParse(array4[4], NumberStyles.Float, CultureInfo.InvariantCulture, out lastBegin)) {
-								value.lastBegin = lastBegin;
-								num++;
+							expectedFields++;
+							float floatField;
+							if (float.TryParse(fields[4], NumberStyles.Float, CultureInfo.InvariantCulture, out floatField)) {
+								value.lastBegin = floatField;
+								parsedFields++;
 							}
-							num2++;
-							if (float.TryParse(array4[5], NumberStyles.Float, CultureInfo.InvariantCulture, out lastBegin)) {
-								value.lastEnd = lastBegin;
-								num++;
+							expectedFields++;
+							if (float.TryParse(fields[5], NumberStyles.Float, CultureInfo.InvariantCulture, out floatField)) {
+								value.lastEnd = floatField;
+								parsedFields++;
 							}
-							num2++;
-							if (int.TryParse(array4[6], out lastResult) && lastResult >= 0 && lastResult <= 4) {
-								num++;
-								value.lastResult = (Mission.Result)lastResult;
+							expectedFields++;
+							if (int.TryParse(fields[6], out intField) && intField >= 0 && intField <= 4) {
+								parsedFields++;
+								value.lastResult = (Mission.Result)intField;
 							}
-							if (num == num2) {
+							if (parsedFields == expectedFields) {
 								MissionControl.Instance.completedMissions[key] = value;
 							}
 						} else {
@@ -1855,20 +1853,20 @@ namespace JALVIVIK.DirtyRace {
 					}
 				}
 			}
-			string string9 = this.saveManager.GetString(id + ".customBoxes", "");
-			if (!string.IsNullOrEmpty(string9)) {
-				string[] array6 = string9.Split(new char[]
+			string customBoxesText = this.saveManager.GetString(id + ".customBoxes", "");
+			if (!string.IsNullOrEmpty(customBoxesText)) {
+				string[] boxEntries = customBoxesText.Split(new char[]
 				{
 					';'
 				});
-				for (int i = 0; i < array6.Length; i++) {
-					string text4 = array6[i];
-					string[] array7 = text4.Split(new char[]
+				for (int i = 0; i < boxEntries.Length; i++) {
+					string boxEntry = boxEntries[i];
+					string[] boxFields = boxEntry.Split(new char[]
 					{
 						','
 					});
-					if (array7.Length == 2 && array7[0].StartsWith("customBox.") && array7[1].Length > 0) {
-						this.customBoxes[array7[0]] = array7[1];
+					if (boxFields.Length == 2 && boxFields[0].StartsWith("customBox.") && boxFields[1].Length > 0) {
+						this.customBoxes[boxFields[0]] = boxFields[1];
 					}
 				}
 			}
@@ -3349,15 +3347,14 @@ namespace JALVIVIK.DirtyRace {
 			}
 			this.bestResults.Clear();
 			if (this.raceList != null) {
-				string[] array = this.raceList;
-				for (int i = 0; i < array.Length; i++) {
-					string text = array[i];
-					byte[] byteArray = this.saveManager.GetByteArray(id + "." + text, null);
-					if (byteArray != null && byteArray.Length != 0) {
-						VProp item = new VProp();
-						item.Deserialize(byteArray);
+				for (int i = 0; i < this.raceList.Length; i++) {
+					string resultKey = this.raceList[i];
+					byte[] resultData = this.saveManager.GetByteArray(id + "." + resultKey, null);
+					if (resultData != null && resultData.Length != 0) {
+						VProp resultProp = new VProp();
+						resultProp.Deserialize(resultData);
 						RaceResult raceResult = new RaceResult();
-						raceResult.SetProp(item);
+						raceResult.SetProp(resultProp);
 						this.bestResults.Add(raceResult.Key, raceResult);
 					}
 				}
@@ -3527,15 +3524,14 @@ namespace JALVIVIK.DirtyRace {
 			}
 			this.bestResults.Clear();
 			if (this.raceList != null) {
-				string[] array = this.raceList;
-				for (int i = 0; i < array.Length; i++) {
-					string text = array[i];
-					byte[] byteArray = this.saveManager.GetByteArray(id + "." + text, null);
-					if (byteArray != null && byteArray.Length != 0) {
-						VProp item = new VProp();
-						item.Deserialize(byteArray);
+				for (int i = 0; i < this.raceList.Length; i++) {
+					string resultKey = this.raceList[i];
+					byte[] resultData = this.saveManager.GetByteArray(id + "." + resultKey, null);
+					if (resultData != null && resultData.Length != 0) {
+						VProp resultProp = new VProp();
+						resultProp.Deserialize(resultData);
 						RaceResult raceResult = new RaceResult();
-						raceResult.SetProp(item);
+						raceResult.SetProp(resultProp);
 						this.bestResults.Add(raceResult.Key, raceResult);
 					}
 				}
@@ -3994,15 +3990,14 @@ namespace JALVIVIK.DirtyRace {
 			}
 			this.bestResults.Clear();
 			if (this.raceList != null) {
-				string[] array = this.raceList;
-				for (int i = 0; i < array.Length; i++) {
-					string text = array[i];
-					byte[] byteArray = this.saveManager.GetByteArray(id + "." + text, null);
-					if (byteArray != null && byteArray.Length != 0) {
-						VProp item = new VProp();
-						item.Deserialize(byteArray);
+				for (int i = 0; i < this.raceList.Length; i++) {
+					string resultKey = this.raceList[i];
+					byte[] resultData = this.saveManager.GetByteArray(id + "." + resultKey, null);
+					if (resultData != null && resultData.Length != 0) {
+						VProp resultProp = new VProp();
+						resultProp.Deserialize(resultData);
 						RaceResult raceResult = new RaceResult();
-						raceResult.SetProp(item);
+						raceResult.SetProp(resultProp);
 						this.bestResults.Add(raceResult.Key, raceResult);
 					}
 				}
@@ -4158,15 +4153,14 @@ namespace JALVIVIK.DirtyRace {
 			}
 			this.bestResults.Clear();
 			if (this.raceList != null) {
-				string[] array = this.raceList;
-				for (int i = 0; i < array.Length; i++) {
-					string text = array[i];
-					byte[] byteArray = this.saveManager.GetByteArray(id + "." + text, null);
-					if (byteArray != null && byteArray.Length != 0) {
-						VProp item = new VProp();
-						item.Deserialize(byteArray);
+				for (int i = 0; i < this.raceList.Length; i++) {
+					string resultKey = this.raceList[i];
+					byte[] resultData = this.saveManager.GetByteArray(id + "." + resultKey, null);
+					if (resultData != null && resultData.Length != 0) {
+						VProp resultProp = new VProp();
+						resultProp.Deserialize(resultData);
 						RaceResult raceResult = new RaceResult();
-						raceResult.SetProp(item);
+						raceResult.SetProp(resultProp);
 						this.bestResults.Add(raceResult.Key, raceResult);
 					}
 				}
@@ -4188,70 +4182,70 @@ namespace JALVIVIK.DirtyRace {
 				}
 			}
 			MissionControl.Instance.LastMissionTime = this.saveManager.GetDouble(id + ".lastMissionTime", Profile.time);
-			string string8 = this.saveManager.GetString(id + ".completedMissions", "");
-			string[] array2 = null;
-			if (!string.IsNullOrEmpty(string8)) {
-				array2 = string8.Split(new char[]
+			string completedMissionsText = this.saveManager.GetString(id + ".completedMissions", "");
+			string[] completedMissionEntries = null;
+			if (!string.IsNullOrEmpty(completedMissionsText)) {
+				completedMissionEntries = completedMissionsText.Split(new char[]
 				{
 					','
 				});
 			}
 			MissionControl.Instance.completedMissions.Clear();
-			if (array2 != null) {
-				for (int i = 0; i < array2.Length; i++) {
-					string text2 = array2[i];
-					string[] array3 = text2.Split(new char[]
+			if (completedMissionEntries != null) {
+				for (int i = 0; i < completedMissionEntries.Length; i++) {
+					string missionEntry = completedMissionEntries[i];
+					string[] entryParts = missionEntry.Split(new char[]
 					{
 						':'
 					});
-					int num2 = 0;
-					int num3 = 0;
-					if (array3.Length == 2) {
-						string key = array3[0];
-						string[] array4 = array3[1].Split(new char[]
+					int parsedFields = 0;
+					int expectedFields = 0;
+					if (entryParts.Length == 2) {
+						string key = entryParts[0];
+						string[] fields = entryParts[1].Split(new char[]
 						{
 							';'
 						});
 						Mission.SaveData value3 = new Mission.SaveData(0, 0, 0, 0, 0f, 0f, Mission.Result.FAILED);
-						if (array4.Length == 7) {
-							num3++;
-							int lastResult;
-							if (int.TryParse(array4[0], out lastResult)) {
-								value3.successes = lastResult;
-								num2++;
+						if (fields.Length == 7) {
+							expectedFields++;
+							int intField;
+							if (int.TryParse(fields[0], out intField)) {
+								value3.successes = intField;
+								parsedFields++;
 							}
-							num3++;
-							if (int.TryParse(array4[1], out lastResult)) {
-								value3.fails = lastResult;
-								num2++;
+							expectedFields++;
+							if (int.TryParse(fields[1], out intField)) {
+								value3.fails = intField;
+								parsedFields++;
 							}
-							num3++;
-							if (int.TryParse(array4[2], out lastResult)) {
-								value3.skips = lastResult;
-								num2++;
+							expectedFields++;
+							if (int.TryParse(fields[2], out intField)) {
+								value3.skips = intField;
+								parsedFields++;
 							}
-							num3++;
-							if (int.TryParse(array4[3], out lastResult)) {
-								value3.timeouts = lastResult;
-								num2++;
+							expectedFields++;
+							if (int.TryParse(fields[3], out intField)) {
+								value3.timeouts = intField;
+								parsedFields++;
 							}
-							num3++;
-							float lastBegin;
-							if (float.TryParse(array4[4], NumberStyles.Float, CultureInfo.InvariantCulture, out lastBegin)) {
-								value3.lastBegin = lastBegin;
-								num2++;
+							expectedFields++;
+							float floatField;
+							if (float.TryParse(fields[4], NumberStyles.Float, CultureInfo.InvariantCulture, out floatField)) {
+								value3.lastBegin = floatField;
+								parsedFields++;
 							}
-							num3++;
-							if (float.TryParse(array4[5], NumberStyles.Float, CultureInfo.InvariantCulture, out lastBegin)) {
-								value3.lastEnd = lastBegin;
-								num2++;
+							expectedFields++;
+							if (float.TryParse(fields[5], NumberStyles.Float, CultureInfo.InvariantCulture, out floatField)) {
+								value3.lastEnd = floatField;
+								parsedFields++;
 							}
-							num3++;
-							if (int.TryParse(array4[6], out lastResult) && lastResult >= 0 && lastResult <= 4) {
-								num2++;
-								value3.lastResult = (Mission.Result)lastResult;
+							expectedFields++;
+							if (int.TryParse(fields[6], out intField) && intField >= 0 && intField <= 4) {
+								parsedFields++;
+								value3.lastResult = (Mission.Result)intField;
 							}
-							if (num2 == num3) {
+							if (parsedFields == expectedFields) {
 								MissionControl.Instance.completedMissions[key] = value3;
 							}
 						} else {
@@ -4450,15 +4444,14 @@ namespace JALVIVIK.DirtyRace {
 			}
 			this.bestResults.Clear();
 			if (this.raceList != null) {
-				string[] array = this.raceList;
-				for (int i = 0; i < array.Length; i++) {
-					string text = array[i];
-					byte[] byteArray = this.saveManager.GetByteArray(id + "." + text, null);
-					if (byteArray != null && byteArray.Length != 0) {
-						VProp item = new VProp();
-						item.Deserialize(byteArray);
+				for (int i = 0; i < this.raceList.Length; i++) {
+					string resultKey = this.raceList[i];
+					byte[] resultData = this.saveManager.GetByteArray(id + "." + resultKey, null);
+					if (resultData != null && resultData.Length != 0) {
+						VProp resultProp = new VProp();
+						resultProp.Deserialize(resultData);
 						RaceResult raceResult = new RaceResult();
-						raceResult.SetProp(item);
+						raceResult.SetProp(resultProp);
 						this.bestResults.Add(raceResult.Key, raceResult);
 					}
 				}
@@ -4467,70 +4460,70 @@ namespace JALVIVIK.DirtyRace {
 			MissionControl.Instance.dealerMissionPoints = this.saveManager.GetInt(id + ".dealerMissionPoints", MissionControl.Instance.dealerMissionPoints);
 			MissionControl.Instance.triggeredMissions = this.saveManager.GetInt(id + ".triggeredMissions", MissionControl.Instance.triggeredMissions);
 			MissionControl.Instance.LastMissionTime = this.saveManager.GetDouble(id + ".lastMissionTime", Profile.time);
-			string string8 = this.saveManager.GetString(id + ".completedMissions", "");
-			string[] array2 = null;
-			if (!string.IsNullOrEmpty(string8)) {
-				array2 = string8.Split(new char[]
+			string completedMissionsText = this.saveManager.GetString(id + ".completedMissions", "");
+			string[] completedMissionEntries = null;
+			if (!string.IsNullOrEmpty(completedMissionsText)) {
+				completedMissionEntries = completedMissionsText.Split(new char[]
 				{
 					','
 				});
 			}
 			MissionControl.Instance.completedMissions.Clear();
-			if (array2 != null) {
-				for (int i = 0; i < array2.Length; i++) {
-					string text2 = array2[i];
-					string[] array3 = text2.Split(new char[]
+			if (completedMissionEntries != null) {
+				for (int i = 0; i < completedMissionEntries.Length; i++) {
+					string missionEntry = completedMissionEntries[i];
+					string[] entryParts = missionEntry.Split(new char[]
 					{
 						':'
 					});
-					int num = 0;
-					int num2 = 0;
-					if (array3.Length == 2) {
-						string key = array3[0];
-						string[] array4 = array3[1].Split(new char[]
+					int parsedFields = 0;
+					int expectedFields = 0;
+					if (entryParts.Length == 2) {
+						string key = entryParts[0];
+						string[] fields = entryParts[1].Split(new char[]
 						{
 							';'
 						});
 						Mission.SaveData value = new Mission.SaveData(0, 0, 0, 0, 0f, 0f, Mission.Result.FAILED);
-						if (array4.Length == 7) {
-							num2++;
-							int lastResult;
-							if (int.TryParse(array4[0], out lastResult)) {
-								value.successes = lastResult;
-								num++;
+						if (fields.Length == 7) {
+							expectedFields++;
+							int intField;
+							if (int.TryParse(fields[0], out intField)) {
+								value.successes = intField;
+								parsedFields++;
 							}
-							num2++;
-							if (int.TryParse(array4[1], out lastResult)) {
-								value.fails = lastResult;
-								num++;
+							expectedFields++;
+							if (int.TryParse(fields[1], out intField)) {
+								value.fails = intField;
+								parsedFields++;
 							}
-							num2++;
-							if (int.TryParse(array4[2], out lastResult)) {
-								value.skips = lastResult;
-								num++;
+							expectedFields++;
+							if (int.TryParse(fields[2], out intField)) {
+								value.skips = intField;
+								parsedFields++;
 							}
-							num2++;
-							if (int.TryParse(array4[3], out lastResult)) {
-								value.timeouts = lastResult;
-								num++;
+							expectedFields++;
+							if (int.TryParse(fields[3], out intField)) {
+								value.timeouts = intField;
+								parsedFields++;
 							}
-							num2++;
-							float lastBegin;
-							if (float.TryParse(array4[4], NumberStyles.Float, CultureInfo.InvariantCulture, out lastBegin)) {
-								value.lastBegin = lastBegin;
-								num++;
+							expectedFields++;
+							float floatField;
+							if (float.TryParse(fields[4], NumberStyles.Float, CultureInfo.InvariantCulture, out floatField)) {
+								value.lastBegin = floatField;
+								parsedFields++;
 							}
-							num2++;
-							if (float.TryParse(array4[5], NumberStyles.Float, CultureInfo.InvariantCulture, out lastBegin)) {
-								value.lastEnd = lastBegin;
-								num++;
+							expectedFields++;
+							if (float.TryParse(fields[5], NumberStyles.Float, CultureInfo.InvariantCulture, out floatField)) {
+								value.lastEnd = floatField;
+								parsedFields++;
 							}
-							num2++;
-							if (int.TryParse(array4[6], out lastResult) && lastResult >= 0 && lastResult <= 4) {
-								num++;
-								value.lastResult = (Mission.Result)lastResult;
+							expectedFields++;
+							if (int.TryParse(fields[6], out intField) && intField >= 0 && intField <= 4) {
+								parsedFields++;
+								value.lastResult = (Mission.Result)intField;
 							}
-							if (num == num2) {
+							if (parsedFields == expectedFields) {
 								MissionControl.Instance.completedMissions[key] = value;
 							}
 						} else {

@@ -64,7 +64,7 @@ namespace JALVIVIK.DirtyRace {
 		public Driver.Skills skill = Driver.Skills.NOVICE;
 		/// <summary>
 		/// Current on-disk format. LoadProfile upgrades older saves up to this number, and Save
-		/// always writes the literal 15, so the two must be changed together.
+		/// writes it.
 		/// </summary>
 		private const int saveVersion = 15;
 		public SaveManager saveManager;
@@ -144,11 +144,11 @@ namespace JALVIVIK.DirtyRace {
 		/// completely before play continues.
 		/// </summary>
 		public bool CheckBuildVersion() {
-			string @string = this.saveManager.GetString("build.version", "");
-			if (@string.Length == 0) {
+			string buildVersion = this.saveManager.GetString("build.version", "");
+			if (buildVersion.Length == 0) {
 				return true;
 			}
-			if (@string.StartsWith("0.9")) {
+			if (buildVersion.StartsWith("0.9")) {
 				this.DeleteAll();
 			}
 			return true;
@@ -414,10 +414,10 @@ namespace JALVIVIK.DirtyRace {
 			get {
 				if (this.m_currentLang == Language.NONE) {
 					this.m_currentLang = Language.AUS;
-					string @string = this.saveManager.GetString("language", "");
+					string language = this.saveManager.GetString("language", "");
 					try {
-						if (!string.IsNullOrEmpty(@string)) {
-							this.m_currentLang = (Language)Enum.Parse(typeof(Language), @string);
+						if (!string.IsNullOrEmpty(language)) {
+							this.m_currentLang = (Language)Enum.Parse(typeof(Language), language);
 						}
 					} catch (Exception ex) {
 						Debug.LogException(ex);
@@ -779,31 +779,29 @@ namespace JALVIVIK.DirtyRace {
 			this.saveManager.DeleteKey(profileID + ".showedRevision");
 			// The carlist key was deleted above, so this lookup normally returns empty and the
 			// loop does not run. DeleteAllWithPrefix below catches anything left over.
-			string @string = this.saveManager.GetString(profileID + ".carlist", "");
-			if (@string != null && @string.Length > 0) {
-				string[] array = @string.Split(new char[]
+			string carListText = this.saveManager.GetString(profileID + ".carlist", "");
+			if (carListText != null && carListText.Length > 0) {
+				string[] carNames = carListText.Split(new char[]
 				{
 					','
 				});
-				if (array != null && array.Length != 0) {
-					string[] array2 = array;
-					for (int i = 0; i < array2.Length; i++) {
-						string name = array2[i];
+				if (carNames != null && carNames.Length != 0) {
+					for (int i = 0; i < carNames.Length; i++) {
+						string name = carNames[i];
 						VFactory.Instance.DeleteCar(name);
 					}
 				}
 			}
-			string string2 = this.saveManager.GetString(profileID + ".results", "");
-			if (string2 != null && string2.Length > 0) {
-				string[] array3 = string2.Split(new char[]
+			string resultsText = this.saveManager.GetString(profileID + ".results", "");
+			if (resultsText != null && resultsText.Length > 0) {
+				string[] resultKeys = resultsText.Split(new char[]
 				{
 					','
 				});
-				if (array3 != null && array3.Length != 0) {
-					string[] array2 = array3;
-					for (int i = 0; i < array2.Length; i++) {
-						string str = array2[i];
-						this.saveManager.DeleteKey(profileID + "." + str);
+				if (resultKeys != null && resultKeys.Length != 0) {
+					for (int i = 0; i < resultKeys.Length; i++) {
+						string resultKey = resultKeys[i];
+						this.saveManager.DeleteKey(profileID + "." + resultKey);
 					}
 				}
 			}
@@ -892,9 +890,9 @@ namespace JALVIVIK.DirtyRace {
 		private void RemoveSavedCars(int index) {
 			string profileID = this.GetProfileID(index);
 			this.carList = null;
-			string @string = this.saveManager.GetString(profileID + ".carlist", "");
-			if (@string != null && @string.Length > 0) {
-				this.carList = new List<string>(@string.Split(new char[]
+			string carListText = this.saveManager.GetString(profileID + ".carlist", "");
+			if (carListText != null && carListText.Length > 0) {
+				this.carList = new List<string>(carListText.Split(new char[]
 				{
 					','
 				}));
@@ -916,16 +914,15 @@ namespace JALVIVIK.DirtyRace {
 		/// </summary>
 		private void RemoveSavedItems(int index, string name) {
 			string profileID = this.GetProfileID(index);
-			string @string = this.saveManager.GetString(profileID + "." + name, "");
-			if (@string.Length > 0) {
-				string[] array = @string.Split(new char[]
+			string itemKeysText = this.saveManager.GetString(profileID + "." + name, "");
+			if (itemKeysText.Length > 0) {
+				string[] itemKeys = itemKeysText.Split(new char[]
 				{
 					','
 				});
-				if (array != null && array.Length != 0) {
-					string[] array2 = array;
-					for (int i = 0; i < array2.Length; i++) {
-						string key = array2[i];
+				if (itemKeys != null && itemKeys.Length != 0) {
+					for (int i = 0; i < itemKeys.Length; i++) {
+						string key = itemKeys[i];
 						this.saveManager.DeleteKey(key);
 					}
 				}
@@ -976,8 +973,8 @@ namespace JALVIVIK.DirtyRace {
 			if ((r.width == 2048 && r.height == 1152) || (r.width == 1344 && r.height == 756)) {
 				return false;
 			}
-			float num = (float)r.width / (float)r.height;
-			return (num <= 2.4f && r.width >= 1280) || (r.width == 1024 && r.height == 768);
+			float aspectRatio = (float)r.width / (float)r.height;
+			return (aspectRatio <= 2.4f && r.width >= 1280) || (r.width == 1024 && r.height == 768);
 		}
 		/// <summary>
 		/// Deletes any saved part keys whose serial the factory lists as free, so freed serials do
@@ -986,15 +983,15 @@ namespace JALVIVIK.DirtyRace {
 		public void CleanupSerials() {
 			string freeSerials = VFactory.Instance.FreeSerials;
 			if (freeSerials.Length > 0) {
-				string[] array = freeSerials.Split(new char[]
+				string[] freeSerialList = freeSerials.Split(new char[]
 				{
 					','
 				});
-				for (int i = 0; i < array.Length; i++) {
-					string s = array[i];
-					int num = 0;
-					if (int.TryParse(s, out num)) {
-						string key = string.Format("{0}.{1}", this.GetProfileID(-1), num);
+				for (int i = 0; i < freeSerialList.Length; i++) {
+					string s = freeSerialList[i];
+					int serial = 0;
+					if (int.TryParse(s, out serial)) {
+						string key = string.Format("{0}.{1}", this.GetProfileID(-1), serial);
 						if (this.saveManager.HasKey(key)) {
 							this.saveManager.DeleteKey(key);
 						}
@@ -3150,28 +3147,28 @@ namespace JALVIVIK.DirtyRace {
 		/// </summary>
 		private Dictionary<string, string> PropsFromString(string props) {
 			Dictionary<string, string> dictionary = new Dictionary<string, string>();
-			string[] array = props.Split(new char[]
+			string[] lines = props.Split(new char[]
 			{
 				'\n'
 			});
-			for (int i = 0; i < array.Length; i++) {
-				string text = array[i];
-				if (text.Length != 0 && !text.StartsWith("//") && !text.StartsWith(";")) {
-					string[] array2 = text.Split(new char[]
+			for (int i = 0; i < lines.Length; i++) {
+				string line = lines[i];
+				if (line.Length != 0 && !line.StartsWith("//") && !line.StartsWith(";")) {
+					string[] parts = line.Split(new char[]
 					{
 						'='
 					});
-					string text2 = "";
+					string key = "";
 					string value = "";
-					if (array2.Length != 0) {
-						if (array2.Length > 1) {
-							text2 = array2[0].Trim();
-							value = array2[1].Trim();
+					if (parts.Length != 0) {
+						if (parts.Length > 1) {
+							key = parts[0].Trim();
+							value = parts[1].Trim();
 						}
-						if (dictionary.ContainsKey(text2)) {
-							dictionary[text2] = value;
-						} else if (text2.Length > 0) {
-							dictionary.Add(text2, value);
+						if (dictionary.ContainsKey(key)) {
+							dictionary[key] = value;
+						} else if (key.Length > 0) {
+							dictionary.Add(key, value);
 						}
 					}
 				}
@@ -4624,7 +4621,7 @@ namespace JALVIVIK.DirtyRace {
 			this.saveManager.SetString("language", this.currentLang.ToString());
 			this.saveManager.SetInt("selectedIndex", this.Index);
 			this.saveManager.SetInt(profileID + ".showedRevision", this.showedRevision);
-			this.saveManager.SetInt(profileID + ".version", 15);
+			this.saveManager.SetInt(profileID + ".version", Profile.saveVersion);
 			this.saveManager.SetString(profileID + ".name", this.name);
 			this.saveManager.SetString(profileID + ".driveCamera", Profile.driveCamera);
 			this.saveManager.SetInt(profileID + ".gender", (int)Profile.gender);
@@ -4686,23 +4683,23 @@ namespace JALVIVIK.DirtyRace {
 			this.saveManager.SetInt(profileID + ".playerPetrolCanSerial", this.playerPetrolCanSerial);
 			this.saveManager.SetString(profileID + ".lastMode", Profile.lastMode);
 			this.saveManager.SetString(profileID + ".lastStorageBox", this.lastStorageBox);
-			string text = "";
+			string prizeCarsText = "";
 			if (this.prizeCars != null) {
-				foreach (string current in this.prizeCars) {
-					text += ((text.Length == 0) ? current : ("," + current));
+				foreach (string prizeCar in this.prizeCars) {
+					prizeCarsText += ((prizeCarsText.Length == 0) ? prizeCar : ("," + prizeCar));
 				}
 			}
-			this.saveManager.SetString(profileID + ".prizeCars", text);
-			string text2 = "";
+			this.saveManager.SetString(profileID + ".prizeCars", prizeCarsText);
+			string carListText = "";
 			if (this.carList != null) {
-				foreach (string current2 in this.carList) {
-					text2 += ((text2.Length == 0) ? current2 : ("," + current2));
+				foreach (string carName in this.carList) {
+					carListText += ((carListText.Length == 0) ? carName : ("," + carName));
 				}
 			}
 			// The active car is recomputed just before saving; with no car in the player's hands
 			// it is saved as empty.
 			this.ActiveCar = ((GM.Instance.Player.car != null) ? GM.Instance.Player.car.Name : "");
-			this.saveManager.SetString(profileID + ".carlist", text2);
+			this.saveManager.SetString(profileID + ".carlist", carListText);
 			this.saveManager.SetString(profileID + ".activecar", this.ActiveCar);
 			if (GM.Instance.Player.car != null) {
 				// Only the current car is written here. Other cars keep whatever data the factory
@@ -4711,51 +4708,51 @@ namespace JALVIVIK.DirtyRace {
 			}
 			ParkingManager.Instance.Save(profileID);
 			TreasureManager.Instance.Save(profileID);
-			string text3 = "";
-			foreach (KeyValuePair<string, RaceResult> current3 in this.bestResults) {
-				string key = current3.Key;
-				RaceResult value = current3.Value;
+			string resultsText = "";
+			foreach (KeyValuePair<string, RaceResult> resultEntry in this.bestResults) {
+				string key = resultEntry.Key;
+				RaceResult result = resultEntry.Value;
 				// Each result is stored under its own key, and the list of keys is kept so that
 				// loading can find them.
-				this.saveManager.SetByteArray(profileID + "." + key, value.GetProp().Serialize());
-				if (text3.Length > 0) {
-					text3 += ",";
+				this.saveManager.SetByteArray(profileID + "." + key, result.GetProp().Serialize());
+				if (resultsText.Length > 0) {
+					resultsText += ",";
 				}
-				text3 += key;
+				resultsText += key;
 			}
-			this.saveManager.SetString(profileID + ".results", text3);
-			string text4 = "";
-			foreach (KeyValuePair<string, Mission.SaveData> current4 in MissionControl.Instance.completedMissions) {
-				string key2 = current4.Key;
-				Mission.SaveData value2 = current4.Value;
-				if (text4.Length > 0) {
-					text4 += ",";
+			this.saveManager.SetString(profileID + ".results", resultsText);
+			string completedMissionsText = "";
+			foreach (KeyValuePair<string, Mission.SaveData> missionEntry in MissionControl.Instance.completedMissions) {
+				string missionKey = missionEntry.Key;
+				Mission.SaveData saveData = missionEntry.Value;
+				if (completedMissionsText.Length > 0) {
+					completedMissionsText += ",";
 				}
 				// Written with the invariant culture, as the loader parses these floats.
-				string value3 = string.Format(CultureInfo.InvariantCulture, "{0};{1};{2};{3};{4};{5};{6}", new object[]
+				string fieldsText = string.Format(CultureInfo.InvariantCulture, "{0};{1};{2};{3};{4};{5};{6}", new object[]
 				{
-					value2.successes,
-					value2.fails,
-					value2.skips,
-					value2.timeouts,
-					value2.lastBegin,
-					value2.lastEnd,
-					(int)value2.lastResult
+					saveData.successes,
+					saveData.fails,
+					saveData.skips,
+					saveData.timeouts,
+					saveData.lastBegin,
+					saveData.lastEnd,
+					(int)saveData.lastResult
 				});
-				text4 += string.Format("{0}:{1}", key2, value3);
+				completedMissionsText += string.Format("{0}:{1}", missionKey, fieldsText);
 			}
-			this.saveManager.SetString(profileID + ".completedMissions", text4);
-			string text5 = "";
-			foreach (KeyValuePair<string, string> current5 in this.customBoxes) {
-				if (text5.Length > 0) {
-					text5 += ";";
+			this.saveManager.SetString(profileID + ".completedMissions", completedMissionsText);
+			string customBoxesText = "";
+			foreach (KeyValuePair<string, string> box in this.customBoxes) {
+				if (customBoxesText.Length > 0) {
+					customBoxesText += ";";
 				}
 				// Titles are written unescaped. A title containing "," or ";" does not survive
 				// reloading.
-				string str = string.Format("{0},{1}", current5.Key, current5.Value);
-				text5 += str;
+				string boxEntry = string.Format("{0},{1}", box.Key, box.Value);
+				customBoxesText += boxEntry;
 			}
-			this.saveManager.SetString(profileID + ".customBoxes", text5);
+			this.saveManager.SetString(profileID + ".customBoxes", customBoxesText);
 			this.saveManager.SetInt(profileID + ".customBoxId", this.customBoxId);
 			// These keys were moved into parking by UpdateVersion3. Deleting them removes the
 			// petrolInCan value written above, so the value survives only through parking.

@@ -1674,41 +1674,41 @@ namespace JALVIVIK.DirtyRace {
 			Profile.lastMode = this.saveManager.GetString(id + ".lastMode", "");
 			this.lastStorageBox = this.saveManager.GetString(id + ".lastStorageBox", "");
 			this.friends.Clear();
-			string @string = this.saveManager.GetString(id + ".friends", "");
-			if (!string.IsNullOrEmpty(@string)) {
-				this.friends = new List<string>(@string.Split(new char[]
+			string friendsText = this.saveManager.GetString(id + ".friends", "");
+			if (!string.IsNullOrEmpty(friendsText)) {
+				this.friends = new List<string>(friendsText.Split(new char[]
 				{
 					','
 				}));
 			}
 			this.gifts.Clear();
-			string string2 = this.saveManager.GetString(id + ".gifts", "");
-			if (!string.IsNullOrEmpty(string2)) {
-				this.gifts = new List<string>(string2.Split(new char[]
+			string giftsText = this.saveManager.GetString(id + ".gifts", "");
+			if (!string.IsNullOrEmpty(giftsText)) {
+				this.gifts = new List<string>(giftsText.Split(new char[]
 				{
 					','
 				}));
 			}
 			this.beatenUpRacers.Clear();
-			string string3 = this.saveManager.GetString(id + ".beatenUpRacers", "");
-			if (!string.IsNullOrEmpty(string3)) {
-				this.beatenUpRacers = new List<string>(string3.Split(new char[]
+			string beatenUpRacersText = this.saveManager.GetString(id + ".beatenUpRacers", "");
+			if (!string.IsNullOrEmpty(beatenUpRacersText)) {
+				this.beatenUpRacers = new List<string>(beatenUpRacersText.Split(new char[]
 				{
 					','
 				}));
 			}
 			this.prizeCars.Clear();
-			string string4 = this.saveManager.GetString(id + ".prizeCars", "");
-			if (!string.IsNullOrEmpty(string4)) {
-				this.prizeCars = new List<string>(string4.Split(new char[]
+			string prizeCarsText = this.saveManager.GetString(id + ".prizeCars", "");
+			if (!string.IsNullOrEmpty(prizeCarsText)) {
+				this.prizeCars = new List<string>(prizeCarsText.Split(new char[]
 				{
 					','
 				}));
 			}
 			this.places.Clear();
-			string string5 = this.saveManager.GetString(id + ".places", "");
-			if (!string.IsNullOrEmpty(string5)) {
-				this.places = new List<string>(string5.Split(new char[]
+			string placesText = this.saveManager.GetString(id + ".places", "");
+			if (!string.IsNullOrEmpty(placesText)) {
+				this.places = new List<string>(placesText.Split(new char[]
 				{
 					','
 				}));
@@ -1734,9 +1734,9 @@ namespace JALVIVIK.DirtyRace {
 			// Missing rotation falls back to 180, the general control default, not the 270 wheel
 			// default.
 			this.joyMaxSteeringWheelRotation = this.saveManager.GetFloat(id + ".joystick_steering_maxrotation", 180f);
-			string string6 = this.saveManager.GetString(id + ".carlist", "");
-			if (string6 != null && string6.Length > 0) {
-				this.carList = new List<string>(string6.Split(new char[]
+			string carListText = this.saveManager.GetString(id + ".carlist", "");
+			if (carListText != null && carListText.Length > 0) {
+				this.carList = new List<string>(carListText.Split(new char[]
 				{
 					','
 				}));
@@ -1751,9 +1751,9 @@ namespace JALVIVIK.DirtyRace {
 			VFactory.Instance.Version = this.saveManager.GetInt(id + ".factoryVersion", 0);
 			this.garageCounter = this.saveManager.GetInt(id + ".garageCounter", 0);
 			ParkingManager.Instance.Load(id);
-			string string7 = this.saveManager.GetString(id + ".results", "");
-			if (string7 != null && string7.Length > 0) {
-				this.raceList = string7.Split(new char[]
+			string resultsText = this.saveManager.GetString(id + ".results", "");
+			if (resultsText != null && resultsText.Length > 0) {
+				this.raceList = resultsText.Split(new char[]
 				{
 					','
 				});
@@ -2790,10 +2790,10 @@ namespace JALVIVIK.DirtyRace {
 					// convert twice.
 					if (this.saveManager.HasKey(key) && this.saveManager.GetTypeOfKey(key) != BinaryTypes.ByteArray) {
 						string partText = this.saveManager.GetString(key, "");
-						Dictionary<string, string> dictionary = this.PropsFromString(partText);
-						if (dictionary.ContainsKey("id")) {
-							string compType = dictionary["id"];
-							byte[] array = null;
+						Dictionary<string, string> partProps = this.PropsFromString(partText);
+						if (partProps.ContainsKey("id")) {
+							string compType = partProps["id"];
+							byte[] partData = null;
 							// Types not in the list keep their text value.
 							switch (compType) {
 							case "Frame":
@@ -2836,53 +2836,53 @@ namespace JALVIVIK.DirtyRace {
 							case "BatteryLevelGauge":
 							case "Supercharger":
 							case "HalfAxle":
-								array = this.ConvertSimpleVComp(ref dictionary);
+								partData = this.ConvertSimpleVComp(ref partProps);
 								break;
 							case "Battery":
-								array = this.ConvertSimpleVCompWithOneFloat(ref dictionary, "chargeLevel");
+								partData = this.ConvertSimpleVCompWithOneFloat(ref partProps, "chargeLevel");
 								break;
 							case "Body":
-								array = this.ConvertBody(ref dictionary);
+								partData = this.ConvertBody(ref partProps);
 								break;
 							case "Carburetor":
-								array = this.ConvertSimpleVCompWithOneFloat(ref dictionary, "sensitivity");
+								partData = this.ConvertSimpleVCompWithOneFloat(ref partProps, "sensitivity");
 								break;
 							case "Ignition":
-								array = this.ConvertSimpleVCompWithOneFloat(ref dictionary, "timing");
+								partData = this.ConvertSimpleVCompWithOneFloat(ref partProps, "timing");
 								break;
 							case "Oil":
-								array = this.ConvertSimpleVCompWithOneFloat(ref dictionary, "amount");
+								partData = this.ConvertSimpleVCompWithOneFloat(ref partProps, "amount");
 								break;
 							case "Tire":
-								array = this.ConvertSimpleVCompWithOneFloat(ref dictionary, "pressure");
+								partData = this.ConvertSimpleVCompWithOneFloat(ref partProps, "pressure");
 								break;
 							case "Water":
-								array = this.ConvertSimpleVCompWithOneFloat(ref dictionary, "amount");
+								partData = this.ConvertSimpleVCompWithOneFloat(ref partProps, "amount");
 								break;
 							case "Rim":
-								array = this.ConvertRim(ref dictionary);
+								partData = this.ConvertRim(ref partProps);
 								break;
 							case "Window":
-								array = this.ConvertWindow(ref dictionary);
+								partData = this.ConvertWindow(ref partProps);
 								break;
 							case "Fusebox":
-								array = this.ConvertFusebox(ref dictionary);
+								partData = this.ConvertFusebox(ref partProps);
 								break;
 							case "Fuel":
-								array = this.ConvertFuel(ref dictionary);
+								partData = this.ConvertFuel(ref partProps);
 								break;
 							case "Cover":
-								array = this.ConvertCover(ref dictionary);
+								partData = this.ConvertCover(ref partProps);
 								break;
 							case "Stats":
-								array = this.ConvertStats(ref dictionary);
+								partData = this.ConvertStats(ref partProps);
 								break;
 							case "Cargo":
-								array = this.ConvertCargo(ref dictionary);
+								partData = this.ConvertCargo(ref partProps);
 								break;
 							}
-							if (array != null) {
-								this.saveManager.SetByteArray(key, array);
+							if (partData != null) {
+								this.saveManager.SetByteArray(key, partData);
 							}
 						}
 					}

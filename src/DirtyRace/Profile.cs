@@ -64,7 +64,7 @@ namespace JALVIVIK.DirtyRace {
 		public Driver.Skills skill = Driver.Skills.NOVICE;
 		/// <summary>
 		/// Current on-disk format. LoadProfile upgrades older saves up to this number, and Save
-		/// always writes the literal 15, so the two must be changed together.
+		/// writes it.
 		/// </summary>
 		private const int saveVersion = 15;
 		public SaveManager saveManager;
@@ -144,11 +144,11 @@ namespace JALVIVIK.DirtyRace {
 		/// completely before play continues.
 		/// </summary>
 		public bool CheckBuildVersion() {
-			string @string = this.saveManager.GetString("build.version", "");
-			if (@string.Length == 0) {
+			string buildVersion = this.saveManager.GetString("build.version", "");
+			if (buildVersion.Length == 0) {
 				return true;
 			}
-			if (@string.StartsWith("0.9")) {
+			if (buildVersion.StartsWith("0.9")) {
 				this.DeleteAll();
 			}
 			return true;
@@ -414,10 +414,10 @@ namespace JALVIVIK.DirtyRace {
 			get {
 				if (this.m_currentLang == Language.NONE) {
 					this.m_currentLang = Language.AUS;
-					string @string = this.saveManager.GetString("language", "");
+					string language = this.saveManager.GetString("language", "");
 					try {
-						if (!string.IsNullOrEmpty(@string)) {
-							this.m_currentLang = (Language)Enum.Parse(typeof(Language), @string);
+						if (!string.IsNullOrEmpty(language)) {
+							this.m_currentLang = (Language)Enum.Parse(typeof(Language), language);
 						}
 					} catch (Exception ex) {
 						Debug.LogException(ex);
@@ -779,31 +779,29 @@ namespace JALVIVIK.DirtyRace {
 			this.saveManager.DeleteKey(profileID + ".showedRevision");
 			// The carlist key was deleted above, so this lookup normally returns empty and the
 			// loop does not run. DeleteAllWithPrefix below catches anything left over.
-			string @string = this.saveManager.GetString(profileID + ".carlist", "");
-			if (@string != null && @string.Length > 0) {
-				string[] array = @string.Split(new char[]
+			string carListText = this.saveManager.GetString(profileID + ".carlist", "");
+			if (carListText != null && carListText.Length > 0) {
+				string[] carNames = carListText.Split(new char[]
 				{
 					','
 				});
-				if (array != null && array.Length != 0) {
-					string[] array2 = array;
-					for (int i = 0; i < array2.Length; i++) {
-						string name = array2[i];
+				if (carNames != null && carNames.Length != 0) {
+					for (int i = 0; i < carNames.Length; i++) {
+						string name = carNames[i];
 						VFactory.Instance.DeleteCar(name);
 					}
 				}
 			}
-			string string2 = this.saveManager.GetString(profileID + ".results", "");
-			if (string2 != null && string2.Length > 0) {
-				string[] array3 = string2.Split(new char[]
+			string resultsText = this.saveManager.GetString(profileID + ".results", "");
+			if (resultsText != null && resultsText.Length > 0) {
+				string[] resultKeys = resultsText.Split(new char[]
 				{
 					','
 				});
-				if (array3 != null && array3.Length != 0) {
-					string[] array2 = array3;
-					for (int i = 0; i < array2.Length; i++) {
-						string str = array2[i];
-						this.saveManager.DeleteKey(profileID + "." + str);
+				if (resultKeys != null && resultKeys.Length != 0) {
+					for (int i = 0; i < resultKeys.Length; i++) {
+						string resultKey = resultKeys[i];
+						this.saveManager.DeleteKey(profileID + "." + resultKey);
 					}
 				}
 			}
@@ -892,9 +890,9 @@ namespace JALVIVIK.DirtyRace {
 		private void RemoveSavedCars(int index) {
 			string profileID = this.GetProfileID(index);
 			this.carList = null;
-			string @string = this.saveManager.GetString(profileID + ".carlist", "");
-			if (@string != null && @string.Length > 0) {
-				this.carList = new List<string>(@string.Split(new char[]
+			string carListText = this.saveManager.GetString(profileID + ".carlist", "");
+			if (carListText != null && carListText.Length > 0) {
+				this.carList = new List<string>(carListText.Split(new char[]
 				{
 					','
 				}));
@@ -916,16 +914,15 @@ namespace JALVIVIK.DirtyRace {
 		/// </summary>
 		private void RemoveSavedItems(int index, string name) {
 			string profileID = this.GetProfileID(index);
-			string @string = this.saveManager.GetString(profileID + "." + name, "");
-			if (@string.Length > 0) {
-				string[] array = @string.Split(new char[]
+			string itemKeysText = this.saveManager.GetString(profileID + "." + name, "");
+			if (itemKeysText.Length > 0) {
+				string[] itemKeys = itemKeysText.Split(new char[]
 				{
 					','
 				});
-				if (array != null && array.Length != 0) {
-					string[] array2 = array;
-					for (int i = 0; i < array2.Length; i++) {
-						string key = array2[i];
+				if (itemKeys != null && itemKeys.Length != 0) {
+					for (int i = 0; i < itemKeys.Length; i++) {
+						string key = itemKeys[i];
 						this.saveManager.DeleteKey(key);
 					}
 				}
@@ -976,8 +973,8 @@ namespace JALVIVIK.DirtyRace {
 			if ((r.width == 2048 && r.height == 1152) || (r.width == 1344 && r.height == 756)) {
 				return false;
 			}
-			float num = (float)r.width / (float)r.height;
-			return (num <= 2.4f && r.width >= 1280) || (r.width == 1024 && r.height == 768);
+			float aspectRatio = (float)r.width / (float)r.height;
+			return (aspectRatio <= 2.4f && r.width >= 1280) || (r.width == 1024 && r.height == 768);
 		}
 		/// <summary>
 		/// Deletes any saved part keys whose serial the factory lists as free, so freed serials do
@@ -986,15 +983,15 @@ namespace JALVIVIK.DirtyRace {
 		public void CleanupSerials() {
 			string freeSerials = VFactory.Instance.FreeSerials;
 			if (freeSerials.Length > 0) {
-				string[] array = freeSerials.Split(new char[]
+				string[] freeSerialList = freeSerials.Split(new char[]
 				{
 					','
 				});
-				for (int i = 0; i < array.Length; i++) {
-					string s = array[i];
-					int num = 0;
-					if (int.TryParse(s, out num)) {
-						string key = string.Format("{0}.{1}", this.GetProfileID(-1), num);
+				for (int i = 0; i < freeSerialList.Length; i++) {
+					string s = freeSerialList[i];
+					int serial = 0;
+					if (int.TryParse(s, out serial)) {
+						string key = string.Format("{0}.{1}", this.GetProfileID(-1), serial);
 						if (this.saveManager.HasKey(key)) {
 							this.saveManager.DeleteKey(key);
 						}
@@ -1133,72 +1130,72 @@ namespace JALVIVIK.DirtyRace {
 		/// </summary>
 		private void UpdateVersion1(string id) {
 			if (this.saveManager.HasKey(id + ".serialCounter")) {
-				int @int = this.saveManager.GetInt(id + ".serialCounter", 0);
+				int serialCounter = this.saveManager.GetInt(id + ".serialCounter", 0);
 				// Serials run from 1 to serialCounter inclusive, so for example a counter of 5
 				// checks keys "<id>.1" to "<id>.5".
-				for (int i = 1; i < @int + 1; i++) {
-					string text = string.Format("{0}.{1}", id, i.ToString());
-					if (this.saveManager.HasKey(text)) {
-						string @string = this.saveManager.GetString(text, "");
+				for (int i = 1; i < serialCounter + 1; i++) {
+					string partKey = string.Format("{0}.{1}", id, i.ToString());
+					if (this.saveManager.HasKey(partKey)) {
+						string partText = this.saveManager.GetString(partKey, "");
 						// Every call gets the original string, not the result of the previous
 						// call. Each write therefore replaces the earlier one, and at most the
 						// last matching rule survives.
-						this.UpdateVComp(text, @string, new string[]
+						this.UpdateVComp(partKey, partText, new string[]
 						{
 							"brand=None",
 							"name=Supercharger_low"
 						}, "brand=None", "brand=Euroa1");
-						this.UpdateVComp(text, @string, new string[]
+						this.UpdateVComp(partKey, partText, new string[]
 						{
 							"brand=None",
 							"name=Supercharger_normal"
 						}, "brand=None", "brand=Euroa1");
-						this.UpdateVComp(text, @string, new string[]
+						this.UpdateVComp(partKey, partText, new string[]
 						{
 							"brand=None",
 							"name=Supercharger_tower"
 						}, "brand=None", "brand=Euroa2");
-						this.UpdateVComp(text, @string, new string[]
+						this.UpdateVComp(partKey, partText, new string[]
 						{
 							"brand=None",
 							"name=Dashboard_Racing"
 						}, "brand=None", "brand=Euroa1");
-						this.UpdateVComp(text, @string, new string[]
+						this.UpdateVComp(partKey, partText, new string[]
 						{
 							"brand=None",
 							"name=AirFilter_Racing"
 						}, "brand=None", "brand=Euroa2");
-						this.UpdateVComp(text, @string, new string[]
+						this.UpdateVComp(partKey, partText, new string[]
 						{
 							"brand=None",
 							"name=BatteryCharge_Gauge_Racing"
 						}, "brand=None", "brand=Euroa1");
-						this.UpdateVComp(text, @string, new string[]
+						this.UpdateVComp(partKey, partText, new string[]
 						{
 							"brand=None",
 							"name=BatteryLevel_Gauge_Racing"
 						}, "brand=None", "brand=Euroa1");
-						this.UpdateVComp(text, @string, new string[]
+						this.UpdateVComp(partKey, partText, new string[]
 						{
 							"brand=None",
 							"name=FuelLevel_Gauge_Racing"
 						}, "brand=None", "brand=Euroa1");
-						this.UpdateVComp(text, @string, new string[]
+						this.UpdateVComp(partKey, partText, new string[]
 						{
 							"brand=None",
 							"name=OilTemp_Gauge_Racing"
 						}, "brand=None", "brand=Euroa1");
-						this.UpdateVComp(text, @string, new string[]
+						this.UpdateVComp(partKey, partText, new string[]
 						{
 							"brand=None",
 							"name=RPM_Gauge_Racing"
 						}, "brand=None", "brand=Euroa1");
-						this.UpdateVComp(text, @string, new string[]
+						this.UpdateVComp(partKey, partText, new string[]
 						{
 							"brand=None",
 							"name=Speedometer_Gauge_Racing"
 						}, "brand=None", "brand=Euroa1");
-						this.UpdateVComp(text, @string, new string[]
+						this.UpdateVComp(partKey, partText, new string[]
 						{
 							"brand=None",
 							"name=WaterTemp_Gauge_Racing"
@@ -1213,10 +1210,9 @@ namespace JALVIVIK.DirtyRace {
 		/// longer names that begin with it.
 		/// </summary>
 		private void UpdateVComp(string idx, string vcomp, string[] matching, string replaceFrom, string replaceTo) {
-			string[] array = matching;
-			for (int i = 0; i < array.Length; i++) {
-				string value = array[i];
-				if (!vcomp.Contains(value)) {
+			for (int i = 0; i < matching.Length; i++) {
+				string token = matching[i];
+				if (!vcomp.Contains(token)) {
 					return;
 				}
 			}
@@ -1344,17 +1340,16 @@ namespace JALVIVIK.DirtyRace {
 			}
 			this.bestResults.Clear();
 			if (this.raceList != null) {
-				string[] array = this.raceList;
-				for (int i = 0; i < array.Length; i++) {
-					string text = array[i];
+				for (int i = 0; i < this.raceList.Length; i++) {
+					string resultKey = this.raceList[i];
 					// Each race key should hold a byte array. A missing entry returns null and is
 					// skipped, so the rest of the profile still loads.
-					byte[] byteArray = this.saveManager.GetByteArray(id + "." + text, null);
-					if (byteArray != null && byteArray.Length != 0) {
-						VProp item = new VProp();
-						item.Deserialize(byteArray);
+					byte[] resultData = this.saveManager.GetByteArray(id + "." + resultKey, null);
+					if (resultData != null && resultData.Length != 0) {
+						VProp resultProp = new VProp();
+						resultProp.Deserialize(resultData);
 						RaceResult raceResult = new RaceResult();
-						raceResult.SetProp(item);
+						raceResult.SetProp(resultProp);
 						// Add throws if two stored results produce the same Key.
 						this.bestResults.Add(raceResult.Key, raceResult);
 					}
@@ -1364,29 +1359,29 @@ namespace JALVIVIK.DirtyRace {
 			MissionControl.Instance.dealerMissionPoints = this.saveManager.GetInt(id + ".dealerMissionPoints", MissionControl.Instance.dealerMissionPoints);
 			MissionControl.Instance.triggeredMissions = this.saveManager.GetInt(id + ".triggeredMissions", MissionControl.Instance.triggeredMissions);
 			MissionControl.Instance.LastMissionTime = this.saveManager.GetDouble(id + ".lastMissionTime", Profile.time);
-			string string8 = this.saveManager.GetString(id + ".completedMissions", "");
-			string[] array2 = null;
-			if (!string.IsNullOrEmpty(string8)) {
-				array2 = string8.Split(new char[]
+			string completedMissionsText = this.saveManager.GetString(id + ".completedMissions", "");
+			string[] completedMissionEntries = null;
+			if (!string.IsNullOrEmpty(completedMissionsText)) {
+				completedMissionEntries = completedMissionsText.Split(new char[]
 				{
 					','
 				});
 			}
 			MissionControl.Instance.completedMissions.Clear();
-			if (array2 != null) {
-				for (int i = 0; i < array2.Length; i++) {
-					string text2 = array2[i];
-					string[] array3 = text2.Split(new char[]
+			if (completedMissionEntries != null) {
+				for (int i = 0; i < completedMissionEntries.Length; i++) {
+					string missionEntry = completedMissionEntries[i];
+					string[] entryParts = missionEntry.Split(new char[]
 					{
 						':'
 					});
-					int num = 0;
-					int num2 = 0;
+					int parsedFields = 0;
+					int expectedFields = 0;
 					// A mission entry is "key:s;f;sk;t;begin;end;result". Entries without a colon,
 					// or with more than one, are ignored.
-					if (array3.Length == 2) {
-						string key = array3[0];
-						string[] array4 = array3[1].Split(new char[]
+					if (entryParts.Length == 2) {
+						string key = entryParts[0];
+						string[] fields = entryParts[1].Split(new char[]
 						{
 							';'
 						});
@@ -1394,48 +1389,48 @@ namespace JALVIVIK.DirtyRace {
 						// All seven fields have to parse and the result has to be in 0..4,
 						// otherwise the mission is dropped. An entry with a different field count
 						// is kept as skipped once.
-						if (array4.Length == 7) {
-							num2++;
-							int lastResult;
-							if (int.TryParse(array4[0], out lastResult)) {
-								value.successes = lastResult;
-								num++;
+						if (fields.Length == 7) {
+							expectedFields++;
+							int intField;
+							if (int.TryParse(fields[0], out intField)) {
+								value.successes = intField;
+								parsedFields++;
 							}
-							num2++;
-							if (int.TryParse(array4[1], out lastResult)) {
-								value.fails = lastResult;
-								num++;
+							expectedFields++;
+							if (int.TryParse(fields[1], out intField)) {
+								value.fails = intField;
+								parsedFields++;
 							}
-							num2++;
-							if (int.TryParse(array4[2], out lastResult)) {
-								value.skips = lastResult;
-								num++;
+							expectedFields++;
+							if (int.TryParse(fields[2], out intField)) {
+								value.skips = intField;
+								parsedFields++;
 							}
-							num2++;
-							if (int.TryParse(array4[3], out lastResult)) {
-								value.timeouts = lastResult;
-								num++;
+							expectedFields++;
+							if (int.TryParse(fields[3], out intField)) {
+								value.timeouts = intField;
+								parsedFields++;
 							}
-							num2++;
-							float lastBegin;
+							expectedFields++;
+							float floatField;
 							// Floats are parsed with the invariant culture. Save formats them with
 							// the current culture, so a comma decimal separator fails here and the
 							// mission is dropped.
-							if (float.TryParse(array4[4], NumberStyles.Float, CultureInfo.InvariantCulture, out lastBegin)) {
-								value.lastBegin = lastBegin;
-								num++;
+							if (float.TryParse(fields[4], NumberStyles.Float, CultureInfo.InvariantCulture, out floatField)) {
+								value.lastBegin = floatField;
+								parsedFields++;
 							}
-							num2++;
-							if (float.TryParse(array4[5], NumberStyles.Float, CultureInfo.InvariantCulture, out lastBegin)) {
-								value.lastEnd = lastBegin;
-								num++;
+							expectedFields++;
+							if (float.TryParse(fields[5], NumberStyles.Float, CultureInfo.InvariantCulture, out floatField)) {
+								value.lastEnd = floatField;
+								parsedFields++;
 							}
-							num2++;
-							if (int.TryParse(array4[6], out lastResult) && lastResult >= 0 && lastResult <= 4) {
-								num++;
-								value.lastResult = (Mission.Result)lastResult;
+							expectedFields++;
+							if (int.TryParse(fields[6], out intField) && intField >= 0 && intField <= 4) {
+								parsedFields++;
+								value.lastResult = (Mission.Result)intField;
 							}
-							if (num == num2) {
+							if (parsedFields == expectedFields) {
 								MissionControl.Instance.completedMissions[key] = value;
 							}
 						} else {
@@ -1446,22 +1441,22 @@ namespace JALVIVIK.DirtyRace {
 					}
 				}
 			}
-			string string9 = this.saveManager.GetString(id + ".customBoxes", "");
-			if (!string.IsNullOrEmpty(string9)) {
-				string[] array6 = string9.Split(new char[]
+			string customBoxesText = this.saveManager.GetString(id + ".customBoxes", "");
+			if (!string.IsNullOrEmpty(customBoxesText)) {
+				string[] boxEntries = customBoxesText.Split(new char[]
 				{
 					';'
 				});
-				for (int i = 0; i < array6.Length; i++) {
-					string text4 = array6[i];
-					string[] array7 = text4.Split(new char[]
+				for (int i = 0; i < boxEntries.Length; i++) {
+					string boxEntry = boxEntries[i];
+					string[] boxFields = boxEntry.Split(new char[]
 					{
 						','
 					});
 					// Box entries are separated by ";" and a key is split from its title by ",". A
 					// title containing a comma splits into more than 2 fields and is dropped.
-					if (array7.Length == 2 && array7[0].StartsWith("customBox.") && array7[1].Length > 0) {
-						this.customBoxes[array7[0]] = array7[1];
+					if (boxFields.Length == 2 && boxFields[0].StartsWith("customBox.") && boxFields[1].Length > 0) {
+						this.customBoxes[boxFields[0]] = boxFields[1];
 					}
 				}
 			}
@@ -1472,159 +1467,158 @@ namespace JALVIVIK.DirtyRace {
 		/// wear, dirt, rust and damage. The cover and tail lights are re-parented to it.
 		/// </summary>
 		private void UpdateVersion12(string id) {
-			string text = this.saveManager.GetString(id + ".carlist", "");
-			if (string.IsNullOrEmpty(text)) {
+			string carListText = this.saveManager.GetString(id + ".carlist", "");
+			if (string.IsNullOrEmpty(carListText)) {
 				return;
 			}
-			string[] array = text.Split(new char[]
+			string[] carNames = carListText.Split(new char[]
 			{
 				','
 			});
-			for (int i = 0; i < array.Length; i++) {
-				string text2 = array[i];
-				string text3 = string.Format("{0}.{1}", id, text2);
+			for (int i = 0; i < carNames.Length; i++) {
+				string carName = carNames[i];
+				string carKey = string.Format("{0}.{1}", id, carName);
 				// A car's stored value is a comma list: the first entry is the car itself, and the
 				// rest are its part serials.
-				string text4 = this.saveManager.GetString(text3, "");
-				if (!string.IsNullOrEmpty(text4)) {
-					string[] array2 = text4.Split(new char[]
+				string carPartsText = this.saveManager.GetString(carKey, "");
+				if (!string.IsNullOrEmpty(carPartsText)) {
+					string[] carParts = carPartsText.Split(new char[]
 					{
 						','
 					});
-					if (array2.Length != 0) {
-						int num = 0;
-						Color black = Color.white;
+					if (carParts.Length != 0) {
+						int frameSerial = 0;
+						Color paintColor = Color.white;
 						float wear = 0f;
 						float dirt = 0f;
 						float rust = 0f;
-						string text5 = "";
-						List<float> list = new List<float>();
-						List<int> list2 = new List<int>();
-						int num2 = 0;
-						bool flag = false;
-						string[] array3 = array2;
-						for (int j = 0; j < array3.Length; j++) {
-							string text6 = array3[j];
+						string frameBrand = "";
+						List<float> damages = new List<float>();
+						List<int> tailLightSerials = new List<int>();
+						int coverSerial = 0;
+						bool isNarnooPickup = false;
+						for (int j = 0; j < carParts.Length; j++) {
+							string partSerial = carParts[j];
 							// Skips the first entry, and any part whose serial equals it.
-							if (!(text6 == array2[0])) {
-								string key = string.Format("{0}.{1}", id, text6);
-								byte[] byteArray = this.saveManager.GetByteArray(key, null);
+							if (!(partSerial == carParts[0])) {
+								string partKey = string.Format("{0}.{1}", id, partSerial);
+								byte[] partData = this.saveManager.GetByteArray(partKey, null);
 								// Stops at the first missing part. Parts after a gap are not
 								// inspected.
-								if (byteArray == null || byteArray.Length == 0) {
+								if (partData == null || partData.Length == 0) {
 									break;
 								}
-								VProp vProp = new VProp();
-								vProp.Deserialize(byteArray);
-								if (vProp.GetString("id", "") == "Frame") {
+								VProp partProp = new VProp();
+								partProp.Deserialize(partData);
+								if (partProp.GetString("id", "") == "Frame") {
 									// The frame's brand is the one used for the rest of the car,
 									// so the frame has to come before the body in the list for the
 									// body test to match.
-									num = int.Parse(text6);
-									text5 = vProp.GetString("brand", "");
+									frameSerial = int.Parse(partSerial);
+									frameBrand = partProp.GetString("brand", "");
 								}
-								if (vProp.GetString("id", "") == "Cover") {
-									num2 = int.Parse(text6);
+								if (partProp.GetString("id", "") == "Cover") {
+									coverSerial = int.Parse(partSerial);
 								} else {
-									if (vProp.GetString("id", "") == "Body") {
-										if (text5 == "Jingu" || text5 == "Narnoo") {
-											int serial = int.Parse(text6);
+									if (partProp.GetString("id", "") == "Body") {
+										if (frameBrand == "Jingu" || frameBrand == "Narnoo") {
+											int serial = int.Parse(partSerial);
 											// Loading the body builds a scene object just to read
 											// its paint and damage. It is destroyed at once after
 											// that.
-											Body body = (Body)((object)VFactory.Instance.Load(serial, null));
+											Body body = (Body)VFactory.Instance.Load(serial, null);
 											if (!(body != null)) {
 												continue;
 											}
-											flag = (text5 == "Narnoo" && body.bodyVariant == BodyVariant.Pickup);
-											black = body.PaintColor;
+											isNarnooPickup = (frameBrand == "Narnoo" && body.bodyVariant == BodyVariant.Pickup);
+											paintColor = body.PaintColor;
 											wear = body.Wear;
 											dirt = body.Dirt;
 											rust = body.Rust;
-											list = body.Damages;
+											damages = body.Damages;
 											body.materialGraph = null;
 											body.chromeMG = null;
 											UnityEngine.Object.Destroy(body.gameObject);
 											continue;
 										}
 									}
-									if (text5 == "Narnoo" && vProp.GetString("id", "") == "TailLight") {
-										int item = int.Parse(text6);
-										list2.Add(item);
+									if (frameBrand == "Narnoo" && partProp.GetString("id", "") == "TailLight") {
+										int tailLightSerial = int.Parse(partSerial);
+										tailLightSerials.Add(tailLightSerial);
 									}
 								}
 							}
 						}
-						if (text5 == "Jingu" && num != 0) {
-							Bed bed = (Bed)((object)VFactory.Instance.CreatePart("Bed", "Bed_normal", "Jingu"));
+						if (frameBrand == "Jingu" && frameSerial != 0) {
+							Bed bed = (Bed)VFactory.Instance.CreatePart("Bed", "Bed_normal", "Jingu");
 							if (bed != null) {
-								bed.parentSerial = num;
-								bed.PaintColor = black;
+								bed.parentSerial = frameSerial;
+								bed.PaintColor = paintColor;
 								bed.Dirt = dirt;
 								bed.Wear = wear;
 								bed.Rust = rust;
 								// Damage is stored as groups of four floats (x, y, z, amount). A
 								// list whose length is not a multiple of 4 is skipped as a whole.
-								if (list.Count > 0 && list.Count % 4 == 0) {
-									for (int k = 0; k < list.Count; k += 4) {
-										Vector3 pos = new Vector3(list[k], list[k + 1], list[k + 2]);
-										bed.AddDamage(pos, list[k + 3]);
+								if (damages.Count > 0 && damages.Count % 4 == 0) {
+									for (int k = 0; k < damages.Count; k += 4) {
+										Vector3 pos = new Vector3(damages[k], damages[k + 1], damages[k + 2]);
+										bed.AddDamage(pos, damages[k + 3]);
 									}
 								}
-								VProp prop = bed.GetProp();
-								this.saveManager.SetByteArray(string.Format("{0}.{1}", id, bed.serial.ToString()), prop.Serialize());
+								VProp bedProp = bed.GetProp();
+								this.saveManager.SetByteArray(string.Format("{0}.{1}", id, bed.serial.ToString()), bedProp.Serialize());
 								// The new bed's serial is added to the car's part list so it loads
 								// with the car.
-								text4 = string.Format("{0},{1}", text4, bed.serial.ToString());
-								this.saveManager.SetString(text3, text4);
+								carPartsText = string.Format("{0},{1}", carPartsText, bed.serial.ToString());
+								this.saveManager.SetString(carKey, carPartsText);
 								bed.materialGraph = null;
 								UnityEngine.Object.Destroy(bed.gameObject);
 							}
-						} else if (flag && num != 0) {
-							Bed bed = (Bed)((object)VFactory.Instance.CreatePart("Bed", "Bed_normal", "Narnoo"));
+						} else if (isNarnooPickup && frameSerial != 0) {
+							Bed bed = (Bed)VFactory.Instance.CreatePart("Bed", "Bed_normal", "Narnoo");
 							if (bed != null) {
-								bed.parentSerial = num;
-								if (num2 != 0) {
-									string key2 = string.Format("{0}.{1}", id, num2);
-									byte[] byteArray2 = this.saveManager.GetByteArray(key2, null);
-									if (byteArray2 == null || byteArray2.Length == 0) {
+								bed.parentSerial = frameSerial;
+								if (coverSerial != 0) {
+									string coverKey = string.Format("{0}.{1}", id, coverSerial);
+									byte[] coverData = this.saveManager.GetByteArray(coverKey, null);
+									if (coverData == null || coverData.Length == 0) {
 										// A missing cover ends the whole car loop, so later cars
 										// are not upgraded.
 										break;
 									}
-									VProp vProp2 = new VProp();
-									vProp2.Deserialize(byteArray2);
-									vProp2.SetInt("parentSerial", bed.serial);
-									this.saveManager.SetByteArray(key2, vProp2.Serialize());
+									VProp coverProp = new VProp();
+									coverProp.Deserialize(coverData);
+									coverProp.SetInt("parentSerial", bed.serial);
+									this.saveManager.SetByteArray(coverKey, coverProp.Serialize());
 								}
-								foreach (int num3 in list2) {
-									string key3 = string.Format("{0}.{1}", id, num3);
-									byte[] byteArray3 = this.saveManager.GetByteArray(key3, null);
-									if (byteArray3 == null) {
+								foreach (int tailLightSerial in tailLightSerials) {
+									string tailLightKey = string.Format("{0}.{1}", id, tailLightSerial);
+									byte[] tailLightData = this.saveManager.GetByteArray(tailLightKey, null);
+									if (tailLightData == null) {
 										break;
 									}
-									if (byteArray3.Length == 0) {
+									if (tailLightData.Length == 0) {
 										break;
 									}
-									VProp vProp3 = new VProp();
-									vProp3.Deserialize(byteArray3);
-									vProp3.SetInt("parentSerial", bed.serial);
-									this.saveManager.SetByteArray(key3, vProp3.Serialize());
+									VProp tailLightProp = new VProp();
+									tailLightProp.Deserialize(tailLightData);
+									tailLightProp.SetInt("parentSerial", bed.serial);
+									this.saveManager.SetByteArray(tailLightKey, tailLightProp.Serialize());
 								}
-								bed.PaintColor = black;
+								bed.PaintColor = paintColor;
 								bed.Dirt = dirt;
 								bed.Wear = wear;
 								bed.Rust = rust;
-								if (list.Count > 0 && list.Count % 4 == 0) {
-									for (int l = 0; l < list.Count; l += 4) {
-										Vector3 pos2 = new Vector3(list[l], list[l + 1], list[l + 2]);
-										bed.AddDamage(pos2, list[l + 3]);
+								if (damages.Count > 0 && damages.Count % 4 == 0) {
+									for (int l = 0; l < damages.Count; l += 4) {
+										Vector3 pos = new Vector3(damages[l], damages[l + 1], damages[l + 2]);
+										bed.AddDamage(pos, damages[l + 3]);
 									}
 								}
-								VProp prop2 = bed.GetProp();
-								this.saveManager.SetByteArray(string.Format("{0}.{1}", id, bed.serial.ToString()), prop2.Serialize());
-								text4 = string.Format("{0},{1}", text4, bed.serial.ToString());
-								this.saveManager.SetString(text3, text4);
+								VProp bedProp = bed.GetProp();
+								this.saveManager.SetByteArray(string.Format("{0}.{1}", id, bed.serial.ToString()), bedProp.Serialize());
+								carPartsText = string.Format("{0},{1}", carPartsText, bed.serial.ToString());
+								this.saveManager.SetString(carKey, carPartsText);
 								bed.materialGraph = null;
 								UnityEngine.Object.Destroy(bed.gameObject);
 							}
@@ -1680,41 +1674,41 @@ namespace JALVIVIK.DirtyRace {
 			Profile.lastMode = this.saveManager.GetString(id + ".lastMode", "");
 			this.lastStorageBox = this.saveManager.GetString(id + ".lastStorageBox", "");
 			this.friends.Clear();
-			string @string = this.saveManager.GetString(id + ".friends", "");
-			if (!string.IsNullOrEmpty(@string)) {
-				this.friends = new List<string>(@string.Split(new char[]
+			string friendsText = this.saveManager.GetString(id + ".friends", "");
+			if (!string.IsNullOrEmpty(friendsText)) {
+				this.friends = new List<string>(friendsText.Split(new char[]
 				{
 					','
 				}));
 			}
 			this.gifts.Clear();
-			string string2 = this.saveManager.GetString(id + ".gifts", "");
-			if (!string.IsNullOrEmpty(string2)) {
-				this.gifts = new List<string>(string2.Split(new char[]
+			string giftsText = this.saveManager.GetString(id + ".gifts", "");
+			if (!string.IsNullOrEmpty(giftsText)) {
+				this.gifts = new List<string>(giftsText.Split(new char[]
 				{
 					','
 				}));
 			}
 			this.beatenUpRacers.Clear();
-			string string3 = this.saveManager.GetString(id + ".beatenUpRacers", "");
-			if (!string.IsNullOrEmpty(string3)) {
-				this.beatenUpRacers = new List<string>(string3.Split(new char[]
+			string beatenUpRacersText = this.saveManager.GetString(id + ".beatenUpRacers", "");
+			if (!string.IsNullOrEmpty(beatenUpRacersText)) {
+				this.beatenUpRacers = new List<string>(beatenUpRacersText.Split(new char[]
 				{
 					','
 				}));
 			}
 			this.prizeCars.Clear();
-			string string4 = this.saveManager.GetString(id + ".prizeCars", "");
-			if (!string.IsNullOrEmpty(string4)) {
-				this.prizeCars = new List<string>(string4.Split(new char[]
+			string prizeCarsText = this.saveManager.GetString(id + ".prizeCars", "");
+			if (!string.IsNullOrEmpty(prizeCarsText)) {
+				this.prizeCars = new List<string>(prizeCarsText.Split(new char[]
 				{
 					','
 				}));
 			}
 			this.places.Clear();
-			string string5 = this.saveManager.GetString(id + ".places", "");
-			if (!string.IsNullOrEmpty(string5)) {
-				this.places = new List<string>(string5.Split(new char[]
+			string placesText = this.saveManager.GetString(id + ".places", "");
+			if (!string.IsNullOrEmpty(placesText)) {
+				this.places = new List<string>(placesText.Split(new char[]
 				{
 					','
 				}));
@@ -1740,9 +1734,9 @@ namespace JALVIVIK.DirtyRace {
 			// Missing rotation falls back to 180, the general control default, not the 270 wheel
 			// default.
 			this.joyMaxSteeringWheelRotation = this.saveManager.GetFloat(id + ".joystick_steering_maxrotation", 180f);
-			string string6 = this.saveManager.GetString(id + ".carlist", "");
-			if (string6 != null && string6.Length > 0) {
-				this.carList = new List<string>(string6.Split(new char[]
+			string carListText = this.saveManager.GetString(id + ".carlist", "");
+			if (carListText != null && carListText.Length > 0) {
+				this.carList = new List<string>(carListText.Split(new char[]
 				{
 					','
 				}));
@@ -1757,24 +1751,23 @@ namespace JALVIVIK.DirtyRace {
 			VFactory.Instance.Version = this.saveManager.GetInt(id + ".factoryVersion", 0);
 			this.garageCounter = this.saveManager.GetInt(id + ".garageCounter", 0);
 			ParkingManager.Instance.Load(id);
-			string string7 = this.saveManager.GetString(id + ".results", "");
-			if (string7 != null && string7.Length > 0) {
-				this.raceList = string7.Split(new char[]
+			string resultsText = this.saveManager.GetString(id + ".results", "");
+			if (resultsText != null && resultsText.Length > 0) {
+				this.raceList = resultsText.Split(new char[]
 				{
 					','
 				});
 			}
 			this.bestResults.Clear();
 			if (this.raceList != null) {
-				string[] array = this.raceList;
-				for (int i = 0; i < array.Length; i++) {
-					string text = array[i];
-					byte[] byteArray = this.saveManager.GetByteArray(id + "." + text, null);
-					if (byteArray != null && byteArray.Length != 0) {
-						VProp vProp = new VProp();
-						vProp.Deserialize(byteArray);
+				for (int i = 0; i < this.raceList.Length; i++) {
+					string resultKey = this.raceList[i];
+					byte[] resultData = this.saveManager.GetByteArray(id + "." + resultKey, null);
+					if (resultData != null && resultData.Length != 0) {
+						VProp resultProp = new VProp();
+						resultProp.Deserialize(resultData);
 						RaceResult raceResult = new RaceResult();
-						raceResult.SetProp(vProp);
+						raceResult.SetProp(resultProp);
 						this.bestResults.Add(raceResult.Key, raceResult);
 					}
 				}
@@ -1783,70 +1776,70 @@ namespace JALVIVIK.DirtyRace {
 			MissionControl.Instance.dealerMissionPoints = this.saveManager.GetInt(id + ".dealerMissionPoints", MissionControl.Instance.dealerMissionPoints);
 			MissionControl.Instance.triggeredMissions = this.saveManager.GetInt(id + ".triggeredMissions", MissionControl.Instance.triggeredMissions);
 			MissionControl.Instance.LastMissionTime = this.saveManager.GetDouble(id + ".lastMissionTime", Profile.time);
-			string string8 = this.saveManager.GetString(id + ".completedMissions", "");
-			string[] array2 = null;
-			if (!string.IsNullOrEmpty(string8)) {
-				array2 = string8.Split(new char[]
+			string completedMissionsText = this.saveManager.GetString(id + ".completedMissions", "");
+			string[] completedMissionEntries = null;
+			if (!string.IsNullOrEmpty(completedMissionsText)) {
+				completedMissionEntries = completedMissionsText.Split(new char[]
 				{
 					','
 				});
 			}
 			MissionControl.Instance.completedMissions.Clear();
-			if (array2 != null) {
-				for (int i = 0; i < array2.Length; i++) {
-					string text2 = array2[i];
-					string[] array3 = text2.Split(new char[]
+			if (completedMissionEntries != null) {
+				for (int i = 0; i < completedMissionEntries.Length; i++) {
+					string missionEntry = completedMissionEntries[i];
+					string[] entryParts = missionEntry.Split(new char[]
 					{
 						':'
 					});
-					int num = 0;
-					int num2 = 0;
-					if (array3.Length == 2) {
-						string key = array3[0];
-						string[] array4 = array3[1].Split(new char[]
+					int parsedFields = 0;
+					int expectedFields = 0;
+					if (entryParts.Length == 2) {
+						string key = entryParts[0];
+						string[] fields = entryParts[1].Split(new char[]
 						{
 							';'
 						});
 						Mission.SaveData value = new Mission.SaveData(0, 0, 0, 0, 0f, 0f, Mission.Result.FAILED);
-						if (array4.Length == 7) {
-							num2++;
-							int lastResult;
-							if (int.TryParse(array4[0], out lastResult)) {
-								value.successes = lastResult;
-								num++;
+						if (fields.Length == 7) {
+							expectedFields++;
+							int intField;
+							if (int.TryParse(fields[0], out intField)) {
+								value.successes = intField;
+								parsedFields++;
 							}
-							num2++;
-							if (int.TryParse(array4[1], out lastResult)) {
-								value.fails = lastResult;
-								num++;
+							expectedFields++;
+							if (int.TryParse(fields[1], out intField)) {
+								value.fails = intField;
+								parsedFields++;
 							}
-							num2++;
-							if (int.TryParse(array4[2], out lastResult)) {
-								value.skips = lastResult;
-								num++;
+							expectedFields++;
+							if (int.TryParse(fields[2], out intField)) {
+								value.skips = intField;
+								parsedFields++;
 							}
-							num2++;
-							if (int.TryParse(array4[3], out lastResult)) {
-								value.timeouts = lastResult;
-								num++;
+							expectedFields++;
+							if (int.TryParse(fields[3], out intField)) {
+								value.timeouts = intField;
+								parsedFields++;
 							}
-							num2++;
-							float lastBegin;
-							if (float.TryParse(array4[4], NumberStyles.Float, CultureInfo.InvariantCulture, out lastBegin)) {
-								value.lastBegin = lastBegin;
-								num++;
+							expectedFields++;
+							float floatField;
+							if (float.TryParse(fields[4], NumberStyles.Float, CultureInfo.InvariantCulture, out floatField)) {
+								value.lastBegin = floatField;
+								parsedFields++;
 							}
-							num2++;
-							if (float.TryParse(array4[5], NumberStyles.Float, CultureInfo.InvariantCulture, out lastBegin)) {
-								value.lastEnd = lastBegin;
-								num++;
+							expectedFields++;
+							if (float.TryParse(fields[5], NumberStyles.Float, CultureInfo.InvariantCulture, out floatField)) {
+								value.lastEnd = floatField;
+								parsedFields++;
 							}
-							num2++;
-							if (int.TryParse(array4[6], out lastResult) && lastResult >= 0 && lastResult <= 4) {
-								num++;
-								value.lastResult = (Mission.Result)lastResult;
+							expectedFields++;
+							if (int.TryParse(fields[6], out intField) && intField >= 0 && intField <= 4) {
+								parsedFields++;
+								value.lastResult = (Mission.Result)intField;
 							}
-							if (num == num2) {
+							if (parsedFields == expectedFields) {
 								MissionControl.Instance.completedMissions[key] = value;
 							}
 						} else {
@@ -1857,20 +1850,20 @@ namespace JALVIVIK.DirtyRace {
 					}
 				}
 			}
-			string string9 = this.saveManager.GetString(id + ".customBoxes", "");
-			if (!string.IsNullOrEmpty(string9)) {
-				string[] array6 = string9.Split(new char[]
+			string customBoxesText = this.saveManager.GetString(id + ".customBoxes", "");
+			if (!string.IsNullOrEmpty(customBoxesText)) {
+				string[] boxEntries = customBoxesText.Split(new char[]
 				{
 					';'
 				});
-				for (int i = 0; i < array6.Length; i++) {
-					string text4 = array6[i];
-					string[] array7 = text4.Split(new char[]
+				for (int i = 0; i < boxEntries.Length; i++) {
+					string boxEntry = boxEntries[i];
+					string[] boxFields = boxEntry.Split(new char[]
 					{
 						','
 					});
-					if (array7.Length == 2 && array7[0].StartsWith("customBox.") && array7[1].Length > 0) {
-						this.customBoxes[array7[0]] = array7[1];
+					if (boxFields.Length == 2 && boxFields[0].StartsWith("customBox.") && boxFields[1].Length > 0) {
+						this.customBoxes[boxFields[0]] = boxFields[1];
 					}
 				}
 			}
@@ -1880,116 +1873,115 @@ namespace JALVIVIK.DirtyRace {
 		/// Same bed split as version 12, applied to Wanja pickups only.
 		/// </summary>
 		private void UpdateVersion13(string id) {
-			string text = this.saveManager.GetString(id + ".carlist", "");
-			if (string.IsNullOrEmpty(text)) {
+			string carListText = this.saveManager.GetString(id + ".carlist", "");
+			if (string.IsNullOrEmpty(carListText)) {
 				return;
 			}
-			string[] array = text.Split(new char[]
+			string[] carNames = carListText.Split(new char[]
 			{
 				','
 			});
-			for (int i = 0; i < array.Length; i++) {
-				string text2 = array[i];
-				string text3 = string.Format("{0}.{1}", id, text2);
-				string text4 = this.saveManager.GetString(text3, "");
-				if (!string.IsNullOrEmpty(text4)) {
-					string[] array2 = text4.Split(new char[]
+			for (int i = 0; i < carNames.Length; i++) {
+				string carName = carNames[i];
+				string carKey = string.Format("{0}.{1}", id, carName);
+				string carPartsText = this.saveManager.GetString(carKey, "");
+				if (!string.IsNullOrEmpty(carPartsText)) {
+					string[] carParts = carPartsText.Split(new char[]
 					{
 						','
 					});
-					if (array2.Length != 0) {
-						int num = 0;
-						Color black = Color.white;
+					if (carParts.Length != 0) {
+						int frameSerial = 0;
+						Color paintColor = Color.white;
 						float wear = 0f;
 						float dirt = 0f;
 						float rust = 0f;
-						string text5 = "";
-						List<float> list = new List<float>();
-						List<int> list2 = new List<int>();
-						int num2 = 0;
-						bool flag = false;
-						string[] array3 = array2;
-						for (int j = 0; j < array3.Length; j++) {
-							string text6 = array3[j];
-							if (!(text6 == array2[0])) {
-								string key = string.Format("{0}.{1}", id, text6);
-								byte[] byteArray = this.saveManager.GetByteArray(key, null);
-								if (byteArray == null || byteArray.Length == 0) {
+						string frameBrand = "";
+						List<float> damages = new List<float>();
+						List<int> tailLightSerials = new List<int>();
+						int coverSerial = 0;
+						bool isWanjaPickup = false;
+						for (int j = 0; j < carParts.Length; j++) {
+							string partSerial = carParts[j];
+							if (!(partSerial == carParts[0])) {
+								string partKey = string.Format("{0}.{1}", id, partSerial);
+								byte[] partData = this.saveManager.GetByteArray(partKey, null);
+								if (partData == null || partData.Length == 0) {
 									break;
 								}
-								VProp vProp = new VProp();
-								vProp.Deserialize(byteArray);
-								if (vProp.GetString("id", "") == "Frame") {
-									num = int.Parse(text6);
-									text5 = vProp.GetString("brand", "");
+								VProp partProp = new VProp();
+								partProp.Deserialize(partData);
+								if (partProp.GetString("id", "") == "Frame") {
+									frameSerial = int.Parse(partSerial);
+									frameBrand = partProp.GetString("brand", "");
 								}
-								if (vProp.GetString("id", "") == "Cover") {
-									num2 = int.Parse(text6);
+								if (partProp.GetString("id", "") == "Cover") {
+									coverSerial = int.Parse(partSerial);
 								} else {
-									if (vProp.GetString("id", "") == "Body" && text5 == "Wanja") {
-										int serial = int.Parse(text6);
-										Body body = (Body)((object)VFactory.Instance.Load(serial, null));
+									if (partProp.GetString("id", "") == "Body" && frameBrand == "Wanja") {
+										int serial = int.Parse(partSerial);
+										Body body = (Body)VFactory.Instance.Load(serial, null);
 										if (body != null) {
-											flag = (text5 == "Wanja" && body.bodyVariant == BodyVariant.Pickup);
-											black = body.PaintColor;
+											isWanjaPickup = (frameBrand == "Wanja" && body.bodyVariant == BodyVariant.Pickup);
+											paintColor = body.PaintColor;
 											wear = body.Wear;
 											dirt = body.Dirt;
 											rust = body.Rust;
-											list = body.Damages;
+											damages = body.Damages;
 											body.materialGraph = null;
 											body.chromeMG = null;
 											UnityEngine.Object.Destroy(body.gameObject);
 										}
-									} else if (text5 == "Wanja" && vProp.GetString("id", "") == "TailLight") {
-										int item = int.Parse(text6);
-										list2.Add(item);
+									} else if (frameBrand == "Wanja" && partProp.GetString("id", "") == "TailLight") {
+										int tailLightSerial = int.Parse(partSerial);
+										tailLightSerials.Add(tailLightSerial);
 									}
 								}
 							}
 						}
-						if (flag && num != 0) {
-							Bed bed = (Bed)((object)VFactory.Instance.CreatePart("Bed", "Bed_normal", "Wanja"));
+						if (isWanjaPickup && frameSerial != 0) {
+							Bed bed = (Bed)VFactory.Instance.CreatePart("Bed", "Bed_normal", "Wanja");
 							if (bed != null) {
-								bed.parentSerial = num;
-								if (num2 != 0) {
-									string key2 = string.Format("{0}.{1}", id, num2);
-									byte[] byteArray2 = this.saveManager.GetByteArray(key2, null);
-									if (byteArray2 == null || byteArray2.Length == 0) {
+								bed.parentSerial = frameSerial;
+								if (coverSerial != 0) {
+									string coverKey = string.Format("{0}.{1}", id, coverSerial);
+									byte[] coverData = this.saveManager.GetByteArray(coverKey, null);
+									if (coverData == null || coverData.Length == 0) {
 										break;
 									}
-									VProp vProp2 = new VProp();
-									vProp2.Deserialize(byteArray2);
-									vProp2.SetInt("parentSerial", bed.serial);
-									this.saveManager.SetByteArray(key2, vProp2.Serialize());
+									VProp coverProp = new VProp();
+									coverProp.Deserialize(coverData);
+									coverProp.SetInt("parentSerial", bed.serial);
+									this.saveManager.SetByteArray(coverKey, coverProp.Serialize());
 								}
-								foreach (int num3 in list2) {
-									string key3 = string.Format("{0}.{1}", id, num3);
-									byte[] byteArray3 = this.saveManager.GetByteArray(key3, null);
-									if (byteArray3 == null) {
+								foreach (int tailLightSerial in tailLightSerials) {
+									string tailLightKey = string.Format("{0}.{1}", id, tailLightSerial);
+									byte[] tailLightData = this.saveManager.GetByteArray(tailLightKey, null);
+									if (tailLightData == null) {
 										break;
 									}
-									if (byteArray3.Length == 0) {
+									if (tailLightData.Length == 0) {
 										break;
 									}
-									VProp vProp3 = new VProp();
-									vProp3.Deserialize(byteArray3);
-									vProp3.SetInt("parentSerial", bed.serial);
-									this.saveManager.SetByteArray(key3, vProp3.Serialize());
+									VProp tailLightProp = new VProp();
+									tailLightProp.Deserialize(tailLightData);
+									tailLightProp.SetInt("parentSerial", bed.serial);
+									this.saveManager.SetByteArray(tailLightKey, tailLightProp.Serialize());
 								}
-								bed.PaintColor = black;
+								bed.PaintColor = paintColor;
 								bed.Dirt = dirt;
 								bed.Wear = wear;
 								bed.Rust = rust;
-								if (list.Count > 0 && list.Count % 4 == 0) {
-									for (int k = 0; k < list.Count; k += 4) {
-										Vector3 pos = new Vector3(list[k], list[k + 1], list[k + 2]);
-										bed.AddDamage(pos, list[k + 3]);
+								if (damages.Count > 0 && damages.Count % 4 == 0) {
+									for (int k = 0; k < damages.Count; k += 4) {
+										Vector3 pos = new Vector3(damages[k], damages[k + 1], damages[k + 2]);
+										bed.AddDamage(pos, damages[k + 3]);
 									}
 								}
-								VProp prop = bed.GetProp();
-								this.saveManager.SetByteArray(string.Format("{0}.{1}", id, bed.serial.ToString()), prop.Serialize());
-								text4 = string.Format("{0},{1}", text4, bed.serial.ToString());
-								this.saveManager.SetString(text3, text4);
+								VProp bedProp = bed.GetProp();
+								this.saveManager.SetByteArray(string.Format("{0}.{1}", id, bed.serial.ToString()), bedProp.Serialize());
+								carPartsText = string.Format("{0},{1}", carPartsText, bed.serial.ToString());
+								this.saveManager.SetString(carKey, carPartsText);
 								bed.materialGraph = null;
 								UnityEngine.Object.Destroy(bed.gameObject);
 							}
@@ -2008,84 +2000,83 @@ namespace JALVIVIK.DirtyRace {
 		/// storage with no parent.
 		/// </summary>
 		private void UpdateVersion15(string id) {
-			string text = this.saveManager.GetString(id + ".carlist", "");
-			if (string.IsNullOrEmpty(text)) {
+			string carListText = this.saveManager.GetString(id + ".carlist", "");
+			if (string.IsNullOrEmpty(carListText)) {
 				return;
 			}
-			string[] array = text.Split(new char[]
+			string[] carNames = carListText.Split(new char[]
 			{
 				','
 			});
-			for (int i = 0; i < array.Length; i++) {
-				string text2 = array[i];
+			for (int i = 0; i < carNames.Length; i++) {
+				string carName = carNames[i];
 				List<string> airIntakes = new List<string> {
 					"RoofIntake_small",
 					"RoofIntake_medium",
 					"RoofIntake_large"
 				};
-				string text3 = string.Format("{0}.{1}", id, text2);
-				string text4 = this.saveManager.GetString(text3, "");
-				if (!string.IsNullOrEmpty(text4)) {
-					string[] array2 = text4.Split(new char[]
+				string carKey = string.Format("{0}.{1}", id, carName);
+				string carPartsText = this.saveManager.GetString(carKey, "");
+				if (!string.IsNullOrEmpty(carPartsText)) {
+					string[] carParts = carPartsText.Split(new char[]
 					{
 						','
 					});
-					if (array2.Length != 0) {
-						int num = 0;
-						bool flag = false;
-						string[] array3 = array2;
-						for (int j = 0; j < array3.Length; j++) {
-							string text5 = array3[j];
-							if (!(text5 == array2[0])) {
-								string key = string.Format("{0}.{1}", id, text5);
-								byte[] byteArray = this.saveManager.GetByteArray(key, null);
-								if (byteArray == null || byteArray.Length == 0) {
+					if (carParts.Length != 0) {
+						int roofIntakeSerial = 0;
+						bool isKanjiConvertible = false;
+						for (int j = 0; j < carParts.Length; j++) {
+							string partSerial = carParts[j];
+							if (!(partSerial == carParts[0])) {
+								string partKey = string.Format("{0}.{1}", id, partSerial);
+								byte[] partData = this.saveManager.GetByteArray(partKey, null);
+								if (partData == null || partData.Length == 0) {
 									break;
 								}
-								VProp vProp = new VProp();
-								vProp.Deserialize(byteArray);
+								VProp partProp = new VProp();
+								partProp.Deserialize(partData);
 								// Only the last roof intake found on the car is moved.
-								if (vProp.GetString("id", "") == "AirIntake" && airIntakes.Contains(vProp.GetString("name", ""))) {
-									num = int.Parse(text5);
-								} else if (vProp.GetString("id", "") == "Body") {
-									string @string = vProp.GetString("brand", "");
-									string string2 = vProp.GetString("name", "");
-									if (@string == "Kanji" && string2 == "Chassis_SE_convertible") {
-										flag = true;
+								if (partProp.GetString("id", "") == "AirIntake" && airIntakes.Contains(partProp.GetString("name", ""))) {
+									roofIntakeSerial = int.Parse(partSerial);
+								} else if (partProp.GetString("id", "") == "Body") {
+									string bodyBrand = partProp.GetString("brand", "");
+									string bodyName = partProp.GetString("name", "");
+									if (bodyBrand == "Kanji" && bodyName == "Chassis_SE_convertible") {
+										isKanjiConvertible = true;
 									}
 								}
 							}
 						}
-						if (flag && num != 0) {
-							string key2 = string.Format("{0}.{1}", id, num);
-							byte[] byteArray2 = this.saveManager.GetByteArray(key2, null);
-							if (byteArray2 == null || byteArray2.Length == 0) {
+						if (isKanjiConvertible && roofIntakeSerial != 0) {
+							string roofIntakeKey = string.Format("{0}.{1}", id, roofIntakeSerial);
+							byte[] roofIntakeData = this.saveManager.GetByteArray(roofIntakeKey, null);
+							if (roofIntakeData == null || roofIntakeData.Length == 0) {
 								break;
 							}
-							VProp vProp2 = new VProp();
-							vProp2.Deserialize(byteArray2);
-							vProp2.SetInt("parentSerial", 0);
-							this.saveManager.SetByteArray(string.Format("{0}.{1}", id, num.ToString()), vProp2.Serialize());
-							string key3 = string.Format("{0}.{1}", id, "parking.garage");
-							byte[] byteArray3 = this.saveManager.GetByteArray(key3, null);
-							if (byteArray3 == null || byteArray3.Length == 0) {
+							VProp roofIntakeProp = new VProp();
+							roofIntakeProp.Deserialize(roofIntakeData);
+							roofIntakeProp.SetInt("parentSerial", 0);
+							this.saveManager.SetByteArray(string.Format("{0}.{1}", id, roofIntakeSerial.ToString()), roofIntakeProp.Serialize());
+							string garageKey = string.Format("{0}.{1}", id, "parking.garage");
+							byte[] garageData = this.saveManager.GetByteArray(garageKey, null);
+							if (garageData == null || garageData.Length == 0) {
 								// Without saved garage data, the loop ends and later cars are not
 								// checked.
 								break;
 							}
-							VProp vProp3 = new VProp();
-							vProp3.Deserialize(byteArray3);
-							string string3 = vProp3.GetString("storage", "");
+							VProp garageProp = new VProp();
+							garageProp.Deserialize(garageData);
+							string storage = garageProp.GetString("storage", "");
 							// Adds a leading comma even when storage was empty, which produces an
 							// empty first entry.
-							string3 += string.Format(",{0}", num);
-							vProp3.SetString("storage", string3);
-							this.saveManager.SetByteArray(key3, vProp3.Serialize());
-							List<string> list = new List<string>(text4.Split(",".ToCharArray()));
-							if (list.Contains(num.ToString())) {
-								list.Remove(num.ToString());
-								string value = string.Join(",", list.ToArray());
-								this.saveManager.SetString(text3, value);
+							storage += string.Format(",{0}", roofIntakeSerial);
+							garageProp.SetString("storage", storage);
+							this.saveManager.SetByteArray(garageKey, garageProp.Serialize());
+							List<string> partList = new List<string>(carPartsText.Split(",".ToCharArray()));
+							if (partList.Contains(roofIntakeSerial.ToString())) {
+								partList.Remove(roofIntakeSerial.ToString());
+								string partListText = string.Join(",", partList.ToArray());
+								this.saveManager.SetString(carKey, partListText);
 							}
 						}
 					}
@@ -2197,15 +2188,14 @@ namespace JALVIVIK.DirtyRace {
 			// A revision of 0 makes the latest revision count as not yet shown.
 			this.showedRevision = 0;
 			this.ResetControlsValues();
-			int @int = this.saveManager.GetInt(id + ".currentResolutionNumber", 0);
+			int oldResolutionIndex = this.saveManager.GetInt(id + ".currentResolutionNumber", 0);
 			Resolution[] resolutions = Screen.resolutions;
 			int num = 0;
-			Resolution[] array = resolutions;
-			for (int i = 0; i < array.Length; i++) {
-				Resolution r = array[i];
+			for (int i = 0; i < resolutions.Length; i++) {
+				Resolution r = resolutions[i];
 				// The old index counted supported modes other than 1024x768.
 				if (Profile.IsResolutionSupported(r) && !(r.width == 1024 && r.height == 768)) {
-					if (num == @int) {
+					if (num == oldResolutionIndex) {
 						Profile.VisualQualitySettings.currentScreenWidth = r.width;
 						Profile.VisualQualitySettings.currentScreenHeight = r.height;
 						break;
@@ -2215,10 +2205,9 @@ namespace JALVIVIK.DirtyRace {
 			}
 			this.saveManager.DeleteKey(id + ".currentResolutionNumber");
 			for (num = 0; num < this.beatenUpRacers.Count; num++) {
-				string text = this.beatenUpRacers[num];
+				string racerName = this.beatenUpRacers[num];
 				string text2 = "";
-				string text3 = text;
-				switch (text3) {
+				switch (racerName) {
 				case "Keith H.":
 					text2 = "keith";
 					break;
@@ -2494,136 +2483,136 @@ namespace JALVIVIK.DirtyRace {
 		/// </summary>
 		private void UpdateVersion3(string id) {
 			ParkingHouse parkingHouse = ParkingManager.Instance.GetParkingHouse("garage");
-			bool flag = false;
-			string text = "";
+			bool garageChanged = false;
+			string storagePending = "";
 			if (this.saveManager.HasKey(id + ".parking.garage")) {
-				string @string = this.saveManager.GetString(id + ".parking.garage", "");
-				if (@string.Length > 0) {
-					Dictionary<string, string> dictionary = this.PropsFromString(@string);
-					if (dictionary.ContainsKey("storagePending")) {
-						text = dictionary["storagePending"];
+				string garageText = this.saveManager.GetString(id + ".parking.garage", "");
+				if (garageText.Length > 0) {
+					Dictionary<string, string> garageProps = this.PropsFromString(garageText);
+					if (garageProps.ContainsKey("storagePending")) {
+						storagePending = garageProps["storagePending"];
 					}
 				}
 			}
 			if (this.saveManager.HasKey(id + ".petrolInCan")) {
 				parkingHouse.petrolInCan = this.saveManager.GetFloat(id + ".petrolInCan", 0f);
-				flag = true;
+				garageChanged = true;
 				this.saveManager.DeleteKey(id + ".petrolInCan");
 			}
 			if (this.saveManager.HasKey(id + ".items")) {
-				string string2 = this.saveManager.GetString(id + ".items", "");
+				string items = this.saveManager.GetString(id + ".items", "");
 				if (string.IsNullOrEmpty(parkingHouse.storage)) {
-					parkingHouse.storage = string2;
+					parkingHouse.storage = items;
 				} else {
-					parkingHouse.storage = parkingHouse.storage + "," + string2;
+					parkingHouse.storage = parkingHouse.storage + "," + items;
 				}
-				flag = true;
+				garageChanged = true;
 				this.saveManager.DeleteKey(id + ".items");
 			}
-			if (!string.IsNullOrEmpty(text)) {
-				string[] array = text.Split(new char[]
+			if (!string.IsNullOrEmpty(storagePending)) {
+				string[] pendingIds = storagePending.Split(new char[]
 				{
 					','
 				});
-				for (int i = 0; i < array.Length; i++) {
-					string id2 = array[i];
+				for (int i = 0; i < pendingIds.Length; i++) {
+					string productId = pendingIds[i];
 					// Product ids found in pending storage are turned into real parts. Other
 					// entries pass through unchanged.
-					string text2 = this.LoadFromShop(id2);
+					string serials = this.LoadFromShop(productId);
 					if (string.IsNullOrEmpty(parkingHouse.storage)) {
-						parkingHouse.storage = text2;
+						parkingHouse.storage = serials;
 					} else {
-						parkingHouse.storage = parkingHouse.storage + "," + text2;
+						parkingHouse.storage = parkingHouse.storage + "," + serials;
 					}
 				}
-				flag = true;
+				garageChanged = true;
 			}
-			if (flag) {
-				VProp prop = parkingHouse.GetProp();
+			if (garageChanged) {
+				VProp garageProp = parkingHouse.GetProp();
 				// The garage is saved as text here. UpdateVersion4 later converts it to a byte
 				// array.
-				this.saveManager.SetString(id + ".parking.garage", prop.ToString());
+				this.saveManager.SetString(id + ".parking.garage", garageProp.ToString());
 			}
 			if (this.playerCargoSerial != 0) {
-				string key = id + "." + this.playerCargoSerial.ToString();
-				if (this.saveManager.HasKey(key)) {
-					string @string = this.saveManager.GetString(key, "");
-					Dictionary<string, string> dictionary2 = this.PropsFromString(@string);
-					string text3 = "";
-					if (dictionary2.ContainsKey("cargoContent")) {
-						text3 = dictionary2["cargoContent"];
+				string cargoKey = id + "." + this.playerCargoSerial.ToString();
+				if (this.saveManager.HasKey(cargoKey)) {
+					string cargoText = this.saveManager.GetString(cargoKey, "");
+					Dictionary<string, string> cargoProps = this.PropsFromString(cargoText);
+					string cargoContent = "";
+					if (cargoProps.ContainsKey("cargoContent")) {
+						cargoContent = cargoProps["cargoContent"];
 					}
-					if (!string.IsNullOrEmpty(text3)) {
-						string[] array2 = text3.Split(new char[]
+					if (!string.IsNullOrEmpty(cargoContent)) {
+						string[] cargoIds = cargoContent.Split(new char[]
 						{
 							','
 						});
-						text3 = "";
-						for (int j = 0; j < array2.Length; j++) {
-							string id3 = array2[j];
-							string text4 = this.LoadFromShop(id3);
-							if (string.IsNullOrEmpty(text3)) {
-								text3 = text4;
+						cargoContent = "";
+						for (int j = 0; j < cargoIds.Length; j++) {
+							string productId = cargoIds[j];
+							string serials = this.LoadFromShop(productId);
+							if (string.IsNullOrEmpty(cargoContent)) {
+								cargoContent = serials;
 							} else {
-								text3 = text3 + "," + text4;
+								cargoContent = cargoContent + "," + serials;
 							}
 						}
-						dictionary2["cargoContent"] = text3;
-						string value = this.ConvertDictionaryToVPropString(ref dictionary2);
-						this.saveManager.SetString(key, value);
+						cargoProps["cargoContent"] = cargoContent;
+						string newCargoText = this.ConvertDictionaryToVPropString(ref cargoProps);
+						this.saveManager.SetString(cargoKey, newCargoText);
 					}
 				}
 			}
-			string text9 = this.saveManager.GetString(id + ".carlist", "");
-			if (!string.IsNullOrEmpty(text9)) {
-				string[] array3 = text9.Split(new char[]
+			string carListText = this.saveManager.GetString(id + ".carlist", "");
+			if (!string.IsNullOrEmpty(carListText)) {
+				string[] carNames = carListText.Split(new char[]
 				{
 					','
 				});
-				for (int k = 0; k < array3.Length; k++) {
-					string text5 = array3[k];
-					string key2 = string.Format("{0}.{1}", id, text5);
-					string string3 = this.saveManager.GetString(key2, "");
-					if (!string.IsNullOrEmpty(string3)) {
-						bool flag2 = false;
-						string[] array4 = string3.Split(new char[]
+				for (int k = 0; k < carNames.Length; k++) {
+					string carName = carNames[k];
+					string carKey = string.Format("{0}.{1}", id, carName);
+					string carPartsText = this.saveManager.GetString(carKey, "");
+					if (!string.IsNullOrEmpty(carPartsText)) {
+						bool foundBody = false;
+						string[] carParts = carPartsText.Split(new char[]
 						{
 							','
 						});
 						// Index 0 is the car itself. The first Body found ends the scan.
-						for (int l = 1; l < array4.Length && !flag2; l++) {
-							string text6 = array4[l];
-							if (!(text6 == "0")) {
-								string key3 = string.Format("{0}.{1}", id, text6);
-								string string4 = this.saveManager.GetString(key3, "");
-								if (string4.Length == 0) {
+						for (int l = 1; l < carParts.Length && !foundBody; l++) {
+							string partSerial = carParts[l];
+							if (!(partSerial == "0")) {
+								string partKey = string.Format("{0}.{1}", id, partSerial);
+								string partText = this.saveManager.GetString(partKey, "");
+								if (partText.Length == 0) {
 									break;
 								}
-								Dictionary<string, string> dictionary3 = this.PropsFromString(string4);
-								if (dictionary3.ContainsKey("id") && dictionary3["id"] == "Body") {
-									flag2 = true;
-									string text7 = "";
-									if (dictionary3.ContainsKey("cargoContent")) {
-										text7 = dictionary3["cargoContent"];
+								Dictionary<string, string> partProps = this.PropsFromString(partText);
+								if (partProps.ContainsKey("id") && partProps["id"] == "Body") {
+									foundBody = true;
+									string cargoContent = "";
+									if (partProps.ContainsKey("cargoContent")) {
+										cargoContent = partProps["cargoContent"];
 									}
-									if (!string.IsNullOrEmpty(text7)) {
-										string[] array5 = text7.Split(new char[]
+									if (!string.IsNullOrEmpty(cargoContent)) {
+										string[] cargoIds = cargoContent.Split(new char[]
 										{
 											','
 										});
-										text7 = "";
-										for (int m = 0; m < array5.Length; m++) {
-											string id4 = array5[m];
-											string text8 = this.LoadFromShop(id4);
-											if (string.IsNullOrEmpty(text7)) {
-												text7 = text8;
+										cargoContent = "";
+										for (int m = 0; m < cargoIds.Length; m++) {
+											string productId = cargoIds[m];
+											string serials = this.LoadFromShop(productId);
+											if (string.IsNullOrEmpty(cargoContent)) {
+												cargoContent = serials;
 											} else {
-												text7 = text7 + "," + text8;
+												cargoContent = cargoContent + "," + serials;
 											}
 										}
-										dictionary3["cargoContent"] = text7;
-										string value2 = this.ConvertDictionaryToVPropString(ref dictionary3);
-										this.saveManager.SetString(key3, value2);
+										partProps["cargoContent"] = cargoContent;
+										string newPartText = this.ConvertDictionaryToVPropString(ref partProps);
+										this.saveManager.SetString(partKey, newPartText);
 									}
 								}
 							}
@@ -2637,7 +2626,7 @@ namespace JALVIVIK.DirtyRace {
 		/// other id, or one starting with a digit, is returned unchanged.
 		/// </summary>
 		private string LoadFromShop(string productId) {
-			string text = "";
+			string serials = "";
 			if (productId.Length != 8 || char.IsDigit(productId[0])) {
 				return productId;
 			}
@@ -2655,12 +2644,12 @@ namespace JALVIVIK.DirtyRace {
 			if (vComp != null) {
 				VComp[] parts = vComp.Parts;
 				for (int i = 0; i < parts.Length; i++) {
-					VComp vComp2 = parts[i];
-					if (vComp2 != null) {
-						if (text.Length == 0) {
-							text = vComp2.serial.ToString();
+					VComp part = parts[i];
+					if (part != null) {
+						if (serials.Length == 0) {
+							serials = part.serial.ToString();
 						} else {
-							text = text + "," + vComp2.serial.ToString();
+							serials = serials + "," + part.serial.ToString();
 						}
 					}
 				}
@@ -2669,18 +2658,18 @@ namespace JALVIVIK.DirtyRace {
 				VFactory.Instance.Save(vComp, true);
 				UnityEngine.Object.Destroy(vComp.gameObject);
 			}
-			return text;
+			return serials;
 		}
 		/// <summary>
 		/// Rebuilds the old text format, one key=value per line. The line order follows the
 		/// dictionary's enumeration.
 		/// </summary>
 		private string ConvertDictionaryToVPropString(ref Dictionary<string, string> props) {
-			string text = "";
+			string propText = "";
 			foreach (KeyValuePair<string, string> current in props) {
-				text = text + current.Key + "=" + current.Value + "\n";
+				propText = propText + current.Key + "=" + current.Value + "\n";
 			}
-			return text;
+			return propText;
 		}
 		/// <summary>
 		/// Version 4 layout. It adds lastMode.
@@ -2792,19 +2781,19 @@ namespace JALVIVIK.DirtyRace {
 		/// parking places, mission data and race results.
 		/// </summary>
 		private void UpdateVersion4(string profileId) {
-			string text;
+			string key;
 			if (this.saveManager.HasKey(profileId + ".serialCounter")) {
-				int @int = this.saveManager.GetInt(profileId + ".serialCounter", 0);
-				for (int i = 1; i <= @int; i++) {
-					text = string.Format("{0}.{1}", profileId, i.ToString());
+				int serialCounter = this.saveManager.GetInt(profileId + ".serialCounter", 0);
+				for (int i = 1; i <= serialCounter; i++) {
+					key = string.Format("{0}.{1}", profileId, i.ToString());
 					// Keys already holding byte arrays are skipped, so running this again does not
 					// convert twice.
-					if (this.saveManager.HasKey(text) && this.saveManager.GetTypeOfKey(text) != BinaryTypes.ByteArray) {
-						string @string = this.saveManager.GetString(text, "");
-						Dictionary<string, string> dictionary = this.PropsFromString(@string);
-						if (dictionary.ContainsKey("id")) {
-							string compType = dictionary["id"];
-							byte[] array = null;
+					if (this.saveManager.HasKey(key) && this.saveManager.GetTypeOfKey(key) != BinaryTypes.ByteArray) {
+						string partText = this.saveManager.GetString(key, "");
+						Dictionary<string, string> partProps = this.PropsFromString(partText);
+						if (partProps.ContainsKey("id")) {
+							string compType = partProps["id"];
+							byte[] partData = null;
 							// Types not in the list keep their text value.
 							switch (compType) {
 							case "Frame":
@@ -2847,59 +2836,59 @@ namespace JALVIVIK.DirtyRace {
 							case "BatteryLevelGauge":
 							case "Supercharger":
 							case "HalfAxle":
-								array = this.ConvertSimpleVComp(ref dictionary);
+								partData = this.ConvertSimpleVComp(ref partProps);
 								break;
 							case "Battery":
-								array = this.ConvertSimpleVCompWithOneFloat(ref dictionary, "chargeLevel");
+								partData = this.ConvertSimpleVCompWithOneFloat(ref partProps, "chargeLevel");
 								break;
 							case "Body":
-								array = this.ConvertBody(ref dictionary);
+								partData = this.ConvertBody(ref partProps);
 								break;
 							case "Carburetor":
-								array = this.ConvertSimpleVCompWithOneFloat(ref dictionary, "sensitivity");
+								partData = this.ConvertSimpleVCompWithOneFloat(ref partProps, "sensitivity");
 								break;
 							case "Ignition":
-								array = this.ConvertSimpleVCompWithOneFloat(ref dictionary, "timing");
+								partData = this.ConvertSimpleVCompWithOneFloat(ref partProps, "timing");
 								break;
 							case "Oil":
-								array = this.ConvertSimpleVCompWithOneFloat(ref dictionary, "amount");
+								partData = this.ConvertSimpleVCompWithOneFloat(ref partProps, "amount");
 								break;
 							case "Tire":
-								array = this.ConvertSimpleVCompWithOneFloat(ref dictionary, "pressure");
+								partData = this.ConvertSimpleVCompWithOneFloat(ref partProps, "pressure");
 								break;
 							case "Water":
-								array = this.ConvertSimpleVCompWithOneFloat(ref dictionary, "amount");
+								partData = this.ConvertSimpleVCompWithOneFloat(ref partProps, "amount");
 								break;
 							case "Rim":
-								array = this.ConvertRim(ref dictionary);
+								partData = this.ConvertRim(ref partProps);
 								break;
 							case "Window":
-								array = this.ConvertWindow(ref dictionary);
+								partData = this.ConvertWindow(ref partProps);
 								break;
 							case "Fusebox":
-								array = this.ConvertFusebox(ref dictionary);
+								partData = this.ConvertFusebox(ref partProps);
 								break;
 							case "Fuel":
-								array = this.ConvertFuel(ref dictionary);
+								partData = this.ConvertFuel(ref partProps);
 								break;
 							case "Cover":
-								array = this.ConvertCover(ref dictionary);
+								partData = this.ConvertCover(ref partProps);
 								break;
 							case "Stats":
-								array = this.ConvertStats(ref dictionary);
+								partData = this.ConvertStats(ref partProps);
 								break;
 							case "Cargo":
-								array = this.ConvertCargo(ref dictionary);
+								partData = this.ConvertCargo(ref partProps);
 								break;
 							}
-							if (array != null) {
-								this.saveManager.SetByteArray(text, array);
+							if (partData != null) {
+								this.saveManager.SetByteArray(key, partData);
 							}
 						}
 					}
 				}
 			}
-			string[] array2 = new string[]
+			string[] houseNames = new string[]
 			{
 				"garage",
 				"medium_a",
@@ -2912,7 +2901,7 @@ namespace JALVIVIK.DirtyRace {
 			};
 			// Number of parking places for each house, matched by position in the array above. For
 			// example, "garage" has places garage_0 to garage_10.
-			int[] array3 = new int[]
+			int[] placeCounts = new int[]
 			{
 				11,
 				4,
@@ -2923,75 +2912,74 @@ namespace JALVIVIK.DirtyRace {
 				6,
 				1
 			};
-			for (int j = 0; j < array2.Length; j++) {
-				string text2 = array2[j];
-				text = string.Format("{0}.parking.{1}", profileId, text2);
-				if (this.saveManager.HasKey(text)) {
-					string string2 = this.saveManager.GetString(text, "");
-					Dictionary<string, string> dictionary2 = this.PropsFromString(string2);
-					VProp vProp = new VProp();
-					this.ConvertString(ref vProp, ref dictionary2, "id");
-					this.ConvertFloat(ref vProp, ref dictionary2, "price");
-					this.ConvertBool(ref vProp, ref dictionary2, "available");
-					this.ConvertFloat(ref vProp, ref dictionary2, "petrolInCan");
-					this.ConvertFloat(ref vProp, ref dictionary2, "canVolume");
-					this.ConvertString(ref vProp, ref dictionary2, "storage");
-					byte[] array4 = vProp.Serialize();
-					if (array4 != null) {
-						this.saveManager.SetByteArray(text, array4);
+			for (int j = 0; j < houseNames.Length; j++) {
+				string houseName = houseNames[j];
+				key = string.Format("{0}.parking.{1}", profileId, houseName);
+				if (this.saveManager.HasKey(key)) {
+					string houseText = this.saveManager.GetString(key, "");
+					Dictionary<string, string> houseProps = this.PropsFromString(houseText);
+					VProp houseProp = new VProp();
+					this.ConvertString(ref houseProp, ref houseProps, "id");
+					this.ConvertFloat(ref houseProp, ref houseProps, "price");
+					this.ConvertBool(ref houseProp, ref houseProps, "available");
+					this.ConvertFloat(ref houseProp, ref houseProps, "petrolInCan");
+					this.ConvertFloat(ref houseProp, ref houseProps, "canVolume");
+					this.ConvertString(ref houseProp, ref houseProps, "storage");
+					byte[] houseData = houseProp.Serialize();
+					if (houseData != null) {
+						this.saveManager.SetByteArray(key, houseData);
 					}
 				}
-				for (int k = 0; k < array3[j]; k++) {
-					text = string.Format("{0}.place.{1}_{2}", profileId, text2, k);
-					if (this.saveManager.HasKey(text)) {
-						string string3 = this.saveManager.GetString(text, "");
-						Dictionary<string, string> dictionary3 = this.PropsFromString(string3);
-						VProp vProp2 = new VProp();
-						this.ConvertString(ref vProp2, ref dictionary3, "id");
-						if (dictionary3.ContainsKey("placeType")) {
+				for (int k = 0; k < placeCounts[j]; k++) {
+					key = string.Format("{0}.place.{1}_{2}", profileId, houseName, k);
+					if (this.saveManager.HasKey(key)) {
+						string placeText = this.saveManager.GetString(key, "");
+						Dictionary<string, string> placeProps = this.PropsFromString(placeText);
+						VProp placeProp = new VProp();
+						this.ConvertString(ref placeProp, ref placeProps, "id");
+						if (placeProps.ContainsKey("placeType")) {
 							// Place type was stored as a number, possibly with decimals, and is
 							// rewritten as the enum name.
-							PlaceType placeType = (PlaceType)((int)Convert.ToSingle(dictionary3["placeType"]));
-							vProp2.SetString("placeType", placeType.ToString());
+							PlaceType placeType = (PlaceType)((int)Convert.ToSingle(placeProps["placeType"]));
+							placeProp.SetString("placeType", placeType.ToString());
 						}
-						this.ConvertBool(ref vProp2, ref dictionary3, "available");
-						this.ConvertString(ref vProp2, ref dictionary3, "car");
-						this.ConvertString(ref vProp2, ref dictionary3, "lastCar");
-						byte[] array5 = vProp2.Serialize();
-						if (array5 != null) {
-							this.saveManager.SetByteArray(text, array5);
+						this.ConvertBool(ref placeProp, ref placeProps, "available");
+						this.ConvertString(ref placeProp, ref placeProps, "car");
+						this.ConvertString(ref placeProp, ref placeProps, "lastCar");
+						byte[] placeData = placeProp.Serialize();
+						if (placeData != null) {
+							this.saveManager.SetByteArray(key, placeData);
 						}
 					}
 				}
 			}
 			// Parking must be reloaded from the converted byte arrays before later steps read it.
 			ParkingManager.Instance.Load(profileId);
-			text = profileId + ".missionData";
-			if (this.saveManager.HasKey(text)) {
-				string string4 = this.saveManager.GetString(text, "");
-				Dictionary<string, string> dictionary4 = this.PropsFromString(string4);
-				VProp vProp3 = new VProp();
-				this.ConvertString(ref vProp3, ref dictionary4, "name");
-				this.ConvertFloat(ref vProp3, ref dictionary4, "startTime");
-				this.ConvertFloat(ref vProp3, ref dictionary4, "endTime");
-				this.ConvertString(ref vProp3, ref dictionary4, "lastDialogId");
-				this.ConvertString(ref vProp3, ref dictionary4, "lastUIButton");
-				this.ConvertString(ref vProp3, ref dictionary4, "lastUIButtonAction");
-				this.ConvertInt(ref vProp3, ref dictionary4, "stateId");
-				byte[] array6 = vProp3.Serialize();
-				if (array6 != null) {
-					this.saveManager.SetByteArray(text, array6);
+			key = profileId + ".missionData";
+			if (this.saveManager.HasKey(key)) {
+				string missionText = this.saveManager.GetString(key, "");
+				Dictionary<string, string> missionProps = this.PropsFromString(missionText);
+				VProp missionProp = new VProp();
+				this.ConvertString(ref missionProp, ref missionProps, "name");
+				this.ConvertFloat(ref missionProp, ref missionProps, "startTime");
+				this.ConvertFloat(ref missionProp, ref missionProps, "endTime");
+				this.ConvertString(ref missionProp, ref missionProps, "lastDialogId");
+				this.ConvertString(ref missionProp, ref missionProps, "lastUIButton");
+				this.ConvertString(ref missionProp, ref missionProps, "lastUIButtonAction");
+				this.ConvertInt(ref missionProp, ref missionProps, "stateId");
+				byte[] missionData = missionProp.Serialize();
+				if (missionData != null) {
+					this.saveManager.SetByteArray(key, missionData);
 				}
 			}
 			// raceList comes from the loader that ran before this step.
 			if (this.raceList != null) {
-				string[] array7 = this.raceList;
-				for (int i = 0; i < array7.Length; i++) {
-					string text3 = array7[i];
-					text = profileId + "." + text3;
-					string string5 = this.saveManager.GetString(text, "");
-					if (string5.Length > 0) {
-						this.ConvertRaceResults(string5, text);
+				for (int i = 0; i < this.raceList.Length; i++) {
+					string resultKey = this.raceList[i];
+					key = profileId + "." + resultKey;
+					string resultText = this.saveManager.GetString(key, "");
+					if (resultText.Length > 0) {
+						this.ConvertRaceResults(resultText, key);
 					}
 				}
 			}
@@ -3159,28 +3147,28 @@ namespace JALVIVIK.DirtyRace {
 		/// </summary>
 		private Dictionary<string, string> PropsFromString(string props) {
 			Dictionary<string, string> dictionary = new Dictionary<string, string>();
-			string[] array = props.Split(new char[]
+			string[] lines = props.Split(new char[]
 			{
 				'\n'
 			});
-			for (int i = 0; i < array.Length; i++) {
-				string text = array[i];
-				if (text.Length != 0 && !text.StartsWith("//") && !text.StartsWith(";")) {
-					string[] array2 = text.Split(new char[]
+			for (int i = 0; i < lines.Length; i++) {
+				string line = lines[i];
+				if (line.Length != 0 && !line.StartsWith("//") && !line.StartsWith(";")) {
+					string[] parts = line.Split(new char[]
 					{
 						'='
 					});
-					string text2 = "";
+					string key = "";
 					string value = "";
-					if (array2.Length != 0) {
-						if (array2.Length > 1) {
-							text2 = array2[0].Trim();
-							value = array2[1].Trim();
+					if (parts.Length != 0) {
+						if (parts.Length > 1) {
+							key = parts[0].Trim();
+							value = parts[1].Trim();
 						}
-						if (dictionary.ContainsKey(text2)) {
-							dictionary[text2] = value;
-						} else if (text2.Length > 0) {
-							dictionary.Add(text2, value);
+						if (dictionary.ContainsKey(key)) {
+							dictionary[key] = value;
+						} else if (key.Length > 0) {
+							dictionary.Add(key, value);
 						}
 					}
 				}
@@ -3356,15 +3344,14 @@ namespace JALVIVIK.DirtyRace {
 			}
 			this.bestResults.Clear();
 			if (this.raceList != null) {
-				string[] array = this.raceList;
-				for (int i = 0; i < array.Length; i++) {
-					string text = array[i];
-					byte[] byteArray = this.saveManager.GetByteArray(id + "." + text, null);
-					if (byteArray != null && byteArray.Length != 0) {
-						VProp item = new VProp();
-						item.Deserialize(byteArray);
+				for (int i = 0; i < this.raceList.Length; i++) {
+					string resultKey = this.raceList[i];
+					byte[] resultData = this.saveManager.GetByteArray(id + "." + resultKey, null);
+					if (resultData != null && resultData.Length != 0) {
+						VProp resultProp = new VProp();
+						resultProp.Deserialize(resultData);
 						RaceResult raceResult = new RaceResult();
-						raceResult.SetProp(item);
+						raceResult.SetProp(resultProp);
 						this.bestResults.Add(raceResult.Key, raceResult);
 					}
 				}
@@ -3375,55 +3362,54 @@ namespace JALVIVIK.DirtyRace {
 		/// no wheel.
 		/// </summary>
 		private void UpdateVersion5(string id) {
-			string text = this.saveManager.GetString(id + ".carlist", "");
-			if (string.IsNullOrEmpty(text)) {
+			string carListText = this.saveManager.GetString(id + ".carlist", "");
+			if (string.IsNullOrEmpty(carListText)) {
 				return;
 			}
-			string[] array = text.Split(new char[]
+			string[] carNames = carListText.Split(new char[]
 			{
 				','
 			});
-			for (int i = 0; i < array.Length; i++) {
-				string text2 = array[i];
-				string text3 = string.Format("{0}.{1}", id, text2);
-				string text4 = this.saveManager.GetString(text3, "");
-				if (!string.IsNullOrEmpty(text4)) {
-					string[] array2 = text4.Split(new char[]
+			for (int i = 0; i < carNames.Length; i++) {
+				string carName = carNames[i];
+				string carKey = string.Format("{0}.{1}", id, carName);
+				string carPartsText = this.saveManager.GetString(carKey, "");
+				if (!string.IsNullOrEmpty(carPartsText)) {
+					string[] carParts = carPartsText.Split(new char[]
 					{
 						','
 					});
-					if (array2.Length != 0) {
-						int num = 0;
-						string text5 = "";
-						bool flag = false;
-						string[] array3 = array2;
-						for (int j = 0; j < array3.Length; j++) {
-							string text6 = array3[j];
-							if (!(text6 == array2[0])) {
-								string key = string.Format("{0}.{1}", id, text6);
-								byte[] byteArray = this.saveManager.GetByteArray(key, null);
-								if (byteArray == null || byteArray.Length == 0) {
+					if (carParts.Length != 0) {
+						int bodySerial = 0;
+						string steeringBrand = "";
+						bool hasSteeringWheel = false;
+						for (int j = 0; j < carParts.Length; j++) {
+							string partSerial = carParts[j];
+							if (!(partSerial == carParts[0])) {
+								string partKey = string.Format("{0}.{1}", id, partSerial);
+								byte[] partData = this.saveManager.GetByteArray(partKey, null);
+								if (partData == null || partData.Length == 0) {
 									break;
 								}
-								VProp vProp = new VProp();
-								vProp.Deserialize(byteArray);
-								if (vProp.GetString("id", "") == "Steering") {
-									text5 = vProp.GetString("brand", "");
-								} else if (vProp.GetString("id", "") == "Body") {
-									num = int.Parse(text6);
-								} else if (vProp.GetString("id", "") == "SteeringWheel") {
-									flag = true;
+								VProp partProp = new VProp();
+								partProp.Deserialize(partData);
+								if (partProp.GetString("id", "") == "Steering") {
+									steeringBrand = partProp.GetString("brand", "");
+								} else if (partProp.GetString("id", "") == "Body") {
+									bodySerial = int.Parse(partSerial);
+								} else if (partProp.GetString("id", "") == "SteeringWheel") {
+									hasSteeringWheel = true;
 								}
 							}
 						}
-						if (!flag && text5.Length != 0 && num != 0) {
-							SteeringWheel steeringWheel = (SteeringWheel)((object)VFactory.Instance.CreatePart("SteeringWheel", "SteeringWheel", text5));
+						if (!hasSteeringWheel && steeringBrand.Length != 0 && bodySerial != 0) {
+							SteeringWheel steeringWheel = (SteeringWheel)VFactory.Instance.CreatePart("SteeringWheel", "SteeringWheel", steeringBrand);
 							if (steeringWheel != null) {
-								steeringWheel.parentSerial = num;
-								VProp prop = steeringWheel.GetProp();
-								this.saveManager.SetByteArray(string.Format("{0}.{1}", id, steeringWheel.serial.ToString()), prop.Serialize());
-								text4 = string.Format("{0},{1}", text4, steeringWheel.serial.ToString());
-								this.saveManager.SetString(text3, text4);
+								steeringWheel.parentSerial = bodySerial;
+								VProp steeringWheelProp = steeringWheel.GetProp();
+								this.saveManager.SetByteArray(string.Format("{0}.{1}", id, steeringWheel.serial.ToString()), steeringWheelProp.Serialize());
+								carPartsText = string.Format("{0},{1}", carPartsText, steeringWheel.serial.ToString());
+								this.saveManager.SetString(carKey, carPartsText);
 								UnityEngine.Object.Destroy(steeringWheel.gameObject);
 							}
 						}
@@ -3535,15 +3521,14 @@ namespace JALVIVIK.DirtyRace {
 			}
 			this.bestResults.Clear();
 			if (this.raceList != null) {
-				string[] array = this.raceList;
-				for (int i = 0; i < array.Length; i++) {
-					string text = array[i];
-					byte[] byteArray = this.saveManager.GetByteArray(id + "." + text, null);
-					if (byteArray != null && byteArray.Length != 0) {
-						VProp item = new VProp();
-						item.Deserialize(byteArray);
+				for (int i = 0; i < this.raceList.Length; i++) {
+					string resultKey = this.raceList[i];
+					byte[] resultData = this.saveManager.GetByteArray(id + "." + resultKey, null);
+					if (resultData != null && resultData.Length != 0) {
+						VProp resultProp = new VProp();
+						resultProp.Deserialize(resultData);
 						RaceResult raceResult = new RaceResult();
-						raceResult.SetProp(item);
+						raceResult.SetProp(resultProp);
 						this.bestResults.Add(raceResult.Key, raceResult);
 					}
 				}
@@ -3555,345 +3540,344 @@ namespace JALVIVIK.DirtyRace {
 		/// plain mufflers.
 		/// </summary>
 		private void UpdateVersion6(string id) {
-			string text = this.saveManager.GetString(id + ".carlist", "");
-			if (string.IsNullOrEmpty(text)) {
+			string carListText = this.saveManager.GetString(id + ".carlist", "");
+			if (string.IsNullOrEmpty(carListText)) {
 				return;
 			}
-			List<string> list = new List<string>();
-			List<string> list2 = new List<string>();
-			string[] array = text.Split(new char[]
+			List<string> removedSerials = new List<string>();
+			List<string> mufflerSerials = new List<string>();
+			string[] carNames = carListText.Split(new char[]
 			{
 				','
 			});
-			for (int i = 0; i < array.Length; i++) {
-				string text2 = array[i];
-				List<string> list3 = new List<string>();
-				List<string> list4 = new List<string>();
-				string text3 = string.Format("{0}.{1}", id, text2);
-				string text4 = this.saveManager.GetString(text3, "");
-				if (!string.IsNullOrEmpty(text4)) {
-					string[] array2 = text4.Split(new char[]
+			for (int i = 0; i < carNames.Length; i++) {
+				string carName = carNames[i];
+				List<string> exhaustSerials = new List<string>();
+				List<string> newPartSerials = new List<string>();
+				string carKey = string.Format("{0}.{1}", id, carName);
+				string carPartsText = this.saveManager.GetString(carKey, "");
+				if (!string.IsNullOrEmpty(carPartsText)) {
+					string[] carParts = carPartsText.Split(new char[]
 					{
 						','
 					});
-					if (array2.Length != 0) {
-						bool flag = false;
-						int num = 0;
-						string text5 = "";
-						string text6 = "";
+					if (carParts.Length != 0) {
+						bool isSEExhaust = false;
+						int bodySerial = 0;
+						string motorBrand = "";
+						string bodyBrand = "";
 						Motor.Distributions distribution = Motor.Distributions.L4;
-						int num2 = 0;
-						bool flag2 = false;
-						bool flag3 = false;
-						string text7 = "";
-						string text8 = "";
-						string text9 = "";
-						string text10 = "";
-						string text11 = "";
-						string text12 = "";
-						List<string> list5;
-						string[] array3 = array2;
-						for (int j = 0; j < array3.Length; j++) {
-							string text13 = array3[j];
-							if (!(text13 == array2[0])) {
-								string key = string.Format("{0}.{1}", id, text13);
-								byte[] byteArray = this.saveManager.GetByteArray(key, null);
-								if (byteArray == null || byteArray.Length == 0) {
+						int motorSerial = 0;
+						bool hasMotor = false;
+						bool hasExhaust = false;
+						string manifoldName = "";
+						string manifoldBrand = "";
+						string midpipeName = "";
+						string mufflerName = "";
+						string pipeBrand = "";
+						string exhaustSerial = "";
+						List<string> cargoSerials;
+						for (int j = 0; j < carParts.Length; j++) {
+							string partSerial = carParts[j];
+							if (!(partSerial == carParts[0])) {
+								string partKey = string.Format("{0}.{1}", id, partSerial);
+								byte[] partData = this.saveManager.GetByteArray(partKey, null);
+								if (partData == null || partData.Length == 0) {
 									break;
 								}
-								VProp vProp = new VProp();
-								vProp.Deserialize(byteArray);
-								if (vProp.GetString("id", "") == "Exhaust") {
-									flag3 = true;
-									flag = vProp.GetString("name", "").Contains("_SE");
-									text12 = text13;
-									list3.Add(text13);
-									this.saveManager.DeleteKey(key);
-								} else if (vProp.GetString("id", "") == "Motor") {
-									flag2 = true;
-									text5 = vProp.GetString("brand", "");
-									string @string = vProp.GetString("name", "");
-									num2 = int.Parse(text13);
+								VProp partProp = new VProp();
+								partProp.Deserialize(partData);
+								if (partProp.GetString("id", "") == "Exhaust") {
+									hasExhaust = true;
+									isSEExhaust = partProp.GetString("name", "").Contains("_SE");
+									exhaustSerial = partSerial;
+									exhaustSerials.Add(partSerial);
+									this.saveManager.DeleteKey(partKey);
+								} else if (partProp.GetString("id", "") == "Motor") {
+									hasMotor = true;
+									motorBrand = partProp.GetString("brand", "");
+									string motorName = partProp.GetString("name", "");
+									motorSerial = int.Parse(partSerial);
 									// The manifold brand and layout are fixed per engine model. An
 									// unlisted engine keeps the L4 default with empty names, and
 									// creation then depends on the factory.
-									switch (@string) {
+									switch (motorName) {
 									case "Engine_LX4":
-										text8 = "Kanji";
-										text7 = "ExhaustManifold_L4";
+										manifoldBrand = "Kanji";
+										manifoldName = "ExhaustManifold_L4";
 										distribution = Motor.Distributions.L4;
 										break;
 									case "Engine_SLX4":
-										text8 = "Panania";
-										text7 = "ExhaustManifold_L4";
+										manifoldBrand = "Panania";
+										manifoldName = "ExhaustManifold_L4";
 										distribution = Motor.Distributions.L4;
 										break;
 									case "Engine_SL4":
-										text8 = "Walea";
-										text7 = "ExhaustManifold_L4";
+										manifoldBrand = "Walea";
+										manifoldName = "ExhaustManifold_L4";
 										distribution = Motor.Distributions.L4;
 										break;
 									case "Engine_XL6":
-										text8 = "Wanja";
-										text7 = "ExhaustManifold_L6";
+										manifoldBrand = "Wanja";
+										manifoldName = "ExhaustManifold_L6";
 										distribution = Motor.Distributions.L6;
 										break;
 									case "Engine_SL6":
-										text8 = "Camira";
-										text7 = "ExhaustManifold_L6";
+										manifoldBrand = "Camira";
+										manifoldName = "ExhaustManifold_L6";
 										distribution = Motor.Distributions.L6;
 										break;
 									case "Engine_LX6":
-										text8 = "Kanji";
-										text7 = "ExhaustManifold_L6";
+										manifoldBrand = "Kanji";
+										manifoldName = "ExhaustManifold_L6";
 										distribution = Motor.Distributions.L6;
 										break;
 									case "Engine_SV6":
-										text8 = "Walea";
-										text7 = "ExhaustManifold_V6";
+										manifoldBrand = "Walea";
+										manifoldName = "ExhaustManifold_V6";
 										distribution = Motor.Distributions.V6;
 										break;
 									case "Engine_SVX6":
-										text8 = "Panania";
-										text7 = "ExhaustManifold_V6";
+										manifoldBrand = "Panania";
+										manifoldName = "ExhaustManifold_V6";
 										distribution = Motor.Distributions.V6;
 										break;
 									case "Engine_XV6":
-										text8 = "Euroa1";
-										text7 = "ExhaustManifold_V6";
+										manifoldBrand = "Euroa1";
+										manifoldName = "ExhaustManifold_V6";
 										distribution = Motor.Distributions.V6;
 										break;
 									case "Engine_GTV6":
-										text8 = "Camira";
-										text7 = "ExhaustManifold_V6";
+										manifoldBrand = "Camira";
+										manifoldName = "ExhaustManifold_V6";
 										distribution = Motor.Distributions.V6;
 										break;
 									case "Engine_CV8":
-										text8 = "Jingu";
-										text7 = "ExhaustManifold_V8";
+										manifoldBrand = "Jingu";
+										manifoldName = "ExhaustManifold_V8";
 										distribution = Motor.Distributions.V8;
 										break;
 									case "Engine_GTOV8":
-										text8 = "Buthanbang";
-										text7 = "ExhaustManifold_V8";
+										manifoldBrand = "Buthanbang";
+										manifoldName = "ExhaustManifold_V8";
 										distribution = Motor.Distributions.V8;
 										break;
 									case "Engine_GV8":
-										text8 = "Buthanbang";
-										text7 = "ExhaustManifold_V8";
+										manifoldBrand = "Buthanbang";
+										manifoldName = "ExhaustManifold_V8";
 										distribution = Motor.Distributions.V8;
 										break;
 									case "Engine_NXV8":
-										text8 = "Narnoo";
-										text7 = "ExhaustManifold_V8";
+										manifoldBrand = "Narnoo";
+										manifoldName = "ExhaustManifold_V8";
 										distribution = Motor.Distributions.V8;
 										break;
 									case "Engine_NRXV8":
-										text8 = "Narnoo";
-										text7 = "ExhaustManifold_V8";
+										manifoldBrand = "Narnoo";
+										manifoldName = "ExhaustManifold_V8";
 										distribution = Motor.Distributions.V8;
 										break;
 									case "Engine_RXV8":
-										text8 = "Euroa1";
-										text7 = "ExhaustManifold_V8";
+										manifoldBrand = "Euroa1";
+										manifoldName = "ExhaustManifold_V8";
 										distribution = Motor.Distributions.V8;
 										break;
 									case "Engine_WGT8":
-										text8 = "Wanja";
-										text7 = "ExhaustManifold_V8";
+										manifoldBrand = "Wanja";
+										manifoldName = "ExhaustManifold_V8";
 										distribution = Motor.Distributions.V8;
 										break;
 									case "Engine_XGTV8":
-										if (text5 == "Magura") {
-											text8 = "Magura";
+										if (motorBrand == "Magura") {
+											manifoldBrand = "Magura";
 										} else {
-											text8 = "Euroa1";
+											manifoldBrand = "Euroa1";
 										}
-										text7 = "ExhaustManifold_V8";
+										manifoldName = "ExhaustManifold_V8";
 										distribution = Motor.Distributions.V8;
 										break;
 									}
-									flag2 = true;
-								} else if (vProp.GetString("id", "") == "Body") {
-									num = int.Parse(text13);
-									text6 = vProp.GetString("brand", "");
-									string string2 = vProp.GetString("cargoContent", "");
-									if (string2.Length > 0) {
-										list.Clear();
-										list2.Clear();
-										list5 = new List<string>(string2.Split(new char[]
+									hasMotor = true;
+								} else if (partProp.GetString("id", "") == "Body") {
+									bodySerial = int.Parse(partSerial);
+									bodyBrand = partProp.GetString("brand", "");
+									string cargoContent = partProp.GetString("cargoContent", "");
+									if (cargoContent.Length > 0) {
+										removedSerials.Clear();
+										mufflerSerials.Clear();
+										cargoSerials = new List<string>(cargoContent.Split(new char[]
 										{
 											','
 										}));
-										foreach (string current in list5) {
-											string key2 = string.Format("{0}.{1}", id, current);
-											byte[] byteArray2 = this.saveManager.GetByteArray(key2, null);
-											if (byteArray2 == null) {
+										foreach (string cargoSerial in cargoSerials) {
+											string cargoKey = string.Format("{0}.{1}", id, cargoSerial);
+											byte[] cargoData = this.saveManager.GetByteArray(cargoKey, null);
+											if (cargoData == null) {
 												break;
 											}
-											if (byteArray2.Length == 0) {
+											if (cargoData.Length == 0) {
 												break;
 											}
-											VProp vProp2 = new VProp();
-											vProp2.Deserialize(byteArray2);
-											if (vProp2.GetString("id", "") == "Exhaust") {
-												list.Add(current);
-												this.saveManager.DeleteKey(key2);
-												string string3 = vProp2.GetString("brand", "");
-												bool flag4 = string3 == "Camira" || string3 == "Buthanbang" || string3 == "Narnoo";
+											VProp cargoProp = new VProp();
+											cargoProp.Deserialize(cargoData);
+											if (cargoProp.GetString("id", "") == "Exhaust") {
+												removedSerials.Add(cargoSerial);
+												this.saveManager.DeleteKey(cargoKey);
+												string exhaustBrand = cargoProp.GetString("brand", "");
+												bool skirtExit = exhaustBrand == "Camira" || exhaustBrand == "Buthanbang" || exhaustBrand == "Narnoo";
 												string name = "";
-												if (flag4) {
-													name = (vProp.GetString("name", "").Contains("_SE") ? "Muffler_SE_skirt" : "Muffler_skirt");
+												if (skirtExit) {
+													name = (partProp.GetString("name", "").Contains("_SE") ? "Muffler_SE_skirt" : "Muffler_skirt");
 												} else {
-													name = (vProp.GetString("name", "").Contains("_SE") ? "Muffler_SE_rear" : "Muffler_rear");
+													name = (partProp.GetString("name", "").Contains("_SE") ? "Muffler_SE_rear" : "Muffler_rear");
 												}
-												Muffler muffler = (Muffler)((object)VFactory.Instance.CreatePart("Muffler", name, string3));
+												Muffler muffler = (Muffler)VFactory.Instance.CreatePart("Muffler", name, exhaustBrand);
 												muffler.parentSerial = 0;
-												VProp prop = muffler.GetProp();
-												this.saveManager.SetByteArray(string.Format("{0}.{1}", id, muffler.serial.ToString()), prop.Serialize());
-												list2.Add(muffler.serial.ToString());
+												VProp mufflerProp = muffler.GetProp();
+												this.saveManager.SetByteArray(string.Format("{0}.{1}", id, muffler.serial.ToString()), mufflerProp.Serialize());
+												mufflerSerials.Add(muffler.serial.ToString());
 												UnityEngine.Object.Destroy(muffler.gameObject);
 											}
 										}
 										// Removed exhaust serials are added to freeSerials, with a
 										// leading comma when the list was empty, and their
 										// replacement mufflers go into the cargo list.
-										if (list.Count > 0) {
-											string text14 = this.saveManager.GetString(string.Format("{0}.{1}", id, "freeSerials"), "");
-											foreach (string current2 in list) {
-												list5.Remove(current2);
-												text14 = string.Format("{0},{1}", text14, current2);
+										if (removedSerials.Count > 0) {
+											string freeSerials = this.saveManager.GetString(string.Format("{0}.{1}", id, "freeSerials"), "");
+											foreach (string removedSerial in removedSerials) {
+												cargoSerials.Remove(removedSerial);
+												freeSerials = string.Format("{0},{1}", freeSerials, removedSerial);
 											}
-											this.saveManager.SetString(string.Format("{0}.{1}", id, "freeSerials"), text14);
-											foreach (string current3 in list2) {
-												list5.Add(current3);
+											this.saveManager.SetString(string.Format("{0}.{1}", id, "freeSerials"), freeSerials);
+											foreach (string mufflerSerial in mufflerSerials) {
+												cargoSerials.Add(mufflerSerial);
 											}
-											string value = string.Join(",", list5.ToArray());
-											vProp.SetString("cargoContent", value);
-											this.saveManager.SetByteArray(key, vProp.Serialize());
+											string newCargoContent = string.Join(",", cargoSerials.ToArray());
+											partProp.SetString("cargoContent", newCargoContent);
+											this.saveManager.SetByteArray(partKey, partProp.Serialize());
 										}
 									}
 								}
 							}
 						}
-						List<string> list6 = new List<string>(text4.Split(",".ToCharArray()));
-						if (flag3 && num != 0) {
-							list6.Remove(text12);
-							if (flag2 && num2 != 0) {
+						List<string> carPartList = new List<string>(carPartsText.Split(",".ToCharArray()));
+						if (hasExhaust && bodySerial != 0) {
+							carPartList.Remove(exhaustSerial);
+							if (hasMotor && motorSerial != 0) {
 								// Body brands in this list get rear-exit pipe and muffler
 								// variants; all others get skirt-exit ones.
-								bool flag5 = text6 == Brand.Walea.ToString() || text6 == Brand.Wanja.ToString() || text6 == Brand.Jingu.ToString() || text6 == Brand.Panania.ToString() || text6 == Brand.Kanji.ToString() || text6 == Brand.Magura.ToString();
+								bool rearExit = bodyBrand == Brand.Walea.ToString() || bodyBrand == Brand.Wanja.ToString() || bodyBrand == Brand.Jingu.ToString() || bodyBrand == Brand.Panania.ToString() || bodyBrand == Brand.Kanji.ToString() || bodyBrand == Brand.Magura.ToString();
 								switch (distribution) {
 								case Motor.Distributions.L4:
 								case Motor.Distributions.L6:
-									text9 = (flag5 ? "ExhaustMidpipe_L_rear" : "ExhaustMidpipe_L_skirt");
-									text11 = text6;
+									midpipeName = (rearExit ? "ExhaustMidpipe_L_rear" : "ExhaustMidpipe_L_skirt");
+									pipeBrand = bodyBrand;
 									break;
 								case Motor.Distributions.V6:
 								case Motor.Distributions.V8:
-									text9 = (flag5 ? "ExhaustMidpipe_V_single_rear" : "ExhaustMidpipe_V_single_skirt");
-									text11 = text6;
+									midpipeName = (rearExit ? "ExhaustMidpipe_V_single_rear" : "ExhaustMidpipe_V_single_skirt");
+									pipeBrand = bodyBrand;
 									break;
 								}
-								if (flag) {
-									text10 = (flag5 ? "Muffler_SE_rear" : "Muffler_SE_skirt");
+								if (isSEExhaust) {
+									mufflerName = (rearExit ? "Muffler_SE_rear" : "Muffler_SE_skirt");
 								} else {
-									text10 = (flag5 ? "Muffler_rear" : "Muffler_skirt");
+									mufflerName = (rearExit ? "Muffler_rear" : "Muffler_skirt");
 								}
-								ExhaustManifold exhaustManifold = (ExhaustManifold)((object)VFactory.Instance.CreatePart("ExhaustManifold", text7, text8));
+								ExhaustManifold exhaustManifold = (ExhaustManifold)VFactory.Instance.CreatePart("ExhaustManifold", manifoldName, manifoldBrand);
 								ExhaustMidpipe exhaustMidpipe;
-								Muffler muffler2;
+								Muffler muffler;
 								if (exhaustManifold != null) {
-									exhaustManifold.parentSerial = num2;
-									VProp prop2 = exhaustManifold.GetProp();
-									this.saveManager.SetByteArray(string.Format("{0}.{1}", id, exhaustManifold.serial.ToString()), prop2.Serialize());
-									list4.Add(exhaustManifold.serial.ToString());
+									exhaustManifold.parentSerial = motorSerial;
+									VProp manifoldProp = exhaustManifold.GetProp();
+									this.saveManager.SetByteArray(string.Format("{0}.{1}", id, exhaustManifold.serial.ToString()), manifoldProp.Serialize());
+									newPartSerials.Add(exhaustManifold.serial.ToString());
 									UnityEngine.Object.Destroy(exhaustManifold.gameObject);
 								}
-								exhaustMidpipe = (ExhaustMidpipe)((object)VFactory.Instance.CreatePart("ExhaustMidpipe", text9, text11));
-								muffler2 = (Muffler)((object)VFactory.Instance.CreatePart("Muffler", text10, text11));
+								exhaustMidpipe = (ExhaustMidpipe)VFactory.Instance.CreatePart("ExhaustMidpipe", midpipeName, pipeBrand);
+								muffler = (Muffler)VFactory.Instance.CreatePart("Muffler", mufflerName, pipeBrand);
 								if (exhaustMidpipe != null) {
-									exhaustMidpipe.parentSerial = num;
-									VProp prop3 = exhaustMidpipe.GetProp();
-									this.saveManager.SetByteArray(string.Format("{0}.{1}", id, exhaustMidpipe.serial.ToString()), prop3.Serialize());
-									list4.Add(exhaustMidpipe.serial.ToString());
-									if (muffler2 != null) {
+									exhaustMidpipe.parentSerial = bodySerial;
+									VProp midpipeProp = exhaustMidpipe.GetProp();
+									this.saveManager.SetByteArray(string.Format("{0}.{1}", id, exhaustMidpipe.serial.ToString()), midpipeProp.Serialize());
+									newPartSerials.Add(exhaustMidpipe.serial.ToString());
+									if (muffler != null) {
 										// The muffler hangs from the midpipe just created, at the
 										// right mount.
-										muffler2.parentSerial = prop3.GetInt("serial", 0);
-										muffler2.MountPoint = "MufflerMountR";
-										VProp prop4 = muffler2.GetProp();
-										this.saveManager.SetByteArray(string.Format("{0}.{1}", id, muffler2.serial.ToString()), prop4.Serialize());
-										list4.Add(muffler2.serial.ToString());
+										muffler.parentSerial = midpipeProp.GetInt("serial", 0);
+										muffler.MountPoint = "MufflerMountR";
+										VProp mufflerProp = muffler.GetProp();
+										this.saveManager.SetByteArray(string.Format("{0}.{1}", id, muffler.serial.ToString()), mufflerProp.Serialize());
+										newPartSerials.Add(muffler.serial.ToString());
 									}
 									UnityEngine.Object.Destroy(exhaustMidpipe.gameObject);
 									// The muffler is destroyed here without a null check.
-									UnityEngine.Object.Destroy(muffler2.gameObject);
+									UnityEngine.Object.Destroy(muffler.gameObject);
 								}
-								foreach (string current4 in list4) {
-									list6.Add(current4);
+								foreach (string newSerial in newPartSerials) {
+									carPartList.Add(newSerial);
 								}
 							}
 						}
-						text4 = string.Join(",", list6.ToArray());
-						this.saveManager.SetString(text3, text4);
+						carPartsText = string.Join(",", carPartList.ToArray());
+						this.saveManager.SetString(carKey, carPartsText);
 					}
 				}
 			}
-			string key3 = string.Format("{0}.parking.garage", id);
-			byte[] byteArray3 = this.saveManager.GetByteArray(key3, null);
-			VProp vProp3 = new VProp();
+			string garageKey = string.Format("{0}.parking.garage", id);
+			byte[] garageData = this.saveManager.GetByteArray(garageKey, null);
+			VProp garageProp = new VProp();
 			// Assumes garage parking data exists in byte form, as written by UpdateVersion4.
-			vProp3.Deserialize(byteArray3);
-			string storage = vProp3.GetString("storage", "");
-			list.Clear();
-			list2.Clear();
-			List<string> list7 = new List<string>(storage.Split(new char[]
+			garageProp.Deserialize(garageData);
+			string storage = garageProp.GetString("storage", "");
+			removedSerials.Clear();
+			mufflerSerials.Clear();
+			List<string> storedParts = new List<string>(storage.Split(new char[]
 			{
 				','
 			}));
-			foreach (string current5 in list7) {
-				string key4 = string.Format("{0}.{1}", id, current5);
-				byte[] byteArray4 = this.saveManager.GetByteArray(key4, null);
-				if (byteArray4 == null) {
+			foreach (string partSerial in storedParts) {
+				string partKey = string.Format("{0}.{1}", id, partSerial);
+				byte[] partData = this.saveManager.GetByteArray(partKey, null);
+				if (partData == null) {
 					break;
 				}
-				if (byteArray4.Length == 0) {
+				if (partData.Length == 0) {
 					break;
 				}
-				VProp vProp4 = new VProp();
-				vProp4.Deserialize(byteArray4);
-				if (vProp4.GetString("id", "") == "Exhaust") {
-					list.Add(current5);
-					this.saveManager.DeleteKey(key4);
-					string string2 = vProp4.GetString("brand", "");
-					bool flag8 = string2 == "Camira" || string2 == "Buthanbang" || string2 == "Narnoo";
-					string name2 = "";
-					if (flag8) {
-						name2 = (vProp4.GetString("name", "").Contains("_SE") ? "Muffler_SE_skirt" : "Muffler_skirt");
+				VProp partProp = new VProp();
+				partProp.Deserialize(partData);
+				if (partProp.GetString("id", "") == "Exhaust") {
+					removedSerials.Add(partSerial);
+					this.saveManager.DeleteKey(partKey);
+					string exhaustBrand = partProp.GetString("brand", "");
+					bool skirtExit = exhaustBrand == "Camira" || exhaustBrand == "Buthanbang" || exhaustBrand == "Narnoo";
+					string name = "";
+					if (skirtExit) {
+						name = (partProp.GetString("name", "").Contains("_SE") ? "Muffler_SE_skirt" : "Muffler_skirt");
 					} else {
-						name2 = (vProp4.GetString("name", "").Contains("_SE") ? "Muffler_SE_rear" : "Muffler_rear");
+						name = (partProp.GetString("name", "").Contains("_SE") ? "Muffler_SE_rear" : "Muffler_rear");
 					}
-					Muffler muffler3 = (Muffler)((object)VFactory.Instance.CreatePart("Muffler", name2, string2));
-					muffler3.parentSerial = 0;
-					VProp prop5 = muffler3.GetProp();
-					this.saveManager.SetByteArray(string.Format("{0}.{1}", id, muffler3.serial.ToString()), prop5.Serialize());
-					list2.Add(muffler3.serial.ToString());
-					UnityEngine.Object.Destroy(muffler3.gameObject);
+					Muffler muffler = (Muffler)VFactory.Instance.CreatePart("Muffler", name, exhaustBrand);
+					muffler.parentSerial = 0;
+					VProp mufflerProp = muffler.GetProp();
+					this.saveManager.SetByteArray(string.Format("{0}.{1}", id, muffler.serial.ToString()), mufflerProp.Serialize());
+					mufflerSerials.Add(muffler.serial.ToString());
+					UnityEngine.Object.Destroy(muffler.gameObject);
 				}
 			}
-			string text15 = this.saveManager.GetString(string.Format("{0}.{1}", id, "freeSerials"), "");
-			foreach (string current6 in list) {
-				list7.Remove(current6);
-				text15 = string.Format("{0},{1}", text15, current6);
+			string freeSerialsText = this.saveManager.GetString(string.Format("{0}.{1}", id, "freeSerials"), "");
+			foreach (string removedSerial in removedSerials) {
+				storedParts.Remove(removedSerial);
+				freeSerialsText = string.Format("{0},{1}", freeSerialsText, removedSerial);
 			}
-			this.saveManager.SetString(string.Format("{0}.{1}", id, "freeSerials"), text15);
-			foreach (string current7 in list2) {
-				list7.Add(current7);
+			this.saveManager.SetString(string.Format("{0}.{1}", id, "freeSerials"), freeSerialsText);
+			foreach (string mufflerSerial in mufflerSerials) {
+				storedParts.Add(mufflerSerial);
 			}
-			string value2 = string.Join(",", list7.ToArray());
-			vProp3.SetString("storage", value2);
-			this.saveManager.SetByteArray(key3, vProp3.Serialize());
+			string newStorage = string.Join(",", storedParts.ToArray());
+			garageProp.SetString("storage", newStorage);
+			this.saveManager.SetByteArray(garageKey, garageProp.Serialize());
 			ParkingManager.Instance.Load(id);
 		}
 		/// <summary>
@@ -4003,15 +3987,14 @@ namespace JALVIVIK.DirtyRace {
 			}
 			this.bestResults.Clear();
 			if (this.raceList != null) {
-				string[] array = this.raceList;
-				for (int i = 0; i < array.Length; i++) {
-					string text = array[i];
-					byte[] byteArray = this.saveManager.GetByteArray(id + "." + text, null);
-					if (byteArray != null && byteArray.Length != 0) {
-						VProp item = new VProp();
-						item.Deserialize(byteArray);
+				for (int i = 0; i < this.raceList.Length; i++) {
+					string resultKey = this.raceList[i];
+					byte[] resultData = this.saveManager.GetByteArray(id + "." + resultKey, null);
+					if (resultData != null && resultData.Length != 0) {
+						VProp resultProp = new VProp();
+						resultProp.Deserialize(resultData);
 						RaceResult raceResult = new RaceResult();
-						raceResult.SetProp(item);
+						raceResult.SetProp(resultProp);
 						this.bestResults.Add(raceResult.Key, raceResult);
 					}
 				}
@@ -4029,22 +4012,22 @@ namespace JALVIVIK.DirtyRace {
 				return;
 			}
 			if (instance.MissionName != "Tutorial") {
-				Mission.SaveData value = new Mission.SaveData(0, 0, 0, 0, 0f, 0f, Mission.Result.FAILED);
-				value.lastResult = Mission.Result.COMPLETED;
-				instance.completedMissions["Tutorial"] = value;
+				Mission.SaveData tutorialData = new Mission.SaveData(0, 0, 0, 0, 0f, 0f, Mission.Result.FAILED);
+				tutorialData.lastResult = Mission.Result.COMPLETED;
+				instance.completedMissions["Tutorial"] = tutorialData;
 			}
 			if (instance.MissionName != "BuyFirstCar") {
-				Mission.SaveData value2 = new Mission.SaveData(0, 0, 0, 0, 0f, 0f, Mission.Result.FAILED);
-				value2.lastResult = Mission.Result.UNFINISHED;
-				instance.completedMissions["BuyFirstCar"] = value2;
+				Mission.SaveData buyFirstCarData = new Mission.SaveData(0, 0, 0, 0, 0f, 0f, Mission.Result.FAILED);
+				buyFirstCarData.lastResult = Mission.Result.UNFINISHED;
+				instance.completedMissions["BuyFirstCar"] = buyFirstCarData;
 				// Result keys here start with the profile name, so the lookup assumes results are
 				// keyed that way.
 				string key = this.Name + ".Redland.TimeLap";
 				if (Profile.Instance.bestResults.ContainsKey(key)) {
 					RaceResult raceResult = Profile.Instance.bestResults[key];
 					if (raceResult.position > 0 && raceResult.position <= 3) {
-						value2.lastResult = Mission.Result.COMPLETED;
-						instance.completedMissions["BuyFirstCar"] = value2;
+						buyFirstCarData.lastResult = Mission.Result.COMPLETED;
+						instance.completedMissions["BuyFirstCar"] = buyFirstCarData;
 					}
 				}
 			}
@@ -4167,15 +4150,14 @@ namespace JALVIVIK.DirtyRace {
 			}
 			this.bestResults.Clear();
 			if (this.raceList != null) {
-				string[] array = this.raceList;
-				for (int i = 0; i < array.Length; i++) {
-					string text = array[i];
-					byte[] byteArray = this.saveManager.GetByteArray(id + "." + text, null);
-					if (byteArray != null && byteArray.Length != 0) {
-						VProp item = new VProp();
-						item.Deserialize(byteArray);
+				for (int i = 0; i < this.raceList.Length; i++) {
+					string resultKey = this.raceList[i];
+					byte[] resultData = this.saveManager.GetByteArray(id + "." + resultKey, null);
+					if (resultData != null && resultData.Length != 0) {
+						VProp resultProp = new VProp();
+						resultProp.Deserialize(resultData);
 						RaceResult raceResult = new RaceResult();
-						raceResult.SetProp(item);
+						raceResult.SetProp(resultProp);
 						this.bestResults.Add(raceResult.Key, raceResult);
 					}
 				}
@@ -4197,70 +4179,70 @@ namespace JALVIVIK.DirtyRace {
 				}
 			}
 			MissionControl.Instance.LastMissionTime = this.saveManager.GetDouble(id + ".lastMissionTime", Profile.time);
-			string string8 = this.saveManager.GetString(id + ".completedMissions", "");
-			string[] array2 = null;
-			if (!string.IsNullOrEmpty(string8)) {
-				array2 = string8.Split(new char[]
+			string completedMissionsText = this.saveManager.GetString(id + ".completedMissions", "");
+			string[] completedMissionEntries = null;
+			if (!string.IsNullOrEmpty(completedMissionsText)) {
+				completedMissionEntries = completedMissionsText.Split(new char[]
 				{
 					','
 				});
 			}
 			MissionControl.Instance.completedMissions.Clear();
-			if (array2 != null) {
-				for (int i = 0; i < array2.Length; i++) {
-					string text2 = array2[i];
-					string[] array3 = text2.Split(new char[]
+			if (completedMissionEntries != null) {
+				for (int i = 0; i < completedMissionEntries.Length; i++) {
+					string missionEntry = completedMissionEntries[i];
+					string[] entryParts = missionEntry.Split(new char[]
 					{
 						':'
 					});
-					int num2 = 0;
-					int num3 = 0;
-					if (array3.Length == 2) {
-						string key = array3[0];
-						string[] array4 = array3[1].Split(new char[]
+					int parsedFields = 0;
+					int expectedFields = 0;
+					if (entryParts.Length == 2) {
+						string key = entryParts[0];
+						string[] fields = entryParts[1].Split(new char[]
 						{
 							';'
 						});
 						Mission.SaveData value3 = new Mission.SaveData(0, 0, 0, 0, 0f, 0f, Mission.Result.FAILED);
-						if (array4.Length == 7) {
-							num3++;
-							int lastResult;
-							if (int.TryParse(array4[0], out lastResult)) {
-								value3.successes = lastResult;
-								num2++;
+						if (fields.Length == 7) {
+							expectedFields++;
+							int intField;
+							if (int.TryParse(fields[0], out intField)) {
+								value3.successes = intField;
+								parsedFields++;
 							}
-							num3++;
-							if (int.TryParse(array4[1], out lastResult)) {
-								value3.fails = lastResult;
-								num2++;
+							expectedFields++;
+							if (int.TryParse(fields[1], out intField)) {
+								value3.fails = intField;
+								parsedFields++;
 							}
-							num3++;
-							if (int.TryParse(array4[2], out lastResult)) {
-								value3.skips = lastResult;
-								num2++;
+							expectedFields++;
+							if (int.TryParse(fields[2], out intField)) {
+								value3.skips = intField;
+								parsedFields++;
 							}
-							num3++;
-							if (int.TryParse(array4[3], out lastResult)) {
-								value3.timeouts = lastResult;
-								num2++;
+							expectedFields++;
+							if (int.TryParse(fields[3], out intField)) {
+								value3.timeouts = intField;
+								parsedFields++;
 							}
-							num3++;
-							float lastBegin;
-							if (float.TryParse(array4[4], NumberStyles.Float, CultureInfo.InvariantCulture, out lastBegin)) {
-								value3.lastBegin = lastBegin;
-								num2++;
+							expectedFields++;
+							float floatField;
+							if (float.TryParse(fields[4], NumberStyles.Float, CultureInfo.InvariantCulture, out floatField)) {
+								value3.lastBegin = floatField;
+								parsedFields++;
 							}
-							num3++;
-							if (float.TryParse(array4[5], NumberStyles.Float, CultureInfo.InvariantCulture, out lastBegin)) {
-								value3.lastEnd = lastBegin;
-								num2++;
+							expectedFields++;
+							if (float.TryParse(fields[5], NumberStyles.Float, CultureInfo.InvariantCulture, out floatField)) {
+								value3.lastEnd = floatField;
+								parsedFields++;
 							}
-							num3++;
-							if (int.TryParse(array4[6], out lastResult) && lastResult >= 0 && lastResult <= 4) {
-								num2++;
-								value3.lastResult = (Mission.Result)lastResult;
+							expectedFields++;
+							if (int.TryParse(fields[6], out intField) && intField >= 0 && intField <= 4) {
+								parsedFields++;
+								value3.lastResult = (Mission.Result)intField;
 							}
-							if (num2 == num3) {
+							if (parsedFields == expectedFields) {
 								MissionControl.Instance.completedMissions[key] = value3;
 							}
 						} else {
@@ -4276,27 +4258,26 @@ namespace JALVIVIK.DirtyRace {
 		/// Renames two drag parts to their new names, both on cars and in garage storage.
 		/// </summary>
 		private void UpdateVersion8(string id) {
-			string text = this.saveManager.GetString(id + ".carlist", "");
-			if (!string.IsNullOrEmpty(text)) {
-				string[] array = text.Split(new char[]
+			string carListText = this.saveManager.GetString(id + ".carlist", "");
+			if (!string.IsNullOrEmpty(carListText)) {
+				string[] carNames = carListText.Split(new char[]
 				{
 					','
 				});
-				for (int i = 0; i < array.Length; i++) {
-					string text2 = array[i];
-					string text3 = string.Format("{0}.{1}", id, text2);
-					string text4 = this.saveManager.GetString(text3, "");
-					if (!string.IsNullOrEmpty(text4)) {
-						string[] array2 = text4.Split(new char[]
+				for (int i = 0; i < carNames.Length; i++) {
+					string carName = carNames[i];
+					string carKey = string.Format("{0}.{1}", id, carName);
+					string carPartsText = this.saveManager.GetString(carKey, "");
+					if (!string.IsNullOrEmpty(carPartsText)) {
+						string[] carParts = carPartsText.Split(new char[]
 						{
 							','
 						});
-						if (array2.Length != 0) {
-							string[] array3 = array2;
-							for (int j = 0; j < array3.Length; j++) {
-								string text5 = array3[j];
-								if (!(text5 == array2[0])) {
-									string compid = string.Format("{0}.{1}", id, text5);
+						if (carParts.Length != 0) {
+							for (int j = 0; j < carParts.Length; j++) {
+								string partSerial = carParts[j];
+								if (!(partSerial == carParts[0])) {
+									string compid = string.Format("{0}.{1}", id, partSerial);
 									this.UpdateVersion8_VCompUpdater(compid);
 								}
 							}
@@ -4304,19 +4285,19 @@ namespace JALVIVIK.DirtyRace {
 					}
 				}
 			}
-			string key = string.Format("{0}.parking.garage", id);
-			byte[] byteArray = this.saveManager.GetByteArray(key, null);
-			VProp vProp = new VProp();
-			vProp.Deserialize(byteArray);
-			string @string = vProp.GetString("storage", "");
-			if (!string.IsNullOrEmpty(@string)) {
-				List<string> list = new List<string>(@string.Split(new char[]
+			string garageKey = string.Format("{0}.parking.garage", id);
+			byte[] garageData = this.saveManager.GetByteArray(garageKey, null);
+			VProp garageProp = new VProp();
+			garageProp.Deserialize(garageData);
+			string storage = garageProp.GetString("storage", "");
+			if (!string.IsNullOrEmpty(storage)) {
+				List<string> storedParts = new List<string>(storage.Split(new char[]
 				{
 					','
 				}));
-				foreach (string current in list) {
-					string compid2 = string.Format("{0}.{1}", id, current);
-					this.UpdateVersion8_VCompUpdater(compid2);
+				foreach (string partSerial in storedParts) {
+					string compid = string.Format("{0}.{1}", id, partSerial);
+					this.UpdateVersion8_VCompUpdater(compid);
 				}
 			}
 		}
@@ -4324,23 +4305,23 @@ namespace JALVIVIK.DirtyRace {
 		/// Writes back only when a name was changed.
 		/// </summary>
 		private void UpdateVersion8_VCompUpdater(string compid) {
-			byte[] byteArray = this.saveManager.GetByteArray(compid, null);
-			if (byteArray == null || byteArray.Length == 0) {
+			byte[] partData = this.saveManager.GetByteArray(compid, null);
+			if (partData == null || partData.Length == 0) {
 				return;
 			}
-			VProp vProp = new VProp();
-			vProp.Deserialize(byteArray);
-			bool flag = false;
-			string @string = vProp.GetString("name", "");
-			if (@string == "DragTire405x24R20") {
-				vProp.SetString("name", "DragTire405x47R15");
-				flag = true;
-			} else if (@string == "Rim405R20") {
-				vProp.SetString("name", "RimSlotsMag405R15");
-				flag = true;
+			VProp partProp = new VProp();
+			partProp.Deserialize(partData);
+			bool renamed = false;
+			string partName = partProp.GetString("name", "");
+			if (partName == "DragTire405x24R20") {
+				partProp.SetString("name", "DragTire405x47R15");
+				renamed = true;
+			} else if (partName == "Rim405R20") {
+				partProp.SetString("name", "RimSlotsMag405R15");
+				renamed = true;
 			}
-			if (flag) {
-				this.saveManager.SetByteArray(compid, vProp.Serialize());
+			if (renamed) {
+				this.saveManager.SetByteArray(compid, partProp.Serialize());
 				return;
 			}
 		}
@@ -4460,15 +4441,14 @@ namespace JALVIVIK.DirtyRace {
 			}
 			this.bestResults.Clear();
 			if (this.raceList != null) {
-				string[] array = this.raceList;
-				for (int i = 0; i < array.Length; i++) {
-					string text = array[i];
-					byte[] byteArray = this.saveManager.GetByteArray(id + "." + text, null);
-					if (byteArray != null && byteArray.Length != 0) {
-						VProp item = new VProp();
-						item.Deserialize(byteArray);
+				for (int i = 0; i < this.raceList.Length; i++) {
+					string resultKey = this.raceList[i];
+					byte[] resultData = this.saveManager.GetByteArray(id + "." + resultKey, null);
+					if (resultData != null && resultData.Length != 0) {
+						VProp resultProp = new VProp();
+						resultProp.Deserialize(resultData);
 						RaceResult raceResult = new RaceResult();
-						raceResult.SetProp(item);
+						raceResult.SetProp(resultProp);
 						this.bestResults.Add(raceResult.Key, raceResult);
 					}
 				}
@@ -4477,70 +4457,70 @@ namespace JALVIVIK.DirtyRace {
 			MissionControl.Instance.dealerMissionPoints = this.saveManager.GetInt(id + ".dealerMissionPoints", MissionControl.Instance.dealerMissionPoints);
 			MissionControl.Instance.triggeredMissions = this.saveManager.GetInt(id + ".triggeredMissions", MissionControl.Instance.triggeredMissions);
 			MissionControl.Instance.LastMissionTime = this.saveManager.GetDouble(id + ".lastMissionTime", Profile.time);
-			string string8 = this.saveManager.GetString(id + ".completedMissions", "");
-			string[] array2 = null;
-			if (!string.IsNullOrEmpty(string8)) {
-				array2 = string8.Split(new char[]
+			string completedMissionsText = this.saveManager.GetString(id + ".completedMissions", "");
+			string[] completedMissionEntries = null;
+			if (!string.IsNullOrEmpty(completedMissionsText)) {
+				completedMissionEntries = completedMissionsText.Split(new char[]
 				{
 					','
 				});
 			}
 			MissionControl.Instance.completedMissions.Clear();
-			if (array2 != null) {
-				for (int i = 0; i < array2.Length; i++) {
-					string text2 = array2[i];
-					string[] array3 = text2.Split(new char[]
+			if (completedMissionEntries != null) {
+				for (int i = 0; i < completedMissionEntries.Length; i++) {
+					string missionEntry = completedMissionEntries[i];
+					string[] entryParts = missionEntry.Split(new char[]
 					{
 						':'
 					});
-					int num = 0;
-					int num2 = 0;
-					if (array3.Length == 2) {
-						string key = array3[0];
-						string[] array4 = array3[1].Split(new char[]
+					int parsedFields = 0;
+					int expectedFields = 0;
+					if (entryParts.Length == 2) {
+						string key = entryParts[0];
+						string[] fields = entryParts[1].Split(new char[]
 						{
 							';'
 						});
 						Mission.SaveData value = new Mission.SaveData(0, 0, 0, 0, 0f, 0f, Mission.Result.FAILED);
-						if (array4.Length == 7) {
-							num2++;
-							int lastResult;
-							if (int.TryParse(array4[0], out lastResult)) {
-								value.successes = lastResult;
-								num++;
+						if (fields.Length == 7) {
+							expectedFields++;
+							int intField;
+							if (int.TryParse(fields[0], out intField)) {
+								value.successes = intField;
+								parsedFields++;
 							}
-							num2++;
-							if (int.TryParse(array4[1], out lastResult)) {
-								value.fails = lastResult;
-								num++;
+							expectedFields++;
+							if (int.TryParse(fields[1], out intField)) {
+								value.fails = intField;
+								parsedFields++;
 							}
-							num2++;
-							if (int.TryParse(array4[2], out lastResult)) {
-								value.skips = lastResult;
-								num++;
+							expectedFields++;
+							if (int.TryParse(fields[2], out intField)) {
+								value.skips = intField;
+								parsedFields++;
 							}
-							num2++;
-							if (int.TryParse(array4[3], out lastResult)) {
-								value.timeouts = lastResult;
-								num++;
+							expectedFields++;
+							if (int.TryParse(fields[3], out intField)) {
+								value.timeouts = intField;
+								parsedFields++;
 							}
-							num2++;
-							float lastBegin;
-							if (float.TryParse(array4[4], NumberStyles.Float, CultureInfo.InvariantCulture, out lastBegin)) {
-								value.lastBegin = lastBegin;
-								num++;
+							expectedFields++;
+							float floatField;
+							if (float.TryParse(fields[4], NumberStyles.Float, CultureInfo.InvariantCulture, out floatField)) {
+								value.lastBegin = floatField;
+								parsedFields++;
 							}
-							num2++;
-							if (float.TryParse(array4[5], NumberStyles.Float, CultureInfo.InvariantCulture, out lastBegin)) {
-								value.lastEnd = lastBegin;
-								num++;
+							expectedFields++;
+							if (float.TryParse(fields[5], NumberStyles.Float, CultureInfo.InvariantCulture, out floatField)) {
+								value.lastEnd = floatField;
+								parsedFields++;
 							}
-							num2++;
-							if (int.TryParse(array4[6], out lastResult) && lastResult >= 0 && lastResult <= 4) {
-								num++;
-								value.lastResult = (Mission.Result)lastResult;
+							expectedFields++;
+							if (int.TryParse(fields[6], out intField) && intField >= 0 && intField <= 4) {
+								parsedFields++;
+								value.lastResult = (Mission.Result)intField;
 							}
-							if (num == num2) {
+							if (parsedFields == expectedFields) {
 								MissionControl.Instance.completedMissions[key] = value;
 							}
 						} else {
@@ -4556,27 +4536,26 @@ namespace JALVIVIK.DirtyRace {
 		/// Renames a drag tire to a slick, on cars and in garage storage.
 		/// </summary>
 		private void UpdateVersion9(string id) {
-			string text = this.saveManager.GetString(id + ".carlist", "");
-			if (!string.IsNullOrEmpty(text)) {
-				string[] array = text.Split(new char[]
+			string carListText = this.saveManager.GetString(id + ".carlist", "");
+			if (!string.IsNullOrEmpty(carListText)) {
+				string[] carNames = carListText.Split(new char[]
 				{
 					','
 				});
-				for (int i = 0; i < array.Length; i++) {
-					string text2 = array[i];
-					string text3 = string.Format("{0}.{1}", id, text2);
-					string text4 = this.saveManager.GetString(text3, "");
-					if (!string.IsNullOrEmpty(text4)) {
-						string[] array2 = text4.Split(new char[]
+				for (int i = 0; i < carNames.Length; i++) {
+					string carName = carNames[i];
+					string carKey = string.Format("{0}.{1}", id, carName);
+					string carPartsText = this.saveManager.GetString(carKey, "");
+					if (!string.IsNullOrEmpty(carPartsText)) {
+						string[] carParts = carPartsText.Split(new char[]
 						{
 							','
 						});
-						if (array2.Length != 0) {
-							string[] array3 = array2;
-							for (int j = 0; j < array3.Length; j++) {
-								string text5 = array3[j];
-								if (!(text5 == array2[0])) {
-									string compid = string.Format("{0}.{1}", id, text5);
+						if (carParts.Length != 0) {
+							for (int j = 0; j < carParts.Length; j++) {
+								string partSerial = carParts[j];
+								if (!(partSerial == carParts[0])) {
+									string compid = string.Format("{0}.{1}", id, partSerial);
 									this.UpdateVersion9_VCompUpdater(compid);
 								}
 							}
@@ -4584,36 +4563,36 @@ namespace JALVIVIK.DirtyRace {
 					}
 				}
 			}
-			string key = string.Format("{0}.parking.garage", id);
-			byte[] byteArray = this.saveManager.GetByteArray(key, null);
-			VProp vProp = new VProp();
-			vProp.Deserialize(byteArray);
-			string @string = vProp.GetString("storage", "");
-			if (!string.IsNullOrEmpty(@string)) {
-				List<string> list = new List<string>(@string.Split(new char[]
+			string garageKey = string.Format("{0}.parking.garage", id);
+			byte[] garageData = this.saveManager.GetByteArray(garageKey, null);
+			VProp garageProp = new VProp();
+			garageProp.Deserialize(garageData);
+			string storage = garageProp.GetString("storage", "");
+			if (!string.IsNullOrEmpty(storage)) {
+				List<string> storedParts = new List<string>(storage.Split(new char[]
 				{
 					','
 				}));
-				foreach (string current in list) {
-					string compid2 = string.Format("{0}.{1}", id, current);
-					this.UpdateVersion9_VCompUpdater(compid2);
+				foreach (string partSerial in storedParts) {
+					string compid = string.Format("{0}.{1}", id, partSerial);
+					this.UpdateVersion9_VCompUpdater(compid);
 				}
 			}
 		}
 		private void UpdateVersion9_VCompUpdater(string compid) {
-			byte[] byteArray = this.saveManager.GetByteArray(compid, null);
-			if (byteArray == null || byteArray.Length == 0) {
+			byte[] partData = this.saveManager.GetByteArray(compid, null);
+			if (partData == null || partData.Length == 0) {
 				return;
 			}
-			VProp vProp = new VProp();
-			vProp.Deserialize(byteArray);
-			bool flag = false;
-			if (vProp.GetString("name", "") == "DragTire340x29R20") {
-				vProp.SetString("name", "SlickTire340x29R20");
-				flag = true;
+			VProp partProp = new VProp();
+			partProp.Deserialize(partData);
+			bool renamed = false;
+			if (partProp.GetString("name", "") == "DragTire340x29R20") {
+				partProp.SetString("name", "SlickTire340x29R20");
+				renamed = true;
 			}
-			if (flag) {
-				this.saveManager.SetByteArray(compid, vProp.Serialize());
+			if (renamed) {
+				this.saveManager.SetByteArray(compid, partProp.Serialize());
 				return;
 			}
 		}
@@ -4622,10 +4601,10 @@ namespace JALVIVIK.DirtyRace {
 		/// type changes.
 		/// </summary>
 		private void UpdateVersion10(string id) {
-			string text = id + ".balance";
-			Profile.balance = (double)this.saveManager.GetFloat(text, 0f);
-			this.saveManager.DeleteKey(text);
-			this.saveManager.SetDouble(text, Profile.balance);
+			string balanceKey = id + ".balance";
+			Profile.balance = (double)this.saveManager.GetFloat(balanceKey, 0f);
+			this.saveManager.DeleteKey(balanceKey);
+			this.saveManager.SetDouble(balanceKey, Profile.balance);
 		}
 		/// <summary>
 		/// Writes the whole live profile as version 15. Nothing is saved while the player is busy.
@@ -4642,7 +4621,7 @@ namespace JALVIVIK.DirtyRace {
 			this.saveManager.SetString("language", this.currentLang.ToString());
 			this.saveManager.SetInt("selectedIndex", this.Index);
 			this.saveManager.SetInt(profileID + ".showedRevision", this.showedRevision);
-			this.saveManager.SetInt(profileID + ".version", 15);
+			this.saveManager.SetInt(profileID + ".version", Profile.saveVersion);
 			this.saveManager.SetString(profileID + ".name", this.name);
 			this.saveManager.SetString(profileID + ".driveCamera", Profile.driveCamera);
 			this.saveManager.SetInt(profileID + ".gender", (int)Profile.gender);
@@ -4704,23 +4683,23 @@ namespace JALVIVIK.DirtyRace {
 			this.saveManager.SetInt(profileID + ".playerPetrolCanSerial", this.playerPetrolCanSerial);
 			this.saveManager.SetString(profileID + ".lastMode", Profile.lastMode);
 			this.saveManager.SetString(profileID + ".lastStorageBox", this.lastStorageBox);
-			string text = "";
+			string prizeCarsText = "";
 			if (this.prizeCars != null) {
-				foreach (string current in this.prizeCars) {
-					text += ((text.Length == 0) ? current : ("," + current));
+				foreach (string prizeCar in this.prizeCars) {
+					prizeCarsText += ((prizeCarsText.Length == 0) ? prizeCar : ("," + prizeCar));
 				}
 			}
-			this.saveManager.SetString(profileID + ".prizeCars", text);
-			string text2 = "";
+			this.saveManager.SetString(profileID + ".prizeCars", prizeCarsText);
+			string carListText = "";
 			if (this.carList != null) {
-				foreach (string current2 in this.carList) {
-					text2 += ((text2.Length == 0) ? current2 : ("," + current2));
+				foreach (string carName in this.carList) {
+					carListText += ((carListText.Length == 0) ? carName : ("," + carName));
 				}
 			}
 			// The active car is recomputed just before saving; with no car in the player's hands
 			// it is saved as empty.
 			this.ActiveCar = ((GM.Instance.Player.car != null) ? GM.Instance.Player.car.Name : "");
-			this.saveManager.SetString(profileID + ".carlist", text2);
+			this.saveManager.SetString(profileID + ".carlist", carListText);
 			this.saveManager.SetString(profileID + ".activecar", this.ActiveCar);
 			if (GM.Instance.Player.car != null) {
 				// Only the current car is written here. Other cars keep whatever data the factory
@@ -4729,51 +4708,51 @@ namespace JALVIVIK.DirtyRace {
 			}
 			ParkingManager.Instance.Save(profileID);
 			TreasureManager.Instance.Save(profileID);
-			string text3 = "";
-			foreach (KeyValuePair<string, RaceResult> current3 in this.bestResults) {
-				string key = current3.Key;
-				RaceResult value = current3.Value;
+			string resultsText = "";
+			foreach (KeyValuePair<string, RaceResult> resultEntry in this.bestResults) {
+				string key = resultEntry.Key;
+				RaceResult result = resultEntry.Value;
 				// Each result is stored under its own key, and the list of keys is kept so that
 				// loading can find them.
-				this.saveManager.SetByteArray(profileID + "." + key, value.GetProp().Serialize());
-				if (text3.Length > 0) {
-					text3 += ",";
+				this.saveManager.SetByteArray(profileID + "." + key, result.GetProp().Serialize());
+				if (resultsText.Length > 0) {
+					resultsText += ",";
 				}
-				text3 += key;
+				resultsText += key;
 			}
-			this.saveManager.SetString(profileID + ".results", text3);
-			string text4 = "";
-			foreach (KeyValuePair<string, Mission.SaveData> current4 in MissionControl.Instance.completedMissions) {
-				string key2 = current4.Key;
-				Mission.SaveData value2 = current4.Value;
-				if (text4.Length > 0) {
-					text4 += ",";
+			this.saveManager.SetString(profileID + ".results", resultsText);
+			string completedMissionsText = "";
+			foreach (KeyValuePair<string, Mission.SaveData> missionEntry in MissionControl.Instance.completedMissions) {
+				string missionKey = missionEntry.Key;
+				Mission.SaveData saveData = missionEntry.Value;
+				if (completedMissionsText.Length > 0) {
+					completedMissionsText += ",";
 				}
 				// Written with the invariant culture, as the loader parses these floats.
-				string value3 = string.Format(CultureInfo.InvariantCulture, "{0};{1};{2};{3};{4};{5};{6}", new object[]
+				string fieldsText = string.Format(CultureInfo.InvariantCulture, "{0};{1};{2};{3};{4};{5};{6}", new object[]
 				{
-					value2.successes,
-					value2.fails,
-					value2.skips,
-					value2.timeouts,
-					value2.lastBegin,
-					value2.lastEnd,
-					(int)value2.lastResult
+					saveData.successes,
+					saveData.fails,
+					saveData.skips,
+					saveData.timeouts,
+					saveData.lastBegin,
+					saveData.lastEnd,
+					(int)saveData.lastResult
 				});
-				text4 += string.Format("{0}:{1}", key2, value3);
+				completedMissionsText += string.Format("{0}:{1}", missionKey, fieldsText);
 			}
-			this.saveManager.SetString(profileID + ".completedMissions", text4);
-			string text5 = "";
-			foreach (KeyValuePair<string, string> current5 in this.customBoxes) {
-				if (text5.Length > 0) {
-					text5 += ";";
+			this.saveManager.SetString(profileID + ".completedMissions", completedMissionsText);
+			string customBoxesText = "";
+			foreach (KeyValuePair<string, string> box in this.customBoxes) {
+				if (customBoxesText.Length > 0) {
+					customBoxesText += ";";
 				}
 				// Titles are written unescaped. A title containing "," or ";" does not survive
 				// reloading.
-				string str = string.Format("{0},{1}", current5.Key, current5.Value);
-				text5 += str;
+				string boxEntry = string.Format("{0},{1}", box.Key, box.Value);
+				customBoxesText += boxEntry;
 			}
-			this.saveManager.SetString(profileID + ".customBoxes", text5);
+			this.saveManager.SetString(profileID + ".customBoxes", customBoxesText);
 			this.saveManager.SetInt(profileID + ".customBoxId", this.customBoxId);
 			// These keys were moved into parking by UpdateVersion3. Deleting them removes the
 			// petrolInCan value written above, so the value survives only through parking.

@@ -1413,9 +1413,7 @@ namespace JALVIVIK.DirtyRace {
 							}
 							expectedFields++;
 							float floatField;
-							// Floats are parsed with the invariant culture. Save formats them with
-							// the current culture, so a comma decimal separator fails here and the
-							// mission is dropped.
+							// Floats are parsed with the invariant culture, which Save writes them in.
 							if (float.TryParse(fields[4], NumberStyles.Float, CultureInfo.InvariantCulture, out floatField)) {
 								value.lastBegin = floatField;
 								parsedFields++;

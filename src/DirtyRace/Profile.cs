@@ -1065,25 +1065,25 @@ namespace JALVIVIK.DirtyRace {
 			this.autoShifter = (this.saveManager.GetInt(id + ".shifter", 0) == 1);
 			this.petrolInCan = this.saveManager.GetFloat(id + ".petrolInCan", 0f);
 			this.friends.Clear();
-			string @string = this.saveManager.GetString(id + ".friends", "");
-			if (!string.IsNullOrEmpty(@string)) {
-				this.friends = new List<string>(@string.Split(new char[]
+			string friendsText = this.saveManager.GetString(id + ".friends", "");
+			if (!string.IsNullOrEmpty(friendsText)) {
+				this.friends = new List<string>(friendsText.Split(new char[]
 				{
 					','
 				}));
 			}
 			this.beatenUpRacers.Clear();
-			string string2 = this.saveManager.GetString(id + ".beatenUpRacers", "");
-			if (!string.IsNullOrEmpty(string2)) {
-				this.beatenUpRacers = new List<string>(string2.Split(new char[]
+			string beatenUpRacersText = this.saveManager.GetString(id + ".beatenUpRacers", "");
+			if (!string.IsNullOrEmpty(beatenUpRacersText)) {
+				this.beatenUpRacers = new List<string>(beatenUpRacersText.Split(new char[]
 				{
 					','
 				}));
 			}
 			this.places.Clear();
-			string string3 = this.saveManager.GetString(id + ".places", "");
-			if (!string.IsNullOrEmpty(string3)) {
-				this.places = new List<string>(string3.Split(new char[]
+			string placesText = this.saveManager.GetString(id + ".places", "");
+			if (!string.IsNullOrEmpty(placesText)) {
+				this.places = new List<string>(placesText.Split(new char[]
 				{
 					','
 				}));
@@ -1099,9 +1099,9 @@ namespace JALVIVIK.DirtyRace {
 			Profile.KeyboardDeadzone = this.saveManager.GetFloat(id + ".k_deadzone", 0f);
 			Profile.JoystickDeadzone = this.saveManager.GetFloat(id + ".j_deadzone", 0f);
 			Profile.JoystickAxisSensitivity = this.saveManager.GetFloat(id + ".j_sensitivity", 0f);
-			string string4 = this.saveManager.GetString(id + ".carlist", "");
-			if (string4 != null && string4.Length > 0) {
-				this.carList = new List<string>(string4.Split(new char[]
+			string carListText = this.saveManager.GetString(id + ".carlist", "");
+			if (carListText != null && carListText.Length > 0) {
+				this.carList = new List<string>(carListText.Split(new char[]
 				{
 					','
 				}));
@@ -1115,9 +1115,9 @@ namespace JALVIVIK.DirtyRace {
 			VFactory.Instance.SerialCounter = this.saveManager.GetInt(id + ".serialCounter", 0);
 			VFactory.Instance.Version = this.saveManager.GetInt(id + ".factoryVersion", 0);
 			this.garageCounter = this.saveManager.GetInt(id + ".garageCounter", 0);
-			string string5 = this.saveManager.GetString(id + ".results", "");
-			if (string5 != null && string5.Length > 0) {
-				this.raceList = string5.Split(new char[]
+			string resultsText = this.saveManager.GetString(id + ".results", "");
+			if (resultsText != null && resultsText.Length > 0) {
+				this.raceList = resultsText.Split(new char[]
 				{
 					','
 				});
@@ -2112,33 +2112,33 @@ namespace JALVIVIK.DirtyRace {
 			this.autoShifter = (this.saveManager.GetInt(id + ".shifter", 0) == 1);
 			this.petrolInCan = this.saveManager.GetFloat(id + ".petrolInCan", 0f);
 			this.friends.Clear();
-			string @string = this.saveManager.GetString(id + ".friends", "");
-			if (!string.IsNullOrEmpty(@string)) {
-				this.friends = new List<string>(@string.Split(new char[]
+			string friendsText = this.saveManager.GetString(id + ".friends", "");
+			if (!string.IsNullOrEmpty(friendsText)) {
+				this.friends = new List<string>(friendsText.Split(new char[]
 				{
 					','
 				}));
 			}
 			this.beatenUpRacers.Clear();
-			string string2 = this.saveManager.GetString(id + ".beatenUpRacers", "");
-			if (!string.IsNullOrEmpty(string2)) {
-				this.beatenUpRacers = new List<string>(string2.Split(new char[]
+			string beatenUpRacersText = this.saveManager.GetString(id + ".beatenUpRacers", "");
+			if (!string.IsNullOrEmpty(beatenUpRacersText)) {
+				this.beatenUpRacers = new List<string>(beatenUpRacersText.Split(new char[]
 				{
 					','
 				}));
 			}
 			this.prizeCars.Clear();
-			string string3 = this.saveManager.GetString(id + ".prizeCars", "");
-			if (!string.IsNullOrEmpty(string3)) {
-				this.prizeCars = new List<string>(string3.Split(new char[]
+			string prizeCarsText = this.saveManager.GetString(id + ".prizeCars", "");
+			if (!string.IsNullOrEmpty(prizeCarsText)) {
+				this.prizeCars = new List<string>(prizeCarsText.Split(new char[]
 				{
 					','
 				}));
 			}
 			this.places.Clear();
-			string string4 = this.saveManager.GetString(id + ".places", "");
-			if (!string.IsNullOrEmpty(string4)) {
-				this.places = new List<string>(string4.Split(new char[]
+			string placesText = this.saveManager.GetString(id + ".places", "");
+			if (!string.IsNullOrEmpty(placesText)) {
+				this.places = new List<string>(placesText.Split(new char[]
 				{
 					','
 				}));
@@ -2153,9 +2153,9 @@ namespace JALVIVIK.DirtyRace {
 			Profile.KeyboardDeadzone = this.saveManager.GetFloat(id + ".k_deadzone", 0f);
 			Profile.JoystickDeadzone = this.saveManager.GetFloat(id + ".j_deadzone", 0f);
 			Profile.JoystickAxisSensitivity = this.saveManager.GetFloat(id + ".j_sensitivity", 0f);
-			string string5 = this.saveManager.GetString(id + ".carlist", "");
-			if (string5 != null && string5.Length > 0) {
-				this.carList = new List<string>(string5.Split(new char[]
+			string carListText = this.saveManager.GetString(id + ".carlist", "");
+			if (carListText != null && carListText.Length > 0) {
+				this.carList = new List<string>(carListText.Split(new char[]
 				{
 					','
 				}));
@@ -2169,9 +2169,9 @@ namespace JALVIVIK.DirtyRace {
 			VFactory.Instance.SerialCounter = this.saveManager.GetInt(id + ".serialCounter", 0);
 			VFactory.Instance.Version = this.saveManager.GetInt(id + ".factoryVersion", 0);
 			this.garageCounter = this.saveManager.GetInt(id + ".garageCounter", 0);
-			string string6 = this.saveManager.GetString(id + ".results", "");
-			if (string6 != null && string6.Length > 0) {
-				this.raceList = string6.Split(new char[]
+			string resultsText = this.saveManager.GetString(id + ".results", "");
+			if (resultsText != null && resultsText.Length > 0) {
+				this.raceList = resultsText.Split(new char[]
 				{
 					','
 				});
@@ -2403,33 +2403,33 @@ namespace JALVIVIK.DirtyRace {
 			this.playerCargoSerial = this.saveManager.GetInt(id + ".playerCargoSerial", 0);
 			this.playerPetrolCanSerial = this.saveManager.GetInt(id + ".playerPetrolCanSerial", 0);
 			this.friends.Clear();
-			string @string = this.saveManager.GetString(id + ".friends", "");
-			if (!string.IsNullOrEmpty(@string)) {
-				this.friends = new List<string>(@string.Split(new char[]
+			string friendsText = this.saveManager.GetString(id + ".friends", "");
+			if (!string.IsNullOrEmpty(friendsText)) {
+				this.friends = new List<string>(friendsText.Split(new char[]
 				{
 					','
 				}));
 			}
 			this.beatenUpRacers.Clear();
-			string string2 = this.saveManager.GetString(id + ".beatenUpRacers", "");
-			if (!string.IsNullOrEmpty(string2)) {
-				this.beatenUpRacers = new List<string>(string2.Split(new char[]
+			string beatenUpRacersText = this.saveManager.GetString(id + ".beatenUpRacers", "");
+			if (!string.IsNullOrEmpty(beatenUpRacersText)) {
+				this.beatenUpRacers = new List<string>(beatenUpRacersText.Split(new char[]
 				{
 					','
 				}));
 			}
 			this.prizeCars.Clear();
-			string string3 = this.saveManager.GetString(id + ".prizeCars", "");
-			if (!string.IsNullOrEmpty(string3)) {
-				this.prizeCars = new List<string>(string3.Split(new char[]
+			string prizeCarsText = this.saveManager.GetString(id + ".prizeCars", "");
+			if (!string.IsNullOrEmpty(prizeCarsText)) {
+				this.prizeCars = new List<string>(prizeCarsText.Split(new char[]
 				{
 					','
 				}));
 			}
 			this.places.Clear();
-			string string4 = this.saveManager.GetString(id + ".places", "");
-			if (!string.IsNullOrEmpty(string4)) {
-				this.places = new List<string>(string4.Split(new char[]
+			string placesText = this.saveManager.GetString(id + ".places", "");
+			if (!string.IsNullOrEmpty(placesText)) {
+				this.places = new List<string>(placesText.Split(new char[]
 				{
 					','
 				}));
@@ -2451,9 +2451,9 @@ namespace JALVIVIK.DirtyRace {
 			Profile.joystickGamma = this.saveManager.GetFloat(id + ".joystick_steering_gamma", Profile.keyboardSensitivity);
 			Profile.SteeringSensitivity = Profile.keyboardSensitivity;
 			Profile.SteeringGamma = Profile.keyboardGamma;
-			string string5 = this.saveManager.GetString(id + ".carlist", "");
-			if (string5 != null && string5.Length > 0) {
-				this.carList = new List<string>(string5.Split(new char[]
+			string carListText = this.saveManager.GetString(id + ".carlist", "");
+			if (carListText != null && carListText.Length > 0) {
+				this.carList = new List<string>(carListText.Split(new char[]
 				{
 					','
 				}));
@@ -2466,9 +2466,9 @@ namespace JALVIVIK.DirtyRace {
 			VFactory.Instance.SerialCounter = this.saveManager.GetInt(id + ".serialCounter", 0);
 			VFactory.Instance.Version = this.saveManager.GetInt(id + ".factoryVersion", 0);
 			this.garageCounter = this.saveManager.GetInt(id + ".garageCounter", 0);
-			string string6 = this.saveManager.GetString(id + ".results", "");
-			if (string6 != null && string6.Length > 0) {
-				this.raceList = string6.Split(new char[]
+			string resultsText = this.saveManager.GetString(id + ".results", "");
+			if (resultsText != null && resultsText.Length > 0) {
+				this.raceList = resultsText.Split(new char[]
 				{
 					','
 				});

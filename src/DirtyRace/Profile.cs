@@ -2702,33 +2702,33 @@ namespace JALVIVIK.DirtyRace {
 			this.playerPetrolCanSerial = this.saveManager.GetInt(id + ".playerPetrolCanSerial", 0);
 			Profile.lastMode = this.saveManager.GetString(id + ".lastMode", "");
 			this.friends.Clear();
-			string @string = this.saveManager.GetString(id + ".friends", "");
-			if (!string.IsNullOrEmpty(@string)) {
-				this.friends = new List<string>(@string.Split(new char[]
+			string friendsText = this.saveManager.GetString(id + ".friends", "");
+			if (!string.IsNullOrEmpty(friendsText)) {
+				this.friends = new List<string>(friendsText.Split(new char[]
 				{
 					','
 				}));
 			}
 			this.beatenUpRacers.Clear();
-			string string2 = this.saveManager.GetString(id + ".beatenUpRacers", "");
-			if (!string.IsNullOrEmpty(string2)) {
-				this.beatenUpRacers = new List<string>(string2.Split(new char[]
+			string beatenUpRacersText = this.saveManager.GetString(id + ".beatenUpRacers", "");
+			if (!string.IsNullOrEmpty(beatenUpRacersText)) {
+				this.beatenUpRacers = new List<string>(beatenUpRacersText.Split(new char[]
 				{
 					','
 				}));
 			}
 			this.prizeCars.Clear();
-			string string3 = this.saveManager.GetString(id + ".prizeCars", "");
-			if (!string.IsNullOrEmpty(string3)) {
-				this.prizeCars = new List<string>(string3.Split(new char[]
+			string prizeCarsText = this.saveManager.GetString(id + ".prizeCars", "");
+			if (!string.IsNullOrEmpty(prizeCarsText)) {
+				this.prizeCars = new List<string>(prizeCarsText.Split(new char[]
 				{
 					','
 				}));
 			}
 			this.places.Clear();
-			string string4 = this.saveManager.GetString(id + ".places", "");
-			if (!string.IsNullOrEmpty(string4)) {
-				this.places = new List<string>(string4.Split(new char[]
+			string placesText = this.saveManager.GetString(id + ".places", "");
+			if (!string.IsNullOrEmpty(placesText)) {
+				this.places = new List<string>(placesText.Split(new char[]
 				{
 					','
 				}));
@@ -2750,9 +2750,9 @@ namespace JALVIVIK.DirtyRace {
 			Profile.joystickGamma = this.saveManager.GetFloat(id + ".joystick_steering_gamma", Profile.keyboardSensitivity);
 			Profile.SteeringSensitivity = Profile.keyboardSensitivity;
 			Profile.SteeringGamma = Profile.keyboardGamma;
-			string string5 = this.saveManager.GetString(id + ".carlist", "");
-			if (string5 != null && string5.Length > 0) {
-				this.carList = new List<string>(string5.Split(new char[]
+			string carListText = this.saveManager.GetString(id + ".carlist", "");
+			if (carListText != null && carListText.Length > 0) {
+				this.carList = new List<string>(carListText.Split(new char[]
 				{
 					','
 				}));
@@ -2765,9 +2765,9 @@ namespace JALVIVIK.DirtyRace {
 			VFactory.Instance.SerialCounter = this.saveManager.GetInt(id + ".serialCounter", 0);
 			VFactory.Instance.Version = this.saveManager.GetInt(id + ".factoryVersion", 0);
 			this.garageCounter = this.saveManager.GetInt(id + ".garageCounter", 0);
-			string string6 = this.saveManager.GetString(id + ".results", "");
-			if (string6 != null && string6.Length > 0) {
-				this.raceList = string6.Split(new char[]
+			string resultsText = this.saveManager.GetString(id + ".results", "");
+			if (resultsText != null && resultsText.Length > 0) {
+				this.raceList = resultsText.Split(new char[]
 				{
 					','
 				});
@@ -3268,33 +3268,33 @@ namespace JALVIVIK.DirtyRace {
 			this.playerPetrolCanSerial = this.saveManager.GetInt(id + ".playerPetrolCanSerial", 0);
 			Profile.lastMode = this.saveManager.GetString(id + ".lastMode", "");
 			this.friends.Clear();
-			string @string = this.saveManager.GetString(id + ".friends", "");
-			if (!string.IsNullOrEmpty(@string)) {
-				this.friends = new List<string>(@string.Split(new char[]
+			string friendsText = this.saveManager.GetString(id + ".friends", "");
+			if (!string.IsNullOrEmpty(friendsText)) {
+				this.friends = new List<string>(friendsText.Split(new char[]
 				{
 					','
 				}));
 			}
 			this.beatenUpRacers.Clear();
-			string string2 = this.saveManager.GetString(id + ".beatenUpRacers", "");
-			if (!string.IsNullOrEmpty(string2)) {
-				this.beatenUpRacers = new List<string>(string2.Split(new char[]
+			string beatenUpRacersText = this.saveManager.GetString(id + ".beatenUpRacers", "");
+			if (!string.IsNullOrEmpty(beatenUpRacersText)) {
+				this.beatenUpRacers = new List<string>(beatenUpRacersText.Split(new char[]
 				{
 					','
 				}));
 			}
 			this.prizeCars.Clear();
-			string string3 = this.saveManager.GetString(id + ".prizeCars", "");
-			if (!string.IsNullOrEmpty(string3)) {
-				this.prizeCars = new List<string>(string3.Split(new char[]
+			string prizeCarsText = this.saveManager.GetString(id + ".prizeCars", "");
+			if (!string.IsNullOrEmpty(prizeCarsText)) {
+				this.prizeCars = new List<string>(prizeCarsText.Split(new char[]
 				{
 					','
 				}));
 			}
 			this.places.Clear();
-			string string4 = this.saveManager.GetString(id + ".places", "");
-			if (!string.IsNullOrEmpty(string4)) {
-				this.places = new List<string>(string4.Split(new char[]
+			string placesText = this.saveManager.GetString(id + ".places", "");
+			if (!string.IsNullOrEmpty(placesText)) {
+				this.places = new List<string>(placesText.Split(new char[]
 				{
 					','
 				}));
@@ -3316,9 +3316,9 @@ namespace JALVIVIK.DirtyRace {
 			Profile.joystickGamma = this.saveManager.GetFloat(id + ".joystick_steering_gamma", Profile.keyboardSensitivity);
 			Profile.SteeringSensitivity = Profile.keyboardSensitivity;
 			Profile.SteeringGamma = Profile.keyboardGamma;
-			string string5 = this.saveManager.GetString(id + ".carlist", "");
-			if (string5 != null && string5.Length > 0) {
-				this.carList = new List<string>(string5.Split(new char[]
+			string carListText = this.saveManager.GetString(id + ".carlist", "");
+			if (carListText != null && carListText.Length > 0) {
+				this.carList = new List<string>(carListText.Split(new char[]
 				{
 					','
 				}));
@@ -3333,9 +3333,9 @@ namespace JALVIVIK.DirtyRace {
 			VFactory.Instance.Version = this.saveManager.GetInt(id + ".factoryVersion", 0);
 			this.garageCounter = this.saveManager.GetInt(id + ".garageCounter", 0);
 			ParkingManager.Instance.Load(id);
-			string string6 = this.saveManager.GetString(id + ".results", "");
-			if (string6 != null && string6.Length > 0) {
-				this.raceList = string6.Split(new char[]
+			string resultsText = this.saveManager.GetString(id + ".results", "");
+			if (resultsText != null && resultsText.Length > 0) {
+				this.raceList = resultsText.Split(new char[]
 				{
 					','
 				});
@@ -3445,33 +3445,33 @@ namespace JALVIVIK.DirtyRace {
 			this.playerPetrolCanSerial = this.saveManager.GetInt(id + ".playerPetrolCanSerial", 0);
 			Profile.lastMode = this.saveManager.GetString(id + ".lastMode", "");
 			this.friends.Clear();
-			string @string = this.saveManager.GetString(id + ".friends", "");
-			if (!string.IsNullOrEmpty(@string)) {
-				this.friends = new List<string>(@string.Split(new char[]
+			string friendsText = this.saveManager.GetString(id + ".friends", "");
+			if (!string.IsNullOrEmpty(friendsText)) {
+				this.friends = new List<string>(friendsText.Split(new char[]
 				{
 					','
 				}));
 			}
 			this.beatenUpRacers.Clear();
-			string string2 = this.saveManager.GetString(id + ".beatenUpRacers", "");
-			if (!string.IsNullOrEmpty(string2)) {
-				this.beatenUpRacers = new List<string>(string2.Split(new char[]
+			string beatenUpRacersText = this.saveManager.GetString(id + ".beatenUpRacers", "");
+			if (!string.IsNullOrEmpty(beatenUpRacersText)) {
+				this.beatenUpRacers = new List<string>(beatenUpRacersText.Split(new char[]
 				{
 					','
 				}));
 			}
 			this.prizeCars.Clear();
-			string string3 = this.saveManager.GetString(id + ".prizeCars", "");
-			if (!string.IsNullOrEmpty(string3)) {
-				this.prizeCars = new List<string>(string3.Split(new char[]
+			string prizeCarsText = this.saveManager.GetString(id + ".prizeCars", "");
+			if (!string.IsNullOrEmpty(prizeCarsText)) {
+				this.prizeCars = new List<string>(prizeCarsText.Split(new char[]
 				{
 					','
 				}));
 			}
 			this.places.Clear();
-			string string4 = this.saveManager.GetString(id + ".places", "");
-			if (!string.IsNullOrEmpty(string4)) {
-				this.places = new List<string>(string4.Split(new char[]
+			string placesText = this.saveManager.GetString(id + ".places", "");
+			if (!string.IsNullOrEmpty(placesText)) {
+				this.places = new List<string>(placesText.Split(new char[]
 				{
 					','
 				}));
@@ -3493,9 +3493,9 @@ namespace JALVIVIK.DirtyRace {
 			Profile.joystickGamma = this.saveManager.GetFloat(id + ".joystick_steering_gamma", Profile.keyboardSensitivity);
 			Profile.SteeringSensitivity = Profile.keyboardSensitivity;
 			Profile.SteeringGamma = Profile.keyboardGamma;
-			string string5 = this.saveManager.GetString(id + ".carlist", "");
-			if (string5 != null && string5.Length > 0) {
-				this.carList = new List<string>(string5.Split(new char[]
+			string carListText = this.saveManager.GetString(id + ".carlist", "");
+			if (carListText != null && carListText.Length > 0) {
+				this.carList = new List<string>(carListText.Split(new char[]
 				{
 					','
 				}));
@@ -3510,9 +3510,9 @@ namespace JALVIVIK.DirtyRace {
 			VFactory.Instance.Version = this.saveManager.GetInt(id + ".factoryVersion", 0);
 			this.garageCounter = this.saveManager.GetInt(id + ".garageCounter", 0);
 			ParkingManager.Instance.Load(id);
-			string string6 = this.saveManager.GetString(id + ".results", "");
-			if (string6 != null && string6.Length > 0) {
-				this.raceList = string6.Split(new char[]
+			string resultsText = this.saveManager.GetString(id + ".results", "");
+			if (resultsText != null && resultsText.Length > 0) {
+				this.raceList = resultsText.Split(new char[]
 				{
 					','
 				});
@@ -3911,33 +3911,33 @@ namespace JALVIVIK.DirtyRace {
 			this.playerPetrolCanSerial = this.saveManager.GetInt(id + ".playerPetrolCanSerial", 0);
 			Profile.lastMode = this.saveManager.GetString(id + ".lastMode", "");
 			this.friends.Clear();
-			string @string = this.saveManager.GetString(id + ".friends", "");
-			if (!string.IsNullOrEmpty(@string)) {
-				this.friends = new List<string>(@string.Split(new char[]
+			string friendsText = this.saveManager.GetString(id + ".friends", "");
+			if (!string.IsNullOrEmpty(friendsText)) {
+				this.friends = new List<string>(friendsText.Split(new char[]
 				{
 					','
 				}));
 			}
 			this.beatenUpRacers.Clear();
-			string string2 = this.saveManager.GetString(id + ".beatenUpRacers", "");
-			if (!string.IsNullOrEmpty(string2)) {
-				this.beatenUpRacers = new List<string>(string2.Split(new char[]
+			string beatenUpRacersText = this.saveManager.GetString(id + ".beatenUpRacers", "");
+			if (!string.IsNullOrEmpty(beatenUpRacersText)) {
+				this.beatenUpRacers = new List<string>(beatenUpRacersText.Split(new char[]
 				{
 					','
 				}));
 			}
 			this.prizeCars.Clear();
-			string string3 = this.saveManager.GetString(id + ".prizeCars", "");
-			if (!string.IsNullOrEmpty(string3)) {
-				this.prizeCars = new List<string>(string3.Split(new char[]
+			string prizeCarsText = this.saveManager.GetString(id + ".prizeCars", "");
+			if (!string.IsNullOrEmpty(prizeCarsText)) {
+				this.prizeCars = new List<string>(prizeCarsText.Split(new char[]
 				{
 					','
 				}));
 			}
 			this.places.Clear();
-			string string4 = this.saveManager.GetString(id + ".places", "");
-			if (!string.IsNullOrEmpty(string4)) {
-				this.places = new List<string>(string4.Split(new char[]
+			string placesText = this.saveManager.GetString(id + ".places", "");
+			if (!string.IsNullOrEmpty(placesText)) {
+				this.places = new List<string>(placesText.Split(new char[]
 				{
 					','
 				}));
@@ -3959,9 +3959,9 @@ namespace JALVIVIK.DirtyRace {
 			Profile.joystickGamma = this.saveManager.GetFloat(id + ".joystick_steering_gamma", Profile.keyboardSensitivity);
 			Profile.SteeringSensitivity = Profile.keyboardSensitivity;
 			Profile.SteeringGamma = Profile.keyboardGamma;
-			string string5 = this.saveManager.GetString(id + ".carlist", "");
-			if (string5 != null && string5.Length > 0) {
-				this.carList = new List<string>(string5.Split(new char[]
+			string carListText = this.saveManager.GetString(id + ".carlist", "");
+			if (carListText != null && carListText.Length > 0) {
+				this.carList = new List<string>(carListText.Split(new char[]
 				{
 					','
 				}));
@@ -3976,9 +3976,9 @@ namespace JALVIVIK.DirtyRace {
 			VFactory.Instance.Version = this.saveManager.GetInt(id + ".factoryVersion", 0);
 			this.garageCounter = this.saveManager.GetInt(id + ".garageCounter", 0);
 			ParkingManager.Instance.Load(id);
-			string string6 = this.saveManager.GetString(id + ".results", "");
-			if (string6 != null && string6.Length > 0) {
-				this.raceList = string6.Split(new char[]
+			string resultsText = this.saveManager.GetString(id + ".results", "");
+			if (resultsText != null && resultsText.Length > 0) {
+				this.raceList = resultsText.Split(new char[]
 				{
 					','
 				});

@@ -1256,41 +1256,41 @@ namespace JALVIVIK.DirtyRace {
 			Profile.lastMode = this.saveManager.GetString(id + ".lastMode", "");
 			this.lastStorageBox = this.saveManager.GetString(id + ".lastStorageBox", "");
 			this.friends.Clear();
-			string @string = this.saveManager.GetString(id + ".friends", "");
-			if (!string.IsNullOrEmpty(@string)) {
-				this.friends = new List<string>(@string.Split(new char[]
+			string friendsText = this.saveManager.GetString(id + ".friends", "");
+			if (!string.IsNullOrEmpty(friendsText)) {
+				this.friends = new List<string>(friendsText.Split(new char[]
 				{
 					','
 				}));
 			}
 			this.gifts.Clear();
-			string string2 = this.saveManager.GetString(id + ".gifts", "");
-			if (!string.IsNullOrEmpty(string2)) {
-				this.gifts = new List<string>(string2.Split(new char[]
+			string giftsText = this.saveManager.GetString(id + ".gifts", "");
+			if (!string.IsNullOrEmpty(giftsText)) {
+				this.gifts = new List<string>(giftsText.Split(new char[]
 				{
 					','
 				}));
 			}
 			this.beatenUpRacers.Clear();
-			string string3 = this.saveManager.GetString(id + ".beatenUpRacers", "");
-			if (!string.IsNullOrEmpty(string3)) {
-				this.beatenUpRacers = new List<string>(string3.Split(new char[]
+			string beatenUpRacersText = this.saveManager.GetString(id + ".beatenUpRacers", "");
+			if (!string.IsNullOrEmpty(beatenUpRacersText)) {
+				this.beatenUpRacers = new List<string>(beatenUpRacersText.Split(new char[]
 				{
 					','
 				}));
 			}
 			this.prizeCars.Clear();
-			string string4 = this.saveManager.GetString(id + ".prizeCars", "");
-			if (!string.IsNullOrEmpty(string4)) {
-				this.prizeCars = new List<string>(string4.Split(new char[]
+			string prizeCarsText = this.saveManager.GetString(id + ".prizeCars", "");
+			if (!string.IsNullOrEmpty(prizeCarsText)) {
+				this.prizeCars = new List<string>(prizeCarsText.Split(new char[]
 				{
 					','
 				}));
 			}
 			this.places.Clear();
-			string string5 = this.saveManager.GetString(id + ".places", "");
-			if (!string.IsNullOrEmpty(string5)) {
-				this.places = new List<string>(string5.Split(new char[]
+			string placesText = this.saveManager.GetString(id + ".places", "");
+			if (!string.IsNullOrEmpty(placesText)) {
+				this.places = new List<string>(placesText.Split(new char[]
 				{
 					','
 				}));
@@ -1314,9 +1314,9 @@ namespace JALVIVIK.DirtyRace {
 			Profile.joystickGamma = this.saveManager.GetFloat(id + ".joystick_steering_gamma", Profile.keyboardSensitivity);
 			Profile.SteeringSensitivity = Profile.keyboardSensitivity;
 			Profile.SteeringGamma = Profile.keyboardGamma;
-			string string6 = this.saveManager.GetString(id + ".carlist", "");
-			if (string6 != null && string6.Length > 0) {
-				this.carList = new List<string>(string6.Split(new char[]
+			string carListText = this.saveManager.GetString(id + ".carlist", "");
+			if (carListText != null && carListText.Length > 0) {
+				this.carList = new List<string>(carListText.Split(new char[]
 				{
 					','
 				}));
@@ -1331,9 +1331,9 @@ namespace JALVIVIK.DirtyRace {
 			VFactory.Instance.Version = this.saveManager.GetInt(id + ".factoryVersion", 0);
 			this.garageCounter = this.saveManager.GetInt(id + ".garageCounter", 0);
 			ParkingManager.Instance.Load(id);
-			string string7 = this.saveManager.GetString(id + ".results", "");
-			if (string7 != null && string7.Length > 0) {
-				this.raceList = string7.Split(new char[]
+			string resultsText = this.saveManager.GetString(id + ".results", "");
+			if (resultsText != null && resultsText.Length > 0) {
+				this.raceList = resultsText.Split(new char[]
 				{
 					','
 				});
@@ -4066,41 +4066,41 @@ namespace JALVIVIK.DirtyRace {
 			Profile.lastMode = this.saveManager.GetString(id + ".lastMode", "");
 			this.lastStorageBox = this.saveManager.GetString(id + ".lastStorageBox", "");
 			this.friends.Clear();
-			string @string = this.saveManager.GetString(id + ".friends", "");
-			if (!string.IsNullOrEmpty(@string)) {
-				this.friends = new List<string>(@string.Split(new char[]
+			string friendsText = this.saveManager.GetString(id + ".friends", "");
+			if (!string.IsNullOrEmpty(friendsText)) {
+				this.friends = new List<string>(friendsText.Split(new char[]
 				{
 					','
 				}));
 			}
 			this.gifts.Clear();
-			string string2 = this.saveManager.GetString(id + ".gifts", "");
-			if (!string.IsNullOrEmpty(string2)) {
-				this.gifts = new List<string>(string2.Split(new char[]
+			string giftsText = this.saveManager.GetString(id + ".gifts", "");
+			if (!string.IsNullOrEmpty(giftsText)) {
+				this.gifts = new List<string>(giftsText.Split(new char[]
 				{
 					','
 				}));
 			}
 			this.beatenUpRacers.Clear();
-			string string3 = this.saveManager.GetString(id + ".beatenUpRacers", "");
-			if (!string.IsNullOrEmpty(string3)) {
-				this.beatenUpRacers = new List<string>(string3.Split(new char[]
+			string beatenUpRacersText = this.saveManager.GetString(id + ".beatenUpRacers", "");
+			if (!string.IsNullOrEmpty(beatenUpRacersText)) {
+				this.beatenUpRacers = new List<string>(beatenUpRacersText.Split(new char[]
 				{
 					','
 				}));
 			}
 			this.prizeCars.Clear();
-			string string4 = this.saveManager.GetString(id + ".prizeCars", "");
-			if (!string.IsNullOrEmpty(string4)) {
-				this.prizeCars = new List<string>(string4.Split(new char[]
+			string prizeCarsText = this.saveManager.GetString(id + ".prizeCars", "");
+			if (!string.IsNullOrEmpty(prizeCarsText)) {
+				this.prizeCars = new List<string>(prizeCarsText.Split(new char[]
 				{
 					','
 				}));
 			}
 			this.places.Clear();
-			string string5 = this.saveManager.GetString(id + ".places", "");
-			if (!string.IsNullOrEmpty(string5)) {
-				this.places = new List<string>(string5.Split(new char[]
+			string placesText = this.saveManager.GetString(id + ".places", "");
+			if (!string.IsNullOrEmpty(placesText)) {
+				this.places = new List<string>(placesText.Split(new char[]
 				{
 					','
 				}));
@@ -4122,9 +4122,9 @@ namespace JALVIVIK.DirtyRace {
 			Profile.joystickGamma = this.saveManager.GetFloat(id + ".joystick_steering_gamma", Profile.keyboardSensitivity);
 			Profile.SteeringSensitivity = Profile.keyboardSensitivity;
 			Profile.SteeringGamma = Profile.keyboardGamma;
-			string string6 = this.saveManager.GetString(id + ".carlist", "");
-			if (string6 != null && string6.Length > 0) {
-				this.carList = new List<string>(string6.Split(new char[]
+			string carListText = this.saveManager.GetString(id + ".carlist", "");
+			if (carListText != null && carListText.Length > 0) {
+				this.carList = new List<string>(carListText.Split(new char[]
 				{
 					','
 				}));
@@ -4139,9 +4139,9 @@ namespace JALVIVIK.DirtyRace {
 			VFactory.Instance.Version = this.saveManager.GetInt(id + ".factoryVersion", 0);
 			this.garageCounter = this.saveManager.GetInt(id + ".garageCounter", 0);
 			ParkingManager.Instance.Load(id);
-			string string7 = this.saveManager.GetString(id + ".results", "");
-			if (string7 != null && string7.Length > 0) {
-				this.raceList = string7.Split(new char[]
+			string resultsText = this.saveManager.GetString(id + ".results", "");
+			if (resultsText != null && resultsText.Length > 0) {
+				this.raceList = resultsText.Split(new char[]
 				{
 					','
 				});
@@ -4357,41 +4357,41 @@ namespace JALVIVIK.DirtyRace {
 			Profile.lastMode = this.saveManager.GetString(id + ".lastMode", "");
 			this.lastStorageBox = this.saveManager.GetString(id + ".lastStorageBox", "");
 			this.friends.Clear();
-			string @string = this.saveManager.GetString(id + ".friends", "");
-			if (!string.IsNullOrEmpty(@string)) {
-				this.friends = new List<string>(@string.Split(new char[]
+			string friendsText = this.saveManager.GetString(id + ".friends", "");
+			if (!string.IsNullOrEmpty(friendsText)) {
+				this.friends = new List<string>(friendsText.Split(new char[]
 				{
 					','
 				}));
 			}
 			this.gifts.Clear();
-			string string2 = this.saveManager.GetString(id + ".gifts", "");
-			if (!string.IsNullOrEmpty(string2)) {
-				this.gifts = new List<string>(string2.Split(new char[]
+			string giftsText = this.saveManager.GetString(id + ".gifts", "");
+			if (!string.IsNullOrEmpty(giftsText)) {
+				this.gifts = new List<string>(giftsText.Split(new char[]
 				{
 					','
 				}));
 			}
 			this.beatenUpRacers.Clear();
-			string string3 = this.saveManager.GetString(id + ".beatenUpRacers", "");
-			if (!string.IsNullOrEmpty(string3)) {
-				this.beatenUpRacers = new List<string>(string3.Split(new char[]
+			string beatenUpRacersText = this.saveManager.GetString(id + ".beatenUpRacers", "");
+			if (!string.IsNullOrEmpty(beatenUpRacersText)) {
+				this.beatenUpRacers = new List<string>(beatenUpRacersText.Split(new char[]
 				{
 					','
 				}));
 			}
 			this.prizeCars.Clear();
-			string string4 = this.saveManager.GetString(id + ".prizeCars", "");
-			if (!string.IsNullOrEmpty(string4)) {
-				this.prizeCars = new List<string>(string4.Split(new char[]
+			string prizeCarsText = this.saveManager.GetString(id + ".prizeCars", "");
+			if (!string.IsNullOrEmpty(prizeCarsText)) {
+				this.prizeCars = new List<string>(prizeCarsText.Split(new char[]
 				{
 					','
 				}));
 			}
 			this.places.Clear();
-			string string5 = this.saveManager.GetString(id + ".places", "");
-			if (!string.IsNullOrEmpty(string5)) {
-				this.places = new List<string>(string5.Split(new char[]
+			string placesText = this.saveManager.GetString(id + ".places", "");
+			if (!string.IsNullOrEmpty(placesText)) {
+				this.places = new List<string>(placesText.Split(new char[]
 				{
 					','
 				}));
@@ -4413,9 +4413,9 @@ namespace JALVIVIK.DirtyRace {
 			Profile.joystickGamma = this.saveManager.GetFloat(id + ".joystick_steering_gamma", Profile.keyboardSensitivity);
 			Profile.SteeringSensitivity = Profile.keyboardSensitivity;
 			Profile.SteeringGamma = Profile.keyboardGamma;
-			string string6 = this.saveManager.GetString(id + ".carlist", "");
-			if (string6 != null && string6.Length > 0) {
-				this.carList = new List<string>(string6.Split(new char[]
+			string carListText = this.saveManager.GetString(id + ".carlist", "");
+			if (carListText != null && carListText.Length > 0) {
+				this.carList = new List<string>(carListText.Split(new char[]
 				{
 					','
 				}));
@@ -4430,9 +4430,9 @@ namespace JALVIVIK.DirtyRace {
 			VFactory.Instance.Version = this.saveManager.GetInt(id + ".factoryVersion", 0);
 			this.garageCounter = this.saveManager.GetInt(id + ".garageCounter", 0);
 			ParkingManager.Instance.Load(id);
-			string string7 = this.saveManager.GetString(id + ".results", "");
-			if (string7 != null && string7.Length > 0) {
-				this.raceList = string7.Split(new char[]
+			string resultsText = this.saveManager.GetString(id + ".results", "");
+			if (resultsText != null && resultsText.Length > 0) {
+				this.raceList = resultsText.Split(new char[]
 				{
 					','
 				});

@@ -4049,8 +4049,8 @@ namespace JALVIVIK.DirtyRace {
 			Profile.bronze = this.saveManager.GetInt(id + ".bronze", 0);
 			// Float-typed time is rewritten in storage as a double before it is read.
 			if (this.saveManager.GetTypeOfKey(id + ".time") == BinaryTypes.Float) {
-				float value = this.saveManager.GetFloat(id + ".time", 0f);
-				this.saveManager.SetDouble(id + ".time", (double)value);
+				float floatTime = this.saveManager.GetFloat(id + ".time", 0f);
+				this.saveManager.SetDouble(id + ".time", (double)floatTime);
 			}
 			Profile.time = this.saveManager.GetDouble(id + ".time", 0.0);
 			this.cameraIndex = this.saveManager.GetInt(id + ".cameraIndex", 0);
@@ -4166,12 +4166,12 @@ namespace JALVIVIK.DirtyRace {
 			// lastMissionTime may be a float or text. Text that cannot be parsed is deleted, so
 			// the fallback to the profile time applies.
 			if (this.saveManager.GetTypeOfKey(id + ".lastMissionTime") == BinaryTypes.Float) {
-				float value2 = this.saveManager.GetFloat(id + ".lastMissionTime", 0f);
-				this.saveManager.SetDouble(id + ".lastMissionTime", (double)value2);
+				float floatMissionTime = this.saveManager.GetFloat(id + ".lastMissionTime", 0f);
+				this.saveManager.SetDouble(id + ".lastMissionTime", (double)floatMissionTime);
 			} else if (this.saveManager.GetTypeOfKey(id + ".lastMissionTime") == BinaryTypes.String) {
-				float num;
-				if (float.TryParse(this.saveManager.GetString(id + ".lastMissionTime", ""), NumberStyles.Float, CultureInfo.InvariantCulture, out num)) {
-					this.saveManager.SetDouble(id + ".lastMissionTime", (double)num);
+				float parsedMissionTime;
+				if (float.TryParse(this.saveManager.GetString(id + ".lastMissionTime", ""), NumberStyles.Float, CultureInfo.InvariantCulture, out parsedMissionTime)) {
+					this.saveManager.SetDouble(id + ".lastMissionTime", (double)parsedMissionTime);
 				} else {
 					this.saveManager.DeleteKey(id + ".lastMissionTime");
 				}
@@ -4201,52 +4201,52 @@ namespace JALVIVIK.DirtyRace {
 						{
 							';'
 						});
-						Mission.SaveData value3 = new Mission.SaveData(0, 0, 0, 0, 0f, 0f, Mission.Result.FAILED);
+						Mission.SaveData value = new Mission.SaveData(0, 0, 0, 0, 0f, 0f, Mission.Result.FAILED);
 						if (fields.Length == 7) {
 							expectedFields++;
 							int intField;
 							if (int.TryParse(fields[0], out intField)) {
-								value3.successes = intField;
+								value.successes = intField;
 								parsedFields++;
 							}
 							expectedFields++;
 							if (int.TryParse(fields[1], out intField)) {
-								value3.fails = intField;
+								value.fails = intField;
 								parsedFields++;
 							}
 							expectedFields++;
 							if (int.TryParse(fields[2], out intField)) {
-								value3.skips = intField;
+								value.skips = intField;
 								parsedFields++;
 							}
 							expectedFields++;
 							if (int.TryParse(fields[3], out intField)) {
-								value3.timeouts = intField;
+								value.timeouts = intField;
 								parsedFields++;
 							}
 							expectedFields++;
 							float floatField;
 							if (float.TryParse(fields[4], NumberStyles.Float, CultureInfo.InvariantCulture, out floatField)) {
-								value3.lastBegin = floatField;
+								value.lastBegin = floatField;
 								parsedFields++;
 							}
 							expectedFields++;
 							if (float.TryParse(fields[5], NumberStyles.Float, CultureInfo.InvariantCulture, out floatField)) {
-								value3.lastEnd = floatField;
+								value.lastEnd = floatField;
 								parsedFields++;
 							}
 							expectedFields++;
 							if (int.TryParse(fields[6], out intField) && intField >= 0 && intField <= 4) {
 								parsedFields++;
-								value3.lastResult = (Mission.Result)intField;
+								value.lastResult = (Mission.Result)intField;
 							}
 							if (parsedFields == expectedFields) {
-								MissionControl.Instance.completedMissions[key] = value3;
+								MissionControl.Instance.completedMissions[key] = value;
 							}
 						} else {
-							value3.lastResult = Mission.Result.SKIPPED;
-							value3.skips = 1;
-							MissionControl.Instance.completedMissions[key] = value3;
+							value.lastResult = Mission.Result.SKIPPED;
+							value.skips = 1;
+							MissionControl.Instance.completedMissions[key] = value;
 						}
 					}
 				}

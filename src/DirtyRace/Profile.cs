@@ -3178,32 +3178,32 @@ namespace JALVIVIK.DirtyRace {
 		/// any other length is skipped.
 		/// </summary>
 		public void ConvertRaceResults(string data, string key) {
-			string[] array = data.Split(new char[]
+			string[] fields = data.Split(new char[]
 			{
 				','
 			});
-			if (array.Length == 12) {
+			if (fields.Length == 12) {
 				RaceResult raceResult = new RaceResult();
-				int num = 0;
-				raceResult.trackID = array[num++];
-				raceResult.driver = array[num++];
-				raceResult.race = array[num++];
-				raceResult.mode = array[num++].ToEnum<Race.Mode>();
-				raceResult.date = Convert.ToSingle(array[num++]);
-				raceResult.time = Convert.ToSingle(array[num++]);
-				raceResult.position = Convert.ToInt32(array[num++]);
-				raceResult.money = Convert.ToSingle(array[num++]);
-				raceResult.carName = array[num++];
-				raceResult.otherCar = array[num++];
-				raceResult.otherDriver = array[num++];
-				raceResult.numberOfLaps = Convert.ToInt32(array[num++]);
+				int fieldIndex = 0;
+				raceResult.trackID = fields[fieldIndex++];
+				raceResult.driver = fields[fieldIndex++];
+				raceResult.race = fields[fieldIndex++];
+				raceResult.mode = fields[fieldIndex++].ToEnum<Race.Mode>();
+				raceResult.date = Convert.ToSingle(fields[fieldIndex++]);
+				raceResult.time = Convert.ToSingle(fields[fieldIndex++]);
+				raceResult.position = Convert.ToInt32(fields[fieldIndex++]);
+				raceResult.money = Convert.ToSingle(fields[fieldIndex++]);
+				raceResult.carName = fields[fieldIndex++];
+				raceResult.otherCar = fields[fieldIndex++];
+				raceResult.otherDriver = fields[fieldIndex++];
+				raceResult.numberOfLaps = Convert.ToInt32(fields[fieldIndex++]);
 				// Add throws if the key is already present.
 				this.bestResults.Add(raceResult.Key, raceResult);
 				this.saveManager.SetByteArray(key, raceResult.GetProp().Serialize());
 				return;
 			}
-			if (array.Length == 11) {
-				this.ConvertOldRaceResults(array, key);
+			if (fields.Length == 11) {
+				this.ConvertOldRaceResults(fields, key);
 			}
 		}
 		/// <summary>
@@ -3212,26 +3212,26 @@ namespace JALVIVIK.DirtyRace {
 		/// </summary>
 		public void ConvertOldRaceResults(string[] list, string key) {
 			RaceResult raceResult = new RaceResult();
-			int num = 0;
-			raceResult.trackID = list[num++];
-			raceResult.driver = list[num++];
+			int fieldIndex = 0;
+			raceResult.trackID = list[fieldIndex++];
+			raceResult.driver = list[fieldIndex++];
 			raceResult.race = "";
-			if (list[num] == "TIME") {
+			if (list[fieldIndex] == "TIME") {
 				raceResult.race = "TimeLap";
-			} else if (list[num] == "RACE") {
+			} else if (list[fieldIndex] == "RACE") {
 				raceResult.race = "RaceLap";
-			} else if (list[num] == "CHALLENGE") {
+			} else if (list[fieldIndex] == "CHALLENGE") {
 				raceResult.race = "Challenge";
 			}
-			raceResult.mode = list[num++].ToEnum<Race.Mode>();
-			raceResult.date = Convert.ToSingle(list[num++]);
-			raceResult.time = Convert.ToSingle(list[num++]);
-			raceResult.position = Convert.ToInt32(list[num++]);
-			raceResult.money = Convert.ToSingle(list[num++]);
-			raceResult.carName = list[num++];
-			raceResult.otherCar = list[num++];
-			raceResult.otherDriver = list[num++];
-			raceResult.numberOfLaps = Convert.ToInt32(list[num++]);
+			raceResult.mode = list[fieldIndex++].ToEnum<Race.Mode>();
+			raceResult.date = Convert.ToSingle(list[fieldIndex++]);
+			raceResult.time = Convert.ToSingle(list[fieldIndex++]);
+			raceResult.position = Convert.ToInt32(list[fieldIndex++]);
+			raceResult.money = Convert.ToSingle(list[fieldIndex++]);
+			raceResult.carName = list[fieldIndex++];
+			raceResult.otherCar = list[fieldIndex++];
+			raceResult.otherDriver = list[fieldIndex++];
+			raceResult.numberOfLaps = Convert.ToInt32(list[fieldIndex++]);
 			this.bestResults.Add(raceResult.Key, raceResult);
 			this.saveManager.SetByteArray(key, raceResult.GetProp().Serialize());
 		}

@@ -3006,12 +3006,12 @@ namespace JALVIVIK.DirtyRace {
 			if (props.ContainsKey("Stripetype")) {
 				// Old saves held integers as float text, such as "3.0", so the value goes through
 				// float before truncating.
-				int value = (int)Convert.ToSingle(props["Stripetype"]);
-				vProp.SetInt("Stripetype", value);
+				int stripeType = (int)Convert.ToSingle(props["Stripetype"]);
+				vProp.SetInt("Stripetype", stripeType);
 			}
 			if (props.ContainsKey("Randomseed")) {
-				int value2 = (int)Convert.ToSingle(props["Randomseed"]);
-				vProp.SetInt("Randomseed", value2);
+				int randomSeed = (int)Convert.ToSingle(props["Randomseed"]);
+				vProp.SetInt("Randomseed", randomSeed);
 			}
 			this.ConvertFloat(ref vProp, ref props, "ChromeMetallic");
 			this.ConvertFloat(ref vProp, ref props, "ChromeRoughness");
@@ -3074,8 +3074,8 @@ namespace JALVIVIK.DirtyRace {
 			VProp vProp = new VProp();
 			this.ConvertCommonProps(ref props, ref vProp);
 			if (props.ContainsKey("modelYear")) {
-				int value = (int)Convert.ToSingle(props["modelYear"]);
-				vProp.SetInt("modelYear", value);
+				int modelYear = (int)Convert.ToSingle(props["modelYear"]);
+				vProp.SetInt("modelYear", modelYear);
 			}
 			this.ConvertString(ref vProp, ref props, "numberPlate");
 			this.ConvertFloat(ref vProp, ref props, "mileage");

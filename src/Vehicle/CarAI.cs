@@ -178,11 +178,9 @@ namespace JALVIVIK.Vehicle
                 if (this.car != null)
                 {
                     this.driver = this.car.Driver;
-                    bool isNpc = this.driver != null && !this.driver.isPlayer;
-                    if (isNpc)
+                    if (this.driver != null && !this.driver.isPlayer)
                     {
-                        bool lightsNeeded = GM.Instance.TimeOfDay != GM.TimeOfDayEnum.DAY;
-                        if (lightsNeeded)
+                        if (GM.Instance.TimeOfDay != GM.TimeOfDayEnum.DAY)
                         {
                             this.car.lightSwitch = true;
                         }
@@ -209,8 +207,7 @@ namespace JALVIVIK.Vehicle
                             this.car.RemoveForces();
                             // Auto shifting, or any AI-driven car, starts in gear 2 on the grid.
                             // The player is set to gear 1 below.
-                            bool autoShift = VFactory.useAutoClutch || this.car.AiMode != AIMode.Player || (this.car.AiMode == AIMode.Player && this.car.Driver.AutoShifter);
-                            if (autoShift)
+                            if (VFactory.useAutoClutch || this.car.AiMode != AIMode.Player || (this.car.AiMode == AIMode.Player && this.car.Driver.AutoShifter))
                             {
                                 this.car.Gear = 2;
                             }
@@ -221,8 +218,7 @@ namespace JALVIVIK.Vehicle
                             this.isFrontWheelDrive = this.car.IsFrontWheelDrive;
                             this.carWidth = this.car.width + 0.5f;
                             this.carLength = this.car.length + 0.5f;
-                            bool isPlayerCar = this.car == GM.Instance.Player.car;
-                            if (isPlayerCar)
+                            if (this.car == GM.Instance.Player.car)
                             {
                                 this.car.acceleration = 0f;
                                 this.car.Gear = 1;
@@ -234,8 +230,7 @@ namespace JALVIVIK.Vehicle
                             this.targetPointPos = Vector3.zero;
                             this.targetWPPos = Vector3.zero;
                             this.SetActiveWaypoint();
-                            bool engineOff = !this.car.Ignition;
-                            if (engineOff)
+                            if (!this.car.Ignition)
                             {
                                 if (this.driver.isPlayer)
                                 {
@@ -248,17 +243,14 @@ namespace JALVIVIK.Vehicle
                                     this.car.DelayedIgnition(Random.Range(0f, 1f));
                                 }
                             }
-                            bool noRace = this.race == null;
-                            if (noRace)
+                            if (this.race == null)
                             {
                                 this.race = RaceManager.Instance.Race;
                             }
-                            bool hasRace = this.race != null;
-                            if (hasRace)
+                            if (this.race != null)
                             {
                                 this.maxPositionOnTrack = this.race.MaxPositionOnTrack;
-                                bool hasTrackWidth = this.race.trackWidth > 0f;
-                                if (hasTrackWidth)
+                                if (this.race.trackWidth > 0f)
                                 {
                                     // Each lane is half of 75% of the track. Example: a track
                                     // width of 12 gives 4.5.
@@ -292,18 +284,15 @@ namespace JALVIVIK.Vehicle
                             this.targetWPPos = Vector3.zero;
                             // A running engine is switched off and on again, which restarts the
                             // ignition sequence when the race starts.
-                            bool engineRunning = this.car.motor != null && this.car.motor.state != MotorState.Idle && this.car.Ignition;
-                            if (engineRunning)
+                            if (this.car.motor != null && this.car.motor.state != MotorState.Idle && this.car.Ignition)
                             {
                                 this.car.Ignition = false;
                             }
-                            bool ignitionOff = !this.car.Ignition;
-                            if (ignitionOff)
+                            if (!this.car.Ignition)
                             {
                                 this.car.Ignition = true;
                             }
-                            bool notPlayer = !this.driver.isPlayer;
-                            if (notPlayer)
+                            if (!this.driver.isPlayer)
                             {
                                 this.PitWork(false);
                             }
@@ -340,20 +329,17 @@ namespace JALVIVIK.Vehicle
                             this.closestOpponent = null;
                             this.closestSideOpponent = null;
                             this.overtakeInProgress = false;
-                            bool playerResetInRace = RaceManager.Instance.IsRacing && this.driver == GM.Instance.Player;
-                            if (playerResetInRace)
+                            if (RaceManager.Instance.IsRacing && this.driver == GM.Instance.Player)
                             {
                                 this.race = RaceManager.Instance.Race;
-                                bool resetForbidden = !this.race.playerResetAllowed;
-                                if (resetForbidden)
+                                if (!this.race.playerResetAllowed)
                                 {
                                     return;
                                 }
                             }
                             // The mode before a reset is saved only once, so ResetCar always
                             // restores the pre-reset mode.
-                            bool notResetting = this.mode != AIMode.Reset;
-                            if (notResetting)
+                            if (this.mode != AIMode.Reset)
                             {
                                 this.oldmode = this.mode;
                             }
@@ -393,12 +379,10 @@ namespace JALVIVIK.Vehicle
                         case AIMode.TowPullIn:
                             // Tow modes need a hooked tow target. Without one the car returns to
                             // Player and the tow is set to empty.
-                            bool cannotPullIn = this.car.tow == null || this.car.tow.othercar == null || this.car.tow.othercar.hookJoint == null;
-                            if (cannotPullIn)
+                            if (this.car.tow == null || this.car.tow.othercar == null || this.car.tow.othercar.hookJoint == null)
                             {
                                 this.Mode = AIMode.Player;
-                                bool hasTow = this.car.tow != null;
-                                if (hasTow)
+                                if (this.car.tow != null)
                                 {
                                     this.car.tow.CurrentState = Tow.State.EMPTY;
                                 }
@@ -411,12 +395,10 @@ namespace JALVIVIK.Vehicle
                             this.car.tow.CurrentState = Tow.State.PULL_IN;
                             break;
                         case AIMode.TowRelease:
-                            bool cannotRelease = this.car.tow == null || this.car.tow.othercar == null || this.car.tow.othercar.hookJoint == null;
-                            if (cannotRelease)
+                            if (this.car.tow == null || this.car.tow.othercar == null || this.car.tow.othercar.hookJoint == null)
                             {
                                 this.Mode = AIMode.Player;
-                                bool hasTow = this.car.tow != null;
-                                if (hasTow)
+                                if (this.car.tow != null)
                                 {
                                     this.car.tow.CurrentState = Tow.State.EMPTY;
                                 }
@@ -450,8 +432,7 @@ namespace JALVIVIK.Vehicle
         {
             GM.OnGameEvent += new GM.GameEvent(this.ProcessGameEvent);
             GM.OnRaceEvent += new GM.GameEvent(this.ProcessRaceEvent);
-            bool hasCar = this.car != null;
-            if (hasCar)
+            if (this.car != null)
             {
                 this.car.brake = 1f;
                 this.steering = (Steering)this.car.Get("Steering", "Root");
@@ -479,14 +460,12 @@ namespace JALVIVIK.Vehicle
             this.tires = new List<Tire>();
             foreach (string res in mountNames)
             {
-                bool noCar = this.car == null;
-                if (noCar)
+                if (this.car == null)
                 {
                     break;
                 }
                 Tire tire = (Tire)this.car.Get("Tire", res);
-                bool hasTire = tire != null;
-                if (hasTire)
+                if (tire != null)
                 {
                     this.tires.Add(tire);
                 }
@@ -494,8 +473,7 @@ namespace JALVIVIK.Vehicle
         }
         private void LogWaypoints()
         {
-            bool hasWaypoints = this.waypointList != null && this.waypointList.Count > 0;
-            if (hasWaypoints)
+            if (this.waypointList != null && this.waypointList.Count > 0)
             {
                 foreach (AIWaypoint w in this.waypointList)
                 {
@@ -510,8 +488,7 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         public void SetWaypoints(GameObject wpList)
         {
-            bool noRace = this.race == null;
-            if (noRace)
+            if (this.race == null)
             {
                 this.race = RaceManager.Instance.Race;
             }
@@ -519,14 +496,12 @@ namespace JALVIVIK.Vehicle
             if (!stillNoRace)
             {
                 this.waypointList.Clear();
-                bool hasList = wpList != null;
-                if (hasList)
+                if (wpList != null)
                 {
                     foreach (object obj in wpList.transform)
                     {
                         AIWaypoint component = ((Transform)obj).gameObject.GetComponent<AIWaypoint>();
-                        bool isWaypoint = component != null && this.waypointList != null;
-                        if (isWaypoint)
+                        if (component != null && this.waypointList != null)
                         {
                             // index must match the position in waypointList, because other code
                             // uses it to index waypointList and targetPointList.
@@ -544,8 +519,7 @@ namespace JALVIVIK.Vehicle
                         for (int j = 0; j < searchCount; j++)
                         {
                             AIWaypoint candidate = this.waypointList[(j + i) % this.waypointList.Count];
-                            bool isBrakepoint = candidate != null && candidate.speed > -1f && candidate != waypoint;
-                            if (isBrakepoint)
+                            if (candidate != null && candidate.speed > -1f && candidate != waypoint)
                             {
                                 waypoint.nextBrakepoint = candidate;
                                 break;
@@ -579,22 +553,19 @@ namespace JALVIVIK.Vehicle
                 {
                     Vector3 segmentEnd = midline[i + 1].position;
                     float sqrDistance = this.dist3(segmentStart.x, segmentStart.z, segmentEnd.x, segmentEnd.z, position.x, position.z);
-                    bool isNearer = sqrDistance < nearestSqrDistance;
-                    if (isNearer)
+                    if (sqrDistance < nearestSqrDistance)
                     {
                         nearestSqrDistance = sqrDistance;
                         nearestIndex = i;
                     }
                     segmentStart = segmentEnd;
                 }
-                bool isLoop = this.driver.trackType == TrackType.LOOP;
-                if (isLoop)
+                if (this.driver.trackType == TrackType.LOOP)
                 {
                     segmentStart = midline[pointCount - 1].position;
                     Vector3 segmentEnd = midline[0].position;
                     float sqrDistance = this.dist3(segmentStart.x, segmentStart.z, segmentEnd.x, segmentEnd.z, position.x, position.z);
-                    bool isNearer = sqrDistance < nearestSqrDistance;
-                    if (isNearer)
+                    if (sqrDistance < nearestSqrDistance)
                     {
                         nearestSqrDistance = sqrDistance;
                         nearestIndex = pointCount - 1;
@@ -631,8 +602,7 @@ namespace JALVIVIK.Vehicle
         public void SetTargetpoints()
         {
             this.targetPointList.Clear();
-            bool hasWaypoints = this.targetPointList != null && this.waypointList.Count > 0;
-            if (hasWaypoints)
+            if (this.targetPointList != null && this.waypointList.Count > 0)
             {
                 for (int i = 0; i < this.waypointList.Count; i++)
                 {
@@ -652,8 +622,7 @@ namespace JALVIVIK.Vehicle
             bool notReady = this.car == null || this.steering == null;
             if (!notReady)
             {
-                bool parkedOrNotInited = !this.car.Inited || this.car.AiMode == AIMode.Parking;
-                if (parkedOrNotInited)
+                if (!this.car.Inited || this.car.AiMode == AIMode.Parking)
                 {
                     this.car.brakeLock = true;
                     this.car.acceleration = 0f;
@@ -683,8 +652,7 @@ namespace JALVIVIK.Vehicle
             if (!notDriving)
             {
                 this.SetActiveWaypoint();
-                bool hasWaypoint = this.activeWaypoint != null;
-                if (hasWaypoint)
+                if (this.activeWaypoint != null)
                 {
                     if (this.activeWaypoint.leftCurve)
                     {
@@ -702,8 +670,7 @@ namespace JALVIVIK.Vehicle
                         }
                         else
                         {
-                            bool leftOfMidline = this.driver.distanceFromMidline < 0f;
-                            if (leftOfMidline)
+                            if (this.driver.distanceFromMidline < 0f)
                             {
                                 this.freeLaneWidth = this.laneWidth + this.driver.distanceFromMidline;
                             }
@@ -725,8 +692,7 @@ namespace JALVIVIK.Vehicle
                     case AIMode.Ready:
                         this.car.clutch = 1f;
                         this.car.brake = 1f;
-                        bool notRunning = !this.car.Ignition || !this.car.IsMotorRunning;
-                        if (notRunning)
+                        if (!this.car.Ignition || !this.car.IsMotorRunning)
                         {
                             this.brake = 1f;
                             this.car.Gear = 1;
@@ -736,11 +702,9 @@ namespace JALVIVIK.Vehicle
                         this.Revving();
                         return;
                     case AIMode.Race:
-                        bool engineOff = !this.car.Ignition || !this.car.IsMotorRunning;
-                        if (engineOff)
+                        if (!this.car.Ignition || !this.car.IsMotorRunning)
                         {
-                            bool autoShift = VFactory.useAutoClutch || this.car.AiMode != AIMode.Player || (this.car.AiMode == AIMode.Player && this.car.Driver.AutoShifter);
-                            if (autoShift)
+                            if (VFactory.useAutoClutch || this.car.AiMode != AIMode.Player || (this.car.AiMode == AIMode.Player && this.car.Driver.AutoShifter))
                             {
                                 this.car.Gear = 1;
                                 this.brake = 1f;
@@ -749,8 +713,7 @@ namespace JALVIVIK.Vehicle
                         }
                         break;
                     case AIMode.Finish:
-                        bool ignitionOff = !this.car.Ignition;
-                        if (ignitionOff)
+                        if (!this.car.Ignition)
                         {
                             this.car.DelayedIgnition(0.3f);
                         }
@@ -763,23 +726,20 @@ namespace JALVIVIK.Vehicle
                         return;
                     case AIMode.TowPullIn:
                     case AIMode.TowRelease:
-                        bool noTow = this.car.tow == null;
-                        if (noTow)
+                        if (this.car.tow == null)
                         {
                             this.Mode = AIMode.Player;
                         }
                         else
                         {
                             this.car.tow.Animate();
-                            bool isTowing = this.car.tow.CurrentState == Tow.State.TOWING;
-                            if (isTowing)
+                            if (this.car.tow.CurrentState == Tow.State.TOWING)
                             {
                                 this.Mode = AIMode.Player;
                             }
                             else
                             {
-                                bool towEmpty = this.car.tow.CurrentState == Tow.State.EMPTY;
-                                if (towEmpty)
+                                if (this.car.tow.CurrentState == Tow.State.EMPTY)
                                 {
                                     this.Mode = AIMode.Player;
                                 }
@@ -787,8 +747,7 @@ namespace JALVIVIK.Vehicle
                         }
                         return;
                 }
-                bool hasTires = this.tires != null;
-                if (hasTires)
+                if (this.tires != null)
                 {
                     this.actualTireStiffness = 0f;
                     // Average sideways stiffness of the tyres found by GetTires. An empty list
@@ -805,8 +764,7 @@ namespace JALVIVIK.Vehicle
                 }
                 this.SetMovingWaypoint();
                 this.CheckOpponents();
-                bool hasActiveWaypoint = this.activeWaypoint != null;
-                if (hasActiveWaypoint)
+                if (this.activeWaypoint != null)
                 {
                     this.driver.leftCurve = this.activeWaypoint.leftCurve;
                     this.driver.rightCurve = this.activeWaypoint.rightCurve;
@@ -835,8 +793,7 @@ namespace JALVIVIK.Vehicle
                 }
                 this.CalculateDesiredSpeed();
                 // No throttle while shifting or braking over 0.5.
-                bool noThrottle = (this.gBox && this.gBox.Shifting) || this.brake > 0.5;
-                if (noThrottle)
+                if ((this.gBox && this.gBox.Shifting) || this.brake > 0.5)
                 {
                     this.car.acceleration = 0f;
                 }
@@ -851,16 +808,13 @@ namespace JALVIVIK.Vehicle
                 // Stuck means being slow while pushing the throttle, upside down, or airborne and
                 // slow. Reset triggers once the count passes 300. The counter goes back to 0 when
                 // a reset triggers or the car is no longer stuck.
-                bool seemsStuck = this.speed < 5.0 && this.car.acceleration > 0.0 || (this.car.IsUpside || (!this.car.IsGrounded && this.speed < 5.0));
-                if (seemsStuck)
+                if (this.speed < 5.0 && this.car.acceleration > 0.0 || (this.car.IsUpside || (!this.car.IsGrounded && this.speed < 5.0)))
                 {
-                    bool canReset = this.Mode != AIMode.Stop && this.Mode != AIMode.Reset && this.Mode != AIMode.Finish;
-                    if (canReset)
+                    if (this.Mode != AIMode.Stop && this.Mode != AIMode.Reset && this.Mode != AIMode.Finish)
                     {
                         int prevStuckCount = this.stuckCount;
                         this.stuckCount = prevStuckCount + 1;
-                        bool stuckTooLong = prevStuckCount > this.resetStuckCount;
-                        if (stuckTooLong)
+                        if (prevStuckCount > this.resetStuckCount)
                         {
                             this.stuckCount = 0;
                             this.Mode = AIMode.Reset;
@@ -885,8 +839,7 @@ namespace JALVIVIK.Vehicle
             float distance = objectPositionOnTrack - this.driver.positionOnTrack;
             // The car-length margin keeps cars that are just behind or alongside negative, instead
             // of wrapping them to almost a full lap ahead.
-            bool farBehind = distance < -this.carLength;
-            if (farBehind)
+            if (distance < -this.carLength)
             {
                 distance = this.maxPositionOnTrack + distance;
             }
@@ -900,34 +853,29 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         private void ResetCar()
         {
-            bool noRace = this.race == null;
-            if (noRace)
+            if (this.race == null)
             {
                 this.race = RaceManager.Instance.Race;
             }
-            bool isTowing = this.car.tow != null && this.car.towing;
-            if (isTowing)
+            if (this.car.tow != null && this.car.towing)
             {
                 this.car.tow.ReleaseCar();
             }
-            bool hasMidline = this.race != null && this.driver != null && this.driver.Midline != null && this.driver.Midline.Length != 0;
-            if (hasMidline)
+            if (this.race != null && this.driver != null && this.driver.Midline != null && this.driver.Midline.Length != 0)
             {
                 bool clearBehind = true;
                 float closestBehind = float.MaxValue;
                 for (int i = 0; i < this.race.drivers.Count; i++)
                 {
                     Driver other = this.race.drivers[i];
-                    bool isOtherDriver = other != null && other.car != null && other != this.driver;
-                    if (isOtherDriver)
+                    if (other != null && other.car != null && other != this.driver)
                     {
                         float distanceBehind = -this.GetMidDistanceFrom(other.positionOnTrack);
                         // Range behind the car: 250 for a player car, 150 otherwise, times
                         // resetDistanceFactor. It is cut to 30% when this car is the player.
                         float watchRange = (other.car.Driver.isPlayer ? 250f : 150f) * CarAI.resetDistanceFactor;
                         watchRange *= (this.driver.isPlayer ? 0.3f : 1f);
-                        bool approachingFast = distanceBehind > -this.carLength && distanceBehind < watchRange && other.car.speed > 20f;
-                        if (approachingFast)
+                        if (distanceBehind > -this.carLength && distanceBehind < watchRange && other.car.speed > 20f)
                         {
                             closestBehind = ((distanceBehind < closestBehind) ? distanceBehind : closestBehind);
                             clearBehind = false;
@@ -938,8 +886,7 @@ namespace JALVIVIK.Vehicle
                 }
                 if (!clearBehind)
                 {
-                    bool isNpc = !this.driver.isPlayer;
-                    if (isNpc)
+                    if (!this.driver.isPlayer)
                     {
                         this.Mode = this.oldmode;
                     }
@@ -961,11 +908,9 @@ namespace JALVIVIK.Vehicle
                         placeFree = true;
                         foreach (Driver other in this.race.drivers)
                         {
-                            bool isOtherDriver = other != this.driver;
-                            if (isOtherDriver)
+                            if (other != this.driver)
                             {
-                                bool tooNear = (other.car.transform.position - resetPos).magnitude < this.carLength * 1.5f;
-                                if (tooNear)
+                                if ((other.car.transform.position - resetPos).magnitude < this.carLength * 1.5f)
                                 {
                                     resetPos -= backStep;
                                     placeFree = false;
@@ -995,12 +940,10 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         private void Revving()
         {
-            bool isNpc = !this.driver.isPlayer;
-            if (isNpc)
+            if (!this.driver.isPlayer)
             {
                 this.car.clutch = 1f;
-                bool notInSecond = this.car.Gear != 2;
-                if (notInSecond)
+                if (this.car.Gear != 2)
                 {
                     this.car.Gear = 2;
                 }
@@ -1016,8 +959,7 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         private void SetActiveWaypoint()
         {
-            bool canLocate = this.carPosition != null && this.driver != null && this.car != null && this.targetPointList != null && this.targetPointList.Count != 0;
-            if (canLocate)
+            if (this.carPosition != null && this.driver != null && this.car != null && this.targetPointList != null && this.targetPointList.Count != 0)
             {
                 this.FindCarPositionOnTargetLine(this.car.front.position, ref this.carPosition);
                 int index = this.carPosition.nearestTargetLineIndex;
@@ -1026,15 +968,13 @@ namespace JALVIVIK.Vehicle
                 // A brake point is chosen once: the active waypoint itself if it has a brake
                 // value, otherwise its precomputed next brake point. After that it only advances
                 // to the following brake point once the car has passed it on the track.
-                bool chooseBrakepoint = this.nextBrakepoint == null && this.activeWaypoint != null;
-                if (chooseBrakepoint)
+                if (this.nextBrakepoint == null && this.activeWaypoint != null)
                 {
                     this.nextBrakepoint = ((this.activeWaypoint.brake > 0f) ? this.activeWaypoint : this.activeWaypoint.nextBrakepoint);
                 }
                 else
                 {
-                    bool brakepointPassed = this.GetMidDistanceFrom(this.nextBrakepoint.positionOnTrack) < 0f;
-                    if (brakepointPassed)
+                    if (this.GetMidDistanceFrom(this.nextBrakepoint.positionOnTrack) < 0f)
                     {
                         this.nextBrakepoint = this.nextBrakepoint.nextBrakepoint;
                     }
@@ -1048,8 +988,7 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         private void SetMovingWaypoint()
         {
-            bool hasWaypoint = this.carPosition != null && this.driver != null && this.activeWaypoint != null;
-            if (hasWaypoint)
+            if (this.carPosition != null && this.driver != null && this.activeWaypoint != null)
             {
                 int index = this.activeWaypoint.index;
                 Vector3 pos = this.carPosition.pos;
@@ -1061,23 +1000,20 @@ namespace JALVIVIK.Vehicle
                 this.driver.leftCurve = this.activeWaypoint.leftCurve;
                 this.driver.rightCurve = this.activeWaypoint.rightCurve;
                 this.driver.noOvertake = this.activeWaypoint.noOvertake;
-                bool noLastTarget = this.lastTargetIndex < 0;
-                if (noLastTarget)
+                if (this.lastTargetIndex < 0)
                 {
                     this.lastTargetIndex = index;
                 }
                 AIWaypoint lastTargetWaypoint = this.waypointList[this.lastTargetIndex];
                 // A waypoint's lookAhead of -1 means "use the speed-based default". Any other
                 // value is floored at 5.
-                bool hasLookAhead = this.activeWaypoint.lookAhead != -1f;
-                if (hasLookAhead)
+                if (this.activeWaypoint.lookAhead != -1f)
                 {
                     this.distanceToMovingWP = Mathf.Max(this.activeWaypoint.lookAhead, 5f);
                 }
                 else
                 {
-                    bool nearCurve = this.activeWaypoint.leftCurve || this.activeWaypoint.rightCurve || lastTargetWaypoint.leftCurve || lastTargetWaypoint.rightCurve;
-                    if (nearCurve)
+                    if (this.activeWaypoint.leftCurve || this.activeWaypoint.rightCurve || lastTargetWaypoint.leftCurve || lastTargetWaypoint.rightCurve)
                     {
                         // Curves use a shorter look-ahead so the car does not cut the corner. At
                         // speed 100 this gives Lerp(10, 25, 0.5) = 17.5; on straights it gives
@@ -1095,11 +1031,9 @@ namespace JALVIVIK.Vehicle
                 // Example: a look-ahead of 17.5 scans 50, and a look-ahead of 10 scans 30.
                 this.lookForwardDistance = Mathf.Min(distanceToMovingWP * 3, 50f);
 
-                bool overtakingOffStage = this.overtakeInProgress && this.race.trackType != TrackType.STAGE;
-                if (overtakingOffStage)
+                if (this.overtakeInProgress && this.race.trackType != TrackType.STAGE)
                 {
-                    bool inCurve = this.driver.leftCurve || this.driver.rightCurve;
-                    if (inCurve)
+                    if (this.driver.leftCurve || this.driver.rightCurve)
                     {
                         // While overtaking in a curve, the usable lane shrinks to 55% unless the
                         // car passes on the outside of the bend.
@@ -1118,8 +1052,7 @@ namespace JALVIVIK.Vehicle
                     while (true)
                     {
                         this.targetWPPos = this.targetPointList[index];
-                        bool farEnough = Vector2.Distance(new Vector2(this.targetWPPos.x, this.targetWPPos.z), new Vector2(pos.x, pos.z)) >= this.distanceToMovingWP;
-                        if (farEnough)
+                        if (Vector2.Distance(new Vector2(this.targetWPPos.x, this.targetWPPos.z), new Vector2(pos.x, pos.z)) >= this.distanceToMovingWP)
                         {
                             this.lastTargetIndex = index;
                             forceCalcMovingWP = false;
@@ -1132,8 +1065,7 @@ namespace JALVIVIK.Vehicle
                             return;
                         }
                         index++;
-                        bool pastEnd = index == this.targetPointList.Count;
-                        if (pastEnd)
+                        if (index == this.targetPointList.Count)
                         {
                             index = 0;
                         }
@@ -1152,8 +1084,7 @@ namespace JALVIVIK.Vehicle
             bool noDriver = this.driver == null;
             if (!noDriver)
             {
-                bool noRace = this.race == null;
-                if (noRace)
+                if (this.race == null)
                 {
                     this.race = RaceManager.Instance.Race;
                 }
@@ -1171,8 +1102,7 @@ namespace JALVIVIK.Vehicle
                     this.opponentSideDistSign = 0f;
                     for (int i = 0; i < this.race.drivers.Count; i++)
                     {
-                        bool isOtherDriver = this.race.drivers[i] != this.driver && this.race.drivers[i] != null;
-                        if (isOtherDriver)
+                        if (this.race.drivers[i] != this.driver && this.race.drivers[i] != null)
                         {
                             Driver opp = this.race.drivers[i];
                             bool noOpponentCar = opp.car == null || opp == this.driver;
@@ -1195,28 +1125,23 @@ namespace JALVIVIK.Vehicle
                                 float pathWidth = halfWidths + 0.5f;
                                 // A slow car within 100 but beyond the normal scan range extends
                                 // the scan so it is seen in time.
-                                bool slowCarBeyondScan = distanceAhead < 100f && this.lookForwardDistance < distanceAhead && oppCar.speed < this.minRequiredSpeed && oppCar.speed < this.speed - 25f;
-                                if (slowCarBeyondScan)
+                                if (distanceAhead < 100f && this.lookForwardDistance < distanceAhead && oppCar.speed < this.minRequiredSpeed && oppCar.speed < this.speed - 25f)
                                 {
                                     this.lookForwardDistance = distanceAhead + 10f;
                                 }
                                 // Only cars between one car length behind and the scan distance
                                 // are considered.
-                                bool inScanRange = distanceAhead + this.carLength > 0f && distanceAhead < this.lookForwardDistance && absSideDistance >= 0f;
-                                if (inScanRange)
+                                if (distanceAhead + this.carLength > 0f && distanceAhead < this.lookForwardDistance && absSideDistance >= 0f)
                                 {
                                     // Cars within 1.5 car widths count, and so does the car
                                     // currently being overtaken, at any sideways distance.
-                                    bool nearPath = absSideDistance < sideScanWidth || opp == this.opponentToOvertake;
-                                    if (nearPath)
+                                    if (absSideDistance < sideScanWidth || opp == this.opponentToOvertake)
                                     {
                                         // Overlapping widths (plus 0.5) put a car in the path
                                         // ahead. Otherwise it counts as a side opponent.
-                                        bool inPath = absSideDistance < pathWidth;
-                                        if (inPath)
+                                        if (absSideDistance < pathWidth)
                                         {
-                                            bool closestAhead = distanceAhead > -this.carLength && distanceAhead < this.closestDist;
-                                            if (closestAhead)
+                                            if (distanceAhead > -this.carLength && distanceAhead < this.closestDist)
                                             {
                                                 this.closestOpponent = opp;
                                                 this.closestDist = distanceAhead;
@@ -1225,13 +1150,11 @@ namespace JALVIVIK.Vehicle
                                                 this.opponentSideDistSign = sideDistance;
                                                 // Emergency when the car ahead is below 40, this car
                                                 // is above 40, and the closing speed exceeds 25.
-                                                bool closingOnSlowCar = oppCar.speed < this.minRequiredSpeed && oppCar.speed < this.speed - 25f && this.speed > this.minRequiredSpeed;
-                                                if (closingOnSlowCar)
+                                                if (oppCar.speed < this.minRequiredSpeed && oppCar.speed < this.speed - 25f && this.speed > this.minRequiredSpeed)
                                                 {
                                                     this.emergency = true;
                                                 }
-                                                bool tooClose = distanceAhead < tooCloseDistance && absSideDistance < pathWidth;
-                                                if (tooClose)
+                                                if (distanceAhead < tooCloseDistance && absSideDistance < pathWidth)
                                                 {
                                                     this.opponentTooClose = true;
                                                 }
@@ -1239,8 +1162,7 @@ namespace JALVIVIK.Vehicle
                                         }
                                         else
                                         {
-                                            bool closestBeside = distanceAhead < this.closestSideDist;
-                                            if (closestBeside)
+                                            if (distanceAhead < this.closestSideDist)
                                             {
                                                 bool isOnLeft = sideDistance < 0f;
                                                 // A negative side distance blocks the left side, so
@@ -1249,15 +1171,13 @@ namespace JALVIVIK.Vehicle
                                                 this.driver.blockedRight = !isOnLeft;
                                                 this.closestSideOpponent = opp;
                                                 this.closestSideDist = distanceAhead;
-                                                bool tooCloseOnSide = distanceAhead < tooCloseDistance;
-                                                if (tooCloseOnSide)
+                                                if (distanceAhead < tooCloseDistance)
                                                 {
                                                     this.opponentTooCloseOnSide = true;
                                                 }
                                                 // When nothing is directly ahead, the side car
                                                 // becomes the reference for overtaking.
-                                                bool nothingAhead = this.closestOpponent == null;
-                                                if (nothingAhead)
+                                                if (this.closestOpponent == null)
                                                 {
                                                     this.closestOpponent = this.closestSideOpponent;
                                                     this.opponentFrontDist = distanceAhead;
@@ -1317,8 +1237,7 @@ namespace JALVIVIK.Vehicle
                 float d2x = v3.x - v2.x;
                 float d2y = v3.y - v2.y;
                 float denominator = d2y * d1x - d2x * d1y;
-                bool isParallel = denominator == 0f;
-                if (isParallel)
+                if (denominator == 0f)
                 {
                     result = false;
                 }
@@ -1326,8 +1245,7 @@ namespace JALVIVIK.Vehicle
                 {
                     float s = (d2x * (v0.y - v2.y) - d2y * (v0.x - v2.x)) / denominator;
                     float t = (d1x * (v0.y - v2.y) - d1y * (v0.x - v2.x)) / denominator;
-                    bool crossesAhead = 0f <= s && 0f <= t;
-                    if (crossesAhead)
+                    if (0f <= s && 0f <= t)
                     {
                         result = true;
                     }
@@ -1346,8 +1264,7 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         private void OvertakeDecision()
         {
-            bool dropOvertake = this.driver == null || this.closestOpponent == null || this.opponentFrontDist > this.lookForwardDistance || this.opponentFrontDist < -(this.carLength + this.closestOpponent.car.length);
-            if (dropOvertake)
+            if (this.driver == null || this.closestOpponent == null || this.opponentFrontDist > this.lookForwardDistance || this.opponentFrontDist < -(this.carLength + this.closestOpponent.car.length))
             {
                 this.overtakeInProgress = false;
                 this.overtakeWait = false;
@@ -1361,8 +1278,7 @@ namespace JALVIVIK.Vehicle
                 {
                     // Once alongside or past, or when closing fast right behind, the earlier side
                     // is kept and the decision is not repeated.
-                    bool alongsideOrClosingFast = this.opponentFrontDist < 0f || (this.opponentFrontDist < 5f && this.opponentCar.speed < this.speed - 25f);
-                    if (alongsideOrClosingFast)
+                    if (this.opponentFrontDist < 0f || (this.opponentFrontDist < 5f && this.opponentCar.speed < this.speed - 25f))
                     {
                         this.driver.canOvertakeLeft = (this.lastForcedSide < 0);
                         this.driver.canOvertakeRight = (this.lastForcedSide > 0);
@@ -1375,15 +1291,13 @@ namespace JALVIVIK.Vehicle
                 // width on the corresponding side.
                 float roomLeft = this.laneWidth - this.opponentToOvertake.distanceFromMidline - 1f;
                 float roomRight = this.laneWidth + this.opponentToOvertake.distanceFromMidline - 1f;
-                bool inRightCurve = this.driver.rightCurve || this.opponentToOvertake.rightCurve;
-                if (inRightCurve)
+                if (this.driver.rightCurve || this.opponentToOvertake.rightCurve)
                 {
                     roomLeft -= this.carWidth;
                 }
                 else
                 {
-                    bool inLeftCurve = this.driver.leftCurve || this.opponentToOvertake.leftCurve;
-                    if (inLeftCurve)
+                    if (this.driver.leftCurve || this.opponentToOvertake.leftCurve)
                     {
                         roomRight -= this.carWidth;
                     }
@@ -1395,29 +1309,24 @@ namespace JALVIVIK.Vehicle
                 float minSpeedAdvantage = 1f;
                 // A waypoint's no-overtake flag is overridden when this car is clearly faster or
                 // the opponent is not itself attacking this car.
-                bool overtakeAllowed = !this.opponentToOvertake.noOvertake || this.opponentCar.speed < this.speed - this.minSpeedDifference || this.opponentAI.opponentToOvertake != this.driver;
-                if (overtakeAllowed)
+                if (!this.opponentToOvertake.noOvertake || this.opponentCar.speed < this.speed - this.minSpeedDifference || this.opponentAI.opponentToOvertake != this.driver)
                 {
                     bool leftOpen = false;
                     // A side counts as open when there is room for the opponent's width. In a
                     // curve toward that side there must also be room for this car and a speed
                     // advantage of more than 1.
-                    bool leftHasRoom = roomLeft > this.opponentCar.width && (!this.driver.rightCurve || (roomLeft > this.carWidth && this.opponentCar.speed < this.car.speed - minSpeedAdvantage));
-                    if (leftHasRoom)
+                    if (roomLeft > this.opponentCar.width && (!this.driver.rightCurve || (roomLeft > this.carWidth && this.opponentCar.speed < this.car.speed - minSpeedAdvantage)))
                     {
-                        bool leftClear = !this.driver.blockedLeft && (!this.opponentToOvertake.rightCurve || (roomLeft > this.opponentCar.width && this.opponentCar.speed < this.car.speed - minSpeedAdvantage && this.driver.rightCurve)) && !this.opponentToOvertake.blockedLeft;
-                        if (leftClear)
+                        if (!this.driver.blockedLeft && (!this.opponentToOvertake.rightCurve || (roomLeft > this.opponentCar.width && this.opponentCar.speed < this.car.speed - minSpeedAdvantage && this.driver.rightCurve)) && !this.opponentToOvertake.blockedLeft)
                         {
                             leftOpen = this.opponentFrontDist > 0f || this.opponentSideDistSign > 0f;
                         }
                     }
                     canPassLeft = leftOpen;
                     bool rightOpen = false;
-                    bool rightHasRoom = roomRight > this.opponentCar.width && (!this.driver.leftCurve || (this.driver.leftCurve && roomRight > this.carWidth && this.opponentCar.speed < this.car.speed - minSpeedAdvantage));
-                    if (rightHasRoom)
+                    if (roomRight > this.opponentCar.width && (!this.driver.leftCurve || (this.driver.leftCurve && roomRight > this.carWidth && this.opponentCar.speed < this.car.speed - minSpeedAdvantage)))
                     {
-                        bool rightClear = !this.driver.blockedRight && (!this.opponentToOvertake.leftCurve || (roomRight > this.opponentCar.width && this.opponentCar.speed < this.car.speed - minSpeedAdvantage && this.driver.leftCurve)) && !this.opponentToOvertake.blockedRight;
-                        if (rightClear)
+                        if (!this.driver.blockedRight && (!this.opponentToOvertake.leftCurve || (roomRight > this.opponentCar.width && this.opponentCar.speed < this.car.speed - minSpeedAdvantage && this.driver.leftCurve)) && !this.opponentToOvertake.blockedRight)
                         {
                             rightOpen = this.opponentFrontDist > 0f || this.opponentSideDistSign < 0f;
                         }
@@ -1429,12 +1338,10 @@ namespace JALVIVIK.Vehicle
                 // When both sides are open, the previous side is kept unless the opponent's offset
                 // moves past 0.5 the other way. This hysteresis stops the choice from flipping
                 // every step.
-                bool bothSidesOpen = canPassLeft && canPassRight;
-                if (bothSidesOpen)
+                if (canPassLeft && canPassRight)
                 {
                     float sideHysteresis = 0.5f;
-                    bool chooseLeft = this.lastForcedSide == 1 && this.opponentSideDistSign > sideHysteresis || (this.opponentSideDistSign > 0f && this.lastForcedSide == 0) || (this.opponentSideDistSign > -sideHysteresis && this.lastForcedSide == -1);
-                    if (chooseLeft)
+                    if (this.lastForcedSide == 1 && this.opponentSideDistSign > sideHysteresis || (this.opponentSideDistSign > 0f && this.lastForcedSide == 0) || (this.opponentSideDistSign > -sideHysteresis && this.lastForcedSide == -1))
                     {
                         this.driver.overtakeLeft = true;
                         this.driver.overtakeRight = false;
@@ -1515,15 +1422,13 @@ namespace JALVIVIK.Vehicle
                 sideOffset += 2f;
             }
             // On loop tracks, finished cars do not pass racing cars above 40.
-            bool finishedBehindRacer = this.mode == AIMode.Finish && this.race.trackType == TrackType.LOOP && opponentSpeed > this.minRequiredSpeed;
-            if (finishedBehindRacer)
+            if (this.mode == AIMode.Finish && this.race.trackType == TrackType.LOOP && opponentSpeed > this.minRequiredSpeed)
             {
                 this.overtakeWait = true;
             }
             else
             {
-                bool noSideChosen = overtakeSide == 0;
-                if (noSideChosen)
+                if (overtakeSide == 0)
                 {
                     this.overtakeWait = true;
                 }
@@ -1544,8 +1449,7 @@ namespace JALVIVIK.Vehicle
                     }
                     else
                     {
-                        bool tooFarOrTooNarrow = this.opponentFrontDist > passStartDistance || roomOnSide < sideOffset;
-                        if (tooFarOrTooNarrow)
+                        if (this.opponentFrontDist > passStartDistance || roomOnSide < sideOffset)
                         {
                             this.overtakeWait = true;
                         }
@@ -1599,8 +1503,7 @@ namespace JALVIVIK.Vehicle
                 // While waiting, the side is cleared so the next decision can pick freely.
                 this.lastForcedSide = 0;
                 float waitDistance = Mathf.Max(this.GetRequiredBrakingDistance(this.speed, opponentSpeed), minFollowDistance);
-                bool shouldMatchSpeed = this.opponentFrontDist > waitDistance || this.opponentTooClose;
-                if (shouldMatchSpeed)
+                if (this.opponentFrontDist > waitDistance || this.opponentTooClose)
                 {
                     this.MatchingSpeed(this.opponentToOvertake, -5f);
                 }
@@ -1615,8 +1518,7 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         private void SetTargetPos(Vector3 pos, float speed)
         {
-            bool hasPrevTarget = this.prevTargetPoint != Vector3.zero;
-            if (hasPrevTarget)
+            if (this.prevTargetPoint != Vector3.zero)
             {
                 this.targetPointPos = Vector3.Lerp(this.prevTargetPoint, pos, Time.fixedDeltaTime * speed);
             }
@@ -1637,25 +1539,21 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         private float MatchingSpeed(Driver op, float speedDiff = 0f)
         {
-            bool closingIn = op.car.speed + speedDiff < this.speed;
-            if (closingIn)
+            if (op.car.speed + speedDiff < this.speed)
             {
                 float requiredBrakingDistance = this.GetRequiredBrakingDistance(this.speed, op.car.speed);
                 float safetyMargin = (op.car.speed < this.minRequiredSpeed) ? (this.speed / 2f) : 12f;
                 this.freeDistance = (op.car.transform.position - base.transform.position).magnitude;
-                bool cannotStopInTime = requiredBrakingDistance >= this.freeDistance - safetyMargin;
-                if (cannotStopInTime)
+                if (requiredBrakingDistance >= this.freeDistance - safetyMargin)
                 {
                     // The speed is only matched while the opponent stays above its waypoint speed
                     // minus 10, and at least 40. The result is floored at 20.
                     float minMatchSpeed = Mathf.Max(op.car.GetAI(false).wpSpeed - this.minSpeedDifference, this.minRequiredSpeed);
                     this.emergency = true;
-                    bool opponentFastEnough = op.car.speed > minMatchSpeed;
-                    if (opponentFastEnough)
+                    if (op.car.speed > minMatchSpeed)
                     {
                         this.desiredSpeed = op.car.speed + speedDiff;
-                        bool belowFloor = this.desiredSpeed < this.minRequiredSpeed / 2f;
-                        if (belowFloor)
+                        if (this.desiredSpeed < this.minRequiredSpeed / 2f)
                         {
                             this.desiredSpeed = this.minRequiredSpeed / 2f;
                         }
@@ -1683,18 +1581,15 @@ namespace JALVIVIK.Vehicle
             float steerAngle = this.steering.SteerAngle;
             steerInput /= this.steering.maxAngle;
             float steerCorrection = 0f;
-            bool sideCrowded = this.opponentTooCloseOnSide || this.driver.blockedLeft || this.driver.blockedRight;
-            if (sideCrowded)
+            if (this.opponentTooCloseOnSide || this.driver.blockedLeft || this.driver.blockedRight)
             {
                 // Each of these bias terms adds 0.05 of steering. The nudges are not exclusive, so
                 // both can apply at once and cancel out.
-                bool nudgeRight = this.opponentSideDistSign < 0f || this.driver.blockedLeft;
-                if (nudgeRight)
+                if (this.opponentSideDistSign < 0f || this.driver.blockedLeft)
                 {
                     steerCorrection += 0.05f;
                 }
-                bool nudgeLeft = this.opponentSideDistSign > 0f || this.driver.blockedRight;
-                if (nudgeLeft)
+                if (this.opponentSideDistSign > 0f || this.driver.blockedRight)
                 {
                     steerCorrection -= 0.05f;
                 }
@@ -1703,8 +1598,7 @@ namespace JALVIVIK.Vehicle
             // and 0.6 of free lane left, the push back toward the midline is Lerp(0.1, 0, 0.5) =
             // 0.05.
             float edgeMargin = (this.driver.rightCurve || this.driver.leftCurve) ? 2.5f : 1.2f;
-            bool nearLaneEdge = this.freeLaneWidth < edgeMargin;
-            if (nearLaneEdge)
+            if (this.freeLaneWidth < edgeMargin)
             {
                 float midlineSide = Mathf.Sign(this.driver.distanceFromMidline);
                 steerCorrection += Mathf.Lerp(0.1f, 0f, this.freeLaneWidth / edgeMargin) * midlineSide;
@@ -1713,12 +1607,10 @@ namespace JALVIVIK.Vehicle
             // Lateral correction toward the line between the previous and active waypoints applies
             // only outside overtakes and off stage tracks. It also needs the car to project onto
             // that segment.
-            bool correctToWPLine = this.enableWPCorrection && !this.overtakeInProgress && this.race.trackType != TrackType.STAGE && this.getTargetLinePosition(this.prevWPPos, this.activeWPPos, base.transform.position, ref this.wpLinePos);
-            if (correctToWPLine)
+            if (this.enableWPCorrection && !this.overtakeInProgress && this.race.trackType != TrackType.STAGE && this.getTargetLinePosition(this.prevWPPos, this.activeWPPos, base.transform.position, ref this.wpLinePos))
             {
                 this.sideDistFromWP = Vector3.Distance(base.transform.position, this.wpLinePos) * Mathf.Sign((this.prevWPPos.x - this.activeWPPos.x) * (base.transform.position.z - this.activeWPPos.z) - (this.prevWPPos.z - this.activeWPPos.z) * (base.transform.position.x - this.activeWPPos.x));
-                bool offWPLine = Mathf.Abs(this.sideDistFromWP) > 0.2f;
-                if (offWPLine)
+                if (Mathf.Abs(this.sideDistFromWP) > 0.2f)
                 {
                     // Offsets within 0.2 are ignored. Beyond that the correction is 0.02 per unit,
                     // capped at ±0.1: an offset of 3 gives -0.06.
@@ -1739,8 +1631,7 @@ namespace JALVIVIK.Vehicle
             if (!noWaypoint)
             {
                 float speedCap = 0f;
-                bool cappedByOpponent = this.emergency && this.opponentToOvertake != null;
-                if (cappedByOpponent)
+                if (this.emergency && this.opponentToOvertake != null)
                 {
                     // In an emergency the cap is the opponent's speed minus 10, but at least half
                     // the minimum required speed (20 with the default of 40).
@@ -1748,11 +1639,9 @@ namespace JALVIVIK.Vehicle
                 }
                 else
                 {
-                    bool isFinished = this.mode == AIMode.Finish;
-                    if (isFinished)
+                    if (this.mode == AIMode.Finish)
                     {
-                        bool isStage = this.race.trackType == TrackType.STAGE;
-                        if (isStage)
+                        if (this.race.trackType == TrackType.STAGE)
                         {
                             this.desiredSpeed = 0f;
                             return;
@@ -1764,11 +1653,9 @@ namespace JALVIVIK.Vehicle
                 }
                 this.brakingDistance = 0f;
                 this.freeDistance = 0f;
-                bool hasWaypoint = this.activeWaypoint != null;
-                if (hasWaypoint)
+                if (this.activeWaypoint != null)
                 {
-                    bool stageBrakeFlag = this.race.trackType == TrackType.STAGE && (this.activeWaypoint.brake == 1f || (this.nextBrakepoint != null && this.nextBrakepoint.brake == 1f));
-                    if (stageBrakeFlag)
+                    if (this.race.trackType == TrackType.STAGE && (this.activeWaypoint.brake == 1f || (this.nextBrakepoint != null && this.nextBrakepoint.brake == 1f)))
                     {
                         // 600 works as "no limit" throughout this class. Stage tracks ignore
                         // brake-flagged waypoints here.
@@ -1778,24 +1665,21 @@ namespace JALVIVIK.Vehicle
                     {
                         this.wpSpeed = ((this.activeWaypoint.speed < 0f) ? 600f : this.activeWaypoint.speed);
                         AIWaypoint targetWaypoint = this.waypointList[this.lastTargetIndex];
-                        bool nearCurve = this.activeWaypoint.leftCurve || this.activeWaypoint.rightCurve || this.previousActiveWaypoint.leftCurve || this.previousActiveWaypoint.rightCurve || targetWaypoint.leftCurve || targetWaypoint.rightCurve;
-                        if (nearCurve)
+                        if (this.activeWaypoint.leftCurve || this.activeWaypoint.rightCurve || this.previousActiveWaypoint.leftCurve || this.previousActiveWaypoint.rightCurve || targetWaypoint.leftCurve || targetWaypoint.rightCurve)
                         {
                             // In or near curves, the recorded speed replaces the configured
                             // waypoint speed.
                             this.wpSpeed = this.activeWaypoint.recordedSpeed;
                         }
                         float brakePointSpeed = (this.nextBrakepoint != null) ? Mathf.Min(this.nextBrakepoint.recordedSpeed, this.nextBrakepoint.speed) : 0f;
-                        bool brakePointSlower = this.nextBrakepoint != null && brakePointSpeed <= this.speed;
-                        if (brakePointSlower)
+                        if (this.nextBrakepoint != null && brakePointSpeed <= this.speed)
                         {
                             // Braking starts only once the distance to the brake point is no more
                             // than the required braking distance. Example: at 100 toward a 60
                             // brake point with good grip, that is within 16 units.
                             this.brakingDistance = this.GetRequiredBrakingDistance(this.speed, this.nextBrakepoint.speed);
                             this.freeDistance = this.GetMidDistanceFrom(this.nextBrakepoint.positionOnTrack);
-                            bool withinBrakingDistance = this.freeDistance <= this.brakingDistance;
-                            if (withinBrakingDistance)
+                            if (this.freeDistance <= this.brakingDistance)
                             {
                                 this.wpSpeed = brakePointSpeed;
                             }
@@ -1806,8 +1690,7 @@ namespace JALVIVIK.Vehicle
                 // The result always lies between the minimum required speed (40) and 600. A cap of
                 // 0 means no cap.
                 this.desiredSpeed = Mathf.Clamp(this.wpSpeed, this.minRequiredSpeed, 600f);
-                bool aboveCap = speedCap > 0f && this.desiredSpeed > speedCap;
-                if (aboveCap)
+                if (speedCap > 0f && this.desiredSpeed > speedCap)
                 {
                     this.desiredSpeed = speedCap;
                 }
@@ -1839,8 +1722,7 @@ namespace JALVIVIK.Vehicle
             }
             else
             {
-                bool noBrakes = this.car.MaxBrakePower <= 0f;
-                if (noBrakes)
+                if (this.car.MaxBrakePower <= 0f)
                 {
                     result = 100f;
                 }
@@ -1853,8 +1735,7 @@ namespace JALVIVIK.Vehicle
                     grip *= this.npcSkill;
                     grip *= 1200f / this.car.Mass;
                     grip *= this.car.frontGrip;
-                    bool committedOvertake = this.overtakeInProgress && !this.overtakeWait;
-                    if (committedOvertake)
+                    if (this.overtakeInProgress && !this.overtakeWait)
                     {
                         // Committed overtakes assume 20% more grip, so they brake later than
                         // normal driving does.
@@ -1876,13 +1757,11 @@ namespace JALVIVIK.Vehicle
         private void SetSpeed()
         {
             float fixedDeltaTime = Time.fixedDeltaTime;
-            bool brakeHard = this.emergency || this.opponentTooClose;
-            if (brakeHard)
+            if (this.emergency || this.opponentTooClose)
             {
                 this.car.acceleration = 0f;
                 this.car.brake = 1f;
-                bool brakeForOpponent = this.overtakeInProgress && this.opponentToOvertake != null;
-                if (brakeForOpponent)
+                if (this.overtakeInProgress && this.opponentToOvertake != null)
                 {
                     // While overtaking, the brake scales with the closing speed and is full at 5
                     // or more faster than the opponent.
@@ -1891,11 +1770,9 @@ namespace JALVIVIK.Vehicle
             }
             else
             {
-                bool isFinished = this.race != null && this.mode == AIMode.Finish;
-                if (isFinished)
+                if (this.race != null && this.mode == AIMode.Finish)
                 {
-                    bool isStage = this.race.trackType == TrackType.STAGE;
-                    if (isStage)
+                    if (this.race.trackType == TrackType.STAGE)
                     {
                         this.car.brake = 1f;
                         this.car.acceleration = 0f;
@@ -1907,24 +1784,20 @@ namespace JALVIVIK.Vehicle
                         // The finish throttle moves by the speed error times the step, and 50
                         // times slower when speeding up. It is kept between 0.1 and 0.8.
                         float throttleChange = Mathf.Abs(this.desiredSpeed - this.speed) * Time.fixedDeltaTime;
-                        bool belowDesiredSpeed = this.desiredSpeed > this.speed;
-                        if (belowDesiredSpeed)
+                        if (this.desiredSpeed > this.speed)
                         {
                             this.car.acceleration += throttleChange * 0.02f;
-                            bool aboveMaxThrottle = this.car.acceleration > maxFinishThrottle;
-                            if (aboveMaxThrottle)
+                            if (this.car.acceleration > maxFinishThrottle)
                             {
                                 this.car.acceleration = maxFinishThrottle;
                             }
                         }
                         else
                         {
-                            bool aboveDesiredSpeed = this.desiredSpeed < this.speed;
-                            if (aboveDesiredSpeed)
+                            if (this.desiredSpeed < this.speed)
                             {
                                 this.car.acceleration -= throttleChange;
-                                bool belowMinThrottle = this.car.acceleration < minFinishThrottle;
-                                if (belowMinThrottle)
+                                if (this.car.acceleration < minFinishThrottle)
                                 {
                                     this.car.acceleration = minFinishThrottle;
                                 }
@@ -1939,8 +1812,7 @@ namespace JALVIVIK.Vehicle
                 {
                     // This branch also covers the case where no race is loaded. In that case the
                     // car brakes between 0.5 and 1, rising with speed up to 100.
-                    bool brakeToStop = this.race == null || (this.race.trackType == TrackType.STAGE && this.mode == AIMode.Finish && this.driver.result.position > 1);
-                    if (brakeToStop)
+                    if (this.race == null || (this.race.trackType == TrackType.STAGE && this.mode == AIMode.Finish && this.driver.result.position > 1))
                     {
                         this.acceleration = 0f;
                         this.brake = Mathf.Lerp(0.5f, 1f, this.speed / 100f);
@@ -1963,8 +1835,7 @@ namespace JALVIVIK.Vehicle
                         float steerAllowance = isTarmac ? (0.3f * (120f / flooredSpeed)) : (0.3f * (200f / flooredSpeed));
                         // Drag tires or salt lake on stage tracks get slip limits of 1, which
                         // effectively turns off traction control.
-                        bool noTractionControl = this.race.trackType == TrackType.STAGE && (this.car.TireType == Tire.TireType.drag || this.car.Surface == SurfaceMapLegacy.SurfaceType.SALTLAKE);
-                        if (noTractionControl)
+                        if (this.race.trackType == TrackType.STAGE && (this.car.TireType == Tire.TireType.drag || this.car.Surface == SurfaceMapLegacy.SurfaceType.SALTLAKE))
                         {
                             frontSlipLimit = 1f;
                             rearSlipLimit = 1f;
@@ -1979,8 +1850,7 @@ namespace JALVIVIK.Vehicle
                             }
                             else
                             {
-                                bool isRaceTarmac = this.car.Surface == SurfaceMapLegacy.SurfaceType.RACETARMAC;
-                                if (isRaceTarmac)
+                                if (this.car.Surface == SurfaceMapLegacy.SurfaceType.RACETARMAC)
                                 {
                                     frontSlipLimit = 0.1f;
                                     rearSlipLimit = 0.18f;
@@ -1989,16 +1859,14 @@ namespace JALVIVIK.Vehicle
                         }
                         else
                         {
-                            bool isRaceTarmac = this.car.Surface == SurfaceMapLegacy.SurfaceType.RACETARMAC;
-                            if (isRaceTarmac)
+                            if (this.car.Surface == SurfaceMapLegacy.SurfaceType.RACETARMAC)
                             {
                                 frontSlipLimit = 0.1f;
                                 rearSlipLimit = 0.11f;
                             }
                             else
                             {
-                                bool offTarmac = this.car.Surface != SurfaceMapLegacy.SurfaceType.TARMAC;
-                                if (offTarmac)
+                                if (this.car.Surface != SurfaceMapLegacy.SurfaceType.TARMAC)
                                 {
                                     frontSlipLimit = 0.28f;
                                     rearSlipLimit = 0.2f;
@@ -2012,27 +1880,23 @@ namespace JALVIVIK.Vehicle
                         // slide grows from 0 as measured slip passes the limit. A rear slip of
                         // twice the limit gives 0.5. Front slip is averaged with whatever rear
                         // value has been set.
-                        bool rearSliding = this.car.rearSideSlide > rearSlipLimit;
-                        if (rearSliding)
+                        if (this.car.rearSideSlide > rearSlipLimit)
                         {
                             this.slide = Mathf.Clamp01(1f - rearSlipLimit / this.car.rearSideSlide);
                         }
-                        bool frontSliding = this.car.frontSideSlide > frontSlipLimit;
-                        if (frontSliding)
+                        if (this.car.frontSideSlide > frontSlipLimit)
                         {
                             this.slide = Mathf.Clamp01((this.slide + 1f - frontSlipLimit / this.car.frontSideSlide) / 2f);
                         }
                         
                         this.targetSpeed = Mathf.Max(this.minRequiredSpeed, this.desiredSpeed);
-                        bool canAccelerate = this.speed < this.targetSpeed && this.gBox != null && !this.gBox.Shifting;
-                        if (canAccelerate)
+                        if (this.speed < this.targetSpeed && this.gBox != null && !this.gBox.Shifting)
                         {
                             this.car.brake = 0f;
                             // Traction limiting applies above 40: when steering exceeds the
                             // allowance, or when sliding near a lane edge, in a curve, or well off
                             // the waypoint line.
-                            bool limitTraction = this.car.speed > this.minRequiredSpeed && (steerAmount > steerAllowance || this.slide > 0.0 && (this.freeLaneWidth < 0.5f || (this.freeLaneWidth < 2.5f && (this.driver.leftCurve || this.driver.rightCurve) || Mathf.Abs(this.sideDistFromWP) > 4f)));
-                            if (limitTraction)
+                            if (this.car.speed > this.minRequiredSpeed && (steerAmount > steerAllowance || this.slide > 0.0 && (this.freeLaneWidth < 0.5f || (this.freeLaneWidth < 2.5f && (this.driver.leftCurve || this.driver.rightCurve) || Mathf.Abs(this.sideDistFromWP) > 4f))))
                             {
                                 float throttleFactor = 1f;
                                 // On rear drive the throttle drops to 80% at full lock.
@@ -2043,8 +1907,7 @@ namespace JALVIVIK.Vehicle
                                 // This holds when the car is on the outside of the curve. Sliding
                                 // there cuts rear-drive throttle up to 55%, and front-drive
                                 // throttle up to 15%.
-                                bool onCurveOutside = (this.activeWaypoint.rightCurve && this.driver.distanceFromMidline > 0f) || (this.activeWaypoint.leftCurve && this.driver.distanceFromMidline < 0f);
-                                if (onCurveOutside)
+                                if ((this.activeWaypoint.rightCurve && this.driver.distanceFromMidline > 0f) || (this.activeWaypoint.leftCurve && this.driver.distanceFromMidline < 0f))
                                 {
                                     if (this.isFrontWheelDrive)
                                     {
@@ -2055,16 +1918,14 @@ namespace JALVIVIK.Vehicle
                                         throttleFactor *= Mathf.Lerp(1f, 0.45f, this.slide);
                                     }
                                 }
-                                bool correctToWPLine = this.enableWPCorrection && !this.overtakeInProgress && this.race.trackType != TrackType.STAGE;
-                                if (correctToWPLine)
+                                if (this.enableWPCorrection && !this.overtakeInProgress && this.race.trackType != TrackType.STAGE)
                                 {
                                     throttleFactor *= Mathf.Lerp(1f, 0.5f, Mathf.Abs(this.sideDistFromWP) / 3f);
                                 }
                                 // It multiplies the previous step's throttle, so repeated limiting
                                 // keeps reducing it.
                                 this.car.acceleration = this.acceleration * throttleFactor;
-                                bool lowThrottle = this.car.acceleration < 0.1f;
-                                if (lowThrottle)
+                                if (this.car.acceleration < 0.1f)
                                 {
                                     // Very low throttle also opens the clutch.
                                     this.car.clutch = 1f;
@@ -2073,11 +1934,9 @@ namespace JALVIVIK.Vehicle
                             else
                             {
                                 float liftRate = 1f;
-                                bool nearlyStraight = steerAmount < 0.2f || (this.race.trackType == TrackType.STAGE && (this.car.TireType == Tire.TireType.drag || this.car.Surface == SurfaceMapLegacy.SurfaceType.SALTLAKE));
-                                if (nearlyStraight)
+                                if (steerAmount < 0.2f || (this.race.trackType == TrackType.STAGE && (this.car.TireType == Tire.TireType.drag || this.car.Surface == SurfaceMapLegacy.SurfaceType.SALTLAKE)))
                                 {
-                                    bool inCurveOrSliding = this.activeWaypoint.leftCurve || this.activeWaypoint.rightCurve || this.slide > 0.15;
-                                    if (inCurveOrSliding)
+                                    if (this.activeWaypoint.leftCurve || this.activeWaypoint.rightCurve || this.slide > 0.15)
                                     {
                                         // In curves or while sliding, throttle eases toward the
                                         // waypoint's recorded throttle at twice the physics rate.
@@ -2093,8 +1952,7 @@ namespace JALVIVIK.Vehicle
                                     // Sliding raises this factor from 1 up to 100, so the Lerp
                                     // below closes the throttle much faster.
                                     liftRate = Mathf.Lerp(1f, 100f, this.slide);
-                                    bool waitingToOvertake = this.overtakeInProgress && this.overtakeWait;
-                                    if (waitingToOvertake)
+                                    if (this.overtakeInProgress && this.overtakeWait)
                                     {
                                         liftRate *= 1.2f;
                                     }
@@ -2102,8 +1960,7 @@ namespace JALVIVIK.Vehicle
                                     {
                                         liftRate *= ((this.activeWaypoint.leftCurve || this.activeWaypoint.rightCurve) ? 1.45f : 1.15f);
                                     }
-                                    bool slidingOrInCurve = this.slide > 0.1 || this.driver.leftCurve || this.driver.rightCurve;
-                                    if (slidingOrInCurve)
+                                    if (this.slide > 0.1 || this.driver.leftCurve || this.driver.rightCurve)
                                     {
                                         // The factor depends on speed relative to the target.
                                         // Example: at 0.02 per step, with no slide and speed equal
@@ -2117,8 +1974,7 @@ namespace JALVIVIK.Vehicle
                                     }
                                     // Above 40 the throttle never exceeds the waypoint's recorded
                                     // throttle.
-                                    bool aboveRecordedThrottle = this.speed > this.minRequiredSpeed && this.car.acceleration > this.activeWaypoint.recordedAccelerator;
-                                    if (aboveRecordedThrottle)
+                                    if (this.speed > this.minRequiredSpeed && this.car.acceleration > this.activeWaypoint.recordedAccelerator)
                                     {
                                         this.car.acceleration = this.activeWaypoint.recordedAccelerator;
                                     }
@@ -2127,15 +1983,13 @@ namespace JALVIVIK.Vehicle
                         }
                         else
                         {
-                            bool aboveTargetSpeed = this.speed > this.targetSpeed && this.speed > 0f;
-                            if (aboveTargetSpeed)
+                            if (this.speed > this.targetSpeed && this.speed > 0f)
                             {
                                 float flooredTargetSpeed = (this.targetSpeed < 1f) ? 1f : this.targetSpeed;
                                 // Within 5 of the target the car only lifts off. Beyond that it
                                 // brakes, harder when turning or sliding, and lighter on low
                                 // friction.
-                                bool nearTargetSpeed = flooredTargetSpeed + 5f > this.speed;
-                                if (nearTargetSpeed)
+                                if (flooredTargetSpeed + 5f > this.speed)
                                 {
                                     this.car.acceleration = Mathf.Lerp(this.car.acceleration, 0f, fixedDeltaTime * 3f);
                                     this.car.brake = 0f;
@@ -2144,8 +1998,7 @@ namespace JALVIVIK.Vehicle
                                 {
                                     this.car.acceleration = 0f;
                                     this.car.brake = this.brake;
-                                    bool turningOrSliding = steerAmount > 0.15 || this.driver.leftCurve || this.driver.rightCurve || this.slide > 0.2;
-                                    if (turningOrSliding)
+                                    if (steerAmount > 0.15 || this.driver.leftCurve || this.driver.rightCurve || this.slide > 0.2)
                                     {
                                         this.car.brake = Mathf.Lerp(0.3f, 1f, surfaceFriction * (1f - this.slide));
                                     }
@@ -2155,8 +2008,7 @@ namespace JALVIVIK.Vehicle
                                     }
                                 }
                                 // The waypoint's recorded brake is a lower limit for braking.
-                                bool belowRecordedBrake = this.car.brake < this.activeWaypoint.recordedBrake;
-                                if (belowRecordedBrake)
+                                if (this.car.brake < this.activeWaypoint.recordedBrake)
                                 {
                                     this.car.brake = this.activeWaypoint.recordedBrake;
                                 }
@@ -2164,15 +2016,13 @@ namespace JALVIVIK.Vehicle
                         }
                         this.car.handbrake = 0f;
                         // Brake inputs below 0.12 are dropped.
-                        bool brakeTooLight = this.car.brake < 0.12;
-                        if (brakeTooLight)
+                        if (this.car.brake < 0.12)
                         {
                             this.car.brake = 0f;
                         }
                         else
                         {
-                            bool isSteering = steerAmount > 0.1;
-                            if (isSteering)
+                            if (steerAmount > 0.1)
                             {
                                 // While steering, the brake eases slightly each step to keep front
                                 // grip for turning.
@@ -2201,21 +2051,18 @@ namespace JALVIVIK.Vehicle
                 Vector3 segmentStart = this.driver.Midline[i].position;
                 Vector3 segmentEnd = this.driver.Midline[i + 1].position;
                 float sqrDistance = this.dist3(segmentStart.x, segmentStart.z, segmentEnd.x, segmentEnd.z, waypointPos.x, waypointPos.z);
-                bool isNearer = sqrDistance < nearestSqrDistance;
-                if (isNearer)
+                if (sqrDistance < nearestSqrDistance)
                 {
                     nearestSqrDistance = sqrDistance;
                     nearestIndex = i;
                 }
             }
-            bool isLoop = this.driver.trackType == TrackType.LOOP;
-            if (isLoop)
+            if (this.driver.trackType == TrackType.LOOP)
             {
                 Vector3 segmentStart = this.driver.Midline[this.driver.Midline.Length - 1].position;
                 Vector3 segmentEnd = this.driver.Midline[0].position;
                 float sqrDistance = this.dist3(segmentStart.x, segmentStart.z, segmentEnd.x, segmentEnd.z, waypointPos.x, waypointPos.z);
-                bool isNearer = sqrDistance < nearestSqrDistance;
-                if (isNearer)
+                if (sqrDistance < nearestSqrDistance)
                 {
                     nearestSqrDistance = sqrDistance;
                     nearestIndex = this.driver.Midline.Length - 1;
@@ -2262,8 +2109,7 @@ namespace JALVIVIK.Vehicle
                 Vector3 segmentEnd = this.targetPointList[i + 1];
                 float sqrDistance = this.dist3(segmentStart.x, segmentStart.z, segmentEnd.x, segmentEnd.z, pos.x, pos.z);
                 segmentStart = segmentEnd;
-                bool isNearer = sqrDistance < nearestSqrDistance;
-                if (isNearer)
+                if (sqrDistance < nearestSqrDistance)
                 {
                     nearestSqrDistance = sqrDistance;
                     nearestTargetLineIndex = i;
@@ -2271,14 +2117,12 @@ namespace JALVIVIK.Vehicle
             }
             // Here a loop is checked through the race's TrackType.LOOP. GetPositionOnTrack and
             // ActiveWaypointMidlineDistance test the driver's trackType instead.
-            bool checkClosingSegment = this.race == null || this.race.trackType == TrackType.LOOP;
-            if (checkClosingSegment)
+            if (this.race == null || this.race.trackType == TrackType.LOOP)
             {
                 segmentStart = this.targetPointList[lastIndex];
                 Vector3 segmentEnd = this.targetPointList[0];
                 float sqrDistance = this.dist3(segmentStart.x, segmentStart.z, segmentEnd.x, segmentEnd.z, pos.x, pos.z);
-                bool isNearer = sqrDistance < nearestSqrDistance;
-                if (isNearer)
+                if (sqrDistance < nearestSqrDistance)
                 {
                     nearestSqrDistance = sqrDistance;
                     nearestTargetLineIndex = lastIndex;
@@ -2310,23 +2154,20 @@ namespace JALVIVIK.Vehicle
             float perpDx = perpX - p0.x;
             float denominator = (perpZ - p0.z) * dx - perpDx * dz;
             // A zero denominator means a degenerate segment, and p falls back to l1.
-            bool isDegenerate = denominator == 0f;
-            if (isDegenerate)
+            if (denominator == 0f)
             {
                 p = l1;
             }
             else
             {
                 float t = ((perpX - p0.x) * (l1.z - p0.z) - (perpZ - p0.z) * (l1.x - p0.x)) / denominator;
-                bool beforeStart = t < 0f;
-                if (beforeStart)
+                if (t < 0f)
                 {
                     p = l1;
                 }
                 else
                 {
-                    bool afterEnd = t > 1f;
-                    if (afterEnd)
+                    if (t > 1f)
                     {
                         p = l2;
                     }
@@ -2357,23 +2198,20 @@ namespace JALVIVIK.Vehicle
             // A zero-length segment leaves the parameter at -1, so the distance is measured to
             // (x1, y1).
             float t = -1f;
-            bool hasLength = lengthSq != 0f;
-            if (hasLength)
+            if (lengthSq != 0f)
             {
                 t = dot / lengthSq;
             }
             float nearestX;
             float nearestY;
-            bool beforeStart = t < 0f;
-            if (beforeStart)
+            if (t < 0f)
             {
                 nearestX = x1;
                 nearestY = y1;
             }
             else
             {
-                bool afterEnd = t > 1f;
-                if (afterEnd)
+                if (t > 1f)
                 {
                     nearestX = x2;
                     nearestY = y2;
@@ -2395,21 +2233,17 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         public void ProcessGameEvent(string eventName, string data)
         {
-            bool isTimeOfDay = eventName == "TimeOfDay" && this.car.Driver != null;
-            if (isTimeOfDay)
+            if (eventName == "TimeOfDay" && this.car.Driver != null)
             {
-                bool isNpc = !this.car.Driver.isPlayer;
-                if (isNpc)
+                if (!this.car.Driver.isPlayer)
                 {
-                    bool isDark = data == "DAWN" || data == "SUNSET" || data == "NIGHT";
-                    if (isDark)
+                    if (data == "DAWN" || data == "SUNSET" || data == "NIGHT")
                     {
                         this.car.lightSwitch = true;
                         return;
                     }
                 }
-                bool npcAtDay = !this.car.Driver.isPlayer && data == "DAY";
-                if (npcAtDay)
+                if (!this.car.Driver.isPlayer && data == "DAY")
                 {
                     this.car.lightSwitch = false;
                 }
@@ -2421,8 +2255,7 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         public void ProcessRaceEvent(string eventName, string data)
         {
-            bool npcNewLap = eventName == "NewLap" && this.driver != null && data == this.driver.Name && !this.driver.isPlayer;
-            if (npcNewLap)
+            if (eventName == "NewLap" && this.driver != null && data == this.driver.Name && !this.driver.isPlayer)
             {
                 this.PitWork(true);
             }
@@ -2434,33 +2267,27 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         public void PitWork(bool fullupdate = true)
         {
-            bool lowFuel = this.car.fuel != null && this.car.fuel.Amount < 10f;
-            if (lowFuel)
+            if (this.car.fuel != null && this.car.fuel.Amount < 10f)
             {
                 this.car.fuel.Amount += 15f;
             }
-            bool hasOil = this.car.oil != null;
-            if (hasOil)
+            if (this.car.oil != null)
             {
-                bool oilLowOrWorn = this.car.oil.Amount < this.car.oil.MaxAmount * 0.9 || this.car.oil.Modifier < 0.9;
-                if (oilLowOrWorn)
+                if (this.car.oil.Amount < this.car.oil.MaxAmount * 0.9 || this.car.oil.Modifier < 0.9)
                 {
                     this.car.oil.Amount = this.car.oil.MaxAmount;
                     this.car.oil.Modifier = 0.9f;
                 }
             }
-            bool lowWater = this.car.water != null && this.car.water.Amount < this.car.water.maxAmount * 0.9;
-            if (lowWater)
+            if (this.car.water != null && this.car.water.Amount < this.car.water.maxAmount * 0.9)
             {
                 this.car.water.Amount = this.car.water.maxAmount * 0.9f;
             }
-            bool hasTires = this.car.tires != null && this.car.tires.Count != 0;
-            if (hasTires)
+            if (this.car.tires != null && this.car.tires.Count != 0)
             {
                 foreach (Tire tire in this.car.tires)
                 {
-                    bool tireWorn = tire.Modifier < 0.7f;
-                    if (tireWorn)
+                    if (tire.Modifier < 0.7f)
                     {
                         tire.Modifier = 0.7f;
                     }
@@ -2469,48 +2296,39 @@ namespace JALVIVIK.Vehicle
             }
             if (fullupdate)
             {
-                bool bodyWorn = this.car.body != null && this.car.body.Modifier < 0.9f;
-                if (bodyWorn)
+                if (this.car.body != null && this.car.body.Modifier < 0.9f)
                 {
                     this.car.body.Modifier = 0.95f;
                 }
-                bool airfilterWorn = this.car.airfilter != null && this.car.airfilter.Modifier < 0.8f;
-                if (airfilterWorn)
+                if (this.car.airfilter != null && this.car.airfilter.Modifier < 0.8f)
                 {
                     this.car.airfilter.Modifier = 0.9f;
                 }
-                bool motorWorn = this.car.motor != null && this.car.motor.Modifier < 0.9f;
-                if (motorWorn)
+                if (this.car.motor != null && this.car.motor.Modifier < 0.9f)
                 {
                     this.car.motor.Modifier = 0.9f;
                 }
-                bool ignitionWorn = this.car.ignition != null && this.car.ignition.Modifier < 0.9f;
-                if (ignitionWorn)
+                if (this.car.ignition != null && this.car.ignition.Modifier < 0.9f)
                 {
                     this.car.ignition.Modifier = 0.9f;
                 }
-                bool gearBoxWorn = this.car.gearBox != null && this.car.gearBox.Modifier < 0.9f;
-                if (gearBoxWorn)
+                if (this.car.gearBox != null && this.car.gearBox.Modifier < 0.9f)
                 {
                     this.car.gearBox.Modifier = 0.9f;
                 }
-                bool steeringWorn = this.car.steering != null && this.car.steering.Modifier < 0.9f;
-                if (steeringWorn)
+                if (this.car.steering != null && this.car.steering.Modifier < 0.9f)
                 {
                     this.car.steering.Modifier = 0.9f;
                 }
-                bool clutchWorn = this.car.clutchPlate != null && this.car.clutchPlate.Modifier < 0.8f;
-                if (clutchWorn)
+                if (this.car.clutchPlate != null && this.car.clutchPlate.Modifier < 0.8f)
                 {
                     this.car.clutchPlate.Modifier = 0.8f;
                 }
-                bool hasBrakes = this.car.brakes != null && this.car.brakes.Count != 0;
-                if (hasBrakes)
+                if (this.car.brakes != null && this.car.brakes.Count != 0)
                 {
                     foreach (Brake brake in this.car.brakes)
                     {
-                        bool brakeWorn = brake.Modifier < 0.8f;
-                        if (brakeWorn)
+                        if (brake.Modifier < 0.8f)
                         {
                             brake.Modifier = 0.9f;
                         }
@@ -2525,8 +2343,7 @@ namespace JALVIVIK.Vehicle
         /// </summary>
         private void FixCar()
         {
-            bool hasCar = this.car != null;
-            if (hasCar)
+            if (this.car != null)
             {
                 this.car.RemoveForces();
                 this.car.acceleration = 0f;
@@ -2537,20 +2354,17 @@ namespace JALVIVIK.Vehicle
                 {
                     foreach (VComp vcomp in this.car.parts)
                     {
-                        bool isWorn = vcomp.Modifier < 0.7f;
-                        if (isWorn)
+                        if (vcomp.Modifier < 0.7f)
                         {
                             vcomp.Modifier = ((vcomp.subsystem == SubSystem.Electric || vcomp.subsystem == SubSystem.Hull || vcomp.subsystem == SubSystem.Cooling) ? 0.88f : 0.8f);
                         }
-                        bool isMotor = vcomp.Id == VComponent.Motor;
-                        if (isMotor)
+                        if (vcomp.Id == VComponent.Motor)
                         {
                             ((Motor)vcomp).temperature = 85f;
                         }
                         else
                         {
-                            bool isWater = vcomp.Id == VComponent.Water;
-                            if (isWater)
+                            if (vcomp.Id == VComponent.Water)
                             {
                                 Water water = (Water)vcomp;
                                 water.Amount = water.maxAmount;
@@ -2558,8 +2372,7 @@ namespace JALVIVIK.Vehicle
                             }
                             else
                             {
-                                bool isOil = vcomp.Id == VComponent.Oil;
-                                if (isOil)
+                                if (vcomp.Id == VComponent.Oil)
                                 {
                                     Oil oil = (Oil)vcomp;
                                     oil.Amount = oil.MaxAmount;
@@ -2567,8 +2380,7 @@ namespace JALVIVIK.Vehicle
                                 }
                                 else
                                 {
-                                    bool isRadiator = vcomp.Id == VComponent.Radiator;
-                                    if (isRadiator)
+                                    if (vcomp.Id == VComponent.Radiator)
                                     {
                                         ((Radiator)vcomp).temperature = 85f;
                                     }
@@ -2582,12 +2394,10 @@ namespace JALVIVIK.Vehicle
 
         public void OnDrawGizmos()
         {
-            bool showsTarget = this.car != null && this.mode != AIMode.Player && this.mode != AIMode.Reset && this.driver != null;
-            if (showsTarget)
+            if (this.car != null && this.mode != AIMode.Player && this.mode != AIMode.Reset && this.driver != null)
             {
                 Gizmos.color = Color.blue;
-                bool hasOvertakeSide = this.driver.overtakeLeft || this.driver.overtakeRight;
-                if (hasOvertakeSide)
+                if (this.driver.overtakeLeft || this.driver.overtakeRight)
                 {
                     Gizmos.color = Color.red;
                 }

@@ -2204,168 +2204,168 @@ namespace JALVIVIK.DirtyRace {
 			this.saveManager.DeleteKey(id + ".currentResolutionNumber");
 			for (num = 0; num < this.beatenUpRacers.Count; num++) {
 				string racerName = this.beatenUpRacers[num];
-				string text2 = "";
+				string racerId = "";
 				switch (racerName) {
 				case "Keith H.":
-					text2 = "keith";
+					racerId = "keith";
 					break;
 				case "Ruby":
-					text2 = "ruby";
+					racerId = "ruby";
 					break;
 				case "Kai":
-					text2 = "kai";
+					racerId = "kai";
 					break;
 				case "Zara":
-					text2 = "zara";
+					racerId = "zara";
 					break;
 				case "Hunter":
-					text2 = "hunter";
+					racerId = "hunter";
 					break;
 				case "Connor":
-					text2 = "connor";
+					racerId = "connor";
 					break;
 				case "Lucy":
-					text2 = "lucy";
+					racerId = "lucy";
 					break;
 				case "Maya":
-					text2 = "maya";
+					racerId = "maya";
 					break;
 				case "Chloe":
-					text2 = "chloe";
+					racerId = "chloe";
 					break;
 				case "Weeksy":
-					text2 = "weeksy";
+					racerId = "weeksy";
 					break;
 				case "Henry":
-					text2 = "henry";
+					racerId = "henry";
 					break;
 				case "Yuki":
-					text2 = "yuki";
+					racerId = "yuki";
 					break;
 				case "Jay":
-					text2 = "jay";
+					racerId = "jay";
 					break;
 				case "Max":
-					text2 = "max";
+					racerId = "max";
 					break;
 				case "Miki":
-					text2 = "miki";
+					racerId = "miki";
 					break;
 				case "Jordan":
-					text2 = "jordan";
+					racerId = "jordan";
 					break;
 				case "Uwan":
-					text2 = "uwan";
+					racerId = "uwan";
 					break;
 				case "Bega":
-					text2 = "bega";
+					racerId = "bega";
 					break;
 				case "Cooper":
-					text2 = "cooper";
+					racerId = "cooper";
 					break;
 				case "Amelia":
-					text2 = "amelia";
+					racerId = "amelia";
 					break;
 				case "Tim":
-					text2 = "tim";
+					racerId = "tim";
 					break;
 				case "Sonja":
-					text2 = "sonja";
+					racerId = "sonja";
 					break;
 				case "Barbara":
-					text2 = "barbara";
+					racerId = "barbara";
 					break;
 				case "William":
-					text2 = "will";
+					racerId = "will";
 					break;
 				case "Takada":
-					text2 = "takada";
+					racerId = "takada";
 					break;
 				case "Grace":
-					text2 = "grace";
+					racerId = "grace";
 					break;
 				case "Jack":
-					text2 = "jack";
+					racerId = "jack";
 					break;
 				case "Joe":
-					text2 = "joe";
+					racerId = "joe";
 					break;
 				case "Hannah":
-					text2 = "hannah";
+					racerId = "hannah";
 					break;
 				case "Dave":
-					text2 = "dave";
+					racerId = "dave";
 					break;
 				case "Oliver":
-					text2 = "oliver";
+					racerId = "oliver";
 					break;
 				case "Noah":
-					text2 = "noah";
+					racerId = "noah";
 					break;
 				case "Gelar":
-					text2 = "gelar";
+					racerId = "gelar";
 					break;
 				case "Apari":
-					text2 = "apari";
+					racerId = "apari";
 					break;
 				case "Logan":
-					text2 = "logan";
+					racerId = "logan";
 					break;
 				case "Mason":
-					text2 = "mason";
+					racerId = "mason";
 					break;
 				case "Harry":
-					text2 = "harry";
+					racerId = "harry";
 					break;
 				case "Mia":
-					text2 = "mia";
+					racerId = "mia";
 					break;
 				case "Chris":
-					text2 = "chris";
+					racerId = "chris";
 					break;
 				case "Greg":
-					text2 = "greg";
+					racerId = "greg";
 					break;
 				case "Billy":
-					text2 = "billy";
+					racerId = "billy";
 					break;
 				case "Frankie":
-					text2 = "frankie";
+					racerId = "frankie";
 					break;
 				case "Eva":
-					text2 = "eva";
+					racerId = "eva";
 					break;
 				case "Jackson":
-					text2 = "jackson";
+					racerId = "jackson";
 					break;
 				case "Flynn":
-					text2 = "flynn";
+					racerId = "flynn";
 					break;
 				case "Hudson":
-					text2 = "hudson";
+					racerId = "hudson";
 					break;
 				case "Violet":
-					text2 = "violet";
+					racerId = "violet";
 					break;
 				case "Savannah":
-					text2 = "savannah";
+					racerId = "savannah";
 					break;
 				case "Isabella":
-					text2 = "isabella";
+					racerId = "isabella";
 					break;
 				case "Layla":
-					text2 = "layla";
+					racerId = "layla";
 					break;
 				case "Archer":
-					text2 = "archer";
+					racerId = "archer";
 					break;
 				case "Riley":
-					text2 = "riley";
+					racerId = "riley";
 					break;
 				}
 				// Names without a mapping are kept unchanged.
-				if (!string.IsNullOrEmpty(text2)) {
-					this.beatenUpRacers[num] = text2;
+				if (!string.IsNullOrEmpty(racerId)) {
+					this.beatenUpRacers[num] = racerId;
 				}
 			}
 		}

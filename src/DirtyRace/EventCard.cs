@@ -558,7 +558,6 @@ namespace JALVIVIK.DirtyRace
 		{
 			string[] set = limitation.Split(':');
 			string raceInfo = "";
-			int count = set.Length;
 			
 			limitationIcons[index].enabled = true;
 
@@ -653,7 +652,6 @@ namespace JALVIVIK.DirtyRace
 			foreach(string limitation in limitations.Split(','))
 			{
 				string[] set = limitation.Split(':');
-				int count = set.Length;
 				switch(set[0])
 				{
 				case "nolimit":

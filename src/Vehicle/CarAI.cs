@@ -410,7 +410,7 @@ namespace JALVIVIK.Vehicle
                             break;
                     }
                     this.mode = value;
-                    this.car.Event(UpdateCommand.InternalCommand, 10f, (int)this.mode, VComponent.All, SubSystem.None);
+                    this.car.Event(UpdateCommand.InternalCommand, (float)InternalCommandType.AiModeChanged, (int)this.mode, VComponent.All, SubSystem.None);
                 }
             }
         }

@@ -26,6 +26,8 @@ namespace DirtyRace.Tests
             SceneManager.sceneLoaded -= CreateLevel;
             EngineHost.Reset();
             EngineHost.ThrowExceptions = true;
+            // The same random numbers each time, so that a run of the tests can be repeated.
+            UnityEngine.Random.InitState(1);
             // GM's events are process-wide: a new process holds no handler of an object of an
             // earlier level, such as the home a test left the player in (Home only lets go on Exit).
             foreach (FieldInfo field in typeof(GM).GetFields(BindingFlags.NonPublic | BindingFlags.Static))
